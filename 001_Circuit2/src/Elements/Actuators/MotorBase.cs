@@ -1,0 +1,79 @@
+namespace Circuit2.Elements.Actuators
+{
+  using System;
+  using System.Runtime.CompilerServices;
+  using Utilities;
+  using Newtonsoft.Json;
+
+  using static System.Math;
+
+  /// <summary>
+  /// Base for motors whose rotor is a mechanical port at the index supplied by the subclass.
+  /// </summary>
+  public abstract class MotorBase : CircuitElement
+  {
+    private readonly Port rotor;
+    public Port Rotor { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    private readonly int rotorPortIndex;
+
+    protected double lastRads = 0;
+    protected double lastSpeedRads = 0;
+    protected double rotorRadius = 0;
+
+    [JsonIgnore]
+    [InspectorIgnore]
+    protected bool ShouldRun
+    {
+      [MethodImpl(MethodImplOptions.NoInlining)] get
+      {
+        // The motor is considered running only when ports 3 and 1 differ by more than 1 mV;
+        // otherwise Update is skipped.
+        return VoltageDifference(3, 1) > 0.001;
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected MotorBase(int rotorPortIndex)
+    {
+      this.rotorPortIndex = rotorPortIndex;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected void SetRotorPort()
+    {
+      // The rotor port must replace the slot at the subclass index before nets are assigned.
+      Ports[rotorPortIndex] = Rotor;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void Update(ref UpdateInfo info)
+    {
+      if (ShouldRun)
+      {
+        base.Update(ref info);
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected void StopJoint(ContinuousJoint j)
+    {
+      // A null joint is ignored; otherwise its velocity is zeroed and the owning bone marked dirty
+      // so the pose is recomputed.
+      if (j == null) return;
+      j.Velocity = 0;
+      if (j.Parent is Bone b)
+      {
+        b.Dirty = true;
+      }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void UpdateGeometry()
+    {
+      Geometries.Update();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected abstract void SimulateMotor(out double targetSpeedRads, out double maxTorque);
+  }
+}

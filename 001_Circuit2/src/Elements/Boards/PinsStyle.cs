@@ -1,0 +1,12 @@
+namespace Circuit2.Elements.Boards
+{
+	/// <summary>
+	/// No member has the value 2. BottomPins is 3, not 2.
+	/// </summary>
+	public enum PinsStyle
+	{
+		None = 0,
+		TopPins = 1,
+		BottomPins = 3,
+	}
+}

@@ -1,0 +1,85 @@
+namespace Circuit2.Elements.Primitives
+{
+  using Circuit2;
+  using OpenTK;
+  using SceneKit;
+  using System.Runtime.CompilerServices;
+  using Utilities;
+  using UIKit;
+
+  /// <summary>
+  /// Two port capacitor whose electrical behaviour is delegated to a CapacitorModel.
+  /// </summary>
+  public abstract class Capacitor : CircuitElement, IHasColor
+  {
+    public override string DescriptionText { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public override string WikipediaUrl { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+    private readonly CapacitorModel model = new CapacitorModel();
+
+    private double capacitance = 0.0001;
+    [Inspector(UnitsScale=1e-6, Units="µF")]
+    public double Capacitance { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+
+    private double maxVoltage = 16;
+    [Inspector(Units="V")]
+    public double MaxVoltage { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+
+    private UIColor color = StandardColors.Tan;
+    public UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+
+    public override bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public Capacitor()
+    {
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void Reset(ResetOptions options)
+    {
+      model.Reset();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void SetNetVoltage(Simulation simulator, int[] nets, int[] volts, int port, double voltage)
+    {
+      if (port != 0 && port != 1) return;
+      // Setting port 1 writes net 0 and port 0 writes net 1; other port numbers are ignored.
+      simulator.Solver.SetU(port == 1 ? nets[0] : nets[1], voltage);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void Stamp(Simulation simulator, int[] nets, int[] volts)
+    {
+      simulator.AddBranch(nets[0], nets[1]);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void StartIteration(Simulation simulator)
+    {
+      WaterColor = color;
+      model.StartIteration();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void CalculateCurrent(Simulation simulator, int[] nets, int[] volts)
+    {
+      BranchCurrent = model.Current;
+      JouleHeating = VoltageDifference(0, 1)*BranchCurrent;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void DoStep(Simulation simulator, int[] nets, int[] volts)
+    {
+      model.DoStep(simulator, nets[0], nets[1]);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void SetModel()
+    {
+      // The model is always set up trapezoidal here, since back Euler is passed as false.
+      model.Setup(capacitance, false);
+    }
+  }
+}

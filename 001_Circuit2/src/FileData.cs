@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Foundation;
+
+namespace Circuit2
+{
+    /// <summary>
+    /// A file attached to a document, with its content, hash and compression format.
+    /// </summary>
+    public class FileData : Entity
+    {
+        string fileName;
+        byte[] bytes;
+        string hash;
+        CompressionFormat compression;
+
+        public enum CompressionFormat
+        {
+            None,
+            ZipArchive
+        }
+
+        public string FileName {
+            set {
+                fileName = value;
+            }
+        }
+
+        public byte[] Bytes {
+            set {
+                bytes = value;
+            }
+        }
+
+        public string Hash {
+            set {
+                hash = value;
+            }
+        }
+
+        public CompressionFormat Compression {
+            set {
+                compression = value;
+            }
+        }
+
+        /// <summary>
+        /// The text after the last '.', lower-cased; a name with no dot returns the whole name, and
+        /// a null name throws.
+        /// </summary>
+        public string Extension {
+            get { return fileName.Split ('.').Last ().ToLowerInvariant (); }
+        }
+    }
+}

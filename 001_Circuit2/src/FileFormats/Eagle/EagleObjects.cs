@@ -1,0 +1,438 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using UIKit;
+using CoreGraphics;
+using Circuit;
+
+namespace Circuit2.FileFormats.Eagle {
+	/// <summary>
+	/// Only device sets can be added through AddElement; packages are added straight to the list.
+	/// </summary>
+	public class Library : EagleElement {
+		private List<DeviceSet> deviceSets = new List<DeviceSet>();
+		private List<Package> packages = new List<Package> ();
+		
+        public List<DeviceSet> DeviceSets {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => deviceSets = value;
+		}
+
+		public List<Package> Packages {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => packages = value;
+		}
+
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override void AddElement (EagleElement se) {
+			if (se is DeviceSet) {
+				deviceSets.Add ((DeviceSet)se);
+			} else {
+				throw new Exception ("Element Type not supported: " + se);
+			}
+		}
+	}
+	/// <summary>
+	/// AddElement accepts signals and placed instances; anything else throws.
+	/// </summary>
+	public class Board : EagleElement {
+		private List<Library> libraries = new List<Library>();
+		private List<Instance> elements = new List<Instance>();
+		private List<Signal> signals = new List<Signal> ();
+		private Drawing plain = new Drawing ();
+
+		public List<Library> Libraries {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => libraries = value;
+		}
+
+		public List<Instance> Elements {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => elements = value;
+		}
+        
+        public List<Signal> Signals {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => signals = value;
+		}
+		
+        public Drawing Plain {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => plain = value;
+		}
+
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override void AddElement (EagleElement se) {
+			if (se is Signal) {
+                this.signals.Add((Signal) se);
+			}
+			else if (se is Instance) { 
+				this.elements.Add((Instance)se);
+			} else {
+				throw new Exception ("Element Type not supported: " + se);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A placed part on the board, pointing at the package it uses.
+	/// </summary>
+	public class Instance : DrawingElement {
+		private Package package;
+		private double x;
+		private double y;
+		private String value;
+		public Package Package {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => package = value;
+		}
+
+		public double X {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x = value;
+		}
+
+		public double Y {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y = value;
+		}
+
+		public string Value {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => this.value = value;
+		}
+	}
+
+	public class Layer : EagleElement {
+		private int number;
+		private UIColor color;
+		private Layer other;
+
+		public int Number {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => number = value;
+		}
+
+		public UIColor Color {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => color = value;
+		}
+
+		public Layer Other {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => other = value;
+		}
+	}
+
+	/// <summary>
+	/// A net: contact references are kept apart, and other elements go to the drawing children,
+	/// where non-shapes throw.
+	/// </summary>
+	public class Signal : Drawing {
+		private List<ContactRef> contactRefs = new List<ContactRef>();
+
+		public List<ContactRef> ContactRefs {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => contactRefs = value;
+		}
+
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override void AddElement (EagleElement se) {
+			if (se is ContactRef) {
+				contactRefs.Add ((ContactRef)se);
+			} else {
+				base.AddElement (se);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Holds either an element index or a pad name, depending on whether the element attribute
+	/// parsed as an integer.
+	/// </summary>
+	public class ContactRef : EagleElement {
+		private string elementName;
+		private int elementIndex;
+		private string padName;
+
+		public string ElementName {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => elementName = value;
+		}
+
+		public int ElementIndex {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => elementIndex = value;
+		}
+
+		public string PadName {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => padName = value;
+		}
+	}
+
+	public class Package : Drawing
+	{
+		private Library library;
+		private Instance element;
+
+		public Library Library {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => library = value;
+		}
+
+		public Instance Element {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => element = value;
+		}
+	}
+
+	public class Device : EagleElement {
+		private Package package;
+
+		public Package Package {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => package = value;
+		}
+	}
+
+	public class DeviceSet : EagleElement {
+		private List<Device> devices = new List<Device>();
+
+		public List<Device> Devices {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => devices = value;
+		}
+
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override void AddElement (EagleElement se) {
+			if (se is Device) {
+				devices.Add ((Device)se);
+			}
+			else
+			{
+				// The base implementation silently ignores anything other than a device.
+				base.AddElement(se);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Container of shapes; only DrawingElement children are accepted, anything else throws.
+	/// </summary>
+	public class Drawing : EagleElement
+	{
+		private List<DrawingElement> children = new List<DrawingElement>();
+
+		public List<DrawingElement> Children {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => children = value;
+		}
+
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override void AddElement (EagleElement se) {
+			if (se is DrawingElement) {
+				children.Add ((DrawingElement)se);
+			} else {
+				throw new Exception ("Element Type not supported: " + se);
+			}
+		}
+	}
+
+	public abstract class DrawingElement : EagleElement {
+		private Drawing drawing;
+		private Layer layer;
+		private Rotation rotation;
+
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public abstract DrawingElement Clone ();
+
+		public Drawing Drawing {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => drawing = value;
+		}
+
+		public Layer Layer {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => layer = value;
+		}
+
+		public Rotation Rotation {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => rotation = value;
+		}
+	}
+
+	public class Circle : DrawingElement
+	{
+        private float x;
+		private float y;
+		private float radius;
+		private float width;
+
+		public float X {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x = value;
+		}
+
+		public float Y {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y = value;
+		}
+
+		public float Radius {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => radius = value;
+		}
+
+		public float Width {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => width = value;
+		}
+    }
+    
+    public class Rectangle : DrawingElement {
+		private float x1;
+		private float y1;
+		private float x2;
+		private float y2;
+
+		public float X1 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x1 = value;
+		}
+
+		public float Y1 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y1 = value;
+		}
+
+		public float X2 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x2 = value;
+		}
+
+		public float Y2 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y2 = value;
+		}
+	}
+
+	public class Polygon : DrawingElement {
+		private float width;
+
+		public List<CGPoint> Vertices {
+			get;
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set;
+		} = new List<CGPoint>();
+
+		public float Width {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => width = value;
+		}
+	}
+
+	public class Via : DrawingElement {
+		private float x;
+		private float y;
+		private string extent;
+
+		public float X {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x = value;
+		}
+
+		public float Y {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y = value;
+		}
+
+		public string Extent {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => extent = value;
+		}
+        
+        private float drill;
+
+		public float Drill {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => drill = value;
+		}
+	}
+
+	public class Wire : DrawingElement {
+		private float x1;
+		private float y1;
+		private float x2;
+		private float y2;
+		private float width;
+		/// <summary>
+		/// Null when the wire is straight.
+		/// </summary>
+		private float? curve;
+		private bool clockwise;
+
+		public float X1 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x1 = value;
+		}
+
+		public float Y1 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y1 = value;
+		}
+
+		public float X2 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x2 = value;
+		}
+
+		public float Y2 {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y2 = value;
+		}
+
+		public float Width {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => width = value;
+		}
+        
+        public float? Curve {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => curve = value;
+		}
+        
+        public bool Clockwise {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => clockwise = value;
+		}
+	}
+
+	public class Smd : DrawingElement {
+        private float x;
+		private float y;
+		private float dx;
+		private float dy;
+
+		public float X {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => x = value;
+		}
+
+		public float Y {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => y = value;
+		}
+
+		public float DX {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => dx = value;
+		}
+
+		public float DY {
+			[MethodImpl (MethodImplOptions.NoInlining)]
+			set => dy = value;
+		}
+	}
+}

@@ -1,0 +1,105 @@
+using System.Collections.Generic;
+using NGraphics;
+using OpenTK;
+using Vector3 = OpenTK.Vector3;
+
+namespace Circuit2.Geometry
+{
+    public class PrunedPolygon2
+    {
+        private List<TriangleFan2> _fans;
+        private List<ConnectedTriangle2> _tris;
+
+        /// <summary>
+        /// Walks every fan and builds one joint per fan, placed at the fan's circle centre with its
+        /// LocalZ as height.
+        /// </summary>
+        public PrunedPolygon2(TriangulatedPolygon2 poly)
+        {
+            var skel = new Skeleton();
+
+            // Build the joints
+            foreach (var fan in _fans)
+            {
+                var j = new Joint(fan.Circle.Center);
+                j.Height = (float)fan.Circle.LocalZ;
+
+                // Add external points
+                foreach (var t in fan.CompleteTriangles)
+                {
+                    for (var e = 0; e < 3; e++)
+                    {
+                        // An edge is external when it has no neighbour or borders a triangle
+                        // belonging to a different fan.
+                        if (t.Neighbors[e] == null || (t.Neighbors[e].IsFan && t.Neighbors[e].Fan != fan))
+                        {
+                            // External edge
+                            j.AddExternalPoints(t.GetPoint(e));
+                        }
+                    }
+                }
+
+                // Add paths between end triangles
+                foreach (var edge in fan.IncompleteEdges)
+                {
+                    // The last triangle's own edge is skipped; every other incomplete edge starts
+                    // a walk.
+                    if (edge == fan.LastTriangleEdge)
+                        continue;
+
+                    var t = fan.LastTriangle;
+                    // Records the edge's second vertex, index (edge + 1) % 3, before stepping
+                    // across.
+                    j.AddExternalPoints(t.GetPoint((edge + 1) % 3));
+                    var n = t.Neighbors[edge];
+                    // Follows neighbours while they belong to this fan; the walk ends at a missing
+                    // neighbour or at a triangle of another fan.
+                    while (n != null && n.Fan == fan)
+                    {
+                        for (var e2 = 0; e2 < 3; e2++)
+                        {
+                            // Takes the first edge of n that does not lead back to t, moves
+                            // forward through it and records its second vertex.
+                            if (n.Neighbors[e2] != t)
+                            {
+                                t = n;
+                                n = n.Neighbors[e2];
+                                j.AddExternalPoints(t.GetPoint((e2 + 1) % 3));
+                                break;
+                            }
+                        }
+                    }
+                }
+                skel.Joints.Add(j);
+            }
+
+
+
+        }
+
+        class Skeleton
+        {
+            public readonly List<Joint> Joints = new List<Joint>();
+        }
+
+        class Joint
+        {
+            /// <summary>
+            /// Tolerances for comparing positions; EpsSquared is Eps squared, for use with squared
+            /// distances.
+            /// </summary>
+            const float Eps = 1e-6f;
+            const float EpsSquared = 1e-12f;
+
+            public float Height;
+
+            public Joint(Vector2 pos)
+            {
+            }
+
+            public void AddExternalPoints(params Vector2[] points)
+            {
+            }
+        }
+    }
+}

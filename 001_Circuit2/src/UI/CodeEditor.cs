@@ -1,0 +1,31 @@
+using System;
+using Foundation;
+using UIKit;
+using CLanguage.Editor;
+using CLanguage;
+
+namespace Circuit2.UI
+{
+	public class CodeEditor : InspectorEditor
+	{
+		string committedValue;
+
+		readonly CEditor ceditor;
+
+		protected override void UpdateUI ()
+		{
+			base.UpdateUI ();
+			committedValue = EditInfo.StringValue;
+			ceditor.Text = committedValue;
+		}
+
+		/// <summary>
+		/// Edits are stored but no edit session or commit is started here.
+		/// </summary>
+		void HandleTextEdited (object s, EventArgs e)
+		{
+			var t = ceditor.Text;
+			var parsed = EditInfo.EditString (t);
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Circuit2.UI
+{
+	/// <summary>
+	/// EventArgs subclass for drawing notifications.
+	/// </summary>
+	public class DrawingEventArgs : EventArgs
+	{
+	}
+}

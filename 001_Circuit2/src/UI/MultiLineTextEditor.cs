@@ -1,0 +1,31 @@
+using System;
+
+using UIKit;
+
+namespace Circuit2.UI
+{
+	public class MultiLineTextEditor : InspectorEditor
+	{
+		string committedValue;
+		readonly UITextView text;
+
+		protected override void UpdateUI ()
+		{
+			base.UpdateUI ();
+			committedValue = EditInfo.StringValue;
+			text.Text = committedValue;
+		}
+
+		/// <summary>
+		/// Unparseable text is not committed; parsed text is committed after the throttle delay.
+		/// </summary>
+		void HandleTextEdited (object s, EventArgs e)
+		{
+			var t = text.Text;
+			var parsed = EditInfo.EditString (t);
+			if (parsed) {
+				ContinueEditing ();
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Circuit2.UI
+{
+	/// <summary>
+	/// EventArgs subclass for touch notifications.
+	/// </summary>
+	public class TouchEventArgs : EventArgs
+	{
+	}
+}

@@ -1,0 +1,47 @@
+using Circuit2.Utilities;
+using CoreGraphics;
+using Graphics;
+using UIKit;
+
+namespace Circuit2.Views
+{
+	public partial class InspectorPropertyValueCell : InspectorCell
+	{
+		public override void LayoutSubviews()
+		{
+			base.LayoutSubviews();
+		}
+
+		public override void OnSelected(OldInspectorViewController controller)
+		{
+			// Selecting the cell starts editing only when a value view exists.
+			if (valueView != null)
+			{
+				BeginEditing();
+			}
+		}
+
+		public override void OnTargetPropertyChanged(OldInspectorViewController controller, object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+		{
+			// Any property change on the target refreshes the value shown and then ends an open
+			// edit.
+			ShowValue();
+			if (IsEditing)
+			{
+				EndEditing();
+			}
+		}
+
+		private void ShowValue()
+		{
+		}
+
+		protected virtual void BeginEditing()
+		{
+		}
+
+		protected virtual void EndEditing()
+		{
+		}
+	}
+}

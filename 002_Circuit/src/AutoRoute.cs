@@ -1,0 +1,203 @@
+using System.Collections.Generic;
+using System.Linq;
+using Circuit.Elements;
+using System.Runtime.CompilerServices;
+
+namespace Circuit
+{
+    /// <summary>
+    /// Reference to a post on an element
+    /// </summary>
+    public class PostRef
+    {
+        /// <summary>
+        /// Element and Post are readonly and identify the post. Point and Direction stay writable
+        /// so they can change after construction.
+        /// </summary>
+        public readonly CircuitElm Element;
+        public readonly int Post;
+
+        public CircuitPoint Point;
+        public int Direction;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public PostRef(CircuitElm elm, int post)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Connection path between two elements made up of routed wires
+    /// </summary>
+    public class ConnectionPath
+    {
+        /// <summary>
+        /// Being readonly fixes only the list reference. Nodes can still be added to or removed.
+        /// </summary>
+        public readonly List<PostRef> Nodes;
+        public PostRef Stop;
+
+        /// <summary>
+        /// Gets the first element ref in the path
+        /// </summary>
+        public PostRef First
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Gets the last element ref in the path
+        /// </summary>
+        public PostRef Last
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// A path is started from a single PostRef.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ConnectionPath(PostRef n)
+        {
+        }
+
+        public bool IsWirePath
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return false;
+            }
+        }
+
+        public CircuitPoint FirstPoint
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return default(CircuitPoint);
+            }
+        }
+
+        public CircuitPoint SecondPoint
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return default(CircuitPoint);
+            }
+        }
+
+        public CircuitPoint LastPoint
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return default(CircuitPoint);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Simple connection between two elements
+    /// </summary>
+    class SimpleConnection
+    {
+        /// <summary>
+        /// One post of Element paired with one post of OtherElement, plus the point where they
+        /// meet. All fields are public and writable.
+        /// </summary>
+        public CircuitElm Element;
+        public int Post;
+        public CircuitElm OtherElement;
+        public int OtherPost;
+        public CircuitPoint Point;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public SimpleConnection()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Represents an auto route, where a path is a set of rendered wires
+    /// </summary>
+    public class AutoRoute
+    {
+        /// <summary>
+        /// StartPost is readonly, while Path and both end points can be replaced after
+        /// construction.
+        /// </summary>
+        public readonly PostRef StartPost;
+
+        public ConnectionPath Path;
+
+        public CircuitPoint FromPoint;
+        public CircuitPoint ToPoint;
+
+        /// <summary>
+        /// These are presumably the same direction codes that WireRouter uses, where -1 means none.
+        /// </summary>
+        public int InitialDir;
+        public int FinalDir;
+
+        /// <summary>
+        /// The Preserve fields hold wire properties, such as name, display flags, thickness and
+        /// colour channels, to carry over when the route's wires are rebuilt.
+        /// </summary>
+        public List<ScopeTrack> PreserveScopeRefs;
+        public string PreserveName;
+        public bool PreserveShowsCurrent;
+        public bool PreserveShowsVoltage;
+        public bool PreservePolarityReversed;
+        public float PreserveThickness;
+        public double PreserveR;
+        public double PreserveG;
+        public double PreserveB;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AutoRoute(PostRef startPost, ConnectionPath path, CircuitPoint fromPoint, CircuitPoint toPoint)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void InvalidateFromPoint()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MoveFromPoint(int dx, int dy)
+        {
+        }
+
+        /// <summary>
+        /// This overload takes no toPoint, so ToPoint is left at its default value.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AutoRoute(PostRef startPost, ConnectionPath path, CircuitPoint fromPoint)
+        {
+        }
+
+        /// <summary>
+        /// Determine the physical length in pixels, starting from the
+        /// FromPoint and following each route along the wire path
+        /// until the node is reach
+        /// </summary>
+        public double Length
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return 0.0;
+            }
+        }
+    }
+}

@@ -1,0 +1,1899 @@
+using Circuit.Elements;
+using Circuit.Elements.Active;
+using Circuit.Elements.Input;
+using Circuit.Elements.Passive;
+using Circuit.Elements.Output;
+using Circuit.Elements.ActiveComponent;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+using System.Numerics;
+using CrossGraphics;
+using Size = System.Drawing.Size;
+using Rectangle = System.Drawing.Rectangle;
+using PointF = System.Drawing.PointF;
+
+namespace Circuit
+{
+    // contains all the code for simulating a circuit.
+    public partial class CirSim : SimulationBase, IEditable, INotifyPropertyChanged
+    {
+        private static readonly Stopwatch currentTimeWatch = Stopwatch.StartNew();
+
+        #region Simulation Parameters
+        public const double DefaultSimBandwidth = 4096d;
+        public const double DefaultSimTimeStep = 0.000244140625;
+        public const double MinSimBandwidth = 256d;
+        public const double MaxSimBandwidth = 2.81474976710656e+14;
+        public const double MinSimTimeStep = 3.552713678800501e-15;
+        public const double MaxSimTimeStep = 0.00390625;
+        private bool _failedToConverge;
+        #endregion
+        private long _startMillis;
+        private double _bsTime;
+        private long _startBsMillis;
+        private int _overwhelmedCount;
+
+        private int _runCounter;
+        private CircuitElm[] runElms;
+        private CircuitNode[] runNodes;
+        private Scope[] runScopes;
+        private double[] runScaleFactors;
+
+        private const double pi = 3.14159265358979323846;
+        private Random random;
+
+        private SubcircuitRepo _srepo;
+        // subcircuit that contains this circuit
+        private CirSim _parentCircuit;
+        private const int MaxScopes = 1;
+        private bool _showValues;
+        private bool _showErrors;
+        private bool _showPosts;
+        private bool _showHighlight;
+        private bool _showVoltage;
+        private bool _showPower;
+        private bool _shouldKeepConnected;
+        private bool _shouldAutoSetBandwidth;
+        private bool _autoReset;
+        private bool _isEuroResistor;
+        private bool _showWireBackground;
+        private bool _showGrid;
+        private bool _isLocked;
+        private bool _showBackgroundImage;
+        private int _powerBarValue;
+        private bool _extraFlag;
+
+        private bool _needsAnalysis;
+        private long _wallTimeEpoch;
+        private double _lastWallTimeStep;
+
+        /// <summary>
+        /// Gets the time at which the application was opened, in milliseconds since the epoch.
+        /// </summary>
+        public long WallTimeEpoch { get { return _wallTimeEpoch; } }
+
+        /// <summary>
+        /// Raised when a scope is added, deleted, or swapped.
+        /// </summary>
+        public event EventHandler ScopeListChanged;
+        #region Misc Properties
+
+        private int _gridSize;
+        private int gridMask;
+        private int gridRound;
+
+        public int GridSize
+        {
+            get { return _gridSize; }
+            set
+            {
+                _gridSize = value;
+                // The mask rounds down to a multiple of GridSize only when GridSize is a power of
+                // two. For example, 16 gives ~15, which clears the low four bits, and gridRound
+                // becomes 16 / 2 - 1 = 7.
+                gridMask = ~(_gridSize - 1);
+                gridRound = _gridSize / 2 - 1;
+                // Changing the grid invalidates the analysis because element geometry depends on
+                // it.
+                SetNeedsAnalysis();
+            }
+        }
+
+        #endregion
+
+        #region Hint Management Variables
+
+        private int hintType;
+        private int hintItem1;
+        private int hintItem2;
+        #endregion
+
+        #region Event Handling
+
+#pragma warning disable 67
+        public event EventHandler Analyzed;
+#pragma warning restore 67
+        #endregion
+
+        #region Simulator Public Interface
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void AnalyzeCircuit()
+        {
+        }
+
+        public double SimBandwidth
+        {
+            set
+            {
+                // With GridSize 16 this base step is 16e-15 * 16 * 16 = 4.096e-12 s. The base
+                // bandwidth is 244140625 * 4.096e-12 / 16 = 6.25e-5, so it is clamped up to
+                // MinSimBandwidth (256). The requested bandwidth then scales the step linearly: a
+                // value of 128 gives a step of 2.048e-12 s.
+                double simTimeStepDefault = 16e-15 * GridSize * 16;
+                double simTimeStepDefaultBandwidth = Math.Min(Math.Max(244140625 * simTimeStepDefault / 16, MinSimBandwidth), MaxSimBandwidth);
+                double newTimeStep = value / simTimeStepDefaultBandwidth * simTimeStepDefault;
+                // Below 4096 the iteration count is the ratio of base to requested bandwidth: 256
+                // / 128 = 2 per frame. From 4096 upward it is the number of steps that fill one
+                // sixtieth of a simulated second.
+                double newIterationsPerFrame = value < 4096d ? simTimeStepDefaultBandwidth / value : 1 / newTimeStep / 60;
+                bool sanitized = false;
+                if (newTimeStep > MaxSimTimeStep)
+                {
+                    newTimeStep = MaxSimTimeStep;
+                    sanitized = true;
+                }
+                else if (newTimeStep < MinSimTimeStep)
+                {
+                    newTimeStep = MinSimTimeStep;
+                    sanitized = true;
+                }
+
+                if (newIterationsPerFrame > 2000)
+                {
+                    newIterationsPerFrame = 2000;
+                    sanitized = true;
+                }
+                else if (newIterationsPerFrame < 1)
+                {
+                    newIterationsPerFrame = 1;
+                    sanitized = true;
+                }
+
+                // Clamping either quantity breaks the relation between value, step and iterations.
+                // This block recomputes value by inverting the step formula against the clamped
+                // step, then derives the iteration count again from that value.
+                if (sanitized)
+                {
+                    // The divisor repeats the expression used for simTimeStepDefault, so this is
+                    // the inverse of the newTimeStep formula above.
+                    value = simTimeStepDefaultBandwidth / (16e-15 * GridSize * 16 / newTimeStep);
+                    newIterationsPerFrame = value < 4096d ? simTimeStepDefaultBandwidth / value : 1 / newTimeStep / 60;
+                }
+
+                // The setter writes only maxTimeStep and subIterations; the requested bandwidth
+                // itself is not stored.
+                maxTimeStep = newTimeStep;
+                subIterations = (int)Math.Round(newIterationsPerFrame);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void AutoSetBandwidth()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetSimTimeToNow()
+        {
+            // Re-bases speed measurement at the current wall and simulation time. Both start
+            // markers take the same stopwatch reading and the overload count restarts.
+            _startMillis = currentTimeWatch.ElapsedMilliseconds;
+            _bsTime = SimulationBase.Time;
+            _startBsMillis = _startMillis;
+            _overwhelmedCount = 0;
+        }
+
+        public int subIterations { get; private set; }
+
+        /// <summary>
+        /// Updates the simulation and all scopes and displays, this method should be called on regular intervals, such as while rendering.
+        /// </summary>
+        /// <param name="singleFrame">
+        /// Should be true when the update was not requested explicitly by the user.
+        /// </param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Update(bool singleFrame = false)
+        {
+        }
+
+        /// <summary>
+        /// Gets how many seconds the simulation has run in the last second.
+        /// </summary>
+        /// <value>The simulation speed.</value>
+        public double SimSpeed
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+        }
+
+        private double NowWallTime
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return unchecked((double)(currentTimeWatch.ElapsedMilliseconds - WallTimeEpoch)); }
+        }
+
+        private double SimWallTime
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return TimeStep * 1e3; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RunScopes(Scope[] scopes, int numScopes, int numIters)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RunCircuit(bool singleFrame)
+        {
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether the simulation needs its analysis phase to be executed.
+        /// </summary>
+        public bool NeedsAnalysis
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            private set;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetNeedsAnalysis()
+        {
+            NeedsAnalysis = true;
+        }
+        #endregion
+
+        #region Subcircuits
+
+        /// <summary>
+        /// Sets the subcircuit repository used by this circuit.
+        /// </summary>
+        public SubcircuitRepo SubcircuitRepo
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                _srepo = value;
+
+                // Setting null clears the repository without subscribing. Each non-null assignment
+                // adds a handler to the new repository.
+                if (_srepo != null)
+                {
+                    _srepo.SubcircuitChanged += HandleSubRepoChanged;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the containing CirSim.
+        /// </summary>
+        public CirSim ParentCircuit
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                _parentCircuit = value;
+            }
+        }
+        #endregion
+
+        #region Theming
+
+        private bool _needsScopeHighlights;
+        private Scope _activeScope;
+
+        #endregion
+
+        #region State Change Helpers
+        /// <summary>
+        /// Toggles whether <see cref="Scope.Dots"/> is enabled for all scopes.
+        /// This just toggles <see cref="IsConventional"/>.
+        /// </summary>
+        public bool ShowDots { set { IsConventional = !value; } }
+        /// <summary>
+        /// Toggles whether <see cref="Scope.Selection"/> is enabled for all scopes.
+        /// </summary>
+        public bool ShowHighlight { set { _showHighlight = value; } }
+        /// <summary>
+        /// Toggles whether <see cref="Scope.Flow"/> is enabled for all scopes.
+        /// This just toggles <see cref="IsConventional"/>.
+        /// </summary>
+        public bool ShowElectronFlow { set { IsConventional = !value; } }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether current is shown in the conventional direction.
+        /// </summary>
+        /// <value><c>true</c> if conventional; otherwise, <c>false</c>.</value>
+        public bool IsConventional
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            set;
+        }
+
+        /// <summary>
+        /// Toggles whether <see cref="Scope.Voltage"/> is enabled for all scopes.
+        /// </summary>
+        public bool ShowVoltage { set { _showVoltage = value; } }
+        /// <summary>
+        /// Toggles whether posts should be displayed for components.
+        /// </summary>
+        public bool ShowPosts { set { _showPosts = value; } }
+        /// <summary>
+        /// Toggles whether <see cref="Scope.Power"/> is enabled for all scopes.
+        /// </summary>
+        public bool ShowPower { set { _showPower = value; } }
+        /// <summary>
+        /// Toggles whether <see cref="Scope.Value"/> is enabled for all scopes.
+        /// </summary>
+        public bool ShowValues { set { _showValues = value; } }
+        /// <summary>
+        /// Toggles whether elements with error should be highlighted.
+        /// </summary>
+        public bool ShowErrors { set { _showErrors = value; } }
+        /// <summary>
+        /// Toggles whether the grid is displayed.
+        /// </summary>
+        public bool ShowGrid { set { _showGrid = value; } }
+        /// <summary>
+        /// Toggles whether wire voltage coloring is enabled.
+        /// </summary>
+        public bool ShowWireBackground { set { _showWireBackground = value; } }
+        /// <summary>
+        /// Toggles whether background image is displayed.
+        /// </summary>
+        public bool ShowBackgroundImage { set { _showBackgroundImage = value; } }
+        /// <summary>
+        /// Toggles between US (zig-zag) and Euro (rectangle) resistors. Affects <see cref="Resistor"/>s and <see cref="PotentiometerElm"/>s.
+        /// </summary>
+        public bool IsEuroResistor { set { _isEuroResistor = value; } }
+        /// <summary>
+        /// Toggles whether the circuit is locked.
+        /// </summary>
+        public bool IsLocked { set { _isLocked = value; } }
+        /// <summary>
+        /// Toggles whether "auto-route" wires should be added when making a new connection (e.g. dragging or rotating).
+        /// </summary>
+        public bool ShouldKeepConnected { set { _shouldKeepConnected = value; } }
+        /// <summary>
+        /// Sets the current detail level (number of posts to display).
+        /// </summary>
+        public int PowerBarValue
+        {
+            set
+            {
+                _powerBarValue = value;
+                // -1 turns every detail off. Any other value turns errors and posts off and keeps
+                // the remaining flags by threshold: 0 shows voltage, highlight, power and values;
+                // 1 drops voltage; 2 also drops highlight; 3 keeps only values; 4 and above show
+                // none.
+                if (value == -1)
+                {
+                    _showErrors = false;
+                    _showPosts = false;
+                    _showVoltage = false;
+                    _showHighlight = false;
+                    _showPower = false;
+                    _showValues = false;
+                }
+                else
+                {
+                    _showErrors = false;
+                    _showPosts = false;
+                    _showVoltage = _powerBarValue <= 0;
+                    _showHighlight = _powerBarValue <= 1;
+                    _showPower = _powerBarValue <= 2;
+                    _showValues = _powerBarValue <= 3;
+                }
+            }
+        }
+        /// <summary>
+        /// Toggles whether the simulation speed should be automatically adjusted when the circuit has a "bandwidth-limiting" element (e.g. capacitors or inductance).
+        /// </summary>
+        public bool ShouldAutoSetBandwidth { set { _shouldAutoSetBandwidth = value; } }
+
+        #endregion
+
+        #region Theme Properties
+
+        /// <summary>
+        /// Raised when the theme has changed.
+        /// </summary>
+        public event Action ThemeChanged;
+        /// <summary>
+        /// Raised when <see cref="Name"/> has changed.
+        /// </summary>
+        public event Action NameChanged;
+
+        /// <summary>
+        /// Gets a value indicating whether the theme is an automatically chosen dark or light theme.
+        /// </summary>
+        public bool AutoDarkLightTheme { get; private set; }
+
+        private Theme _theme;
+        /// <summary>
+        /// Gets or sets the color theme for the circuit.
+        /// </summary>
+        public Theme Theme
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                // The null check comes before any state changes, so a rejected theme leaves the
+                // old one in place.
+                if (value == null)
+                    throw new ArgumentNullException("value");
+                _theme = value;
+                // Bumping the version tells observers of NamedElements to redraw with the new
+                // colours. The arrow-colour cache is replaced by six default entries rather than
+                // cleared in place.
+                NamedElementsVersion++;
+                _currentArrowColors = new CrossGraphics.Color[6];
+                ThemeChanged?.Invoke();
+                OnPropertyChanged(nameof(Theme));
+            }
+        }
+
+        private CrossGraphics.Color[] _currentArrowColors;
+        #endregion
+
+        #region Canvas Size
+        /// <summary>
+        /// Raised when <see cref="SetCanvasSize(double, double, bool)"/> is called.
+        /// </summary>
+        public event Action OnCanvasSizeChanged;
+        /// <summary>
+        /// Gets the canvas size in pixels.
+        /// </summary>
+        public Size CanvasSizeInPixels
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            private set;
+        }
+        /// <summary>
+        /// Gets the smallest rectangle on canvas which encapsulates the area bounded from origin to the canvas size.
+        /// </summary>
+        /// <value>The boundaries of canvas.</value>
+        public Rectangle CanvasBoundingBox
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+        }
+        /// <summary>
+        /// Gets the smallest rectangle on canvas which encapsulates the area bounded by all currently stored circuit elements.
+        /// </summary>
+        public Rectangle CircuitBoundingBox
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            private set;
+        }
+        #endregion
+
+        #region Node List
+
+        /// <summary>
+        /// Gets the circuit node list, should not be modified by code outside the Circuit assembly.
+        /// </summary>
+        public CircuitNodeList UnsafeNodeList
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            private set;
+        }
+
+        public double MaxCurrent
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+        }
+        #endregion
+
+        #region Utility Methods
+
+        private const int HINT_LC = 1;
+        private const int HINT_RC = 2;
+        private const int HINT_3DB_C = 3;
+        private const int HINT_TWINT = 4;
+        private const int HINT_3DB_L = 5;
+        #endregion
+
+        #region Element Class Registration
+
+        private delegate CircuitElm CircuitElmCtor(CirSim sim, int x, int y, int x2, int y2, int f, StringTokenizer st);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void RegElementType(CircuitElmCtor elmType)
+        {
+        }
+        #endregion
+
+        #region Constructors
+        static CirSim()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public CirSim(ICircuitRepository repo)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SetDefaults()
+        {
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnPropertyChanged(string propertyName)
+        {
+        }
+        #endregion
+
+        #region Engine State
+
+        private const int resct = 6;
+        private readonly ReaderWriterLockSlim _listLock = new ReaderWriterLockSlim();
+        private List<CircuitElm> elmList;
+        /// <summary>
+        /// Nodes of circuit. Some elements use extra nodes for internal calculations.
+        /// </summary>
+        private CircuitNodeList nodeList;
+        /// <summary>
+        /// List of elements that are voltage sources.
+        /// </summary>
+        private CircuitElm[] voltageSources;
+        /// <summary>
+        /// Gets scopes on circuit.
+        /// </summary>
+        private List<Scope> _scopeList;
+        private double? _maxCurrentSinceAnalysis;
+        private double[] _origRightSide;
+        private double[] _origMatrix;
+        private int[] _circuitPermute;
+        private bool circuitNonLinear;
+        private ICircuitRepository _repo;
+        private bool _finalStopped;
+        #endregion
+
+        #region Start and Stop
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void FinalStop()
+        {
+            // Idempotent: scopes are detached from the simulation only on the first call.
+            if (!_finalStopped)
+            {
+                _scopeList.ForEach((scope) => scope.FinalSetSimulation(null));
+                _finalStopped = true;
+            }
+        }
+        #endregion
+
+        #region Interaction with IO Devices
+        /// <summary>
+        /// Sets how to get current from voltage sources for ADCs.
+        /// </summary>
+        public Action<double[]> GetCurrentAccel { private get; set; }
+        /// <summary>
+        /// Sets how to create audio players.
+        /// </summary>
+        public Func<int, AudioPlayer> NewAudioPlayer { private get; set; }
+        public Func<int, IAudioRecorder> NewAudioRecorder { private get; set; }
+        #endregion
+
+        #region Serialization Helpers
+
+        public const string MuString = "u";
+        public const string OhmString = "Ω";
+        public const string DegreesString = "°";
+#pragma warning disable 0414
+        private static string _clipboard;
+#pragma warning restore 0414
+        private static CircuitElmCtor[] dumpTypes;
+        #endregion
+
+        public void DisableHardware()
+        {
+            // Voltage sources are dropped before each element disables its own hardware.
+            voltageSources = null;
+            elmList.ForEach((ce) => ce.DisableHardware());
+        }
+        public void AddElement(CircuitElm element)
+        {
+            InternalAddElement(element);
+            // The node list is optimized after each public add; the internal add skips this so
+            // batches can defer it.
+            nodeList.Optimize();
+        }
+        
+        private void InternalAddElement(CircuitElm element)
+        {
+            elmList.Add(element);
+            // Adding resets the cached circuit bounds to empty.
+            CircuitBoundingBox = Rectangle.Empty;
+        }
+        
+        private void InternalAddElementWithoutSnapping(CircuitElm element)
+        {
+            // A switch whose two posts coincide gets its points set from that single post before
+            // it is added.
+            if (element is SwitchElm && element.Post(0) == element.Post(1))
+            {
+                element.SetPoints(element.Post(0), element.Post(0), 0);
+            }
+            InternalAddElement(element);
+        }
+        
+        public void DeleteElement(CircuitElm element)
+        {
+            // Selection is cleared before removal so the element does not stay selected when held
+            // elsewhere.
+            element.Selected = false;
+            elmList.Remove(element);
+            RemoveFromScopes(element);
+            _listLock.EnterWriteLock();
+            try
+            {
+                // The named list is rebuilt under the write lock: elements with a null name are
+                // excluded and the rest are sorted by name. Duplicate names are all kept.
+                NamedElements = elmList.FindAll((ce) => ce.Name != null).OrderBy((ce) => ce.Name).ToList();
+            }
+            finally
+            {
+                _listLock.ExitWriteLock();
+            }
+            // The cached bounding box is reset whenever the element set changes; it is also reset
+            // when elements are added.
+            CircuitBoundingBox = Rectangle.Empty;
+        }
+        
+        /// <summary>
+        /// Gets the number of elements in the circuit.
+        /// </summary>
+        public int NumElements
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return elmList.Count; }
+        }
+        
+        /// <summary>
+        /// Checks if there are any elements with more than two posts.
+        /// </summary>
+        public bool HasPorts
+        {
+            // True when any element has more than two posts.
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return elmList.Any(e => e.NumPosts > 2); }
+        }
+        public int NumSelectedElements
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return elmList.Count(e => e.Selected); }
+        }
+        
+        /// <summary>
+        /// Gets a value from which you can determine whether <see cref="NamedElements"/> or <see cref="GhostElements"/> has changed.
+        /// </summary>
+        public int NamedElementsVersion { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+        /// <summary>
+        /// Gets named circuit elements.
+        /// </summary>
+        public List<CircuitElm> NamedElements { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+
+        #region Drawing
+
+        public void DrawBackground(IGraphics g, bool fillBackground = true, bool drawGrid = true)
+        {
+            _listLock.EnterReadLock();
+            try
+            {
+                Circuit.Drawing.BackgroundDrawing.Background(g, fillBackground, drawGrid, this);
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+        }
+
+        private IImage _backImage;
+        private object _background;
+        private long _lastDotsUpdatedTime;
+        public double TimeElapsedSinceDotsUpdated { [MethodImpl(MethodImplOptions.NoInlining)] get; private set; }
+        /// <summary>
+        /// Draws the circuit. All other draw methods should be called before this.
+        /// </summary>
+        /// <param name="g">The graphics object to draw to.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Draw(IGraphics g)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DrawUnconverged(IGraphics g, List<CircuitElm> elms)
+        {
+            _listLock.EnterReadLock();
+            try
+            {
+                Circuit.Drawing.Drawing.DrawUnconverged(g, elms);
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DrawBadNodes(IGraphics g)
+        {
+            _listLock.EnterReadLock();
+            try
+            {
+                // The element list is copied to an array while the read lock is held, so drawing
+                // works on a stable snapshot.
+                Circuit.Drawing.Drawing.DrawBadNodes(g, elmList.ToArray());
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+        }
+        #endregion
+
+        #region Error and Warning
+        private object _drawUnconvergedEntity;
+        private object _badNodes;
+        private string lastWarning;
+        private CircuitElm lastWarningElm;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReportWarning(string s, CircuitElm ce)
+        {
+            // Only the most recent warning is kept; each report overwrites the previous text and
+            // element.
+            lastWarning = s;
+            lastWarningElm = ce;
+            _hasWarning = true;
+        }
+        #endregion
+
+        #region Simulation Control
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ResetSim()
+        {
+            // Order matters here. The step falls back to maxTimeStep and time returns to zero
+            // before the speed baseline is re-taken from the stopwatch, so the first speed sample
+            // starts from time 0. Elements restart last, after the scopes have cleared their
+            // graphs.
+            _hasError = false;
+            CurrentIteration = 0;
+            TimeStep = maxTimeStep;
+            SimulationBase.Time = 0;
+            _startMillis = currentTimeWatch.ElapsedMilliseconds;
+            _bsTime = 0;
+            _startBsMillis = _startMillis;
+            _overwhelmedCount = 0;
+            _scopeList.ForEach(obj => obj.ResetGraph(true));
+            _listLock.EnterReadLock();
+            try
+            {
+                elmList.ForEach(ce => ce.StartIteration());
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+        }
+
+        private bool _isPaused;
+
+        public bool IsStopped
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            private set;
+        }
+
+        public bool IsPaused
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return _isPaused; }
+            set
+            {
+                _isPaused = value;
+            }
+        }
+        #endregion
+
+        #region Error Handling
+        private bool _hasError;
+        private bool _hasWarning;
+
+        /// <summary>
+        /// Gets a value indicating whether there is an outstanding error that has blocked the simulation.
+        /// </summary>
+        /// <remarks>
+        /// A circuit in this state will not run. The user must undo or edit to eliminate the error.
+        /// </remarks>
+        public bool HasError
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get { return _hasError; }
+        }
+
+        /// <summary>
+        /// Occurs when an error occurs.
+        /// </summary>
+        public event EventHandler<ErrorEventArgs> Error;
+
+        private string lastErrorMessage;
+
+        /// <summary>
+        /// Handles an error.
+        /// </summary>
+        /// <param name="ex">Ex.</param>
+        /// <param name="showUser">If set to <c>true</c> show user.</param>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReportError(Exception ex, bool showUser)
+        {
+            _hasError = true;
+            // The error propagates to the parent circuit first, and the flags here are set
+            // regardless of showUser. Only a shown error stops the simulation and records a
+            // message.
+            _parentCircuit?.ReportError(ex, showUser);
+            if (showUser)
+            {
+                string s = ex.Message;
+                // A null Message is replaced by a placeholder. Otherwise the full exception text
+                // follows on an indented new line.
+                if (s == null)
+                {
+                    s = "(exception)";
+                }
+                else
+                {
+                    s += "\n    " + ex.ToString();
+                }
+
+                IsStopped = true;
+                lastErrorMessage = Strings.Get("exceptionError") + s;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReportError(string s, CircuitElm ce)
+        {
+            _hasError = true;
+            _parentCircuit?.ReportError(s, ce);
+            // Unlike the exception overload, this always stops the simulation.
+            IsStopped = true;
+            lastErrorMessage = s;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ReportFactorFailed(int badMatrixIndex, CircuitNodeList nodeList, RowInfo[] rowInfos, CircuitElm[] voltageSources)
+        {
+            IsStopped = true;
+            StringBuilder msg = new StringBuilder("bad node(s):");
+            // _badNodes is cleared before the walk and replaced with the finished list afterwards.
+            _badNodes = null;
+
+            // Row i is used to index nodeList.nodes, so this loop relies on the first rows of
+            // rowInfos lining up with node numbers.
+            int rowInfoCount = rowInfos.Length;
+            List<object> badNodes = new List<object>(rowInfoCount);
+
+            for (int i = 0; i < rowInfoCount; i++)
+            {
+                RowInfoType type = rowInfos[i].type;
+                if (type == RowInfoType.VOLTAGE)
+                {
+                    CircuitNode circuitNodeBase = nodeList.nodes[i];
+                    // A voltage row is skipped when its node has a ground link. Every other
+                    // voltage row adds the node number followed by the descriptions of all
+                    // elements touching that node, e.g. " 3( <desc> <desc>)".
+                    if (circuitNodeBase.FirstGroundLink() != null)
+                        continue; // don't list ground
+                    msg.Append(' ');
+                    msg.Append(circuitNodeBase.Number.ToString());
+                    msg.Append("(");
+
+                    elmList.ForEach(ce =>
+                    {
+                        if (ce.HasNode(i))
+                        {
+                            msg.Append(' ');
+                            msg.Append(ce.GetDescriptionForHasNode(i));
+                        }
+                    });
+                    msg.Append(')');
+                    badNodes.Add(circuitNodeBase);
+                    continue;
+                }
+                // Only voltage-source rows whose mapCol is inside voltageSources are used. The
+                // first such source is recorded and ends the loop, so at most one source is
+                // reported, after any nodes found earlier.
+                if (type != RowInfoType.VSRC || rowInfos[i].mapCol >= voltageSources.Length)
+                    continue;
+                CircuitElm circuitElmBase = voltageSources[rowInfos[i].mapCol];
+                badNodes.Add(circuitElmBase);
+                break;
+            }
+
+            _badNodes = badNodes;
+
+            // Passes a null element, so ReportError also stops the simulation and forwards the
+            // message to the parent circuit.
+            ReportError(msg.ToString(), null);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void InvokePendingErrorEvent()
+        {
+        }
+        #endregion
+
+        #region Scopes
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SetScopeHighlights()
+        {
+            _needsScopeHighlights = true;
+        }
+
+        /// <summary>
+        /// Raises the <see cref="ScopeListChanged"/> event and sets analysis as dirty.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnScopeListChanged()
+        {
+            // The flag is set before the event is raised, so handlers already see analysis as
+            // pending.
+            _needsAnalysis = true;
+            ScopeListChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void UnregisterScope(Scope scope)
+        {
+            scope.HighlightChanged -= SetScopeHighlights;
+            scope.PropertyChanged -= HandleScopePropertyChanged;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void InternalRemoveScope(Scope scope)
+        {
+            if (scope != null)
+            {
+                // Handlers are detached before the scope leaves the list. A null scope is ignored,
+                // but the caller still raises ScopeListChanged.
+                UnregisterScope(scope);
+                _scopeList.Remove(scope);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void HandleScopePropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Only changes to the plotted series require re-analysis; other scope property changes
+            // are ignored.
+            if (e.PropertyName == nameof(Scope.Plots))
+            {
+                _needsAnalysis = true;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RemoveScope(Scope scope)
+        {
+            InternalRemoveScope(scope);
+            OnScopeListChanged();
+        }
+
+        /// <summary>
+        /// Gets the first scope in list marked as selected.
+        /// </summary>
+        public Scope ActiveScope
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+        }
+        #endregion
+
+        #region Insert / Delete Utility Methods
+        private List<PostKeepConnected> _postsKeepConnected;
+        private int _moveNumber;
+        private int _moveDx;
+        private int _moveDy;
+        private Dictionary<PostRef, Connections> _selKeepConnected;
+        private List<AutoRoute> _selKeepConnectedAutoRoutes;
+        #endregion
+
+        #region Loading and Saving the Circuit
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReadDump(string text, bool retain, bool loadScopes = true)
+        {
+            // The reader is disposed once the dump has been parsed.
+            using (StringReader sr = new StringReader(text))
+            {
+                ReadDump(sr, retain, loadScopes);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ReadDump(TextReader reader, bool retain, bool loadScopes = true)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void HandleSubRepoChanged(object sender, SubcircuitChangedEventArgs e)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SaveSubcircuit(string dump = null)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void LockedFixDuplicatePortPinNumbers()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void UpdateElementPoints()
+        {
+            foreach (var e in elmList)
+            {
+                e.SetPoints();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void readHint(StringTokenizer st)
+        {
+            // Expects three integer tokens in order: type, then the two items. A missing or
+            // non-numeric token throws and leaves the earlier fields already assigned.
+            hintType = int.Parse(st.nextToken());
+            hintItem1 = int.Parse(st.nextToken());
+            hintItem2 = int.Parse(st.nextToken());
+        }
+        #endregion
+
+        #region Input Event Handling, Etc
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ReadOptions(StringTokenizer st)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DoSwitchDown(SwitchElm se)
+        {
+            se.Toggle();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void HitTestElm(CircuitElm elm, PointF pt, float radius, Hit hit, bool findPosts, ref float minDPoint)
+        {
+            // Runs only when an earlier element already holds the hit. The early returns keep that
+            // earlier hit: in the post pass, a post found before or a named-nodes element wins,
+            // and in the body pass any earlier hit wins.
+            if (hit.Element != null && hit.Element != elm)
+            {
+                // If hitting an editing handle or post, or hit already found, elm wins.
+                if (elm.IsManipulatedByKeyboard && elm.MouseHit) hit.Element = null;
+                if (elm.IsManipulatedByKeyboard && elm.EditHit(CirSim.IsThemeEditable, pt)) hit.Element = null;
+                // Editing handles always lose against posts
+                if (findPosts && hit.Point.HasValue) return;
+                if (findPosts && hit.Element is INamedNodes) return;
+                if (!findPosts && hit.Element != null) return;
+            }
+
+            // Skip elements that are not checked, not hit, or too far away
+            if (!elm.IsChecked || !elm.MouseHit || elm.GetFirstDistanceSq(pt) > radius) return;
+
+            if (findPosts)
+            {
+                // Check if the point is hit
+                int count = CirSim.IsThemeEditable ? elm.NumPosts : Math.Min(2, elm.NumPosts);
+                for (int i = 0; i < count; i++)
+                {
+                    float d = pt.Distance(elm.Post(i));
+
+                    // Replace it only if it's a closer one
+                    if (d < radius)
+                    {
+                        // minDPoint is shared by every element in both passes and starts at the
+                        // radius. A strictly closer post first clears the hit. The <= test then
+                        // lets a post at exactly the same distance replace it, so on a tie the
+                        // element tested later wins.
+                        if (d < minDPoint)
+                        {
+                            hit.Element = null;
+                            minDPoint = d;
+                        }
+                        if (d <= minDPoint)
+                        {
+                            hit.Element = elm;
+                            hit.Point = i;
+                            hit.Post = i;
+                        }
+                    }
+                }
+            }
+            else if (elm.TestPointSelect(pt))
+            {
+                if (elm.IsManipulatedByKeyboard && elm.EditHit(CirSim.IsThemeEditable, pt))
+                {
+                    hit.Point = elm.GetEditHit(CirSim.IsThemeEditable, pt);
+                }
+                // When the current hit is a voltage element, the new element takes over only if
+                // its phaseShift is not greater than that element's.
+                bool mhVoltageSource = hit.Element is VoltageElm;
+                if (!mhVoltageSource || elm.phaseShift <= ((VoltageElm)hit.Element).phaseShift)
+                {
+                    hit.Element = elm;
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void HitTestElms(IEnumerable<CircuitElm> elmList, PointF pt, float radius, Hit hit)
+        {
+            if (elmList == null) return;
+            float minDPoint = radius;
+            foreach (CircuitElm elm in elmList)
+            {
+                HitTestElm(elm, pt, radius, hit, true, ref minDPoint);
+            }
+            foreach (CircuitElm elm in elmList)
+            {
+                HitTestElm(elm, pt, radius, hit, false, ref minDPoint);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SplitWiresContainingPoint(CircuitPoint pt)
+        {
+            _listLock.EnterUpgradeableReadLock();
+            try
+            {
+                // save a copy of the element list since we are modifying it
+                var wireList = elmList.OfType<WireElm>().ToList();
+
+                foreach (WireElm wire in wireList)
+                {
+                    bool isPost1 = wire.Post(0) == pt;
+                    bool isPost2 = wire.Post(1) == pt;
+
+                    // A wire that already ends at pt is left alone. Only a point strictly inside
+                    // the segment splits it.
+                    bool isEndpoint = isPost1 || isPost2;
+
+                    if (!isEndpoint && pt.TestPointOnLine(wire.Post(0), wire.Post(1)))
+                    {
+                        CircuitPoint pos1 = wire.Post(0);
+                        CircuitPoint pos2 = wire.Post(1);
+                        // The original wire is shortened to pos1–pt and a new wire covers pt–pos2.
+                        // Both halves then receive the original AutoRouteData, if there was any.
+                        wire.SetPoints(pos1, pt, 0);
+                        WireElm newWire = new WireElm(this, pt.X, pt.Y, pos2.X, pos2.Y, 0);
+                        AddElement(newWire);
+
+                        var w = wire;
+                        if (w.AutoRouteData != null)
+                            ApplyPreservedAutoRouteWireAttributes(new[] { w, newWire }, w.AutoRouteData);
+                    }
+                }
+            }
+            finally
+            {
+                _listLock.ExitUpgradeableReadLock();
+            }
+        }
+
+        public Rectangle PointBoundary
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ContinueMovePointTo(CircuitElm element, int point, int newX, int newY)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MovePointTo(CircuitElm element, int point, int newX, int newY)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MarkAsAutoRouted(WireElm w, AutoRoute ar)
+        {
+            // Each end flag is set only when the route has a post on that side. A route with
+            // neither post marks the wire with the data but neither end as auto-routed.
+            w.AutoRouted0 = ar.Post0 != null;
+            w.AutoRouted1 = ar.Post1 != null;
+            w.AutoRouteData = ar;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RemoveFromScopes(CircuitElm elm)
+        {
+        }
+
+        public List<CircuitElm> GhostElements
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            private set;
+        }
+
+        public PointF GhostElementsOffset
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+            private set;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MoveUp()
+        {
+            // Each keyboard move shifts the selection by exactly one grid unit.
+            MoveSelected(0, -_gridSize);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MoveDown()
+        {
+            MoveSelected(0, _gridSize);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MoveLeft()
+        {
+            MoveSelected(-_gridSize, 0);
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MoveRight()
+        {
+            MoveSelected(_gridSize, 0);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MoveSelectedEnded() {
+            // Resets the accumulated offset only when at least one move was counted.
+            if (_moveNumber > 0) {
+                _moveDx = _moveDy = 0;
+                _moveNumber = 0;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MoveSelected(int dx, int dy)
+        {
+            _listLock.EnterUpgradeableReadLock();
+            try
+            {
+                var selectedElements = new List<CircuitElm>();
+                for (int i = 0; i < elmList.Count; i++)
+                {
+                    CircuitElm ce = elmList[i];
+                    // A selected wire loses all auto-route data unless both of its ends are
+                    // auto-routed. Fully auto-routed wires keep their AutoRouteData while they
+                    // move.
+                    if (ce is WireElm)
+                    {
+                        var we = (WireElm)ce;
+                        if (we.Selected && (!we.AutoRouted0 || !we.AutoRouted1))
+                        {
+                            we.AutoRouted0 = false;
+                            we.AutoRouted1 = false;
+                            we.AutoRouteData = null;
+                        }
+                    }
+                    if (ce.Selected) selectedElements.Add(ce);
+                }
+
+                // Only posts 0 and 1 are translated before SetPoints is called.
+                foreach (CircuitElm element in selectedElements)
+                {
+                    element.Post(0).Translate(dx, dy);
+                    element.Post(1).Translate(dx, dy);
+                    element.SetPoints();
+                }
+                // Keep-connected runs after every element has moved, so it sees the final
+                // positions for this step of dx, dy.
+                if (_shouldKeepConnected)
+                    KeepConnectedAfterMove(dx, dy, false);
+            }
+            finally
+            {
+                _listLock.ExitUpgradeableReadLock();
+            }
+        }
+        #endregion
+
+        #region Editing/CAD (Selection, Manipulation, Undo/Redo)
+
+        /// <summary>
+        /// Transforms the selected elements and connected wires and posts/nodes according to the params.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void TransformSelected(Matrix3x2 localTransform, Predicate<CircuitElm> condition, bool keepConnected)
+        {
+            IEnumerable<CircuitElm> elms = elmList.Where(e => e.Selected);
+            if (keepConnected)
+            {
+                // With keepConnected the ghost wires are transformed as well, and the condition
+                // filter applies to them too. GhostElements must not be null in this case.
+                elms = elms.Concat(GhostElements.Where(e => e is WireElm));
+            }
+            foreach (CircuitElm this_elm in elms)
+            {
+                if (condition != null && !condition(this_elm))
+                    continue;
+                this_elm.Transform(localTransform);
+            }
+            // Passes a zero offset and asks for post positions to be invalidated, because a
+            // general transform cannot be described by dx and dy.
+            if (keepConnected)
+                KeepConnectedAfterMove(0, 0, true);
+        }
+
+        /// <summary>
+        /// Rotates the selected elements clockwise by 90 degrees around the center.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RotateSelectedClockwise(bool keepConnected)
+        {
+        }
+
+        /// <summary>
+        /// Rotates the selected elements counter-clockwise by 90 degrees around the center.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void RotateSelectedCounterClockwise(bool keepConnected)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void KeepConnectedAfterMove(int dx, int dy, bool invalidatePostPositions)
+        {
+        }
+
+        /// <summary>
+        /// Emits our newly computed route as an AutoRoute, reconciling it against both drag-end
+        /// state and previously-computed routes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void EmitAutoRoute(List<CircuitPoint> pts, AutoRoute ar)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ApplyPreservedAutoRouteWireAttributesToMaxWire(WireElm wire, AutoRoute ar)
+        {
+            double bestLen = double.NegativeInfinity;
+            WireElm Best() {
+                bestLen = double.NegativeInfinity;
+
+                WireElm bestWire = wire;
+
+                // Marks every candidate as auto-routed and remembers the one with the largest
+                // length value.
+                double Test(double len, WireElm w)
+                {
+                    MarkAsAutoRouted(w, ar);
+                    if (len > bestLen)
+                    {
+                        bestLen = len;
+                        bestWire = w;
+                    }
+                    return len;
+                }
+
+                // Both tests use the same wire, so Best always returns that wire. It is marked
+                // here and once more by the caller.
+                Test(wire.Lead1, wire);
+                Test(wire.Lead2, wire);
+
+                return bestWire;
+            }
+
+            MarkAsAutoRouted(Best(), ar);
+        }
+        
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void ApplyPreservedAutoRouteWireAttributes(IEnumerable<WireElm> wires, AutoRoute ar)
+        {
+            foreach (WireElm w in wires) MarkAsAutoRouted(w, ar);
+        }
+        #endregion
+
+        #region Deletion/Cleanup Routines
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DeleteAutoRouted(bool pub)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DeleteAutoRouted()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SelectAutoRouted()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CommitAutoRouted()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void FindKeepConnected()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void FindKeepConnectedPass(int pass)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DisconnectSelected()
+        {
+        }
+
+        /// <summary>
+        /// Removes zero-length elements from the circuit, and applies after effects. Only used for paste currently.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CleanupWiring()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void RemoveZeroLengthElements()
+        {
+        }
+
+
+        /// <summary>
+        /// Splits elements that intersect other elements' posts -- or, in the case of three-way and
+        /// four-way connections, meets them at their center -- into multiple elements, and sets the
+        /// <see cref="CircuitElm.Tag"/> of wires on selected element posts to <see cref="WireElm.TagHalt"/>.
+        /// </summary>
+        /// <remarks>
+        /// This ensures that selecting an element will grab any wires connected to it.
+        /// </remarks>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SplitWiresOverPosts()
+        {
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void MergeElementIntoWires(CircuitElm e)
+        {
+            // Only post 0 of each wire is compared with the element's post. Matching relocatable
+            // wires are marked as auto-routed to that post and exempted from deletion.
+            for (int i = 0; i != e.NumPosts; i++)
+            {
+                PostRef post = new PostRef(e, i);
+                
+                var overlappingWire = elmList
+                    .OfType<WireElm>()
+                    .Where(w => w.IsSelectionRelocatable)
+                    .Where(w => (w.Post(0) == e.Post(i)));
+
+                if (overlappingWire != null)
+                {
+                    foreach (var w in overlappingWire)
+                    {
+                        MarkAsAutoRouted(w, new AutoRoute(post) { ExemptFromDeletion = true });
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Merge together different wires that coincidentally form a single line.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MergeColinearWires()
+        {
+        }
+        #endregion
+
+        #region Theme Management
+        public string ThemeName
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+            }
+        }
+        #endregion
+
+        #region Setting Canvas Size
+        public const int MinCanvasSize = 128;
+        public static int MaxCanvasSize;
+
+        /// <summary>
+        /// Sets the canvas (draw area) size.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetCanvasSize(double width, double height, bool ceiling = true)
+        {
+            // Rounds each dimension up to a multiple of gridRound: with GridSize 16, gridRound is
+            // 7, so a width of 100 becomes ceil(100 / 7) * 7 = 105.
+            if (ceiling)
+            {
+                width = Math.Ceiling(width / gridRound);
+                height = Math.Ceiling(height / gridRound);
+            }
+
+            // When ceiling is false, width and height are taken as counts of gridRound units, e.g.
+            // 10 with gridRound 7 gives 70 pixels.
+            CanvasSizeInPixels = new Size((int)(width * gridRound), (int)(height * gridRound));
+            OnCanvasSizeChanged?.Invoke();
+            SetNeedsAnalysis();
+        }
+        #endregion
+
+        #region Edit Dialog
+        public IEnumerable<EditInfo> EditValues
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+        }
+
+        /// <summary>
+        /// Implements changes from the user, for changes which don't affect a single CircuitElm. See <see cref="EditInfo"/> for more.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SetEditValue(EditInfo val)
+        {
+        }
+        #endregion
+
+        #region Undo/Redo
+
+        public ICircuitRepository Repository
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                _repo = value;
+            }
+        }
+
+        private string _editTitle;
+        /// <summary>
+        /// Gets a user-friendly title for the circuit for display in GUIs.
+        /// </summary>
+        public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+        public bool IsEditing { [MethodImpl(MethodImplOptions.NoInlining)] get { return editDepth > 0; } }
+
+        private int editDepth = 0;
+        private string _beginEditDump;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void BeginEdit(string editTitle)
+        {
+            // Nested edits share one session: only the outermost BeginEdit sets the title.
+            if (editDepth == 0)
+            {
+                _editTitle = editTitle;
+            }
+            editDepth += 1;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CancelEdit()
+        {
+            // Calls without a matching BeginEdit are ignored, so the depth never goes negative.
+            if (editDepth == 0)
+            {
+                return;
+            }
+            // Closing the outermost level discards the starting dump and title.
+            if (editDepth == 1)
+            {
+                _beginEditDump = null;
+                _editTitle = null;
+            }
+            editDepth -= 1;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void EndEdit()
+        {
+            if (editDepth == 0)
+            {
+                return;
+            }
+            // As with CancelEdit, only the outermost level clears the saved dump and title, and
+            // extra calls at depth zero do nothing.
+            if (editDepth == 1)
+            {
+                _beginEditDump = null;
+                _editTitle = null;
+            }
+            editDepth -= 1;
+        }
+
+        public bool CanUndo { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public bool CanRedo { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Undo()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Redo()
+        {
+        }
+
+        #endregion
+
+        #region Clipboard
+        public bool CanPaste { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        /// <summary>
+        /// Sets circuit data in a string format, restoring the circuit from it. Does not bundle repository.
+        /// </summary>
+        public string Clipboard
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                // The text is trimmed before parsing and read with retain set to false. A null
+                // value throws on Trim.
+                ReadDump(value.Trim(), false);
+            }
+        }
+        #endregion
+
+        #region Cut, Copy, Paste and Duplicate
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ClearClipboard()
+        {
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CutSelection()
+        {
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DeleteSelection()
+        {
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CopySelection()
+        {
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DuplicateSelection()
+        {
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void FlipSelection()
+        {
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Paste(CircuitPoint desiredPoint)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void InsertElementClone(CircuitElm template, CircuitPoint point1)
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void InsertDump(string dump, CircuitPoint desiredPoint)
+        {
+        }
+        #endregion
+
+        #region Selection
+
+        public int MarginSize { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        /// <summary>
+        /// Gets a rectangle containing all selected elements and the other visible connected wires.
+        /// </summary>
+        public Rectangle SelectedBoundingBox
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get;
+        }
+        /// <summary>
+        /// Deselects all elements.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ClearSelection()
+        {
+            _listLock.EnterReadLock();
+            try
+            {
+                elmList.ForEach(ce => ce.Selected = false);
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+        }
+
+        public bool CanExpandSelection
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                _listLock.EnterReadLock();
+                try
+                {
+                    // Expansion needs at least one selected element that has more than one post.
+                    return elmList.Any(e => e.PostCount > 1 && e.Selected);
+                }
+                finally
+                {
+                    _listLock.ExitReadLock();
+                }
+            }
+        }
+
+        private enum ExpandSelectionMode
+        {
+            WireNode,
+            Column,
+            Row,
+            Attached,
+            All,
+            None
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ExpandSelection()
+        {
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SelectArea(List<PointF> poly)
+        {
+        }
+
+        /// <summary>
+        /// Selects all elements in the circuit
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void SelectAll()
+        {
+            _listLock.EnterReadLock();
+            try
+            {
+                elmList.ForEach(ce => ce.Selected = true);
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void DeselectAll()
+        {
+        }
+        #endregion
+
+        #region Auto-Layout
+        private class PostKeepConnected
+        {
+            /// <summary>
+            /// Pairs a post with the route that keeps it attached while the selection moves.
+            /// </summary>
+            public PostRef Post;
+            public AutoRoute AutoRoute;
+        }
+
+        private partial class AutoRouteComparer : IComparer<AutoRoute>
+        {
+            public bool Reverse;
+        }
+        #endregion
+
+        #region WireSplit
+        private class WireSplit
+        {
+            public WireElm Wire;
+        }
+        #endregion
+
+        #region File Upgrade
+        /// <summary>
+        /// Returns a value indicating whether the circuit is editable on this platform.
+        /// </summary>
+        public static bool IsThemeEditable;
+        #endregion
+
+        #region Input Event Handling, Etc
+
+        #region Utility Types and Events
+        private enum FindPathType
+        {
+            /// <summary>
+            /// Values start at 1 and increase by one in order.
+            /// </summary>
+            INDUCT = 1,
+            VOLTAGE,
+            SHORT,
+            CAP_V
+        }
+
+        private class FindPathInfo
+        {
+            private int _endNodeIndex;
+            private CircuitElm _startElm;
+            private FindPathType _type;
+            private CircuitNodeList _nodeList;
+            private bool[] _used;
+            private int[] _result;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public FindPathInfo(FindPathType type, CircuitElm startElm, int d, CircuitNodeList nodeList)
+            {
+            }
+        }
+
+        public class Hit
+        {
+            public CircuitElm Element;
+            /// <summary>
+            /// Point and Post are null when no post or editing handle was hit. A post hit sets both
+            /// to the post index.
+            /// </summary>
+            public int? Point;
+            public int? Post;
+
+            public CircuitPoint CurrentCircuitPoint
+            {
+                [MethodImpl(MethodImplOptions.NoInlining)]
+                get;
+            }
+        }
+        #endregion
+
+        #endregion
+    }
+}

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using Circuit.Elements;
+using System.Runtime.CompilerServices;
+
+namespace Circuit
+{
+    /// <summary>
+    /// Models a connection node and its connected paths
+    /// </summary>
+    public class Connections
+    {
+        /// <summary>
+        /// Both fields are readonly and fixed at construction. The list's contents can still
+        /// change.
+        /// </summary>
+        public readonly PostRef Start;
+
+        public readonly List<ConnectionPath> Paths;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Connections(PostRef start)
+        {
+        }
+
+        public bool IsWireNode
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return false;
+            }
+        }
+    }
+}

@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+
+namespace Circuit
+{
+    /// <summary>
+    /// Combobox that supports runtime adding, used for some editor controls
+    /// </summary>
+    public class Choice
+    {
+        List<string> _items;
+        bool _canAdd;
+        int _selectedIndex;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Choice"/> class.
+        /// </summary>
+        public Choice()
+        {
+        }
+
+        /// <summary>
+        /// Creates a new choice with the given items
+        /// </summary>
+        /// <param name="items"></param>
+        public Choice(params string[] items)
+        {
+        }
+
+        /// <summary>
+        /// Gets the items.
+        /// </summary>
+        /// <value>The items.</value>
+        public IList<string> Items { get; }
+
+        public bool CanAdd
+        {
+            set
+            {
+                if (_canAdd == value)
+                    return;
+                _canAdd = value;
+            }
+        }
+
+        public string SelectedItem
+        {
+            set
+            {
+                // IndexOf returns -1 for an unknown item, which then becomes the selected index.
+                int index = this.Items.IndexOf(value);
+                this.SelectedIndex = index;
+            }
+        }
+
+        public int SelectedIndex
+        {
+            set
+            {
+                if (_selectedIndex == value)
+                    return;
+
+                _selectedIndex = value;
+            }
+        }
+
+        /// <summary>
+        /// Adds the specified item.
+        /// </summary>
+        /// <param name="item">The item.</param>
+        public void Add(string item) {
+        }
+
+        /// <summary>
+        /// Adds the range.
+        /// </summary>
+        /// <param name="items">The items.</param>
+        public void AddRange(IEnumerable<string> items)
+        {
+            // Goes through Add so each item gets the same handling as a single insert.
+            foreach (var item in items)
+                this.Add(item);
+        }
+
+        /// <summary>
+        /// Sorts the list.
+        /// </summary>
+        public void Sort()
+        {
+            // Case is ignored but culture is not, so "b","A" sorts to "A","b" the same way on
+            // every locale.
+            _items.Sort(StringComparer.OrdinalIgnoreCase);
+        }
+    }
+
+    /// <summary>
+    /// Holds all the static information about an editable item, like its label, its min/max and etc...
+    /// </summary>
+    /// <seealso cref="IEditable"/>
+    public class EditInfo
+    {
+        string Name_;
+        string _englishName;
+        int _valueIndex;
+        IEditable _circuit;
+        CircuitElm _element;
+        string _section;
+        bool _forceNewDialog;
+
+        /// <summary>
+        /// Whether the value is limited to a fixed range
+        /// </summary>
+        public readonly bool IsFixedRange;
+
+        /// <summary>
+        /// The fixed minimum
+        /// </summary>
+        public readonly double FixedMin;
+
+        /// <summary>
+        /// The fixed maximum
+        /// </summary>
+        public readonly double FixedMax;
+
+        /// <summary>
+        /// The fixed increment
+        /// </summary>
+        public readonly double FixedIncrement;
+
+        /// <summary>
+        /// This value needs to be positive
+        /// </summary>
+        bool _positiveValue;
+
+        /// <summary>
+        /// The value needs to be an integral
+        /// </summary>
+        bool _integralValue;
+
+        /// <summary>
+        /// The value needs to be a percentage
+        /// </summary>
+        bool _isPercentage;
+
+        /// <summary>
+        /// The text input
+        /// </summary>
+        public TextField textf;
+        /// <summary>
+        /// The choice instance if any
+        /// </summary>
+        public Choice Choice;
+        /// <summary>
+        /// The check box instance if any
+        /// </summary>
+        public readonly CheckBox checkbox;
+        /// <summary>
+        /// The action associated with this <see cref="EditInfo"/>
+        /// </summary>
+        public System.Action Action;
+        /// <summary>
+        /// The file picker if any
+        /// </summary>
+        public FilePicker FilePicker;
+        /// <summary>
+        /// The link if any
+        /// </summary>
+        public string Link;
+        double _value;
+        bool physical;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EditInfo"/> class.
+        /// </summary>
+        /// <param name="n">The name.</param>
+        public EditInfo(string n) {
+        }
+
+        /// <summary>
+        /// A convenience constructor that takes a name and value
+        /// </summary>
+        /// <param name="n"></param>
+        /// <param name="val"></param>
+        public EditInfo(string n, double val) {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EditInfo"/> class.
+        /// </summary>
+        /// <param name="n">The name.</param>
+        /// <param name="check">if set to <c>true</c> [check].</param>
+        public EditInfo(string n, bool check) {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EditInfo"/> class.
+        /// </summary>
+        /// <param name="n">The name.</param>
+        /// <param name="text">The text.</param>
+        /// <param name="placeholder">The placeholder.</param>
+        public EditInfo(string n, string text, string placeholder)
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EditInfo"/> class.
+        /// </summary>
+        /// <param name="name">The name.</param>
+        /// <param name="val">The value.</param>
+        /// <param name="mn">The min.</param>
+        /// <param name="mx">The max.</param>
+        /// <param name="inc">The inc.</param>
+        public EditInfo(string name, double val, double mn, double mx, double inc)
+        {
+        }
+
+        /// <summary>
+        /// Sets the English name
+        /// </summary>
+        public string EnglishName
+        {
+            set
+            {
+                if (_englishName == value)
+                    return;
+
+                _englishName = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets the display name
+        /// </summary>
+        public string Name
+        {
+            set
+            {
+                if (Name_ == value)
+                    return;
+
+                Name_ = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets the index of the value in the element
+        /// </summary>
+        public int ValueIndex
+        {
+            set
+            {
+                if (_valueIndex == value)
+                    return;
+
+                _valueIndex = value;
+            }
+        }
+
+        /// <summary>
+        /// The Circuit associated with this element
+        /// </summary>
+        public IEditable Circuit
+        {
+            set
+            {
+                if (_circuit == value)
+                    return;
+
+                _circuit = value;
+            }
+        }
+
+        /// <summary>
+        /// The object that this edit info belongs to
+        /// </summary>
+        public CircuitElm Element
+        {
+            set
+            {
+                if (_element == value)
+                    return;
+
+                _element = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets the section name
+        /// </summary>
+        public string Section
+        {
+            set
+            {
+                if (_section == value)
+                    return;
+
+                _section = value;
+            }
+        }
+
+        /// <summary>
+        /// Create a new dialog if one exists
+        /// </summary>
+        public bool NeedsNewDialog
+        {
+            set
+            {
+                if (_forceNewDialog == value)
+                    return;
+
+                _forceNewDialog = value;
+            }
+        }
+
+        /// <summary>
+        /// Requires the value is positive
+        /// </summary>
+        public bool IsPositive
+        {
+            set
+            {
+                if (_positiveValue == value)
+                    return;
+
+                _positiveValue = value;
+            }
+        }
+
+        /// <summary>
+        /// Requires the value is an integral
+        /// </summary>
+        public bool IsIntegral
+        {
+            set
+            {
+                if (_integralValue == value)
+                    return;
+
+                _integralValue = value;
+            }
+        }
+
+        /// <summary>
+        /// Indicates that the value should be treated as a percentage i.e. (0-100)
+        /// </summary>
+        public bool IsPercentage
+        {
+            set
+            {
+                if (_isPercentage == value)
+                    return;
+
+                _isPercentage = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets the Value
+        /// </summary>
+        public double Value
+        {
+            set
+            {
+                if (_value == value)
+                    return;
+                ValueText = value.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Gets the integral value
+        /// </summary>
+        public int IntegralValue { get; }
+
+        /// <summary>
+        /// Sets the value as text
+        /// </summary>
+        public string ValueText
+        {
+            set
+            {
+            }
+        }
+
+        /// <summary>
+        /// Sets the "Physical" state
+        /// </summary>
+        public bool IsPhysical
+        {
+            set
+            {
+                if (physical == value)
+                    return;
+                physical = value;
+            }
+        }
+
+        /// <summary>
+        /// Gets the text describing the valid values
+        /// </summary>
+        public string ValidValuesText { get; }
+    }
+
+    /// <summary>
+    /// Editable placeholder type for this platform.
+    /// </summary>
+    public class Editable
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="Editable"/> class.
+        /// </summary>
+        public Editable()
+        {
+        }
+    }
+}

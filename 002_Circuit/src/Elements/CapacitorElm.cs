@@ -1,0 +1,359 @@
+using System;
+
+using CrossGraphics;
+
+namespace Circuit.Elements
+{
+    /// <summary>
+    /// Companion-model capacitor state. voltdiff and current carry over from one time step to the
+    /// next.
+    /// </summary>
+    public class Capacitor
+    {
+        bool useTrapezoidal;
+        double capacitance;
+        double curSourceValue;
+        double compResistance, current;
+        double voltdiff;
+
+        public bool IsTrapezoidal
+        {
+            set => useTrapezoidal = value;
+        }
+
+        public double Capacitance
+        {
+            get => capacitance;
+            private set => capacitance = value;
+        }
+
+        public void Reset()
+        {
+            voltdiff = 0d;
+            current = 0d;
+        }
+
+        public void Setup(double capacitance, bool useBackEuler)
+        {
+            Capacitance = capacitance;
+
+            // A new setup clears the stored charge state, so changing the capacitance or the
+            // method discharges the capacitor.
+            compResistance = voltdiff = 0d;
+
+            current = 0.0;
+            useTrapezoidal = !useBackEuler;
+        }
+
+        // capacitors are a little tricky because we have to retain state.  the state is the voltage difference
+        // across the capacitor (voltdiff), and the capacitor companion model (a current source in parallel with
+        // a resistor).  Every time timestep changes, we have to recompute the companion model.  Every iteration,
+        // we have to adjust the current source value.
+        public void Stamp(CirSim sim, int nodes0, int nodes1)
+        {
+            // capacitor companion model using trapezoidal approximation
+            // (Norton equivalent) consists of a current source in
+            // parallel with a resistor.  Trapezoidal is more
+            // accurate than backward euler but can cause oscillatory behavior
+            // if RC is small relative to the timestep.
+            if (useTrapezoidal)
+                compResistance = SimMgr.TimeStep / (2 * Capacitance);
+            else
+                compResistance = SimMgr.TimeStep / Capacitance;
+
+            sim.StampResistor(nodes0, nodes1, compResistance);
+            // Both nodes are marked nonlinear so that their right-hand side can be restamped on
+            // every iteration.
+            sim.StampNonLinear(nodes0);
+            sim.StampNonLinear(nodes1);
+        }
+
+        public void StartIteration()
+        {
+            // Needs compResistance from Stamp, because a zero value here divides by zero.
+            if (useTrapezoidal)
+                curSourceValue = -voltdiff / compResistance - current;
+            else
+                curSourceValue = -voltdiff / compResistance;
+        }
+
+        public double Current => current;
+
+        public void DoStep(CirSim sim, int nodes0, int nodes1)
+        {
+            sim.StampRightSide(nodes0);
+            sim.StampRightSide(nodes1);
+        }
+
+        public void SetNodeVoltages(double volts0, double volts1)
+        {
+            double voltdiff1 = volts0 - volts1;
+            // The new current is the change across the companion resistor plus the source term.
+            // voltdiff is updated afterwards so the next iteration reads this step.
+            current = (voltdiff1 - voltdiff) / compResistance + curSourceValue;
+            voltdiff = voltdiff1;
+        }
+    }
+
+
+    // Model for a capacitor.
+    //
+    // Based on the user-supplied parameters (capacitance [F], from sim.Time step) we can compute
+    // a companion model (single timepoint equivalent model of a capacitor). The companion
+    // model is a conductance [S] in parallel with a current source delivering a linearly-varying charge [C].
+    // For Backward Euler, the G = C/Dt and I = -V(t[n-1]).
+    // For Trapezoidal,   the G = 2C/Dt and I = -V(t[n-1]) - I(t[n-1]).
+    //
+    // The current source I and conductance G both depend on values from the previous
+    // sim.Time step, so they need to get recomputed every time the sim.Time step changes (normally only
+    // at the beginning of a new timestep).  That's what the startIteration() method below does.
+
+    public class CapacitorElm : CircuitElm
+    {
+        readonly Capacitor cap = new Capacitor();
+        double voltdiff;
+
+        public override string DescriptionText => Strings.Localize("CapacitorText");
+        public override string WikipediaUrl => Strings.Localize("CapacitorElementDescriptionUrl");
+
+        public double Capacitance { get; private set; }
+
+        const int FLAG_BACK_EULER = 2;
+        const int FLAG_HIDE_VALUE = 4;
+        const int FLAG_NON_POLARIZED = 8;
+
+        CircuitPoint[] plate1, plate2;
+        CircuitPoint[] bplate1, eplate1;
+
+        public override void setNodeVoltage(int n, double c)
+        {
+            // Passes the same voltage twice, offset by the element's stored voltdiff, not the two
+            // node voltages.
+            if (cap != null)
+                cap.SetNodeVoltages(c, c - voltdiff);
+
+            base.setNodeVoltage(n, c);
+        }
+
+        public override void reset()
+        {
+            voltdiff = current = 0d;
+            cap.Reset();
+        }
+
+        public override bool IsPolarityReversible => false;
+
+        CircuitPoint _arcCenter;
+        float _arcRadius, _arcStartAngle, _arcEndAngle;
+
+        public override void UpdatePoints()
+        {
+            base.UpdatePoints();
+
+
+            if (SizeHeight == 0)
+            {
+                // horizontal
+                plate1 = newPointArray(2);
+                plate2 = newPointArray(2);
+                bplate1 = newPointArray(2);
+                eplate1 = newPointArray(2);
+                int yc = point1.Y;
+
+                var halfGap = 4;
+                var plateHeight = 12;
+                if (voltages != null)
+                {
+                    if (PlateInfo?.Length > 0)
+                        plateHeight = PlateInfo[0].height;
+
+                    // The plate gap widens with the voltage across the capacitor and is clamped
+                    // between 3 and 10 units.
+                    halfGap = Math.Abs(voltages[0] - voltages[1]).Round();
+                    halfGap = halfGap.Constrain(3, 10);
+                }
+                interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight);
+                interpPoint2(lead1, lead2, plate2[0], plate2[1], 1d, plateHeight);
+
+                var arrowOffset = 10;
+                interpPoint2(lead1, lead2, bplate1[0], bplate1[1], 0d, halfGap);
+                interpPoint2(lead1, lead2, eplate1[0], eplate1[1], 0d, halfGap * 2 + arrowOffset);
+
+                // The arc has a quarter of the lead span as its radius and is centred three
+                // quarters along.
+                _arcRadius = Math.Abs(point2.X - point1.X) / 4f;
+                _arcCenter = new CircuitPoint(point1.X + _arcRadius * 3, yc);
+                _arcStartAngle = 119;
+                _arcEndAngle = 62;
+            }
+            else
+            {
+                // vertical
+                plate1 = newPointArray(2);
+                plate2 = newPointArray(2);
+                bplate1 = newPointArray(2);
+                eplate1 = newPointArray(2);
+                int xc = point1.X;
+
+                var halfGap = 4;
+                var plateHeight = 12;
+                if (voltages != null)
+                {
+                    if (PlateInfo?.Length > 0)
+                        plateHeight = PlateInfo[0].height;
+
+                    halfGap = Math.Abs(voltages[0] - voltages[1]).Round();
+                    halfGap = halfGap.Constrain(3, 10);
+                }
+                interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight);
+                interpPoint2(lead1, lead2, plate2[0], plate2[1], 1d, plateHeight);
+
+                var arrowOffset = 10;
+                interpPoint2(lead1, lead2, bplate1[0], bplate1[1], 0d, halfGap);
+                interpPoint2(lead1, lead2, eplate1[0], eplate1[1], 0d, halfGap * 2 + arrowOffset);
+
+                _arcRadius = Math.Abs(point2.Y - point1.Y) / 4f;
+                _arcCenter = new CircuitPoint(xc, point1.Y + _arcRadius * 3);
+                _arcStartAngle = 29;
+                _arcEndAngle = 332;
+            }
+            setBboxPoints(plate1[0], plate2[0]);
+        }
+
+        protected override void draw(IGraphics g)
+        {
+            draw2Leads(g);
+            calc();
+
+            // Dots move only while the simulation runs, so a paused circuit shows static leads.
+            if (SimMgr.SimIsRunning)
+            {
+                curcount = updateDotCount(-current, curcount);
+                drawDots(g, point1, point2, curcount);
+            }
+
+            g.StrokeStyle = ElementPen;
+
+            g.DrawArc(_arcCenter, _arcRadius, _arcStartAngle, _arcEndAngle);
+
+            if (SizeWidth == 0)
+            {
+                g.DrawLine(eplate1[0], eplate1[1]); // positive
+                if ((flags & FLAG_NON_POLARIZED) == 0)
+                    g.DrawLine(bplate1[0], bplate1[1]); // negative plate
+            }
+            else
+            {
+                g.DrawLine( eplate1[0].X, eplate1[0].Y, eplate1[1].X, eplate1[1].Y - (10)); // positive plate
+                if ((flags & FLAG_NON_POLARIZED) == 0)
+                    g.DrawLine(bplate1[0].X, bplate1[0].Y + (10), bplate1[0].X, bplate1[0].Y); // negative plate
+            }
+
+            drawPosts(g);
+
+            if ((flags & FLAG_HIDE_VALUE) == 0)
+            {
+                var s = getShortUnitText(Capacitance, (viewFlags & ViewFlags.Voltage) != 0 ? "F" : "");
+                if (SizeWidth == 0) // horizontal
+                {
+                    g.DrawLeftText(s, interpPoint(lead1, lead2, 0.5, 0), -8);
+                }
+                else
+                {
+                    g.DrawLeftText(s, topRight);
+                }
+            }
+        }
+
+        void calc()
+        {
+            voltdiff = volts[0] - volts[1];
+            current = cap.Current;
+        }
+
+        public override void stamp()
+        {
+            // capacitor companion model using trapezoidal approximation
+            // (Norton equivalent) consists of a current source in
+            // parallel with a resistor.  Trapezoidal is more
+            // accurate than backward euler but can cause oscillatory behavior
+            // if RC is small relative to the timestep.
+            cap.Stamp(sim, nodes[0], nodes[1]);
+        }
+
+        public override void startIteration()
+        {
+            cap.StartIteration();
+        }
+
+        public override void calculateCurrent()
+        {
+            calc();
+        }
+
+        public override void doStep()
+        {
+            cap.DoStep(sim, nodes[0], nodes[1]);
+        }
+
+        /// <summary>
+        /// Energy is ½CV². For 1 µF at 10 V that is 50 µJ.
+        /// </summary>
+        public double StoredEnergy => 0.5 * cap.Capacitance * voltdiff * voltdiff;
+
+        public override void getInfo(string[] arr)
+        {
+            arr[0] = Strings.Localize("capacitor");
+            getBasicInfo(arr);
+            arr[3] = Strings.Localize("capacitance") + " = " + getUnitText(cap.Capacitance, "F");
+            arr[4] = Strings.Localize("energy") + " = " + getUnitText(StoredEnergy, "J");
+        }
+
+        public override void setEditValue(int n, EditInfo ei)
+        {
+            if (n == 0)
+            {
+                // Values of zero or below are ignored, which rules out a division by zero in the
+                // companion resistance.
+                if (ei.Value > 0)
+                {
+                    // Setup also clears voltdiff, so the capacitor starts discharged at the new
+                    // value.
+                    cap.Setup(ei.Value, (flags & FLAG_BACK_EULER) != 0);
+                    Capacitance = ei.Value;
+                }
+            }
+
+            if (n == 1)
+            {
+                flags = ei.Checkbox.IsChecked() ? flags | FLAG_BACK_EULER : flags & ~FLAG_BACK_EULER;
+                cap.Setup(cap.Capacitance, (flags & FLAG_BACK_EULER) != 0);
+            }
+
+            if (n == 2)
+            {
+                if (ei.Checkbox.IsChecked())
+                    flags |= FLAG_HIDE_VALUE;
+                else
+                    flags &= ~FLAG_HIDE_VALUE;
+            }
+
+            if (n == 3)
+            {
+                if (ei.Checkbox.IsChecked())
+                    flags |= FLAG_NON_POLARIZED;
+                else
+                    flags &= ~FLAG_NON_POLARIZED;
+            }
+            // A size is editable only when it is already greater than 1.
+            if ((SizeWidth > 1) && n == 4)
+            {
+                SizeWidth = (int)Math.Round(ei.Value);
+            }
+            if ((SizeHeight > 1) && n == 5)
+            {
+                SizeHeight = (int)Math.Round(ei.Value);
+            }
+        }
+    }
+}

@@ -1,0 +1,729 @@
+using System;
+using System.Linq;
+using System.Numerics;
+using System.Runtime.CompilerServices;
+
+namespace Circuit.Elements
+{
+	public static class PinExtensions
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void SetPwmVoltage (this IBoardPin pin, double simTime, double newFrequency, double dc)
+		{
+            
+		}
+    }
+    public class CounterElm : ChipElm
+{
+	public CounterElm() : base()
+	{
+
+	}
+    const int FLAG_ENABLE = 2;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void CreatePins()
+    {
+
+        int i = 0;
+        pins = new Pin[2];
+        pins[i++] = new Pin(0, SIDE_W, "");
+        pins[i] = new Pin(0, SIDE_E, "Q");
+        pins[i].output = true;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void execute()
+    {
+
+        // The count advances only while pin 0 is low and wraps within 0–15, so 15 goes to 0.
+        if (!pins[0].value)
+            counter = (counter + 1) & 15;
+        // Q shows only bit 0 of the count, so it toggles on every advance.
+        pins[1].value = (counter & 1) == 1;
+    }
+
+    public override string DescriptionText => "counter";
+
+    public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Counter_(digital)";
+
+}
+
+public class CrystalOscillatorElm : CircuitElm
+{
+    double seriesFrequency;
+    double shuntCapacitance;
+    double motionCapacitance;
+    double qualityFactor;
+    const double shuntResistance = 1;
+    double motionInductance;
+    double motionResistance;
+    readonly Inductor ind;
+    readonly Capacitor cap;
+    readonly Capacitor cap0;
+    bool useBackEuler;
+    CircuitPoint[] plate1;
+    CircuitPoint[] plate2;
+    CircuitPoint[] box;
+	public CrystalOscillatorElm(): base()
+	{
+        ind = new Inductor(this);
+        cap = new Capacitor(this);
+        cap0 = new Capacitor(this);
+        useBackEuler = false;
+    }
+
+    const double MinFrequency = 1e-18,
+        MinCapacitance = 1e-18,
+        MinQualityFactor = 1;
+
+    public override double MinSimBandwidth => seriesFrequency;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void CalculateModelParams()
+    {
+        // limit capacitance and frequencies to avoid singularities and strange behavior
+        if (shuntCapacitance < MinCapacitance) shuntCapacitance = MinCapacitance;
+        if (seriesFrequency < MinFrequency) seriesFrequency = MinFrequency;
+        if (qualityFactor < MinQualityFactor) qualityFactor = MinQualityFactor;
+
+        double omegaSeries = 2 * Math.PI * seriesFrequency;
+
+        // Series branch from the resonance condition ω²·Lm·Cm = 1. With the defaults (32768 Hz, Cm
+        // = 3.1699e-15 F), ω ≈ 205887 rad/s, so Lm ≈ 1 / (4.239e10 · 3.1699e-15) ≈ 7442 H.
+        motionInductance = 1 / (Math.Pow(omegaSeries, 2) * motionCapacitance);
+
+        // Rm = sqrt(Lm/Cm)/Q. With the defaults, sqrt(7442 / 3.1699e-15) ≈ 1.53e9 Ω, and dividing
+        // by Q = 50 gives about 3.06e7 Ω. That is below the 1e9 cap that follows.
+        motionResistance = Math.Sqrt(motionInductance / motionCapacitance) / qualityFactor;
+
+        // check for very high motion resistance: cancel motion branch and leave inductor and resistor in series
+        // retaining elements for the sake of retaining element count
+        if (motionResistance > 1e9)
+        {
+            motionResistance = 1e9;
+            motionInductance = 1;
+            shuntCapacitance = 1;
+            ind.Setup(1, 0);
+            ind.Setup(1, 0);
+            cap.Setup(1, 0);
+        }
+        else
+        {
+            ind.Setup(motionInductance, 0);
+            ind.Setup(motionResistance, 0);
+            cap.Setup(motionCapacitance, 0);
+        }
+
+        // compute transient simulation parameters
+        if (!useBackEuler)
+        {
+            cap.StartIteration(current * motionResistance);
+            return;
+        }
+        // is timestep change, re-stamp matrix and re-compute
+        if (SimulationManager.InstanceFast.timeStepAccum == 0)
+            SimulationManager.InstanceFast.converged = false;
+
+        cap0.Setup(shuntCapacitance, 0);
+        cap0.Setup(shuntResistance, 0);
+        cap0.StartIteration(0);
+    }
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public override void reset() {
+		CalculateModelParams();
+		ind.reset();
+		cap.reset();
+		cap0.reset();
+	}
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void stamp()
+    {      
+
+        // Node 2 is driven from ground (node 0) through this element's voltage source.
+        sim.stampVoltageSource(0, nodes[2], voltSource);
+        // Parameters are recomputed on every stamp, so edits take effect at the next matrix build.
+        CalculateModelParams();
+        if (useBackEuler)
+        {
+            sim.stampVoltageSource(nodes[1], nodes[3], ind.VoltSource);
+            ind.Stamp(nodes[1], nodes[3]);
+            sim.stampResistor(nodes[0], nodes[1], motionResistance);
+            cap.Stamp(nodes[1], nodes[3]);
+            sim.stampVoltageSource(nodes[0], nodes[3], cap0.VoltSource);
+            cap0.Stamp(nodes[0], nodes[3]);
+        }
+        else
+        {
+            cap.Stamp(nodes[1], nodes[3]);
+            // stamp current source
+            sim.stampCurrentSource(nodes[1], nodes[3], cap.CurCount);
+        }
+    }
+
+    public override void calculateCurrent()
+    {
+        current = (volts[2] - volts[3] -
+                 volts[1] * motionResistance) / shuntResistance;
+        // Power is reported as zero only while the shunt capacitance sits exactly at its 1e-18
+        // floor.
+        if (shuntCapacitance != MinCapacitance)
+            power = motionResistance * current * current;
+        else
+            power = 0;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void doStep()
+    {
+        if (useBackEuler)
+        {
+            ind.DoStep(volts[3] - volts[1]);
+            double vd = volts[1] - volts[0];
+            sim.stampCurrentSource(nodes[0], nodes[3], cap.Calc(vd));
+            cap0.DoStep(volts[0] - volts[3]);
+        }
+        else cap.DoStep(volts[2] - volts[3] - volts[1] * motionResistance);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void startIteration()
+    {
+        if (useBackEuler)
+            cap.StartIteration(0);
+        else
+        {
+            double voltdiff = volts[1] * motionResistance;
+            // If −voltdiff/v0 is very negative, c underflows to 0. That case, or a zero
+            // resistance, marks the step as not converged so the solver iterates again.
+            double c = Math.Exp(-voltdiff / cap.v0);
+            double resistance = (1 - c) * cap.v0 / (current * (voltdiff + cap.v0));
+
+            // fail if timestep too large or capacitor resistance too small
+            if (c == 0 || resistance == 0)
+                SimulationManager.InstanceFast.converged = false;
+        }
+    }
+
+    public override void setNodeVoltage(int n, double c)
+    {
+        volts[n] = c;
+        if (useBackEuler && n == 2)
+        {
+            cap.SetNodeVoltage(volts[1]);
+            cap0.SetNodeVoltage(volts[0]);
+        }
+        else if(!useBackEuler && n == 1)
+            cap.SetNodeVoltage(volts[2] - volts[3]);
+        if (n < 2)
+            ind.SetNodeVoltage(volts[2] - volts[3]);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void UpdatePoints()
+    {
+        base.UpdatePoints();    // call parent class to get X2, Y2
+
+        // orientation and side are −1, 0 or +1 and give the sign of the vertical and horizontal
+        // extent.
+        int orientation = (Y2 > Y ? 1 : Y2 < Y ? -1 : 0);
+        int side = (X2 > X ? 1 : X2 < X ? -1 : 0);
+
+        // yMax is the element length, and xMax (a third of it) is the sideways reach of the
+        // plates.
+        int yMax = HypotInt(X2 - X, Y2 - Y);
+        int xMax = yMax / 3;
+        int plate1Length, plate2Length, lineOffset;
+        if (Flags.HasFlag(FLAG_SMALL))
+        {
+            // With yMax = 60 the small form gives plates of 24 and 40. The normal form gives 25
+            // (integer division of 1020/40) and 30.
+            plate1Length = yMax * 2 / 5;
+            plate2Length = yMax * 2 / 3;
+            lineOffset = 8;
+        }
+        else
+        {
+            plate1Length = yMax * 17 / 40;
+            plate2Length = yMax * 20 / 40;
+            lineOffset = 10;
+        }
+
+        // Each plate is centred on the element. For a 25 px plate on a 60 px element, the ends sit
+        // at fractions (1 − 25/60)/2 ≈ 0.292 and 0.708.
+        plate1 = new[] {
+            InterpPoint(X ,Y , X + (1-orientation) * xMax, Y + orientation * xMax, (1.0 - plate1Length/(double)yMax)/2),
+            InterpPoint(X ,Y , X + (1+orientation) * xMax, Y + orientation * xMax, (1.0 + plate1Length/(double)yMax)/2)
+        };
+        plate2 = new[] {
+            InterpPoint(X ,Y , X + (1-orientation) * xMax, Y + orientation * xMax, (1.0 - plate2Length/(double)yMax)/2),
+            InterpPoint(X ,Y , X + (1+orientation) * xMax, Y + orientation * xMax, (1.0 + plate2Length/(double)yMax)/2)
+        };
+
+        box = new[] {
+            InterpPoint(X, Y, X2 - lineOffset*orientation, Y2 - lineOffset*orientation, 0.0), // top
+            InterpPoint(X, Y, X2 - lineOffset*orientation, Y2 - lineOffset*orientation, 0.5), // bottom
+            InterpPoint(X, Y, X, Y + yMax/2*orientation, 0.5),
+            InterpPoint(X2, Y2, X2 + lineOffset*side, Y2, 0.5),
+            InterpPoint(X2, Y2, X2 + lineOffset*side, Y2, 0.0),
+            InterpPoint(X2, Y2, X2, Y2, 0.0),
+        };
+    }
+
+    public override string DescriptionText => _("crystal");
+	
+	public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Crystal_oscillator";
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	protected override void draw(CrossGraphics.IGraphics g) {
+		g.DrawPolyline(Color.Gray, LineWidth, plate1[0], plate1[1]);
+		g.DrawPolyline(Color.Gray, LineWidth, plate2[0], plate2[1]);
+		g.DrawPolyline(Color.Gray, LineWidth, box[0], box[1], box[2]);
+		g.DrawPolyline(Color.Gray, LineWidth, box[3], box[4], box[5]);
+		
+		int startArrow = double.IsNegative(current) ? 5 : 0;
+		const int arrowScale = 6;
+		double arrowDx = (dy == 0) ? arrowScale : arrowScale * -dy / dx , arrowDy = (dx == 0) ? arrowScale : arrowScale * dx / dy;
+		g.DrawLine(Color.Gray, (int)(box[startArrow + 1].X + arrowDx), (int)(box[startArrow + 1].Y + arrowDy), box[startArrow + 1].X, box[startArrow + 1].Y);
+		g.DrawLine(Color.Gray, (int)(box[startArrow + 2].X + arrowDx), (int)(box[startArrow + 2].Y + arrowDy), box[startArrow + 2].X, box[startArrow + 2].Y);
+		g.DrawLine(Color.Gray, (int)(box[2 - startArrow].X + arrowDx), (int)(box[2 - startArrow].Y + arrowDy), box[2 - startArrow].X, box[2 - startArrow].Y);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public override void getInfo(string[] arr)
+	{
+		// This uses the series combination C0·Cm/(C0+Cm) of the shunt and motion capacitances
+		// together with Lm.
+		double seriesResonantFrequency = 1 / (2*Math.PI * Math.Sqrt((motionInductance * shuntCapacitance * motionCapacitance) / (shuntCapacitance + motionCapacitance)));
+		arr[0] = (circuitMatrix.IsSolutionDynamic || !circuitMatrix.MatrixValid) ?
+					_("crystal oscillator (dynamic) - ") + shuntCapacitance + _("F shunt cap") : _("crystal oscillator (stasis) - ") + shuntCapacitance + _("F shunt cap");
+		arr[1] = VoltageText("Vcc", volts[3]);
+		arr[2] = VoltageText(_("Iathrough"), current);
+		arr[3] = FrequencyText("series resonant Fr", seriesResonantFrequency);
+		arr[4] = FrequencyText("series freq", seriesFrequency);
+		arr[5] = "Rm = " + UnitText.getUnitText(motionResistance, _("Ω"));
+		arr[6] = "Lm = " + UnitText.getUnitText(motionInductance, _("H"));
+		arr[7] = "Cm = " + UnitText.getUnitText(motionCapacitance, _("F"));
+		arr[8] = "Q = " + qualityFactor;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public override void setEditValue(int n, EditInfo ei) {
+		switch (n) {
+			case 0:
+				shuntCapacitance = ei.Value;
+				break;
+			case 1:
+				seriesFrequency = ei.Value;
+				break;
+			case 2:
+				motionCapacitance = ei.Value;
+				break;
+			case 3:
+				qualityFactor = ei.Value;
+				break;
+			// Any index outside 0–3 loads the default set: a 32768 Hz crystal with Q = 50.
+			default:
+				qualityFactor = 50;
+				seriesFrequency = 32768;
+				motionCapacitance = 3.1699e-15;
+				shuntCapacitance = 3e-12;
+				break;
+		}
+		// Any edit other than the shunt capacitance puts the element on the path where
+		// useBackEuler is false.
+		if (n != 0)
+			useBackEuler = false;
+	}
+}
+public class CurrentElm : WaveformElm
+{
+    CrossGraphics.Polygon arrow = null!;
+    CircuitPoint ashaft1;
+    CircuitPoint ashaft2;
+    CircuitPoint center;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void UpdatePoints()
+    {
+        base.UpdatePoints();
+        CalcArrow(point1, point2, out arrow, out ashaft1, out ashaft2, out center);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void DrawDC(CrossGraphics.IGraphics g)
+    {
+        DrawArrow(g, arrow, ashaft1, ashaft2);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void DrawWaveformInterior(CrossGraphics.IGraphics g)
+    {
+        g.DrawPolygon(Color.Gray, LineWidth, false, 0.0f, arrow);
+    }
+
+    public override string DescriptionText => _("current");
+
+    public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Current_source";
+
+    public override bool IsPolarityReversible => true;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void stamp()
+    {
+        // The current source is tied to this element's voltSource value.
+        sim.stampCurrentSource(nodes[0], nodes[1], voltSource);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void doStep()
+    {
+        base.doStep();
+        // The base step runs first, so the source value refreshed here is the one for this step.
+        sim.updateCurrentSource(voltSource);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void getInfo(string[] arr)
+    {
+        // A nonzero frequency switches the label to an RMS reading.
+        arr[0] = (frequency == 0) ? _("I") : _("I(rms)");
+        getBasicInfo(arr, 1);
+        // The reading is shown with its sign flipped relative to the stored current.
+        arr[3] = $"{_("I")} = {getCurrentDText(-current)}";
+        // For DC, arr[4] is left as the caller supplied it.
+        if (frequency > 0)
+            arr[4] = $"I(avg) = {getCurrentDText(dcOffset)}";
+    }
+
+    public override string RmsUnits => "A";
+}
+public class DCMotorElm : CircuitElm
+{
+    double _nomivalVoltage,
+            _freeRunningRPM,
+            _freeRunningCurrent,
+            _freeRunningVel,
+            _stallTorqueOzIn,
+            _stallCurrent,
+            _inductance,
+            _inertia,
+            _kphi,
+            _resistance,
+            _angularFriction;
+
+    Inductor _ind;
+    double _torque, _angularVel;
+
+    CircuitPoint _center, _top, _bottom;
+
+	public DCMotorElm(): base()
+	{
+        _nomivalVoltage = 12;
+        _freeRunningRPM = 10000;
+        _freeRunningCurrent = 0.2;
+        _angularVel = 0;
+        _stallTorqueOzIn = 1;
+        _stallCurrent = 10;
+        _inertia = 1.4e-4;
+        _inductance = 1e-3;
+        _angularFriction = 0;
+        _ind = new Inductor(this);
+
+    }
+
+    public override string DescriptionText => _("dc motor");
+
+    public override string WikipediaUrl => "https://en.wikipedia.org/wiki/DC_motor";
+
+    #region Model parameters
+    void CalculateModelParams()
+    {
+        static double RpmToRads(double velocity) => velocity * 2 * Math.PI / 60;
+
+        // With the default 10000 rpm this is about 1047.2 rad/s.
+        _freeRunningVel = RpmToRads(_freeRunningRPM);
+        // With the defaults, 12 · 0.9 / 0.2 = 54 Ω. So at free running, 90% of the nominal voltage
+        // drops across the winding resistance.
+        _resistance = (_nomivalVoltage * 0.9) / _freeRunningCurrent;
+        // The remaining 10% is the back-EMF at free-running speed. With the defaults, |12 −
+        // 0.2·54| / 1047.2 rad/s = 1.2 / 1047.2 ≈ 1.146e-3 V·s/rad.
+        _kphi = Math.Abs(_nomivalVoltage - _freeRunningCurrent * _resistance) / _freeRunningVel;
+        _torque = _stallTorqueOzIn / 1416.2;  // taken from ohm3 implementation
+
+        // instant feedback resolver
+        _angularFriction = _torque / _stallCurrent;
+
+        // Every recalculation stops the rotor, so any edit restarts the motor from rest.
+        _angularVel = 0;
+    }
+    #endregion
+
+    /// Simulation
+    #region Simulation overrides
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void reset()
+    {
+        base.reset();
+        CalculateModelParams();
+        _ind.reset();
+    }
+    public double BackEmf => _kphi * _angularVel;
+
+    void SimulateMechanics()
+    {
+        _ = _ind ?? throw new ArgumentNullException(nameof(_ind), $"Make sure {nameof(reset)} is called before you call the TimeStep");
+
+        // torque calculation
+        double tTorque = _ind.Current * _kphi;
+        // net torque calculation now with additional angular friction based resistance.
+        double netTorque = tTorque - Math.Abs(_angularVel) * _angularFriction;
+
+        // ang accel (Torque = J*angularAccel)
+        double angularAccel = netTorque / _inertia;
+        // This is an explicit Euler step. Because it is called from stamp(), the speed advances
+        // once for each stamp, not once for each doStep.
+        _angularVel += angularAccel * sim.timeStep;
+    }
+
+    public override void calculateCurrent() => current = _ind.CalcCurrent(volts[0] - volts[1], sim.timeStep, BackEmf);
+
+    public override void stamp()
+    {
+        // Stamp our inductor (+ back-emf).
+        _ind.Stamp(nodes[0], nodes[1]);
+
+        // simulate mechanical model
+        SimulateMechanics();
+    }
+
+    public override void doStep() => _ind.DoStep(volts[0] - volts[1]);
+
+    public override void startIteration()
+    {
+        // Below 0.001 rad/s the motor counts as stopped.
+        if (Math.Abs(_angularVel) < 0.001)
+        { // .. and if the motor is not turning,
+          // apply our voltage fully, because we don't
+          // have back-emf yet.
+            _ind.ForceRThen();
+        }
+        else
+        {
+            // ..otherwise use estimated motor resistance from free running
+            // current, nominal voltage and free running speed..
+            _ind.ForceRThen(_resistance);
+        }
+    }
+    #endregion
+
+    #region UI
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public override void UpdatePoints()
+    {
+        // The motor has a fixed vertical length of three grid units below its start point,
+        // whatever the drag.
+        point2 = new CircuitPoint(
+            x,
+            y + sim.GridSize * 3);
+        CalcLeads(sim.GridSize * 2);
+
+        _center = InterpPoint(point1, point2, .5);
+        _top = InterpPoint(point1, point2, .7);
+        _bottom = InterpPoint(point1, point2, .3);
+    }
+    long _lastDrawTime;
+    double _lastDrawAngle;
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void draw(CrossGraphics.IGraphics g)
+    {
+        const int cols = 4;
+        const double aoff = Math.PI / 8;
+        const double gapangle = 1.5 * Math.PI / cols;
+        const double colwidth = 2 * Math.PI / cols;
+        int radius = (Y == Y2) ? Math.Abs(Y - Y2) / 2 : X2 - X / 2;
+        CircuitPoint top = new((int)(_center.X + radius * Math.Cos(_lastDrawAngle + aoff)), (int)(_center.Y + radius * Math.Sin(_lastDrawAngle + aoff)));
+
+        g.DrawLine(Color.Gray, point1.X, point1.Y, x2, y2);
+
+        g.DrawCircle(Color.Gray, LineWidth, _center.X, _center.Y, radius);
+
+        for (int i = 0; i != TOTAL_POLES / 2; i++)
+        {
+            double a = _lastDrawAngle + aoff + i * colwidth;
+            double r1 = a + aoff,
+                   r2 = a + colwidth - gapangle - aoff;
+            g.DrawArc(COLOR_N, LineWidth, _center.X - radius, _center.Y - radius, 2 * radius, 2 * radius, r1, r2);
+            g.DrawArc(COLOR_S, LineWidth, _center.X - radius, _center.Y - radius, 2 * radius, 2 * radius, r1 + Math.PI, r2);
+        }
+
+        g.DrawPolyline(Color.Gray, LineWidth, point1, _top);
+        g.DrawPolyline(Color.Gray, LineWidth, point2, _bottom);
+
+        var now = DateTime.Now;
+        // This uses wall-clock time between frames, not simulation time. The first frame after
+        // creation advances by zero.
+        double timeStep = (_lastDrawTime == 0) ? 0 : (now.Ticks - _lastDrawTime) / (double)TimeSpan.TicksPerSecond;
+        // The drawn rotation runs at twice the simulated speed. For example, at 1047 rad/s and a
+        // 1/60 s frame, delta ≈ 34.9 rad.
+        double delta = _angularVel * timeStep * 2;
+        xpoints[0].X = top.X;
+        xpoints[0].Y = top.Y;
+        xpoints[1].X = (int)(_center.X + radius * Math.Cos((_lastDrawAngle + Math.PI / 2))); ;
+        xpoints[1].Y = (int)(_center.Y + radius * Math.Sin((_lastDrawAngle + Math.PI / 2)));
+        xpoints[2].X = (int)(_center.X + radius * Math.Cos((_lastDrawAngle + Math.PI / 3.5 + (delta * 3 / 5)))); ;
+        xpoints[2].Y = (int)(_center.Y + radius * Math.Sin((_lastDrawAngle + Math.PI / 3.5 + (delta * 3 / 5))));
+
+        g.DrawPolyline(Color.Gray, LineWidth, top, xpoints[0], xpoints[1], xpoints[2], top);
+
+        _lastDrawTime = now.Ticks;
+        // The angle is kept between frames, so the drawing turns continuously across redraws.
+        _lastDrawAngle -= delta;
+    }
+    #endregion
+
+    #region Data
+    public override void getInfo(string[] arr) {
+		arr[0] = _("motor");
+		arr[1] = VoltageText("v", volts[0]);
+		arr[2] = VoltageText(_("Current"), sim.ConvertCurrentIfNeeded(current));
+		// Converts rad/s to rpm; 1047.2 rad/s shows as 10000.
+		arr[3] = $"{_("RPM")}: {_angularVel * 60 / (2 * Math.PI):F}";
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public override void setEditValue(int n, EditInfo ei) {
+		switch (n) {
+			case 0:
+				_nomivalVoltage = ei.Value;
+				break;
+			case 1:
+				_freeRunningRPM = ei.Value;
+				break;
+			case 2:
+				_inertia = ei.Value;
+				break;
+			case 3:
+				_stallTorqueOzIn = ei.Value;
+				break;
+			case 4:
+				_freeRunningCurrent = ei.Value;
+                break;
+            case 5:
+                _stallCurrent = ei.Value;
+                break;
+        }
+        // This runs for every index, including unlisted ones, so any edit recomputes the model and
+        // zeroes the speed.
+        CalculateModelParams();
+    }
+    #endregion
+}
+public class DacElm : ChipElm
+{
+	public DacElm(): base()
+	{
+
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void CreatePins()
+    {
+        int i = 0;
+        pins = new Pin[5];
+        pins[i] = new AnalogOutPin(this);
+        // The analog output sits at the element's second endpoint. The four digital inputs are on
+        // the west side.
+        pins[i].pos = new CircuitPoint(x2, y2);
+        i++;
+
+        pins[i++] = new Pin(0, SIDE_W, "");
+        pins[i++] = new Pin(1, SIDE_W, "");
+        pins[i++] = new Pin(2, SIDE_W, "");
+        pins[i++] = new Pin(3, SIDE_W, "");
+    }
+
+    public override void doStep()
+    {
+        int val = 0;
+
+        // Pin 1 is the least significant bit and pin 4 the most significant, giving values 0–15.
+        for (int i = 0; i < 4; i++)
+            if (pins[i + 1].value)
+                val |= 1 << i;
+
+        // Full scale is 15. For example, pins 1 and 4 high give 9, which is 9/15 = 0.6 of the pin
+        // maximum.
+        pins[0].value = val * sim.Board1.circuitPin.max / 15.0;
+    }
+
+    public override string DescriptionText => "4-bit dac";
+
+    public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Digital-to-analog_converter";
+
+}
+public class GroundElm : CircuitElm
+{
+	public GroundElm(): base()
+	{
+        // The index is ignored by the override below. This only seeds a tiny negative current.
+        setCurrent(-1, -1e-10);
+    }
+
+    public override string DescriptionText => _("ground");
+
+    public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Ground_(electricity)";
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    protected override void draw(CrossGraphics.IGraphics g)
+    {
+		const int segments = 3;
+		int[] segmentLengths = { (int)(sim.GridSize * 0.7), (int)(sim.GridSize * 0.5), (int)(sim.GridSize * 0.3) };
+
+		var components = DivideIntoComponents(dy == 0 ? X : Y, dy == 0 ? X2 : Y2, sim.GridSize);
+
+		for (int i = 0; i < segments; i++) {
+			// The three bars sit at offsets −4, 6 and 16 px from the end point.
+			double segY = dy == 0 ? point2.Y + (i * 10 - 4) * -1 : 0;
+			double segX = dx == 0 ? point2.X + (i * 10 - 4) : 0;
+
+			for (int j = 1; j < components.Count; j += 2) {
+				g.DrawLine(Color.Gray, dx == 0 ? (int)segX : (int)components[j - 1], dy == 0 ? (int)segY : (int)components[j - 1],
+					dx == 0 ? (int)segX : (int)components[j], dy == 0 ? (int)segY : (int)components[j]);
+			}
+		}
+
+		doDots(g);
+        setVoltageColor(g, 0);
+        // The lead is shortened by (segments − 1) · 10 = 20 px so it stops at the first bar.
+        interpPoint(point1, point2, out point1, out point2, 1 - ((double)(segments - 1) * 10) / lead1);
+        drawThickLine(g, point1, point2);
+		drawPosts(g);
+    }
+
+    public override void UpdatePoints()
+    {
+        base.UpdatePoints();
+        CalcLeads(42);
+    }
+
+    /// <summary>
+    /// All indexes share the single current value.
+    /// </summary>
+    public override void setCurrent(int x, double c) => current = c;
+
+    public override void stamp()
+    {
+        // The first stamp after andJustStarted is set adds no source. Every later stamp ties node
+        // 0 to ground.
+        if (!andJustStarted)
+            sim.stampVoltageSource(nodes[0], 0, -1);
+        andJustStarted = false;
+    }
+
+    public override void getInfo(string[] arr) =>
+        arr[0] = _("ground");
+}
+}

@@ -1,0 +1,144 @@
+using System;
+using CrossGraphics;
+
+namespace Circuit.Elements
+{
+	/// <summary>
+	/// Two-terminal linear resistor. The width of the drawn zigzag depends on its value.
+	/// </summary>
+	public class ResistorElm : CircuitElm
+	{
+		#region Constants
+
+		protected const int FLAG_HIDE_VALUE = 4;
+		private const int FLAG_REVERSE_POLARITY = 8;
+
+		#endregion
+
+		#region Fields
+
+		double _zigzagHeight;
+
+		#endregion
+
+		#region Properties
+
+		public override string DescriptionText => Strings.Get("passresistor");
+		public override string WikipediaUrl => "Resistor.html";
+
+		/// <summary>
+		/// Write-only. Zero becomes 10e-6 (1e-5 ohm), and anything below 1e-15, negatives included,
+		/// becomes 1e-15. This keeps the division in calculateCurrent finite.
+		/// </summary>
+		public double Resistance
+		{
+			set {
+				if (value == 0)
+					value = 10e-6;
+				if (value < 1e-15)
+					value = 1e-15;
+				resistance = value;
+			}
+		}
+
+		public override bool IsPolarityReversible => Flags.HasFlag(FLAG_REVERSE_POLARITY);
+
+		#endregion
+
+		public override void UpdatePoints()
+		{
+			PostPosition = new [] {
+				new CircuitPoint(point1),
+				new CircuitPoint(point2)
+			};
+			// Body length factor is 1 + |R-50|/300, capped at 1.5: 110 ohm gives 1.2, 200 ohm hits
+			// the cap. The zigzag factor uses 100 and 600 with a 1.2 cap, so 160 ohm gives 1.1.
+			var l = 1.0 + Math.Abs(resistance - 50.0) / 300.0;
+			if (l > 1.5)
+				l = 1.5;
+			var l2 = 1.0 + Math.Abs(resistance - 100.0) / 600.0;
+			if (l2 > 1.2)
+				l2 = 1.2;
+			var length = CircuitManager.DistanceBetweenPoints(PostPosition[0].X, PostPosition[0].Y, PostPosition[1].X, PostPosition[1].Y);
+			var zigzagScale = 4.0;
+			_zigzagHeight = 10.0;
+			var l3 = (length - 32.0*l) / 2.0;
+			var l4 = (length - 32.0*l2) / 2.0;
+			// The zigzag uses floor(length/16)+1 points, and these must fit the eight slots.
+			VolatePoints = new CircuitPoint[8];
+			var l5 = (int)Math.Floor(length/16.0);
+			int j;
+			for (j = 0; j != l5; j++)
+			{
+				var l6 = j%2 == 1 ? _zigzagHeight : -_zigzagHeight;
+				VolatePoints[j] = InterpolateSpiral(l4 + (32.0*l2)*j/l5, zigzagScale*l6);
+			}
+			VolatePoints[j] = InterpolateSpiral(l4 + (32.0*l2)*j/l5, zigzagScale*0.0);
+			PowerPostPosition = new CircuitPoint[2];
+			for (var k = 0; k != 2; k++)
+			{
+				PowerPostPosition[k] = new CircuitPoint();
+				// Power posts sit at l3 and l3 + 32*l along the lead. The +0.5 rounds when
+				// truncated.
+				PowerPostPosition[k].X = ((k == 1 ? (l3 + 32.0*l) : l3)*dx + point1.X) + 0.5;
+				PowerPostPosition[k].Y = ((k == 1 ? (l3 + 32.0*l) : l3)*dy + point1.Y) + 0.5;
+			}
+		}
+
+		protected override void draw(IGraphics g)
+		{
+			if (!Flags.HasFlag(FLAG_HIDE_VALUE))
+			{
+				var s = MainForm.UnitString(resistance, CirSim.OhmString);
+				if (IsPolarityReversible)
+					s = Flags.HasFlag(FLAG_REVERSE_POLARITY) ? "< " + s : s + " >";
+				DrawValues(g, s);
+			}
+			g.DrawThickLine(Color.Black, PostPosition[0], VolatePoints[0]);
+			DrawRectangle (g);
+
+			updateDotCount();
+			var i = _pcurcount;
+			// The setting only reverses the animated dot direction, not the current value.
+			if (CircuitSettingsData.Instance.ShowPositiveCurrentDirection)
+				i = -i;
+			drawDots(PostPosition[0], VolatePoints[0], i);
+			drawDotsI(PostPosition[0], VolatePoints[6], i);
+			drawDots(PowerPostPosition[0], PowerPostPosition[1], IsPolarityReversible && Flags.HasFlag(FLAG_REVERSE_POLARITY) ? -i : i);
+			drawPosts(g);
+		}
+
+		protected void DrawRectangle(IGraphics g)
+		{
+			int j;
+			for (j = 1; j < VolatePoints.Length; j++)
+			{
+				var p1 = VolatePoints[j - 1];
+				var p2 = VolatePoints[j];
+				g.DrawLine (Color.Black, p1, p2);
+			}
+		}
+		public override void calculateCurrent()
+		{
+			Current = (Volts[0] - Volts[1]) / resistance;
+		}
+
+		public override void stamp()
+		{
+			CircuitManager.StampResistor(NodeIndices[0], NodeIndices[1], resistance);
+		}
+
+		public override void getInfo(string[] arr)
+		{
+			arr[0] = "resistor";
+			GetBasicInfo(arr);
+			arr[3] = "P = " + getUnitText(getPower(), "W");
+			arr[4] = "R = " + getUnitText(resistance, CirSim.OhmString);
+		}
+
+		public override void setEditValue(int n, EditInfo ei)
+		{
+			Resistance = ei.Value;
+		}
+	}
+}

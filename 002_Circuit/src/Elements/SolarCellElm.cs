@@ -1,0 +1,185 @@
+using System;
+using CrossGraphics;
+
+namespace Circuit.Elements
+{
+	/// <summary>
+	/// Solar cell modelled as a series resistance with a diode and a light current source.
+	/// </summary>
+	public class SolarCellElm : CircuitElm
+	{
+		#region Constants
+
+		private const double MinVoc = 1e-06;
+		private const double MinIl = 1e-06;
+		private const double MinRs = 1e-06;
+		const int GapSize = 8;
+
+		#endregion
+
+		#region Fields
+
+		private double _voc;
+		private double _ish;
+		private double _rsh;
+		private double _rs;
+		private double _dForwardDrop;
+		private double _tiltDegrees;
+		private Diode _diode;
+
+		CircuitPoint[] _arrow0;
+		CircuitPoint[] _arrow1;
+		CircuitPoint _center;
+
+		#endregion
+
+		#region Properties
+
+		public override string DescriptionText => Strings.Get("solarelement");
+		public override string WikipediaUrl => "Solar_cell.html";
+		#endregion
+
+		/// <summary>
+		/// Out-of-range values fall back to defaults: Voc below 0.2 becomes 36.48, light current
+		/// below 1e-6 becomes 0.76, series resistance below 0.001 becomes 5.6e-6. An edited Voc
+		/// between 1e-6 and 0.2 therefore ends up 36.48.
+		/// </summary>
+		private void SetupModel()
+		{
+			if (_voc < 0.2)
+				_voc = 36.48;
+			if (_ish < MinIl)
+				_ish = 0.76;
+			if (Math.Abs(_rsh - 51800) < 0.01)
+				_rsh = 51800;
+			if (_rs < 0.001)
+				_rs = 0.0000056;
+
+			// The diode is rebuilt on every call so a new forward drop takes effect.
+			_diode = new Diode(_dForwardDrop);
+		}
+
+		#region CircuitElm implementation
+
+		public override void stamp()
+		{
+			// Both nodes are marked nonlinear so doStep can restamp the resistor and source on
+			// each iteration.
+			CircuitManager.StampNonLinear(NodeIndices[0]);
+			CircuitManager.StampNonLinear(NodeIndices[1]);
+		}
+
+		public override void doStep()
+		{
+			var vd = Volts[0] - Volts[1];
+			var il = -(vd/_rs + _diode.doStep(vd)) + _ish;
+			CircuitManager.StampResistor(NodeIndices[0], NodeIndices[1], _rs);
+			CircuitManager.StampCurrentSource(NodeIndices[0], NodeIndices[1], _ish);
+		}
+
+		public override void UpdatePoints()
+		{
+			CalcLeads(32);
+			CircuitPoint p3 = InterpolateSingle(0.5);
+			_center = p3;
+			var l = PostPosition[0].X - p3.X;
+			var l2 = PostPosition[0].Y - p3.Y;
+			// Offset of the second arrow, pi/2*30/180, about 0.26.
+			const double l4 = Math.PI/2.0*30.0/180.0;
+			var l5 = PostPosition[1].X - l;
+			var l6 = PostPosition[1].Y - l2;
+			_tiltDegrees = -Math.Atan2(l6, l5);
+			_arrow0 = new [] {
+				new CircuitPoint(
+					(int)Math.Round(l + p3.X + (l5 + l)/2.0),
+					(int)Math.Round(l2 + p3.Y + (l6 + l2)/2.0)
+				),
+				new CircuitPoint(
+					(int)Math.Round(l + p3.X - (l5 + l)/2.0),
+					(int)Math.Round(l2 + p3.Y - (l6 + l2)/2.0)
+				)
+			};
+			CircuitPoint p5 = new CircuitPoint();
+			var l7 = PostPosition[1].X - PostPosition[0].X;
+			var l8 = PostPosition[1].Y - PostPosition[0].Y;
+			// Coincident posts make this distance zero and the unit vector below NaN.
+			var l9 = Math.Sqrt(l7*l7 + l8*l8);
+			var l10 = l8/l9;
+			var l11 = l7/l9;
+			p5.X = (int)Math.Round(l7/2.0 + p3.X + l4*l10 - l/2.0);
+			p5.Y = (int)Math.Round(l8/2.0 + p3.Y - l4*l11 - l2/2.0);
+			_arrow1 = new [] {
+				new CircuitPoint(
+					(int)Math.Round(l + p5.X + (l5 + l)/2.0),
+					(int)Math.Round(l2 + p5.Y + (l6 + l2)/2.0)
+				),
+				new CircuitPoint(
+					(int)Math.Round(l + p5.X - (l5 + l)/2.0),
+					(int)Math.Round(l2 + p5.Y - (l6 + l2)/2.0)
+				)
+			};
+		}
+
+		protected override void draw(IGraphics g)
+		{
+			SetBbox(PostPosition[0], PostPosition[1], CircuitManager.DistanceBetweenPoints(PostPosition[0].X, PostPosition[0].Y, PostPosition[1].X, PostPosition[1].Y)/2);
+
+			g.DrawThickLine(Color.White, PostPosition[0], _center);
+			g.DrawThickLine(Color.White, PostPosition[1], _center);
+
+			g.DrawLine(Colors.White, _arrow0[0], _arrow0[1]);
+			g.DrawLine(Colors.White, _arrow1[0], _arrow1[1]);
+
+			updateDotCount();
+			drawDots(PostPosition[0], _center, _pcurcount);
+			drawDots(_center, PostPosition[1], _pcurcount);
+			if (CurCount == 0 && sim.scopeManager != null)
+				scopeSelected = 0;
+			drawPosts(g);
+		}
+
+		public override void calculateCurrent()
+		{
+			// Current through the series resistance plus the light current: 0.1 V over 1 ohm with
+			// 0.76 A gives 0.86 A.
+			Current = (Volts[0] - Volts[1]) / _rs + _ish;
+		}
+
+		public override void getInfo(string[] arr)
+		{
+			arr[0] = "Solar cell";
+			arr[1] = "Vd = " + getVoltageText(VoltageDifference);
+			arr[2] = "I = " + getCurrentText(Current);
+			arr[3] = "P = " + getUnitText(getPower(), "W");
+		}
+
+		/// <summary>
+		/// Edit indices: 0 Voc, 1 light current, 2 shunt resistance, 3 series resistance, 4 diode
+		/// drop. Every edit rebuilds the model.
+		/// </summary>
+		public override void setEditValue(int n, EditInfo ei)
+		{
+			switch (n)
+			{
+				case 0:
+					_voc = Math.Max(MinVoc, ei.Value);
+					break;
+				case 1:
+					_ish = Math.Max(MinIl, ei.Value);
+					break;
+				case 2:
+					_rsh = ei.Value;
+					break;
+				case 3:
+					_rs = Math.Max(MinRs, ei.Value);
+					break;
+				case 4:
+					_dForwardDrop = Math.Max(0, ei.Value);
+					break;
+			}
+			SetupModel();
+		}
+
+		#endregion
+	}
+}

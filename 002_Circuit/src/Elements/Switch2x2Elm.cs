@@ -1,0 +1,180 @@
+using System;
+using CrossGraphics;
+
+namespace Circuit.Elements {
+    /// <summary>
+    /// Double switch with two poles; each pole is a voltage source so the solver reports its
+    /// current.
+    /// </summary>
+    public class Switch2x2Elm : SwitchElm {
+        private CircuitPoint[] swpoints;        // switch end points
+        private CircuitPoint[] swleads;         // switch lead ends
+        private CircuitPoint[] swposts;         // arrow point ends
+        private CircuitPoint[] swpoles;         // switch pole points
+        private CircuitPoint[] cpoints;         // common points
+
+        private int vs0, vs1;
+        private double current0, current1;
+        private double curcount0, curcount1;
+
+        public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Switch#Switch_contact_terminology_and_circuit";
+
+        public override bool IsPolarityReversible => true;
+
+        public override void UpdatePoints() {
+            // Layout applies only with four posts; any other count keeps the previous points.
+            if (posCount != 4)
+                return;
+            // Common point sits two grid steps from lead2 in the direction of lead1, rounded to
+            // the grid.
+            cpos = (lead1 - lead2).Clone().divide(sim.gridSize).round().multiply(sim.gridSize * 2).add(lead2);
+
+            point1 = sim.snapGrid(point1);
+            point2 = sim.snapGrid((lead1 - cpos).divide(2).round().multiply(2).add(cpos));
+
+
+            double n4 = (point1 - cpos).length(),
+                n3 = point2 != point1 ? (point2 - cpos).length() : n4;
+            // Arm length is the shorter post distance rounded down to even, minus one grid step,
+            // with another step removed if still odd.
+            double dn = 2 * Math.Floor(Math.Min(n3, n4) / 2) - sim.gridSize;
+            if (dn % 2 != 0)
+                dn -= sim.gridSize;
+
+            var dp = ((point1 - cpos) - (point2 - cpos)).divide(sim.gridSize).round().multiply(sim.gridSize);
+            dp = dp.Add(dp);
+            var dsp = (point1 - cpos).Clone().rotate90().setLength(sim.gridSize);
+            // Arm offset flips sides so both poles bend the same way for either orientation.
+            if (dp.dot((cpos - point2).Clone().rotate0(180)) > 0)
+                dsp = dsp.negate();
+            // position 0 is clamped to 0.1, so v ranges from -0.067 to -0.667 and the two pole
+            // centres move opposite ways.
+            var v = -(1.0 - 1 / 3.0) * Math.Clamp(position, .1, 1.0);
+
+            var dispPole = (cpos - point1).setLength(dn * (3 + v)).add(cpos);
+            var dispPole2 = (cpos - point2).setLength(dn * (3 - v)).add(cpos);
+
+            swposts = new[] {
+                 ((cpos - point1).setLength(dn).Add(point1)),
+                ((cpos - point2).setLength(dn).Add(point2)) };
+
+            swpoles = new[] {
+                circleIntersection(dispPole, dn, point1, dn).add(dsp),
+                circleIntersection(dispPole2, dn, point2, dn).add(dsp) };
+
+            swpoints = new[] {
+                new CircuitPoint(circleIntersection(dispPole, dn, cpos, dn)).add(dsp.divide(3)),
+                new CircuitPoint(circleIntersection(dispPole2, dn, cpos, dn)).add(dsp.divide(3)) };
+
+            swleads = new[] {
+                new CircuitPoint((cpos - point1).setLength(dn)).add(point1),
+                new CircuitPoint((cpos - point2).setLength(dn)).add(point2) };
+
+            SetPoints();
+        }
+
+        protected override void draw(IGraphics g) {
+            // Power per pole; with openhs the voltage is taken across the open pole's own nodes,
+            // which gives zero.
+            double v0 = (volts[openhs ? 2 : 0] - volts[2]) * current0,
+                v1 = (volts[openhs ? 3 : 1] - volts[3]) * current1;
+            drawThickLine(g, point1, posCount <= 3 ? lead1 : swleads[0]);
+            drawThickLine(g, posCount <= 3 ? lead2 : swleads[1], point2);
+            drawThickLine(g, swleads[0], swpoles[0]);
+            drawThickLine(g, swleads[1], swpoles[1]);
+            var power = CircuitRenderer.selectColor(g, v0, -6.4E-07, 6.4E-07, Color.Magenta);
+            var power2 = CircuitRenderer.selectColor(g, v1, -6.4E-07, 6.4E-07, Color.White);
+
+            g.LineWidth = 1;
+            g.StrokeColor = (power);
+
+            drawDots(g, point1, posCount <= 3 ? lead1 : swleads[0], curcount0);
+            drawDots(g, posCount <= 3 ? lead2 : swleads[1], point2, curcount0);
+
+            g.StrokeColor = (power2);
+            drawDots(g, swpoles[0], swleads[0], curcount1);
+            drawDots(g, swpoles[1], swleads[1], curcount1);
+
+            setBbox(point1, point2, 0);
+            if (swpoints.Length > 0)
+                expandBbox(swpoints);
+
+            drawThickLine(g, swposts[0], swleads[0]);
+            drawThickLine(g, swposts[1], swleads[1]);
+            // The colour used for each throw depends on whether position and multiThrow agree.
+            if (position == 1 != multiThrow)
+                g.StrokeColor = (power);
+            drawThickLine(g, swpoints[0], swposts[0]);
+            if (position == 1 == multiThrow)
+                g.StrokeColor = (power2);
+            drawThickLine(g, swpoints[1], swposts[1]);
+
+            if (!closed) {
+                var swp = (position == 1 != multiThrow) ? swpoints[0] : swpoints[1];
+                drawThickLine(g, swpoles[position == 1 != multiThrow ? 0 : 1], swp);
+            }
+
+            drawPost(g, point1);
+            drawPost(g, posCount <= 3 ? lead1 : swleads[0]);
+            drawPost(g, point2);
+            drawPost(g, posCount <= 3 ? lead2 : swleads[1]);
+        }
+
+
+
+        public override void calculateCurrent() {
+            // Pole 0 conducts when closed or when position 1 matches multiThrow; pole 1 when
+            // position 0 does.
+            current0 = closed || position == 1 == multiThrow
+                ? (volts[openhs ? 2 : 0] - volts[2]) / r_on
+                : 0;
+            current1 = closed || position == 0 == multiThrow
+                ? (volts[openhs ? 3 : 1] - volts[3]) / r_on
+                : 0;
+        }
+
+        public override void setVoltageSource(int n, int v) {
+            if (n == 0) {
+                vs0 = v;
+                return;
+            }
+            vs1 = v;
+        }
+
+        /// <summary>
+        /// Any source index other than vs0 is credited to pole 1.
+        /// </summary>
+        public override void setCurrent(int v, double c) {
+            if (vs0 == v)
+                current0 = c;
+            else
+                current1 = c;
+        }
+
+        public override void stamp() {
+            // Momentary switches are non-linear instead of a fixed source.
+            if (momentary)
+                sim.StampNonLinear(nodes[2]);
+            else
+                sim.stampVoltageSource(nodes[2], nodes[4], vs0);
+            if (momentary)
+                sim.StampNonLinear(nodes[3]);
+            else
+                sim.stampVoltageSource(nodes[3], nodes[5], vs1);
+        }
+
+        public override void getInfo(string[] arr) {
+            if (momentary)
+                arr[0] = "SPST Momentary Switch (default " + (defaultClosed ? "closed)" : "open)");
+            else
+                arr[0] = "2x2 Switch position = " + (position + 1) + " - " + (closed ? "on" : "off");
+            arr[1] = "I1 = " + getCurrentDText(current0);
+            arr[2] = "I2 = " + getCurrentDText(current1);
+            arr[3] = "V1 = " + getVoltageText(volts[0]);
+            arr[4] = "V2 = " + getVoltageText(volts[1]);
+            if (getDebugInfo)
+                return;
+            arr[5] = "range = " + getVoltageText(r_on);
+        }
+    }
+}

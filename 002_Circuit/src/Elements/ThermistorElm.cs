@@ -1,0 +1,122 @@
+using CrossGraphics;
+
+namespace Circuit.Elements
+{
+	/// <summary>
+	/// Resistor whose value is set from three parameters and a temperature.
+	/// </summary>
+	public class ThermistorElm : ResistorElm
+	{
+		#region Constants
+
+		const double MinTemperature = 1e-12;
+		const double MinParam = 1e-12;
+		
+		#endregion
+		
+		#region Fields
+
+		private double _a;
+		private double _b;
+		private double _c;
+		private double _t;
+		CircuitPoint[] _linePoints;
+
+		#endregion
+		
+		#region Properties
+
+		public override string DescriptionText => Strings.Get("thermistor");
+		public override string WikipediaUrl => "Thermistor.html";
+		#endregion
+
+		void SetResistance()
+		{
+			// R = a + b*c*t^2, e.g. a 100, b 2, c 0.5, t 10 gives 200. Writing the field directly
+			// skips the clamping done by the Resistance setter.
+			resistance = _a + _t * (_b * _t * _c);
+		}
+
+		public override void UpdatePoints()
+		{
+			base.UpdatePoints();
+			// Points at the ends and at 3/8, 1/2 and 5/8 of the body, offset alternately by +1 and
+			// -1.
+			_linePoints = new []
+			{
+				InterpolateSpiral(0),
+				InterpolateSpiral(1),
+				InterpolateSpiral(5 / 8.0, 1.0),
+				InterpolateSpiral(0.5, -1.0),
+				InterpolateSpiral(3 / 8.0, 1.0)
+			};
+		}
+
+		protected override void draw(IGraphics g)
+		{
+			SetupPins();
+			g.DrawThickLine(Color.Yellow, PostPosition[0], VolatePoints[0]);
+			DrawRectangle (g);
+			drawDots(PostPosition[0], VolatePoints[0], _pcurcount);
+			drawPosts(g);
+		}
+
+		public override void getInfo(string[] arr)
+		{
+			arr[0] = "thermistor";
+			GetBasicInfo(arr);
+			arr[3] = "T = " + ElementHelper.GetTemperatureText(_t);
+			arr[4] = "R = " + ResistanceString(resistance);
+			arr[5] = "P = " + ElementHelper.GetUnitText(Power, "W");
+		}
+
+		/// <summary>
+		/// Indices: 0 a, 1 b, 2 c, 3 temperature. a, b and the temperature are raised to at least
+		/// 1e-12; c is taken as entered. Every edit recomputes the resistance.
+		/// </summary>
+		public override void setEditValue(int n, EditInfo ei)
+		{
+            switch (n)
+			{
+				default:
+					break;
+				case 0:
+                {
+                    var a = ei.Value;
+                    if (a < MinParam)
+						a = MinParam;
+                    ei.Newdialog = true;
+                    _a = a;
+                    AdjustDial();
+				    break;
+                }
+				case 1:
+                {
+                    var a = ei.Value;
+                    if (a < MinParam)
+						a = MinParam;
+                    ei.Newdialog = true;
+                    _b = a;
+                    AdjustDial();
+				    break;
+                }
+				case 2:
+					
+						_c = ei.Value;
+						ei.Newdialog = true;
+						AdjustDial();
+					break;
+				case 3:
+					
+						var a3 = ei.Value;
+						if (a3 < MinTemperature)
+							a3 = MinTemperature;
+						_t = a3;
+						ei.Newdialog = true;
+						AdjustDial();
+					break;
+			}
+			SetResistance();
+		}
+	}
+}

@@ -1,0 +1,676 @@
+using System;
+using System.Linq;
+
+using System.Collections.Generic;
+
+using System.Drawing;
+using System.IO;
+
+using CrossGraphics;
+using System.Diagnostics;
+
+using Color = CrossGraphics.Color;
+using Font = CrossGraphics.Font;
+
+namespace Circuit
+{
+    public class Scope : CanvasContent, IEditable
+    {
+        private uint _numSamples;
+
+        public const double MinAutoDisplayDuration = 1e-6;
+        public const double MaxAutoDisplayDuration = 5;
+
+        // state
+        private double _displayDuration = 0.01;
+        private bool _showValues = true;
+        private TrackValues _times;
+
+        // UI
+        private float _valueHeight = 0;
+        private float _textHeight = 0;
+
+        public uint NumSamples { set { } }
+
+        /// <summary>
+        /// The current time in the simulation in seconds
+        /// </summary>
+        public double Time { get; private set; }
+
+        /// <summary>
+        /// True for scope display, false for multiple scopes shown individually
+        /// </summary>
+        public bool Stacked { set { } }
+
+        public bool AutoAddSelected { set { } }
+
+        /// <summary>
+        /// The amount each waveform is tallened when stacked relative to the height of a scope display
+        /// </summary>
+        public double StackedAmount { set { } }
+
+        public bool ShowValues { set { } }
+
+        bool _autoDecideDuration = true;
+        double _autoDisplayDuration = 1e-5;
+
+        bool _autoDecidedDuration;
+        long _autoDecidedDurationMillis;
+
+        public bool AutoDecideDuration
+        {
+            set { }
+        }
+
+        /// <summary>
+        /// If not auto-deciding duration, this is the duration of the display.
+        /// </summary>
+        public double DisplayDuration
+        {
+            set { }
+        }
+
+        bool _autoDecideValueRange = true;
+        double _manualValueMin;
+        double _manualValueMax = 100;
+
+        double AutoValueMin;
+        double AutoValueMax;
+
+        public bool AutoDecideValueRange
+        {
+            set { }
+        }
+
+        public double ManualValueMin { set { } }
+        public double ManualValueMax { set { } }
+
+        public bool Paused { set { } }
+
+        bool _paused = true;
+
+        ScopeCursor _cursor;
+
+        public bool HasCursor { get; }
+
+        public static uint InitialNumSamples = 512;
+
+        public Scope()
+        {
+            recordButton = new Button() {
+                Text = Strings.Get("scrbuttonrecord"),
+                BackgroundColor = CrossGraphics.Color.White,
+                BorderWidth = 0
+            };
+            recordButton.Clicked += HandleRecordButton;
+
+            frequencyButton = new Button() {
+                Text = Strings.Get("scrbuttonfreq"),
+                BackgroundColor = CrossGraphics.Color.White,
+                BorderWidth = 0
+            };
+            frequencyButton.Clicked += HandleFrequencyButton;
+        }
+
+        void HandleRecordButton(object sender, EventArgs e)
+        {
+        }
+
+        void HandleFrequencyButton(object sender, EventArgs e)
+        {
+        }
+
+        Button recordButton;
+
+        readonly string recordingLocal = Strings.Get("scrrecording");
+        readonly string frequenciesLocal = Strings.Get("scrfrequencies");
+        readonly string triggerLocal = Strings.Get("scrtrigger");
+        readonly string pausedLocal = Strings.Get("scrpaused");
+        readonly string valLocal = Strings.Get("scrval");
+        readonly string ppLocal = Strings.Get("scrpp");
+        readonly string freqLocal = Strings.Get("scrfreq");
+        readonly string maxFreqLocal = Strings.Get("scrmaxfreq");
+        readonly string maxLocal = Strings.Get("scrmax");
+        readonly string minLocal = Strings.Get("scrmin");
+        readonly string avgLocal = Strings.Get("scravg");
+        readonly string rmsLocal = Strings.Get("scrrms");
+        readonly string periodLocal = Strings.Get("scrperiod");
+        readonly string highLocal = Strings.Get("scrhigh");
+        readonly string dutyLocal = Strings.Get("scrduty");
+
+        readonly string addTracksLocal = Strings.Get("scraddtracks");
+        readonly string noTracksLocal = Strings.Get("scrnotracks");
+
+        Button frequencyButton;
+
+        bool _cursorMoved;
+        double _triggerTimeOffset = 0.0;
+
+        bool showFrequency;
+
+        // flags
+        [Flags] private enum DumpFlags
+        {
+            None = 0,
+
+            Stacked = 1,
+            AutoAddSelected = 2
+        }
+
+        DumpFlags dumpFlags;
+
+        double _stackedAmount;
+
+        /// <summary>
+        /// Gets the name of the Scope that can be used in CSV and dump files.
+        /// </summary>
+        public string Name { get; }
+
+        public void BeginEdit(string name)
+        {
+
+        }
+
+        public void EndEdit()
+        {
+            if (Circuit == null) return;
+            Circuit.UpdateCircuit();
+        }
+
+        const float PrefMinHeight = 240.0f;
+        /// <summary>
+        /// Preferred heights range from one track's height up to twice that; this is the upper
+        /// bound of that range.
+        /// </summary>
+        const float PrefMaxHeight = PrefMinHeight * 2;
+
+        public float PreferredHeight
+        {
+            get
+            {
+                const float height = PrefMinHeight;
+
+                // When stacked, the first track takes the full height and each further track adds
+                // only the StackedAmount fraction of it. For example, 3 tracks at 0.5 give 240 + 2
+                // * 240 * 0.5 = 480.
+                if ((dumpFlags & DumpFlags.Stacked) != 0)
+                    return (float)(height + ((NumTracks - 1) * height * _stackedAmount));
+
+                // Unstacked, each track gets its own full height, so zero tracks give a height of
+                // 0.
+                return height * NumTracks;
+            }
+        }
+
+        public IEnumerable<EditInfo> EditValues
+        {
+            get {
+                // This entry has an empty title, so SetEditValue never matches it.
+                yield return new EditInfo(string.Empty) { };
+                yield return new EditInfo(string.Empty) { Button = "Clear Graph" };
+            }
+        }
+
+        public void SetEditValue(EditInfo ei)
+        {
+            switch (ei.Title)
+            {
+                // This must match the Button text given in EditValues, because the dispatch goes
+                // by title string.
+                case "Clear Graph":
+                    StartIteration(Circuit);
+                    break;
+            }
+        }
+
+        protected override void OnPropertyChanged(string propertyName)
+        {
+        }
+
+        readonly object _graphEntity;
+        readonly object _uiEntity;
+        readonly object _valuesEntity;
+        readonly object _timeEntity;
+        readonly object _cursorEntity;
+
+        const float MinTrackHeight = 22.0f;
+
+        Font _valueFont;
+
+        uint _numRecords;
+        double _recordTime;
+
+        bool _triggerPending;
+        bool _triggered;
+        ScopeTrack _triggeredTrack;
+        uint _triggeredTimeIndex;
+
+        public const int MaxTracks = 16;
+        static readonly ScopeTrack[] noTracks = new ScopeTrack[0];
+        ScopeTrack[] _tracks = noTracks;
+
+        static void EndCircuitEdit(CirSim c)
+        {
+            c.NeedAnalyze();
+            c.ClearSelection();
+        }
+
+        static int _nextColor;
+
+        ScopeCursorBox _touchingBox;
+        bool _triggerDragged;
+
+        bool _panning;
+        PointF _panStartPt;
+        double _panStartOffset;
+
+        Dictionary<nint, CanvasTouch> _activeTouches = new Dictionary<nint, CanvasTouch>();
+
+        double displayMaxFrequency;
+        TimeGraph _lastTimeGraph;
+
+        CircuitElm _lastSelElm;
+
+        double _timeOffset;
+
+        readonly Stopwatch wallTime = new Stopwatch();
+
+        public override void TouchesBegan(CanvasTouch[] touches, CanvasKeys keys)
+        {
+            foreach (var t in touches) {
+                // Only touches that are still live get recorded. TouchesEnded uses this map to
+                // measure where each finger started.
+                if (t.Type != CanvasTouchType.Ended && t.Type != CanvasTouchType.Stationary)
+                    _activeTouches[t.Id] = t;
+            }
+            // The stopwatch starts on the first touch and is never stopped here.
+            if (!wallTime.IsRunning)
+                wallTime.Start();
+        }
+
+        void ScaleTime(double scale)
+        {
+            if (_lastTimeGraph == null)
+                return;
+            // Dividing by the pinch ratio means spreading the fingers apart (scale > 1) shortens
+            // the visible span, which zooms in. For example, 0.01 s with a scale of 2 becomes
+            // 0.005 s.
+            var newDur = _lastTimeGraph.DisplayDuration / scale;
+            // The result is clamped to 1e-6 to 5 seconds, so repeated pinches cannot collapse or
+            // blow up the span.
+            newDur = Math.Min(MaxAutoDisplayDuration, Math.Max(MinAutoDisplayDuration, newDur));
+            DisplayDuration = newDur;
+        }
+
+        public override void TouchesEnded(CanvasTouch[] touches)
+        {
+            var needsRedraw = false;
+            // The active touches are captured before any are removed in the loop, so the pinch
+            // below still sees both fingers.
+            var t0 = _activeTouches.Values.ToArray();
+            foreach (var t in touches) {
+
+                // Pinch zoom applies only while paused and only when exactly two fingers were
+                // down.
+                if (_paused && t0.Length == 2) {
+
+                    var t1 = new PointF(
+                        t0[0].Point.X - t0[1].Point.X,
+                        t0[0].Point.Y - t0[1].Point.Y);
+                    var d0 = Math.Sqrt((double)(t1.X * t1.X + t1.Y * t1.Y));
+
+                    var t2 = new PointF(
+                        t.Point.X - _activeTouches[t.Id].Point.X,
+                        t.Point.Y - _activeTouches[t.Id].Point.Y);
+                    var d = Math.Sqrt((double)(t2.X * t2.X + t2.Y * t2.Y));
+
+                    // The angle of the line between the two fingers is taken as an absolute value,
+                    // so it falls between 0 and π.
+                    var a = Math.Abs(Math.Atan2(t1.Y, t1.X));
+
+                    // This is a 10° tolerance, in radians.
+                    const double wob = (Math.PI / 180.0) * 10.0;
+
+                    // Scaling happens only when the finger line is more than 10° away from
+                    // horizontal in either direction. Nearly horizontal pinches are ignored.
+                    if (a > wob && a < Math.PI - wob) {
+                        // The ratio of the lifted finger's travel to the original finger
+                        // separation is used as the zoom factor. If the two fingers start at the
+                        // same point, d0 is zero.
+                        var s2 = d / d0;
+
+                        ScaleTime(s2);
+
+                        needsRedraw = true;
+                    }
+                }
+
+                if (_panning) {
+                    // This relies on _lastTimeGraph being set whenever panning is active.
+                    var pixelsPerSecond = _lastTimeGraph.PixelsPerSec;
+                    double screenDt = (t.Point.X - _panStartPt.X) / pixelsPerSecond;
+                    var tm = _panStartOffset + screenDt;
+                    // The pan offset is clamped at 0, so the view never moves to before the start
+                    // of the recording.
+                    if (tm < 0)
+                        tm = 0;
+                    _timeOffset = tm;
+                }
+
+                // The touch is removed only after the pinch and pan have read its start point from
+                // the map.
+                _activeTouches.Remove(t.Id);
+
+                if (_cursorMoved && _cursor != null) {
+                    _cursorMoved = false;
+                    needsRedraw = true;
+                }
+
+                if (_triggerDragged && _cursor != null) {
+                    _triggerDragged = false;
+                }
+            }
+
+            // Once one finger or none remains, all gesture state is reset and the cursor is
+            // dropped.
+            if (t0.Length <= 1) {
+                _panning = false;
+                _activeTouches.Clear();
+
+                _cursor = null;
+                needsRedraw = true;
+            }
+
+            if (needsRedraw)
+                SetNeedsDisplay();
+        }
+
+        public override void TouchesCancelled(CanvasTouch[] touches)
+        {
+            foreach (var t in touches) {
+                _activeTouches.Remove(t.Id);
+                // Panning stops as soon as fewer than two touches remain.
+                if (_activeTouches.Count <= 1)
+                    _panning = false;
+            }
+        }
+
+        public RectangleF GraphArea { get; private set; }
+
+        uint NowTimeIndex { get; }
+
+        public override void Draw(IGraphics g)
+        {
+            var r = new RectangleF(0, 0, (float)Bounds.Width, (float)Bounds.Height);
+            // The view draws its own tracks across its full bounds, with the UI, axes and cursor
+            // all enabled.
+            Draw(g, _tracks, r, (dumpFlags & DumpFlags.Stacked) != 0, true, true, true);
+        }
+
+        public void Draw(IGraphics graphics, ScopeTrack[] tracks, RectangleF wholeFrame, bool stacked, bool drawUI, bool drawAxes, bool drawCursor)
+        {
+            if (_lastTimeGraph != null) {
+                _lastTimeGraph.Draw(graphics, wholeFrame.Top, showFrequency);
+            }
+
+            var trackFrame = wholeFrame;
+
+            graphics.DrawAndFillRectangle(Color.MidnightBlue, Color.MidnightBlue, wholeFrame);
+
+            if (drawCursor) {
+
+                if (!_paused) {
+                    // While running, every track is marked ambiguous. While paused, each track is
+                    // compared with the one before it.
+                    foreach (var track in tracks)
+                        track.AmbiguousTracks = true;
+                } else {
+                    foreach (var track in tracks)
+                        track.AmbiguousTracks = false;
+
+                    ScopeTrack slowTrack = null;
+                    foreach (var track in tracks) {
+                        if (slowTrack != null) {
+                            // Each adjacent pair is compared. If SetPeriods reports a conflict,
+                            // both tracks in the pair are flagged.
+                            if (track.SetPeriods(slowTrack)) {
+                                slowTrack.AmbiguousTracks = true;
+                                track.AmbiguousTracks = true;
+                            }
+                        }
+                        slowTrack = track;
+                    }
+                }
+
+                if (_cursor != null)
+                    _cursor.Draw(graphics, trackFrame, _lastTimeGraph, _paused);
+            }
+
+            if (tracks.Length > 0)
+                DrawValues(graphics, tracks, wholeFrame);
+        }
+
+        private void DrawValues(IGraphics g, ScopeTrack[] tracks, RectangleF frame)
+        {
+            var numberWidth = 0.0f;
+            foreach (var t in tracks)
+                numberWidth = Math.Max(numberWidth, g.MeasureString(t.ValueString(tracks), _valueFont).Width);
+
+            // The 6 points are padding between the number column and the colour button.
+            float w = numberWidth + ColorFromColor.SmartButtonWidth + 6;
+            const float h = 48;
+            frame.Y += 4;
+
+            var backColor = new Color(0x20, 0x20, 0x20);
+            const float extraEnd = 24;
+            // The background extends 8 points past the frame height and 24 points past the content
+            // width.
+            var fillRect = new RectangleF(frame.X, frame.Y, (w + extraEnd), (frame.Height) + 8);
+
+            g.DrawAndFillRoundedRectangle(backColor, backColor, fillRect, 8);
+
+            // A second, header-sized rounded rect is offset 4 points up and to the left.
+            fillRect.X -= 4;
+            fillRect.Y -= 4;
+
+            fillRect.Height = h;
+
+            g.DrawAndFillRoundedRectangle(backColor, backColor, fillRect, 8);
+
+            foreach (var track in tracks) {
+                if (!track.ShowValues)
+                    continue;
+
+                var str = track._unitsString;
+                if (track.Trigger) {
+                    ColorFromColor.DrawSmartButton(g, frame.X + w - ColorFromColor.SmartButtonWidth, frame.Y, track._color);
+                    str += " " + triggerLocal;
+                } else
+                    ColorFromColor.DrawSmartButton(g, frame.X + w - ColorFromColor.SmartButtonWidth, frame.Y, track._color);
+
+                var fm = g.MeasureString(str, _valueFont);
+                g.DrawAndFillTextLine(str, frame.X + 8, frame.Y + 16 - fm.Ascent, float.MaxValue, _valueFont, Color.White, Color.Clear);
+
+                fm = g.MeasureString(track.ValueString(tracks), _valueFont);
+                g.DrawAndFillTextLine(track.ValueString(tracks), frame.X + ColorFromColor.SmartButtonWidth + numberWidth - fm.Width, frame.Y + 44 - fm.Ascent, float.MaxValue, _valueFont, Color.White, Color.Clear);
+
+                // Each row takes 48 points plus a 4-point gap, including rows hidden by
+                // ShowValues, since those rows skip this step.
+                frame.Y += h + 4;
+            }
+        }
+
+        public int ValueFontSize { set { } }
+
+        private void DrawValuesHeadings(IGraphics g, RectangleF frame, float numberWidth)
+        {
+
+        }
+
+        private void DrawValuesForTrack(IGraphics g, RectangleF frame, float numberWidth, ScopeTrack track)
+        {
+
+        }
+
+        /// <summary>
+        /// Indicates that the scope should start measuring from the current time.
+        /// </summary>
+        public void StartIteration(CirSim circuit)
+        {
+            _lastSelElm = null;
+            // This reads Circuit, not the circuit parameter.
+            SetSelectedElementTracks(Circuit.mouseElm);
+
+            // Track graphs are reset before the shared time buffer is cleared. Both restart
+            // counting from index 0.
+            for (var i = 0; i != _tracks.Length; i++)
+                _tracks[i].ResetGraph();
+
+            _numRecords = 0u;
+            _recordTime = 0D;
+            _triggerTimeOffset = 0.0;
+
+            _timeOffset = 0;
+
+            _triggerPending = false;
+            _triggered = false;
+            // Only the first track carries the trigger flag.
+            if (_tracks.Length > 0)
+                _tracks[0].Triggered = false;
+
+            // The time buffer is created once and then reused. It is handed only to the first
+            // track, and only at creation, so tracks added later do not receive it here.
+            if (_times == null) {
+                _times = new TrackValues();
+                if (_tracks.Length > 0)
+                    _tracks[0].SetTimeValues(this._times);
+            } else
+                _times.Clear();
+
+            if (_autoDecideDuration) {
+                // An auto-decided duration restarts at 10 µs after each clear.
+                _displayDuration = 1e-5;
+            }
+            _numRecords = 0u;
+            _recordTime = 0D;
+            _triggerTimeOffset = 0.0;
+
+            // _triggered was set to false just above, so this always takes the else branch.
+            if (_triggered) {
+                for (var i = 0; i != _tracks.Length; i++) {
+                    if (_tracks[i].Trigger) {
+                        _tracks[0].Triggered = true;
+                        break;
+                    }
+                }
+            } else if (_tracks.Length > 0)
+                _tracks[0].Triggered = false;
+        }
+
+        public void WriteCsv(TextWriter output, string fieldDelimeter)
+        {
+            // Each row holds one time plus one value per track. Only the first _numRecords samples
+            // are written.
+            for (var i = 0; i != _numRecords; i++) {
+                // Times are converted to nanoseconds before being truncated to uint for
+                // formatting. For example, 0.001 s becomes 1000000.
+                output.Write(CirSim.TimeString((uint)(_times[(uint)i] * 1e9)));
+                for (var j = 0; j != _tracks.Length; j++) {
+                    output.Write(fieldDelimeter);
+                    output.Write(_tracks[j].Value((uint)i));
+                }
+                output.WriteLine();
+            }
+        }
+
+        public int NumTracks { get { return _tracks.Length; } }
+
+        public void RemoveElement(CircuitElm elm)
+        {
+            for (var i = 0; i != _tracks.Length; i++) {
+                if (_tracks[i].Element != elm)
+                    continue;
+
+                RemoveTrack(_tracks[i]);
+                // RemoveTrack replaces _tracks with a shorter array, so the index steps back to
+                // re-test the slot that just shifted down.
+                i--;
+            }
+        }
+
+        public void RemoveTrack(ScopeTrack track)
+        {
+            // Null tracks and tracks that are not present are ignored, so the array size below is
+            // always at least 0.
+            if (track == null || Array.IndexOf(_tracks, track) < 0)
+                return;
+            var newTracks = new ScopeTrack[_tracks.Length - 1];
+            var i = 0;
+            for (var j = 0; j != _tracks.Length; j++) {
+                if (_tracks[j] == track) {
+                    // Only the removed track has its element detached. All other tracks keep their
+                    // order.
+                    track.ClearElement();
+                    continue;
+                }
+                newTracks[i++] = _tracks[j];
+            }
+            _tracks = newTracks;
+
+            if (Circuit != null)
+                EndCircuitEdit(Circuit);
+            // The cursor's boxes are indexed by the old track array, so the cursor is discarded.
+            _cursor = null;
+            SetNeedsDisplay();
+        }
+
+        void CleanoutDeletedElementTracks()
+        {
+            var i = _tracks.Length;
+            // The loop walks backwards so that removing a track does not skip the one after it.
+            while (--i >= 0) {
+                if (_tracks[i].Elm != null && !Circuit.Elements.Contains(_tracks[i].Elm))
+                    RemoveTrack(_tracks[i]);
+            }
+        }
+
+        public void ToggleActive(ScopeTrack track)
+        {
+            track.Active = !track.Active;
+        }
+
+        public void CleanoutAutoAddedTracks()
+        {
+            var i = _tracks.Length;
+            while (--i >= 0) {
+                if (_tracks[i].AutoAdded)
+                    RemoveTrack(_tracks[i]);
+            }
+        }
+
+        public CirSim Circuit { get; }
+
+        public void ReadDump(StringTokenizer st, List<CircuitElm> elms)
+        {
+            _tracks = noTracks;
+        }
+
+        public void UpdateFromDump(StringTokenizer st, List<CircuitElm> elms)
+        {
+        }
+
+        public void SetSelectedElementTracks(CircuitElm selElm)
+        {
+            // Nothing happens when the same element is reported again. A null element is
+            // remembered but triggers no redraw.
+            if (_lastSelElm == selElm)
+                return;
+            _lastSelElm = selElm;
+
+            if (selElm == null)
+                return;
+
+            SetNeedsDisplay();
+        }
+    }
+}

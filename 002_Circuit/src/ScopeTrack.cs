@@ -1,0 +1,353 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Globalization;
+using CrossGraphics;
+
+namespace Circuit {
+
+/// <summary>
+/// One trace on a scope, holding its expression, value and time graphs, its trigger, and the
+/// statistics measured under the cursor.
+/// </summary>
+public class ScopeTrack
+{
+	// Data
+
+	// value of track at this moment
+	public TrackValues Values { get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+	// expression for track
+	private Expression _expression;
+
+	public Expression Expression {
+		get => _expression;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set { _expression = value; }
+	}
+
+	// graphs for this track
+	public ValueGraph ValueGraph { get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+	private TimeGraph _timeGraph;
+
+	public TimeGraph TimeGraph {
+		get => _timeGraph;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set { _timeGraph = value; }
+	}
+
+	// trigger for this track
+	private double _freqTriggerValue;
+
+	private double _lastFreqTriggerTime;
+
+	private bool _belowFreqTrigger;
+
+	private ScopeTrigger _userTrigger;
+
+	public ScopeTrigger UserTrigger {
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set { _userTrigger = value; }
+	}
+
+	// values for this track at the mouse cursor
+	private double _value;
+
+	public double Value {
+		get => _value;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private set => _value = value;
+	}
+
+	private double _minValue;
+
+	public double MinValue {
+		get => _minValue;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private set => _minValue = value;
+	}
+
+	private double _maxValue;
+
+	public double MaxValue {
+		get => _maxValue;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private set => _maxValue = value;
+	}
+
+	private uint _numSamples;
+
+	private uint _numRecords;
+
+	public double DutyCycle { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+	public double HighTime { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+	private uint _lastMinMaxR;
+
+	private double _rmsSum;
+
+	private double _avgSum;
+
+	private double _avg;
+
+	public double Rms { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+	public double Average { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+	private double _rms;
+
+	private double _dutyCycle;
+
+	private double _highTime;
+
+	private double timeMeasuredFrequency;
+
+	private double fftMaxFrequency;
+
+	public double Frequency { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+
+	private CrossGraphics.Color _color;
+
+	public CrossGraphics.Color Color {
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set { _color = value; }
+	}
+
+	private ScopeTrackRetentionPolicy _retentionPolicy;
+
+	public ScopeTrackRetentionPolicy RetentionPolicy {
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set { _retentionPolicy = value; }
+	}
+
+	private bool _hidden;
+
+	public bool Hidden {
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set { _hidden = value; }
+	}
+
+	private static CrossGraphics.Color[] _colors;
+
+	private static int _nextColor;
+
+	private int _thisColor;
+
+	public static int NumScopeColors {
+	    [MethodImpl(MethodImplOptions.NoInlining)]
+	    get;
+	}
+
+	// Code
+
+	private Scope _scope;
+
+	public Scope Scope {
+		get => _scope;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private set => _scope = value;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public ScopeTrack(Scope scope, Expression expr, ScopeTrackRetentionPolicy retpol)
+	{
+		Scope = scope;
+		_expression = expr;
+		Values = new TrackValues();
+		ValueGraph = new ValueGraph(scope, Values);
+		_timeGraph = new TimeGraph(scope, Values, retpol);
+		_userTrigger = new ScopeTrigger();
+		_numSamples = _numRecords = _lastMinMaxR = 0;
+		// The sums and averages begin as NaN so that a value never computed cannot be mistaken for
+		// a measured zero.
+		_rmsSum = _avgSum = _avg = _rms = double.NaN;
+		// NaN here means the frequency trigger is off; ToggleTrigger treats it as the on/off flag.
+		_freqTriggerValue = double.NaN;
+		_lastFreqTriggerTime = double.NaN;
+		_belowFreqTrigger = false;
+		_retentionPolicy = retpol;
+		_hidden = false;
+	}
+
+	private ComplexData fftData;
+
+	private float[] fftLastMags;
+
+	private object fftSetup;
+
+	private TrackValues frequencySamples;
+
+	private double frequencyDt;
+
+	private static readonly IComparer<ScopePeak> peaksComparer;
+
+	private static readonly Font frequencyFont;
+
+	private static readonly Font frequencyValueFont;
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void ReadDump(string dump, CultureInfo cult)
+	{
+		// Read dump of track graph
+		string[] mA = dump.Split(',');
+		// A dump needs at least 13 comma-separated fields; with fewer the fields below could not
+		// all be read.
+		if (mA.Length < 13)
+			throw new Exception("syntax");
+
+		var i = 0;
+		// Field order is fixed: expression, max, min, center, vertical scale, time center, time
+		// span, source name, then three integers.
+		Expression = new Expression(mA[i++]);
+		ValueGraph.MaxValue = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
+		ValueGraph.MinValue = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
+		ValueGraph.Center = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
+		Values.VScale = double.Parse(mA[i++], cult);
+		var f = uint.Parse(mA[i++], cult);
+		TimeGraph.Center = f;
+		var h = uint.Parse(mA[i++], cult);
+		TimeGraph.Time = h;
+		string src = mA[i++];
+		// The source field has to end in ".b", and that suffix is stripped before the name is
+		// matched against the scope's tracks.
+		if (!src.EndsWith(".b"))
+			throw new Exception("syntax");
+
+		src = src.Substring(0, src.Length-2);
+		int j;
+		// Only non-null tracks are compared, and the first one whose expression text matches
+		// exactly is taken.
+		for (j = 0; j != Scope.numTracks; j++)
+			if (Scope.tracks[j] != null && Scope.tracks[j].Expression.Text == src)
+				break;
+
+		if (j == Scope.numTracks)
+			throw new Exception("can't find " + src);
+
+		// These three integers are parsed, so a malformed value still throws, but they are not
+		// used further here.
+		var b = int.Parse(mA[i++], cult);
+		var m = int.Parse(mA[i++], cult);
+		var k = int.Parse(mA[i++], cult);
+		uint total = (uint)Scope.cir.CurrentTimeStep;
+		uint hbegin = Scope.getHBeginFromTriggerPos(j, f, h, total);
+		// Rounds the span up to whole time steps and then adds the center; e.g. h=250, total=100,
+		// f=10 gives (2+1)*100+10 = 310.
+		uint hend = ((h/total)+1)*total+f;
+		// The scale is picked only while it is unset (NaN), so loading a dump never overrides a
+		// scale already chosen.
+		if (float.IsNaN(Scope.scale))
+		{
+			// Windows under 640 samples are drawn at scale 1; wider ones are auto-scaled and then
+			// doubled.
+			if ((float)(hend-hbegin) < 640f)
+				Scope.scale = 1f;
+			else
+			{
+				Scope.autoScale();
+				Scope.scale *= 2f;
+			}
+		}
+	}
+
+	public int ColorIndex {
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		set { _thisColor = value; }
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	static ScopeTrack()
+	{
+		_colors = new CrossGraphics.Color[]{
+		    new CrossGraphics.Color(51, 221, 51),
+		    new CrossGraphics.Color(38, 140, 198),
+		    new CrossGraphics.Color(183, 64, 63),
+		    new CrossGraphics.Color(114, 131, 31),
+		    new CrossGraphics.Color(200, 189, 31),
+		    new CrossGraphics.Color(145, 85, 159),
+		    new CrossGraphics.Color(45, 168, 143),
+		    new CrossGraphics.Color(101, 141, 150),
+		    new CrossGraphics.Color(198, 145, 31),
+		    new CrossGraphics.Color(200, 145, 143),
+		    new CrossGraphics.Color(140, 85, 189),
+		    new CrossGraphics.Color(102, 168, 150),
+		    new CrossGraphics.Color(45, 64, 198),
+		    new CrossGraphics.Color(183, 131, 63),
+		    new CrossGraphics.Color(114, 189, 31),
+		    new CrossGraphics.Color(200, 221, 31),
+		    new CrossGraphics.Color(101, 85, 159),
+		    new CrossGraphics.Color(102, 140, 150),
+		    new CrossGraphics.Color(45, 168, 198),
+		    new CrossGraphics.Color(183, 131, 143)
+		};
+		peaksComparer = new PeaksComparer();
+		frequencyFont = Font.DefaultWithSize(11);
+		frequencyValueFont = Font.DefaultWithSize(11).ResizeToFit(132, 16);
+    }
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void ToggleTrigger()
+	{
+		// Turning the trigger on puts its level halfway between the graph's min and max; turning
+		// it off stores NaN in both the user trigger and the frequency trigger.
+		var vga = ValueGraph;
+		if (vga != null) {
+			double center=(vga.MaxValue+vga.MinValue)*.5;
+			if (double.IsNaN(_freqTriggerValue))
+			    _userTrigger.Level = _freqTriggerValue = center;
+			else
+			    _userTrigger.Level = _freqTriggerValue = double.NaN;
+		}
+	}
+
+	private struct ScopePeak
+	{
+		public readonly int Index;
+		public readonly float Y;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ScopePeak(int index, float y)
+		{
+	    	Index = index;
+	    	Y = y;
+		}
+	}
+
+	private class PeaksComparer : IComparer<ScopePeak>
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public PeaksComparer()
+		{
+		}
+
+		public int Compare(ScopePeak x, ScopePeak y)
+		{
+			// Peaks are ordered by height alone, so two peaks of equal Y compare as equal no
+			// matter their index.
+			return x.Y.CompareTo(y.Y);
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void DrawFrequencyTrack(IGraphics g, float thickness, bool drawGraph)
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void DrawTimeTrack(IGraphics g, float thickness, bool drawGraph)
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void DrawTrack(IGraphics g, float thickness, bool drawGraph, bool frequency)
+	{
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void DrawFft(IGraphics g, float thickness, uint hbegin, uint hend)
+	{
+	}
+} // HS: ScopeTrack
+
+} // NS: Circuit

@@ -1,0 +1,68 @@
+using System.Runtime.CompilerServices;
+namespace Circuit
+{
+	/// <summary>
+	/// Detects a level crossing in a stream of samples and latches IsTriggered until Reset.
+	/// </summary>
+	public class ScopeTrigger
+	{
+		// number of samples since last crossing
+
+		private int _numSamples;
+		
+		// true if signal below level, false if above
+
+		private bool _below;
+
+		private double _level;
+
+		public double Level {
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			set => _level = value;
+		}
+
+		private ScopeTriggerEvent _event;
+
+		public ScopeTriggerEvent Event {
+			[MethodImpl(MethodImplOptions.NoInlining)]
+			set => _event = value;
+		}
+
+		// was the graph triggered?
+		public bool IsTriggered { get; [MethodImpl(MethodImplOptions.NoInlining)] private set; }
+
+		
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public ScopeTrigger()
+		{
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Reset()
+		{
+			// When the event is None, tracing is always treated as triggered.
+			IsTriggered = _event == ScopeTriggerEvent.None;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Sample(double val)
+		{
+			if (!IsTriggered && _event != ScopeTriggerEvent.None) {
+				if (_event == ScopeTriggerEvent.Transition) {
+					// Transition fires on a crossing in either direction, since _below still holds
+					// the side of the previous sample.
+					if (_below == val > _level)
+						IsTriggered = true;
+				} else {
+					// RisingEdge fires as soon as a sample is above the level, any other edge
+					// event as soon as one is at or below it.
+					if ((_event == ScopeTriggerEvent.RisingEdge) == val > _level) {
+						IsTriggered = true;
+					}
+				}
+				// A sample exactly at the level counts as not below.
+				_below = !(val > _level);
+			}
+		}
+	} // HS: ScopeTrigger
+} // NS: Circuit
