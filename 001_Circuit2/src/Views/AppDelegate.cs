@@ -35,6 +35,28 @@ namespace Circuit2.Views
         UIBarButtonItem helpItem;
         public readonly Wellato.App.ReviewNagging ReviewNagging = new Wellato.App.ReviewNagging ();
 
+        public override bool FinishedLaunching (UIApplication application, NSDictionary launchOptions)
+        {
+            UpdateCurrentCulture ();
+            ApplyTheme ();
+            EnableAudio ();
+
+            // The document browser is the root: it picks or creates documents through its delegate.
+            docBrowser = new UIDocumentBrowserViewController (new[] { DocumentsBrowserDelegate.DocumentType }) {
+                Delegate = new DocumentsBrowserDelegate (),
+                AllowsDocumentCreation = true,
+                AllowsPickingMultipleItems = false,
+            };
+            helpItem = new UIBarButtonItem ("Help", UIBarButtonItemStyle.Plain, (s, e) => ShowHelpMenu ());
+            docBrowser.AdditionalLeadingNavigationBarButtonItems = new[] { helpItem };
+
+            Window = new UIWindow (UIScreen.MainScreen.Bounds) { RootViewController = docBrowser };
+            window.MakeKeyAndVisible ();
+
+            OpenLastDocument ();
+            return true;
+        }
+
         public override void OnResignActivation (UIApplication application)
         {
             // Invoked when the application is about to move from active to inactive state.
@@ -68,7 +90,9 @@ namespace Circuit2.Views
 
         void OpenLastDocument ()
         {
-            var lastDocPath = NSUserDefaults.StandardUserDefaults.StringForKey ("CurrentDocumentPath");
+            // The editor remembers the open document as bookmark data under "OpenedUrlBookmarkData".
+            var bookmark = NSUserDefaults.StandardUserDefaults.ValueForKey (new NSString ("OpenedUrlBookmarkData")) as NSData;
+            var lastDocPath = bookmark == null ? null : NSUrl.FromBookmarkData (bookmark, NSUrlBookmarkResolutionOptions.WithoutUI, null, out _, out _)?.Path;
             if (lastDocPath != null) {
                 Document.OpenPath (lastDocPath);
             }
@@ -158,5 +182,24 @@ namespace Circuit2.Views
     [Register ("DocumentsBrowserDelegate")]
     public class DocumentsBrowserDelegate : UIDocumentBrowserViewControllerDelegate
     {
+        public const string DocumentType = "com.lorradexsystems.icircuit3d.bson";
+
+        public override void DidPickDocumentsAtUrls (UIDocumentBrowserViewController controller, NSUrl[] documentUrls)
+        {
+            var url = documentUrls.FirstOrDefault ();
+            if (url != null)
+                Document.OpenPath (url.Path);
+        }
+
+        public override void DidRequestDocumentCreation (UIDocumentBrowserViewController controller, Action<NSUrl, UIDocumentBrowserImportMode> importHandler)
+        {
+            // No template can be chosen yet: the request is cancelled.
+            importHandler (null, UIDocumentBrowserImportMode.None);
+        }
+
+        public override void DidImportDocument (UIDocumentBrowserViewController controller, NSUrl sourceUrl, NSUrl destinationUrl)
+        {
+            Document.OpenPath (destinationUrl.Path);
+        }
     }
 }

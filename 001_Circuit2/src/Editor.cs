@@ -1,0 +1,11 @@
+using UIKit;
+
+namespace Circuit2
+{
+    /// <summary>
+    /// The editor's view; the app delegate gives it the app's tint.
+    /// </summary>
+    public class Editor : UIView
+    {
+    }
+}

@@ -1,0 +1,446 @@
+// Stand-in for Apple's UIKit as Xamarin.iOS names it (iOS is not on these machines). Only the members the
+// program calls. Nothing is drawn; what the app reads back works for real: the view hierarchy, the
+// view-controller lifecycle, presenting and dismissing with their handlers, and UIApplication.Main playing iOS.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using CoreGraphics;
+using Foundation;
+
+namespace UIKit
+{
+	public class UIApplication : UIResponder
+	{
+		public static UIApplication SharedApplication { get; private set; } = new UIApplication ();
+
+		public UIApplicationDelegate Delegate { get; set; }
+
+		public UIWindow KeyWindow { get; internal set; }
+
+		public UIWindow[] Windows => KeyWindow == null ? new UIWindow[0] : new[] { KeyWindow };
+
+		/// <summary>The URLs handed to <see cref="OpenUrl"/>; iOS would hand them to another app.</summary>
+		public List<NSUrl> OpenedUrls { get; } = new List<NSUrl> ();
+
+		public bool OpenUrl (NSUrl url)
+		{
+			OpenedUrls.Add (url);
+			return true;
+		}
+
+		/// <summary>
+		/// Plays iOS: creates the delegate registered under <paramref name="delegateClassName"/>, calls
+		/// FinishedLaunching and OnActivated, hands a document path given in <paramref name="args"/> to the
+		/// document browser's delegate as a user's pick, then runs the main loop until it is stopped.
+		/// </summary>
+		public static void Main (string[] args, string principalClassName, string delegateClassName)
+		{
+			var type = FindRegisteredType (delegateClassName)
+				?? throw new InvalidOperationException ($"No class is registered as \"{delegateClassName}\"");
+			var app = new UIApplication ();
+			SharedApplication = app;
+			app.Delegate = (UIApplicationDelegate) Activator.CreateInstance (type);
+			NSRunLoop.Main.Post (() => {
+				if (!app.Delegate.FinishedLaunching (app, new NSDictionary ()))
+					return;
+				app.Delegate.OnActivated (app);
+				var path = args?.FirstOrDefault (a => !a.StartsWith ("-", StringComparison.Ordinal));
+				if (path != null && app.KeyWindow?.RootViewController is UIDocumentBrowserViewController browser)
+					browser.Delegate?.DidPickDocumentsAtUrls (browser, new[] { NSUrl.FromFilename (path) });
+			});
+			NSRunLoop.Main.Run ();
+			app.Delegate.WillTerminate (app);
+		}
+
+		static Type FindRegisteredType (string name) =>
+			AppDomain.CurrentDomain.GetAssemblies ()
+				.Where (a => !a.IsDynamic)
+				.SelectMany (a => { try { return a.GetTypes (); } catch (ReflectionTypeLoadException e) { return e.Types.Where (t => t != null); } })
+				.FirstOrDefault (t => t.GetCustomAttribute<RegisterAttribute> ()?.Name == name);
+	}
+
+	public class UIApplicationDelegate : UIResponder
+	{
+		public virtual UIWindow Window { get; set; }
+
+		public virtual bool FinishedLaunching (UIApplication application, NSDictionary launchOptions) => true;
+
+		public virtual void OnActivated (UIApplication application) { }
+
+		public virtual void OnResignActivation (UIApplication application) { }
+
+		public virtual void DidEnterBackground (UIApplication application) { }
+
+		public virtual void WillEnterForeground (UIApplication application) { }
+
+		public virtual void WillTerminate (UIApplication application) { }
+	}
+
+	public class UIResponder : NSObject
+	{
+	}
+
+	public class UIScreen : NSObject
+	{
+		public static UIScreen MainScreen { get; } = new UIScreen ();
+
+		public CGRect Bounds { get; } = new CGRect (0, 0, 1024, 768);
+
+		public nfloat Scale { get; } = 2;
+	}
+
+	public class UIColor : NSObject
+	{
+		public UIColor (nfloat red, nfloat green, nfloat blue, nfloat alpha) { CGColor = new CGColor (red, green, blue, alpha); }
+
+		public UIColor (nfloat white, nfloat alpha) : this (white, white, white, alpha) { }
+
+		public CGColor CGColor { get; }
+
+		public static UIColor FromRGB (nfloat red, nfloat green, nfloat blue) => new UIColor (red, green, blue, 1);
+
+		public static UIColor FromRGBA (nfloat red, nfloat green, nfloat blue, nfloat alpha) => new UIColor (red, green, blue, alpha);
+
+		public static UIColor White => new UIColor (1, 1);
+		public static UIColor Black => new UIColor (0, 1);
+		public static UIColor Clear => new UIColor (0, 0);
+	}
+
+	public class UIImage : NSObject
+	{
+		public static UIImage FromBundle (string name) => null;
+	}
+
+	public class UIView : UIResponder
+	{
+		readonly List<UIView> subviews = new List<UIView> ();
+
+		public UIView () { }
+
+		public UIView (CGRect frame) { Frame = frame; }
+
+		public CGRect Frame { get; set; }
+
+		public CGRect Bounds {
+			get => new CGRect (0, 0, Frame.Width, Frame.Height);
+			set => Frame = new CGRect (Frame.X, Frame.Y, value.Width, value.Height);
+		}
+
+		public bool Hidden { get; set; }
+
+		public UIColor BackgroundColor { get; set; }
+
+		public virtual UIColor TintColor { get; set; }
+
+		public UIView Superview { get; private set; }
+
+		public UIView[] Subviews => subviews.ToArray ();
+
+		public virtual void AddSubview (UIView view)
+		{
+			view.RemoveFromSuperview ();
+			subviews.Add (view);
+			view.Superview = this;
+		}
+
+		public void RemoveFromSuperview ()
+		{
+			Superview?.subviews.Remove (this);
+			Superview = null;
+		}
+	}
+
+	public class UIWindow : UIView
+	{
+		UIViewController root;
+
+		public UIWindow (CGRect frame) : base (frame) { }
+
+		public UIViewController RootViewController {
+			get => root;
+			set {
+				root?.View.RemoveFromSuperview ();
+				root = value;
+				if (root != null) {
+					AddSubview (root.View);
+					root.AppearIfNeeded ();
+				}
+			}
+		}
+
+		public void MakeKeyAndVisible ()
+		{
+			UIApplication.SharedApplication.KeyWindow = this;
+			Hidden = false;
+		}
+	}
+
+	public class UIViewController : UIResponder
+	{
+		UIView view;
+		bool appeared;
+
+		public UIViewController () { }
+
+		public UIView View {
+			get {
+				if (view == null) {
+					LoadView ();
+					view ??= new UIView (UIScreen.MainScreen.Bounds);
+					ViewDidLoad ();
+				}
+				return view;
+			}
+			set => view = value;
+		}
+
+		public bool IsViewLoaded => view != null;
+
+		public string Title { get; set; }
+
+		public UIViewController PresentedViewController { get; private set; }
+
+		public UIViewController PresentingViewController { get; private set; }
+
+		public UIViewController ParentViewController { get; internal set; }
+
+		public UIModalPresentationStyle ModalPresentationStyle { get; set; }
+
+		public UINavigationItem NavigationItem { get; } = new UINavigationItem ();
+
+		public virtual UIPopoverPresentationController PopoverPresentationController => null;
+
+		public virtual void LoadView () { }
+
+		public virtual void ViewDidLoad () { }
+
+		public virtual void ViewWillAppear (bool animated) { }
+
+		public virtual void ViewDidAppear (bool animated) { }
+
+		public virtual void ViewWillDisappear (bool animated) { }
+
+		public virtual void ViewDidDisappear (bool animated) { }
+
+		internal void AppearIfNeeded ()
+		{
+			if (appeared)
+				return;
+			appeared = true;
+			_ = View;
+			ViewWillAppear (false);
+			ViewDidAppear (false);
+		}
+
+		internal void Disappear ()
+		{
+			if (!appeared)
+				return;
+			appeared = false;
+			ViewWillDisappear (false);
+			ViewDidDisappear (false);
+		}
+
+		public virtual void PresentViewController (UIViewController viewControllerToPresent, bool animated, Action completionHandler)
+		{
+			if (PresentedViewController != null)
+				throw new InvalidOperationException ("Attempt to present a view controller while already presenting one");
+			PresentedViewController = viewControllerToPresent;
+			viewControllerToPresent.PresentingViewController = this;
+			viewControllerToPresent.AppearIfNeeded ();
+			completionHandler?.Invoke ();
+		}
+
+		public Task PresentViewControllerAsync (UIViewController viewControllerToPresent, bool animated)
+		{
+			PresentViewController (viewControllerToPresent, animated, null);
+			return Task.CompletedTask;
+		}
+
+		public virtual void DismissViewController (bool animated, Action completionHandler)
+		{
+			var presented = PresentedViewController;
+			if (presented != null) {
+				presented.DismissViewController (animated, null);
+				presented.Disappear ();
+				presented.PresentingViewController = null;
+				PresentedViewController = null;
+			}
+			else if (PresentingViewController != null) {
+				PresentingViewController.DismissViewController (animated, completionHandler);
+				return;
+			}
+			completionHandler?.Invoke ();
+		}
+
+		public Task DismissViewControllerAsync (bool animated)
+		{
+			DismissViewController (animated, null);
+			return Task.CompletedTask;
+		}
+	}
+
+	public class UINavigationItem : NSObject
+	{
+		public UIBarButtonItem[] LeftBarButtonItems { get; set; }
+
+		public UIBarButtonItem[] RightBarButtonItems { get; set; }
+	}
+
+	public class UINavigationController : UIViewController
+	{
+		readonly List<UIViewController> stack = new List<UIViewController> ();
+
+		public UINavigationController (UIViewController rootViewController)
+		{
+			stack.Add (rootViewController);
+			rootViewController.ParentViewController = this;
+		}
+
+		public UIViewController[] ViewControllers => stack.ToArray ();
+
+		public UIViewController TopViewController => stack.LastOrDefault ();
+
+		public override void ViewDidLoad ()
+		{
+			base.ViewDidLoad ();
+			View.AddSubview (TopViewController.View);
+		}
+
+		public override void ViewWillAppear (bool animated) => TopViewController.AppearIfNeeded ();
+	}
+
+	public enum UIBarButtonItemStyle { Plain, Bordered, Done }
+
+	public enum UIBarButtonSystemItem { Done, Cancel, Edit, Save, Add, Action = 9, Undo = 21, Redo = 22 }
+
+	public class UIBarButtonItem : NSObject
+	{
+		readonly EventHandler handler;
+
+		public UIBarButtonItem (string title, UIBarButtonItemStyle style, EventHandler handler)
+		{
+			Title = title;
+			this.handler = handler;
+		}
+
+		public UIBarButtonItem (UIImage image, UIBarButtonItemStyle style, EventHandler handler)
+		{
+			Image = image;
+			this.handler = handler;
+		}
+
+		public UIBarButtonItem (UIBarButtonSystemItem systemItem, EventHandler handler)
+		{
+			Title = systemItem.ToString ();
+			this.handler = handler;
+		}
+
+		public string Title { get; set; }
+
+		public UIImage Image { get; set; }
+
+		public bool Enabled { get; set; } = true;
+
+		public string AccessibilityLabel { get; set; }
+
+		/// <summary>What a tap on the item does.</summary>
+		public void Tap ()
+		{
+			if (Enabled)
+				handler?.Invoke (this, EventArgs.Empty);
+		}
+	}
+
+	public enum UIModalPresentationStyle { FullScreen, PageSheet, FormSheet, CurrentContext, Custom, OverFullScreen, OverCurrentContext, Popover, None = -1, Automatic = -2 }
+
+	public class UIPopoverPresentationController : NSObject
+	{
+		public UIBarButtonItem BarButtonItem { get; set; }
+
+		public UIView SourceView { get; set; }
+
+		public CGRect SourceRect { get; set; }
+	}
+
+	public enum UIAlertControllerStyle { ActionSheet, Alert }
+
+	public enum UIAlertActionStyle { Default, Cancel, Destructive }
+
+	public class UIAlertAction : NSObject
+	{
+		Action<UIAlertAction> handler;
+
+		public static UIAlertAction Create (string title, UIAlertActionStyle style, Action<UIAlertAction> handler) =>
+			new UIAlertAction { Title = title, Style = style, handler = handler };
+
+		public string Title { get; private set; }
+
+		public UIAlertActionStyle Style { get; private set; }
+
+		internal void Invoke () => handler?.Invoke (this);
+	}
+
+	public class UIAlertController : UIViewController
+	{
+		readonly List<UIAlertAction> actions = new List<UIAlertAction> ();
+		readonly UIPopoverPresentationController popover = new UIPopoverPresentationController ();
+
+		public static UIAlertController Create (string title, string message, UIAlertControllerStyle preferredStyle) =>
+			new UIAlertController { Title = title, Message = message, PreferredStyle = preferredStyle };
+
+		public string Message { get; set; }
+
+		public UIAlertControllerStyle PreferredStyle { get; private set; }
+
+		public UIAlertAction[] Actions => actions.ToArray ();
+
+		public override UIPopoverPresentationController PopoverPresentationController => PreferredStyle == UIAlertControllerStyle.ActionSheet ? popover : null;
+
+		public void AddAction (UIAlertAction action) => actions.Add (action);
+
+		/// <summary>What a tap on the action's button does: the alert goes away and the action's handler runs.</summary>
+		public void Choose (UIAlertAction action)
+		{
+			DismissViewController (true, null);
+			action.Invoke ();
+		}
+	}
+
+	public class UISwitch : UIView
+	{
+		public bool On { get; set; }
+
+		public UIColor OnTintColor { get; set; }
+	}
+
+	public enum UIDocumentBrowserImportMode { None, Copy, Move }
+
+	public class UIDocumentBrowserViewController : UIViewController
+	{
+		public UIDocumentBrowserViewController (string[] contentTypes) { AllowedContentTypes = contentTypes; }
+
+		public string[] AllowedContentTypes { get; }
+
+		public UIDocumentBrowserViewControllerDelegate Delegate { get; set; }
+
+		public bool AllowsDocumentCreation { get; set; }
+
+		public bool AllowsPickingMultipleItems { get; set; }
+
+		public UIBarButtonItem[] AdditionalLeadingNavigationBarButtonItems { get; set; }
+	}
+
+	public class UIDocumentBrowserViewControllerDelegate : NSObject
+	{
+		public virtual void DidPickDocumentsAtUrls (UIDocumentBrowserViewController controller, NSUrl[] documentUrls) { }
+
+		public virtual void DidRequestDocumentCreation (UIDocumentBrowserViewController controller, Action<NSUrl, UIDocumentBrowserImportMode> importHandler) { }
+
+		public virtual void DidImportDocument (UIDocumentBrowserViewController controller, NSUrl sourceUrl, NSUrl destinationUrl) { }
+
+		public virtual void FailedToImportDocument (UIDocumentBrowserViewController controller, NSUrl documentUrl, NSError error) { }
+	}
+}
