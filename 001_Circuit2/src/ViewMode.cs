@@ -7,5 +7,10 @@ namespace Circuit2
 	{
 		Physical = 0,
 		Schematic = 1,
+		Normal,
+		Selected,
+		Editing,
+		Hover,
+		Pasted,
 	}
 }

@@ -170,6 +170,14 @@ namespace Foundation
 		}
 	}
 
+	public class NSBundle : NSObject
+	{
+		public static NSBundle MainBundle { get; } = new NSBundle ();
+
+		/// <summary>The app's bundle is the folder the program runs from.</summary>
+		public string BundlePath => AppContext.BaseDirectory;
+	}
+
 	public class NSLocale : NSObject
 	{
 		public static string[] PreferredLanguages => new[] { System.Globalization.CultureInfo.CurrentUICulture.Name }.Where (n => n.Length > 0).ToArray ();

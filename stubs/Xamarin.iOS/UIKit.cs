@@ -113,6 +113,18 @@ namespace UIKit
 		public static UIImage FromBundle (string name) => null;
 	}
 
+	/// <summary>A path is kept as its points; nothing is drawn.</summary>
+	public class UIBezierPath : NSObject
+	{
+		public System.Collections.Generic.List<CGPoint> Points { get; } = new System.Collections.Generic.List<CGPoint> ();
+
+		public void MoveTo (CGPoint point) => Points.Add (point);
+
+		public void AddLineTo (CGPoint point) => Points.Add (point);
+
+		public void ClosePath () { }
+	}
+
 	public class UIView : UIResponder
 	{
 		readonly List<UIView> subviews = new List<UIView> ();

@@ -37,6 +37,11 @@ namespace Circuit2.Elements
 
         public static readonly EditMode Default = new EditMode(SimulationMode.Kit, false, false);
 
+        /// <summary>
+        /// No edit mode: the element is assembled.
+        /// </summary>
+        public static readonly EditMode None = null;
+
         public EditMode(SimulationMode simulation, bool lockRequested, bool assemblyRequested)
         {
             Simulation = simulation;

@@ -8,5 +8,9 @@ namespace Circuit2.Elements
 		Stopped = 0,
 		ElectricalOnly = 1,
 		Running = 2,
+		BodyAssembly,
+		Kit,
+		Assembled,
+		Spice,
 	}
 }

@@ -15,5 +15,6 @@ namespace Circuit2.Model
 		Solid,
 		Sky,
 		WildernessLabs,
+		Studio,
 	}
 }

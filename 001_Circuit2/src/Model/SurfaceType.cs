@@ -15,5 +15,6 @@ namespace Circuit2.Model
 		Solid,
 		Checker,
 		Grid,
+		Sand,
 	}
 }

@@ -5,10 +5,6 @@ using CoreGraphics;
 using UIKit;
 using SceneKit;
 
-using CircuitObject3D = Circuit2.Graph3D.Object3D;
-
-using CircuitTouchLib;
-
 namespace Circuit2.Model
 {
     public class Workspace : Entity
@@ -28,30 +24,30 @@ namespace Circuit2.Model
 
         [Utilities.Inspector(Order=101)]
         public SkyType SkyType {
+            get { return skyType; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref skyType, value); }
         }
 
         [Utilities.Inspector(Order=102)]
         public UIColor SkyColor {
+            get { return skyColor; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref skyColor, value); }
         }
 
         [Utilities.Inspector(Order=103)]
         public SurfaceType SurfaceType {
+            get { return surfaceType; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref surfaceType, value); }
         }
 
         [Utilities.Inspector(Order=104)]
         public UIColor SurfaceColor {
+            get { return surfaceColor; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref surfaceColor, value); }
         }
 
         /// <summary>
@@ -59,9 +55,9 @@ namespace Circuit2.Model
         /// </summary>
         [Utilities.Inspector(Order = 105, Min = 1.0, Max = 1e3)]
         public double GridSize {
+            get { return gridSize; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref gridSize, value); }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -94,30 +90,30 @@ namespace Circuit2.Model
 
         [Utilities.Inspector(Order = 1010)]
         public bool ReflectiveSurface {
+            get { return reflectiveSurface; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref reflectiveSurface, value); }
         }
 
         [Utilities.Inspector(Order = 1011)]
         public bool Headlamp {
+            get { return headlamp; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref headlamp, value); }
         }
 
         [Utilities.Inspector(Order = 1012)]
         public bool HDR {
+            get { return hdr; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref hdr, value); }
         }
 
         [Utilities.Inspector(Order = 1013)]
         public bool DepthOfField {
+            get { return depthOfField; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref depthOfField, value); }
         }
 
         /// <summary>
@@ -125,9 +121,9 @@ namespace Circuit2.Model
         /// </summary>
         [Utilities.Inspector(Order = 1014, Min=1, Max=256)]
         public double FStop {
+            get { return fStop; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref fStop, value); }
         }
 
         /// <summary>
@@ -135,16 +131,16 @@ namespace Circuit2.Model
         /// </summary>
         [Utilities.InspectorIgnore]
         public bool Jitter {
+            get { return jitter; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref jitter, value); }
         }
 
         [Utilities.Inspector(Order = 1016)]
         public bool AntiAlias {
+            get { return antiAlias; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set {
-            }
+            set { SetProperty (ref antiAlias, value); }
         }
 
         [Utilities.InspectorIgnore]

@@ -15,10 +15,12 @@ namespace Circuit2.Utilities
         /// Clears entries older than maxLifetime and returns a bool.
         /// </summary>
         public abstract bool ClearOld(double maxLifetime);
-        public string Name { get; }
+        public string Name => name;
 
         protected Cache(string name)
         {
+            this.name = name;
+            Caches.Register(this);
         }
     }
 }

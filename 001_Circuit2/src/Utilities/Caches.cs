@@ -13,18 +13,27 @@ namespace Circuit2.Utilities
         /// </summary>
         static readonly Stopwatch sw = Stopwatch.StartNew();
 
-        public static double Now { get; }
+        public static double Now => sw.Elapsed.TotalSeconds;
 
         public static void Register(Cache cache)
         {
+            caches.Add(cache);
         }
 
         public static void Clear()
         {
+            foreach (var c in caches)
+            {
+                c.Clear();
+            }
         }
 
         public static void LogDebug()
         {
+            foreach (var c in caches)
+            {
+                Debug.WriteLine($"Cache {c.Name}: {c.NumEntries} entries, {c.ByteSize} bytes");
+            }
         }
     }
 }

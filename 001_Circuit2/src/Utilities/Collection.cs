@@ -14,18 +14,18 @@ namespace Circuit2.Utilities
         readonly object listLock = new object();
         readonly System.Collections.Generic.List<T> list;
 
-        public int Count { get; }
+        public int Count { get { lock (listLock) return list.Count; } }
 
         public bool IsReadOnly { get; }
 
-        public object SyncRoot { get; }
-        public bool IsSynchronized { get; }
+        public object SyncRoot => listLock;
+        public bool IsSynchronized => true;
 
         bool IList.IsFixedSize { get; }
         public event NotifyCollectionChangedEventHandler CollectionChanged
         {
-            add { }
-            remove { }
+            add { collectionChanged += value; }
+            remove { collectionChanged -= value; }
         }
 
         /// <summary>
@@ -33,19 +33,114 @@ namespace Circuit2.Utilities
         /// </summary>
         NotifyCollectionChangedEventHandler collectionChanged;
 
+        public Collection()
+        {
+            list = new System.Collections.Generic.List<T>();
+        }
+
+        public Collection(System.Collections.Generic.IEnumerable<T> items)
+        {
+            list = new System.Collections.Generic.List<T>(items);
+        }
+
         object IList.this[int index]
         {
-            set { }
+            get => this[index];
+            set { this[index] = (T)value; }
         }
-        public T this[int index] { set { } }
+        public T this[int index]
+        {
+            get { lock (listLock) return list[index]; }
+            set
+            {
+                T old;
+                lock (listLock)
+                {
+                    old = list[index];
+                    list[index] = value;
+                }
+                collectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, old, index));
+            }
+        }
 
         public void Clear()
         {
+            T[] old;
+            lock (listLock)
+            {
+                old = list.ToArray();
+                list.Clear();
+            }
+            if (old.Length > 0)
+                collectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, old, 0));
         }
 
         public void Add(T item)
         {
+            int index;
+            lock (listLock)
+            {
+                index = list.Count;
+                list.Add(item);
+            }
+            collectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
         }
+
+        int IList.Add(object value)
+        {
+            Add((T)value);
+            return Count - 1;
+        }
+
+        public void Insert(int index, T item, bool notify)
+        {
+            lock (listLock)
+            {
+                list.Insert(index, item);
+            }
+            if (notify)
+                collectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, item, index));
+        }
+
+        public bool Contains(T item)
+        {
+            lock (listLock) return list.Contains(item);
+        }
+
+        bool IList.Contains(object value) => value is T t && Contains(t);
+
+        public int IndexOf(T item)
+        {
+            lock (listLock) return list.IndexOf(item);
+        }
+
+        int IList.IndexOf(object value) => value is T t ? IndexOf(t) : -1;
+
+        public bool Remove(T item)
+        {
+            int index;
+            lock (listLock)
+            {
+                index = list.IndexOf(item);
+                if (index < 0)
+                    return false;
+                list.RemoveAt(index);
+            }
+            collectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
+            return true;
+        }
+
+        /// <summary>
+        /// Enumerates a snapshot, so the collection may change while it is enumerated.
+        /// </summary>
+        public IEnumerator<T> GetEnumerator()
+        {
+            T[] items;
+            lock (listLock) items = list.ToArray();
+            return ((IEnumerable<T>)items).GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         /// <summary>
         /// Forwards with true as the third argument to the three-argument Insert.
@@ -58,14 +153,30 @@ namespace Circuit2.Utilities
         void IList.Insert(int index, object value) => Insert(index, (T)value);
         void IList.Remove(object value)
         {
+            if (value is T t)
+                Remove(t);
         }
 
         public void RemoveAt(int index)
         {
+            T item;
+            lock (listLock)
+            {
+                item = list[index];
+                list.RemoveAt(index);
+            }
+            collectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, item, index));
         }
 
         public void RemoveAll(Predicate<T> p)
         {
+            T[] items;
+            lock (listLock) items = list.ToArray();
+            foreach (var item in items)
+            {
+                if (p(item))
+                    Remove(item);
+            }
         }
 
         public void CopyTo(T[] array, int arrayIndex)
@@ -101,6 +212,8 @@ namespace Circuit2.Utilities
 
         public void AddRange(System.Collections.Generic.IEnumerable<T> collection)
         {
+            foreach (var item in collection)
+                Add(item);
         }
     }
 }

@@ -21,57 +21,67 @@ namespace Circuit2.Utilities
 
         public bool HideName
         {
-            set { }
+            get { return _hideName; }
+            set { _hideName = value; }
         }
 
         public int Order
         {
-            set { }
+            get { return _order; }
+            set { _order = value; }
         }
 
         public bool IsIntegral
         {
-            set { }
+            get { return _integral; }
+            set { _integral = value; }
         }
 
         public bool InlineList
         {
-            set { }
+            get { return _inlineList; }
+            set { _inlineList = value; }
         }
 
         public string Units
         {
-            set { }
+            get { return _units; }
+            set { _units = value; }
         }
 
         public double UnitsScale
         {
-            set { }
+            get { return _unitsScale; }
+            set { _unitsScale = value; }
         }
 
         /// <summary>
         /// Reported separately from Units, since a property may have no units.
         /// </summary>
-        public bool HasUnits { get; }
+        public bool HasUnits => !string.IsNullOrEmpty(_units);
 
         public double Min
         {
-            set { }
+            get { return _min; }
+            set { _min = value; }
         }
 
         public double Max
         {
-            set { }
+            get { return _max; }
+            set { _max = value; }
         }
 
         public bool IsColor
         {
-            set { }
+            get { return _color; }
+            set { _color = value; }
         }
 
         public bool IsCode
         {
-            set { }
+            get { return _code; }
+            set { _code = value; }
         }
     }
 
