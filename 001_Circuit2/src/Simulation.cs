@@ -5,7 +5,6 @@ using OpenTK;
 using Circuit2.Elements;
 using SceneKit;
 using Circuit2.Elements.Actuators;
-using Circuit.Middleware;
 
 namespace Circuit2
 {

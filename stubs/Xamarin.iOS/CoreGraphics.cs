@@ -88,6 +88,8 @@ namespace CoreGraphics
 			Components = new[] { red, green, blue, alpha };
 		}
 
+		public CGColor (nfloat gray, nfloat alpha) : this (gray, gray, gray, alpha) { }
+
 		public nfloat[] Components { get; }
 
 		public nfloat Alpha => Components[3];

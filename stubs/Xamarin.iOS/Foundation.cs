@@ -369,6 +369,81 @@ namespace Foundation
 		}
 	}
 
+	/// <summary>
+	/// Undo and redo stacks of registrations; undoing calls the target's method exported under the
+	/// selector, and what it registers meanwhile goes on the redo stack.
+	/// </summary>
+	public class NSUndoManager : NSObject
+	{
+		readonly Stack<(NSObject target, ObjCRuntime.Selector selector, NSObject arg, string name)> undos = new Stack<(NSObject, ObjCRuntime.Selector, NSObject, string)> ();
+		readonly Stack<(NSObject target, ObjCRuntime.Selector selector, NSObject arg, string name)> redos = new Stack<(NSObject, ObjCRuntime.Selector, NSObject, string)> ();
+
+		public bool IsUndoing { get; private set; }
+
+		public bool IsRedoing { get; private set; }
+
+		public bool CanUndo => undos.Count > 0;
+
+		public bool CanRedo => redos.Count > 0;
+
+		public string UndoActionName => undos.Count > 0 ? undos.Peek ().name ?? "" : "";
+
+		public string RedoActionName => redos.Count > 0 ? redos.Peek ().name ?? "" : "";
+
+		public void RegisterUndoWithTarget (NSObject target, ObjCRuntime.Selector selector, NSObject anObject)
+		{
+			if (IsUndoing)
+				redos.Push ((target, selector, anObject, null));
+			else {
+				undos.Push ((target, selector, anObject, null));
+				if (!IsRedoing)
+					redos.Clear ();
+			}
+		}
+
+		public void SetActionName (string actionName)
+		{
+			var s = IsUndoing ? redos : undos;
+			if (s.Count > 0) {
+				var top = s.Pop ();
+				s.Push ((top.target, top.selector, top.arg, actionName));
+			}
+		}
+
+		public void Undo ()
+		{
+			if (undos.Count == 0)
+				return;
+			var u = undos.Pop ();
+			IsUndoing = true;
+			try { Perform (u.target, u.selector, u.arg); SetActionName (u.name); }
+			finally { IsUndoing = false; }
+		}
+
+		public void Redo ()
+		{
+			if (redos.Count == 0)
+				return;
+			var r = redos.Pop ();
+			IsRedoing = true;
+			try { Perform (r.target, r.selector, r.arg); SetActionName (r.name); }
+			finally { IsRedoing = false; }
+		}
+
+		public void RemoveAllActions ()
+		{
+			undos.Clear ();
+			redos.Clear ();
+		}
+
+		static void Perform (NSObject target, ObjCRuntime.Selector selector, NSObject arg)
+		{
+			var m = target.GetType ().GetMethods (System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+				.FirstOrDefault (x => x.GetCustomAttributes (typeof (ExportAttribute), true).Cast<ExportAttribute> ().Any (e => e.Selector == selector.Name));
+			m?.Invoke (m.IsStatic ? null : target, m.GetParameters ().Length == 0 ? null : new object[] { arg });
+		}
+	}
+
 	public class NSAutoreleasePool : NSObject
 	{
 	}

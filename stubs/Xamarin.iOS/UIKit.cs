@@ -80,6 +80,62 @@ namespace UIKit
 
 	public class UIResponder : NSObject
 	{
+		public virtual NSUndoManager UndoManager { get; } = new NSUndoManager ();
+	}
+
+	[Flags]
+	public enum UIKeyModifierFlags { AlphaShift = 1 << 16, Shift = 1 << 17, Control = 1 << 18, Alternate = 1 << 19, Command = 1 << 20, NumericPad = 1 << 21 }
+
+	public class UIFont : NSObject
+	{
+		UIFont (string name, nfloat size) { Name = name; PointSize = size; }
+
+		public string Name { get; }
+
+		public nfloat PointSize { get; }
+
+		public static UIFont FromName (string name, nfloat size) => new UIFont (name, size);
+
+		public static UIFont SystemFontOfSize (nfloat size) => new UIFont (".SFUI", size);
+
+		public static UIFont BoldSystemFontOfSize (nfloat size) => new UIFont (".SFUI-Bold", size);
+	}
+
+	/// <summary>The general pasteboard keeps its items in memory, for this process.</summary>
+	public class UIPasteboard : NSObject
+	{
+		readonly Dictionary<string, NSData> items = new Dictionary<string, NSData> ();
+
+		public static UIPasteboard General { get; } = new UIPasteboard ();
+
+		public string[] Types { get { lock (items) return items.Keys.ToArray (); } }
+
+		public bool HasStrings => Contains (new[] { "public.utf8-plain-text" });
+
+		public string String {
+			get => DataForPasteboardType ("public.utf8-plain-text")?.ToString ();
+			set => SetData (NSData.FromString (value), "public.utf8-plain-text");
+		}
+
+		public void SetData (NSData data, string pasteboardType)
+		{
+			lock (items) {
+				items.Clear ();
+				items[pasteboardType] = data;
+			}
+		}
+
+		public NSData DataForPasteboardType (string pasteboardType)
+		{
+			lock (items)
+				return items.TryGetValue (pasteboardType, out var d) ? d : null;
+		}
+
+		public bool Contains (string[] pasteboardTypes)
+		{
+			lock (items)
+				return pasteboardTypes.Any (items.ContainsKey);
+		}
 	}
 
 	public class UIScreen : NSObject
@@ -103,9 +159,27 @@ namespace UIKit
 
 		public static UIColor FromRGBA (nfloat red, nfloat green, nfloat blue, nfloat alpha) => new UIColor (red, green, blue, alpha);
 
+		public static UIColor FromCGColor (CGColor color) => new UIColor (color.Components[0], color.Components[1], color.Components[2], color.Alpha);
+
+		public UIColor ColorWithAlpha (nfloat alpha) => new UIColor (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], alpha);
+
 		public static UIColor White => new UIColor (1, 1);
 		public static UIColor Black => new UIColor (0, 1);
 		public static UIColor Clear => new UIColor (0, 0);
+		public static UIColor Gray => new UIColor (0.5, 1);
+		public static UIColor Red => FromRGB (1, 0, 0);
+		public static UIColor Green => FromRGB (0, 1, 0);
+		public static UIColor Blue => FromRGB (0, 0, 1);
+		public static UIColor Cyan => FromRGB (0, 1, 1);
+		public static UIColor Yellow => FromRGB (1, 1, 0);
+		public static UIColor Magenta => FromRGB (1, 0, 1);
+		public static UIColor Orange => FromRGB (1, 0.5, 0);
+		public static UIColor Purple => FromRGB (0.5, 0, 0.5);
+		public static UIColor Brown => FromRGB (0.6, 0.4, 0.2);
+
+		public override bool Equals (object obj) => obj is UIColor c && c.CGColor.Components.SequenceEqual (CGColor.Components);
+
+		public override int GetHashCode () => HashCode.Combine (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], CGColor.Components[3]);
 	}
 
 	public class UIImage : NSObject

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Circuit2.Utilities;
 using Circuit2.Elements;
 using Circuit2.Views;
+using EditorViewController = Circuit2.Editor;
 
 namespace Circuit2.Elements
 {

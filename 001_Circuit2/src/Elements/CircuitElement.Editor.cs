@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Threading;
 using AVFoundation;
 using CoreAnimation;
-using CoreFoundation;
 using CoreGraphics;
 using Foundation;
 using Newtonsoft.Json;
@@ -13,8 +12,6 @@ using SceneKit;
 using UIKit;
 using Microsoft.AppCenter.Crashes;
 using Circuit2.Utilities;
-using Circuit2.Utilities.EditorDialogs;
-using Circuit2.Utilities.Storage;
 using Circuit2.Elements;
 using Circuit2.Views;
 

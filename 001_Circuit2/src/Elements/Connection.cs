@@ -1,4 +1,3 @@
-using Circuit2.Control;
 using System;
 using System.Xml.Linq;
 using UIKit;
@@ -11,8 +10,6 @@ using SceneKit;
 using Circuit2.Utilities;
 using Foundation;
 using CoreGraphics;
-using static Circuit2.CameraState;
-using Circuit2.Shopper;
 using System.Runtime.CompilerServices;
 
 namespace Circuit2.Elements
@@ -64,6 +61,7 @@ namespace Circuit2.Elements
 
 		bool _highlightConnection;
 		public UIColor Color {
+			get => color;
 			set {
 				Circuit2ViewController.HandleBeginChange (this);
 

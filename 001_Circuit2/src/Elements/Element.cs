@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
+using System.Linq;
 using UIKit;
 using SceneKit;
 using Newtonsoft.Json;
-using Circuit2.Circuit;
 using CoreGraphics;
 using System.Runtime.CompilerServices;
 using Circuit2.Utilities;
-using Circuit2.iOS.UI;
 using Circuit2.UI;
 
 namespace Circuit2.Elements
@@ -114,33 +113,43 @@ namespace Circuit2.Elements
         private string name;
 
         [Inspector(Order = 100)]
-        public string Name { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public string Name { get { return name; } [MethodImpl(MethodImplOptions.NoInlining)] set { if (name == value) return; AddUndo(); name = value; UpdateNodeName(); Notify(); } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void UpdateNodeName() { }
+        private void UpdateNodeName() { Node.Name = name ?? GetType().Name; }
 
         #endregion
 
         #region Positioning
 
         [InspectorIgnore]
-        public SCNMatrix4 Transform { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public SCNMatrix4 Transform { get { return Node.Transform; } [MethodImpl(MethodImplOptions.NoInlining)] set { if (Node.Transform == value) return; AddUndo(); SetTransform(value, true); } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void SetTransform(SCNMatrix4 rawValue, bool updateNode) { }
+        public void SetTransform(SCNMatrix4 rawValue, bool updateNode)
+        {
+            if (updateNode)
+            {
+                Node.Transform = rawValue;
+            }
+            UpdateAttachedJoints();
+            Notify(nameof(Transform));
+        }
+
+        SCNMatrix4? schematicTransform;
 
         [InspectorIgnore]
-        public SCNMatrix4? SchematicTransform { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public SCNMatrix4? SchematicTransform { get { return schematicTransform; } [MethodImpl(MethodImplOptions.NoInlining)] set { schematicTransform = value; Notify(); } }
 
         private Group group;
 
         [JsonIgnore]
         [InspectorIgnore]
-        public Element Parent { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public Element Parent { [MethodImpl(MethodImplOptions.NoInlining)] get { return group; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public Group Group { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public Group Group { get { return group; } [MethodImpl(MethodImplOptions.NoInlining)] set { if (group == value) return; group = value; Notify(); } }
 
         #endregion
 
@@ -159,31 +168,31 @@ namespace Circuit2.Elements
 
         [JsonIgnore]
         [InspectorIgnore]
-        public virtual SCNNode PositionNode { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public virtual SCNNode PositionNode { [MethodImpl(MethodImplOptions.NoInlining)] get { return Node; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public SCNNode GeometryNode { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public SCNNode GeometryNode { [MethodImpl(MethodImplOptions.NoInlining)] get { return geometryNode; } protected set { geometryNode.RemoveFromParentNode(); geometryNode = value; TransformNode.AddChildNode(value); } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public SCNGeometry Geometry { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public SCNGeometry Geometry { [MethodImpl(MethodImplOptions.NoInlining)] get { return geometry; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public SCNNode SchematicNode { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public SCNNode SchematicNode { [MethodImpl(MethodImplOptions.NoInlining)] get { return schematicNode; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public ViewMode CurrentViewMode { get { return currentViewMode; } [MethodImpl(MethodImplOptions.NoInlining)] private set { } }
+        public ViewMode CurrentViewMode { get { return currentViewMode; } [MethodImpl(MethodImplOptions.NoInlining)] private set { currentViewMode = value; Notify(); } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public InspectorElement PresentedInspector { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public InspectorElement PresentedInspector { [MethodImpl(MethodImplOptions.NoInlining)] get { return presentedInspector; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public bool IsSelected { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public bool IsSelected { get { return isSelected; } [MethodImpl(MethodImplOptions.NoInlining)] set { if (isSelected == value) return; isSelected = value; HandleIsSelectedChanged(true); Notify(); } }
 
         private bool isSelected;
 
@@ -193,13 +202,23 @@ namespace Circuit2.Elements
         readonly SCNNode nodeOverlaysNode;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected virtual void HandleIsSelectedChanged(bool animated) { }
+        protected virtual void HandleIsSelectedChanged(bool animated) { InvalidateSelectionNode(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void InvalidateSelectionNode() { }
+        protected void InvalidateSelectionNode() { UpdateSelectionNode(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void GetAllGeometries(SCNNode node, List<SCNGeometry> geometries) { }
+        private static void GetAllGeometries(SCNNode node, List<SCNGeometry> geometries)
+        {
+            if (node.Geometry != null)
+            {
+                geometries.Add(node.Geometry);
+            }
+            foreach (var c in node.ChildNodes)
+            {
+                GetAllGeometries(c, geometries);
+            }
+        }
 
         // This is used to easily recognize nodes during touch events
         public class ElementNode : SCNNode
@@ -210,10 +229,10 @@ namespace Circuit2.Elements
             /// </summary>
             private readonly WeakReference<Element> element;
 
-            public Element Element { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+            public Element Element { [MethodImpl(MethodImplOptions.NoInlining)] get { return element.TryGetTarget(out var e) ? e : null; } }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public ElementNode(Element element) { }
+            public ElementNode(Element element) { this.element = new WeakReference<Element>(element); }
         }
 
         public class TouchEvent
@@ -242,21 +261,46 @@ namespace Circuit2.Elements
             const float minHitSize = 44;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            static HitBox() { }
+            static HitBox() { geometry = SCNBox.Create(1, 1, 1, 0); geometry.FirstMaterial.Transparency = 0; dlen = 1; }
+
+            readonly SCNVector3 position, physicalSize;
 
             /// <summary>
             /// physicalSize is the real extent of the part; each axis can be expanded on either
             /// side, both sides, or not at all to reach the minimum touch size.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public HitBox(SCNVector3 position, SCNVector3 physicalSize, Expansion expandX = Expansion.Both, Expansion expandY = Expansion.Both, Expansion expandZ = Expansion.Both) { }
+            public HitBox(SCNVector3 position, SCNVector3 physicalSize, Expansion expandX = Expansion.Both, Expansion expandY = Expansion.Both, Expansion expandZ = Expansion.Both)
+            {
+                this.position = position;
+                this.physicalSize = physicalSize;
+                ExpandX = expandX;
+                ExpandY = expandY;
+                ExpandZ = expandZ;
+                Node = SCNNode.FromGeometry(geometry);
+                Node.Name = "HitBox";
+                Node.Opacity = 0;
+                Node.Position = position;
+                Node.Scale = physicalSize / dlen;
+            }
 
             /// <summary>
             /// The on-screen size of the box depends on the current view scale, so this has to run
             /// again whenever the render info changes, not only when the box is created.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public void UpdateRenderSize(ref Element.UpdateInfo info) { }
+            public void UpdateRenderSize(ref Element.UpdateInfo info)
+            {
+                var pxPerWorld = (float)PixelsPerMM;
+                float minX = position.X - physicalSize.X / 2, maxX = position.X + physicalSize.X / 2;
+                float minY = position.Y - physicalSize.Y / 2, maxY = position.Y + physicalSize.Y / 2;
+                float minZ = position.Z - physicalSize.Z / 2, maxZ = position.Z + physicalSize.Z / 2;
+                Expand(ref minX, ref maxX, ExpandX, pxPerWorld);
+                Expand(ref minY, ref maxY, ExpandY, pxPerWorld);
+                Expand(ref minZ, ref maxZ, ExpandZ, pxPerWorld);
+                Node.Position = new SCNVector3((minX + maxX) / 2, (minY + maxY) / 2, (minZ + maxZ) / 2);
+                Node.Scale = new SCNVector3(maxX - minX, maxY - minY, maxZ - minZ) / dlen;
+            }
 
             /// <summary>
             /// Grows the min/max interval along one axis as the Expansion value says: None leaves
@@ -264,7 +308,31 @@ namespace Circuit2.Elements
             /// turns the screen-size target into world units.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            static void Expand(ref float min, ref float max, Expansion expansion, float pxPerWorld) { }
+            static void Expand(ref float min, ref float max, Expansion expansion, float pxPerWorld)
+            {
+                if (pxPerWorld <= 0)
+                {
+                    return;
+                }
+                var missing = minHitSize / pxPerWorld - (max - min);
+                if (missing <= 0)
+                {
+                    return;
+                }
+                switch (expansion)
+                {
+                    case Expansion.Both:
+                        min -= missing / 2;
+                        max += missing / 2;
+                        break;
+                    case Expansion.Max:
+                        max += missing;
+                        break;
+                    case Expansion.Min:
+                        min -= missing;
+                        break;
+                }
+            }
 
             public enum Expansion { None, Both, Max, Min }
         }
@@ -285,7 +353,7 @@ namespace Circuit2.Elements
         // We don't have to worry about an Element being stuckable without being draggable, because we just want to let the user work harder in that situation.
         [JsonIgnore]
         [InspectorIgnore]
-        public virtual bool IsDraggable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public virtual bool IsDraggable { [MethodImpl(MethodImplOptions.NoInlining)] get { return true; } }
 
         #endregion
 
@@ -301,19 +369,19 @@ namespace Circuit2.Elements
 
         [JsonIgnore]
         [Inspector(InlineList = true)]
-        public Port[] Ports { get { return ports; } [MethodImpl(MethodImplOptions.NoInlining)] private set { } }
+        public Port[] Ports { get { return ports; } [MethodImpl(MethodImplOptions.NoInlining)] private set { ports = value; } }
 
         [InspectorIgnore]
         [JsonIgnore]
-        public virtual bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public virtual bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get { return false; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public int CircuitPortCount { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public int CircuitPortCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return circuitPortCount; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public virtual bool AllowSelfConnections { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public virtual bool AllowSelfConnections { [MethodImpl(MethodImplOptions.NoInlining)] get { return false; } }
 
         [InspectorIgnore]
         [JsonIgnore]
@@ -321,7 +389,7 @@ namespace Circuit2.Elements
 
         [InspectorIgnore]
         [JsonIgnore]
-        public EditMode EditMode { get { return editMode; } [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public EditMode EditMode { get { return editMode; } [MethodImpl(MethodImplOptions.NoInlining)] set { if (editMode == value) return; var old = editMode; editMode = value; OnEditModeChanged(old); HandleSnapPlaneChanged(); } }
 
         // This acts like an override to nullify the SnapPlane. It is important to do this so that the user can break away from a ground connection
         // after the element has been built once into the circuit
@@ -336,23 +404,44 @@ namespace Circuit2.Elements
         }
 
         [JsonIgnore]
-        public SCNVector3 StuckPosition { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public SCNVector3 StuckPosition { get { return Node.Position; } [MethodImpl(MethodImplOptions.NoInlining)] set { AddUndo(); Node.Position = value; SetTransform(Node.Transform, false); } }
 
         [JsonIgnore]
         [Inspector(Units = "°", Min = 0, Max = 360)]
-        public SCNVector3 StuckAngles { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public SCNVector3 StuckAngles { get { return Node.EulerAngles * (float)(180 / Math.PI); } [MethodImpl(MethodImplOptions.NoInlining)] set { AddUndo(); Node.EulerAngles = value * (float)(Math.PI / 180); SetTransform(Node.Transform, false); } }
 
+        /// <summary>
+        /// The fixed joint that holds this element to another one, and that other element; both
+        /// are null when the element is not stuck.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void GetStuckTo(out FixedJoint stuckToJoint, out Element stuckToElm) { stuckToJoint = default(FixedJoint); stuckToElm = default(Element); }
+        public void GetStuckTo(out FixedJoint stuckToJoint, out Element stuckToElm)
+        {
+            stuckToJoint = default(FixedJoint);
+            stuckToElm = default(Element);
+            if (group == null)
+            {
+                return;
+            }
+            foreach (var j in group.Children.OfType<FixedJoint>())
+            {
+                if (j.ActiveEndElement == this)
+                {
+                    stuckToJoint = j;
+                    stuckToElm = j.ActiveStartElement;
+                    return;
+                }
+            }
+        }
 
         public class PasteboardData
         {
             private readonly Element[] elements;
 
-            public Element[] Elements { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+            public Element[] Elements { [MethodImpl(MethodImplOptions.NoInlining)] get { return elements; } }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public PasteboardData(Element[] elements) { }
+            public PasteboardData(Element[] elements) { this.elements = elements; }
         }
 
         /// <summary>
@@ -407,7 +496,7 @@ namespace Circuit2.Elements
 
         [Inspector(Units = "g")]
         [JsonIgnore]
-        public double Mass { get { return cachedMass; } [MethodImpl(MethodImplOptions.NoInlining)] private set { } }
+        public double Mass { get { return cachedMass; } [MethodImpl(MethodImplOptions.NoInlining)] private set { cachedMass = value; if (cachedPhysicsBody != null) cachedPhysicsBody.Mass = value / 1000; } }
 
         [JsonIgnore]
         [InspectorIgnore]
@@ -415,19 +504,23 @@ namespace Circuit2.Elements
 
         [JsonIgnore]
         [InspectorIgnore]
-        public double Friction { get { return cachedFriction; } [MethodImpl(MethodImplOptions.NoInlining)] private set { } }
+        public double Friction { get { return cachedFriction; } [MethodImpl(MethodImplOptions.NoInlining)] private set { cachedFriction = value; if (cachedPhysicsBody != null) cachedPhysicsBody.Friction = value; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public SCNPhysicsShape PhysicsShape { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public SCNPhysicsShape PhysicsShape { get { return cachedShape; } [MethodImpl(MethodImplOptions.NoInlining)] set { cachedShape = value; } }
 
         [JsonIgnore]
         [InspectorIgnore]
-        public SCNPhysicsBody CachedPhysicsBody { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public SCNPhysicsBody CachedPhysicsBody { get { return cachedPhysicsBody; } [MethodImpl(MethodImplOptions.NoInlining)] set { cachedPhysicsBody = value; if (physicsEnabled) PositionNode.PhysicsBody = value; } }
 
+        /// <summary>
+        /// While physics is off the node carries no body; the cached one is put back when it is
+        /// turned on again.
+        /// </summary>
         [JsonIgnore]
         [InspectorIgnore]
-        public bool PhysicsEnabled { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+        public bool PhysicsEnabled { get { return physicsEnabled; } [MethodImpl(MethodImplOptions.NoInlining)] set { physicsEnabled = value; PositionNode.PhysicsBody = value ? cachedPhysicsBody : null; } }
 
         #endregion
 
@@ -436,26 +529,80 @@ namespace Circuit2.Elements
         #region Ctor
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static Element() { }
+        static Element()
+        {
+            outlineMaterial = new Lazy<SCNMaterial>(() =>
+            {
+                var m = SCNMaterial.Create();
+                m.Diffuse.Contents = UIColor.Cyan;
+                m.Emission.Contents = UIColor.Cyan;
+                m.LightingModelName = SCNLightingModel.Constant;
+                m.CullMode = SCNCullMode.Front;
+                return m;
+            });
+            resourceFileDatas = new ConcurrentDictionary<string, FileData>();
+        }
 
+        /// <summary>
+        /// The node tree: Node holds the element's transform; under it TransformNode places the
+        /// geometry node, and the schematic and overlay nodes sit beside it.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Element() { }
+        public Element()
+        {
+            Node = new ElementNode(this);
+            TransformNode = new SCNNode { Name = "Transform" };
+            geometryNode = new SCNNode { Name = "Geometry" };
+            schematicNode = new SCNNode { Name = "Schematic" };
+            nodeOverlaysNode = new SCNNode { Name = "Overlays" };
+            Node.AddChildNode(TransformNode);
+            TransformNode.AddChildNode(geometryNode);
+            Node.AddChildNode(schematicNode);
+            Node.AddChildNode(nodeOverlaysNode);
+            hitBoxes = new Collection<HitBox>();
+            ports = new Port[0];
+            cachedFriction = DefaultFriction;
+            UpdateNodeName();
+            InvalidateGeometryAndMaterial();
+        }
+
+        public Element(string name) : this()
+        {
+            this.name = name;
+            UpdateNodeName();
+        }
 
         #endregion
 
         #region Editing
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void Copy() { }
+        public virtual void Copy() { CircuitLoader.Copy(UIPasteboard.General, new[] { this }); }
+
+        /// <summary>
+        /// Adds a copy of this element to its group, a little beside the original.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public virtual void Duplicate()
+        {
+            var copy = CircuitLoader.Clone(new PasteboardData(new[] { this })).Elements;
+            foreach (var e in copy)
+            {
+                e.Transform = e.Transform * SCNMatrix4.CreateTranslation(DuplicateOffset, 0, DuplicateOffset);
+                group?.Children.Add(e);
+            }
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void Duplicate() { }
+        public virtual void Cut() { Copy(); Delete(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void Cut() { }
+        public virtual void Delete() { group?.Children.Remove(this); }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void Delete() { }
+        /// <summary>
+        /// How far a duplicate is moved from its original, in world units along X and Z.
+        /// </summary>
+        public const float DuplicateOffset = 5;
 
         #endregion
 
@@ -477,10 +624,24 @@ namespace Circuit2.Elements
         /// Reset(ResetOptions).
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Reset() { }
+        public void Reset() { Reset(ResetOptions.Animated | ResetOptions.ResetElectronics | ResetOptions.ResetPhysics); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void Reset(ResetOptions options) { }
+        public virtual void Reset(ResetOptions options)
+        {
+            if ((options & ResetOptions.ResetPhysics) != 0)
+            {
+                cachedPhysicsBody?.ResetTransform();
+                InvalidatePhysicsBody();
+            }
+            if ((options & ResetOptions.ResetElectronics) != 0)
+            {
+                foreach (var p in ports)
+                {
+                    p.SetVoltage(0);
+                }
+            }
+        }
 
         #endregion
 
@@ -491,7 +652,18 @@ namespace Circuit2.Elements
         public virtual void PrepareToSetViewMode(ViewMode newMode) { }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void SetViewMode(ViewMode newMode) { }
+        public virtual void SetViewMode(ViewMode newMode)
+        {
+            if (newMode == currentViewMode)
+            {
+                return;
+            }
+            PrepareToSetViewMode(newMode);
+            HideViewMode(currentViewMode);
+            CurrentViewMode = newMode;
+            IsSelected = newMode == ViewMode.Selected || newMode == ViewMode.Editing || newMode == ViewMode.Pasted;
+            ShowViewMode(newMode);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void HideViewMode(ViewMode mode) { }
@@ -500,14 +672,18 @@ namespace Circuit2.Elements
         // For example, we do not hide just the schematicNode (which is translated into the geometryNode when viewMode is inCircuit), because the schematicNode
         // only contains marker-like elements that might be overridden by the user in the case that they want to use the schematic diagram in the scene
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected virtual void ShowViewMode(ViewMode mode) { }
+        protected virtual void ShowViewMode(ViewMode mode)
+        {
+            schematicNode.Hidden = mode == ViewMode.Physical;
+            geometryNode.Hidden = mode == ViewMode.Schematic;
+        }
 
         #endregion
 
         #region Edit Mode
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected virtual void OnEditModeChanged(EditMode oldMode) { }
+        protected virtual void OnEditModeChanged(EditMode oldMode) { Notify(nameof(EditMode)); }
 
         #endregion
 
@@ -517,10 +693,24 @@ namespace Circuit2.Elements
         // For instance, if you unstick A from B, each port on B that is connected to A is unstuck and updated
         // A is also isolated from B in the circuit simulator
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Unstick(Element otherElement, Joint joint) { }
+        public void Unstick(Element otherElement, Joint joint)
+        {
+            foreach (var p in ports)
+            {
+                foreach (var c in p.Connections.Where(c => c == joint && (c.ActiveStartElement == otherElement || c.ActiveEndElement == otherElement)).ToArray())
+                {
+                    p.RemoveConnection(c);
+                }
+            }
+            joint?.Delete();
+            Circuit?.Simulator.SetNeedsAnalysis();
+        }
 
+        /// <summary>
+        /// An assembled element breaks away from its snap plane.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void HandleSnapPlaneChanged() { }
+        void HandleSnapPlaneChanged() { if (IsAssembled) SnapPlane = null; }
 
         #endregion
 
@@ -528,61 +718,145 @@ namespace Circuit2.Elements
 
         [JsonIgnore]
         [InspectorIgnore]
-        public bool HasHardPort { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public bool HasHardPort { [MethodImpl(MethodImplOptions.NoInlining)] get { return ports.Any(p => p.IsHard); } }
 
         #endregion
 
         #region Ports
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void RemovePort(int portIndex) { }
+        protected void RemovePort(int portIndex)
+        {
+            var p = ports[portIndex];
+            p.Node.RemoveFromParentNode();
+            ports = ports.Where((x, i) => i != portIndex).ToArray();
+            for (var i = 0; i < ports.Length; i++)
+            {
+                ports[i].Index = i;
+            }
+            circuitPortCount = Math.Min(circuitPortCount, ports.Length);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void ClearPorts() { }
+        protected void ClearPorts()
+        {
+            foreach (var p in ports)
+            {
+                p.Node.RemoveFromParentNode();
+            }
+            ports = new Port[0];
+            circuitPortCount = 0;
+        }
+
+        /// <summary>
+        /// Gives the element its ports; the first circuitPorts of them (all by default) take part in
+        /// the circuit.
+        /// </summary>
+        protected void SetPorts(Port[] newPorts, int circuitPorts = -1)
+        {
+            ClearPorts();
+            ports = newPorts;
+            circuitPortCount = circuitPorts < 0 ? newPorts.Length : circuitPorts;
+            for (var i = 0; i < newPorts.Length; i++)
+            {
+                newPorts[i].Element = this;
+                newPorts[i].Index = i;
+                TransformNode.AddChildNode(newPorts[i].Node);
+            }
+        }
 
         #endregion
 
         #region Update Logic
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void Update(ref UpdateInfo info) { }
+        public virtual void Update(ref UpdateInfo info)
+        {
+            ValidateGeometry();
+            if (needsMaterial && info.Time - lastMaterialTime >= materialUpdatePeriod)
+            {
+                lastMaterialTime = info.Time;
+                ValidateMaterial();
+            }
+            if (info.Time - lastSafetyTime >= safetyUpdatePeriod)
+            {
+                lastSafetyTime = info.Time;
+                UpdateAttachedJoints();
+            }
+            ValidateSchematic();
+            foreach (var p in ports)
+            {
+                p.Update(ref info);
+            }
+            UpdateHitBoxes(ref info);
+        }
 
         #endregion
 
         #region Updates After Circuit Recompile
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void UpdateAfterPhysics(ref Element.UpdateInfo info) { }
+        public virtual void UpdateAfterPhysics(ref Element.UpdateInfo info)
+        {
+            foreach (var p in ports)
+            {
+                p.UpdateAfterPhysics(ref info);
+            }
+        }
 
         // Event handler for each Element
         // Whenever the topology of the circuit changes, this method is called on all elements in the circuit
         // An element that has electronic components certainly needs to re-construct itself in the simulator
         [MethodImpl(MethodImplOptions.NoInlining)]
         [InspectorIgnore]
-        public virtual void UpdateAfterTopologyChanged() { }
+        public virtual void UpdateAfterTopologyChanged() { InvalidatePhysicsBody(); }
 
         #endregion
 
         #region Updates
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateAttachedJoints() { }
+        void UpdateAttachedJoints()
+        {
+            var js = new List<Joint>();
+            UpdateChildAttachedJoints(js);
+            UpdateParentAttachedJoints(js);
+            foreach (var j in js.Distinct())
+            {
+                j.InvalidatePhysicsBody();
+            }
+        }
 
+        /// <summary>
+        /// Joints whose start is one of this element's ports.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateChildAttachedJoints(List<Joint> js) { }
+        void UpdateChildAttachedJoints(List<Joint> js) { js.AddRange(ports.SelectMany(p => p.Connections).OfType<Joint>().Where(j => j.ActiveStartElement == this)); }
 
+        /// <summary>
+        /// Joints whose end is one of this element's ports.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateParentAttachedJoints(List<Joint> js) { }
+        void UpdateParentAttachedJoints(List<Joint> js) { js.AddRange(ports.SelectMany(p => p.Connections).OfType<Joint>().Where(j => j.ActiveEndElement == this)); }
 
+        /// <summary>
+        /// Changes the node without implicit animations.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void UpdateNode(Action action) { }
+        protected void UpdateNode(Action action)
+        {
+            using (Animation.Disable())
+            {
+                action();
+            }
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [InspectorIgnore]
-        public virtual void DisposeBuffersAndTextures() { }
+        public virtual void DisposeBuffersAndTextures() { geometryNode.Geometry = null; geometry = null; InvalidateGeometryAndMaterial(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected virtual void UpdateGeometry() { }
+        protected virtual void UpdateGeometry() { geometryNode.Geometry = geometry; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void UpdateMaterial() { }
@@ -590,33 +864,87 @@ namespace Circuit2.Elements
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void UpdateSchematic() { }
 
+        /// <summary>
+        /// A selected element shows an outline: a copy of its geometries drawn with the outline
+        /// material over the element.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void UpdateSelectionNode() { }
+        private void UpdateSelectionNode()
+        {
+            selectionNode?.RemoveFromParentNode();
+            selectionNode = null;
+            if (!isSelected)
+            {
+                return;
+            }
+            var geometries = new List<SCNGeometry>();
+            GetAllGeometries(TransformNode, geometries);
+            selectionNode = new SCNNode { Name = SelectionNodeName };
+            foreach (var g in geometries)
+            {
+                var outline = g.Copy();
+                outline.Materials = new[] { outlineMaterial.Value };
+                selectionNode.AddChildNode(SCNNode.FromGeometry(outline));
+            }
+            nodeOverlaysNode.AddChildNode(selectionNode);
+        }
 
         #endregion
 
         #region Invalidation
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void InvalidateGeometry() { }
+        protected void InvalidateGeometry() { needsGeometry = true; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void InvalidateMaterial() { }
+        protected void InvalidateMaterial() { needsMaterial = true; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void InvalidateSchematic() { }
+        protected void InvalidateSchematic() { needsSchematic = true; }
+
+        /// <summary>
+        /// Rebuilds the geometry if it was invalidated, and then the material, which belongs to it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected void ValidateGeometry()
+        {
+            if (!needsGeometry)
+            {
+                return;
+            }
+            needsGeometry = false;
+            UpdateNode(UpdateGeometry);
+            needsMaterial = true;
+            ValidateMaterial();
+            InvalidateSelectionNode();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void ValidateGeometry() { }
+        protected void ValidateMaterial()
+        {
+            if (!needsMaterial)
+            {
+                return;
+            }
+            needsMaterial = false;
+            UpdateNode(UpdateMaterial);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void ValidateMaterial() { }
+        protected void ValidateSchematic()
+        {
+            if (!needsSchematic)
+            {
+                return;
+            }
+            needsSchematic = false;
+            UpdateNode(UpdateSchematic);
+        }
+
+        bool needsGeometry, needsSchematic;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void ValidateSchematic() { }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void InvalidateGeometryAndMaterial() { }
+        protected void InvalidateGeometryAndMaterial() { InvalidateGeometry(); InvalidateMaterial(); }
 
         #endregion
 
@@ -624,29 +952,46 @@ namespace Circuit2.Elements
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [InspectorIgnore]
-        public virtual void InvalidatePhysicsBody() { }
+        public virtual void InvalidatePhysicsBody() { group?.SetNeedsPhysicBody(this); }
 
         /// <summary>
         /// Mass is given in grams, matching the "g" units shown in the inspector for Mass.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetPhysicsBody(SCNGeometry g, double massInGrams, SCNPhysicsShapeType shapeType, double friction = DefaultFriction) { }
+        protected void SetPhysicsBody(SCNGeometry g, double massInGrams, SCNPhysicsShapeType shapeType, double friction = DefaultFriction) { SetPhysicsBody(SCNPhysicsShape.Create(g, shapeType), massInGrams, friction); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetPhysicsBody(SCNGeometry g, SCNMatrix4 transform, double massInGrams, double friction = DefaultFriction) { }
+        protected void SetPhysicsBody(SCNGeometry g, SCNMatrix4 transform, double massInGrams, double friction = DefaultFriction) { SetPhysicsBody(SCNPhysicsShape.Create(new[] { SCNPhysicsShape.Create(g) }, new[] { transform }), massInGrams, friction); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetPhysicsBody(SCNGeometry g, double massInGrams, double friction = DefaultFriction) { }
+        protected void SetPhysicsBody(SCNGeometry g, double massInGrams, double friction = DefaultFriction) { SetPhysicsBody(g, massInGrams, SCNPhysicsShapeType.ConvexHull, friction); }
 
         // Sets the physicsBody of the element according to the geometry mass and center of mass.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void AutoSetPhysicsBody(double massInGrams, double friction = DefaultFriction, bool keepAsCompound = true, bool box = false) { }
+        protected void AutoSetPhysicsBody(double massInGrams, double friction = DefaultFriction, bool keepAsCompound = true, bool box = false)
+        {
+            var geometries = new List<SCNGeometry>();
+            GetAllGeometries(TransformNode, geometries);
+            SCNVector3 min = SCNVector3.Zero, max = SCNVector3.Zero;
+            TransformNode.GetBoundingBox(ref min, ref max);
+            var shape = SCNPhysicsShape.Create(TransformNode, box ? SCNPhysicsShapeType.BoundingBox : SCNPhysicsShapeType.ConvexHull, keepAsCompound);
+            SetPhysicsBody(shape, massInGrams, (min + max) / 2, friction);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetPhysicsBody(SCNPhysicsShape shape, double massInGrams, SCNVector3 centerOfMass, double friction) { }
+        protected void SetPhysicsBody(SCNPhysicsShape shape, double massInGrams, SCNVector3 centerOfMass, double friction)
+        {
+            PhysicsShape = shape;
+            CenterOfMass = centerOfMass;
+            var body = SCNPhysicsBody.CreateBody(IsAssembled ? SCNPhysicsBodyType.Dynamic : SCNPhysicsBodyType.Kinematic, shape);
+            body.CenterOfMassOffset = centerOfMass;
+            CachedPhysicsBody = body;
+            Mass = massInGrams;
+            Friction = friction;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void SetPhysicsBody(SCNPhysicsShape shape, double massInGrams, double friction = DefaultFriction) { }
+        protected void SetPhysicsBody(SCNPhysicsShape shape, double massInGrams, double friction = DefaultFriction) { SetPhysicsBody(shape, massInGrams, SCNVector3.Zero, friction); }
 
         #endregion
 
@@ -656,66 +1001,136 @@ namespace Circuit2.Elements
         public virtual void TouchMoved(TouchEvent touch) { }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void TouchCancelled(TouchEvent touch) { }
+        public virtual void TouchCancelled(TouchEvent touch) { touch.IsTouching = false; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void TouchEnded(TouchEvent touch) { }
+        public virtual void TouchEnded(TouchEvent touch) { touch.IsTouching = false; }
 
         #endregion
 
         #region HitBoxes
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected void ClearHitBoxes() { }
+        protected void ClearHitBoxes()
+        {
+            foreach (var h in hitBoxes)
+            {
+                h.Node.RemoveFromParentNode();
+            }
+            hitBoxes.Clear();
+        }
+
+        protected void AddHitBox(HitBox hitBox)
+        {
+            hitBoxes.Add(hitBox);
+            TransformNode.AddChildNode(hitBox.Node);
+            needsHitBoxUpdate = true;
+        }
+
+        /// <summary>
+        /// The hit boxes are built again at the next update.
+        /// </summary>
+        protected void ResetHitBox()
+        {
+            needsHitBoxUpdate = true;
+        }
 
         [JsonIgnore]
         [Utilities.InspectorIgnore]
-        public virtual bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public virtual bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return true; } }
 
+        /// <summary>
+        /// Hit boxes are sized again at most every hitBoxUpdateWaitTime seconds once they are stale.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public virtual void UpdateHitBoxes(ref UpdateInfo info) { }
+        public virtual void UpdateHitBoxes(ref UpdateInfo info)
+        {
+            if (!needsHitBoxUpdate || info.Time - hitBoxUpdateTime < hitBoxUpdateWaitTime)
+            {
+                return;
+            }
+            needsHitBoxUpdate = false;
+            hitBoxUpdateTime = info.Time;
+            foreach (var h in hitBoxes)
+            {
+                h.UpdateRenderSize(ref info);
+            }
+        }
 
         #endregion
 
         #region Implicit Selection
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected virtual void GetImplicitDragElements(HashSet<Element> elements) { }
+        protected virtual void GetImplicitDragElements(HashSet<Element> elements)
+        {
+            // Elements stuck to this one move with it.
+            if (group == null)
+            {
+                return;
+            }
+            foreach (var j in group.Children.OfType<FixedJoint>().Where(j => j.ActiveStartElement == this))
+            {
+                if (elements.Add(j.ActiveEndElement))
+                {
+                    j.ActiveEndElement.GetImplicitDragElements(elements);
+                }
+            }
+        }
 
         #endregion
 
         #region Flip Editing
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void FlipHorizontally(EditContext context) { }
+        public void FlipHorizontally(EditContext context) { Flip(context, SCNVector3.UnitX); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void FlipVertically(EditContext context) { }
+        public void FlipVertically(EditContext context) { Flip(context, SCNVector3.UnitZ); }
 
         /// <summary>
         /// worldAxis is expressed in world space, not in the element's local space.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Flip(EditContext context, SCNVector3 worldAxis) { }
+        public void Flip(EditContext context, SCNVector3 worldAxis)
+        {
+            // Mirroring along an axis is a half turn about the axis at right angles to it on the
+            // ground, so the part stays right-handed.
+            var turnAxis = SCNVector3.Cross(worldAxis, SCNVector3.UnitY);
+            var center = Node.WorldPosition;
+            TransformWorld(t => t * SCNMatrix4.CreateTranslation(-center) * SCNMatrix4.CreateFromAxisAngle(turnAxis, (float)Math.PI) * SCNMatrix4.CreateTranslation(center));
+        }
 
         /// <summary>
         /// The lambda receives the current local transform and returns the new one.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void TransformLocally(Func<SCNMatrix4, SCNMatrix4> localTransform) { }
+        void TransformLocally(Func<SCNMatrix4, SCNMatrix4> localTransform) { Transform = localTransform(Transform); }
 
         /// <summary>
         /// Like TransformLocally, but the lambda works on the world transform.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void TransformWorld(Func<SCNMatrix4, SCNMatrix4> worldTransform) { }
+        void TransformWorld(Func<SCNMatrix4, SCNMatrix4> worldTransform)
+        {
+            var parent = Node.ParentNode;
+            var world = worldTransform(Node.WorldTransform);
+            Transform = parent == null ? world : world * SCNMatrix4.Invert(parent.WorldTransform);
+        }
 
         #endregion
 
         #region Deletion Editing
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Detach() { }
+        public void Detach()
+        {
+            // Every connection on the element's ports goes, wires and joints alike.
+            foreach (var c in ports.SelectMany(p => p.Connections).Distinct().ToArray())
+            {
+                c.Delete();
+            }
+        }
 
         #endregion
 

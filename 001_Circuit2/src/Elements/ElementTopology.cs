@@ -3,7 +3,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System;
 using Circuit2.Utilities;
-using Circuit2.ViewModels;
 
 namespace Circuit2.Elements
 {
@@ -64,7 +63,7 @@ namespace Circuit2.Elements
 						if (ele is Wire && (!(ele as Wire).Stretched || ele.TraceNoResistanceFlag)) nullSet.UnionWith(node);
                 }
 				foreach (var j in joinmap)
-					ParentElements.UnionWith(j);
+					ParentElements.Add(j);
 			}
 			// we can safely add whole nodes at a time since they are already isolated by complexity
 			// set differencing in the below 2 statements fixes nodes like 3 wire nodes with 3 resistors attached as one isolated bundle

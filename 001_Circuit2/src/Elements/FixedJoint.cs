@@ -1,4 +1,3 @@
-using Circuit2.Control;
 using System;
 using UIKit;
 using CoreAnimation;

@@ -14,6 +14,7 @@ namespace Circuit2.Elements
 
         public Collection<Element> Children
         {
+            get { return children; }
             set
             {
                 // The field is initialised to an empty collection, so this setter throws unless
@@ -73,6 +74,7 @@ namespace Circuit2.Elements
 
         public Group()
         {
+            children.CollectionChanged += HandleChildrenChanged;
         }
 
         protected override void BindReference(string propertyName, Entity reference, bool undoable)
@@ -120,7 +122,7 @@ namespace Circuit2.Elements
             
             // Children are marked Pasted only when the group first enters Pasted, and this happens
             // before the group's own mode changes.
-            if (ViewMode != ViewMode.Pasted && newMode == ViewMode.Pasted)
+            if (CurrentViewMode != ViewMode.Pasted && newMode == ViewMode.Pasted)
             {
                 foreach (var child in children)
                 {
@@ -131,7 +133,7 @@ namespace Circuit2.Elements
         
         public override void SetViewMode(ViewMode newMode)
         {
-            var oldMode = ViewMode;
+            var oldMode = CurrentViewMode;
             
             base.SetViewMode(newMode);
 
@@ -164,7 +166,7 @@ namespace Circuit2.Elements
             {
                 // A nested group counts as selected when any of its descendants is selected, so
                 // clipboard actions take the whole subgroup.
-                return (from child in children let groupChild = child as Group where (child.ViewMode == ViewMode.Selected || child.ViewMode == ViewMode.Pasted) || (groupChild != null && groupChild.HasSelectedElements) select child).ToArray();
+                return (from child in children let groupChild = child as Group where (child.CurrentViewMode == ViewMode.Selected || child.CurrentViewMode == ViewMode.Pasted) || (groupChild != null && groupChild.HasSelectedElements) select child).ToArray();
             }
         }
 
@@ -199,7 +201,7 @@ namespace Circuit2.Elements
                     group.DeselectAllExcept(dontDeselectElement);
                     continue;
                 }
-                if (child.ViewMode == ViewMode.Selected)
+                if (child.CurrentViewMode == ViewMode.Selected)
                 {
                     child.SetViewMode(ViewMode.Normal);                        
                 }
@@ -213,9 +215,7 @@ namespace Circuit2.Elements
             if (selected.Length > 0)
             {
                 SerializationHelper.Cut<Entity[]>(selected);
-                App.Instance.PlayPasteSound();
-                var editorView = EditorView.Instance;
-                editorView.PushDeleteAction(selected);
+                RemoveElements(selected);
             }
         }
 
@@ -226,7 +226,6 @@ namespace Circuit2.Elements
             if (selected.Length > 0)
             {
                 SerializationHelper.Copy<Entity[]>(selected);
-                App.Instance.PlayPasteSound();
             }
         }
 
@@ -236,9 +235,7 @@ namespace Circuit2.Elements
             var selected = SelectedElements;
             if (selected.Length > 0)
             {
-                App.Instance.PlayMagnetSound();
-                var editorView = EditorView.Instance;
-                editorView.PushDeleteAction(selected);
+                RemoveElements(selected);
             }
         }
 
@@ -248,10 +245,7 @@ namespace Circuit2.Elements
             var selected = SelectedElements;
             if (selected.Length > 0)
             {
-                SerializationHelper.Cut<Entity[]>(selected);
-                App.Instance.PlayPasteSound();
-                var editorView = EditorView.Instance;
-                editorView.PushDeleteAction(selected);
+                AddElements(SerializationHelper.Clone(selected));
             }
         }
 
@@ -263,21 +257,19 @@ namespace Circuit2.Elements
         {
             // Only the first pasted element gets a create action; any others returned by the paste
             // are ignored.
-            var element = SerializationHelper.Paste<Element[]>(context.EditorView).FirstOrDefault();
+            var element = SerializationHelper.Paste<Element[]>(UIPasteboard.General)?.FirstOrDefault();
             if (element != null)
             {
-                App.Instance.PlayPasteSound();
-                context.EditorView.PushCreateAction(new Entity[] { element });
+                AddElements(new[] { element });
             }
         }
 
         public void Paste(UIPasteboard pasteboard, EditContext context)
         {
-            var element = SerializationHelper.Paste<Element[]>(pasteboard, context.EditorView).FirstOrDefault();
+            var element = SerializationHelper.Paste<Element[]>(pasteboard)?.FirstOrDefault();
             if (element != null)
             {
-                App.Instance.PlayPasteSound();
-                context.EditorView.PushCreateAction(new Entity[] { element });
+                AddElements(new[] { element });
             }
         }
 

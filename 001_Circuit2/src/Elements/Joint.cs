@@ -9,8 +9,6 @@ using Newtonsoft.Json;
 using SceneKit;
 using Circuit2.Utilities;
 using CoreGraphics;
-using static Circuit2.CameraState;
-using Circuit2.Main.Controls;
 using Foundation;
 using System.Runtime.CompilerServices;
 

@@ -1,4 +1,3 @@
-using Circuit2.Control;
 using System;
 using UIKit;
 using CoreAnimation;
@@ -8,7 +7,6 @@ using Newtonsoft.Json;
 using SceneKit;
 using Circuit2.Utilities;
 using CoreGraphics;
-using static Circuit2.CameraState;
 using System.Runtime.CompilerServices;
 
 namespace Circuit2.Elements

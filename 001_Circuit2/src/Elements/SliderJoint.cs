@@ -1,4 +1,3 @@
-using Circuit2.Control;
 using System;
 using System.Xml.Linq;
 using System.Linq;
@@ -12,7 +11,6 @@ using Newtonsoft.Json;
 using SceneKit;
 using Circuit2.Utilities;
 using CoreGraphics;
-using static Circuit2.CameraState;
 using System.Runtime.CompilerServices;
 
 namespace Circuit2.Elements

@@ -5,6 +5,7 @@ using Foundation;
 using SceneKit;
 using System.Runtime.CompilerServices;
 using Circuit2.Views;
+using EditorViewController = Circuit2.Editor;
 
 using static Circuit2.MathEx;
 
