@@ -5,7 +5,7 @@ namespace Circuit2
     /// <summary>
     /// The editor's view; the app delegate gives it the app's tint.
     /// </summary>
-    public class Editor : UIView
+    public partial class Editor : UIView
     {
     }
 }

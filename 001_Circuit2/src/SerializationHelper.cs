@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using UIKit;
 using Circuit2.Elements;
 
@@ -8,22 +10,22 @@ namespace Circuit2
     /// </summary>
     public static class SerializationHelper
     {
-        public static void Copy<T>(T entities) where T : Entity[]
+        public static void Copy<T>(T entities) where T : IEnumerable<Entity>
         {
-            CircuitLoader.Copy(UIPasteboard.General, System.Array.ConvertAll(entities, e => (Element)e));
+            CircuitLoader.Copy(UIPasteboard.General, entities.Cast<Element>().ToArray());
         }
 
         /// <summary>
         /// The pasteboard side of a cut: the caller removes the entities.
         /// </summary>
-        public static void Cut<T>(T entities) where T : Entity[]
+        public static void Cut<T>(T entities) where T : IEnumerable<Entity>
         {
             Copy(entities);
         }
 
-        public static T Paste<T>(UIPasteboard pasteboard) where T : Element[]
+        public static T Paste<T>(UIPasteboard pasteboard) where T : class
         {
-            return (T)CircuitLoader.Paste(pasteboard);
+            return CircuitLoader.Paste(pasteboard) as T;
         }
 
         /// <summary>

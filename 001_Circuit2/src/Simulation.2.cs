@@ -13,5 +13,17 @@ namespace Circuit2
 			Short,
 			CapV
 		}
+
+		/// <summary>
+		/// The voltage of each net, by net number.
+		/// </summary>
+		public double[] volts = new double[0];
+
+		/// <summary>
+		/// Simulated time so far, in seconds.
+		/// </summary>
+		public double RunTime => SimTime;
+
+		public bool IsPlaying { get; set; }
 	}
 }

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 
 namespace Circuit2
@@ -33,36 +35,132 @@ namespace Circuit2
         /// </summary>
         readonly Stopwatch wallTimer = new Stopwatch();
 
+        /// <summary>
+        /// The circuit being simulated.
+        /// </summary>
+        public Elements.Circuit Circuit { get; set; }
+
+        public Elements.EditMode EditMode { get; set; }
+
+        /// <summary>
+        /// Set when the circuit changed since it was last analyzed.
+        /// </summary>
+        public bool dirty;
+
+        /// <summary>
+        /// Set when the DC operating point must be found again.
+        /// </summary>
+        public bool restartDC;
+
         public void Start()
         {
+            lock (netlistWires)
+            {
+                if (state == SimState.Running)
+                {
+                    return;
+                }
+                state = SimState.Running;
+            }
+            wallTimer.Restart();
+            updateThread = new Thread(UpdateThread) { IsBackground = true, Name = "Simulator" };
+            updateThread.Start(this);
         }
 
+        /// <summary>
+        /// Runs the simulation until it is stopped, analysing the circuit again whenever it
+        /// changed, at about 60 steps a second of wall time.
+        /// </summary>
         static void UpdateThread(object arg)
         {
+            var sim = (Simulator)arg;
+            while (sim.state == SimState.Running)
+            {
+                if (sim._needsAnalysis || sim.dirty)
+                {
+                    List<Elements.Wire> wires;
+                    lock (sim.netlistWires)
+                    {
+                        wires = sim.netlistWires.ToList();
+                    }
+                    var needsReset = sim._needsReset || sim.restartDC;
+                    sim._needsAnalysis = sim._needsReset = sim.dirty = sim.restartDC = false;
+                    sim.LastSimulation = new Simulation(wires, needsReset) { ShouldAutoSetBandwidth = sim.autoSetBandwidth };
+                }
+                sim.LastSimulation?.Update();
+                Thread.Sleep(16);
+            }
         }
 
         public void Stop()
         {
+            lock (netlistWires)
+            {
+                if (state != SimState.Running)
+                {
+                    return;
+                }
+                state = SimState.Stopped;
+            }
+            updateThread?.Join();
+            wallTimer.Stop();
         }
 
         public void FinalStop()
         {
+            Stop();
+            state = SimState.FinalStop;
         }
 
         public void AddWire(Elements.Wire wire)
         {
+            netlistWires.Add(wire);
+            SetNeedsAnalysis();
         }
 
         public void RemoveWire(Elements.Wire wire)
         {
+            netlistWires.Remove(wire);
+            SetNeedsAnalysis();
         }
 
         public void SetNeedsAnalysis()
         {
+            _needsAnalysis = true;
         }
 
         public void SetNeedsReset()
         {
+            _needsReset = true;
+            _needsAnalysis = true;
+        }
+
+        public void RestartDCAnalysis()
+        {
+            restartDC = true;
+            SetNeedsAnalysis();
+        }
+
+        /// <summary>
+        /// Takes the circuit's wires as the netlist to analyse.
+        /// </summary>
+        public void CalcCircuitInfo()
+        {
+            if (Circuit == null)
+            {
+                return;
+            }
+            lock (netlistWires)
+            {
+                netlistWires.Clear();
+                netlistWires.AddRange(Circuit.Children.OfType<Elements.Wire>());
+            }
+            SetNeedsAnalysis();
+        }
+
+        public void Reset()
+        {
+            SetNeedsReset();
         }
 
         /// <summary>

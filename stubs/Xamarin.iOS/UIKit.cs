@@ -502,6 +502,95 @@ namespace UIKit
 		public UIColor OnTintColor { get; set; }
 	}
 
+	public delegate void UIOperationHandler (bool success);
+
+	public enum UIDocumentSaveOperation { ForCreating, ForOverwriting }
+
+	public enum UIDocumentChangeKind { Done, Undone, Redone, Cleared }
+
+	[Flags]
+	public enum UIDocumentState { Normal = 0, Closed = 1, InConflict = 2, SavingError = 4, EditingDisabled = 8 }
+
+	/// <summary>
+	/// A document backed by a file: opening reads the file and hands its bytes to LoadFromContents,
+	/// saving writes what ContentsForType gives. Both finish before their handler is called.
+	/// </summary>
+	public class UIDocument : NSObject
+	{
+		int changeCount;
+
+		public UIDocument (NSUrl url) { FileUrl = url; }
+
+		public NSUrl FileUrl { get; private set; }
+
+		public string LocalizedName => System.IO.Path.GetFileNameWithoutExtension (FileUrl?.Path ?? "");
+
+		public NSUndoManager UndoManager { get; set; } = new NSUndoManager ();
+
+		public UIDocumentState DocumentState { get; private set; } = UIDocumentState.Closed;
+
+		public bool HasUnsavedChanges => changeCount != 0;
+
+		public virtual bool LoadFromContents (NSObject contents, string typeName, out NSError outError)
+		{
+			outError = null;
+			return true;
+		}
+
+		public virtual NSObject ContentsForType (string typeName, out NSError outError)
+		{
+			outError = null;
+			return NSData.FromArray (new byte[0]);
+		}
+
+		public void UpdateChangeCount (UIDocumentChangeKind change)
+		{
+			changeCount = change == UIDocumentChangeKind.Cleared ? 0 : change == UIDocumentChangeKind.Undone ? changeCount - 1 : changeCount + 1;
+		}
+
+		public virtual void Open (UIOperationHandler completionHandler)
+		{
+			bool ok;
+			try {
+				var data = NSData.FromArray (System.IO.File.ReadAllBytes (FileUrl.Path));
+				ok = LoadFromContents (data, null, out var error) && error == null;
+			}
+			catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) {
+				ok = false;
+			}
+			DocumentState = ok ? UIDocumentState.Normal : UIDocumentState.Closed;
+			if (ok)
+				changeCount = 0;
+			completionHandler?.Invoke (ok);
+		}
+
+		public virtual void Save (NSUrl url, UIDocumentSaveOperation saveOperation, UIOperationHandler completionHandler)
+		{
+			bool ok;
+			try {
+				var contents = ContentsForType (null, out var error) as NSData;
+				ok = error == null && contents != null;
+				if (ok) {
+					System.IO.File.WriteAllBytes (url.Path, contents.ToArray ());
+					FileUrl = url;
+					changeCount = 0;
+				}
+			}
+			catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) {
+				ok = false;
+			}
+			completionHandler?.Invoke (ok);
+		}
+
+		public virtual void Close (UIOperationHandler completionHandler)
+		{
+			if (HasUnsavedChanges)
+				Save (FileUrl, UIDocumentSaveOperation.ForOverwriting, null);
+			DocumentState = UIDocumentState.Closed;
+			completionHandler?.Invoke (true);
+		}
+	}
+
 	public enum UIDocumentBrowserImportMode { None, Copy, Move }
 
 	public class UIDocumentBrowserViewController : UIViewController

@@ -27,6 +27,7 @@ namespace Circuit2.Elements
         [InspectorIgnore]
         public Element Element
         {
+            get { return element; }
             set
             {
                 // The owning element is fixed once bound; rebinding or binding null throws.
@@ -46,6 +47,7 @@ namespace Circuit2.Elements
         [InspectorIgnore]
         public int Index
         {
+            get { return index; }
             set
             {
                 index = value;
@@ -67,6 +69,47 @@ namespace Circuit2.Elements
         {
             voltage = newVoltage;
         }
+
+        /// <summary>
+        /// The net the simulation put the port on; 0 while it is on none.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public int Net { get; set; }
+
+        /// <summary>
+        /// The inner and outer ends of the port, in the element's coordinates.
+        /// </summary>
+        [InspectorIgnore]
+        public SCNVector3 P0 { get; set; }
+
+        [InspectorIgnore]
+        public SCNVector3 P1 { get; set; }
+
+        /// <summary>
+        /// Where connections attach: the outer end.
+        /// </summary>
+        [InspectorIgnore]
+        public SCNVector3 Position => P1;
+
+        /// <summary>
+        /// The outward direction of the port, from its inner end to its outer end.
+        /// </summary>
+        [InspectorIgnore]
+        public SCNVector3 Normal => (P1 - P0).Normalized();
+
+        /// <summary>
+        /// The angle of the outward direction on the ground plane, in radians from X towards Z.
+        /// </summary>
+        [InspectorIgnore]
+        public double NormalTheta => Math.Atan2(Normal.Z, Normal.X);
+
+        /// <summary>
+        /// The node whose physics body carries the port, that body, and the node's transform.
+        /// </summary>
+        [InspectorIgnore]
+        public (SCNNode BodyNode, SCNPhysicsBody PhysicsBody, SCNMatrix4 BodyTransform) PhysicsInfo =>
+            (element.PositionNode, element.PositionNode.PhysicsBody, element.PositionNode.Transform);
 
         [InspectorIgnore]
         public bool IsInternal => type == Type.Internal;
