@@ -26,11 +26,21 @@ namespace Circuit2
 		[JsonObject(IsReference = false)]
 		public class SaveData
 		{
+			public Elements.Circuit Circuit;
 		}
 
 		[Register("UndoWrapper")]
 		private class UndoWrapper : NSObject
 		{
+			/// <summary>
+			/// Undoing the document's step registers the next one, so the undo manager keeps
+			/// counting the circuit's changes.
+			/// </summary>
+			[Export("undoWrapped:")]
+			void Undo(NSObject obj)
+			{
+				UndoWrapped(obj);
+			}
 		}
 
 		void BindCircuit(Elements.Circuit newCircuit)
@@ -85,22 +95,22 @@ namespace Circuit2
 
 		static void UndoWrapped(NSObject obj)
 		{
-			var doc = iCircuitAppDelegate.iCircuit.CircuitDocument;
+			var doc = Document.CircuitDocument;
 			doc.UndoManager.RegisterUndoCommand <UndoWrapper>(" ");
 		}
 
 		public void LoadFromTemplate(TemplateItem item)
 		{
 			// A template without a path throws before any file is opened.
-			if (item.TemplateUrl == null)
+			if (item.FilePath == null)
 			{
-				throw new ArgumentNullException(nameof(item.TemplateUrl));
+				throw new ArgumentNullException(nameof(item.FilePath));
 			}
 
 			// The template is copied into memory so the file closes at once, and the copy can be
 			// rewound for each loader attempt.
 			var mem = new MemoryStream();
-			using (var file = File.OpenRead(item.TemplateUrl))
+			using (var file = File.OpenRead(item.FilePath))
 			{
 				file.CopyTo(mem);
 			}

@@ -5,7 +5,7 @@ namespace Circuit2
     /// <summary>
     /// The document the app has open, reached from anywhere in the app.
     /// </summary>
-    public static class Document
+    public static partial class Document
     {
         /// <summary>
         /// The open document's name, or null while no document is open.
@@ -18,6 +18,12 @@ namespace Circuit2
         {
             Path = path;
             Description = System.IO.Path.GetFileNameWithoutExtension (path);
+            OpenDocument (path);
         }
+
+        /// <summary>
+        /// Opens the document at the path into its circuit.
+        /// </summary>
+        static partial void OpenDocument (string path);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Foundation;
 using UIKit;
 using SceneKit;
@@ -50,6 +51,7 @@ namespace Circuit2.Elements
         [InspectorIgnore]
         public EditorViewController Editor
         {
+            get => editor != null && editor.TryGetTarget(out var e) ? e : null;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
@@ -72,6 +74,7 @@ namespace Circuit2.Elements
         /// </summary>
         public bool IsTemplate
         {
+            get => isTemplate;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
@@ -93,20 +96,158 @@ namespace Circuit2.Elements
         /// </summary>
         [JsonIgnore]
         [InspectorIgnore]
-        public bool HasJoint { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get; }
+        public bool HasJoint { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get => Children.OfType<Joint>().Any(); }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Circuit()
         {
             simulator = new Simulator();
+            simulator.Circuit = this;
         }
+
+        readonly Stack<UndoEventArgs> undos = new Stack<UndoEventArgs>();
+        readonly Stack<UndoEventArgs> redos = new Stack<UndoEventArgs>();
+        bool isUndoing, isRedoing;
+
+        /// <summary>
+        /// What the latest undo registered changes, or null when it does not say.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public string UndoActionDescription { get; private set; }
+
+        /// <summary>
+        /// The element the user is about to add, kept until the next edit.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public Element PrototypeElement { get; set; }
+
+        [JsonIgnore]
+        [InspectorIgnore]
+        public bool CanUndo => undos.Count > 0;
+
+        [JsonIgnore]
+        [InspectorIgnore]
+        public bool CanRedo => redos.Count > 0;
+
+        [JsonIgnore]
+        [InspectorIgnore]
+        public string NextUndoDescription => undos.Count > 0 ? undos.Peek().PropertyName : null;
+
+        [JsonIgnore]
+        [InspectorIgnore]
+        public string NextRedoDescription => redos.Count > 0 ? redos.Peek().PropertyName : null;
+
+        /// <summary>
+        /// Every undo registered in the circuit lands here: while undoing it is the redo of the
+        /// step undone, otherwise a new step that clears what could be redone.
+        /// </summary>
+        protected override void OnRegisteredUndo(UndoEventArgs e)
+        {
+            if (isUndoing)
+            {
+                redos.Push(e);
+            }
+            else
+            {
+                undos.Push(e);
+                if (!isRedoing)
+                {
+                    redos.Clear();
+                }
+            }
+            UndoActionDescription = e.PropertyName;
+            base.OnRegisteredUndo(e);
+        }
+
+        public void Undo()
+        {
+            if (undos.Count == 0)
+            {
+                return;
+            }
+            var e = undos.Pop();
+            isUndoing = true;
+            try
+            {
+                e.Undo(e.Entity);
+            }
+            finally
+            {
+                isUndoing = false;
+            }
+        }
+
+        public void Redo()
+        {
+            if (redos.Count == 0)
+            {
+                return;
+            }
+            var e = redos.Pop();
+            isRedoing = true;
+            try
+            {
+                e.Undo(e.Entity);
+            }
+            finally
+            {
+                isRedoing = false;
+            }
+        }
+
+        public void ClearUndo()
+        {
+            undos.Clear();
+            redos.Clear();
+        }
+
+        public void Add(Element element)
+        {
+            Children.Add(element);
+        }
+
+        public bool IsEmpty() => Children.Count == 0;
+
+        /// <summary>
+        /// True when nothing changed since the circuit was last analyzed.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public bool IsClean => !simulator.dirty;
+
+        /// <summary>
+        /// The last DC analysis of the circuit.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public AnalysisResult Dc => new AnalysisResult(simulator.LastSimulation);
+
+        /// <summary>
+        /// Analyses of the circuit with its motors as Norton or Thevenin equivalents, when made.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public AnalysisResult MotorNorton { get; set; }
+
+        [JsonIgnore]
+        [InspectorIgnore]
+        public AnalysisResult MotorThevenin { get; set; }
+
+        /// <summary>
+        /// The circuits inside this one, at any depth.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public List<Element> AllSubcircuits => Children.OfType<Circuit>().SelectMany(c => new Element[] { c }.Concat(c.AllSubcircuits)).ToList();
 
         protected override void BindReference(string propertyName, Entity reference, bool undoable)
         {
             // Pass it to all child circuits
             if (propertyName == "CircuitBinding")
             {
-                foreach (Element el in Elements)
+                foreach (Element el in Children)
                 {
                     if (el is Circuit child)
                     {
@@ -121,7 +262,7 @@ namespace Circuit2.Elements
             // Pass it to all child circuits
             if (propertyName == "CircuitBinding")
             {
-                foreach (Element el in Elements)
+                foreach (Element el in Children)
                 {
                     if (el is Circuit child)
                     {
@@ -138,7 +279,7 @@ namespace Circuit2.Elements
 
             // At this point, our new mode is not automatically transferred to the children, because the super
             // method hasn't been called. We transfer the values ourselves by setting the new mode to the children.
-            foreach (Element el in Elements)
+            foreach (Element el in Children)
             {
                 el.EditMode = EditMode;
             }
@@ -159,7 +300,7 @@ namespace Circuit2.Elements
             // All subcircuits
             List<Element> subcircuits = AllSubcircuits;
 
-            foreach (var c in Elements)
+            foreach (var c in Children)
             {
                 if (c is ConnectedBulb ceb)
                 {
