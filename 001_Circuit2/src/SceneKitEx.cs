@@ -18,7 +18,7 @@ namespace Circuit2
     /// Extension helpers over SceneKit nodes and bodies, UIKit paths and CoreGraphics contexts,
     /// plus direct Objective-C message sends.
     /// </summary>
-    public static class SceneKitEx
+    public static partial class SceneKitEx
     {
         public static int NumGeometries = 0;
         public static int NumImages = 0;

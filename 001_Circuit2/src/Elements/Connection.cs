@@ -18,7 +18,7 @@ namespace Circuit2.Elements
 	/// Base for wires and joints that link two ports. It draws a curve through its control nodes
 	/// and stamps a conductance between the two connected nets into the simulation.
 	/// </summary>
-	public abstract class Connection : CircuitElement, IHasColor
+	public abstract partial class Connection : CircuitElement, IHasColor
 	{
 		public static readonly float DefaultRadius = 0.035f;
 
@@ -63,7 +63,7 @@ namespace Circuit2.Elements
 		public UIColor Color {
 			get => color;
 			set {
-				Circuit2ViewController.HandleBeginChange (this);
+				AddUndo ();
 
 				color = value;
 				UpdateWireMaterial ();
@@ -135,7 +135,7 @@ namespace Circuit2.Elements
 		void InvalidateSimulations ()
 		{
 			// Invalidate existing simulations:
-			ParentGroup.ParentDocument.ParentController.FirstCircuitView.Simulation = null;
+			Circuit?.Simulator.SetNeedsAnalysis ();
 		}
 
 
@@ -150,7 +150,7 @@ namespace Circuit2.Elements
 		/// written.
 		/// </summary>
 		bool ShouldShowDots => false && connectionType != ConnectionType.Handle && connectionType != ConnectionType.Wireless &&
-			       Math.Abs (lastTime - ParentGroup.ParentDocument.ParentController.FirstCircuitView.Simulation.RunTime) < .0001;
+			       Math.Abs (lastTime - Circuit.Simulator.LastSimulation.RunTime) < .0001;
 
 		[JsonIgnore]
 		[InspectorIgnore]
@@ -200,8 +200,20 @@ namespace Circuit2.Elements
 		{
 			base.OnPropertyChanged (propertyName);
 			switch (propertyName) {
+			case nameof (Group):
+				// A connection joins its ports while it is in a group.
+				if (Group != null) {
+					start?.Port?.AddConnection (this);
+					end?.Port?.AddConnection (this);
+				}
+				else {
+					start?.Port?.RemoveConnection (this);
+					end?.Port?.RemoveConnection (this);
+				}
+				InvalidateSimulations ();
+				break;
 			case "WireColor":
-				connectionType.WireColor = WireColor;
+				connectionType.WireColor = color;
 				UpdateWireMaterial ();
 				break;
 			default:
@@ -269,14 +281,14 @@ namespace Circuit2.Elements
 
 		void AnimateDots (ref UpdateInfo info)
 		{
-			Simulation simulation = ParentGroup.ParentDocument.ParentController.FirstCircuitView.Simulation;
+			Simulation simulation = Circuit.Simulator.LastSimulation;
 
 			var connectedStartPort = start.Element.GetActivePort (start);
 			var connectedEndPort = end.Element.GetActivePort (end);
 
 			// Net 0 is treated as 0 V, so no Net lookup is made for it.
-			var v = (connectedStartPort.Net != 0 ? simulation.Circuit.Net (connectedStartPort.Net).Voltage : 0) -
-			        (connectedEndPort.Net != 0 ? simulation.Circuit.Net (connectedEndPort.Net).Voltage : 0);
+			var v = (connectedStartPort.Net != 0 ? connectedStartPort.Voltage : 0) -
+			        (connectedEndPort.Net != 0 ? connectedEndPort.Voltage : 0);
 			displayCurrent = v * connectionType.Conductance;
 			// Only the magnitude matters for dot speed. Direction comes from the sign handling of
 			// offset and scale below.
@@ -291,7 +303,7 @@ namespace Circuit2.Elements
 			// (totalLength / DotSeparation): Total number of dots on this connection (could be fractional).
 			// scale: change per half-second in [units] (marches dots down the line).
 			double dtScale = dt * DotSeparation / totalLength;
-			if (ParentGroup.ParentDocument.ParentController.FirstCircuitView.Simulation.IsPlaying) {
+			if (simulation.IsPlaying) {
 				double scale = lastScale + (info.Time - lastTime) * dtScale * 2;
 				// The modulo can give a negative result in C#, so it is wrapped back into the
 				// range 0 to 1.

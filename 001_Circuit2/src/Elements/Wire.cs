@@ -15,6 +15,7 @@ namespace Circuit2.Elements
         [Inspector(Units = "AWG", Min = 0, Max = 40)]
         public int Gauge
         {
+            get { return awg; }
             set
             {
                 // Changing the gauge re-runs Initialize so the wire length is adjusted to the new
