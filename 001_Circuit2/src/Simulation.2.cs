@@ -26,4 +26,15 @@ namespace Circuit2
 
 		public bool IsPlaying { get; set; }
 	}
+
+	/// <summary>
+	/// Settings shared by every simulation.
+	/// </summary>
+	public static class SimulationCore
+	{
+		/// <summary>
+		/// When set, elements with two points are simulated as wires.
+		/// </summary>
+		public static bool simplify;
+	}
 }

@@ -54,6 +54,17 @@ namespace Foundation
 		public override int GetHashCode () => value.GetHashCode ();
 	}
 
+	public class NSNumber : NSObject
+	{
+		public NSNumber (double value) { DoubleValue = value; }
+
+		public NSNumber (bool value) { DoubleValue = value ? 1 : 0; }
+
+		public double DoubleValue { get; }
+
+		public bool BoolValue => DoubleValue != 0;
+	}
+
 	public class NSError : NSObject
 	{
 		public NSError (string description) { LocalizedDescription = description; }

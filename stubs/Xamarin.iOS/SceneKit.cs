@@ -306,7 +306,16 @@ namespace SceneKit
 
 		public SCNLight Light { get; set; }
 
-		public SCNPhysicsBody PhysicsBody { get; set; }
+		SCNPhysicsBody physicsBody;
+
+		public SCNPhysicsBody PhysicsBody {
+			get => physicsBody;
+			set {
+				physicsBody = value;
+				if (value != null)
+					value.PresentationObject = this;
+			}
+		}
 
 		public SCNConstraint[] Constraints { get; set; }
 
@@ -884,6 +893,8 @@ namespace SceneKit
 	public class SCNPhysicsBody : NSObject
 	{
 		public SCNPhysicsBodyType Type { get; private set; }
+		/// <summary>The node the body is on, as the simulation presents it.</summary>
+		public SCNNode PresentationObject { get; internal set; }
 		public SCNPhysicsShape PhysicsShape { get; set; }
 		public nfloat Mass { get; set; } = 1;
 		public nfloat Friction { get; set; } = 0.5;
@@ -915,10 +926,10 @@ namespace SceneKit
 
 	public class SCNPhysicsSliderJoint : SCNPhysicsBehavior
 	{
-		public SCNPhysicsBody BodyA { get; private set; }
+		public SCNPhysicsBody BodyA { get; set; }
 		public SCNVector3 AxisA { get; set; }
 		public SCNVector3 AnchorA { get; set; }
-		public SCNPhysicsBody BodyB { get; private set; }
+		public SCNPhysicsBody BodyB { get; set; }
 		public SCNVector3 AxisB { get; set; }
 		public SCNVector3 AnchorB { get; set; }
 		public nfloat MinimumLinearLimit { get; set; }

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Circuit2.Utilities;
 using Circuit2.Elements;
 using Circuit2.Views;
+// Until Views/EditorViewController.cs is in the build, the editor is its view, Circuit2.Editor.
 using EditorViewController = Circuit2.Editor;
 
 namespace Circuit2.Elements

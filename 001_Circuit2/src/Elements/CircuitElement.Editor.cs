@@ -272,7 +272,7 @@ namespace Circuit2.Elements
             {
                 // With simplify on, an element that has exactly two grid points is treated as a
                 // wire.
-                IsWire = gridPoints.Count == 2;
+                IsWire = PointsCount == 2;
             }
 
             base.Update(ref info);
@@ -309,7 +309,7 @@ namespace Circuit2.Elements
 
             if (SimulationCore.simplify)
             {
-                IsWire = gridPoints.Count == 2;
+                IsWire = PointsCount == 2;
             }
 
             base.UpdateAfterPhysics(ref info);

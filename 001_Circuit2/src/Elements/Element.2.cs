@@ -54,6 +54,29 @@ namespace Circuit2.Elements
 		public int ID => autoId;
 
 		/// <summary>
+		/// The box around the element's nodes, in world coordinates.
+		/// </summary>
+		public Geometry.Box3 Bounds
+		{
+			get
+			{
+				SCNVector3 min = SCNVector3.Zero, max = SCNVector3.Zero;
+				var corners = new List<SCNVector3> { Node.WorldPosition };
+				foreach (var n in new[] { Node }.Concat(Descendants(Node)))
+				{
+					if (n.GetBoundingBox(ref min, ref max))
+					{
+						corners.Add(n.ConvertPositionToNode(min, null));
+						corners.Add(n.ConvertPositionToNode(max, null));
+					}
+				}
+				return new Geometry.Box3(corners);
+			}
+		}
+
+		static IEnumerable<SCNNode> Descendants(SCNNode node) => node.ChildNodes.SelectMany(c => new[] { c }.Concat(Descendants(c)));
+
+		/// <summary>
 		/// Set for the whole app: when false, node changes are made without implicit animations.
 		/// </summary>
 		public static bool ElementsAreAnimatable = true;
@@ -87,6 +110,14 @@ namespace Circuit2.Elements
 		/// How many points the element joins: its circuit ports.
 		/// </summary>
 		public int PointsCount => circuitPortCount;
+
+		/// <summary>
+		/// Puts a node of the element's own under its transform node.
+		/// </summary>
+		protected void Add(SCNNode node)
+		{
+			TransformNode.AddChildNode(node);
+		}
 
 		public void UpdateEditMode(EditMode mode)
 		{

@@ -80,7 +80,7 @@ namespace Circuit2.Elements
 		public override void Delete()
 		{
 			// Deleting a joint changes the circuit, so the current simulation is discarded first.
-			ParentGroup.ParentDocument.ParentController.FirstCircuitView.Simulation = null;
+			Circuit?.Simulator.SetNeedsAnalysis();
 
 			// Clearing both elements fires the PortRef notifications before the group removal
 			// below.
@@ -88,7 +88,7 @@ namespace Circuit2.Elements
 			Start.Element = null;
 			// Since Circuit2Document.Remove removes connections from their groups based on [start?/end?] refs,
 			// need to explicitly remove from Circuit2Group.
-			ParentGroup.RemoveElement(this);
+			Group.RemoveElement(this);
 		}
 
 		public override void InvalidatePhysicsBody()

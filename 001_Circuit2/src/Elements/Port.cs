@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using SceneKit;
 using Circuit2.Utilities;
 using UIKit;
+using CircuitTouchLib;
 
 namespace Circuit2.Elements
 {

@@ -30,9 +30,9 @@ namespace Circuit2.Elements
 		protected override void OnReferencePropertyChanged (object sender, PropertyChangedEventArgs e)
 		{
 			base.OnReferencePropertyChanged (sender, e);
-			// The event fires only when the referenced element's ParentGroup becomes null, meaning
-			// it has been removed.
-			if (sender == element && e.PropertyName == "ParentGroup" && element.ParentGroup == null) {
+			// The event fires only when the referenced element's Group becomes null, meaning it has
+			// been removed.
+			if (sender == element && e.PropertyName == nameof (Element.Group) && element.Group == null) {
 				ElementRemovedFromGroup?.Invoke (this, EventArgs.Empty);
 			}
 		}

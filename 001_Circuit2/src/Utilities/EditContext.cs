@@ -5,6 +5,7 @@ using Foundation;
 using SceneKit;
 using System.Runtime.CompilerServices;
 using Circuit2.Views;
+// Until Views/EditorViewController.cs is in the build, the editor is its view, Circuit2.Editor.
 using EditorViewController = Circuit2.Editor;
 
 using static Circuit2.MathEx;
