@@ -24,5 +24,14 @@ namespace Circuit2.Tests
 			Assert.False (restored.HDR);
 			Assert.True (new Workspace ().HDR);
 		}
+
+		[Fact]
+		public void TheBlankTemplateIsBuiltIn ()
+		{
+			var blank = Assert.Single (TemplateManager.Shared.BuiltinItems, t => t.Title == "Blank");
+			Assert.True (System.IO.File.Exists (blank.FilePath));
+			Assert.Equal ("Blank.icircuit3d", blank.FileName);
+			Assert.EndsWith ("Blank.jpg", blank.ThumbnailUrl);
+		}
 	}
 }

@@ -245,6 +245,7 @@ namespace Circuit2.Elements
 
         protected override void BindReference(string propertyName, Entity reference, bool undoable)
         {
+            base.BindReference(propertyName, reference, undoable);
             // Pass it to all child circuits
             if (propertyName == "CircuitBinding")
             {
@@ -260,6 +261,7 @@ namespace Circuit2.Elements
 
         protected override void UnbindReference(string propertyName, Entity reference, bool undoable)
         {
+            base.UnbindReference(propertyName, reference, undoable);
             // Pass it to all child circuits
             if (propertyName == "CircuitBinding")
             {
