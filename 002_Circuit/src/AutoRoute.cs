@@ -163,6 +163,25 @@ namespace Circuit
         public double PreserveG;
         public double PreserveB;
 
+        /// <summary>
+        /// Kept when the editor cleans up routes.
+        /// </summary>
+        public bool ExemptFromDeletion;
+
+        /// <summary>
+        /// The posts the route ends on: its start, and its stop when it has one.
+        /// </summary>
+        public PostRef Post0 => StartPost;
+        public PostRef Post1 => Path?.Stop;
+
+        /// <summary>
+        /// A route of no wires, only a start post.
+        /// </summary>
+        public AutoRoute(PostRef startPost)
+        {
+            StartPost = startPost;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AutoRoute(PostRef startPost, ConnectionPath path, CircuitPoint fromPoint, CircuitPoint toPoint)
         {

@@ -1,9 +1,4 @@
 using Circuit.Elements;
-using Circuit.Elements.Active;
-using Circuit.Elements.Input;
-using Circuit.Elements.Passive;
-using Circuit.Elements.Output;
-using Circuit.Elements.ActiveComponent;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -127,6 +122,133 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AnalyzeCircuit()
         {
+            _listLock.EnterReadLock();
+            try
+            {
+                _hasError = false;
+                _hasWarning = false;
+                IsStopped = false;
+                _failedToConverge = false;
+                _badNodes = null;
+                // Grounds and rails come first, so that their posts make the first nodes and the
+                // other posts at their places join those nodes.
+                var elms = elmList.Where(e => !(e is SubcircuitHolder)).OrderBy(e => e is GroundElm || e.IsRail ? 0 : 1).ToList();
+                foreach (var ce in elms)
+                    ce.Simulation = this;
+                nodeList.AddElements(elms, "");
+                nodeListCount = nodeList.Count;
+
+                // A ground tied by wires to a ground before it adds no source of its own: the two
+                // sources would close a loop.
+                var net = Enumerable.Range(0, nodeListCount).ToArray();
+                int Find(int n) => net[n] == n ? n : net[n] = Find(net[n]);
+                foreach (var w in elms.OfType<WireElm>())
+                    net[Find(w.SimulationNodes[0])] = Find(w.SimulationNodes[1]);
+                var groundedNets = new HashSet<int>();
+                foreach (var g in elms.OfType<GroundElm>())
+                    g.StampsSource = groundedNets.Add(Find(g.SimulationNodes[0]));
+
+                int vscount = elms.Sum(ce => ce.TotalExtVoltageSources);
+                voltageSources = new CircuitElm[vscount];
+                vscount = 0;
+                foreach (var ce in elms)
+                {
+                    for (int j = 0; j != ce.TotalExtVoltageSources; j++)
+                    {
+                        voltageSources[vscount] = ce;
+                        ce.setVoltageSource(j, vscount++);
+                    }
+                }
+
+                // Row and column 0 stand for ground; node rows follow, then one row for each
+                // voltage source.
+                circuitMatrixFullSize = circuitMatrixSize = nodeListCount + vscount;
+                _circuitMatrix = new double[circuitMatrixFullSize * circuitMatrixFullSize];
+                _circuitRightSide = new double[circuitMatrixFullSize];
+                _circuitPermute = new int[circuitMatrixFullSize];
+                circuitRowInfo = new RowInfo[circuitMatrixFullSize];
+                for (int i = 0; i != circuitMatrixFullSize; i++)
+                {
+                    circuitRowInfo[i] = new RowInfo();
+                    circuitRowInfo[i].type = i < nodeListCount ? RowInfoType.VOLTAGE : RowInfoType.VSRC;
+                    circuitRowInfo[i].mapCol = i < nodeListCount ? i : i - nodeListCount;
+                }
+                circuitNeedsMap = false;
+                _maxVoltageSinceAnalysis = 0;
+                _maxCurrentSinceAnalysis = null;
+                runElms = elms.ToArray();
+                runScopes = _scopeList.ToArray();
+                if (circuitMatrixFullSize == 0)
+                    return;
+
+                foreach (var ce in elms)
+                    ce.stamp();
+
+                // Look for current sources with nowhere to send their current, and for loops of
+                // voltage sources and wires or of capacitors, which have no solution.
+                foreach (var ce in elms)
+                {
+                    var ns = ce.SimulationNodes;
+                    if (ce is CurrentElm)
+                    {
+                        var fpi = new FindPathInfo(FindPathType.INDUCT, ce, ns[1], nodeList);
+                        if (!fpi.findPath(ns[0]))
+                        {
+                            ReportError("No path for current source!", ce);
+                            return;
+                        }
+                    }
+                    else if ((ce is VoltageElm || ce is WireElm) && ce.NPostCount == 2 || ce is RailElm || ce is GroundElm g && g.StampsSource)
+                    {
+                        var fpi = new FindPathInfo(FindPathType.VOLTAGE, ce, ce.NPostCount == 2 ? ns[1] : 0, nodeList);
+                        if (fpi.findPath(ns[0]))
+                        {
+                            ReportError("Voltage source/wire loop with no resistance!", ce);
+                            return;
+                        }
+                    }
+                    else if (ce is CapacitorElm)
+                    {
+                        var fpi = new FindPathInfo(FindPathType.SHORT, ce, ns[1], nodeList);
+                        if (fpi.findPath(ns[0]))
+                        {
+                            ReportWarning("Capacitor is shorted", ce);
+                            ce.reset();
+                        }
+                        else
+                        {
+                            fpi = new FindPathInfo(FindPathType.CAP_V, ce, ns[1], nodeList);
+                            if (fpi.findPath(ns[0]))
+                            {
+                                ReportError("Capacitor loop with no resistance!", ce);
+                                return;
+                            }
+                        }
+                    }
+                }
+
+                // A circuit whose matrix never changes is factored once here; one with nonlinear
+                // rows is factored again in every iteration.
+                circuitNonLinear = circuitRowInfo.Any(r => r.lsChanges);
+                _origMatrix = (double[])_circuitMatrix.Clone();
+                _origRightSide = (double[])_circuitRightSide.Clone();
+                if (!circuitNonLinear)
+                {
+                    int bad = lu_factor(_circuitMatrix, circuitMatrixFullSize, _circuitPermute);
+                    if (bad != 0)
+                    {
+                        ReportFactorFailed(bad - 1, nodeList, circuitRowInfo, voltageSources);
+                        return;
+                    }
+                }
+                if (_shouldAutoSetBandwidth)
+                    AutoSetBandwidth();
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+            Analyzed?.Invoke(this, EventArgs.Empty);
         }
 
         public double SimBandwidth
@@ -180,7 +302,7 @@ namespace Circuit
 
                 // The setter writes only maxTimeStep and subIterations; the requested bandwidth
                 // itself is not stored.
-                maxTimeStep = newTimeStep;
+                MaxStep = newTimeStep;
                 subIterations = (int)Math.Round(newIterationsPerFrame);
             }
         }
@@ -188,6 +310,11 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void AutoSetBandwidth()
         {
+            // The element needing the most bandwidth sets it; the setter keeps the step in range.
+            double bandwidth = MinSimBandwidth;
+            foreach (var ce in elmList)
+                bandwidth = Math.Max(bandwidth, ce.MinSimBandwidth);
+            SimBandwidth = bandwidth;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -196,7 +323,7 @@ namespace Circuit
             // Re-bases speed measurement at the current wall and simulation time. Both start
             // markers take the same stopwatch reading and the overload count restarts.
             _startMillis = currentTimeWatch.ElapsedMilliseconds;
-            _bsTime = SimulationBase.Time;
+            _bsTime = SimTime;
             _startBsMillis = _startMillis;
             _overwhelmedCount = 0;
         }
@@ -212,6 +339,38 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Update(bool singleFrame = false)
         {
+            if (NeedsAnalysis)
+            {
+                NeedsAnalysis = false;
+                AnalyzeCircuit();
+            }
+            int iterations = 0;
+            if (!IsStopped && !_isPaused && !_hasError)
+            {
+                int before = CurrentIteration;
+                _listLock.EnterReadLock();
+                try
+                {
+                    RunCircuit(singleFrame);
+                }
+                finally
+                {
+                    _listLock.ExitReadLock();
+                }
+                iterations = CurrentIteration - before;
+            }
+            if (runScopes != null)
+                RunScopes(runScopes, runScopes.Length, iterations);
+
+            // The speed is measured over a second of wall time at least.
+            long now = currentTimeWatch.ElapsedMilliseconds;
+            if (now - _startBsMillis >= 1000)
+            {
+                SimSpeed = (SimTime - _bsTime) / ((now - _startBsMillis) / 1000.0);
+                _bsTime = SimTime;
+                _startBsMillis = now;
+            }
+            InvokePendingErrorEvent();
         }
 
         /// <summary>
@@ -222,6 +381,7 @@ namespace Circuit
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get;
+            private set;
         }
 
         private double NowWallTime
@@ -233,17 +393,85 @@ namespace Circuit
         private double SimWallTime
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return TimeStep * 1e3; }
+            get { return SimTimeStep * 1e3; }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RunScopes(Scope[] scopes, int numScopes, int numIters)
         {
+            // Each scope follows the selected element; its tracks sample what it shows.
+            for (int i = 0; i != numScopes; i++)
+                scopes[i].SetSelectedElementTracks(mouseElm);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RunCircuit(bool singleFrame)
         {
+            if (circuitMatrixFullSize == 0 || runElms == null)
+                return;
+            int iterations = singleFrame ? 1 : Math.Max(1, subIterations);
+            for (int iter = 0; iter != iterations; iter++)
+            {
+                foreach (var ce in runElms)
+                    ce.startIteration();
+                int subiter;
+                for (subiter = 0; subiter != MaxSubIterations; subiter++)
+                {
+                    converged = true;
+                    Array.Copy(_origRightSide, _circuitRightSide, circuitMatrixFullSize);
+                    if (circuitNonLinear)
+                        Array.Copy(_origMatrix, _circuitMatrix, _origMatrix.Length);
+                    foreach (var ce in runElms)
+                        ce.doStep();
+                    if (IsStopped)
+                        return;
+                    if (circuitNonLinear)
+                    {
+                        // Newton steps go on until no element sees its values move.
+                        if (converged && subiter > 0)
+                            break;
+                        int bad = lu_factor(_circuitMatrix, circuitMatrixFullSize, _circuitPermute);
+                        if (bad != 0)
+                        {
+                            ReportFactorFailed(bad - 1, nodeList, circuitRowInfo, voltageSources);
+                            return;
+                        }
+                    }
+                    lu_solve(_circuitMatrix, circuitMatrixFullSize, _circuitPermute, _circuitRightSide);
+                    for (int j = 0; j != circuitMatrixFullSize; j++)
+                    {
+                        double res = _circuitRightSide[j];
+                        if (double.IsNaN(res) || double.IsInfinity(res))
+                        {
+                            ReportError("Simulation produced an invalid value (NaN or infinity).", null);
+                            return;
+                        }
+                        if (j < nodeListCount)
+                        {
+                            foreach (var link in nodeList[j].links)
+                                link.elm.setNodeVoltage(link.Post, res);
+                            _maxVoltageSinceAnalysis = Math.Max(_maxVoltageSinceAnalysis, Math.Abs(res));
+                        }
+                        else
+                        {
+                            int vs = j - nodeListCount;
+                            voltageSources[vs].setCurrent(vs, res);
+                            _maxCurrentSinceAnalysis = Math.Max(_maxCurrentSinceAnalysis ?? 0, Math.Abs(res));
+                        }
+                    }
+                    if (!circuitNonLinear)
+                        break;
+                }
+                if (subiter == MaxSubIterations)
+                {
+                    _failedToConverge = true;
+                    ReportError("Convergence failed!", null);
+                    return;
+                }
+                SimTime += SimTimeStep;
+                CurrentIteration++;
+                RecordAudioSample();
+            }
         }
 
         /// <summary>
@@ -279,7 +507,7 @@ namespace Circuit
                 // adds a handler to the new repository.
                 if (_srepo != null)
                 {
-                    _srepo.SubcircuitChanged += HandleSubRepoChanged;
+                    _srepo.Changed += HandleSubRepoChanged;
                 }
             }
         }
@@ -487,7 +715,7 @@ namespace Circuit
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
             get;
-            private set;
+            internal set;
         }
         #endregion
 
@@ -506,7 +734,7 @@ namespace Circuit
         public double MaxCurrent
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
+            get { return _maxCurrentSinceAnalysis ?? 0; }
         }
         #endregion
 
@@ -526,22 +754,70 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void RegElementType(CircuitElmCtor elmType)
         {
+            // A new element of the type, with nothing to read, tells the code it dumps under.
+            int t = elmType(null, 0, 0, 0, 0, 0, null).GetTypeId();
+            if (dumpTypes[t] != null)
+                throw new InvalidOperationException("dump type " + t + " registered twice");
+            dumpTypes[t] = elmType;
         }
         #endregion
 
         #region Constructors
         static CirSim()
         {
+            dumpTypes = new CircuitElmCtor[512];
+            RegElementType((s, x, y, x2, y2, f, st) => new WireElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new ResistorElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new CapacitorElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new VoltageElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new ACVoltageElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new GroundElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SwitchElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new CurrentElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new RailElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SquareRailElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new ClockElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new VarRailElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new AMElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new FMElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new Diode(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new OpAmpElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new AndGateElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new OrGateElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new PortElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new StopElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SparkGapElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SubcircuitHolder(s, x, y, x2, y2, f, st));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CirSim(ICircuitRepository repo)
         {
+            _repo = repo;
+            SetDefaults();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetDefaults()
         {
+            elmList = new List<CircuitElm>();
+            nodeList = new CircuitNodeList();
+            UnsafeNodeList = nodeList;
+            _scopeList = new List<Scope>();
+            random = new Random();
+            NamedElements = new List<CircuitElm>();
+            GhostElements = new List<CircuitElm>();
+            _currentArrowColors = new CrossGraphics.Color[6];
+            _wallTimeEpoch = currentTimeWatch.ElapsedMilliseconds;
+            GridSize = 16;
+            MaxStep = DefaultSimTimeStep;
+            SimTimeStep = MaxStep;
+            subIterations = 1;
+            IsConventional = true;
+            _showVoltage = true;
+            _showValues = true;
+            _showPosts = true;
+            _showErrors = true;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -549,6 +825,7 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnPropertyChanged(string propertyName)
         {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
         #endregion
 
@@ -624,6 +901,7 @@ namespace Circuit
         public void AddElement(CircuitElm element)
         {
             InternalAddElement(element);
+            SetNeedsAnalysis();
             // The node list is optimized after each public add; the internal add skips this so
             // batches can defer it.
             nodeList.Optimize();
@@ -642,7 +920,7 @@ namespace Circuit
             // it is added.
             if (element is SwitchElm && element.Post(0) == element.Post(1))
             {
-                element.SetPoints(element.Post(0), element.Post(0), 0);
+                element.SetPoints(element.Post(0), element.Post(0));
             }
             InternalAddElement(element);
         }
@@ -686,7 +964,7 @@ namespace Circuit
         {
             // True when any element has more than two posts.
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get { return elmList.Any(e => e.NumPosts > 2); }
+            get { return elmList.Any(e => e.NPostCount > 2); }
         }
         public int NumSelectedElements
         {
@@ -790,17 +1068,17 @@ namespace Circuit
             // graphs.
             _hasError = false;
             CurrentIteration = 0;
-            TimeStep = maxTimeStep;
-            SimulationBase.Time = 0;
+            SimTimeStep = MaxStep;
+            SimTime = 0;
             _startMillis = currentTimeWatch.ElapsedMilliseconds;
             _bsTime = 0;
             _startBsMillis = _startMillis;
             _overwhelmedCount = 0;
-            _scopeList.ForEach(obj => obj.ResetGraph(true));
+            _scopeList.ForEach(obj => obj.StartIteration(this));
             _listLock.EnterReadLock();
             try
             {
-                elmList.ForEach(ce => ce.StartIteration());
+                elmList.ForEach(ce => ce.reset());
             }
             finally
             {
@@ -880,6 +1158,7 @@ namespace Circuit
 
                 IsStopped = true;
                 lastErrorMessage = Strings.Get("exceptionError") + s;
+                _errorPending = true;
             }
         }
 
@@ -891,6 +1170,7 @@ namespace Circuit
             // Unlike the exception overload, this always stops the simulation.
             IsStopped = true;
             lastErrorMessage = s;
+            _errorPending = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -911,7 +1191,7 @@ namespace Circuit
                 RowInfoType type = rowInfos[i].type;
                 if (type == RowInfoType.VOLTAGE)
                 {
-                    CircuitNode circuitNodeBase = nodeList.nodes[i];
+                    CircuitNode circuitNodeBase = nodeList.Nodes[i];
                     // A voltage row is skipped when its node has a ground link. Every other
                     // voltage row adds the node number followed by the descriptions of all
                     // elements touching that node, e.g. " 3( <desc> <desc>)".
@@ -953,6 +1233,11 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InvokePendingErrorEvent()
         {
+            // Raised once for each report, outside the simulation's lock.
+            if (!_errorPending)
+                return;
+            _errorPending = false;
+            Error?.Invoke(this, new ErrorEventArgs(new Exception(lastErrorMessage)));
         }
         #endregion
 
@@ -972,7 +1257,7 @@ namespace Circuit
         {
             // The flag is set before the event is raised, so handlers already see analysis as
             // pending.
-            _needsAnalysis = true;
+            SetNeedsAnalysis();
             ScopeListChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -1002,7 +1287,7 @@ namespace Circuit
             // are ignored.
             if (e.PropertyName == nameof(Scope.Plots))
             {
-                _needsAnalysis = true;
+                SetNeedsAnalysis();
             }
         }
 
@@ -1047,6 +1332,79 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ReadDump(TextReader reader, bool retain, bool loadScopes = true)
         {
+            _listLock.EnterWriteLock();
+            try
+            {
+                if (!retain)
+                {
+                    elmList.Clear();
+                    _scopeList.Clear();
+                    hintType = -1;
+                }
+                string line;
+                int lineNumber = 0;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    lineNumber++;
+                    line = line.Trim();
+                    if (line.Length == 0 || line[0] == '#')
+                        continue;
+                    try
+                    {
+                        var st = new StringTokenizer(line, System.Globalization.CultureInfo.InvariantCulture);
+                        string type = st.nextToken();
+                        // A type is a number, or a letter standing for its character code.
+                        int tint = int.TryParse(type, out var number) ? number : type[0];
+                        if (tint == '$')
+                        {
+                            ReadOptions(st);
+                            continue;
+                        }
+                        if (tint == 'o')
+                        {
+                            var sc = new Scope();
+                            sc.ReadDump(st, elmList);
+                            if (loadScopes)
+                                _scopeList.Add(sc);
+                            continue;
+                        }
+                        if (tint == 'h')
+                        {
+                            readHint(st);
+                            continue;
+                        }
+                        int x1 = st.nextInt();
+                        int y1 = st.nextInt();
+                        int x2 = st.nextInt();
+                        int y2 = st.nextInt();
+                        int f = st.nextInt();
+                        var ctor = tint >= 0 && tint < dumpTypes.Length ? dumpTypes[tint] : null;
+                        if (ctor == null)
+                        {
+                            ReportWarning("unrecognized dump type: " + type, null);
+                            continue;
+                        }
+                        InternalAddElement(ctor(this, x1, y1, x2, y2, f, st));
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException || ex is IndexOutOfRangeException)
+                    {
+                        ReportError("Bad dump line " + lineNumber + ": " + line, null);
+                    }
+                }
+                UpdateElementPoints();
+                NamedElements = elmList.FindAll((ce) => ce.Name != null).OrderBy((ce) => ce.Name).ToList();
+                NamedElementsVersion++;
+            }
+            finally
+            {
+                _listLock.ExitWriteLock();
+            }
+            LockedFixDuplicatePortPinNumbers();
+            bool failed = _hasError;
+            ResetSim();
+            _hasError = failed;
+            SetNeedsAnalysis();
+            InvokePendingErrorEvent();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1062,6 +1420,22 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void LockedFixDuplicatePortPinNumbers()
         {
+            _listLock.EnterWriteLock();
+            try
+            {
+                // Ports are the pins of the circuit as a subcircuit, so their numbers must differ;
+                // a repeated number moves to the first one free.
+                var used = new HashSet<int>();
+                foreach (var port in elmList.OfType<PortElm>())
+                {
+                    while (!used.Add(port.Start))
+                        port.Start++;
+                }
+            }
+            finally
+            {
+                _listLock.ExitWriteLock();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1086,15 +1460,47 @@ namespace Circuit
 
         #region Input Event Handling, Etc
 
+        /// <summary>
+        /// Reads the "$" line: flags, the time step, the steps per frame, the current speed and
+        /// the power brightness. Flag 1 shows dots, 2 picks the small grid, 4 hides voltages, 8
+        /// shows power, 16 hides values, 32 draws European resistors and 64 sets the bandwidth
+        /// from the elements.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ReadOptions(StringTokenizer st)
         {
+            int flags = st.nextInt();
+            IsConventional = (flags & 1) == 0;
+            GridSize = (flags & 2) != 0 ? 8 : 16;
+            _showVoltage = (flags & 4) == 0;
+            _showPower = (flags & 8) != 0;
+            _showValues = (flags & 16) == 0;
+            _isEuroResistor = (flags & 32) != 0;
+            _shouldAutoSetBandwidth = (flags & 64) != 0;
+            MaxStep = st.nextDouble();
+            SimTimeStep = MaxStep;
+            if (st.hasMoreTokens())
+                subIterations = Math.Max(1, st.nextInt());
+            if (st.hasMoreTokens())
+                currentSpeed = st.nextInt();
+            if (st.hasMoreTokens())
+                powerBrightness = st.nextInt();
+        }
+
+        /// <summary>
+        /// The "$" line that <see cref="ReadOptions"/> reads.
+        /// </summary>
+        private string DumpOptions()
+        {
+            int flags = (IsConventional ? 0 : 1) | (_gridSize == 8 ? 2 : 0) | (_showVoltage ? 0 : 4) | (_showPower ? 8 : 0) |
+                (_showValues ? 0 : 16) | (_isEuroResistor ? 32 : 0) | (_shouldAutoSetBandwidth ? 64 : 0);
+            return "$ " + flags + " " + MaxStep.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + " " + subIterations + " " + currentSpeed + " " + powerBrightness;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DoSwitchDown(SwitchElm se)
         {
-            se.Toggle();
+            se.toggle(elmList);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1115,12 +1521,12 @@ namespace Circuit
             }
 
             // Skip elements that are not checked, not hit, or too far away
-            if (!elm.IsChecked || !elm.MouseHit || elm.GetFirstDistanceSq(pt) > radius) return;
+            if (!elm.IsChecked || !elm.MouseHit || elm.GetFirstDistanceSq(pt) > radius * radius) return;
 
             if (findPosts)
             {
                 // Check if the point is hit
-                int count = CirSim.IsThemeEditable ? elm.NumPosts : Math.Min(2, elm.NumPosts);
+                int count = CirSim.IsThemeEditable ? elm.NPostCount : Math.Min(2, elm.NPostCount);
                 for (int i = 0; i < count; i++)
                 {
                     float d = pt.Distance(elm.Post(i));
@@ -1201,7 +1607,7 @@ namespace Circuit
                         CircuitPoint pos2 = wire.Post(1);
                         // The original wire is shortened to pos1–pt and a new wire covers pt–pos2.
                         // Both halves then receive the original AutoRouteData, if there was any.
-                        wire.SetPoints(pos1, pt, 0);
+                        wire.SetPoints(pos1, pt);
                         WireElm newWire = new WireElm(this, pt.X, pt.Y, pos2.X, pos2.Y, 0);
                         AddElement(newWire);
 
@@ -1508,7 +1914,7 @@ namespace Circuit
         {
             // Only post 0 of each wire is compared with the element's post. Matching relocatable
             // wires are marked as auto-routed to that post and exempted from deletion.
-            for (int i = 0; i != e.NumPosts; i++)
+            for (int i = 0; i != e.NPostCount; i++)
             {
                 PostRef post = new PostRef(e, i);
                 
@@ -1765,7 +2171,7 @@ namespace Circuit
                 try
                 {
                     // Expansion needs at least one selected element that has more than one post.
-                    return elmList.Any(e => e.PostCount > 1 && e.Selected);
+                    return elmList.Any(e => e.NPostCount > 1 && e.Selected);
                 }
                 finally
                 {
@@ -1850,17 +2256,6 @@ namespace Circuit
         #region Input Event Handling, Etc
 
         #region Utility Types and Events
-        private enum FindPathType
-        {
-            /// <summary>
-            /// Values start at 1 and increase by one in order.
-            /// </summary>
-            INDUCT = 1,
-            VOLTAGE,
-            SHORT,
-            CAP_V
-        }
-
         private class FindPathInfo
         {
             private int _endNodeIndex;
@@ -1873,6 +2268,64 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             public FindPathInfo(FindPathType type, CircuitElm startElm, int d, CircuitNodeList nodeList)
             {
+                _type = type;
+                _startElm = startElm;
+                _endNodeIndex = d;
+                _nodeList = nodeList;
+                _used = new bool[nodeList.Count];
+                _elements = nodeList.Nodes.SelectMany(n => n.links.Select(l => l.elm)).Distinct().ToList();
+            }
+
+            readonly List<CircuitElm> _elements;
+
+            /// <summary>
+            /// Whether a path leads from node n1 to the end node through elements of the kind the
+            /// check allows, other than the element it starts from.
+            /// </summary>
+            public bool findPath(int n1)
+            {
+                if (n1 == _endNodeIndex)
+                    return true;
+                if (_used[n1])
+                    return false;
+                _used[n1] = true;
+                foreach (var ce in _elements)
+                {
+                    if (ce == _startElm || !Passes(ce))
+                        continue;
+                    var ns = ce.SimulationNodes;
+                    int posts = ce.NPostCount;
+                    for (int j = 0; j != posts; j++)
+                    {
+                        // Ground is reached from every post tied to it, and reaches them all.
+                        if (n1 == 0 && ce.HasGroundConnection(j) && findPath(ns[j]))
+                            return true;
+                        if (ns[j] != n1)
+                            continue;
+                        if (ce.HasGroundConnection(j) && findPath(0))
+                            return true;
+                        for (int k = 0; k != posts; k++)
+                            if (k != j && ce.GetConnection(j, k) && findPath(ns[k]))
+                                return true;
+                    }
+                }
+                return false;
+            }
+
+            bool Passes(CircuitElm ce)
+            {
+                switch (_type)
+                {
+                    case FindPathType.INDUCT:
+                        return !(ce is CurrentElm);
+                    case FindPathType.VOLTAGE:
+                        return ce is WireElm || ce is VoltageElm || ce is RailElm || ce is GroundElm;
+                    case FindPathType.SHORT:
+                        return ce is WireElm;
+                    case FindPathType.CAP_V:
+                        return ce is CapacitorElm || ce is VoltageElm || ce is RailElm || ce is GroundElm;
+                }
+                return false;
             }
         }
 

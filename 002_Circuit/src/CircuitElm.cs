@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
-using CircuitConverter;
 using CrossGraphics;
 using System.Diagnostics;
 using System.Numerics;
@@ -53,7 +52,7 @@ namespace Circuit
     protected CircuitPoint lead1, lead2;
     protected double[] volts;
     protected double current;
-    int _flags;
+    protected int _flags;
     protected int[] nodes;
     string _name;
     int _x;
@@ -133,6 +132,24 @@ namespace Circuit
 
     static CircuitElm()
     {
+      unitsFont = new CrossGraphics.Font("System", 10);
+      pinNumberFont = new CrossGraphics.Font("System", 8);
+      // Voltages from the most negative (red) through gray to the most positive (green).
+      colorScaleCount = 32;
+      colorScale = new CrossGraphics.Color[colorScaleCount];
+      for (int i = 0; i != colorScaleCount; i++)
+      {
+        double v = i * 2.0 / (colorScaleCount - 1) - 1;
+        int far = (int)(128 + 127 * Math.Abs(v)), near = (int)(128 - 128 * Math.Abs(v));
+        colorScale[i] = v < 0 ? new CrossGraphics.Color(far, near, near) : new CrossGraphics.Color(near, far, near);
+      }
+      showFormat = new DecimalFormat();
+      showFormat.setMaximumFractionDigits(2);
+      shortFormat = new DecimalFormat();
+      shortFormat.setMaximumFractionDigits(1);
+      noCommaFormat = new DecimalFormat();
+      noCommaFormat.setMaximumFractionDigits(10);
+      noCommaFormat.setGroupingUsed(false);
     }
 
     #region Subclass Virtual Members
@@ -251,7 +268,7 @@ namespace Circuit
 
     #region Indexs, Points, Nodes
 
-    public int[] SimulationNodes { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public int[] SimulationNodes { [MethodImpl(MethodImplOptions.NoInlining)] get { return nodes; } }
 
     #endregion Indexs, Points, Nodes
 
@@ -260,6 +277,7 @@ namespace Circuit
     /// </summary>
     public string Name
     {
+      get { return _name; }
       [MethodImpl(MethodImplOptions.NoInlining)]
       set
       {
@@ -273,8 +291,8 @@ namespace Circuit
     {
     }
 
-    public string Title { [MethodImpl(MethodImplOptions.NoInlining)] get; }
-    public string FirstEditTitle { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public string Title { [MethodImpl(MethodImplOptions.NoInlining)] get { return _name ?? LocalizedDescriptionText; } }
+    public string FirstEditTitle { [MethodImpl(MethodImplOptions.NoInlining)] get { return _name; } }
 
     public virtual string CategoryName
     {
@@ -343,9 +361,9 @@ namespace Circuit
       }
     }
 
-    public bool IsColumn { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public bool IsColumn { [MethodImpl(MethodImplOptions.NoInlining)] get { return dx == 0; } }
 
-    public bool IsRow { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public bool IsRow { [MethodImpl(MethodImplOptions.NoInlining)] get { return dy == 0; } }
 
     protected int voltSource { [MethodImpl(MethodImplOptions.NoInlining)] private set; [MethodImpl(MethodImplOptions.NoInlining)] get; }
 
@@ -361,7 +379,7 @@ namespace Circuit
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected virtual void OnDeselect() { }
 
-    public bool Selected { [MethodImpl(MethodImplOptions.NoInlining)] set { _sel = value; } }
+    public bool Selected { get { return _sel; } [MethodImpl(MethodImplOptions.NoInlining)] set { _sel = value; } }
 
     public bool SelectedIndirectly { [MethodImpl(MethodImplOptions.NoInlining)] set { _selectedIndirectly = value; } }
 
@@ -398,11 +416,13 @@ namespace Circuit
       lead1 = new CircuitPoint();
       lead2 = new CircuitPoint();
       Circuit = csim;
+      Simulation = csim;
       x = xa; y = ya; x2 = xb; y2 = yb;
+      point1.X = xa; point1.Y = ya; point2.X = xb; point2.Y = yb;
       _flags = f;
       Deleted = null;
-      SimulationNodes = new int[NPostCount];
       volts = new double[NPostCount];
+      allocNodes();
       dx = dy = 0; dn = dpx1 = dpy1 = dotOffset = 0;
       boundingBox = new System.Drawing.Rectangle();
       _needsUpdate = true;
@@ -429,7 +449,9 @@ namespace Circuit
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void allocNodes()
     {
-      nodes = new int[NPostCount];
+      BindPins();
+      nodes = new int[NPostCount + GetInternalNodeCount()];
+      volts = new double[Math.Max(nodes.Length, 2)];
       current = 0.0;
     }
 
@@ -627,9 +649,9 @@ namespace Circuit
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected static void interpPoint(ref CircuitPointD a, ref CircuitPointD b, out CircuitPointD c, double f)
     {
-      var xpd = b.x - a.x;
-      var ypd = b.y - a.y;
-      c = new CircuitPointD(a.x + f * xpd, a.y + f * ypd);
+      var xpd = b.X - a.X;
+      var ypd = b.Y - a.Y;
+      c = new CircuitPointD(a.X + f * xpd, a.Y + f * ypd);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -789,8 +811,8 @@ namespace Circuit
           // A copy of point1 is kept because point1 is overwritten before point2 takes its old
           // value.
           var oldPoint1 = new CircuitPoint(point1.X, point1.Y);
-          point1.SetToCopy(point2);
-          point2.SetToCopy(oldPoint1);
+          point1.SetLocation(point2);
+          point2.SetLocation(oldPoint1);
           _flags ^= FLAG_REVERSE_POLARITY;
           UpdatePoints();
         }
@@ -1025,8 +1047,8 @@ namespace Circuit
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void setBbox(ref CircuitPointD p1, ref CircuitPointD p2, double w)
     {
-      int bx = (int)Math.Floor(Math.Min(p1.x, p2.x) - w); int mx = (int)Math.Floor(Math.Max(p1.x, p2.x) + w);
-      int by = (int)Math.Floor(Math.Min(p1.y, p2.y) - w); int my = (int)Math.Floor(Math.Max(p1.y, p2.y) + w);
+      int bx = (int)Math.Floor(Math.Min(p1.X, p2.X) - w); int mx = (int)Math.Floor(Math.Max(p1.X, p2.X) + w);
+      int by = (int)Math.Floor(Math.Min(p1.Y, p2.Y) - w); int my = (int)Math.Floor(Math.Max(p1.Y, p2.Y) + w);
       setBbox(bx, by, mx, my);
     }
 
@@ -1165,8 +1187,8 @@ namespace Circuit
         // drawn curve.
         for (si = 0; si != 5; si++)
         {
-          hsp2[si].x -= ((hsp2[si].x - hsp1[si].x) * 0.1) * .52;
-          hsp2[si].y -= ((hsp2[si].y - hsp1[si].y) * 0.1) * .53;
+          hsp2[si].X -= ((hsp2[si].X - hsp1[si].X) * 0.1) * .52;
+          hsp2[si].Y -= ((hsp2[si].Y - hsp1[si].Y) * 0.1) * .53;
         }
 
         double xa, ya, xb, yb;
@@ -1184,17 +1206,17 @@ namespace Circuit
             y1 = 0.5 * Math.Abs(v);
           }
           double dCircle1 = Math.Sqrt(x1 * x1 + y1 * y1);
-          xc = dCircle1 * cosa + hsp2[0].x;
-          yc = dCircle1 * sina + hsp2[0].y;
-          drawThickLine(g, (float)xc, (float)yc, (float)hsp2[0].x, (float)hsp2[0].y);
+          xc = dCircle1 * cosa + hsp2[0].X;
+          yc = dCircle1 * sina + hsp2[0].Y;
+          drawThickLine(g, (float)xc, (float)yc, (float)hsp2[0].X, (float)hsp2[0].Y);
         }
         for (si = 0; si != 5; si++)
         {
           sina = Math.Sin(at);
           cosa = Math.Cos(at);
-          xc = CapSpeed(thsq * cosa, -3) + hsp2[si].x;
-          yc = CapSpeed(thsq * sina, -3) + hsp2[si].y;
-          drawThickLine(g, (float)xc, (float)yc, (float)hsp2[si].x, (float)hsp2[si].y);
+          xc = CapSpeed(thsq * cosa, -3) + hsp2[si].X;
+          yc = CapSpeed(thsq * sina, -3) + hsp2[si].Y;
+          drawThickLine(g, (float)xc, (float)yc, (float)hsp2[si].X, (float)hsp2[si].Y);
         }
         for (si = 0; si != 3; si += 2)
         {
@@ -1211,14 +1233,14 @@ namespace Circuit
               yb *= 1.4;
               xc = -Circuit.shapeSpeed * yb;
               yc = Circuit.shapeSpeed * xb;
-              drawThickLine(g, (float)(hsp2[si].x + xa), (float)(hsp2[si].y + ya), (float)(hsp2[si + 2].x - xc), (float)(hsp2[si + 2].y - yc));
+              drawThickLine(g, (float)(hsp2[si].X + xa), (float)(hsp2[si].Y + ya), (float)(hsp2[si + 2].X - xc), (float)(hsp2[si + 2].Y - yc));
             }
           }
         }
         if (Circuit.dragElm != this && i % (4 / Circuit.currentSpeed) == 0)
-          drawThickLine(g, (float)hsp2[0].x, (float)hsp2[0].y, (float)(hsp2[0].x - (0.2 * Circuit.currentSpeed * cosa)), (float)(hsp2[0].y - (0.2 * Circuit.currentSpeed * sina)));
+          drawThickLine(g, (float)hsp2[0].X, (float)hsp2[0].Y, (float)(hsp2[0].X - (0.2 * Circuit.currentSpeed * cosa)), (float)(hsp2[0].Y - (0.2 * Circuit.currentSpeed * sina)));
         g.Font = g.CreateMonospacedFont(9);
-        drawThickLine(g, (float)hsp2[0].x, (float)hsp2[0].y, (float)(hsp2[0].x - (1.0 * cosa)), (float)(hsp2[0].y - (1.0 * sina)), 0.75f);
+        drawThickLine(g, (float)hsp2[0].X, (float)hsp2[0].Y, (float)(hsp2[0].X - (1.0 * cosa)), (float)(hsp2[0].Y - (1.0 * sina)), 0.75f);
       }
     }
 
@@ -1376,6 +1398,7 @@ namespace Circuit
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void updateDotCount()
     {
+      curcount = updateDotCount(current, curcount);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1632,7 +1655,7 @@ namespace Circuit
     }
     #endregion Render Coloured Symbol Parts
 
-    public string ElementTypeName { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public string ElementTypeName { [MethodImpl(MethodImplOptions.NoInlining)] get { var n = GetType().Name; return n.EndsWith("Elm") ? n.Substring(0, n.Length - 3) : n; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void getInfo(string[] arr)
@@ -1661,9 +1684,9 @@ namespace Circuit
     /// <summary>
     /// Uses the text when present, else the value's string form.
     /// </summary>
-    public IEnumerable<string> EditParameters { [MethodImpl(MethodImplOptions.NoInlining)] get { foreach (var ei in EditInfos) { yield return ei.name + "=" + (ei.text != null ? ei.text : ei.value.ToString()); } } }
+    public IEnumerable<string> EditParameters { [MethodImpl(MethodImplOptions.NoInlining)] get { foreach (var ei in EditInfos) { yield return ei.Name + "=" + (ei.ValueText != null ? ei.ValueText : ei.Value.ToString()); } } }
 
-    public EditInfo DefaultEditInfo { [MethodImpl(MethodImplOptions.NoInlining)] get { return new EditInfo("Swap ends", this.Circuit.Subcircuits.Count, -1, -1); } }
+    public EditInfo DefaultEditInfo { [MethodImpl(MethodImplOptions.NoInlining)] get { return new EditInfo("Swap ends", this.Circuit.Subcircuits.Count, -1, -1, 1); } }
     #endregion
 
     #region Selection

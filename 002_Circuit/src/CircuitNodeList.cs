@@ -27,6 +27,19 @@ namespace Circuit
 		public readonly List<CircuitNodeLink> links;
 		public readonly bool IsInternal;
 
+		/// <summary>
+		/// The node's index in its list, as the last analysis numbered it.
+		/// </summary>
+		public int Number;
+
+		/// <summary>
+		/// The link to a ground element on this node, or null when there is none.
+		/// </summary>
+		public CircuitNodeLink FirstGroundLink ()
+		{
+			return links.Find (link => link.elm is GroundElm);
+		}
+
 		public CircuitNode (int x, int y)
 			: this ()
 		{
@@ -81,11 +94,19 @@ namespace Circuit
 			_elements = new List<CircuitElm> ();
 		}
 
+		/// <summary>
+		/// Lets the list give back the room it holds beyond its nodes.
+		/// </summary>
+		public void Optimize ()
+		{
+			_nodes.TrimExcess ();
+		}
+
 		public void SetGround (CircuitNode node)
 		{
-			// Appends the node and does not mark anything as ground; callers depend on where it
-			// lands in the list.
-			_nodes.Add (node);
+			// Appends the node unless it is already in the list; nothing is marked as ground.
+			if (!_nodes.Contains (node))
+				_nodes.Add (node);
 		}
 
 		void AddSubcircuitNodes (Circuit.Elements.SubcircuitElm sub)
@@ -111,22 +132,24 @@ namespace Circuit
 
 			var inodes = elm.GetInternalNodeCount ();
 			// Internal nodes take the post indices after the real posts: with 2 posts, the first
-			// internal node is index 2.
+			// internal node is index 2. They have no place, so no post can join them.
 			for (i = 0; i < inodes; i++) {
 				var cn = new CircuitNode (elm.x, elm.y);
-				cn.AddLinkToElement (i + elm.PostCount, elm);
+				cn.Unlocate ();
+				cn.AddLinkToElement (i + elm.NPostCount, elm);
+				elm.SetNode (i + elm.NPostCount, _nodes.Count);
 				_nodes.Add (cn);
 			}
 
 			// allocate nodes
-			int pcount = elm.PostCount;
+			int pcount = elm.NPostCount;
 			for (i = 0; i < pcount; i++) {
 				CircuitNode cn;
 
 				// A single-post rail always gets a node of its own and is never merged with other
 				// posts at the same spot.
 				if (elm.IsRail && pcount == 1) {
-					cn = new CircuitNode {
+					cn = new CircuitNode (elm.Post (0).X, elm.Post (0).Y) {
 						links = { new CircuitNodeLink (0, elm) }
 					};
 
@@ -134,7 +157,7 @@ namespace Circuit
 
 					elm.SetNode (0, _nodes.Count - 1);
 				} else if ((cn = _nodes.Find (n => elm.IsSamePosition (n._x, n._y, i))) == null) {
-					cn = new CircuitNode { links = { new CircuitNodeLink (i, elm) } };
+					cn = new CircuitNode (elm.Post (i).X, elm.Post (i).Y) { links = { new CircuitNodeLink (i, elm) } };
 
 					_nodes.Add (cn);
 					elm.SetNode (i, _nodes.Count - 1);
@@ -173,7 +196,7 @@ namespace Circuit
 					}
 
 					// Add dependent elms into sub stamping context
-					sub.dependentContext = dependentContext;
+					sub.DependentContext = dependentContext;
 					if (sub.isDependent) {
 						// Takes a snapshot of the counts so far, so the result depends on the
 						// order of the elements.
@@ -205,6 +228,11 @@ namespace Circuit
 			// fills every element's node indices again.
 			_nodes.Clear ();
 
+			// Ground is a node of its own, node 0, when something is tied to it: grounds, rails and
+			// outputs drive their posts from it. Otherwise the first post is node 0.
+			if (elements.Any (e => e is Circuit.Elements.GroundElm || Enumerable.Range (0, e.NPostCount).Any (e.HasGroundConnection)))
+				SetGround (new CircuitNode (-1, -1));
+
 			var nodeInGroundCount = 0;
 			var totalNodeCount = 0;
 
@@ -217,10 +245,8 @@ namespace Circuit
 				if (elm is Circuit.Elements.GroundElm) {
 					nodeInGroundCount++;
 					totalNodeCount++;
-					// The ground post's node is added once more and the element is pointed at
-					// index 0, which is correct only if the first element added a node at index 0.
-					SetGround (elm.Node (0));
-					elm.SetNode (0, 0);
+					// The ground post keeps the node at its place; the element ties that node to
+					// node 0 through a source of its own.
 					continue;
 				} else if (elm is Circuit.Elements.RailElm && ((Circuit.Elements.RailElm)elm).waveform == Circuit.Elements.RailElm.WaveForm.DC) {
 					// A DC rail is dropped from the source list unless the dependent context
@@ -247,7 +273,7 @@ namespace Circuit
 						var pin = net.pins [0];
 						var s = (SubcircuitElm)pin.elm;
 
-						var n = elm.Nodes [pin.postIndex];
+						var n = elm.SimulationNodes [pin.postIndex];
 
 						// Each later pin of a net gets the node of the first pin of that net.
 						for (var i = 1; i < net.pins.Count; i++) {
@@ -259,6 +285,9 @@ namespace Circuit
 					}
 				}
 			}
+
+			for (var i = 0; i < _nodes.Count; i++)
+				_nodes [i].Number = i;
 
 			// We only have one ground node
 			if (nodeInGroundCount > 1) {

@@ -17,6 +17,7 @@ namespace Circuit
         /// </summary>
         public Choice()
         {
+            _items = new List<string>();
         }
 
         /// <summary>
@@ -25,13 +26,14 @@ namespace Circuit
         /// <param name="items"></param>
         public Choice(params string[] items)
         {
+            _items = new List<string>(items);
         }
 
         /// <summary>
         /// Gets the items.
         /// </summary>
         /// <value>The items.</value>
-        public IList<string> Items { get; }
+        public IList<string> Items { get { return _items; } }
 
         public bool CanAdd
         {
@@ -45,6 +47,7 @@ namespace Circuit
 
         public string SelectedItem
         {
+            get { return _selectedIndex >= 0 && _selectedIndex < _items.Count ? _items[_selectedIndex] : null; }
             set
             {
                 // IndexOf returns -1 for an unknown item, which then becomes the selected index.
@@ -55,6 +58,7 @@ namespace Circuit
 
         public int SelectedIndex
         {
+            get { return _selectedIndex; }
             set
             {
                 if (_selectedIndex == value)
@@ -69,6 +73,7 @@ namespace Circuit
         /// </summary>
         /// <param name="item">The item.</param>
         public void Add(string item) {
+            _items.Add(item);
         }
 
         /// <summary>
@@ -174,6 +179,7 @@ namespace Circuit
         /// </summary>
         /// <param name="n">The name.</param>
         public EditInfo(string n) {
+            Name_ = n;
         }
 
         /// <summary>
@@ -181,7 +187,8 @@ namespace Circuit
         /// </summary>
         /// <param name="n"></param>
         /// <param name="val"></param>
-        public EditInfo(string n, double val) {
+        public EditInfo(string n, double val) : this(n) {
+            _value = val;
         }
 
         /// <summary>
@@ -189,7 +196,8 @@ namespace Circuit
         /// </summary>
         /// <param name="n">The name.</param>
         /// <param name="check">if set to <c>true</c> [check].</param>
-        public EditInfo(string n, bool check) {
+        public EditInfo(string n, bool check) : this(n) {
+            checkbox = new CheckBox(check);
         }
 
         /// <summary>
@@ -198,8 +206,9 @@ namespace Circuit
         /// <param name="n">The name.</param>
         /// <param name="text">The text.</param>
         /// <param name="placeholder">The placeholder.</param>
-        public EditInfo(string n, string text, string placeholder)
+        public EditInfo(string n, string text, string placeholder) : this(n)
         {
+            textf = new TextField(text, placeholder);
         }
 
         /// <summary>
@@ -210,8 +219,13 @@ namespace Circuit
         /// <param name="mn">The min.</param>
         /// <param name="mx">The max.</param>
         /// <param name="inc">The inc.</param>
-        public EditInfo(string name, double val, double mn, double mx, double inc)
+        public EditInfo(string name, double val, double mn, double mx, double inc) : this(name, val)
         {
+            // A range whose ends are in order fixes the value between them.
+            IsFixedRange = mn < mx;
+            FixedMin = mn;
+            FixedMax = mx;
+            FixedIncrement = inc;
         }
 
         /// <summary>
@@ -233,6 +247,7 @@ namespace Circuit
         /// </summary>
         public string Name
         {
+            get { return Name_; }
             set
             {
                 if (Name_ == value)
@@ -359,28 +374,47 @@ namespace Circuit
         /// </summary>
         public double Value
         {
+            get { return _value; }
             set
             {
                 if (_value == value)
                     return;
-                ValueText = value.ToString();
+                ValueText = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
         /// <summary>
         /// Gets the integral value
         /// </summary>
-        public int IntegralValue { get; }
+        public int IntegralValue { get { return (int)Math.Round(_value); } }
 
         /// <summary>
         /// Sets the value as text
         /// </summary>
         public string ValueText
         {
+            get { return textf != null ? textf.Text : _valueText; }
             set
             {
+                // The text is kept as typed; a number in it, with or without an SI prefix such as
+                // "4.7k", becomes the value.
+                _valueText = value;
+                if (textf != null)
+                    textf.Text = value;
+                var r = new Evaluator(System.Globalization.CultureInfo.InvariantCulture).Evaluate(value);
+                if (r.Success)
+                    _value = r.Value;
             }
         }
+
+        string _valueText;
+
+        /// <summary>
+        /// Text of a button entry; the entry's title is that text.
+        /// </summary>
+        public string Button;
+
+        public string Title => Button ?? Name_;
 
         /// <summary>
         /// Sets the "Physical" state

@@ -42,6 +42,7 @@ namespace Circuit
         /// Initializes a new instance of the <see cref="Evaluator"/> class.
         /// </summary>
         public Evaluator()
+            : this(System.Globalization.CultureInfo.CurrentCulture)
         {
         }
 
@@ -62,7 +63,7 @@ namespace Circuit
             /// <summary>
             /// Shared instance, so callers can test for failure by reference or by Success.
             /// </summary>
-            public static Result Failure;
+            public static Result Failure = new Result();
 
             public double Value { get; private set; }
 
@@ -73,6 +74,7 @@ namespace Circuit
             /// </summary>
             public Result()
             {
+                Success = false;
             }
 
             /// <summary>
@@ -81,6 +83,8 @@ namespace Circuit
             /// <param name="v">The v.</param>
             public Result(double v)
             {
+                Value = v;
+                Success = true;
             }
         }
 
@@ -96,7 +100,40 @@ namespace Circuit
             /// <param name="p">The p.</param>
             public ValScale(double s, string p)
             {
+                Scale = s;
+                Prefix = p;
             }
+        }
+
+        /// <summary>
+        /// Reads a number with an optional SI prefix and unit: "4.7k" gives 4700, "10 uF" gives
+        /// 1e-5, "2.2M" gives 2.2e6. A prefix of "m" is milli; "M" is mega.
+        /// </summary>
+        public Result Evaluate(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return Result.Failure;
+            var s = text.Trim();
+            int end = 0;
+            while (end < s.Length && (char.IsDigit(s[end]) || s[end] == '.' || s[end] == ',' || s[end] == '-' || s[end] == '+' ||
+                   ((s[end] == 'e' || s[end] == 'E') && end > 0 && end + 1 < s.Length && (char.IsDigit(s[end + 1]) || s[end + 1] == '-' || s[end + 1] == '+'))))
+                end++;
+            if (!double.TryParse(s.Substring(0, end), System.Globalization.NumberStyles.Float, _format, out var v))
+                return Result.Failure;
+            var rest = s.Substring(end).Trim();
+            if (rest.Length > 0)
+            {
+                var prefix = rest[0] == 'µ' ? "u" : rest.Substring(0, 1);
+                foreach (var scale in Scales)
+                {
+                    if (scale.Prefix.Length > 0 && scale.Prefix == prefix)
+                    {
+                        v *= scale.Scale;
+                        break;
+                    }
+                }
+            }
+            return new Result(v);
         }
     }
 }

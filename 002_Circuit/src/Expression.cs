@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using CirSimLib;
-using SDC;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
@@ -20,13 +18,13 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public abstract double Eval (double time);
 
-		public bool HasElements { [MethodImpl (MethodImplOptions.NoInlining)] get; }
+		public bool HasElements { [MethodImpl (MethodImplOptions.NoInlining)] get { return Elements.Any (); } }
 
 		public abstract IEnumerable<CircuitElm> Elements { [MethodImpl (MethodImplOptions.NoInlining)] get; }
 
 		public CirSim Circuit { [MethodImpl (MethodImplOptions.NoInlining)] get; }
 
-		public string Title { [MethodImpl (MethodImplOptions.NoInlining)] get; }
+		public virtual string Title { [MethodImpl (MethodImplOptions.NoInlining)] get { return SourceText; } }
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		protected abstract string InternalDump (IFormatProvider provider, ScopeTrack[] tracks, List<CircuitElm> elms);
@@ -40,6 +38,43 @@ namespace Circuit
 		/// Shared empty array so callers needing no scope tracks don't allocate one each time.
 		/// </summary>
 		static readonly ScopeTrack[] noScopeTracks = new ScopeTrack[0];
+
+		/// <summary>
+		/// The expression as text that <see cref="Parse(string, IFormatProvider, List{CircuitElm})"/>
+		/// reads back, with elements given by their place in elms.
+		/// </summary>
+		public string Dump (IFormatProvider provider, List<CircuitElm> elms) => InternalDump (provider, noScopeTracks, elms);
+
+		/// <summary>
+		/// Parses text into expr; expr is left null when the text is not an expression.
+		/// </summary>
+		public static bool Parse (string text, ref Expression expr)
+		{
+			expr = Parse (text, System.Globalization.CultureInfo.InvariantCulture, new List<CircuitElm> ());
+			return expr != null;
+		}
+
+		/// <summary>
+		/// Reads a formula: numbers (with SI prefixes such as 4.7k), t for the time, the builtin
+		/// functions, + - * / ^ and parentheses, and element values as #n.v (voltage), #n.i
+		/// (current) or #n.p (power) of element n of elms, or by the element's name. Returns null
+		/// when the text is not a formula.
+		/// </summary>
+		public static Expression Parse (string text, IFormatProvider format, List<CircuitElm> elms)
+		{
+			if (string.IsNullOrWhiteSpace (text))
+				return null;
+			try {
+				var env = new ParseEnvironment (text, format, elms);
+				var e = env.ParseSum ();
+				if (e == null || env.IsValid)
+					return null;
+				e.SourceText = text;
+				return e;
+			} catch (FormatException) {
+				return null;
+			}
+		}
 
 		#region Parse
 
@@ -67,6 +102,42 @@ namespace Circuit
 			{
 				IsPrimary = true;
 				PrimaryText = primaryText;
+			}
+
+			/// <summary>
+			/// Splits text into single-character operator tokens and primaries: numbers, with
+			/// their exponent and SI prefix, names, and commas between arguments.
+			/// </summary>
+			public static List<Token> Tokenize (string text, char decimalSeparator)
+			{
+				var tokens = new List<Token> ();
+				int pos = 0;
+				while (pos < text.Length) {
+					char ch = text [pos];
+					if (char.IsWhiteSpace (ch)) {
+						pos++;
+					} else if (Array.IndexOf (SingleCharTokens, ch) >= 0 || ch == ',') {
+						tokens.Add (new Token (ch));
+						pos++;
+					} else if (Array.IndexOf (DigitChars, ch) >= 0 || ch == decimalSeparator) {
+						int start = pos++;
+						while (pos < text.Length && (Array.IndexOf (FloatChars, text [pos]) >= 0 || text [pos] == decimalSeparator)) {
+							// A sign belongs to the number only right after its exponent letter.
+							if ((text [pos] == '-' || text [pos] == '+') && !(text [pos - 1] == 'e' || text [pos - 1] == 'E'))
+								break;
+							pos++;
+						}
+						while (pos < text.Length && char.IsLetter (text [pos]))
+							pos++;
+						tokens.Add (new Token (text.Substring (start, pos - start)));
+					} else {
+						int start = pos;
+						while (pos < text.Length && !char.IsWhiteSpace (text [pos]) && Array.IndexOf (SingleCharTokens, text [pos]) < 0 && text [pos] != ',')
+							pos++;
+						tokens.Add (new Token (text.Substring (start, pos - start)));
+					}
+				}
+				return tokens;
 			}
 
 			/// <summary>
@@ -106,7 +177,7 @@ namespace Circuit
 
 			List<Token> _tokens;
 
-			public Token CurrentToken { [MethodImpl (MethodImplOptions.NoInlining)] get; }
+			public Token CurrentToken { [MethodImpl (MethodImplOptions.NoInlining)] get { return _tokens [_pos]; } }
 
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			public void Next ()
@@ -115,13 +186,132 @@ namespace Circuit
 				_pos++;
 			}
 
-			public bool IsValid { [MethodImpl (MethodImplOptions.NoInlining)] get; }
+			public bool IsValid { [MethodImpl (MethodImplOptions.NoInlining)] get { return _pos < _tokens.Count; } }
 
 			List<CircuitElm> _elms;
 
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			public ParseEnvironment (string expression, IFormatProvider format, List<CircuitElm> elms)
 			{
+				Format = format ?? System.Globalization.CultureInfo.InvariantCulture;
+				var info = System.Globalization.NumberFormatInfo.GetInstance (Format);
+				DecimalSeparator = info.NumberDecimalSeparator [0];
+				_chNegative = info.NegativeSign [0];
+				_chPositive = info.PositiveSign [0];
+				_elms = elms ?? new List<CircuitElm> ();
+				_tokens = Token.Tokenize (expression, DecimalSeparator);
+				_pos = 0;
+			}
+
+			bool IsOp (char op) => IsValid && CurrentToken.IsOperator && CurrentToken.Operator == op;
+
+			void Expect (char op)
+			{
+				if (!IsOp (op))
+					throw new FormatException ("expected " + op);
+				Next ();
+			}
+
+			public Expression ParseSum ()
+			{
+				var e = ParseProduct ();
+				while (IsOp ('+') || IsOp ('-')) {
+					var f = CurrentToken.Operator == '+' ? ExpressionFunction.Add : ExpressionFunction.Subtract;
+					Next ();
+					e = new FuncallExpression (f, e, ParseProduct ());
+				}
+				return e;
+			}
+
+			Expression ParseProduct ()
+			{
+				var e = ParsePower ();
+				while (IsOp ('*') || IsOp ('/')) {
+					var f = CurrentToken.Operator == '*' ? ExpressionFunction.Multiply : ExpressionFunction.Divide;
+					Next ();
+					e = new FuncallExpression (f, e, ParsePower ());
+				}
+				return e;
+			}
+
+			Expression ParsePower ()
+			{
+				var e = ParseUnary ();
+				if (IsOp ('^')) {
+					Next ();
+					e = new FuncallExpression (ExpressionFunction.Pow, e, ParsePower ());
+				}
+				return e;
+			}
+
+			Expression ParseUnary ()
+			{
+				if (IsOp (_chNegative)) {
+					Next ();
+					return new FuncallExpression (ExpressionFunction.Negate, ParseUnary ());
+				}
+				if (IsOp (_chPositive)) {
+					Next ();
+					return ParseUnary ();
+				}
+				return ParsePrimary ();
+			}
+
+			Expression ParsePrimary ()
+			{
+				if (!IsValid)
+					throw new FormatException ("unexpected end");
+				if (IsOp ('(')) {
+					Next ();
+					var e = ParseSum ();
+					Expect (')');
+					return e;
+				}
+				if (CurrentToken.IsOperator)
+					throw new FormatException ("unexpected " + CurrentToken.Operator);
+				var text = CurrentToken.PrimaryText;
+				Next ();
+				if (char.IsDigit (text [0]) || text [0] == DecimalSeparator) {
+					var r = new Evaluator (Format).Evaluate (text);
+					if (!r.Success)
+						throw new FormatException ("bad number " + text);
+					return new ConstExpression (r.Value);
+				}
+				if (text == "t")
+					return new TimeExpression ();
+				var fun = ExpressionFunction.BuiltinFunctions.FirstOrDefault (f => f.Name == text);
+				if (fun != null) {
+					if (!IsOp ('('))
+						return new FunctionExpression (fun);
+					Next ();
+					var args = new List<Expression> { ParseSum () };
+					while (IsOp (',')) {
+						Next ();
+						args.Add (ParseSum ());
+					}
+					Expect (')');
+					return new FuncallExpression (fun, args.ToArray ());
+				}
+				return ParseElementValue (text);
+			}
+
+			/// <summary>
+			/// An element's value: "#n" or a name, then ".v", ".i" or ".p".
+			/// </summary>
+			Expression ParseElementValue (string text)
+			{
+				int dot = text.LastIndexOf ('.');
+				string name = dot < 0 ? text : text.Substring (0, dot);
+				string kind = dot < 0 ? "v" : text.Substring (dot + 1);
+				int index = Array.IndexOf (ElementValueExpression.ValueNames, kind);
+				CircuitElm elm = null;
+				if (name.StartsWith ("#") && int.TryParse (name.Substring (1), out var n) && n >= 0 && n < _elms.Count)
+					elm = _elms [n];
+				else
+					elm = _elms.FirstOrDefault (e => e.Name == name);
+				if (elm == null || index < 0)
+					throw new FormatException ("unknown name " + text);
+				return new ElementValueExpression (elm, index);
 			}
 		}
 
@@ -144,6 +334,13 @@ namespace Circuit
 		public ExpressionFunction Function { [MethodImpl (MethodImplOptions.NoInlining)] private set; get; }
 
 		/// <summary>
+		/// A function on its own takes the time as its argument.
+		/// </summary>
+		public override double Eval (double time) => Function.Eval (new Expression [] { new ConstExpression (time) }, time);
+
+		protected override string InternalDump (IFormatProvider provider, ScopeTrack[] tracks, List<CircuitElm> elms) => Function.Name;
+
+		/// <summary>
 		/// Holds no element references, so it never ties a plot to circuit elements.
 		/// </summary>
 		public override IEnumerable<CircuitElm> Elements {
@@ -163,6 +360,10 @@ namespace Circuit
 		public TimeExpression ()
 		{
 		}
+
+		public override double Eval (double time) => time;
+
+		protected override string InternalDump (IFormatProvider provider, ScopeTrack[] tracks, List<CircuitElm> elms) => "t";
 	}
 
 	/// <summary>
@@ -332,6 +533,18 @@ namespace Circuit
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			get { return _args.SelectMany (a => a.Elements); }
 		}
+
+		public override double Eval (double time) => _fun.Eval (_args, time);
+
+		protected override string InternalDump (IFormatProvider provider, ScopeTrack[] tracks, List<CircuitElm> elms)
+		{
+			var args = _args.Select (a => a.Dump (provider, elms)).ToArray ();
+			if (_fun.IsBinop)
+				return "(" + args [0] + _fun.Name + args [1] + ")";
+			if (_fun.IsUnop)
+				return "-" + args [0];
+			return _fun.Name + "(" + string.Join (",", args) + ")";
+		}
 	}
 
 	public class ConstExpression: Expression
@@ -343,6 +556,10 @@ namespace Circuit
 		{
 			_value = val;
 		}
+
+		public override double Eval (double time) => _value;
+
+		protected override string InternalDump (IFormatProvider provider, ScopeTrack[] tracks, List<CircuitElm> elms) => _value.ToString ("R", provider);
 
 		public override IEnumerable<CircuitElm> Elements {
 			[MethodImpl (MethodImplOptions.NoInlining)]
@@ -366,29 +583,52 @@ namespace Circuit
 		}
 
 		/// <summary>
+		/// The values an element offers, by ValueIndex: its voltage, current and power.
+		/// </summary>
+		public static readonly string[] ValueNames = { "v", "i", "p" };
+
+		public override double Eval (double time)
+		{
+			switch (ValueIndex) {
+			case 0: return Element.getVoltageDiff ();
+			case 1: return Element.getCurrent ();
+			default: return Element.getPower ();
+			}
+		}
+
+		protected override string InternalDump (IFormatProvider provider, ScopeTrack[] tracks, List<CircuitElm> elms) => "#" + elms.IndexOf (Element) + "." + ValueNames [ValueIndex];
+
+		public override string Title {
+			get {
+				UpdateTitle ();
+				return _title;
+			}
+		}
+
+		/// <summary>
 		/// Builds the plot title from the element's localized name plus the value's slider title,
 		/// for example "Resistor Resistance".
 		/// </summary>
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		void UpdateTitle ()
 		{
-			// Only data-driven elements owned by a CirSim get a title; others leave the cached
+			// Only elements owned by a CirSim get a title; others leave the cached
 			// title unchanged.
-			if (Element.Ctx is CirSim && Element.ElementDataProvider is DataDrivenCircuitElm) {
-				var e = (DataDrivenCircuitElm)Element.ElementDataProvider;
-				// ElementAtOrDefault yields a default tuple if ValueIndex is past the slider list.
-				var i = e.Info.GetSliders ().ElementAtOrDefault (ValueIndex);
+			if (Element.Circuit is CirSim) {
+				var e = Element;
+				// ElementAtOrDefault yields null if ValueIndex is past the element's edit entries.
+				var i = e.EditInfos.ElementAtOrDefault (ValueIndex);
 
-				// A slider with its own info object uses its title; otherwise the name is looked
+				// An edit entry gives its title; otherwise the value's name is looked
 				// up as a translation key ending ".title".
-				if (i.Item3 != null) {
-					_titleName = i.Item3.Title;
+				if (i != null) {
+					_titleName = i.Title;
 				}
 				else {
-					_titleName = (Element.Ctx as CirSim).LanguageManager.LocalizableStrings.GetTranslation (i.Item1 + ".title");
+					_titleName = Strings.Localize (ValueNames [ValueIndex] + ".title");
 				}
 
-				_title = (Element.Ctx as CirSim).Locale.GetString (Element.LocalizedName) + " " + _titleName;
+				_title = Element.LocalizedDescriptionText + " " + _titleName;
 			}
 		}
 

@@ -12,6 +12,9 @@ namespace Circuit
         bool _multiline, _isCode;
 
         public string Text {
+            get {
+                return _text;
+            }
             set {
                 _text = value;
             }
@@ -59,6 +62,10 @@ namespace Circuit
         /// </summary>
         public bool Checked
         {
+            get
+            {
+                return _checked;
+            }
             set
             {
                 _checked = value;

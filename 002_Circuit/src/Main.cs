@@ -10,6 +10,28 @@ namespace Circuit
         public string RepositoryAppId { set { repo_id = value; } }
 
         public string Dump { set { _dump = value; } }
+
+        public CircuitDump()
+        {
+        }
+
+        public CircuitDump(string path, string dump)
+        {
+            Path = path;
+            _dump = dump;
+        }
+
+        /// <summary>
+        /// The dump text.
+        /// </summary>
+        public string Text => _dump;
+
+        /// <summary>
+        /// Where the dump came from, or its name in a repository.
+        /// </summary>
+        public string Path { get; set; }
+
+        public override string ToString() => _dump;
     }
 
     /// <summary>

@@ -6,8 +6,18 @@ namespace Circuit
     public class RowInfo
     {
         public int nodeEq = 0, mapCol = 0, mapRow = 0;
-        public RowType type = RowType.Normal;
+        public RowInfoType type = RowInfoType.Normal;
         public double value;
         public bool rsChanges = false, lsChanges = false, dropRow = false;
+    }
+
+    /// <summary>
+    /// What a matrix row stands for: a node's voltage or a voltage source's current.
+    /// </summary>
+    public enum RowInfoType
+    {
+        Normal,
+        VOLTAGE,
+        VSRC
     }
 }

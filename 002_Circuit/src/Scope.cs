@@ -251,7 +251,7 @@ namespace Circuit
 
         static void EndCircuitEdit(CirSim c)
         {
-            c.NeedAnalyze();
+            c.SetNeedsAnalysis();
             c.ClearSelection();
         }
 
@@ -577,7 +577,7 @@ namespace Circuit
                 output.Write(CirSim.TimeString((uint)(_times[(uint)i] * 1e9)));
                 for (var j = 0; j != _tracks.Length; j++) {
                     output.Write(fieldDelimeter);
-                    output.Write(_tracks[j].Value((uint)i));
+                    output.Write(_tracks[j].Values[(uint)i]);
                 }
                 output.WriteLine();
             }
@@ -629,7 +629,7 @@ namespace Circuit
             var i = _tracks.Length;
             // The loop walks backwards so that removing a track does not skip the one after it.
             while (--i >= 0) {
-                if (_tracks[i].Elm != null && !Circuit.Elements.Contains(_tracks[i].Elm))
+                if (_tracks[i].Element != null && !Circuit.Elements.Contains(_tracks[i].Element))
                     RemoveTrack(_tracks[i]);
             }
         }
@@ -648,7 +648,47 @@ namespace Circuit
             }
         }
 
-        public CirSim Circuit { get; }
+        public CirSim Circuit { get; private set; }
+
+        /// <summary>
+        /// Vertical scale of the plots; NaN until chosen.
+        /// </summary>
+        public float scale = float.NaN;
+
+        /// <summary>
+        /// Scales the plots so the largest value shown fills the height.
+        /// </summary>
+        public void autoScale()
+        {
+            double max = 0;
+            foreach (var t in _tracks)
+                max = Math.Max(max, Math.Max(Math.Abs(t.MaxValue), Math.Abs(t.MinValue)));
+            scale = max > 0 ? (float)(1 / max) : 1f;
+        }
+
+        /// <summary>
+        /// The first sample to show when the trigger of track j sits at sample center and the view
+        /// spans span samples of the total.
+        /// </summary>
+        public uint getHBeginFromTriggerPos(int j, uint center, uint span, uint total) => center > span / 2 ? center - span / 2 : 0;
+
+        /// <summary>
+        /// The tracks the scope plots.
+        /// </summary>
+        public IEnumerable<ScopeTrack> Plots => _tracks;
+
+        /// <summary>
+        /// Raised when the highlighted track changes.
+        /// </summary>
+        public event Action HighlightChanged;
+
+        /// <summary>
+        /// Ties the scope to the circuit it measures, or frees it with null.
+        /// </summary>
+        public void FinalSetSimulation(CirSim circuit)
+        {
+            Circuit = circuit;
+        }
 
         public void ReadDump(StringTokenizer st, List<CircuitElm> elms)
         {

@@ -70,7 +70,7 @@ namespace Circuit
                 }
                 var t = _boxes[i];
                 t.Track = track;
-                t.TrackValue = track.Value(TimeIndex);
+                t.TrackValue = track.Values[TimeIndex];
                 // DesiredY is the pixel position of the track's value at the cursor time.
                 t.DesiredY = track.Position(t.TrackValue);
             }
@@ -92,7 +92,7 @@ namespace Circuit
 
         void DrawBox(IGraphics g, RectangleF frame, int i, float x, IFontMetrics fm)
         {
-            var text = i == 0 ? string.Empty : _boxes[i - 1].Track.Value(TimeIndex).VoltageString();
+            var text = i == 0 ? string.Empty : _boxes[i - 1].Track.Values[TimeIndex].VoltageString();
             var sz = g.MeasureString(text, LabelFont);
 
             // The width is the padding, one glyph height for the dot or icon, padding, the text

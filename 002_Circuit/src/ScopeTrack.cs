@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Globalization;
+using System.Linq;
 using CrossGraphics;
 
 namespace Circuit {
@@ -108,7 +109,7 @@ public class ScopeTrack
 
 	public double Frequency { [MethodImpl(MethodImplOptions.NoInlining)] get; }
 
-	private CrossGraphics.Color _color;
+	internal CrossGraphics.Color _color;
 
 	public CrossGraphics.Color Color {
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -200,7 +201,7 @@ public class ScopeTrack
 		var i = 0;
 		// Field order is fixed: expression, max, min, center, vertical scale, time center, time
 		// span, source name, then three integers.
-		Expression = new Expression(mA[i++]);
+		Expression = Expression.Parse(mA[i++], cult, null);
 		ValueGraph.MaxValue = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
 		ValueGraph.MinValue = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
 		ValueGraph.Center = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
@@ -219,11 +220,11 @@ public class ScopeTrack
 		int j;
 		// Only non-null tracks are compared, and the first one whose expression text matches
 		// exactly is taken.
-		for (j = 0; j != Scope.numTracks; j++)
-			if (Scope.tracks[j] != null && Scope.tracks[j].Expression.Text == src)
+		for (j = 0; j != Scope.NumTracks; j++)
+			if (Scope.Plots.ElementAt(j) != null && Scope.Plots.ElementAt(j).Expression.SourceText == src)
 				break;
 
-		if (j == Scope.numTracks)
+		if (j == Scope.NumTracks)
 			throw new Exception("can't find " + src);
 
 		// These three integers are parsed, so a malformed value still throws, but they are not
@@ -231,7 +232,7 @@ public class ScopeTrack
 		var b = int.Parse(mA[i++], cult);
 		var m = int.Parse(mA[i++], cult);
 		var k = int.Parse(mA[i++], cult);
-		uint total = (uint)Scope.cir.CurrentTimeStep;
+		uint total = (uint)Scope.Circuit.CurrentIteration;
 		uint hbegin = Scope.getHBeginFromTriggerPos(j, f, h, total);
 		// Rounds the span up to whole time steps and then adds the center; e.g. h=250, total=100,
 		// f=10 gives (2+1)*100+10 = 310.
@@ -251,6 +252,60 @@ public class ScopeTrack
 			}
 		}
 	}
+
+	/// <summary>
+	/// How the scope shows the track: whether its period is in doubt, its values are shown, it
+	/// triggers the scope or has been triggered, it is on, and whether the scope added it by
+	/// itself.
+	/// </summary>
+	public bool AmbiguousTracks, ShowValues = true, Trigger, Triggered, Active = true, AutoAdded;
+
+	/// <summary>
+	/// The unit of the track's values, such as "V".
+	/// </summary>
+	internal string _unitsString = "";
+
+	private TrackValues _times;
+
+	/// <summary>
+	/// The element the track measures, if its expression reads one.
+	/// </summary>
+	public CircuitElm Element => _expression?.Elements.FirstOrDefault();
+
+	public void ClearElement()
+	{
+		_expression = null;
+	}
+
+	/// <summary>
+	/// Forgets the samples so the graph starts again.
+	/// </summary>
+	public void ResetGraph()
+	{
+		Values.Clear();
+		_numSamples = _numRecords = 0;
+		_minValue = _maxValue = 0;
+	}
+
+	public void SetTimeValues(TrackValues times)
+	{
+		_times = times;
+	}
+
+	/// <summary>
+	/// Whether this track and a slower one measure periods that disagree.
+	/// </summary>
+	public bool SetPeriods(ScopeTrack slowTrack) => !double.IsNaN(Frequency) && !double.IsNaN(slowTrack.Frequency) && Frequency != 0 && slowTrack.Frequency != 0 && Frequency % slowTrack.Frequency != 0;
+
+	/// <summary>
+	/// The track's value at the cursor with its unit.
+	/// </summary>
+	public string ValueString(ScopeTrack[] tracks) => CircuitElm.getUnitText(_value, _unitsString);
+
+	/// <summary>
+	/// The height of a value in the graph, from 0 at its top to 1 at its bottom.
+	/// </summary>
+	public float Position(double value) => ValueGraph.MaxValue == ValueGraph.MinValue ? .5f : (float)((ValueGraph.MaxValue - value) / (ValueGraph.MaxValue - ValueGraph.MinValue));
 
 	public int ColorIndex {
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -349,5 +404,15 @@ public class ScopeTrack
 	{
 	}
 } // HS: ScopeTrack
+
+
+/// <summary>
+/// Whether a track keeps its values when its scope is closed.
+/// </summary>
+public enum ScopeTrackRetentionPolicy
+{
+	Discard,
+	Retain
+}
 
 } // NS: Circuit

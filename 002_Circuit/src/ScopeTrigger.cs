@@ -65,4 +65,15 @@ namespace Circuit
 			}
 		}
 	} // HS: ScopeTrigger
+
+	/// <summary>
+	/// What a trigger waits for: nothing, a crossing either way, or an edge.
+	/// </summary>
+	public enum ScopeTriggerEvent
+	{
+		None,
+		Transition,
+		RisingEdge,
+		FallingEdge
+	}
 } // NS: Circuit

@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
@@ -33,6 +35,17 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static extern unsafe int dgetrs(byte* trans, int* n, int* nrhs, double* a, int* lda, int* ipiv, double* b, int* ldb, int* info);
 
+        protected enum FindPathType
+        {
+            /// <summary>
+            /// Values start at 1 and increase by one in order.
+            /// </summary>
+            INDUCT = 1,
+            VOLTAGE,
+            SHORT,
+            CAP_V
+        }
+
         private double _simTime;
 
         private double _simTimeStep;
@@ -54,8 +67,19 @@ namespace Circuit
         /**
          * Maximum voltage of any node since last matrix analysis.
          */
-        public double MaxVoltage { get; }
+        public double MaxVoltage => _maxVoltageSinceAnalysis;
 
+
+        /// <summary>
+        /// The number of posts on a node and its voltage, for drawing the node; null when the
+        /// simulation keeps no such record.
+        /// </summary>
+        public virtual PostData GetPostData(int node) => null;
+
+        /// <summary>
+        /// The power an element takes from the circuit, in watts.
+        /// </summary>
+        public double getElmPower(CircuitElm elm) => elm.getPower();
 
         /**
          * Stamp a value to a matrix element at given row/col position.
@@ -139,13 +163,14 @@ namespace Circuit
         public void StampVoltageSource(int n1, int n2, int vs, double v)
         {
             // Voltage source rows and columns come after the node rows, so source index vs maps to
-            // matrix index nodeListCount + vs.
+            // matrix index nodeListCount + vs. The source's current is taken as flowing from n1
+            // through the source to n2, the way an element's current flows from post 0 to post 1.
             int vn = nodeListCount + vs;
 
             if (Controller.Parameters.kcl_way)
             {
-                StampMatrix(n1, vn, -1);
-                StampMatrix(n2, vn, 1);
+                StampMatrix(n1, vn, 1);
+                StampMatrix(n2, vn, -1);
                 StampMatrix(vn, n1, -1);
                 StampMatrix(vn, n2, 1);
                 StampRightSide(vn, v);
@@ -155,8 +180,8 @@ namespace Circuit
                 StampMatrix(vn, n1, -1);
                 StampMatrix(vn, n2, 1);
                 StampRightSide(vn, v);
-                StampMatrix(n1, vn, -1);
-                StampMatrix(n2, vn, 1);
+                StampMatrix(n1, vn, 1);
+                StampMatrix(n2, vn, -1);
             }
         }
 
@@ -171,8 +196,8 @@ namespace Circuit
 
             if (Controller.Parameters.kcl_way)
             {
-                StampMatrix(n1, vn, -1);
-                StampMatrix(n2, vn, 1);
+                StampMatrix(n1, vn, 1);
+                StampMatrix(n2, vn, -1);
                 StampMatrix(vn, n1, -1);   //B
                 StampMatrix(vn, n2, 1);    //C
                 StampRightSide(vn);
@@ -182,8 +207,8 @@ namespace Circuit
                 StampMatrix(vn, n1, -1);
                 StampMatrix(vn, n2, 1);
                 StampRightSide(vn);
-                StampMatrix(n1, vn, -1);
-                StampMatrix(n2, vn, 1);
+                StampMatrix(n1, vn, 1);
+                StampMatrix(n2, vn, -1);
             }
         }
 
@@ -259,13 +284,39 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         unsafe static protected void lu_solve_n(double* a, int n, int* ipvt, double* b)
         {
+            // The factors and pivots are those dgetrf left; one right side, not transposed.
+            byte trans = (byte)'N';
+            int nrhs = 1;
+            int info;
+            dgetrs(&trans, &n, &nrhs, a, &n, ipvt, b, &n, &info);
+        }
+
+        /// <summary>
+        /// Factors the n×n column-major matrix in place into L and U with partial pivoting. Row and
+        /// column 0 stand for ground, which the stamps leave empty: a one on its diagonal keeps the
+        /// matrix regular and makes ground's solution 0. Returns the 1-based index of the first
+        /// zero pivot, or 0 when the factoring succeeded.
+        /// </summary>
+        static protected int lu_factor(double[] a, int n, int[] ipvt)
+        {
+            a[0] = 1;
+            int info;
+            unsafe
+            {
+                fixed (double* aPointer = a)
+                fixed (int* ipvtPointer = ipvt)
+                {
+                    dgetrf(&n, &n, aPointer, &n, ipvtPointer, &info);
+                }
+            }
+            return info;
         }
 
         /// <summary>
         /// Solves the LU-factored matrix system, writing the result into bb.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static protected void lu_solve(double[,] aa, int n, int[] iipvt, double[] bb)
+        static protected void lu_solve(double[] aa, int n, int[] iipvt, double[] bb)
         {
             // Pins all three arrays so the garbage collector cannot move them while the native
             // solver holds their addresses.
@@ -282,6 +333,40 @@ namespace Circuit
                     }
                 }
             }
+        }
+    }
+
+    public class PostData
+    {
+        public readonly int Count;
+        public readonly double Voltage;
+
+        public PostData(int count, double voltage)
+        {
+            Count = count;
+            Voltage = voltage;
+        }
+    }
+
+    /// <summary>
+    /// The DllImports name Apple's vecLib; elsewhere the same LAPACK routines come from the system's
+    /// liblapack.
+    /// </summary>
+    static class NativeLibraries
+    {
+        const string VecLib = "/System/Library/Frameworks/Accelerate.framework/Frameworks/vecLib.framework/vecLib";
+
+        [ModuleInitializer]
+        internal static void Register()
+        {
+            NativeLibrary.SetDllImportResolver(typeof(NativeLibraries).Assembly, Resolve);
+        }
+
+        static IntPtr Resolve(string libraryName, Assembly assembly, DllImportSearchPath? searchPath)
+        {
+            if (libraryName == VecLib && !OperatingSystem.IsMacOS())
+                return NativeLibrary.Load("liblapack.so.3");
+            return IntPtr.Zero;
         }
     }
 }

@@ -37,6 +37,44 @@ public class StringTokenizer
 		while (_pos < _str.Length && Char.IsWhiteSpace(_str, _pos))
 			_pos++;
 	}
+
+	/// <summary>
+	/// True while another token follows the read position.
+	/// </summary>
+	public bool hasMoreTokens()
+	{
+		SkipWhite();
+		return _pos < _str.Length;
+	}
+
+	/// <summary>
+	/// The next run of non-white characters; an empty string at the end.
+	/// </summary>
+	public string nextToken()
+	{
+		SkipWhite();
+		int start = _pos;
+		while (_pos < _str.Length && !Char.IsWhiteSpace(_str, _pos))
+			_pos++;
+		return _str.Substring(start, _pos - start);
+	}
+
+	/// <summary>
+	/// The next token as an integer. A token written with a fraction, such as "3.0", gives 3.
+	/// </summary>
+	public int nextInt()
+	{
+		var t = nextToken();
+		if (int.TryParse(t, System.Globalization.NumberStyles.Integer, _format ?? System.Globalization.CultureInfo.InvariantCulture, out var i))
+			return i;
+		return (int)nextDouble(t);
+	}
+
+	public double nextDouble() => nextDouble(nextToken());
+
+	double nextDouble(string t) => double.Parse(t, System.Globalization.NumberStyles.Float, _format ?? System.Globalization.CultureInfo.InvariantCulture);
+
+	public bool nextBoolean() => bool.Parse(nextToken());
 } // HS: StringTokenizer
 
 } // NS: Circuit

@@ -78,6 +78,17 @@ namespace Circuit
 
         }
 
+        public TimeGraph(Scope scope, TrackValues times, ScopeTrackRetentionPolicy retentionPolicy)
+        {
+            _times = times;
+        }
+
+        /// <summary>
+        /// The sample at the middle of the view, and the number of samples it spans.
+        /// </summary>
+        public uint Center { get; set; }
+        public uint Time { get; set; }
+
         public void Draw(IGraphics g, float frameTop, bool showFrequency)
         {
         }

@@ -31,6 +31,11 @@ namespace Circuit
         public uint NowIndex { set { } }
 
         /// <summary>
+        /// The scale the values are drawn at.
+        /// </summary>
+        public double VScale { get; set; } = 1;
+
+        /// <summary>
         /// Any index is accepted and wrapped. An index older than the capacity returns a newer
         /// sample.
         /// </summary>

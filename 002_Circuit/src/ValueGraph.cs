@@ -31,6 +31,18 @@ namespace Circuit
         static readonly Color minorLineColor;
         static readonly Color majorLineColor;
 
+		public ValueGraph(Scope scope, TrackValues values)
+		{
+		}
+
+		public double MaxValue { get => _maxValue; set => _maxValue = value; }
+		public double MinValue { get => _minValue; set => _minValue = value; }
+
+		/// <summary>
+		/// The value at the middle of the graph.
+		/// </summary>
+		public double Center { get; set; }
+
 		public void Setup(double minValue, double maxValue, RectangleF frame)
 		{
 		}

@@ -4,6 +4,12 @@ namespace Circuit.Elements
 {
     public class AndGateElm : GateElm
     {
+        public AndGateElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st)
+        {
+        }
+
+        public override int GetTypeId() => 150;
+
         public override string DescriptionText =>
             Strings.Localize("AndGateText");
 
@@ -37,10 +43,10 @@ namespace Circuit.Elements
             CircuitPoint ts = boundingBox.Width == 0 ? interpPoint(lead2, lead1, (2 * gsize + 4 + (not ? 8 : 0))) : lead2;
             outputPoint = interpPoint(ts,
                                     lead1, (2 * gsize) / (double)boundingBox.Width);
-            setBbox(outputPoint, new CircuitPoint(output.X - bubbleDiameter, output.Y));
-            setBbox(output, new CircuitPoint(lead1.X + bubbleDiameter + 16, lead1.Y));
-            setBbox(output, new CircuitPoint(lead1.X + (not ? 8 : 0), lead1.Y));
-            setBbox(output, new CircuitPoint(lead2.X + (not ? 8 : 0), lead2.Y));
+            setBbox(outputPoint, new CircuitPoint(output.X - bubbleDiameter, output.Y), 0);
+            setBbox(output, new CircuitPoint(lead1.X + bubbleDiameter + 16, lead1.Y), 0);
+            setBbox(output, new CircuitPoint(lead1.X + (not ? 8 : 0), lead1.Y), 0);
+            setBbox(output, new CircuitPoint(lead2.X + (not ? 8 : 0), lead2.Y), 0);
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Circuit.Elements
     /// <summary>
     /// Rail-style source whose output voltage comes from getVoltage, with AM or FM parameters.
     /// </summary>
-    class AntennaElm : RailElm
+    public class AntennaElm : RailElm
     {
         int modeIndex;
         double signalFrequency;
@@ -33,16 +33,29 @@ namespace Circuit.Elements
             }
         }
 
+        /// <summary>
+        /// The antenna's wire: numPoints points from its post to its tip.
+        /// </summary>
+        int numPoints = 2;
+        CircuitPoint[] pointList;
+
+        public AntennaElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st, WaveForm.AC)
+        {
+            pointList = new[] { point1, point2 };
+        }
+
+        public override int GetTypeId() => 'A';
+
         protected CircuitPoint tipPoint;
         public override void stamp()
         {
-            sim.stampVoltageSource(0, nodes[0], voltSource);
+            Simulation.StampVoltageSource(0, nodes[0], voltSource);
         }
 
         public override void doStep()
         {
             // Updates the source value in place each step without restamping the matrix.
-            sim.updateVoltageSource(0, nodes[0], voltSource, getVoltage());
+            Simulation.UpdateVoltageSource(0, nodes[0], voltSource, getVoltage());
         }
 
         public override void reset()
@@ -76,7 +89,7 @@ namespace Circuit.Elements
                 if (i == numPoints - 1)
                     tipPoint = interpPoint(pointList[i - 1], pointList[i], (double)i / (numPoints - 1));
                 else
-                    pointList[i] = closestGrid(interpPoint(pointList[i - 1], pointList[i], (double)i / (numPoints - 1)));
+                    pointList[i] = Circuit.snapGrid(interpPoint(pointList[i - 1], pointList[i], (double)i / (numPoints - 1)));
         }
 
         protected override void draw(IGraphics g)
@@ -105,7 +118,7 @@ namespace Circuit.Elements
             switch (n)
             {
                 case 0:
-                    waveform = Waveform.DC;
+                    waveform = WaveForm.DC;
                     break;
                 case 1:
                     maxVoltage = ei.Value;
@@ -117,14 +130,14 @@ namespace Circuit.Elements
                         double absAngularDrift = Math.Abs(2 * Math.PI * (frequencyDeviation - ei.Value));
                         // Runs before the field is assigned, because the drift is computed from
                         // the old value.
-                        sim.UpdateDefaultMaxTimeStep(absAngularDrift, absAngularDrift);
+                        Circuit.UpdateDefaultMaxTimeStep(absAngularDrift, absAngularDrift);
                     }
                     frequencyDeviation = ei.Value;
                     break;
                 case 3:
                     {
                         double absAngularDrift = f * Math.Abs(carrierFrequency - ei.Value);
-                        sim.UpdateDefaultMaxTimeStep(absAngularDrift, absAngularDrift);
+                        Circuit.UpdateDefaultMaxTimeStep(absAngularDrift, absAngularDrift);
                     }
                     carrierFrequency = ei.Value;
                     break;
@@ -134,7 +147,7 @@ namespace Circuit.Elements
                         // it never drops below the raw frequency change.
                         double maxAngularDrift = 2 * Math.PI * Math.Abs(signalFrequency - ei.Value) *
                                                  (Math.Max(frequencyDeviation, carrierAmplitude) + 1);
-                        sim.UpdateDefaultMaxTimeStep(maxAngularDrift, maxAngularDrift);
+                        Circuit.UpdateDefaultMaxTimeStep(maxAngularDrift, maxAngularDrift);
                     }
                     signalFrequency = ei.Value;
                     break;

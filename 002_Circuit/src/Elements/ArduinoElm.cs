@@ -6,9 +6,6 @@ using System.Linq;
 using CLanguage.Interpreter;
 using CLanguage.Report;
 using CrossGraphics;
-using Circuit.Elements.Active;
-using Circuit.Elements.ActiveNL;
-using Circuit.Elements.USB;
 
 using SysMath = System.Math;
 

@@ -16,6 +16,20 @@ namespace Circuit.Elements
         double compResistance, current;
         double voltdiff;
 
+        public Capacitor()
+        {
+        }
+
+        /// <summary>
+        /// A capacitor inside another element, which stamps it into its own simulation.
+        /// </summary>
+        public Capacitor(CircuitElm elm)
+        {
+            _elm = elm;
+        }
+
+        readonly CircuitElm _elm;
+
         public bool IsTrapezoidal
         {
             set => useTrapezoidal = value;
@@ -57,15 +71,15 @@ namespace Circuit.Elements
             // accurate than backward euler but can cause oscillatory behavior
             // if RC is small relative to the timestep.
             if (useTrapezoidal)
-                compResistance = SimMgr.TimeStep / (2 * Capacitance);
+                compResistance = sim.SimTimeStep / (2 * Capacitance);
             else
-                compResistance = SimMgr.TimeStep / Capacitance;
+                compResistance = sim.SimTimeStep / Capacitance;
 
             sim.StampResistor(nodes0, nodes1, compResistance);
-            // Both nodes are marked nonlinear so that their right-hand side can be restamped on
-            // every iteration.
-            sim.StampNonLinear(nodes0);
-            sim.StampNonLinear(nodes1);
+            // Both nodes are marked as having a right-hand side that changes, so the current
+            // source can be restamped on every iteration.
+            sim.StampRightSide(nodes0);
+            sim.StampRightSide(nodes1);
         }
 
         public void StartIteration()
@@ -79,18 +93,33 @@ namespace Circuit.Elements
 
         public double Current => current;
 
+        /// <summary>
+        /// The voltage source its holder measures the capacitor through, where it does.
+        /// </summary>
+        public int VoltSource { get; set; }
+
+        /// <summary>
+        /// The voltage across the capacitor from the last step.
+        /// </summary>
+        public double v0 => voltdiff;
+
+        /// <summary>
+        /// The current the companion model carries at a voltage across it.
+        /// </summary>
+        public double Calc(double voltdiff) => voltdiff / compResistance + curSourceValue;
+
         public void DoStep(CirSim sim, int nodes0, int nodes1)
         {
-            sim.StampRightSide(nodes0);
-            sim.StampRightSide(nodes1);
+            sim.StampCurrentSource(nodes0, nodes1, curSourceValue);
         }
 
         public void SetNodeVoltages(double volts0, double volts1)
         {
             double voltdiff1 = volts0 - volts1;
-            // The new current is the change across the companion resistor plus the source term.
-            // voltdiff is updated afterwards so the next iteration reads this step.
-            current = (voltdiff1 - voltdiff) / compResistance + curSourceValue;
+            // The new current is the voltage across the companion resistor over its resistance
+            // plus the source term. voltdiff is updated afterwards so the next iteration reads
+            // this step.
+            current = voltdiff1 / compResistance + curSourceValue;
             voltdiff = voltdiff1;
         }
     }
@@ -125,12 +154,34 @@ namespace Circuit.Elements
         CircuitPoint[] plate1, plate2;
         CircuitPoint[] bplate1, eplate1;
 
+        /// <summary>
+        /// Reads the capacitance; the capacitor starts discharged.
+        /// </summary>
+        public CapacitorElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+        {
+            Capacitance = st != null ? st.nextDouble() : 1e-5;
+            cap.Setup(Capacitance, (_flags & FLAG_BACK_EULER) != 0);
+        }
+
+        public override int GetTypeId() => 'c';
+
+        public override string dump() => base.dump() + " " + dumpValue(Capacitance);
+
+        struct PlateSize
+        {
+            public int height;
+        }
+
+        /// <summary>
+        /// Sizes of the plates when they are not the standard ones.
+        /// </summary>
+        PlateSize[] PlateInfo;
+
         public override void setNodeVoltage(int n, double c)
         {
-            // Passes the same voltage twice, offset by the element's stored voltdiff, not the two
-            // node voltages.
+            // Passes the two node voltages, with the new one in place.
             if (cap != null)
-                cap.SetNodeVoltages(c, c - voltdiff);
+                cap.SetNodeVoltages(n == 0 ? c : volts[0], n == 1 ? c : volts[1]);
 
             base.setNodeVoltage(n, c);
         }
@@ -162,14 +213,14 @@ namespace Circuit.Elements
 
                 var halfGap = 4;
                 var plateHeight = 12;
-                if (voltages != null)
+                if (volts != null)
                 {
                     if (PlateInfo?.Length > 0)
                         plateHeight = PlateInfo[0].height;
 
                     // The plate gap widens with the voltage across the capacitor and is clamped
                     // between 3 and 10 units.
-                    halfGap = Math.Abs(voltages[0] - voltages[1]).Round();
+                    halfGap = Math.Abs(volts[0] - volts[1]).Round();
                     halfGap = halfGap.Constrain(3, 10);
                 }
                 interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight);
@@ -197,12 +248,12 @@ namespace Circuit.Elements
 
                 var halfGap = 4;
                 var plateHeight = 12;
-                if (voltages != null)
+                if (volts != null)
                 {
                     if (PlateInfo?.Length > 0)
                         plateHeight = PlateInfo[0].height;
 
-                    halfGap = Math.Abs(voltages[0] - voltages[1]).Round();
+                    halfGap = Math.Abs(volts[0] - volts[1]).Round();
                     halfGap = halfGap.Constrain(3, 10);
                 }
                 interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight);
@@ -217,7 +268,7 @@ namespace Circuit.Elements
                 _arcStartAngle = 29;
                 _arcEndAngle = 332;
             }
-            setBboxPoints(plate1[0], plate2[0]);
+            setBbox(plate1[0], plate2[0], 0);
         }
 
         protected override void draw(IGraphics g)
@@ -226,7 +277,7 @@ namespace Circuit.Elements
             calc();
 
             // Dots move only while the simulation runs, so a paused circuit shows static leads.
-            if (SimMgr.SimIsRunning)
+            if (Circuit.SimIsRunning)
             {
                 curcount = updateDotCount(-current, curcount);
                 drawDots(g, point1, point2, curcount);
@@ -239,19 +290,19 @@ namespace Circuit.Elements
             if (SizeWidth == 0)
             {
                 g.DrawLine(eplate1[0], eplate1[1]); // positive
-                if ((flags & FLAG_NON_POLARIZED) == 0)
+                if ((_flags & FLAG_NON_POLARIZED) == 0)
                     g.DrawLine(bplate1[0], bplate1[1]); // negative plate
             }
             else
             {
                 g.DrawLine( eplate1[0].X, eplate1[0].Y, eplate1[1].X, eplate1[1].Y - (10)); // positive plate
-                if ((flags & FLAG_NON_POLARIZED) == 0)
+                if ((_flags & FLAG_NON_POLARIZED) == 0)
                     g.DrawLine(bplate1[0].X, bplate1[0].Y + (10), bplate1[0].X, bplate1[0].Y); // negative plate
             }
 
             drawPosts(g);
 
-            if ((flags & FLAG_HIDE_VALUE) == 0)
+            if ((_flags & FLAG_HIDE_VALUE) == 0)
             {
                 var s = getShortUnitText(Capacitance, (viewFlags & ViewFlags.Voltage) != 0 ? "F" : "");
                 if (SizeWidth == 0) // horizontal
@@ -278,7 +329,7 @@ namespace Circuit.Elements
             // parallel with a resistor.  Trapezoidal is more
             // accurate than backward euler but can cause oscillatory behavior
             // if RC is small relative to the timestep.
-            cap.Stamp(sim, nodes[0], nodes[1]);
+            cap.Stamp(Circuit, nodes[0], nodes[1]);
         }
 
         public override void startIteration()
@@ -293,7 +344,7 @@ namespace Circuit.Elements
 
         public override void doStep()
         {
-            cap.DoStep(sim, nodes[0], nodes[1]);
+            cap.DoStep(Circuit, nodes[0], nodes[1]);
         }
 
         /// <summary>
@@ -319,31 +370,31 @@ namespace Circuit.Elements
                 {
                     // Setup also clears voltdiff, so the capacitor starts discharged at the new
                     // value.
-                    cap.Setup(ei.Value, (flags & FLAG_BACK_EULER) != 0);
+                    cap.Setup(ei.Value, (_flags & FLAG_BACK_EULER) != 0);
                     Capacitance = ei.Value;
                 }
             }
 
             if (n == 1)
             {
-                flags = ei.Checkbox.IsChecked() ? flags | FLAG_BACK_EULER : flags & ~FLAG_BACK_EULER;
-                cap.Setup(cap.Capacitance, (flags & FLAG_BACK_EULER) != 0);
+                _flags = ei.checkbox.Checked ? _flags | FLAG_BACK_EULER : _flags & ~FLAG_BACK_EULER;
+                cap.Setup(cap.Capacitance, (_flags & FLAG_BACK_EULER) != 0);
             }
 
             if (n == 2)
             {
-                if (ei.Checkbox.IsChecked())
-                    flags |= FLAG_HIDE_VALUE;
+                if (ei.checkbox.Checked)
+                    _flags |= FLAG_HIDE_VALUE;
                 else
-                    flags &= ~FLAG_HIDE_VALUE;
+                    _flags &= ~FLAG_HIDE_VALUE;
             }
 
             if (n == 3)
             {
-                if (ei.Checkbox.IsChecked())
-                    flags |= FLAG_NON_POLARIZED;
+                if (ei.checkbox.Checked)
+                    _flags |= FLAG_NON_POLARIZED;
                 else
-                    flags &= ~FLAG_NON_POLARIZED;
+                    _flags &= ~FLAG_NON_POLARIZED;
             }
             // A size is editable only when it is already greater than 1.
             if ((SizeWidth > 1) && n == 4)

@@ -2,15 +2,317 @@ using System;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
+using CrossGraphics;
 
 namespace Circuit.Elements
 {
+	/// <summary>
+	/// A chip: a box with pins. Each output pin is a voltage source from ground, each input pin
+	/// reads its voltage against a threshold and loads its node with a high input resistance. In
+	/// every step the inputs are read, <see cref="execute"/> works out the outputs, and the
+	/// outputs are driven.
+	/// </summary>
+	/// <remarks>
+	/// Pins sit on a 16-unit grid around the box whose top-left corner is (x, y): a west pin at
+	/// position p is at (x, y + 16p), an east pin at (x + 16(sizeX + 1), y + 16p), a north pin at
+	/// (x + 16(p + 1), y - 16) and a south pin at (x + 16(p + 1), y + 16 sizeY).
+	/// </remarks>
+	public abstract class ChipElm : CircuitElm
+	{
+		public const int SIDE_N = 0;
+		public const int SIDE_S = 1;
+		public const int SIDE_W = 2;
+		public const int SIDE_E = 3;
+
+		/// <summary>
+		/// Resistance from an input pin to the chip's ground, so that an open input still has a
+		/// voltage.
+		/// </summary>
+		protected const double InputResistance = 1e7;
+
+		protected int sizeX = 2, sizeY = 2;
+		protected string label;
+		protected bool needsShortcut;
+
+		/// <summary>
+		/// Levels of the input pins and the output pins, in pin order, for chips that work on
+		/// levels rather than on pins.
+		/// </summary>
+		protected bool[] inputs = new bool[0], outputs = new bool[0];
+
+		protected ChipElm() : this(null, 0, 0, 0, 0, 0)
+		{
+		}
+
+		protected ChipElm(CirSim sim, int xa, int ya, int xb, int yb, int f) : base(sim, xa, ya, xb, yb, f)
+		{
+		}
+
+		/// <summary>
+		/// Builds the pins; a chip with nothing of its own has none.
+		/// </summary>
+		protected override void CreatePins()
+		{
+			pins = new Pin[0];
+		}
+
+		/// <summary>
+		/// Creates n pins, the first half on the west side and the rest on the east side, spaced
+		/// by the given number of grid steps (one when 0). All are inputs until marked.
+		/// </summary>
+		protected void createPins(int n, int spacing, double offset)
+		{
+			int west = (n + 1) / 2;
+			int step = spacing <= 0 ? 1 : Math.Max(1, spacing / 16);
+			pins = new Pin[n];
+			for (int i = 0; i != n; i++)
+				pins[i] = i < west ? new Pin(i * step, SIDE_W, "") : new Pin((i - west) * step, SIDE_E, "");
+			sizeY = Math.Max(sizeY, west * step);
+		}
+
+		protected virtual void execute()
+		{
+		}
+
+		protected virtual string ChipLabel => label ?? DescriptionText;
+
+		protected virtual double GroundVoltage => 0;
+
+		protected virtual double MinTrueDifferentialVoltage => 2.5;
+
+		protected virtual double DefaultMaxInputVoltage => 5;
+
+		protected virtual bool WarnIfOverMaxInput => false;
+
+		/// <summary>
+		/// The voltage a high output drives.
+		/// </summary>
+		protected virtual double HighVoltage => 5;
+
+		public override int NPostCount => pins?.Length ?? 0;
+
+		public override CircuitPoint Post(int i) => pins[i].pos;
+
+		public override int TotalExtVoltageSources => pins.Count(p => p.Output);
+
+		public override bool HasGroundConnection(int n) => pins[n].Output || !pins[n].Bidirectional;
+
+		public override bool GetConnection(int n1, int n2) => false;
+
+		public override void UpdatePoints()
+		{
+			base.UpdatePoints();
+			foreach (var p in pins)
+			{
+				switch (p.side)
+				{
+					case SIDE_W: p.pos.X = x; p.pos.Y = y + p.position * 16; break;
+					case SIDE_E: p.pos.X = x + (sizeX + 1) * 16; p.pos.Y = y + p.position * 16; break;
+					case SIDE_N: p.pos.X = x + (p.position + 1) * 16; p.pos.Y = y - 16; break;
+					case SIDE_S: p.pos.X = x + (p.position + 1) * 16; p.pos.Y = y + sizeY * 16; break;
+				}
+			}
+		}
+
+		public override void setVoltageSource(int n, int v)
+		{
+			foreach (var p in pins)
+				if (p.Output && n-- == 0)
+				{
+					p.voltSource = v;
+					return;
+				}
+		}
+
+		public override void setCurrent(int vs, double c)
+		{
+			foreach (var p in pins)
+				if (p.Output && p.voltSource == vs)
+					p.current = c;
+		}
+
+		public override void stamp()
+		{
+			for (int i = 0; i != pins.Length; i++)
+			{
+				if (pins[i].Output)
+					Simulation.StampVoltageSource(0, nodes[i], pins[i].voltSource);
+				else if (!pins[i].Bidirectional)
+					Simulation.StampResistor(0, nodes[i], InputResistance);
+			}
+		}
+
+		public override void doStep()
+		{
+			int ni = 0, no = 0;
+			if (inputs.Length != pins.Count(p => !p.Output) || outputs.Length != TotalExtVoltageSources)
+			{
+				inputs = new bool[pins.Count(p => !p.Output)];
+				outputs = new bool[TotalExtVoltageSources];
+			}
+			for (int i = 0; i != pins.Length; i++)
+			{
+				var p = pins[i];
+				if (!p.Output)
+					inputs[ni++] = p.State = volts[i] - GroundVoltage > MinTrueDifferentialVoltage;
+				else
+					outputs[no++] = p.State;
+			}
+			var before = (bool[])outputs.Clone();
+			execute();
+			no = 0;
+			foreach (var p in pins)
+			{
+				if (!p.Output)
+					continue;
+				if (outputs[no] != before[no])
+					p.State = outputs[no];
+				no++;
+				p.Drive();
+			}
+		}
+
+		public override void reset()
+		{
+			base.reset();
+			foreach (var p in pins)
+				p.reset();
+		}
+
+		public override double getCurrent() => pins.Length > 0 ? pins[0].current : 0;
+
+		public override void getInfo(string[] arr)
+		{
+			arr[0] = ChipLabel;
+			int a = 1;
+			for (int i = 0; i != pins.Length && a < arr.Length; i++)
+			{
+				var p = pins[i];
+				if (string.IsNullOrEmpty(p.text))
+					continue;
+				arr[a++] = p.text + " = " + (p.Output ? (p.State ? "high" : "low") : getVoltageText(volts[i]));
+			}
+		}
+
+		/// <summary>
+		/// One pin of a chip: where it sits, whether it is an output, and its logic level.
+		/// </summary>
+		public class Pin
+		{
+			public CircuitPoint pos = new CircuitPoint();
+			public int position;
+			public int side;
+			public string text;
+
+			public bool Output;
+			public bool Bidirectional;
+			public bool hiz, send, setValue, inputMode, outputVal;
+			public int voltSource;
+			public double current;
+
+			internal CircuitElm elm;
+			internal int index;
+			bool _state;
+
+			public Pin(int pos, int side, string text)
+			{
+				position = pos;
+				this.side = side;
+				this.text = text;
+			}
+
+			/// <summary>
+			/// The logic level. Setting an output's level drives it at once.
+			/// </summary>
+			public bool State
+			{
+				get => _state;
+				set
+				{
+					_state = value;
+					if (Output)
+						Drive();
+				}
+			}
+
+			/// <summary>
+			/// The voltage at the pin. Setting it drives an output at that voltage.
+			/// </summary>
+			public double Voltage
+			{
+				get => elm?.getPostVoltage(index) ?? 0;
+				set
+				{
+					if (Output && elm?.Simulation != null && elm.SimulationNodes != null)
+						elm.Simulation.UpdateVoltageSource(0, elm.SimulationNodes[index], voltSource, value);
+				}
+			}
+
+			/// <summary>
+			/// The pin's node, as a one-entry array.
+			/// </summary>
+			public int[] nodes => new[] { elm.SimulationNodes[index] };
+
+			public PostData Post => new PostData(elm.SimulationNodes[index], Voltage);
+
+			internal void Drive()
+			{
+				var chip = elm as ChipElm;
+				double low = chip?.GroundVoltage ?? 0;
+				Voltage = _state ? low + (chip?.HighVoltage ?? 5) : low;
+			}
+
+			/// <summary>
+			/// Flips the level; with force set, an input is flipped too.
+			/// </summary>
+			public void Toggle(bool force)
+			{
+				if (Output || force)
+					State = !_state;
+			}
+
+			public void reset()
+			{
+				_state = false;
+				current = 0;
+			}
+		}
+
+		/// <summary>
+		/// The node of a post and its voltage.
+		/// </summary>
+		public readonly struct PostData
+		{
+			public readonly int Node;
+			public readonly double Volts;
+
+			public PostData(int node, double volts)
+			{
+				Node = node;
+				Volts = volts;
+			}
+		}
+
+		/// <summary>
+		/// An output that drives any voltage, not only the two logic levels. It sits where the
+		/// chip places it, not on a side.
+		/// </summary>
+		public class AnalogOutPin : Pin
+		{
+			public AnalogOutPin(ChipElm chip) : base(0, -1, "out")
+			{
+				elm = chip;
+				Output = true;
+			}
+		}
+	}
+
 	public static class PinExtensions
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void SetPwmVoltage (this IBoardPin pin, double simTime, double newFrequency, double dc)
 		{
-            
+			pin.SetPwmVoltage (simTime, newFrequency, dc);
 		}
     }
     public class CounterElm : ChipElm
@@ -19,6 +321,15 @@ namespace Circuit.Elements
 	{
 
 	}
+
+	public CounterElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : this()
+	{
+		Place(sim, xa, ya, xb, yb, f);
+	}
+
+	public override int GetTypeId() => 414;
+
+	int counter;
     const int FLAG_ENABLE = 2;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -29,7 +340,7 @@ namespace Circuit.Elements
         pins = new Pin[2];
         pins[i++] = new Pin(0, SIDE_W, "");
         pins[i] = new Pin(0, SIDE_E, "Q");
-        pins[i].output = true;
+        pins[i].Output = true;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -37,10 +348,10 @@ namespace Circuit.Elements
     {
 
         // The count advances only while pin 0 is low and wraps within 0–15, so 15 goes to 0.
-        if (!pins[0].value)
+        if (!pins[0].State)
             counter = (counter + 1) & 15;
         // Q shows only bit 0 of the count, so it toggles on every advance.
-        pins[1].value = (counter & 1) == 1;
+        pins[1].State = (counter & 1) == 1;
     }
 
     public override string DescriptionText => "counter";
@@ -72,6 +383,32 @@ public class CrystalOscillatorElm : CircuitElm
         cap0 = new Capacitor(this);
         useBackEuler = false;
     }
+
+    /// <summary>
+    /// Reads the shunt capacitance, series frequency, motion capacitance and quality factor.
+    /// </summary>
+    public CrystalOscillatorElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : this()
+    {
+        Place(sim, xa, ya, xb, yb, f);
+        setEditValue(-1, null);
+        if (st != null && st.hasMoreTokens())
+        {
+            shuntCapacitance = st.nextDouble();
+            seriesFrequency = st.nextDouble();
+            motionCapacitance = st.nextDouble();
+            qualityFactor = st.nextDouble();
+        }
+    }
+
+    public override int GetTypeId() => 415;
+
+    const int FLAG_SMALL = 1;
+
+    public override int GetInternalNodeCount() => 2;
+
+    public override int TotalExtVoltageSources => 1;
+
+    public override string dump() => base.dump() + " " + dumpValue(shuntCapacitance) + " " + dumpValue(seriesFrequency) + " " + dumpValue(motionCapacitance) + " " + dumpValue(qualityFactor);
 
     const double MinFrequency = 1e-18,
         MinCapacitance = 1e-18,
@@ -106,36 +443,36 @@ public class CrystalOscillatorElm : CircuitElm
             shuntCapacitance = 1;
             ind.Setup(1, 0);
             ind.Setup(1, 0);
-            cap.Setup(1, 0);
+            cap.Setup(1, false);
         }
         else
         {
             ind.Setup(motionInductance, 0);
             ind.Setup(motionResistance, 0);
-            cap.Setup(motionCapacitance, 0);
+            cap.Setup(motionCapacitance, false);
         }
 
         // compute transient simulation parameters
         if (!useBackEuler)
         {
-            cap.StartIteration(current * motionResistance);
+            cap.StartIteration();
             return;
         }
         // is timestep change, re-stamp matrix and re-compute
-        if (SimulationManager.InstanceFast.timeStepAccum == 0)
-            SimulationManager.InstanceFast.converged = false;
+        if (Circuit.SimTime == 0)
+            Simulation.converged = false;
 
-        cap0.Setup(shuntCapacitance, 0);
-        cap0.Setup(shuntResistance, 0);
-        cap0.StartIteration(0);
+        cap0.Setup(shuntCapacitance, false);
+        cap0.Setup(shuntResistance, false);
+        cap0.StartIteration();
     }
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override void reset() {
 		CalculateModelParams();
 		ind.reset();
-		cap.reset();
-		cap0.reset();
+		cap.Reset();
+		cap0.Reset();
 	}
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -143,23 +480,23 @@ public class CrystalOscillatorElm : CircuitElm
     {      
 
         // Node 2 is driven from ground (node 0) through this element's voltage source.
-        sim.stampVoltageSource(0, nodes[2], voltSource);
+        Simulation.StampVoltageSource(0, nodes[2], voltSource);
         // Parameters are recomputed on every stamp, so edits take effect at the next matrix build.
         CalculateModelParams();
         if (useBackEuler)
         {
-            sim.stampVoltageSource(nodes[1], nodes[3], ind.VoltSource);
+            Simulation.StampVoltageSource(nodes[1], nodes[3], ind.VoltSource);
             ind.Stamp(nodes[1], nodes[3]);
-            sim.stampResistor(nodes[0], nodes[1], motionResistance);
-            cap.Stamp(nodes[1], nodes[3]);
-            sim.stampVoltageSource(nodes[0], nodes[3], cap0.VoltSource);
-            cap0.Stamp(nodes[0], nodes[3]);
+            Simulation.StampResistor(nodes[0], nodes[1], motionResistance);
+            cap.Stamp(Circuit, nodes[1], nodes[3]);
+            Simulation.StampVoltageSource(nodes[0], nodes[3], cap0.VoltSource);
+            cap0.Stamp(Circuit, nodes[0], nodes[3]);
         }
         else
         {
-            cap.Stamp(nodes[1], nodes[3]);
+            cap.Stamp(Circuit, nodes[1], nodes[3]);
             // stamp current source
-            sim.stampCurrentSource(nodes[1], nodes[3], cap.CurCount);
+            Simulation.StampCurrentSource(nodes[1], nodes[3], cap.Current);
         }
     }
 
@@ -182,17 +519,17 @@ public class CrystalOscillatorElm : CircuitElm
         {
             ind.DoStep(volts[3] - volts[1]);
             double vd = volts[1] - volts[0];
-            sim.stampCurrentSource(nodes[0], nodes[3], cap.Calc(vd));
-            cap0.DoStep(volts[0] - volts[3]);
+            Simulation.StampCurrentSource(nodes[0], nodes[3], cap.Calc(vd));
+            cap0.DoStep(Circuit, nodes[0], nodes[3]);
         }
-        else cap.DoStep(volts[2] - volts[3] - volts[1] * motionResistance);
+        else cap.DoStep(Circuit, nodes[1], nodes[3]);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void startIteration()
     {
         if (useBackEuler)
-            cap.StartIteration(0);
+            cap.StartIteration();
         else
         {
             double voltdiff = volts[1] * motionResistance;
@@ -203,7 +540,7 @@ public class CrystalOscillatorElm : CircuitElm
 
             // fail if timestep too large or capacitor resistance too small
             if (c == 0 || resistance == 0)
-                SimulationManager.InstanceFast.converged = false;
+                Simulation.converged = false;
         }
     }
 
@@ -212,11 +549,11 @@ public class CrystalOscillatorElm : CircuitElm
         volts[n] = c;
         if (useBackEuler && n == 2)
         {
-            cap.SetNodeVoltage(volts[1]);
-            cap0.SetNodeVoltage(volts[0]);
+            cap.SetNodeVoltages(volts[1], 0);
+            cap0.SetNodeVoltages(volts[0], 0);
         }
         else if(!useBackEuler && n == 1)
-            cap.SetNodeVoltage(volts[2] - volts[3]);
+            cap.SetNodeVoltages(volts[2] - volts[3], 0);
         if (n < 2)
             ind.SetNodeVoltage(volts[2] - volts[3]);
     }
@@ -224,19 +561,19 @@ public class CrystalOscillatorElm : CircuitElm
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void UpdatePoints()
     {
-        base.UpdatePoints();    // call parent class to get X2, Y2
+        base.UpdatePoints();    // call parent class to get x2, y2
 
         // orientation and side are −1, 0 or +1 and give the sign of the vertical and horizontal
         // extent.
-        int orientation = (Y2 > Y ? 1 : Y2 < Y ? -1 : 0);
-        int side = (X2 > X ? 1 : X2 < X ? -1 : 0);
+        int orientation = (y2 > y ? 1 : y2 < y ? -1 : 0);
+        int side = (x2 > x ? 1 : x2 < x ? -1 : 0);
 
         // yMax is the element length, and xMax (a third of it) is the sideways reach of the
         // plates.
-        int yMax = HypotInt(X2 - X, Y2 - Y);
+        int yMax = (int)Math.Sqrt((x2 - x) * (x2 - x) + (y2 - y) * (y2 - y));
         int xMax = yMax / 3;
         int plate1Length, plate2Length, lineOffset;
-        if (Flags.HasFlag(FLAG_SMALL))
+        if (_flags.HasFlag(FLAG_SMALL))
         {
             // With yMax = 60 the small form gives plates of 24 and 40. The normal form gives 25
             // (integer division of 1020/40) and 30.
@@ -254,34 +591,34 @@ public class CrystalOscillatorElm : CircuitElm
         // Each plate is centred on the element. For a 25 px plate on a 60 px element, the ends sit
         // at fractions (1 − 25/60)/2 ≈ 0.292 and 0.708.
         plate1 = new[] {
-            InterpPoint(X ,Y , X + (1-orientation) * xMax, Y + orientation * xMax, (1.0 - plate1Length/(double)yMax)/2),
-            InterpPoint(X ,Y , X + (1+orientation) * xMax, Y + orientation * xMax, (1.0 + plate1Length/(double)yMax)/2)
+            interpPoint(x ,y , x + (1-orientation) * xMax, y + orientation * xMax, (1.0 - plate1Length/(double)yMax)/2),
+            interpPoint(x ,y , x + (1+orientation) * xMax, y + orientation * xMax, (1.0 + plate1Length/(double)yMax)/2)
         };
         plate2 = new[] {
-            InterpPoint(X ,Y , X + (1-orientation) * xMax, Y + orientation * xMax, (1.0 - plate2Length/(double)yMax)/2),
-            InterpPoint(X ,Y , X + (1+orientation) * xMax, Y + orientation * xMax, (1.0 + plate2Length/(double)yMax)/2)
+            interpPoint(x ,y , x + (1-orientation) * xMax, y + orientation * xMax, (1.0 - plate2Length/(double)yMax)/2),
+            interpPoint(x ,y , x + (1+orientation) * xMax, y + orientation * xMax, (1.0 + plate2Length/(double)yMax)/2)
         };
 
         box = new[] {
-            InterpPoint(X, Y, X2 - lineOffset*orientation, Y2 - lineOffset*orientation, 0.0), // top
-            InterpPoint(X, Y, X2 - lineOffset*orientation, Y2 - lineOffset*orientation, 0.5), // bottom
-            InterpPoint(X, Y, X, Y + yMax/2*orientation, 0.5),
-            InterpPoint(X2, Y2, X2 + lineOffset*side, Y2, 0.5),
-            InterpPoint(X2, Y2, X2 + lineOffset*side, Y2, 0.0),
-            InterpPoint(X2, Y2, X2, Y2, 0.0),
+            interpPoint(x, y, x2 - lineOffset*orientation, y2 - lineOffset*orientation, 0.0), // top
+            interpPoint(x, y, x2 - lineOffset*orientation, y2 - lineOffset*orientation, 0.5), // bottom
+            interpPoint(x, y, x, y + yMax/2*orientation, 0.5),
+            interpPoint(x2, y2, x2 + lineOffset*side, y2, 0.5),
+            interpPoint(x2, y2, x2 + lineOffset*side, y2, 0.0),
+            interpPoint(x2, y2, x2, y2, 0.0),
         };
     }
 
-    public override string DescriptionText => _("crystal");
+    public override string DescriptionText => Strings.Localize("crystal");
 	
 	public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Crystal_oscillator";
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	protected override void draw(CrossGraphics.IGraphics g) {
-		g.DrawPolyline(Color.Gray, LineWidth, plate1[0], plate1[1]);
-		g.DrawPolyline(Color.Gray, LineWidth, plate2[0], plate2[1]);
-		g.DrawPolyline(Color.Gray, LineWidth, box[0], box[1], box[2]);
-		g.DrawPolyline(Color.Gray, LineWidth, box[3], box[4], box[5]);
+		g.DrawPolyline(Color.Gray, g.LineWidth, plate1[0], plate1[1]);
+		g.DrawPolyline(Color.Gray, g.LineWidth, plate2[0], plate2[1]);
+		g.DrawPolyline(Color.Gray, g.LineWidth, box[0], box[1], box[2]);
+		g.DrawPolyline(Color.Gray, g.LineWidth, box[3], box[4], box[5]);
 		
 		int startArrow = double.IsNegative(current) ? 5 : 0;
 		const int arrowScale = 6;
@@ -297,15 +634,15 @@ public class CrystalOscillatorElm : CircuitElm
 		// This uses the series combination C0·Cm/(C0+Cm) of the shunt and motion capacitances
 		// together with Lm.
 		double seriesResonantFrequency = 1 / (2*Math.PI * Math.Sqrt((motionInductance * shuntCapacitance * motionCapacitance) / (shuntCapacitance + motionCapacitance)));
-		arr[0] = (circuitMatrix.IsSolutionDynamic || !circuitMatrix.MatrixValid) ?
-					_("crystal oscillator (dynamic) - ") + shuntCapacitance + _("F shunt cap") : _("crystal oscillator (stasis) - ") + shuntCapacitance + _("F shunt cap");
+		arr[0] = (Circuit.SimIsRunning || Circuit.HasError) ?
+					Strings.Localize("crystal oscillator (dynamic) - ") + shuntCapacitance + Strings.Localize("F shunt cap") : Strings.Localize("crystal oscillator (stasis) - ") + shuntCapacitance + Strings.Localize("F shunt cap");
 		arr[1] = VoltageText("Vcc", volts[3]);
-		arr[2] = VoltageText(_("Iathrough"), current);
+		arr[2] = VoltageText(Strings.Localize("Iathrough"), current);
 		arr[3] = FrequencyText("series resonant Fr", seriesResonantFrequency);
 		arr[4] = FrequencyText("series freq", seriesFrequency);
-		arr[5] = "Rm = " + UnitText.getUnitText(motionResistance, _("Ω"));
-		arr[6] = "Lm = " + UnitText.getUnitText(motionInductance, _("H"));
-		arr[7] = "Cm = " + UnitText.getUnitText(motionCapacitance, _("F"));
+		arr[5] = "Rm = " + getUnitText(motionResistance, Strings.Localize("Ω"));
+		arr[6] = "Lm = " + getUnitText(motionInductance, Strings.Localize("H"));
+		arr[7] = "Cm = " + getUnitText(motionCapacitance, Strings.Localize("F"));
 		arr[8] = "Q = " + qualityFactor;
 	}
 
@@ -340,6 +677,16 @@ public class CrystalOscillatorElm : CircuitElm
 }
 public class CurrentElm : WaveformElm
 {
+    public CurrentElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st)
+    {
+        if (st == null)
+            maxValue = .01;
+    }
+
+    public override int GetTypeId() => 'i';
+
+    public override bool IsIndependentSource => true;
+
     CrossGraphics.Polygon arrow = null!;
     CircuitPoint ashaft1;
     CircuitPoint ashaft2;
@@ -361,10 +708,10 @@ public class CurrentElm : WaveformElm
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void DrawWaveformInterior(CrossGraphics.IGraphics g)
     {
-        g.DrawPolygon(Color.Gray, LineWidth, false, 0.0f, arrow);
+        g.DrawPolygon(Color.Gray, g.LineWidth, false, 0.0f, arrow);
     }
 
-    public override string DescriptionText => _("current");
+    public override string DescriptionText => Strings.Localize("current");
 
     public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Current_source";
 
@@ -373,8 +720,10 @@ public class CurrentElm : WaveformElm
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void stamp()
     {
-        // The current source is tied to this element's voltSource value.
-        sim.stampCurrentSource(nodes[0], nodes[1], voltSource);
+        // A DC source is stamped once with its current; any other waveform is stamped in each
+        // step.
+        if (IsDC)
+            Simulation.StampCurrentSource(nodes[0], nodes[1], getVoltage());
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -382,23 +731,26 @@ public class CurrentElm : WaveformElm
     {
         base.doStep();
         // The base step runs first, so the source value refreshed here is the one for this step.
-        sim.updateCurrentSource(voltSource);
+        if (!IsDC)
+            Simulation.StampCurrentSource(nodes[0], nodes[1], getVoltage());
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void getInfo(string[] arr)
     {
         // A nonzero frequency switches the label to an RMS reading.
-        arr[0] = (frequency == 0) ? _("I") : _("I(rms)");
+        arr[0] = (frequency == 0) ? Strings.Localize("I") : Strings.Localize("I(rms)");
         getBasicInfo(arr, 1);
         // The reading is shown with its sign flipped relative to the stored current.
-        arr[3] = $"{_("I")} = {getCurrentDText(-current)}";
+        arr[3] = $"{Strings.Localize("I")} = {getCurrentDText(-current)}";
         // For DC, arr[4] is left as the caller supplied it.
         if (frequency > 0)
-            arr[4] = $"I(avg) = {getCurrentDText(dcOffset)}";
+            arr[4] = $"I(avg) = {getCurrentDText(bias)}";
     }
 
     public override string RmsUnits => "A";
+
+    public override void calculateCurrent() => current = getVoltage();
 }
 public class DCMotorElm : CircuitElm
 {
@@ -434,7 +786,38 @@ public class DCMotorElm : CircuitElm
 
     }
 
-    public override string DescriptionText => _("dc motor");
+    /// <summary>
+    /// Reads the nominal voltage, free-running speed and current, stall torque and current,
+    /// inertia and inductance.
+    /// </summary>
+    public DCMotorElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : this()
+    {
+        Place(sim, xa, ya, xb, yb, f);
+        if (st != null && st.hasMoreTokens())
+        {
+            _nomivalVoltage = st.nextDouble();
+            _freeRunningRPM = st.nextDouble();
+            _freeRunningCurrent = st.nextDouble();
+            _stallTorqueOzIn = st.nextDouble();
+            _stallCurrent = st.nextDouble();
+            _inertia = st.nextDouble();
+            _inductance = st.nextDouble();
+        }
+        _ind.Setup(_inductance, 0);
+    }
+
+    public override int GetTypeId() => 416;
+
+    /// <summary>
+    /// The rotor has two pole pairs, drawn north and south.
+    /// </summary>
+    const int TOTAL_POLES = 4;
+    static readonly Color COLOR_N = Color.Red, COLOR_S = Color.Blue;
+    readonly CircuitPoint[] xpoints = { new CircuitPoint(), new CircuitPoint(), new CircuitPoint() };
+
+    public override string dump() => base.dump() + " " + dumpValue(_nomivalVoltage) + " " + dumpValue(_freeRunningRPM) + " " + dumpValue(_freeRunningCurrent) + " " + dumpValue(_stallTorqueOzIn) + " " + dumpValue(_stallCurrent) + " " + dumpValue(_inertia) + " " + dumpValue(_inductance);
+
+    public override string DescriptionText => Strings.Localize("dc motor");
 
     public override string WikipediaUrl => "https://en.wikipedia.org/wiki/DC_motor";
 
@@ -485,10 +868,10 @@ public class DCMotorElm : CircuitElm
         double angularAccel = netTorque / _inertia;
         // This is an explicit Euler step. Because it is called from stamp(), the speed advances
         // once for each stamp, not once for each doStep.
-        _angularVel += angularAccel * sim.timeStep;
+        _angularVel += angularAccel * Circuit.SimTimeStep;
     }
 
-    public override void calculateCurrent() => current = _ind.CalcCurrent(volts[0] - volts[1], sim.timeStep, BackEmf);
+    public override void calculateCurrent() => current = _ind.CalcCurrent(volts[0] - volts[1], Circuit.SimTimeStep, BackEmf);
 
     public override void stamp()
     {
@@ -527,12 +910,12 @@ public class DCMotorElm : CircuitElm
         // whatever the drag.
         point2 = new CircuitPoint(
             x,
-            y + sim.GridSize * 3);
-        CalcLeads(sim.GridSize * 2);
+            y + Circuit.GridSize * 3);
+        calcLeads(Circuit.GridSize * 2);
 
-        _center = InterpPoint(point1, point2, .5);
-        _top = InterpPoint(point1, point2, .7);
-        _bottom = InterpPoint(point1, point2, .3);
+        _center = interpPoint(point1, point2, .5);
+        _top = interpPoint(point1, point2, .7);
+        _bottom = interpPoint(point1, point2, .3);
     }
     long _lastDrawTime;
     double _lastDrawAngle;
@@ -543,24 +926,24 @@ public class DCMotorElm : CircuitElm
         const double aoff = Math.PI / 8;
         const double gapangle = 1.5 * Math.PI / cols;
         const double colwidth = 2 * Math.PI / cols;
-        int radius = (Y == Y2) ? Math.Abs(Y - Y2) / 2 : X2 - X / 2;
+        int radius = (y == y2) ? Math.Abs(y - y2) / 2 : x2 - x / 2;
         CircuitPoint top = new((int)(_center.X + radius * Math.Cos(_lastDrawAngle + aoff)), (int)(_center.Y + radius * Math.Sin(_lastDrawAngle + aoff)));
 
         g.DrawLine(Color.Gray, point1.X, point1.Y, x2, y2);
 
-        g.DrawCircle(Color.Gray, LineWidth, _center.X, _center.Y, radius);
+        g.DrawCircle(Color.Gray, g.LineWidth, _center.X, _center.Y, radius);
 
         for (int i = 0; i != TOTAL_POLES / 2; i++)
         {
             double a = _lastDrawAngle + aoff + i * colwidth;
             double r1 = a + aoff,
                    r2 = a + colwidth - gapangle - aoff;
-            g.DrawArc(COLOR_N, LineWidth, _center.X - radius, _center.Y - radius, 2 * radius, 2 * radius, r1, r2);
-            g.DrawArc(COLOR_S, LineWidth, _center.X - radius, _center.Y - radius, 2 * radius, 2 * radius, r1 + Math.PI, r2);
+            g.DrawArc(COLOR_N, g.LineWidth, _center.X - radius, _center.Y - radius, 2 * radius, 2 * radius, r1, r2);
+            g.DrawArc(COLOR_S, g.LineWidth, _center.X - radius, _center.Y - radius, 2 * radius, 2 * radius, r1 + Math.PI, r2);
         }
 
-        g.DrawPolyline(Color.Gray, LineWidth, point1, _top);
-        g.DrawPolyline(Color.Gray, LineWidth, point2, _bottom);
+        g.DrawPolyline(Color.Gray, g.LineWidth, point1, _top);
+        g.DrawPolyline(Color.Gray, g.LineWidth, point2, _bottom);
 
         var now = DateTime.Now;
         // This uses wall-clock time between frames, not simulation time. The first frame after
@@ -576,7 +959,7 @@ public class DCMotorElm : CircuitElm
         xpoints[2].X = (int)(_center.X + radius * Math.Cos((_lastDrawAngle + Math.PI / 3.5 + (delta * 3 / 5)))); ;
         xpoints[2].Y = (int)(_center.Y + radius * Math.Sin((_lastDrawAngle + Math.PI / 3.5 + (delta * 3 / 5))));
 
-        g.DrawPolyline(Color.Gray, LineWidth, top, xpoints[0], xpoints[1], xpoints[2], top);
+        g.DrawPolyline(Color.Gray, g.LineWidth, top, xpoints[0], xpoints[1], xpoints[2], top);
 
         _lastDrawTime = now.Ticks;
         // The angle is kept between frames, so the drawing turns continuously across redraws.
@@ -586,11 +969,11 @@ public class DCMotorElm : CircuitElm
 
     #region Data
     public override void getInfo(string[] arr) {
-		arr[0] = _("motor");
+		arr[0] = Strings.Localize("motor");
 		arr[1] = VoltageText("v", volts[0]);
-		arr[2] = VoltageText(_("Current"), sim.ConvertCurrentIfNeeded(current));
+		arr[2] = VoltageText(Strings.Localize("Current"), Circuit.ConvertCurrentIfNeeded(current));
 		// Converts rad/s to rpm; 1047.2 rad/s shows as 10000.
-		arr[3] = $"{_("RPM")}: {_angularVel * 60 / (2 * Math.PI):F}";
+		arr[3] = $"{Strings.Localize("RPM")}: {_angularVel * 60 / (2 * Math.PI):F}";
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -628,6 +1011,13 @@ public class DacElm : ChipElm
 
     }
 
+	public DacElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : this()
+	{
+		Place(sim, xa, ya, xb, yb, f);
+	}
+
+	public override int GetTypeId() => 417;
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void CreatePins()
     {
@@ -651,12 +1041,12 @@ public class DacElm : ChipElm
 
         // Pin 1 is the least significant bit and pin 4 the most significant, giving values 0–15.
         for (int i = 0; i < 4; i++)
-            if (pins[i + 1].value)
+            if (pins[i + 1].State)
                 val |= 1 << i;
 
         // Full scale is 15. For example, pins 1 and 4 high give 9, which is 9/15 = 0.6 of the pin
         // maximum.
-        pins[0].value = val * sim.Board1.circuitPin.max / 15.0;
+        pins[0].Voltage = val * HighVoltage / 15.0;
     }
 
     public override string DescriptionText => "4-bit dac";
@@ -672,7 +1062,28 @@ public class GroundElm : CircuitElm
         setCurrent(-1, -1e-10);
     }
 
-    public override string DescriptionText => _("ground");
+	public GroundElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : this()
+	{
+		Place(sim, xa, ya, xb, yb, f);
+	}
+
+	public override int GetTypeId() => 'g';
+
+	public override int NPostCount => 1;
+
+	/// <summary>
+	/// Whether this ground ties its node to node 0 through a source of its own. A ground wired to
+	/// one that does adds none, since two such sources would close a loop.
+	/// </summary>
+	public bool StampsSource { get; set; } = true;
+
+	public override int TotalExtVoltageSources => StampsSource ? 1 : 0;
+
+	public override bool HasGroundConnection(int n) => StampsSource;
+
+	public override double getVoltageDiff() => 0;
+
+    public override string DescriptionText => Strings.Localize("ground");
 
     public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Ground_(electricity)";
 
@@ -680,9 +1091,9 @@ public class GroundElm : CircuitElm
     protected override void draw(CrossGraphics.IGraphics g)
     {
 		const int segments = 3;
-		int[] segmentLengths = { (int)(sim.GridSize * 0.7), (int)(sim.GridSize * 0.5), (int)(sim.GridSize * 0.3) };
+		int[] segmentLengths = { (int)(Circuit.GridSize * 0.7), (int)(Circuit.GridSize * 0.5), (int)(Circuit.GridSize * 0.3) };
 
-		var components = DivideIntoComponents(dy == 0 ? X : Y, dy == 0 ? X2 : Y2, sim.GridSize);
+		var components = DivideIntoComponents(dy == 0 ? x : y, dy == 0 ? x2 : y2, Circuit.GridSize);
 
 		for (int i = 0; i < segments; i++) {
 			// The three bars sit at offsets −4, 6 and 16 px from the end point.
@@ -698,7 +1109,7 @@ public class GroundElm : CircuitElm
 		doDots(g);
         setVoltageColor(g, 0);
         // The lead is shortened by (segments − 1) · 10 = 20 px so it stops at the first bar.
-        interpPoint(point1, point2, out point1, out point2, 1 - ((double)(segments - 1) * 10) / lead1);
+        interpPoint(point1, point2, out point1, out point2, 1 - ((double)(segments - 1) * 10) / dn);
         drawThickLine(g, point1, point2);
 		drawPosts(g);
     }
@@ -706,7 +1117,7 @@ public class GroundElm : CircuitElm
     public override void UpdatePoints()
     {
         base.UpdatePoints();
-        CalcLeads(42);
+        calcLeads(42);
     }
 
     /// <summary>
@@ -716,14 +1127,12 @@ public class GroundElm : CircuitElm
 
     public override void stamp()
     {
-        // The first stamp after andJustStarted is set adds no source. Every later stamp ties node
-        // 0 to ground.
-        if (!andJustStarted)
-            sim.stampVoltageSource(nodes[0], 0, -1);
-        andJustStarted = false;
+        // A ground that stamps a source ties its node to node 0 through 0 V.
+        if (StampsSource)
+            Simulation.StampVoltageSource(0, nodes[0], voltSource, 0);
     }
 
     public override void getInfo(string[] arr) =>
-        arr[0] = _("ground");
+        arr[0] = Strings.Localize("ground");
 }
 }

@@ -18,8 +18,24 @@ namespace Circuit.Elements
 		#region Fields
 
 		double _zigzagHeight;
+		protected double resistance;
+
+		/// <summary>
+		/// The zigzag's corners and the two points of its power readout.
+		/// </summary>
+		protected CircuitPoint[] VolatePoints;
+		protected CircuitPoint[] PowerPostPosition;
 
 		#endregion
+
+		public ResistorElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+		{
+			Resistance = st != null ? st.nextDouble() : 1000;
+		}
+
+		public override int GetTypeId() => 'r';
+
+		public override string dump() => base.dump() + " " + dumpValue(resistance);
 
 		#region Properties
 
@@ -41,7 +57,7 @@ namespace Circuit.Elements
 			}
 		}
 
-		public override bool IsPolarityReversible => Flags.HasFlag(FLAG_REVERSE_POLARITY);
+		public override bool IsPolarityReversible => _flags.HasFlag(FLAG_REVERSE_POLARITY);
 
 		#endregion
 
@@ -59,7 +75,7 @@ namespace Circuit.Elements
 			var l2 = 1.0 + Math.Abs(resistance - 100.0) / 600.0;
 			if (l2 > 1.2)
 				l2 = 1.2;
-			var length = CircuitManager.DistanceBetweenPoints(PostPosition[0].X, PostPosition[0].Y, PostPosition[1].X, PostPosition[1].Y);
+			var length = distance(PostPosition[0], PostPosition[1]);
 			var zigzagScale = 4.0;
 			_zigzagHeight = 10.0;
 			var l3 = (length - 32.0*l) / 2.0;
@@ -80,31 +96,31 @@ namespace Circuit.Elements
 				PowerPostPosition[k] = new CircuitPoint();
 				// Power posts sit at l3 and l3 + 32*l along the lead. The +0.5 rounds when
 				// truncated.
-				PowerPostPosition[k].X = ((k == 1 ? (l3 + 32.0*l) : l3)*dx + point1.X) + 0.5;
-				PowerPostPosition[k].Y = ((k == 1 ? (l3 + 32.0*l) : l3)*dy + point1.Y) + 0.5;
+				PowerPostPosition[k].X = (int)(((k == 1 ? (l3 + 32.0*l) : l3)*dx + point1.X) + 0.5);
+				PowerPostPosition[k].Y = (int)(((k == 1 ? (l3 + 32.0*l) : l3)*dy + point1.Y) + 0.5);
 			}
 		}
 
 		protected override void draw(IGraphics g)
 		{
-			if (!Flags.HasFlag(FLAG_HIDE_VALUE))
+			if (!_flags.HasFlag(FLAG_HIDE_VALUE))
 			{
-				var s = MainForm.UnitString(resistance, CirSim.OhmString);
+				var s = getUnitText(resistance, CirSim.OhmString);
 				if (IsPolarityReversible)
-					s = Flags.HasFlag(FLAG_REVERSE_POLARITY) ? "< " + s : s + " >";
-				DrawValues(g, s);
+					s = _flags.HasFlag(FLAG_REVERSE_POLARITY) ? "< " + s : s + " >";
+				drawValues(g, s, 0);
 			}
 			g.DrawThickLine(Color.Black, PostPosition[0], VolatePoints[0]);
 			DrawRectangle (g);
 
 			updateDotCount();
-			var i = _pcurcount;
+			var i = curcount;
 			// The setting only reverses the animated dot direction, not the current value.
-			if (CircuitSettingsData.Instance.ShowPositiveCurrentDirection)
+			if (Circuit.IsConventional)
 				i = -i;
-			drawDots(PostPosition[0], VolatePoints[0], i);
-			drawDotsI(PostPosition[0], VolatePoints[6], i);
-			drawDots(PowerPostPosition[0], PowerPostPosition[1], IsPolarityReversible && Flags.HasFlag(FLAG_REVERSE_POLARITY) ? -i : i);
+			drawDots(g, PostPosition[0], VolatePoints[0], i);
+			drawDots(g, PostPosition[0], VolatePoints[6], -i);
+			drawDots(g, PowerPostPosition[0], PowerPostPosition[1], IsPolarityReversible && _flags.HasFlag(FLAG_REVERSE_POLARITY) ? -i : i);
 			drawPosts(g);
 		}
 
@@ -120,18 +136,18 @@ namespace Circuit.Elements
 		}
 		public override void calculateCurrent()
 		{
-			Current = (Volts[0] - Volts[1]) / resistance;
+			current = (volts[0] - volts[1]) / resistance;
 		}
 
 		public override void stamp()
 		{
-			CircuitManager.StampResistor(NodeIndices[0], NodeIndices[1], resistance);
+			Simulation.StampResistor(nodes[0], nodes[1], resistance);
 		}
 
 		public override void getInfo(string[] arr)
 		{
 			arr[0] = "resistor";
-			GetBasicInfo(arr);
+			getBasicInfo(arr);
 			arr[3] = "P = " + getUnitText(getPower(), "W");
 			arr[4] = "R = " + getUnitText(resistance, CirSim.OhmString);
 		}

@@ -22,6 +22,24 @@ namespace Circuit.Elements
 
 		private static readonly string[] noStrings = {};
 
+		/// <summary>
+		/// Reads the path of the circuit file the chip stands for.
+		/// </summary>
+		public SubcircuitElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+		{
+			if (st != null && st.hasMoreTokens())
+			{
+				_circuitPath = undumpText(st.nextToken());
+				pins = null;
+				allocNodes();
+				UpdatePoints();
+			}
+		}
+
+		public override int GetTypeId() => 425;
+
+		public override string dump() => base.dump() + " " + dumpText(_circuitPath);
+
 		#region Properties
 
 		public override string DescriptionText => Strings.Get("subcircuit");
@@ -55,7 +73,7 @@ namespace Circuit.Elements
 			var l = Name?.LastIndexOf('/') ?? -1;
 			if (l != -1)
 				_pathLabel = _pathLabel + " (" + Name.Substring(0, l) + ")";
-			_chipLabel = Name != null ? Name : Label;
+			_chipLabel = Name != null ? Name : label;
 			SetLabels();
 		}
 
@@ -64,9 +82,9 @@ namespace Circuit.Elements
 		void SetLabels()
 		{
 			// Skips the rebuild when ports are loaded and the pin count already matches.
-			if (_portElements != null && Pins.Count == PinCount)
+			if (_portElements != null && pins.Length == PinCount)
 				return;
-			Pins.Clear();
+			pins = new Pin[0];
 			var images = new Dictionary<int, string>();
 			if (_elements != null)
 				foreach (var portElement in _portElements)
@@ -81,7 +99,7 @@ namespace Circuit.Elements
 				foreach (var portElement in _portElements)
 					_portFromPost[portElement.Start] = portElement;
 			// Height is the pin count rounded up to even, at least 2: 5 pins give 6.
-			SetSizeF(2, Math.Max(2, (PinCount + 1) / 2 * 2));
+			sizeX = 2; sizeY = Math.Max(2, (PinCount + 1) / 2 * 2);
 		}
 
 		void LoadElements()
@@ -112,7 +130,7 @@ namespace Circuit.Elements
 					CircuitDump circuitDump;
 					if (seedParts.Count < 2)
 					{
-						circuitDump = sim.CircuitDumpFrom(dump);
+						circuitDump = Circuit.CircuitDumpFrom(dump);
 					} else
 					{
 						var seed = seedParts[1];
@@ -121,10 +139,10 @@ namespace Circuit.Elements
 						ElementImportUtilities.ranc = randomContext;
 						circuitDump = randomContext.dump;
 					}
-				sim.Dumps.Add(_circuitPath, circuitDump);
-				sim.Dumps.LastDump = circuitDump.Text;
-				var importResult = sim.ImportCircuit(circuitDump, false, true);
-				var simulationManager = sim;
+				Circuit.Dumps.Add(_circuitPath, circuitDump);
+				Circuit.Dumps.LastDump = circuitDump.Text;
+				var importResult = Circuit.ImportCircuit(circuitDump, false, true);
+				var simulationManager = Circuit;
 				simulationManager.Dumps.LastDump = circuitDump.Text;
 				if (randomContext != null)
 					ElementImportUtilities.ranc = randomContext;
@@ -134,8 +152,8 @@ namespace Circuit.Elements
 					// current circuit is re-imported. The element keeps empty lists.
 					StopElm.PopAlert($"Error loading subcircuit '{_circuitPath}': {importResult.ErrorMessage}", default(double), default(double));
 					_circuitPath = circuitDump.Path;
-					dump = sim.DumpCircuit(false);
-					sim.ImportCircuit(dump, false);
+					dump = Circuit.DumpCircuit(false);
+					Circuit.ImportCircuit(dump, false);
 					return;
 				}
 				_elements = importResult.Elements;
@@ -152,9 +170,9 @@ namespace Circuit.Elements
 				_portElements = _portElements.OrderBy(f => f.Start).ToList();
 				SubcircuitRepositoryAppId = importResult.Options.SubcircuitRepositoryAppId;
 				SetLabels();
-				if (importResult.Options.ViewY != 0f && importResult.Options.ViewX + importResult.Options.ViewWidth < sim.Bounds.Width)
-					sim.CircuitBounds = new Boundary(sim.CircuitBounds.X, sim.CircuitBounds.Y, sim.CircuitBounds.Width, sim.CircuitBounds.Height);
-				CircuitManager.CircuitInfoMessage = "Loaded subcircuit " + _circuitPath;
+				if (importResult.Options.ViewY != 0f && importResult.Options.ViewX + importResult.Options.ViewWidth < Circuit.CircuitBoundingBox.Width)
+					Circuit.CircuitBoundingBox = new System.Drawing.Rectangle(Circuit.CircuitBoundingBox.X, Circuit.CircuitBoundingBox.Y, Circuit.CircuitBoundingBox.Width, Circuit.CircuitBoundingBox.Height);
+				Circuit.CircuitInfoMessage = "Loaded subcircuit " + _circuitPath;
 			}
 			catch (Exception ex2)
 			{
@@ -165,6 +183,205 @@ namespace Circuit.Elements
 				throw;
 			}
 		}
+
+		#region Simulation of the inner circuit
+
+		/// <summary>
+		/// The inner circuit's nodes, as its own elements make them.
+		/// </summary>
+		CircuitNodeList _network;
+
+		/// <summary>
+		/// For each inner node, the node of this circuit it is: a pin's node, ground, or one of
+		/// this element's internal nodes.
+		/// </summary>
+		int[] _outerNode;
+
+		/// <summary>
+		/// Whether inner node 0 is a ground of its own rather than a post's node.
+		/// </summary>
+		bool _innerGround;
+
+		/// <summary>
+		/// One pin for each port, in the order of the ports' numbers.
+		/// </summary>
+		public int PinCount => _portElements?.Count ?? 0;
+
+		public int numExternalPins => PinCount;
+
+		public string _SubcircuitName => string.IsNullOrEmpty(_circuitPath) ? null : Path.GetFileNameWithoutExtension(_circuitPath);
+
+		/// <summary>
+		/// What the circuit's node list needs of a subcircuit: the nodes it adds beyond its own
+		/// (none: the element holds its inner nodes itself) and its inner elements.
+		/// </summary>
+		public class SubcircuitInfo
+		{
+			public int numIntNodes;
+			public List<CircuitElm> elmList = new List<CircuitElm>();
+		}
+
+		public SubcircuitInfo subcircuitInfo => new SubcircuitInfo { elmList = _elements ?? new List<CircuitElm>() };
+
+		/// <summary>
+		/// A subcircuit whose value is worked out from other elements of the circuit rather than
+		/// by its own elements; a file's circuit never is.
+		/// </summary>
+		public bool isDependent => false;
+
+		public int voltSources, sizeIndepAndDep;
+		public List<CircuitElm> dependentElements;
+
+		/// <summary>
+		/// Takes the elements of the circuit the subcircuit is stamped with.
+		/// </summary>
+		public void AddDepElm(List<CircuitElm> elms)
+		{
+			dependentElements = elms;
+		}
+
+		/// <summary>
+		/// Nets that join posts of nested subcircuits; the inner elements carry their own
+		/// connections, so there are none.
+		/// </summary>
+		public NetList GetNetList() => new NetList();
+
+		public class NetList
+		{
+			public List<Net> GetList() => new List<Net>();
+		}
+
+		public class Net
+		{
+			public List<NetPin> pins = new List<NetPin>();
+		}
+
+		public class NetPin
+		{
+			public CircuitElm elm;
+			public int postIndex;
+		}
+
+		public void SetInternalNode(int postIndex, int node) => SetNode(postIndex, node);
+
+		/// <summary>
+		/// Builds the pins for the ports, each shown with its port's picture.
+		/// </summary>
+		void SetNoPins(int count, Dictionary<int, string> images)
+		{
+			pins = new Pin[count];
+			for (var i = 0; i != count; i++)
+				pins[i] = new Pin(i < (count + 1) / 2 ? i : i - (count + 1) / 2, i < (count + 1) / 2 ? SIDE_W : SIDE_E, images.TryGetValue(i, out var image) ? image : "");
+			allocNodes();
+		}
+
+		/// <summary>
+		/// Numbers the inner circuit's nodes: a port's node is the node of its pin, the inner
+		/// ground is ground, and the others become internal nodes of this element.
+		/// </summary>
+		internal void CreateNetwork()
+		{
+			_network = null;
+			if (_elements == null)
+				return;
+			_network = new CircuitNodeList();
+			_network.AddElements(_elements.Where(e => !(e is SubcircuitHolder)).ToList(), "");
+			_innerGround = _network.Count > 0 && _network[0].links.Count == 0;
+			_outerNode = new int[_network.Count];
+			int internalNodes = 0;
+			for (var n = 0; n != _network.Count; n++)
+			{
+				var port = _network[n].links.Select(l => l.elm).OfType<PortElm>().FirstOrDefault();
+				_outerNode[n] = n == 0 && _innerGround ? -1 : port != null ? -2 - port.Start : internalNodes++;
+			}
+			_internalNodeCount = internalNodes;
+		}
+
+		int _internalNodeCount;
+
+		public override int GetInternalNodeCount() => _network == null ? 0 : _internalNodeCount;
+
+		IEnumerable<CircuitElm> Inner => _elements == null ? Enumerable.Empty<CircuitElm>() : _elements.Where(e => !(e is SubcircuitHolder));
+
+		public override int TotalExtVoltageSources => Inner.Sum(e => e.TotalExtVoltageSources);
+
+		public override bool HasGroundConnection(int n) => false;
+
+		public override bool GetConnection(int n1, int n2) => true;
+
+		/// <summary>
+		/// The voltage sources of the inner elements follow one another from the first one given.
+		/// </summary>
+		public override void setVoltageSource(int n, int v)
+		{
+			foreach (var ce in Inner)
+			{
+				if (n < ce.TotalExtVoltageSources)
+				{
+					ce.setVoltageSource(n, v);
+					return;
+				}
+				n -= ce.TotalExtVoltageSources;
+			}
+		}
+
+		public override void setCurrent(int vs, double c)
+		{
+			foreach (var ce in Inner)
+				ce.setCurrent(vs, c);
+		}
+
+		int OuterNode(int innerNode)
+		{
+			int o = _outerNode[innerNode];
+			return o == -1 ? 0 : o < -1 ? nodes[-2 - o] : nodes[NPostCount + o];
+		}
+
+		/// <summary>
+		/// Gives the inner elements the nodes of this circuit, then stamps them.
+		/// </summary>
+		public override void stamp()
+		{
+			if (_network == null)
+				return;
+			for (var n = 0; n != _network.Count; n++)
+				foreach (var link in _network[n].links)
+					link.elm.SetNode(link.Post, OuterNode(n));
+			foreach (var ce in Inner)
+			{
+				ce.Simulation = Simulation;
+				ce.stamp();
+			}
+		}
+
+		public override void startIteration()
+		{
+			foreach (var ce in Inner)
+				ce.startIteration();
+		}
+
+		public override void doStep()
+		{
+			foreach (var ce in Inner)
+				ce.doStep();
+		}
+
+		/// <summary>
+		/// A voltage of one of this element's nodes reaches every inner post on it.
+		/// </summary>
+		public override void setNodeVoltage(int n, double c)
+		{
+			volts[n] = c;
+			if (_network == null)
+				return;
+			int node = nodes[n];
+			for (var i = 0; i != _network.Count; i++)
+				if (_outerNode[i] != -1 && OuterNode(i) == node)
+					foreach (var link in _network[i].links)
+						link.elm.setNodeVoltage(link.Post, c);
+		}
+
+		#endregion
 
 		#region CircuitElm Implementation
 
@@ -177,8 +394,9 @@ namespace Circuit.Elements
 			}
 			LoadElements();
 			SetLabels();
-			SetWidth(2);
-			SetHeight(Math.Max(2, PinCount - 1));
+			CreateNetwork();
+			sizeX = 2;
+			sizeY = Math.Max(2, PinCount - 1);
 		}
 
 		/// <summary>
@@ -213,7 +431,7 @@ namespace Circuit.Elements
 					if (ce is PortElm)
 					{
 						// Port lines drop the first character of the port name.
-						arr[i] = "Port " + ce.Name.SubstringFrom(1) + '=' + text;
+						arr[i] = "Port " + ce.Name.Substring(1) + '=' + text;
 						continue;
 					}
 					// Trim trailing spaces
@@ -234,20 +452,20 @@ namespace Circuit.Elements
 			// the path label in the textbox.
 			if (n == 0)
 			{
-				if (Name == ei.StringValue)
+				if (Name == ei.ValueText)
 					return;
-				_pathLabel = ei.StringValue;
+				_pathLabel = ei.ValueText;
 				return;
 			}
-			ei.Textbox.Text = _pathLabel;
+			ei.textf.Text = _pathLabel;
 		}
 
 		public void ReloadSubcircuit()
 		{
 			// Elements are loaded before the network is rebuilt and analysis is requested.
 			LoadElements();
-			sim.CreateSubcircuitNetwork();
-			sim.needAnalyze();
+			Circuit.CreateSubcircuitNetwork();
+			Circuit.SetNeedsAnalysis();
 		}
 		#endregion
 	}

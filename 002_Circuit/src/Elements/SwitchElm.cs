@@ -1,5 +1,6 @@
 using CrossGraphics;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Circuit.Elements
 {
@@ -23,6 +24,30 @@ namespace Circuit.Elements
 
 		#endregion
 
+		protected double resistance = 1e-3;
+
+		/// <summary>
+		/// The contacts' ends, where the lever meets them.
+		/// </summary>
+		protected CircuitPoint[] _plates = newPointArray(5);
+
+		/// <summary>
+		/// Reads the position (0 closed, 1 open) and whether the switch is momentary.
+		/// </summary>
+		public SwitchElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+		{
+			posCount = 2;
+			if (st != null)
+			{
+				position = st.nextInt();
+				IsMomentary = st.nextBoolean();
+			}
+		}
+
+		public override int GetTypeId() => 's';
+
+		public override string dump() => base.dump() + " " + position + " " + IsMomentary.ToString().ToLowerInvariant();
+
 		#region Properties
 
 		public override string DescriptionText => Strings.Get("switch");
@@ -39,15 +64,15 @@ namespace Circuit.Elements
 			var l = 3.0*dsign;
 			if (position == 1)
 				l = 0;
-			CalcLeads(32);
+			calcLeads(32);
 			sps = new CircuitPoint();
 			sps2 = new CircuitPoint();
-			InterpolateP(0.5, l, sps);
-			InterpolateP(0.5, l - 0.2, sps2);
+			interpPoint(lead1, lead2, sps, 0.5, l);
+			interpPoint(lead1, lead2, sps2, 0.5, l - 0.2);
 			mp1 = new CircuitPoint();
 			mp2 = new CircuitPoint();
-			InterpolateP(0.5, 0.4, mp1);
-			InterpolateP(0.5, 0.2, mp2);
+			interpPoint(lead1, lead2, mp1, 0.5, 0.4);
+			interpPoint(lead1, lead2, mp2, 0.5, 0.2);
 		}
 
 		protected override void draw(IGraphics g)
@@ -63,18 +88,38 @@ namespace Circuit.Elements
 				g.DrawLine(color, PostPosition[i], _plates[i]);
 			}
 
-			if (CurCount != 0 || Sim.simulationRunning)
+			if (curcount != 0 || Circuit.SimIsRunning)
 			{
 				sps = position == 0 ? PostPosition[1] : PostPosition[0];
-				var l = CurCount;
+				var l = curcount;
 				if (position == 0)
 					l = -1.0*l;
-				drawDots(sps, sps2, l);
-				drawDots(_plates[position], _plates[1], l);
+				drawDots(g, sps, sps2, l);
+				drawDots(g, _plates[position], _plates[1], l);
 			}
 
 			DrawVoltages(g);
 			DrawSwitch(g);
+		}
+
+		/// <summary>
+		/// The leads in the colours of their voltages.
+		/// </summary>
+		protected void DrawVoltages(IGraphics g)
+		{
+			setVoltageColor(g, volts[0]);
+			g.DrawLine(point1, lead1);
+			setVoltageColor(g, volts[1]);
+			g.DrawLine(point2, lead2);
+		}
+
+		/// <summary>
+		/// The lever: from lead1 to the contact when closed, lifted off it when open.
+		/// </summary>
+		protected void DrawSwitch(IGraphics g)
+		{
+			g.Color = CirSim.whiteColor;
+			g.DrawLine(lead1, position == 0 ? lead2 : sps);
 		}
 
 		public override bool UserInteractionEnabled => IsMomentary;
@@ -91,9 +136,9 @@ namespace Circuit.Elements
 				return;
 			var l = position;
 			_momentaryPressed = true;
-			toggle(Sim.elmList);
+			toggle(Circuit.Elements);
 			if (position != l)
-				Sim.needAnalyze();
+				Circuit.SetNeedsAnalysis();
 		}
 
 		public override void TouchesEnded(CanvasTouch[] touches)
@@ -103,9 +148,9 @@ namespace Circuit.Elements
 				return;
 			var l = position;
 			_momentaryPressed = false;
-			toggle(Sim.elmList);
+			toggle(Circuit.Elements);
 			if (position != l)
-				Sim.needAnalyze();
+				Circuit.SetNeedsAnalysis();
 		}
 
 		/// <summary>
@@ -118,14 +163,14 @@ namespace Circuit.Elements
 
 		public override void calculateCurrent()
 		{
-			Current = Volts[0] - Volts[1];
+			current = (volts[0] - volts[1]) / (position == 0 ? resistance : 1e9);
 		}
 
 		public override void stamp()
 		{
-			CircuitManager.StampNonLinear(NodeIndices[0]);
-			CircuitManager.StampNonLinear(NodeIndices[1]);
-			CircuitManager.StampResistor(NodeIndices[0], NodeIndices[1], position == 0 ? resistance : 1e9);
+			Simulation.StampNonLinear(nodes[0]);
+			Simulation.StampNonLinear(nodes[1]);
+			Simulation.StampResistor(nodes[0], nodes[1], position == 0 ? resistance : 1e9);
 		}
 
 		/// <summary>
@@ -134,17 +179,17 @@ namespace Circuit.Elements
 		/// </summary>
 		public virtual void toggle(IEnumerable<CircuitElm> elmList)
 		{
-			foreach (var ce in elmList.WithElementsOfType<SwitchElm>())
+			foreach (var ce in elmList.OfType<SwitchElm>())
 				if (ce != this && ce.IsMomentary)
 					ce.position = 1;
 			position = ((position + 1)%posCount);
-			Sim.needAnalyze();
+			Circuit.SetNeedsAnalysis();
 		}
 
 		public override void getInfo(string[] arr)
 		{
 			arr[0] = "switch";
-			GetBasicInfo(arr);
+			getBasicInfo(arr);
 		}
 
 		public override void setEditValue(int n, EditInfo ei)

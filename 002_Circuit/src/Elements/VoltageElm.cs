@@ -2,6 +2,15 @@ using CrossGraphics;
 
 namespace Circuit.Elements  {
     public class VoltageElm : WaveformElm {
+        public VoltageElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st) {
+        }
+
+        public override int GetTypeId() => 'v';
+
+        public override int TotalExtVoltageSources => 1;
+
+        public override bool IsIndependentSource => true;
+
         private const int FLAG_COS = 2;
         private CircuitPoint _dependentPlusPoint;
         private CircuitPoint _dependentMinusPoint;
@@ -25,17 +34,17 @@ namespace Circuit.Elements  {
             base.reset();
         }
         /// <summary>
-        /// Dependent waveforms stamp nothing here. DC stamps a fixed source equal to the present
-        /// node difference. Other waveforms stamp a source with no value, which doStep fills in
+        /// Dependent waveforms stamp nothing here. DC stamps a fixed source of its DC voltage.
+        /// Other waveforms stamp a source with no value, which doStep fills in
         /// each step.
         /// </summary>
         public override void stamp() {
             if (waveform == WF_DEPENDENT)
                 return;
             if (waveform == WF_DC)
-                sim.stampVoltageSource(nodes[0], nodes[1], voltSource, volts[0] - volts[1]);
+                Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource, getVoltage());
             else
-                sim.stampVoltageSource(nodes[0], nodes[1], voltSource);
+                Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource);
         }
         /// <summary>
         /// A plain DC source keeps the value stamped once, so per-step updates are skipped. A DC
@@ -44,10 +53,10 @@ namespace Circuit.Elements  {
         public override void doStep() {
             if (waveform == WF_DC && dependentType == DEP_NONE)
                 return;
-            if (sim.time == 0 || waveform == WF_AC) {
-                sim.updateVoltageSource(nodes[0], nodes[1], voltSource, getVoltage());
+            if (Circuit.SimTime == 0 || waveform == WF_AC) {
+                Simulation.UpdateVoltageSource(nodes[0], nodes[1], voltSource, getVoltage());
             } else
-                sim.updateVoltageSource(nodes[0], nodes[1], voltSource, getVoltage());
+                Simulation.UpdateVoltageSource(nodes[0], nodes[1], voltSource, getVoltage());
         }
         protected override int DCSize {
             get {
@@ -63,7 +72,7 @@ namespace Circuit.Elements  {
                     // The offset flips sign when flags is zero. With dn = 120 and ds = 30, the
                     // inner points land at 0.25 and 0.75 of the span.
                     double ds = -30;
-                    if (flags == 0)
+                    if (_flags == 0)
                         ds = -ds;
                     interpPoint(ref point1, ref point2, out _innerPoint1, 0.5 - ds / dn);
                     interpPoint(ref point1, ref point2, out _innerPoint2, 0.5 + ds / dn);
@@ -80,7 +89,7 @@ namespace Circuit.Elements  {
         protected override void DrawDependentInterior(IGraphics g) {
             // Plus is a horizontal and a vertical stroke, and minus is the horizontal stroke only.
             // Both are skipped when FLAG_SHOWNONE is set.
-            if ((flags & FLAG_SHOWNONE) == 0) {
+            if ((_flags & FLAG_SHOWNONE) == 0) {
                 g.DrawLine(_dependentPlusPoint.X, _dependentPlusPoint.Y, _dependentPlusPoint.X + 2 * dsign, _dependentPlusPoint.Y);
                 g.DrawLine(_dependentPlusPoint.X + dsign, _dependentPlusPoint.Y - dsign, _dependentPlusPoint.X + dsign, _dependentPlusPoint.Y + dsign);
                 g.DrawLine(_dependentMinusPoint.X, _dependentMinusPoint.Y, _dependentMinusPoint.X + 2 * dsign, _dependentMinusPoint.Y);

@@ -1,4 +1,6 @@
 using CrossGraphics;
+using System;
+using System.Linq;
 using System.Numerics;
 
 namespace Circuit.Elements  {
@@ -16,8 +18,46 @@ namespace Circuit.Elements  {
         protected const int WF_PULSE = 5;
         protected const int WF_DEPENDENT = 6;
 		protected double frequency, maxValue, freqTimeZero, bias;
-		protected double phaseShift;
 		protected double dutyCycle;
+		protected double rms;
+
+        /// <summary>
+        /// A dependent source takes its value from another part of the circuit: an exponent or a
+        /// formula.
+        /// </summary>
+        protected const int DEP_NONE = 0;
+        protected const int DEP_EXPONENT = 1;
+        protected const int DEP_CUSTOM = 2;
+        protected int dependentType = DEP_NONE;
+
+        protected const int FLAG_SHOWNONE = 1 << 3;
+
+        /// <summary>
+        /// Whether the source shows its phase.
+        /// </summary>
+        protected bool phase;
+
+        protected CircuitPointD _innerPoint1, _innerPoint2;
+
+		/// <summary>
+		/// Reads the waveform, frequency, amplitude, bias, phase shift and duty cycle; a new source
+		/// is 5 V DC.
+		/// </summary>
+		protected WaveformElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
+			maxValue = 5;
+			frequency = 40;
+			dutyCycle = .5;
+			if (st != null && st.hasMoreTokens()) {
+				waveform = st.nextInt();
+				frequency = st.nextDouble();
+				maxValue = st.nextDouble();
+				bias = st.nextDouble();
+				phaseShift = st.nextDouble();
+				dutyCycle = st.nextDouble();
+			}
+		}
+
+		public override string dump() => base.dump() + " " + waveform + " " + dumpValue(frequency) + " " + dumpValue(maxValue) + " " + dumpValue(bias) + " " + dumpValue(phaseShift) + " " + dumpValue(dutyCycle);
 		
         /// <summary>
         /// A dependent waveform counts as DC only when a dependent type is set.
@@ -49,6 +89,35 @@ namespace Circuit.Elements  {
             }
         }
 
+        public override bool IsIndependentSource => true;
+
+        /// <summary>
+        /// The source's value now: the bias plus the waveform of amplitude maxValue, or what the
+        /// formula of a dependent source gives.
+        /// </summary>
+        public virtual double getVoltage() {
+            double t = Circuit?.SimTime ?? 0;
+            double w = 2 * Math.PI * (t - freqTimeZero) * frequency + phaseShift;
+            switch (waveform) {
+            case WF_DC: return maxValue + bias;
+            case WF_AC: return Math.Sin(w) * maxValue + bias;
+            case WF_SQUARE: return bias + ((w % (2 * Math.PI) > 2 * Math.PI * dutyCycle) ? -maxValue : maxValue);
+            case WF_TRIANGLE: {
+                double x = w % (2 * Math.PI);
+                return bias + (x < Math.PI ? x * (2 / Math.PI) - 1 : 1 - (x - Math.PI) * (2 / Math.PI)) * maxValue;
+            }
+            case WF_SAWTOOTH: return bias + (w % (2 * Math.PI)) * (maxValue / Math.PI) - maxValue;
+            case WF_PULSE: return (w % (2 * Math.PI)) < 2 * Math.PI * dutyCycle ? maxValue + bias : bias;
+            case WF_DEPENDENT:
+                if (!_customExpressionParsed) {
+                    _customExpression = Expression.Parse(_customExpressionText, System.Globalization.CultureInfo.InvariantCulture, Circuit?.Elements.ToList());
+                    _customExpressionParsed = true;
+                }
+                return _customExpression != null ? _customExpression.Eval(t) * maxValue + bias : bias;
+            }
+            return 0;
+        }
+
         protected abstract void DrawDC(IGraphics g);
 		protected const int circleSize = 17;
         Polygon _dependentPolygon;
@@ -67,7 +136,7 @@ namespace Circuit.Elements  {
                 // Inner points sit 32 units off the leads for spans over 150, else 16. Their side
                 // flips when flags is zero.
                 double ds = (dn > 150) ? 32 : 16;
-                if (flags == 0) ds = -ds;
+                if (_flags == 0) ds = -ds;
                 interpPoint(ref lead1, ref lead2, out _innerPoint1, 0, ds);
                 interpPoint(ref lead1, ref lead2, out _innerPoint2, 1, ds);
                 setBbox (ref point1, ref point2, circleSize);
@@ -88,9 +157,9 @@ namespace Circuit.Elements  {
                 return;
             }
             if (waveform == WF_DC)
-                sim.stampVoltageSource(nodes[0], nodes[1], voltSource, volts[0]-volts[1]);
+                Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource, getVoltage());
             else
-                sim.stampVoltageSource(nodes[0], nodes[1], voltSource);
+                Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource);
         }
         
 		protected override void draw(IGraphics g) {
@@ -137,7 +206,7 @@ namespace Circuit.Elements  {
         /// </summary>
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0) frequency = ei.Value;
-            if (n == 1) waveform = ei.Choice;
+            if (n == 1) waveform = ei.Choice.SelectedIndex;
             if (n == 2) maxValue = ei.Value;
             if (n == 3) bias = ei.Value;
             if (n == 4) phaseShift = ei.Value;
@@ -147,12 +216,12 @@ namespace Circuit.Elements  {
                 // The localized word "Exponent" selects the exponent type and returns before
                 // reset(). Any other text is stored as a custom expression and marked for
                 // reparsing.
-                if (ei.OriginalText == Strings.Localizer.Localize("Exponent")) {
+                if (ei.ValueText == Strings.Localizer.Localize("Exponent")) {
                     dependentType = DEP_EXPONENT;
                     return;
                 }
                 dependentType = DEP_NONE;
-                _customExpressionText = ei.OriginalText;
+                _customExpressionText = ei.ValueText;
                 _customExpressionParsed = false;
             }
 

@@ -33,6 +33,36 @@ namespace Circuit.Elements  {
             set { amj = value; }
         }
 
+        public WireElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+        {
+        }
+
+        public WireElm(CirSim sim, int xa, int ya, int xb, int yb, int f) : this(sim, xa, ya, xb, yb, f, null)
+        {
+        }
+
+        public override int GetTypeId() => 'w';
+
+        public override int TotalExtVoltageSources => 1;
+
+        /// <summary>
+        /// The route this wire belongs to when the editor laid it, and which of its ends the
+        /// route placed.
+        /// </summary>
+        public AutoRoute AutoRouteData;
+        public bool AutoRouted0, AutoRouted1;
+
+        /// <summary>
+        /// Whether the wire follows a selection that moves, as a wire the editor laid does.
+        /// </summary>
+        public bool IsSelectionRelocatable => AutoRouted0 || AutoRouted1;
+
+        /// <summary>
+        /// The lengths of the wire from each end to its middle.
+        /// </summary>
+        public double Lead1 => dn / 2;
+        public double Lead2 => dn - dn / 2;
+
         public override bool CanFlip { get { return false; } }
         public override bool CanRotate { get { return false; } }
 
@@ -66,7 +96,7 @@ namespace Circuit.Elements  {
         void CreateArrow() {
             // The arrow tips swap ends when current and voltage difference have opposite signs. A
             // zero in either counts as forward.
-            bool forward = current * voltageDiff >= 0;
+            bool forward = current * getVoltageDiff() >= 0;
             if (forward) {
                 _posTip = calcArrow(_posArrowPoint1, _posArrowPoint2);
                 _negTip = calcArrow(_negArrowPoint1, _negArrowPoint2);
@@ -103,13 +133,13 @@ namespace Circuit.Elements  {
             g.DrawPolygon(_negTip.Points);
 			// The current label sits 20 units off the point2 end and the voltage label off the
 			// point1 end. Internal wires get no current label.
-			if ((flags & FLAG_SHOWCURRENT) != 0 && !isInternal ()) {
+			if ((_flags & FLAG_SHOWCURRENT) != 0 && !isInternal ()) {
 				String s = getShortUnitText(current, "A");
                 CircuitPointD cc;
                 interpPoint(ref point1, ref point2, out cc, 1, 20);
 				drawCenteredText(g, s, cc.X, cc.Y, true);
 			}
-			if ((flags & FLAG_SHOWVOLTAGE) != 0) {
+			if ((_flags & FLAG_SHOWVOLTAGE) != 0) {
 				String s = getVoltageShortUnitText(volts[0], false);
                 CircuitPointD cc;
                 interpPoint(ref point1, ref point2, out cc, 0, 20);
@@ -118,7 +148,7 @@ namespace Circuit.Elements  {
 		}
 
 		public override void stamp() {
-			sim.stampVoltageSource(nodes[0], nodes[1], voltSource, 0);
+			Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource, 0);
 		}
 
         /// <summary>
@@ -126,15 +156,15 @@ namespace Circuit.Elements  {
         /// </summary>
         public bool ShowsCurrent {
             set {
-                if (value) flags |= FLAG_SHOWCURRENT;
-                else flags &= ~FLAG_SHOWCURRENT;
+                if (value) _flags |= FLAG_SHOWCURRENT;
+                else _flags &= ~FLAG_SHOWCURRENT;
             }
         }
 
         public bool ShowsVoltage {
             set {
-                if (value) flags |= FLAG_SHOWVOLTAGE;
-                else flags &= ~FLAG_SHOWVOLTAGE;
+                if (value) _flags |= FLAG_SHOWVOLTAGE;
+                else _flags &= ~FLAG_SHOWVOLTAGE;
             }
         }
 
@@ -156,7 +186,7 @@ namespace Circuit.Elements  {
         /// </summary>
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)
-                amj = ei.b;
+                amj = ei.checkbox.Checked;
         }
 	}
 }

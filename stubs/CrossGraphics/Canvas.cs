@@ -1,0 +1,82 @@
+// Stand-in for CrossGraphics (the maker's 2D drawing library), which can't be had here.
+// Written from this program's calls only: touches and canvas contents keep their state; nothing
+// is shown.
+using System;
+using System.ComponentModel;
+using System.Drawing;
+
+namespace CrossGraphics
+{
+	[Flags]
+	public enum CanvasKeys { None = 0, Shift = 1, Control = 2, Option = 4, Command = 8 }
+
+	public enum CanvasTouchType { Began, Moved, Stationary, Ended, Cancelled }
+
+	public class CanvasTouch
+	{
+		public nint Id { get; set; }
+		public object Handle { get; set; }
+		public CanvasTouchType Type { get; set; }
+		public PointF Location { get; set; }
+		public PointF PreviousLocation { get; set; }
+		public PointF FirstLocation { get; set; }
+		public PointF Point => Location;
+		public PointF Position => Location;
+		public int TapCount { get; set; }
+	}
+
+	public interface IImage
+	{
+	}
+
+	/// <summary>
+	/// A rectangle of a canvas that draws itself and takes touches.
+	/// </summary>
+	public abstract class CanvasContent : INotifyPropertyChanged
+	{
+		public RectangleF Bounds { get; set; }
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		/// <summary>Raised when the content asks to be drawn again.</summary>
+		public event EventHandler NeedsDisplay;
+
+		public virtual void Draw (IGraphics g)
+		{
+		}
+
+		public virtual void TouchesBegan (CanvasTouch[] touches, CanvasKeys keys)
+		{
+		}
+
+		public virtual void TouchesMoved (CanvasTouch[] touches)
+		{
+		}
+
+		public virtual void TouchesEnded (CanvasTouch[] touches)
+		{
+		}
+
+		public virtual void TouchesCancelled (CanvasTouch[] touches)
+		{
+		}
+
+		public void SetNeedsDisplay () => NeedsDisplay?.Invoke (this, EventArgs.Empty);
+
+		protected virtual void OnPropertyChanged (string propertyName)
+		{
+			PropertyChanged?.Invoke (this, new PropertyChangedEventArgs (propertyName));
+		}
+	}
+
+	public class Button
+	{
+		public string Text { get; set; }
+		public Color BackgroundColor { get; set; }
+		public float BorderWidth { get; set; }
+
+		public event EventHandler Clicked;
+
+		public void Click () => Clicked?.Invoke (this, EventArgs.Empty);
+	}
+}
