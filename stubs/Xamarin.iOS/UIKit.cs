@@ -80,6 +80,62 @@ namespace UIKit
 
 	public class UIResponder : NSObject
 	{
+		public virtual NSUndoManager UndoManager { get; } = new NSUndoManager ();
+	}
+
+	[Flags]
+	public enum UIKeyModifierFlags { AlphaShift = 1 << 16, Shift = 1 << 17, Control = 1 << 18, Alternate = 1 << 19, Command = 1 << 20, NumericPad = 1 << 21 }
+
+	public class UIFont : NSObject
+	{
+		UIFont (string name, nfloat size) { Name = name; PointSize = size; }
+
+		public string Name { get; }
+
+		public nfloat PointSize { get; }
+
+		public static UIFont FromName (string name, nfloat size) => new UIFont (name, size);
+
+		public static UIFont SystemFontOfSize (nfloat size) => new UIFont (".SFUI", size);
+
+		public static UIFont BoldSystemFontOfSize (nfloat size) => new UIFont (".SFUI-Bold", size);
+	}
+
+	/// <summary>The general pasteboard keeps its items in memory, for this process.</summary>
+	public class UIPasteboard : NSObject
+	{
+		readonly Dictionary<string, NSData> items = new Dictionary<string, NSData> ();
+
+		public static UIPasteboard General { get; } = new UIPasteboard ();
+
+		public string[] Types { get { lock (items) return items.Keys.ToArray (); } }
+
+		public bool HasStrings => Contains (new[] { "public.utf8-plain-text" });
+
+		public string String {
+			get => DataForPasteboardType ("public.utf8-plain-text")?.ToString ();
+			set => SetData (NSData.FromString (value), "public.utf8-plain-text");
+		}
+
+		public void SetData (NSData data, string pasteboardType)
+		{
+			lock (items) {
+				items.Clear ();
+				items[pasteboardType] = data;
+			}
+		}
+
+		public NSData DataForPasteboardType (string pasteboardType)
+		{
+			lock (items)
+				return items.TryGetValue (pasteboardType, out var d) ? d : null;
+		}
+
+		public bool Contains (string[] pasteboardTypes)
+		{
+			lock (items)
+				return pasteboardTypes.Any (items.ContainsKey);
+		}
 	}
 
 	public class UIScreen : NSObject
@@ -103,14 +159,44 @@ namespace UIKit
 
 		public static UIColor FromRGBA (nfloat red, nfloat green, nfloat blue, nfloat alpha) => new UIColor (red, green, blue, alpha);
 
+		public static UIColor FromCGColor (CGColor color) => new UIColor (color.Components[0], color.Components[1], color.Components[2], color.Alpha);
+
+		public UIColor ColorWithAlpha (nfloat alpha) => new UIColor (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], alpha);
+
 		public static UIColor White => new UIColor (1, 1);
 		public static UIColor Black => new UIColor (0, 1);
 		public static UIColor Clear => new UIColor (0, 0);
+		public static UIColor Gray => new UIColor (0.5, 1);
+		public static UIColor Red => FromRGB (1, 0, 0);
+		public static UIColor Green => FromRGB (0, 1, 0);
+		public static UIColor Blue => FromRGB (0, 0, 1);
+		public static UIColor Cyan => FromRGB (0, 1, 1);
+		public static UIColor Yellow => FromRGB (1, 1, 0);
+		public static UIColor Magenta => FromRGB (1, 0, 1);
+		public static UIColor Orange => FromRGB (1, 0.5, 0);
+		public static UIColor Purple => FromRGB (0.5, 0, 0.5);
+		public static UIColor Brown => FromRGB (0.6, 0.4, 0.2);
+
+		public override bool Equals (object obj) => obj is UIColor c && c.CGColor.Components.SequenceEqual (CGColor.Components);
+
+		public override int GetHashCode () => HashCode.Combine (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], CGColor.Components[3]);
 	}
 
 	public class UIImage : NSObject
 	{
 		public static UIImage FromBundle (string name) => null;
+	}
+
+	/// <summary>A path is kept as its points; nothing is drawn.</summary>
+	public class UIBezierPath : NSObject
+	{
+		public System.Collections.Generic.List<CGPoint> Points { get; } = new System.Collections.Generic.List<CGPoint> ();
+
+		public void MoveTo (CGPoint point) => Points.Add (point);
+
+		public void AddLineTo (CGPoint point) => Points.Add (point);
+
+		public void ClosePath () { }
 	}
 
 	public class UIView : UIResponder
@@ -414,6 +500,95 @@ namespace UIKit
 		public bool On { get; set; }
 
 		public UIColor OnTintColor { get; set; }
+	}
+
+	public delegate void UIOperationHandler (bool success);
+
+	public enum UIDocumentSaveOperation { ForCreating, ForOverwriting }
+
+	public enum UIDocumentChangeKind { Done, Undone, Redone, Cleared }
+
+	[Flags]
+	public enum UIDocumentState { Normal = 0, Closed = 1, InConflict = 2, SavingError = 4, EditingDisabled = 8 }
+
+	/// <summary>
+	/// A document backed by a file: opening reads the file and hands its bytes to LoadFromContents,
+	/// saving writes what ContentsForType gives. Both finish before their handler is called.
+	/// </summary>
+	public class UIDocument : NSObject
+	{
+		int changeCount;
+
+		public UIDocument (NSUrl url) { FileUrl = url; }
+
+		public NSUrl FileUrl { get; private set; }
+
+		public string LocalizedName => System.IO.Path.GetFileNameWithoutExtension (FileUrl?.Path ?? "");
+
+		public NSUndoManager UndoManager { get; set; } = new NSUndoManager ();
+
+		public UIDocumentState DocumentState { get; private set; } = UIDocumentState.Closed;
+
+		public bool HasUnsavedChanges => changeCount != 0;
+
+		public virtual bool LoadFromContents (NSObject contents, string typeName, out NSError outError)
+		{
+			outError = null;
+			return true;
+		}
+
+		public virtual NSObject ContentsForType (string typeName, out NSError outError)
+		{
+			outError = null;
+			return NSData.FromArray (new byte[0]);
+		}
+
+		public void UpdateChangeCount (UIDocumentChangeKind change)
+		{
+			changeCount = change == UIDocumentChangeKind.Cleared ? 0 : change == UIDocumentChangeKind.Undone ? changeCount - 1 : changeCount + 1;
+		}
+
+		public virtual void Open (UIOperationHandler completionHandler)
+		{
+			bool ok;
+			try {
+				var data = NSData.FromArray (System.IO.File.ReadAllBytes (FileUrl.Path));
+				ok = LoadFromContents (data, null, out var error) && error == null;
+			}
+			catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) {
+				ok = false;
+			}
+			DocumentState = ok ? UIDocumentState.Normal : UIDocumentState.Closed;
+			if (ok)
+				changeCount = 0;
+			completionHandler?.Invoke (ok);
+		}
+
+		public virtual void Save (NSUrl url, UIDocumentSaveOperation saveOperation, UIOperationHandler completionHandler)
+		{
+			bool ok;
+			try {
+				var contents = ContentsForType (null, out var error) as NSData;
+				ok = error == null && contents != null;
+				if (ok) {
+					System.IO.File.WriteAllBytes (url.Path, contents.ToArray ());
+					FileUrl = url;
+					changeCount = 0;
+				}
+			}
+			catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) {
+				ok = false;
+			}
+			completionHandler?.Invoke (ok);
+		}
+
+		public virtual void Close (UIOperationHandler completionHandler)
+		{
+			if (HasUnsavedChanges)
+				Save (FileUrl, UIDocumentSaveOperation.ForOverwriting, null);
+			DocumentState = UIDocumentState.Closed;
+			completionHandler?.Invoke (true);
+		}
 	}
 
 	public enum UIDocumentBrowserImportMode { None, Copy, Move }

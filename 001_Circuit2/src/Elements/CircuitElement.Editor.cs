@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Threading;
 using AVFoundation;
 using CoreAnimation;
-using CoreFoundation;
 using CoreGraphics;
 using Foundation;
 using Newtonsoft.Json;
@@ -13,8 +12,6 @@ using SceneKit;
 using UIKit;
 using Microsoft.AppCenter.Crashes;
 using Circuit2.Utilities;
-using Circuit2.Utilities.EditorDialogs;
-using Circuit2.Utilities.Storage;
 using Circuit2.Elements;
 using Circuit2.Views;
 
@@ -275,7 +272,7 @@ namespace Circuit2.Elements
             {
                 // With simplify on, an element that has exactly two grid points is treated as a
                 // wire.
-                IsWire = gridPoints.Count == 2;
+                IsWire = PointsCount == 2;
             }
 
             base.Update(ref info);
@@ -312,7 +309,7 @@ namespace Circuit2.Elements
 
             if (SimulationCore.simplify)
             {
-                IsWire = gridPoints.Count == 2;
+                IsWire = PointsCount == 2;
             }
 
             base.UpdateAfterPhysics(ref info);

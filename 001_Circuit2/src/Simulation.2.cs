@@ -1,0 +1,40 @@
+namespace Circuit2
+{
+	public partial class Simulation
+	{
+		/// <summary>
+		/// What a path search looks for: a loop of inductors, of voltage sources, a short, or a
+		/// loop of capacitors and voltage sources.
+		/// </summary>
+		private enum FindPathType
+		{
+			Induct = 1,
+			Voltage,
+			Short,
+			CapV
+		}
+
+		/// <summary>
+		/// The voltage of each net, by net number.
+		/// </summary>
+		public double[] volts = new double[0];
+
+		/// <summary>
+		/// Simulated time so far, in seconds.
+		/// </summary>
+		public double RunTime => SimTime;
+
+		public bool IsPlaying { get; set; }
+	}
+
+	/// <summary>
+	/// Settings shared by every simulation.
+	/// </summary>
+	public static class SimulationCore
+	{
+		/// <summary>
+		/// When set, elements with two points are simulated as wires.
+		/// </summary>
+		public static bool simplify;
+	}
+}
