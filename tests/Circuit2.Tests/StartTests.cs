@@ -19,7 +19,7 @@ namespace Circuit2.Tests
 			main.Start ();
 			try {
 				var deadline = DateTime.UtcNow.AddSeconds (10);
-				while (Document.Path == null && DateTime.UtcNow < deadline)
+				while (Document.Path != path && DateTime.UtcNow < deadline)
 					Thread.Sleep (10);
 
 				var app = UIApplication.SharedApplication;
