@@ -23,6 +23,22 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public PostRef(CircuitElm elm, int post)
         {
+            Element = elm;
+            Post = post;
+            Point = new CircuitPoint(elm.Post(post));
+            Direction = FacingOf(elm, post);
+        }
+
+        /// <summary>
+        /// The way a post of a straight two-post element faces, away from the element: 0 right,
+        /// 1 down, 2 left, 3 up; -1 for a slanted element or one with more posts.
+        /// </summary>
+        public static int FacingOf(CircuitElm elm, int post)
+        {
+            if (elm.NPostCount != 2)
+                return -1;
+            CircuitPoint from = elm.Post(1 - post), to = elm.Post(post);
+            return WireRouter.Direction(from, to);
         }
     }
 
@@ -45,7 +61,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return null;
+                return Nodes[0];
             }
         }
 
@@ -57,7 +73,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return null;
+                return Nodes[Nodes.Count - 1];
             }
         }
 
@@ -67,6 +83,7 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ConnectionPath(PostRef n)
         {
+            Nodes = new List<PostRef> { n };
         }
 
         public bool IsWirePath
@@ -74,7 +91,8 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return false;
+                // Past its start, every post of the path is a wire's.
+                return Nodes.Count > 1 && Nodes.Skip(1).All(n => n.Element is WireElm);
             }
         }
 
@@ -83,7 +101,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return default(CircuitPoint);
+                return First.Point;
             }
         }
 
@@ -92,7 +110,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return default(CircuitPoint);
+                return Nodes.Count > 1 ? Nodes[1].Point : First.Point;
             }
         }
 
@@ -101,7 +119,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return default(CircuitPoint);
+                return (Stop ?? Last).Point;
             }
         }
     }
@@ -184,17 +202,29 @@ namespace Circuit
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AutoRoute(PostRef startPost, ConnectionPath path, CircuitPoint fromPoint, CircuitPoint toPoint)
+            : this(startPost, path, fromPoint)
         {
+            ToPoint = toPoint;
         }
 
+        /// <summary>
+        /// The start post moved in a way no offset describes, as in a turn: the route starts again
+        /// from where the post is now.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InvalidateFromPoint()
         {
+            StartPost.Point = new CircuitPoint(StartPost.Element.Post(StartPost.Post));
+            StartPost.Direction = PostRef.FacingOf(StartPost.Element, StartPost.Post);
+            FromPoint = new CircuitPoint(StartPost.Point);
+            InitialDir = StartPost.Direction;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void MoveFromPoint(int dx, int dy)
         {
+            FromPoint = new CircuitPoint(FromPoint.X + dx, FromPoint.Y + dy);
+            StartPost.Point = new CircuitPoint(FromPoint);
         }
 
         /// <summary>
@@ -203,6 +233,11 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AutoRoute(PostRef startPost, ConnectionPath path, CircuitPoint fromPoint)
         {
+            StartPost = startPost;
+            Path = path;
+            FromPoint = fromPoint;
+            InitialDir = startPost.Direction;
+            FinalDir = path.Stop != null ? path.Stop.Direction : -1;
         }
 
         /// <summary>
@@ -215,7 +250,18 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return 0.0;
+                // Along the path's posts from the start; a route with no wires yet is as long as
+                // the way between its ends.
+                double length = 0;
+                var p = FromPoint;
+                foreach (var n in Path.Nodes.Skip(1))
+                {
+                    length += System.Math.Abs(n.Point.X - p.X) + System.Math.Abs(n.Point.Y - p.Y);
+                    p = n.Point;
+                }
+                if (ToPoint != null)
+                    length += System.Math.Abs(ToPoint.X - p.X) + System.Math.Abs(ToPoint.Y - p.Y);
+                return length;
             }
         }
     }

@@ -1410,11 +1410,24 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleSubRepoChanged(object sender, SubcircuitChangedEventArgs e)
         {
+            // Subcircuits placed from the changed one are read again.
+            for (int i = 0; i != elmList.Count; i++)
+            {
+                if (elmList[i] is SubcircuitElm sub && sub.CircuitPath == e.Name)
+                {
+                    var fresh = Recreate(sub);
+                    fresh.Selected = sub.Selected;
+                    elmList[i] = fresh;
+                    SetNeedsAnalysis();
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SaveSubcircuit(string dump = null)
         {
+            // Saved under the circuit's name; the repository tells every circuit that uses it.
+            _srepo.Save(Name, dump ?? DumpCircuit(false));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1594,8 +1607,8 @@ namespace Circuit
 
                 foreach (WireElm wire in wireList)
                 {
-                    bool isPost1 = wire.Post(0) == pt;
-                    bool isPost2 = wire.Post(1) == pt;
+                    bool isPost1 = At(wire.Post(0), pt);
+                    bool isPost2 = At(wire.Post(1), pt);
 
                     // A wire that already ends at pt is left alone. Only a point strictly inside
                     // the segment splits it.
@@ -1607,7 +1620,7 @@ namespace Circuit
                         CircuitPoint pos2 = wire.Post(1);
                         // The original wire is shortened to pos1–pt and a new wire covers pt–pos2.
                         // Both halves then receive the original AutoRouteData, if there was any.
-                        wire.SetPoints(pos1, pt);
+                        wire.SetPoints(pos1.X, pos1.Y, pt.X, pt.Y);
                         WireElm newWire = new WireElm(this, pt.X, pt.Y, pos2.X, pos2.Y, 0);
                         AddElement(newWire);
 
@@ -1632,11 +1645,32 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ContinueMovePointTo(CircuitElm element, int point, int newX, int newY)
         {
+            element.MovePointTo(point, newX, newY);
+            // The route laid when the point started to move follows it.
+            if (_shouldKeepConnected)
+                KeepConnectedAfterMove(0, 0, true);
+            SetNeedsAnalysis();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void MovePointTo(CircuitElm element, int point, int newX, int newY)
         {
+            // A point that starts to move keeps connected by wires to what was at its place.
+            MoveSelectedEnded();
+            CommitAutoRouted();
+            if (_shouldKeepConnected)
+            {
+                var post = new PostRef(element, point);
+                var other = elmList.FirstOrDefault(e => e != element && PostIndexAt(e, post.Point) >= 0);
+                if (other != null)
+                {
+                    var path = new ConnectionPath(post) { Stop = new PostRef(other, PostIndexAt(other, post.Point)) };
+                    _selKeepConnected = new Dictionary<PostRef, Connections> { { post, new Connections(post) } };
+                    _selKeepConnected[post].Paths.Add(path);
+                    _selKeepConnectedAutoRoutes = new List<AutoRoute> { new AutoRoute(post, path, new CircuitPoint(post.Point), new CircuitPoint(post.Point)) };
+                }
+            }
+            ContinueMovePointTo(element, point, newX, newY);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1652,6 +1686,7 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveFromScopes(CircuitElm elm)
         {
+            _scopeList.ForEach(scope => scope.RemoveElement(elm));
         }
 
         public List<CircuitElm> GhostElements
@@ -1780,6 +1815,8 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RotateSelectedClockwise(bool keepConnected)
         {
+            // With y pointing down, a positive turn is clockwise.
+            TransformSelectionAbout(Matrix3x2.CreateRotation((float)(Math.PI / 2)), "Rotate", keepConnected, false);
         }
 
         /// <summary>
@@ -1788,11 +1825,41 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void RotateSelectedCounterClockwise(bool keepConnected)
         {
+            TransformSelectionAbout(Matrix3x2.CreateRotation((float)(-Math.PI / 2)), "Rotate", keepConnected, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void KeepConnectedAfterMove(int dx, int dy, bool invalidatePostPositions)
         {
+            // A move of another selection starts afresh.
+            if (_selKeepConnectedAutoRoutes != null && _selKeepConnectedAutoRoutes.Any(ar => !ar.StartPost.Element.Selected) && !invalidatePostPositions)
+                MoveSelectedEnded();
+            _moveDx += dx;
+            _moveDy += dy;
+            // The first step of a move finds what the selection is connected to; a turn found it
+            // before it turned the elements.
+            if (_moveNumber++ == 0 && !invalidatePostPositions)
+                FindKeepConnected();
+            if (_selKeepConnectedAutoRoutes == null)
+                return;
+            if (invalidatePostPositions)
+                foreach (var ce in elmList.Where(e => e.Selected))
+                    Relocate(ce);
+            // The wires laid before go, and each route is laid again from where its post is now.
+            DeleteAutoRouted();
+            foreach (var ar in _selKeepConnectedAutoRoutes)
+            {
+                if (invalidatePostPositions)
+                    ar.InvalidateFromPoint();
+                else
+                    ar.MoveFromPoint(dx, dy);
+            }
+            foreach (var ar in _selKeepConnectedAutoRoutes.OrderBy(ar => ar, new AutoRouteComparer()).ToList())
+            {
+                var router = new WireRouter(this, elmList, ar.InitialDir, ar.FinalDir);
+                EmitAutoRoute(new Astar(this, elmList).Route(ar.FromPoint, ar.ToPoint, router), ar);
+            }
+            SetNeedsAnalysis();
         }
 
         /// <summary>
@@ -1802,6 +1869,19 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void EmitAutoRoute(List<CircuitPoint> pts, AutoRoute ar)
         {
+            // One wire between each two corners, marked as the route's; the path takes their posts.
+            for (int i = 0; i + 1 < pts.Count; i++)
+            {
+                CircuitPoint a = pts[i], b = pts[i + 1];
+                if (At(a, b))
+                    continue;
+                var w = new WireElm(this, a.X, a.Y, b.X, b.Y, 0);
+                MarkAsAutoRouted(w, ar);
+                InternalAddElement(w);
+                ar.Path.Nodes.Add(new PostRef(w, 0));
+                ar.Path.Nodes.Add(new PostRef(w, 1));
+            }
+            nodeList.Optimize();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1849,36 +1929,140 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeleteAutoRouted(bool pub)
         {
+            // Every wire the editor laid, but those kept on purpose; pub tells the circuit to
+            // analyse again.
+            foreach (var w in elmList.OfType<WireElm>().Where(w => w.AutoRouteData != null && !w.AutoRouteData.ExemptFromDeletion).ToList())
+                DeleteElement(w);
+            if (pub)
+                SetNeedsAnalysis();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DeleteAutoRouted()
         {
+            // The wires of the routes being laid: those their paths follow, and those laid before.
+            foreach (var ar in _selKeepConnectedAutoRoutes)
+            {
+                var wires = ar.Path.Nodes.Skip(1).Select(n => n.Element).OfType<WireElm>()
+                    .Concat(elmList.OfType<WireElm>().Where(w => w.AutoRouteData == ar))
+                    .Where(w => !w.Selected && (w.AutoRouteData == null || !w.AutoRouteData.ExemptFromDeletion))
+                    .Distinct().ToList();
+                foreach (var w in wires)
+                    DeleteElement(w);
+                ar.Path.Nodes.RemoveRange(1, ar.Path.Nodes.Count - 1);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SelectAutoRouted()
         {
+            // The wires laid to keep selected elements connected go with them.
+            foreach (var w in elmList.OfType<WireElm>())
+                if (w.AutoRouteData != null && !w.AutoRouteData.ExemptFromDeletion && w.AutoRouteData.StartPost != null && w.AutoRouteData.StartPost.Element.Selected)
+                    w.Selected = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CommitAutoRouted()
         {
+            // The routes of the last move stay as they were laid.
+            _selKeepConnected = null;
+            _selKeepConnectedAutoRoutes = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FindKeepConnected()
         {
+            CommitAutoRouted();
+            _selKeepConnected = new Dictionary<PostRef, Connections>();
+            _selKeepConnectedAutoRoutes = new List<AutoRoute>();
+            FindKeepConnectedPass(0);
+            FindKeepConnectedPass(1);
         }
 
+        /// <summary>
+        /// Pass 0 follows the wires the editor laid from each selected post to where they end at
+        /// something else: a move lays them again. Pass 1 takes the posts that touch an
+        /// unselected element: a move lays a route back to that place. The posts are taken where
+        /// they were before the move so far.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FindKeepConnectedPass(int pass)
         {
+            var inPaths = new HashSet<CircuitElm>(_selKeepConnectedAutoRoutes.SelectMany(ar => ar.Path.Nodes.Skip(1).Select(n => n.Element)));
+            foreach (var ce in elmList.Where(e => e.Selected).ToList())
+            {
+                for (int i = 0; i != ce.NPostCount; i++)
+                {
+                    var start = new PostRef(ce, i);
+                    start.Point.Translate(-_moveDx, -_moveDy);
+                    var p = start.Point;
+                    if (pass == 0)
+                    {
+                        foreach (var first in elmList.OfType<WireElm>().Where(w => IsRelocatable(w) && !inPaths.Contains(w) && HasPostAt(w, p)).ToList())
+                        {
+                            var path = new ConnectionPath(start);
+                            var wire = first;
+                            var cur = p;
+                            while (true)
+                            {
+                                int end = PostIndexAt(wire, cur);
+                                path.Nodes.Add(new PostRef(wire, end));
+                                path.Nodes.Add(new PostRef(wire, 1 - end));
+                                cur = new CircuitPoint(wire.Post(1 - end));
+                                var others = elmList.Where(e => e != wire && HasPostAt(e, cur)).ToList();
+                                var next = others.Count == 1 ? others[0] as WireElm : null;
+                                if (next != null && IsRelocatable(next) && !path.Nodes.Any(n => n.Element == next))
+                                {
+                                    wire = next;
+                                    continue;
+                                }
+                                var stop = others.FirstOrDefault();
+                                if (stop != null)
+                                    path.Stop = new PostRef(stop, PostIndexAt(stop, cur));
+                                break;
+                            }
+                            // A path that ends nowhere, or at a post that moves too, is left alone.
+                            if (path.Stop == null || path.Stop.Element.Selected)
+                                continue;
+                            foreach (var n in path.Nodes.Skip(1))
+                                inPaths.Add(n.Element);
+                            AddKeepConnected(new AutoRoute(start, path, new CircuitPoint(p), cur));
+                        }
+                    }
+                    else
+                    {
+                        var other = elmList.FirstOrDefault(e => !e.Selected && !inPaths.Contains(e) && HasPostAt(e, p));
+                        if (other == null)
+                            continue;
+                        var path = new ConnectionPath(start) { Stop = new PostRef(other, PostIndexAt(other, p)) };
+                        AddKeepConnected(new AutoRoute(start, path, new CircuitPoint(p), new CircuitPoint(p)));
+                    }
+                }
+            }
+        }
+
+        bool IsRelocatable(WireElm w) => !w.Selected && w.IsSelectionRelocatable && (w.AutoRouteData == null || !w.AutoRouteData.ExemptFromDeletion);
+
+        void AddKeepConnected(AutoRoute ar)
+        {
+            var key = _selKeepConnected.Keys.FirstOrDefault(k => k.Element == ar.StartPost.Element && k.Post == ar.StartPost.Post);
+            if (key == null)
+                _selKeepConnected[key = ar.StartPost] = new Connections(ar.StartPost);
+            _selKeepConnected[key].Paths.Add(ar.Path);
+            _selKeepConnectedAutoRoutes.Add(ar);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DisconnectSelected()
         {
+            // The wires that tie the selection to the rest go.
+            BeginEdit("Disconnect");
+            foreach (var w in elmList.OfType<WireElm>().Where(w => !w.Selected && elmList.Any(e => e.Selected && (HasPostAt(e, w.Post(0)) || HasPostAt(e, w.Post(1))))).ToList())
+                DeleteElement(w);
+            CommitAutoRouted();
+            SetNeedsAnalysis();
+            EndEdit();
         }
 
         /// <summary>
@@ -1887,11 +2071,17 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CleanupWiring()
         {
+            RemoveZeroLengthElements();
+            SplitWiresOverPosts();
+            MergeColinearWires();
+            SetNeedsAnalysis();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveZeroLengthElements()
         {
+            foreach (var ce in elmList.Where(e => e.NPostCount == 2 && At(e.Post(0), e.Post(1))).ToList())
+                DeleteElement(ce);
         }
 
 
@@ -1906,6 +2096,12 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SplitWiresOverPosts()
         {
+            var posts = new HashSet<CircuitPoint>(new CircuitPointEqualityCompare());
+            foreach (var ce in elmList)
+                for (int i = 0; i != ce.NPostCount; i++)
+                    posts.Add(new CircuitPoint(ce.Post(i)));
+            foreach (var p in posts)
+                SplitWiresContainingPoint(p);
         }
 
 
@@ -1939,6 +2135,31 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void MergeColinearWires()
         {
+            // Two wires meeting end to end in one line, with nothing else there, become one.
+            bool merged = true;
+            while (merged)
+            {
+                merged = false;
+                foreach (var a in elmList.OfType<WireElm>().ToList())
+                {
+                    for (int i = 0; i != 2 && !merged; i++)
+                    {
+                        var p = a.Post(i);
+                        var there = elmList.Where(e => HasPostAt(e, p)).ToList();
+                        if (there.Count != 2 || !(there.First(e => e != a) is WireElm b) || a.AutoRouteData != b.AutoRouteData)
+                            continue;
+                        var far = new CircuitPoint(b.Post(1 - PostIndexAt(b, p)));
+                        var near = a.Post(1 - i);
+                        if (WireRouter.Direction(near, p) < 0 || WireRouter.Direction(near, p) != WireRouter.Direction(p, far))
+                            continue;
+                        a.MovePointTo(i, far.X, far.Y);
+                        DeleteElement(b);
+                        merged = true;
+                    }
+                    if (merged)
+                        break;
+                }
+            }
         }
         #endregion
 
@@ -1982,7 +2203,14 @@ namespace Circuit
         public IEnumerable<EditInfo> EditValues
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
+            get
+            {
+                // The circuit's own settings, numbered by ValueIndex for SetEditValue.
+                yield return new EditInfo("Time step (s)", MaxStep) { Circuit = this, ValueIndex = 0, IsPositive = true };
+                yield return new EditInfo("Keep wires connected", _shouldKeepConnected) { Circuit = this, ValueIndex = 1 };
+                yield return new EditInfo("Adjust time step to the circuit", _shouldAutoSetBandwidth) { Circuit = this, ValueIndex = 2 };
+                yield return new EditInfo("European resistors", _isEuroResistor) { Circuit = this, ValueIndex = 3 };
+            }
         }
 
         /// <summary>
@@ -1991,6 +2219,26 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetEditValue(EditInfo val)
         {
+            switch (val.ValueIndex)
+            {
+                case 0:
+                    if (val.Value > 0)
+                    {
+                        MaxStep = val.Value;
+                        SimTimeStep = MaxStep;
+                    }
+                    break;
+                case 1:
+                    _shouldKeepConnected = val.checkbox.Checked;
+                    break;
+                case 2:
+                    _shouldAutoSetBandwidth = val.checkbox.Checked;
+                    break;
+                case 3:
+                    _isEuroResistor = val.checkbox.Checked;
+                    break;
+            }
+            SetNeedsAnalysis();
         }
         #endregion
 
@@ -2009,7 +2257,7 @@ namespace Circuit
         /// <summary>
         /// Gets a user-friendly title for the circuit for display in GUIs.
         /// </summary>
-        public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public string Name { [MethodImpl(MethodImplOptions.NoInlining)] get { return _repo?.Name; } }
 
         public bool IsEditing { [MethodImpl(MethodImplOptions.NoInlining)] get { return editDepth > 0; } }
 
@@ -2023,6 +2271,7 @@ namespace Circuit
             if (editDepth == 0)
             {
                 _editTitle = editTitle;
+                _beginEditDump = DumpCircuit(false);
             }
             editDepth += 1;
         }
@@ -2052,32 +2301,43 @@ namespace Circuit
                 return;
             }
             // As with CancelEdit, only the outermost level clears the saved dump and title, and
-            // extra calls at depth zero do nothing.
+            // extra calls at depth zero do nothing. The outermost level saves the circuit as a
+            // revision when it changed.
             if (editDepth == 1)
             {
+                var dump = DumpCircuit(false);
+                if (_repo != null && dump != _beginEditDump)
+                    _repo.Save(_editTitle, _beginEditDump, dump);
                 _beginEditDump = null;
                 _editTitle = null;
             }
             editDepth -= 1;
         }
 
-        public bool CanUndo { [MethodImpl(MethodImplOptions.NoInlining)] get; }
-        public bool CanRedo { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public bool CanUndo { [MethodImpl(MethodImplOptions.NoInlining)] get { return _repo != null && _repo.CanUndo; } }
+        public bool CanRedo { [MethodImpl(MethodImplOptions.NoInlining)] get { return _repo != null && _repo.CanRedo; } }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Undo()
         {
+            // The repository steps back and hands over the revision to show.
+            var dump = CanUndo ? _repo.Undo() : null;
+            if (dump != null)
+                ReadDump(dump, false);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Redo()
         {
+            var dump = CanRedo ? _repo.Redo() : null;
+            if (dump != null)
+                ReadDump(dump, false);
         }
 
         #endregion
 
         #region Clipboard
-        public bool CanPaste { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public bool CanPaste { [MethodImpl(MethodImplOptions.NoInlining)] get { return _clipboard != null; } }
         /// <summary>
         /// Sets circuit data in a string format, restoring the circuit from it. Does not bundle repository.
         /// </summary>
@@ -2097,40 +2357,91 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ClearClipboard()
         {
+            _clipboard = null;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CutSelection()
         {
+            BeginEdit("Cut");
+            CopySelection();
+            DeleteSelection();
+            EndEdit();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeleteSelection()
         {
+            BeginEdit("Delete");
+            SelectAutoRouted();
+            foreach (var ce in elmList.Where(e => e.Selected).ToList())
+            {
+                DeleteElement(ce);
+                ce.delete();
+            }
+            CommitAutoRouted();
+            SetNeedsAnalysis();
+            EndEdit();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void CopySelection()
         {
+            // The clipboard holds the selection as a dump, and is shared by every circuit.
+            if (NumSelectedElements > 0)
+                _clipboard = DumpCircuit(true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DuplicateSelection()
         {
+            // The copy goes just below the selection and becomes the selection; the clipboard
+            // keeps what it had.
+            if (NumSelectedElements == 0)
+                return;
+            var box = SelectedPostsBox();
+            InsertDump(DumpCircuit(true), new CircuitPoint(box.X, box.Bottom + 2 * GridSize));
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void FlipSelection()
         {
+            // Mirrored left to right about the selection's middle; parts that know their mirror
+            // image flip too.
+            TransformSelectionAbout(Matrix3x2.CreateScale(-1, 1), "Flip", _shouldKeepConnected, true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Paste(CircuitPoint desiredPoint)
         {
+            if (_clipboard != null)
+                InsertDump(_clipboard, desiredPoint);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InsertElementClone(CircuitElm template, CircuitPoint point1)
         {
+            // A new element like the template, its first point on the grid point nearest point1.
+            var clone = CreateCe(this, template.GetTypeId(), template.dump().Split(' ').Skip(1).ToArray());
+            var p = snapGrid(point1);
+            BeginEdit("Add");
+            InsertElements(new List<CircuitElm> { clone }, p.X - clone.x, p.Y - clone.y);
+            EndEdit();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void InsertDump(string dump, CircuitPoint desiredPoint)
         {
+            // The dump's elements are read apart from this circuit, their top left corner goes to
+            // the grid point nearest the point asked for (or they stay where they were, for
+            // none), and they become the selection.
+            var elms = ImportCircuit(dump, false).Elements;
+            if (elms.Count == 0)
+                return;
+            int dx = 0, dy = 0;
+            if (desiredPoint != null)
+            {
+                var p = snapGrid(desiredPoint);
+                dx = p.X - elms.Min(e => Math.Min(e.x, e.x2));
+                dy = p.Y - elms.Min(e => Math.Min(e.y, e.y2));
+            }
+            BeginEdit("Paste");
+            InsertElements(elms, dx, dy);
+            EndEdit();
         }
         #endregion
 
@@ -2143,7 +2454,17 @@ namespace Circuit
         public Rectangle SelectedBoundingBox
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
+            get
+            {
+                Rectangle? box = null;
+                foreach (var ce in elmList)
+                {
+                    bool attached = ce is WireElm w && w.AutoRouteData?.StartPost != null && w.AutoRouteData.StartPost.Element.Selected;
+                    if (ce.Selected || attached)
+                        box = box == null ? ce.boundingBox : Rectangle.Union(box.Value, ce.boundingBox);
+                }
+                return box ?? Rectangle.Empty;
+            }
         }
         /// <summary>
         /// Deselects all elements.
@@ -2193,11 +2514,40 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ExpandSelection()
         {
+            // Wires touching the selection join it, and the wires touching those, on along the
+            // wires; other elements stay as they are.
+            bool grown = true;
+            while (grown)
+            {
+                grown = false;
+                foreach (var w in elmList.OfType<WireElm>().Where(w => !w.Selected).ToList())
+                {
+                    if (elmList.Any(e => e.Selected && (HasPostAt(e, w.Post(0)) || HasPostAt(e, w.Post(1)))))
+                    {
+                        w.Selected = true;
+                        grown = true;
+                    }
+                }
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SelectArea(List<PointF> poly)
         {
+            // The elements with every post inside the polygon are the selection.
+            bool Inside(CircuitPoint p)
+            {
+                bool inside = false;
+                for (int i = 0, j = poly.Count - 1; i < poly.Count; j = i++)
+                {
+                    if ((poly[i].Y > p.Y) != (poly[j].Y > p.Y) &&
+                        p.X < (poly[j].X - poly[i].X) * (p.Y - poly[i].Y) / (poly[j].Y - poly[i].Y) + poly[i].X)
+                        inside = !inside;
+                }
+                return inside;
+            }
+            foreach (var ce in elmList)
+                ce.Selected = ce.NPostCount > 0 && Enumerable.Range(0, ce.NPostCount).All(i => Inside(ce.Post(i)));
         }
 
         /// <summary>
@@ -2220,6 +2570,13 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeselectAll()
         {
+            // Nothing stays selected, not even the handles picked with a command-tap.
+            ClearSelection();
+            foreach (var ce in elmList)
+            {
+                ce.DrawHandles = false;
+                ce.IsPostHandleSelected = false;
+            }
         }
         #endregion
 
@@ -2329,7 +2686,7 @@ namespace Circuit
             }
         }
 
-        public class Hit
+        public partial class Hit
         {
             public CircuitElm Element;
             /// <summary>
@@ -2342,7 +2699,12 @@ namespace Circuit
             public CircuitPoint CurrentCircuitPoint
             {
                 [MethodImpl(MethodImplOptions.NoInlining)]
-                get;
+                get
+                {
+                    // Where the post or handle hit is now.
+                    int? i = Post ?? Point;
+                    return Element != null && i != null ? new CircuitPoint(Element.Post(i.Value)) : null;
+                }
             }
         }
         #endregion

@@ -66,6 +66,29 @@ namespace Circuit
     }
 
     /// <summary>
+    /// Whether the element's handles show, and whether its post handle was picked, as a
+    /// command-tap on it does.
+    /// </summary>
+    public bool DrawHandles { get; set; }
+
+    public bool IsPostHandleSelected { get; set; }
+
+    /// <summary>
+    /// The element's info lines, one under another below its box.
+    /// </summary>
+    public void drawInfo(CrossGraphics.IGraphics g)
+    {
+      var y = boundingBox.Bottom;
+      foreach (var line in Infos)
+      {
+        if (line == null)
+          continue;
+        y += 12;
+        g.DrawString(line, boundingBox.Left, y);
+      }
+    }
+
+    /// <summary>
     /// Lets go of hardware the element drives, such as audio.
     /// </summary>
     public virtual void DisableHardware()

@@ -594,11 +594,8 @@ namespace Circuit
       // Cosine of the angle to the horizontal. Example: dx=30, dd=50 gives 0.6; a vertical element
       // gives 0.
       dotOffset = ((double)Math.Abs(dx)) / dd;
-      // The box is rebuilt here only when highlighted or not yet in a circuit.
-      if (this.NeedsHighlight || Circuit == null)
-      {
-        initBoundingBox();
-      }
+      // The box follows the element's ends; elements with a box of their own set it after.
+      initBoundingBox();
       _needsUpdate = true;
       _pointsUpdated = true;
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Circuit.Elements;
 using System.Runtime.CompilerServices;
 
@@ -20,6 +21,8 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public Connections(PostRef start)
         {
+            Start = start;
+            Paths = new List<ConnectionPath>();
         }
 
         public bool IsWireNode
@@ -27,7 +30,8 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return false;
+                // Several wire paths leave the start: it is a node the wires meet at.
+                return Paths.Count(p => p.IsWirePath) > 1;
             }
         }
     }

@@ -262,6 +262,7 @@ namespace Circuit
         /// </summary>
         public int ValueIndex
         {
+            get { return _valueIndex; }
             set
             {
                 if (_valueIndex == value)
@@ -290,6 +291,7 @@ namespace Circuit
         /// </summary>
         public CircuitElm Element
         {
+            get { return _element; }
             set
             {
                 if (_element == value)
@@ -415,6 +417,11 @@ namespace Circuit
         public string Button;
 
         public string Title => Button ?? Name_;
+
+        /// <summary>
+        /// The unit the value is shown in, such as "Ω".
+        /// </summary>
+        public string UnitText { get; set; }
 
         /// <summary>
         /// Sets the "Physical" state

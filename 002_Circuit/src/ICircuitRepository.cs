@@ -16,6 +16,12 @@ namespace Circuit
         bool CanShare { set; }
         bool CanUndo { get; }
         bool CanRedo { get; }
+
+        /// <summary>
+        /// Steps back, or on, one revision and gives its dump; null when there is none.
+        /// </summary>
+        string Undo();
+        string Redo();
     }
 
     /// <summary>

@@ -40,7 +40,7 @@ namespace Circuit
                 var value = Uri.UnescapeDataString (split[1]);
                 switch (split [0]) {
                 case "state":
-                        Commit (value);
+                        AddRevision (null, value);
                     break;
                 default:
                     throw new Exception ("Found unknown key '" + split [0] + "'");
@@ -76,26 +76,28 @@ namespace Circuit
         }
 
         /// <summary>
-        /// previousState is not used; only the new state is stored.
+        /// The state before the edit is kept first when the history does not end on it, as when
+        /// the circuit was loaded after the history began.
         /// </summary>
         public void Save(string editTitle, string previousState, string currentState)
         {
+           if (_history == null || _history[_currentItemIndex].State != previousState)
+               AddRevision(null, previousState);
            AddRevision(editTitle, currentState);
         }
 
         /// <summary>
-        /// Overwrites the current entry in place rather than adding one, and rebuilds a one-entry
-        /// history when there is none or the index is out of range. The index then moves to the
-        /// last entry.
+        /// Adds an entry after the current one, dropping the entries that were undone, and
+        /// starts a one-entry history when there is none or the index is out of range. The index
+        /// then moves to the last entry.
         /// </summary>
         void AddRevision (string editTitle, string currentState)
         {
             // Then save the new state
             if (_history != null && _currentItemIndex >= 0 && _currentItemIndex < _history.Count)
             {
-                _history[_currentItemIndex].Title = editTitle;
-                _history[_currentItemIndex].Time = DateTime.Now;
-                _history[_currentItemIndex].State = currentState;
+                _history.RemoveRange(_currentItemIndex + 1, _history.Count - _currentItemIndex - 1);
+                _history.Add(new Item { Title = editTitle, Time = DateTime.Now, State = currentState });
             }
             else
             {
@@ -122,6 +124,22 @@ namespace Circuit
         /// </summary>
         public bool CanUndo { get { return _currentItemIndex > 0; } }
         public bool CanRedo { get { return _currentItemIndex < LatestItemIndex; } }
+
+        public string Undo()
+        {
+            if (!CanUndo)
+                return null;
+            _currentItemIndex--;
+            return _history[_currentItemIndex].State;
+        }
+
+        public string Redo()
+        {
+            if (!CanRedo)
+                return null;
+            _currentItemIndex++;
+            return _history[_currentItemIndex].State;
+        }
         public string AppId { protected set; get; }
         public virtual string Name { get { return _name; } set { _name = value; } }
         public virtual string Folder { get { return _folder; } set { _folder = value; } }

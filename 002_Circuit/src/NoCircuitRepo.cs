@@ -52,5 +52,8 @@ namespace Circuit
 
         public bool CanUndo { get { return false; } }
         public bool CanRedo { get { return false; } }
+
+        public string Undo() => null;
+        public string Redo() => null;
     }
 }

@@ -63,6 +63,7 @@ namespace Circuit.Elements
 
 		public override void UpdatePoints()
 		{
+			base.UpdatePoints();
 			PostPosition = new [] {
 				new CircuitPoint(point1),
 				new CircuitPoint(point2)

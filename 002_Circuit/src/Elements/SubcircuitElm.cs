@@ -82,7 +82,7 @@ namespace Circuit.Elements
 		void SetLabels()
 		{
 			// Skips the rebuild when ports are loaded and the pin count already matches.
-			if (_portElements != null && pins.Length == PinCount)
+			if (_portElements != null && pins != null && pins.Length == PinCount)
 				return;
 			pins = new Pin[0];
 			var images = new Dictionary<int, string>();
@@ -117,7 +117,8 @@ namespace Circuit.Elements
 			{
 				// A leading ~ is stripped before the file is read.
 				var relativePath = _circuitPath.StartsWith("~") ? _circuitPath.Substring(1) : _circuitPath;
-				var dump = File.ReadAllText(relativePath);
+				// A subcircuit saved in the circuit's repository comes before a file of that name.
+				var dump = Circuit.Subcircuits.FirstOrDefault(s => s.Path == _circuitPath)?.Text ?? File.ReadAllText(relativePath);
 				if (dump == null)
 				{
 					StopElm.PopAlert($"Can't find subcircuit {_circuitPath}", default(double), default(double));

@@ -60,6 +60,7 @@ namespace Circuit.Elements
 
 		public override void UpdatePoints()
 		{
+			base.UpdatePoints();
 			// The handle is offset by 3*dsign except at position 1, where it sits on the line.
 			var l = 3.0*dsign;
 			if (position == 1)

@@ -22,25 +22,31 @@ namespace Priority_Queue
 
         public double Priority
         {
+            get { return priority; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                priority = value;
             }
         }
 
         public long InsertionIndex
         {
+            get { return insertionIndex; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                insertionIndex = value;
             }
         }
 
         public int QueueIndex
         {
+            get { return queueIndex; }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                queueIndex = value;
             }
         }
 
