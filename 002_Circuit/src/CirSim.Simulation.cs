@@ -57,9 +57,9 @@ namespace Circuit
         /// </summary>
         public const int LogicBlockPostLength = 16;
 
-        public static readonly CrossGraphics.Color whiteColor = CrossGraphics.Color.White;
-        public static readonly CrossGraphics.Color gray = CrossGraphics.Color.Gray;
-        public static readonly CrossGraphics.Color selectColor = CrossGraphics.Color.Cyan;
+        public static CrossGraphics.Color whiteColor = CrossGraphics.Color.White;
+        public static CrossGraphics.Color gray = CrossGraphics.Color.Gray;
+        public static CrossGraphics.Color selectColor = CrossGraphics.Color.Cyan;
         public static readonly CrossGraphics.Color ErrorInfoBGColor = new CrossGraphics.Color(255, 255, 255, 200);
         public CrossGraphics.Color redColor = CrossGraphics.Color.Red;
         public CrossGraphics.Color cyanColor = CrossGraphics.Color.Cyan;

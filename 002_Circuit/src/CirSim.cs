@@ -1007,6 +1007,61 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Draw(IGraphics g)
         {
+            PrepareDrawing(g);
+            long now = currentTimeWatch.ElapsedMilliseconds;
+            TimeElapsedSinceDotsUpdated = _lastDotsUpdatedTime == 0 ? 0 : now - _lastDotsUpdatedTime;
+            _lastDotsUpdatedTime = now;
+
+            _listLock.EnterReadLock();
+            try
+            {
+                int numSelected = elmList.Count(e => e.Selected);
+                foreach (var ce in PostDrawList.Concat(DrawList))
+                {
+                    g.SetColor(whiteColor);
+                    g.LineWidth = 1;
+                    ce.Draw(g, numSelected, true, _showHighlight, !stoppedUi);
+                    if (ce.Selected)
+                    {
+                        g.SetColor(selectColor);
+                        var bb = ce.boundingBox;
+                        g.DrawRect(bb.X, bb.Y, bb.Width, bb.Height);
+                    }
+                }
+                if (GhostElements.Count > 0)
+                {
+                    g.Translate(GhostElementsOffset.X, GhostElementsOffset.Y);
+                    foreach (var ce in GhostElements)
+                        ce.Draw(g, numSelected, false, false, false);
+                    g.Translate(-GhostElementsOffset.X, -GhostElementsOffset.Y);
+                }
+                if (_showPosts)
+                    DrawPosts(g);
+            }
+            finally
+            {
+                _listLock.ExitReadLock();
+            }
+
+            if (!_showErrors)
+                return;
+            if (_failedToConverge)
+                DrawUnconverged(g, elmList);
+            if (_badNodes is List<object> bad)
+            {
+                foreach (var ce in elmList)
+                {
+                    ce.ErrorMessage = lastErrorMessage;
+                    ce.CausingError = bad.Contains(ce) || bad.OfType<CircuitNode>().Any(n => n.links.Any(l => l.elm == ce));
+                }
+                DrawBadNodes(g);
+            }
+            if (_hasWarning && lastWarningElm != null)
+            {
+                lastWarningElm.ErrorMessage = lastWarning;
+                lastWarningElm.CausingWarning = true;
+                lastWarningElm.DrawWarning(g);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1948,6 +2003,8 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                // An unknown name gives no theme, which the Theme setter refuses.
+                Theme = Theme.FromName(value);
             }
         }
         #endregion

@@ -455,9 +455,9 @@ namespace Circuit
       current = 0.0;
     }
 
-    public bool CausingError { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+    public bool CausingError { get => _errorInfoEntity != null; [MethodImpl(MethodImplOptions.NoInlining)] set { _errorInfoEntity = value ? _errorMessage ?? "" : null; } }
 
-    public bool CausingWarning { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+    public bool CausingWarning { get => _warningInfoEntity != null; [MethodImpl(MethodImplOptions.NoInlining)] set { _warningInfoEntity = value ? _errorMessage ?? "" : null; } }
 
     public string ErrorMessage { [MethodImpl(MethodImplOptions.NoInlining)] set { _errorMessage = value; } }
 
@@ -820,8 +820,8 @@ namespace Circuit
     }
 
     /// <summary>
-    /// Nothing is drawn while the current is exactly zero. Needs at least two entries in
-    /// SimulationNodes.
+    /// Nothing is drawn while the current is exactly zero. An element of one post draws only
+    /// that one.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void drawPosts(CrossGraphics.IGraphics g)
@@ -829,7 +829,8 @@ namespace Circuit
       if (current == 0)
         return;
       drawPost(g, point1.X, point1.Y, SimulationNodes[0], DrawsSquarePost0);
-      drawPost(g, point2.X, point2.Y, SimulationNodes[1], false);
+      if (SimulationNodes.Length > 1)
+        drawPost(g, point2.X, point2.Y, SimulationNodes[1], false);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

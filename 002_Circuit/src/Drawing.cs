@@ -11,14 +11,15 @@ namespace Circuit.Drawing
         public static void Background(IGraphics g, bool fillBackground, bool drawGrid, CirSim circuit)
         {
             var box = circuit.CanvasSizeInPixels;
+            var theme = circuit.DrawingTheme;
             if (fillBackground)
             {
-                g.FillColor = CirSim.whiteColor;
+                g.FillColor = theme.BackgroundColor;
                 g.FillRect(0, 0, box.Width, box.Height);
             }
             if (drawGrid && circuit.GridSize > 0)
             {
-                g.Color = CirSim.gray;
+                g.Color = theme.GridLightLineColor;
                 for (int x = 0; x <= box.Width; x += circuit.GridSize)
                     g.DrawLine(x, 0, x, box.Height);
                 for (int y = 0; y <= box.Height; y += circuit.GridSize)
@@ -43,8 +44,8 @@ namespace Circuit.Drawing
         public static void DrawBadNodes(IGraphics g, CircuitElm[] elms)
         {
             foreach (var ce in elms)
-                if (ce.Circuit != null && ce.Circuit.HasError)
-                    ce.DrawWarning(g);
+                if (ce.CausingError)
+                    ce.DrawError(g);
         }
     }
 }

@@ -35,6 +35,7 @@ namespace Circuit {
         /// </summary>
         /// <value>The display name.</value>
         public string DisplayName {
+            get => _DisplayName;
             set {
                 if (_DisplayName == value)
                     return;
@@ -48,6 +49,7 @@ namespace Circuit {
         /// </summary>
         /// <value>The file extension.</value>
         public string FileExtension {
+            get => _FileExtension;
             set {
                 if (_FileExtension == value)
                     return;
@@ -69,9 +71,9 @@ namespace Circuit {
 
             // PostDrawList is drawn first, so DrawList elements end up painted over it.
             foreach (CircuitElm elm in circuit.PostDrawList)
-                elm.draw(g);
+                elm.Draw(g);
             foreach (CircuitElm elm in circuit.DrawList)
-                elm.draw(g);
+                elm.Draw(g);
         }
     }
 }

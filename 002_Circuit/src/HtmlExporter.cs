@@ -1,8 +1,8 @@
-using CirSimLib;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace Circuit
 {
@@ -15,6 +15,23 @@ namespace Circuit
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public HtmlExporter ()
 		{
+			DisplayName = "HTML";
+			FileExtension = "html";
+		}
+
+		/// <summary>
+		/// A page that holds the drawing.
+		/// </summary>
+		public override Task ExportAsync (CirSim circuit, IEnumerable<CircuitElm> elms, Stream stream)
+		{
+			using (var writer = new StreamWriter (stream, new UTF8Encoding (false), 4096, leaveOpen: true)) {
+				writer.WriteLine ("<!DOCTYPE html>");
+				writer.WriteLine ("<html><head><meta charset=\"utf-8\"><title>" + System.Net.WebUtility.HtmlEncode (circuit.Name ?? "Circuit") + "</title></head><body>");
+				writer.Flush ();
+				Export (circuit, elms, writer);
+				writer.WriteLine ("</body></html>");
+			}
+			return Task.CompletedTask;
 		}
 
 		#region Export

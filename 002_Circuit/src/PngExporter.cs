@@ -14,7 +14,15 @@ namespace Circuit
         /// <summary>
         /// Parameterless so AllInstances can create it from a format value.
         /// </summary>
-        public PngExporter() {}
+        public PngExporter() {
+            DisplayName = "PNG";
+            FileExtension = "png";
+        }
+
+        /// <summary>
+        /// Pixels for each circuit unit.
+        /// </summary>
+        public double Scale = 2;
 
         /// <summary>
         /// Exports the circuit asynchronously.
@@ -23,6 +31,11 @@ namespace Circuit
         /// <param name="stream">The stream.</param>
         /// <returns></returns>
         public override async Task ExportAsync(CirSim circuit, IEnumerable<CircuitElm> elms, Stream stream) {
+            var box = PictureBounds(circuit);
+            using (var g = new PngGraphics(box.Width, box.Height, Scale)) {
+                DrawPicture(circuit, elms, g, box);
+                g.WritePng(stream);
+            }
         }
     }
 }

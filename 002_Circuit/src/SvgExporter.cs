@@ -1,11 +1,10 @@
-using CirSimLib;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using SDC;
 using System.Runtime.CompilerServices;
 using CrossGraphics;
+using System.Threading.Tasks;
 
 namespace Circuit
 {
@@ -19,6 +18,28 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public SvgExporter ()
 		{
+			DisplayName = "SVG";
+			FileExtension = "svg";
+		}
+
+		public override Task ExportAsync (CirSim circuit, IEnumerable<CircuitElm> elms, Stream stream)
+		{
+			Export (circuit, elms, stream, true);
+			return Task.CompletedTask;
+		}
+
+		/// <summary>
+		/// Writes the drawing to the stream as UTF-8, sized to the circuit.
+		/// </summary>
+		protected void Export (CirSim circuit, IEnumerable<CircuitElm> elms, Stream stream, bool includeXmlAndDoctype)
+		{
+			var box = PictureBounds (circuit);
+			using (var writer = new StreamWriter (stream, new UTF8Encoding (false), 4096, leaveOpen: true)) {
+				var g = new SvgGraphics (writer);
+				g.BeginDocument (box.Width, box.Height, includeXmlAndDoctype);
+				DrawPicture (circuit, elms, g, box);
+				g.EndDocument ();
+			}
 		}
 
 		/// <summary>
@@ -31,7 +52,7 @@ namespace Circuit
 			using (var stream = new System.Text.UTF8Encoding (includeXmlAndDoctype).GetEncoder ().AsStream (writer)) {
 				// Writes through the encoding stream, not the raw writer, so output goes out as
 				// UTF-8.
-				Export (circuit, elms, stream, true);
+				Export (circuit, elms, stream, includeXmlAndDoctype);
 			}
 		}
 

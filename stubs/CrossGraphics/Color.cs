@@ -56,3 +56,14 @@ namespace CrossGraphics
 		public static readonly Color DarkGrey = new Color (64, 64, 64);
 	}
 }
+
+namespace CrossGraphics
+{
+	public static class ColorExtensions
+	{
+		/// <summary>
+		/// The same colour as a CrossGraphics colour.
+		/// </summary>
+		public static Color ToXFColor (this System.Drawing.Color c) => new Color (c.R, c.G, c.B, c.A);
+	}
+}

@@ -1109,8 +1109,8 @@ public class GroundElm : CircuitElm
 		doDots(g);
         setVoltageColor(g, 0);
         // The lead is shortened by (segments − 1) · 10 = 20 px so it stops at the first bar.
-        interpPoint(point1, point2, out point1, out point2, 1 - ((double)(segments - 1) * 10) / dn);
-        drawThickLine(g, point1, point2);
+        interpPoint(point1, point2, out var lead, out var end, 1 - ((double)(segments - 1) * 10) / dn);
+        drawThickLine(g, lead, end);
 		drawPosts(g);
     }
 

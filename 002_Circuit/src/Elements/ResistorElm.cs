@@ -76,7 +76,7 @@ namespace Circuit.Elements
 			if (l2 > 1.2)
 				l2 = 1.2;
 			var length = distance(PostPosition[0], PostPosition[1]);
-			var zigzagScale = 4.0;
+			var zigzagScale = 0.8;
 			_zigzagHeight = 10.0;
 			var l3 = (length - 32.0*l) / 2.0;
 			var l4 = (length - 32.0*l2) / 2.0;
@@ -96,8 +96,8 @@ namespace Circuit.Elements
 				PowerPostPosition[k] = new CircuitPoint();
 				// Power posts sit at l3 and l3 + 32*l along the lead. The +0.5 rounds when
 				// truncated.
-				PowerPostPosition[k].X = (int)(((k == 1 ? (l3 + 32.0*l) : l3)*dx + point1.X) + 0.5);
-				PowerPostPosition[k].Y = (int)(((k == 1 ? (l3 + 32.0*l) : l3)*dy + point1.Y) + 0.5);
+				PowerPostPosition[k].X = (int)(((k == 1 ? (l3 + 32.0*l) : l3)*dx/Math.Max(length, 1) + point1.X) + 0.5);
+				PowerPostPosition[k].Y = (int)(((k == 1 ? (l3 + 32.0*l) : l3)*dy/Math.Max(length, 1) + point1.Y) + 0.5);
 			}
 		}
 
@@ -110,8 +110,10 @@ namespace Circuit.Elements
 					s = _flags.HasFlag(FLAG_REVERSE_POLARITY) ? "< " + s : s + " >";
 				drawValues(g, s, 0);
 			}
+			var last = VolatePoints[Array.FindLastIndex(VolatePoints, p => p != null)];
 			g.DrawThickLine(Color.Black, PostPosition[0], VolatePoints[0]);
 			DrawRectangle (g);
+			g.DrawThickLine(Color.Black, last, PostPosition[1]);
 
 			updateDotCount();
 			var i = curcount;
@@ -119,7 +121,7 @@ namespace Circuit.Elements
 			if (Circuit.IsConventional)
 				i = -i;
 			drawDots(g, PostPosition[0], VolatePoints[0], i);
-			drawDots(g, PostPosition[0], VolatePoints[6], -i);
+			drawDots(g, last, PostPosition[1], -i);
 			drawDots(g, PowerPostPosition[0], PowerPostPosition[1], IsPolarityReversible && _flags.HasFlag(FLAG_REVERSE_POLARITY) ? -i : i);
 			drawPosts(g);
 		}
@@ -127,7 +129,7 @@ namespace Circuit.Elements
 		protected void DrawRectangle(IGraphics g)
 		{
 			int j;
-			for (j = 1; j < VolatePoints.Length; j++)
+			for (j = 1; j < VolatePoints.Length && VolatePoints[j] != null; j++)
 			{
 				var p1 = VolatePoints[j - 1];
 				var p2 = VolatePoints[j];

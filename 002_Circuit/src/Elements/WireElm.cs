@@ -88,7 +88,7 @@ namespace Circuit.Elements  {
         public override void UpdatePoints() {
             base.UpdatePoints();
             // The inner segment runs from point1 to 4 units short of point2.
-            interpPoint2(ref point1, ref point2, out _innerPoint1, out _innerPoint2, 0, dn - 4);
+            interpPoint2(ref point1, ref point2, out _innerPoint1, out _innerPoint2, dn == 0 ? 0 : (dn - 4) / dn, 0);
             CreateArrow();
             setBboxNoVoltExt(ref point1, ref point2, -1);
         }
