@@ -25,6 +25,9 @@ namespace Circuit
                 foreach (var ce in elmList)
                     if (!selectedOnly || ce.Selected)
                         sb.Append(ce.dump()).Append('\n');
+                if (!selectedOnly)
+                    foreach (var sc in _scopeList)
+                        sb.Append(sc.Dump(elmList)).Append('\n');
             }
             finally
             {

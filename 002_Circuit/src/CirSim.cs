@@ -399,9 +399,14 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RunScopes(Scope[] scopes, int numScopes, int numIters)
         {
-            // Each scope follows the selected element; its tracks sample what it shows.
+            // Each scope follows the selected element; its tracks sampled each step of the frame,
+            // and it is drawn again.
             for (int i = 0; i != numScopes; i++)
+            {
                 scopes[i].SetSelectedElementTracks(mouseElm);
+                if (numIters > 0)
+                    scopes[i].SetNeedsDisplay();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -471,6 +476,8 @@ namespace Circuit
                 SimTime += SimTimeStep;
                 CurrentIteration++;
                 RecordAudioSample();
+                foreach (var sc in runScopes)
+                    sc.Sample();
             }
         }
 
@@ -1417,10 +1424,10 @@ namespace Circuit
                         }
                         if (tint == 'o')
                         {
-                            var sc = new Scope();
+                            var sc = new Scope(this);
                             sc.ReadDump(st, elmList);
                             if (loadScopes)
-                                _scopeList.Add(sc);
+                                AddScope(sc);
                             continue;
                         }
                         if (tint == 'h')

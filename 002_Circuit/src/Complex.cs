@@ -4,15 +4,17 @@ namespace Circuit
     {
         public double R, I;
         public static readonly Complex Zero = new Complex(0);
-        public double MagnitudeSquared { get; }
+        public double MagnitudeSquared { get => R * R + I * I; }
 
         public Complex(double real) : this()
         {
-            
+            R = real;
         }
 
         public Complex(double real, double imaginary) : this()
         {
+            R = real;
+            I = imaginary;
         }
     }
 }

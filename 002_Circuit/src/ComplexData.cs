@@ -15,6 +15,9 @@ namespace Circuit
         /// </summary>
         public ComplexDataD(int n)
         {
+            Reals = new double[n];
+            Imags = new double[n];
+            Length = n;
         }
     }
 
@@ -29,6 +32,9 @@ namespace Circuit
 
         public ComplexData(int n)
         {
+            Reals = new float[n];
+            Imags = new float[n];
+            Length = n;
         }
     }
 }

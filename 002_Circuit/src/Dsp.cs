@@ -103,6 +103,47 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Fft(ComplexDataD data, object setup, bool forward)
         {
+            // Worked in managed code: vecLib is Apple's. The setup has nothing to add to it.
+            Transform(data.Reals, data.Imags, data.Length, forward);
+        }
+
+        /// <summary>
+        /// The radix-2 transform in place, unscaled both ways as vDSP's is: forward takes
+        /// e^(-2πi·nk/N).
+        /// </summary>
+        static void Transform(double[] re, double[] im, int n, bool forward)
+        {
+            for (int i = 1, j = 0; i < n; i++)
+            {
+                int bit = n >> 1;
+                for (; (j & bit) != 0; bit >>= 1)
+                    j ^= bit;
+                j ^= bit;
+                if (i < j)
+                {
+                    (re[i], re[j]) = (re[j], re[i]);
+                    (im[i], im[j]) = (im[j], im[i]);
+                }
+            }
+            for (int len = 2; len <= n; len <<= 1)
+            {
+                double a = (forward ? -2 : 2) * Math.PI / len;
+                double wr = Math.Cos(a), wi = Math.Sin(a);
+                for (int i = 0; i < n; i += len)
+                {
+                    double cr = 1, ci = 0;
+                    for (int k = 0; k < len / 2; k++)
+                    {
+                        int p = i + k, q = p + len / 2;
+                        double tr = re[q] * cr - im[q] * ci, ti = re[q] * ci + im[q] * cr;
+                        re[q] = re[p] - tr;
+                        im[q] = im[p] - ti;
+                        re[p] += tr;
+                        im[p] += ti;
+                        (cr, ci) = (cr * wr - ci * wi, cr * wi + ci * wr);
+                    }
+                }
+            }
         }
 
         /// <summary>
@@ -121,25 +162,40 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             extern static void vDSP_destroy_fftsetupD(IntPtr setup);
 
+            public readonly int Log2N;
+
             [MethodImpl(MethodImplOptions.NoInlining)]
             public FftSetupD(int nlog2)
             {
+                // The transform is managed, so there is no native setup to make.
+                Log2N = nlog2;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Dispose()
             {
+                DisposeIt();
+                GC.SuppressFinalize(this);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             void DisposeIt()
             {
+                Handle = IntPtr.Zero;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Fft(ComplexData data, object setup, bool forward)
         {
+            var re = Array.ConvertAll(data.Reals, v => (double)v);
+            var im = Array.ConvertAll(data.Imags, v => (double)v);
+            Transform(re, im, data.Length, forward);
+            for (int i = 0; i != data.Length; i++)
+            {
+                data.Reals[i] = (float)re[i];
+                data.Imags[i] = (float)im[i];
+            }
         }
 
         /// <summary>
@@ -158,19 +214,25 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             extern static void vDSP_destroy_fftsetup(IntPtr setup);
 
+            public readonly int Log2N;
+
             [MethodImpl(MethodImplOptions.NoInlining)]
             public FftSetup(int nlog2)
             {
+                Log2N = nlog2;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public void Dispose()
             {
+                DisposeIt();
+                GC.SuppressFinalize(this);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             void DisposeIt()
             {
+                Handle = IntPtr.Zero;
             }
         }
 
@@ -216,12 +278,15 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GetMagnitudesSquared(ComplexDataD data, double[] output)
         {
-
+            for (int i = 0; i != data.Length; i++)
+                output[i] = data.Reals[i] * data.Reals[i] + data.Imags[i] * data.Imags[i];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GetMagnitudesSquared(ComplexData data, float[] output)
         {
+            for (int i = 0; i != data.Length; i++)
+                output[i] = data.Reals[i] * data.Reals[i] + data.Imags[i] * data.Imags[i];
         }
         #endregion
 
@@ -230,11 +295,15 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GetDecibelsFromPower(double[] power, double[] reference, double[] output)
         {
+            for (int i = 0; i != power.Length; i++)
+                output[i] = 10 * Math.Log10(power[i] / reference[0]);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void GetDecibelsFromPower(float[] power, float[] reference, float[] output)
         {
+            for (int i = 0; i != power.Length; i++)
+                output[i] = (float)(10 * Math.Log10(power[i] / reference[0]));
         }
 
         /// <summary>
@@ -243,16 +312,25 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Lint(float[] a, float[] indices, float[] output)
         {
+            for (int i = 0; i != indices.Length; i++)
+            {
+                int k = Math.Max(0, Math.Min(a.Length - 2, (int)indices[i]));
+                output[i] = a[k] + (indices[i] - k) * (a[k + 1] - a[k]);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void MultiplyAndAdd(float[] a, float b, float c, float[] output)
         {
+            for (int i = 0; i != a.Length; i++)
+                output[i] = a[i] * b + c;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Clip(float[] a, float b, float c, float[] output)
         {
+            for (int i = 0; i != a.Length; i++)
+                output[i] = Math.Max(b, Math.Min(c, a[i]));
         }
 
         /// <summary>
@@ -261,11 +339,14 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Fill(float value, float[] output)
         {
+            Array.Fill(output, value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Ramp(float initialValue, float increment, float[] output)
         {
+            for (int i = 0; i != output.Length; i++)
+                output[i] = initialValue + i * increment;
         }
 
         /// <summary>
@@ -274,6 +355,8 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Pow(float[] x, float[] exponent, float[] output)
         {
+            for (int i = 0; i != x.Length; i++)
+                output[i] = MathF.Pow(x[i], exponent[i]);
         }
 
         #endregion

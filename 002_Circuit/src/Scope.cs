@@ -30,7 +30,7 @@ namespace Circuit
         private float _valueHeight = 0;
         private float _textHeight = 0;
 
-        public uint NumSamples { set { } }
+        public uint NumSamples { set { _numSamples = value; OnPropertyChanged(nameof(NumSamples)); } }
 
         /// <summary>
         /// The current time in the simulation in seconds
@@ -40,16 +40,21 @@ namespace Circuit
         /// <summary>
         /// True for scope display, false for multiple scopes shown individually
         /// </summary>
-        public bool Stacked { set { } }
+        public bool Stacked { set { SetFlag(DumpFlags.Stacked, value); OnPropertyChanged(nameof(Stacked)); } }
 
-        public bool AutoAddSelected { set { } }
+        public bool AutoAddSelected { set { SetFlag(DumpFlags.AutoAddSelected, value); OnPropertyChanged(nameof(AutoAddSelected)); } }
+
+        void SetFlag(DumpFlags flag, bool value)
+        {
+            dumpFlags = value ? dumpFlags | flag : dumpFlags & ~flag;
+        }
 
         /// <summary>
         /// The amount each waveform is tallened when stacked relative to the height of a scope display
         /// </summary>
-        public double StackedAmount { set { } }
+        public double StackedAmount { set { _stackedAmount = value; OnPropertyChanged(nameof(StackedAmount)); } }
 
-        public bool ShowValues { set { } }
+        public bool ShowValues { set { _showValues = value; OnPropertyChanged(nameof(ShowValues)); } }
 
         bool _autoDecideDuration = true;
         double _autoDisplayDuration = 1e-5;
@@ -59,7 +64,7 @@ namespace Circuit
 
         public bool AutoDecideDuration
         {
-            set { }
+            set { _autoDecideDuration = value; OnPropertyChanged(nameof(AutoDecideDuration)); }
         }
 
         /// <summary>
@@ -67,7 +72,7 @@ namespace Circuit
         /// </summary>
         public double DisplayDuration
         {
-            set { }
+            set { _displayDuration = value; _autoDecideDuration = false; OnPropertyChanged(nameof(DisplayDuration)); }
         }
 
         bool _autoDecideValueRange = true;
@@ -79,19 +84,19 @@ namespace Circuit
 
         public bool AutoDecideValueRange
         {
-            set { }
+            set { _autoDecideValueRange = value; OnPropertyChanged(nameof(AutoDecideValueRange)); }
         }
 
-        public double ManualValueMin { set { } }
-        public double ManualValueMax { set { } }
+        public double ManualValueMin { set { _manualValueMin = value; OnPropertyChanged(nameof(ManualValueMin)); } }
+        public double ManualValueMax { set { _manualValueMax = value; OnPropertyChanged(nameof(ManualValueMax)); } }
 
-        public bool Paused { set { } }
+        public bool Paused { set { _paused = value; OnPropertyChanged(nameof(Paused)); } }
 
         bool _paused = true;
 
         ScopeCursor _cursor;
 
-        public bool HasCursor { get; }
+        public bool HasCursor { get => _cursor != null; }
 
         public static uint InitialNumSamples = 512;
 
@@ -110,14 +115,36 @@ namespace Circuit
                 BorderWidth = 0
             };
             frequencyButton.Clicked += HandleFrequencyButton;
+            _valueFont = Font.SystemFont(14);
+            _stackedAmount = 0.5;
+            _numSamples = InitialNumSamples;
         }
 
+        /// <summary>
+        /// A scope measuring the circuit; null leaves it detached until one is given.
+        /// </summary>
+        public Scope(CirSim circuit) : this()
+        {
+            Circuit = circuit;
+        }
+
+        /// <summary>
+        /// Starts the record again from now.
+        /// </summary>
         void HandleRecordButton(object sender, EventArgs e)
         {
+            _numRecords = 0;
+            _recordTime = 0;
+            SetNeedsDisplay();
         }
 
+        /// <summary>
+        /// Switches between the traces and their spectra.
+        /// </summary>
         void HandleFrequencyButton(object sender, EventArgs e)
         {
+            showFrequency = !showFrequency;
+            SetNeedsDisplay();
         }
 
         Button recordButton;
@@ -164,7 +191,7 @@ namespace Circuit
         /// <summary>
         /// Gets the name of the Scope that can be used in CSV and dump files.
         /// </summary>
-        public string Name { get; }
+        public string Name { get; set; } = "Scope";
 
         public void BeginEdit(string name)
         {
@@ -225,6 +252,8 @@ namespace Circuit
 
         protected override void OnPropertyChanged(string propertyName)
         {
+            base.OnPropertyChanged(propertyName);
+            SetNeedsDisplay();
         }
 
         readonly object _graphEntity;
@@ -397,7 +426,12 @@ namespace Circuit
 
         public RectangleF GraphArea { get; private set; }
 
-        uint NowTimeIndex { get; }
+        uint NowTimeIndex { get; set; }
+
+        /// <summary>
+        /// Samples taken since the scope last started.
+        /// </summary>
+        uint _sampleCount;
 
         public override void Draw(IGraphics g)
         {
@@ -409,13 +443,32 @@ namespace Circuit
 
         public void Draw(IGraphics graphics, ScopeTrack[] tracks, RectangleF wholeFrame, bool stacked, bool drawUI, bool drawAxes, bool drawCursor)
         {
-            if (_lastTimeGraph != null) {
-                _lastTimeGraph.Draw(graphics, wholeFrame.Top, showFrequency);
-            }
+            _lastTimeGraph = MakeTimeGraph(wholeFrame);
 
             var trackFrame = wholeFrame;
 
             graphics.DrawAndFillRectangle(Color.MidnightBlue, Color.MidnightBlue, wholeFrame);
+
+            if (_lastTimeGraph != null) {
+                if (drawAxes)
+                    _lastTimeGraph.Draw(graphics, wholeFrame.Top, showFrequency);
+                for (var i = 0; i != tracks.Length; i++) {
+                    var track = tracks[i];
+                    var tf = TrackFrame(wholeFrame, i, tracks.Length, stacked);
+                    track.TimeGraph = _lastTimeGraph;
+                    // The spectrum's graph runs in decibels; the trace's over its values, as
+                    // measured or as set.
+                    if (showFrequency)
+                        track.ValueGraph.Setup(-100, 0, tf);
+                    else if (_autoDecideValueRange)
+                        track.ValueGraph.Setup(track.MinValue, track.MaxValue, tf);
+                    else
+                        track.ValueGraph.Setup(_manualValueMin, _manualValueMax, tf);
+                    if (drawAxes)
+                        track.ValueGraph.Draw(graphics, _lastTimeGraph);
+                    track.DrawTrack(graphics, 1.5f, track.Active, showFrequency);
+                }
+            }
 
             if (drawCursor) {
 
@@ -448,7 +501,20 @@ namespace Circuit
 
             if (tracks.Length > 0)
                 DrawValues(graphics, tracks, wholeFrame);
+
+            if (drawUI && _showValues && tracks.Length > 0) {
+                var numberWidth = 72f;
+                var row = RowHeight(graphics);
+                var table = new RectangleF(wholeFrame.X, wholeFrame.Bottom - row * (tracks.Length + 1), wholeFrame.Width, row);
+                DrawValuesHeadings(graphics, table, numberWidth);
+                foreach (var track in tracks) {
+                    table.Y += row;
+                    DrawValuesForTrack(graphics, table, numberWidth, track);
+                }
+            }
         }
+
+        float RowHeight(IGraphics g) => Math.Max(ColorFromColor.SmartButtonWidth, g.MeasureString("M", _valueFont).Height) + 4;
 
         private void DrawValues(IGraphics g, ScopeTrack[] tracks, RectangleF frame)
         {
@@ -500,16 +566,41 @@ namespace Circuit
             }
         }
 
-        public int ValueFontSize { set { } }
+        public int ValueFontSize { set { _valueFont = Font.SystemFont(value); SetNeedsDisplay(); } }
+
+        /// <summary>
+        /// The titles of the columns of the values table.
+        /// </summary>
+        string[] Headings => new[] { valLocal, ppLocal, freqLocal, maxLocal, minLocal, avgLocal, rmsLocal, periodLocal, highLocal, dutyLocal };
 
         private void DrawValuesHeadings(IGraphics g, RectangleF frame, float numberWidth)
         {
-
+            var x = frame.X + ColorFromColor.SmartButtonWidth + 8;
+            foreach (var h in Headings) {
+                g.DrawAndFillTextLine(h, x, frame.Y, numberWidth, _valueFont, Color.White, Color.Clear);
+                x += numberWidth + 8;
+            }
         }
 
+        /// <summary>
+        /// One row of the table: the track's colour, then its value, peak to peak, frequency,
+        /// range, average, RMS, period, high time and duty cycle.
+        /// </summary>
         private void DrawValuesForTrack(IGraphics g, RectangleF frame, float numberWidth, ScopeTrack track)
         {
-
+            ColorFromColor.DrawSmartButton(g, frame.X, frame.Y, track._color);
+            var u = track._unitsString;
+            var cells = new[] {
+                CircuitElm.getUnitText(track.Value, u), CircuitElm.getUnitText(track.MaxValue - track.MinValue, u),
+                CircuitElm.getUnitText(track.Frequency, "Hz"), CircuitElm.getUnitText(track.MaxValue, u), CircuitElm.getUnitText(track.MinValue, u),
+                CircuitElm.getUnitText(track.Average, u), CircuitElm.getUnitText(track.Rms, u), CircuitElm.getUnitText(1 / track.Frequency, "s"),
+                CircuitElm.getUnitText(track.HighTime, "s"), CircuitElm.getUnitText(track.DutyCycle * 100, "%"),
+            };
+            var x = frame.X + ColorFromColor.SmartButtonWidth + 8;
+            foreach (var c in cells) {
+                g.DrawAndFillTextLine(c, x, frame.Y, numberWidth, _valueFont, Color.White, Color.Clear);
+                x += numberWidth + 8;
+            }
         }
 
         /// <summary>
@@ -529,6 +620,7 @@ namespace Circuit
             _numRecords = 0u;
             _recordTime = 0D;
             _triggerTimeOffset = 0.0;
+            _sampleCount = 0;
 
             _timeOffset = 0;
 
@@ -571,13 +663,15 @@ namespace Circuit
         {
             // Each row holds one time plus one value per track. Only the first _numRecords samples
             // are written.
+            // The record is the last _numRecords samples.
+            var first = _sampleCount - _numRecords;
             for (var i = 0; i != _numRecords; i++) {
                 // Times are converted to nanoseconds before being truncated to uint for
                 // formatting. For example, 0.001 s becomes 1000000.
-                output.Write(CirSim.TimeString((uint)(_times[(uint)i] * 1e9)));
+                output.Write(CirSim.TimeString((uint)(_times[first + (uint)i] * 1e9)));
                 for (var j = 0; j != _tracks.Length; j++) {
                     output.Write(fieldDelimeter);
-                    output.Write(_tracks[j].Values[(uint)i]);
+                    output.Write(_tracks[j].Values[first + (uint)i]);
                 }
                 output.WriteLine();
             }
@@ -693,10 +787,33 @@ namespace Circuit
         public void ReadDump(StringTokenizer st, List<CircuitElm> elms)
         {
             _tracks = noTracks;
+            UpdateFromDump(st, elms);
         }
 
+        /// <summary>
+        /// Reads what Dump wrote: the settings, then a track for each graph.
+        /// </summary>
         public void UpdateFromDump(StringTokenizer st, List<CircuitElm> elms)
         {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            dumpFlags = (DumpFlags)st.nextInt();
+            _displayDuration = st.nextDouble();
+            _autoDecideDuration = false;
+            int n = st.nextInt();
+            var tracks = new List<ScopeTrack>();
+            for (int i = 0; i != n; i++) {
+                var fields = st.nextToken().Split(',');
+                var track = new ScopeTrack(this, Expression.Parse(fields[0], inv, elms), ScopeTrackRetentionPolicy.Retain);
+                tracks.Add(track);
+                _tracks = tracks.ToArray();
+                track.ReadDump(string.Join(",", fields), inv);
+                track._unitsString = fields[11];
+                var flags = int.Parse(fields[12], inv);
+                track.ShowValues = (flags & 1) != 0;
+                track.Trigger = (flags & 2) != 0;
+                track.Active = (flags & 4) != 0;
+            }
+            SetNeedsDisplay();
         }
 
         public void SetSelectedElementTracks(CircuitElm selElm)
@@ -710,7 +827,118 @@ namespace Circuit
             if (selElm == null)
                 return;
 
+            // A scope that follows the selection shows the voltage of the element selected last.
+            if ((dumpFlags & DumpFlags.AutoAddSelected) != 0) {
+                CleanoutAutoAddedTracks();
+                AddTrack(selElm, 0).AutoAdded = true;
+            }
+
             SetNeedsDisplay();
+        }
+
+        /// <summary>
+        /// The units of an element's values by their index: volts, amperes, watts.
+        /// </summary>
+        static readonly string[] ValueUnits = { "V", "A", "W" };
+
+        /// <summary>
+        /// Adds a track for one of an element's values (0 its voltage, 1 its current, 2 its power).
+        /// </summary>
+        public ScopeTrack AddTrack(CircuitElm elm, int valueIndex)
+        {
+            var track = AddTrack(new ElementValueExpression(elm, valueIndex));
+            track._unitsString = ValueUnits[valueIndex];
+            return track;
+        }
+
+        /// <summary>
+        /// Adds a track for the value of an expression; the graph starts again so that all
+        /// tracks share their times.
+        /// </summary>
+        public ScopeTrack AddTrack(Expression expression)
+        {
+            if (_tracks.Length >= MaxTracks)
+                return null;
+            var track = new ScopeTrack(this, expression, ScopeTrackRetentionPolicy.Retain);
+            _tracks = _tracks.Concat(new[] { track }).ToArray();
+            if (Circuit != null)
+                StartIteration(Circuit);
+            OnPropertyChanged(nameof(Plots));
+            return track;
+        }
+
+        /// <summary>
+        /// Takes one time step's sample of every track; the simulation calls it after each step.
+        /// </summary>
+        public void Sample()
+        {
+            if (Circuit == null)
+                return;
+            if (_times == null)
+                _times = new TrackValues();
+            Time = Circuit.SimTime;
+            _times.Add(Time);
+            NowTimeIndex = _sampleCount++;
+            if (_numRecords < TrackValues.Capacity)
+                _numRecords++;
+            _recordTime = Time - _times[_sampleCount - _numRecords];
+            foreach (var track in _tracks) {
+                track.Sample(Time);
+                if (track.Trigger && track.Triggered && !_triggered) {
+                    _triggered = true;
+                    _triggeredTrack = track;
+                    _triggeredTimeIndex = NowTimeIndex;
+                }
+            }
+            // An auto-decided duration grows to show a few of the fastest track's periods.
+            if (_autoDecideDuration) {
+                var f = _tracks.Select(t => t.Frequency).Where(x => x > 0).DefaultIfEmpty(double.NaN).Max();
+                var want = double.IsNaN(f) ? _recordTime : 4 / f;
+                _displayDuration = Math.Min(MaxAutoDisplayDuration, Math.Max(MinAutoDisplayDuration, Math.Max(want, _displayDuration)));
+            }
+        }
+
+        /// <summary>
+        /// The graph of times for a frame: the display duration ending at the trigger, when a
+        /// track triggered, or at the pan offset before now.
+        /// </summary>
+        TimeGraph MakeTimeGraph(RectangleF frame)
+        {
+            if (_times == null || _sampleCount == 0)
+                return null;
+            var offset = _timeOffset;
+            if (_triggered)
+                offset = Math.Max(0, Time - _times[_triggeredTimeIndex] - _displayDuration / 2);
+            var dt = _sampleCount > 1 ? (Time - _times[_sampleCount - 2]) : Circuit?.SimTimeStep ?? 1;
+            return new TimeGraph(NowTimeIndex, _times, _numRecords, _recordTime, _displayDuration, offset, frame.Left, frame.Right, 1 / (2 * dt));
+        }
+
+        /// <summary>
+        /// The frame of one track: the tracks share the height, or stacked, overlap.
+        /// </summary>
+        RectangleF TrackFrame(RectangleF frame, int i, int n, bool stacked)
+        {
+            var top = frame.Top + TimeGraph.ControlPanelHeight;
+            var h = frame.Bottom - top;
+            if (stacked || n <= 1)
+                return new RectangleF(frame.Left, top, frame.Width, h);
+            return new RectangleF(frame.Left, top + h * i / n, frame.Width, h / n);
+        }
+
+        /// <summary>
+        /// The scope as a line of its dump: "o", the flags, the display duration and the
+        /// number of tracks, then each track's graph.
+        /// </summary>
+        public string Dump(List<CircuitElm> elms)
+        {
+            var inv = System.Globalization.CultureInfo.InvariantCulture;
+            var sb = new System.Text.StringBuilder("o " + (int)dumpFlags + " " + _displayDuration.ToString("R", inv) + " " + _tracks.Length);
+            foreach (var t in _tracks) {
+                var expr = t.Expression?.Dump(inv, elms) ?? "0";
+                sb.Append(' ').Append(string.Join(",", expr, t.MaxValue.ToString("R", inv), t.MinValue.ToString("R", inv), ((t.MaxValue + t.MinValue) / 2).ToString("R", inv),
+                    t.Values.VScale.ToString("R", inv), "0", "0", expr + ".b", "0", "0", "0", t._unitsString, (t.ShowValues ? 1 : 0) | (t.Trigger ? 2 : 0) | (t.Active ? 4 : 0)));
+            }
+            return sb.ToString();
         }
     }
 }

@@ -81,9 +81,9 @@ public class ScopeTrack
 
 	private uint _numRecords;
 
-	public double DutyCycle { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+	public double DutyCycle { [MethodImpl(MethodImplOptions.NoInlining)] get => _dutyCycle; }
 
-	public double HighTime { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+	public double HighTime { [MethodImpl(MethodImplOptions.NoInlining)] get => _highTime; }
 
 	private uint _lastMinMaxR;
 
@@ -93,9 +93,12 @@ public class ScopeTrack
 
 	private double _avg;
 
-	public double Rms { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+	/// <summary>
+	/// Over the whole periods measured so far; before a period ends, over all the samples.
+	/// </summary>
+	public double Rms { [MethodImpl(MethodImplOptions.NoInlining)] get => !double.IsNaN(_rms) ? _rms : _sumTime > 0 ? Math.Sqrt(_rmsSum / _sumTime) : Math.Abs(_value); }
 
-	public double Average { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+	public double Average { [MethodImpl(MethodImplOptions.NoInlining)] get => !double.IsNaN(_avg) ? _avg : _sumTime > 0 ? _avgSum / _sumTime : _value; }
 
 	private double _rms;
 
@@ -107,7 +110,11 @@ public class ScopeTrack
 
 	private double fftMaxFrequency;
 
-	public double Frequency { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+	/// <summary>
+	/// Measured from the time between rising crossings; the strongest line of the spectrum when
+	/// no period has been seen yet; NaN when neither is known.
+	/// </summary>
+	public double Frequency { [MethodImpl(MethodImplOptions.NoInlining)] get => !double.IsNaN(timeMeasuredFrequency) ? timeMeasuredFrequency : fftMaxFrequency; }
 
 	internal CrossGraphics.Color _color;
 
@@ -138,7 +145,7 @@ public class ScopeTrack
 
 	public static int NumScopeColors {
 	    [MethodImpl(MethodImplOptions.NoInlining)]
-	    get;
+	    get => _colors.Length;
 	}
 
 	// Code
@@ -170,6 +177,9 @@ public class ScopeTrack
 		_belowFreqTrigger = false;
 		_retentionPolicy = retpol;
 		_hidden = false;
+		_thisColor = _nextColor++ % NumScopeColors;
+		_color = _colors[_thisColor];
+		ResetGraph();
 	}
 
 	private ComplexData fftData;
@@ -201,7 +211,7 @@ public class ScopeTrack
 		var i = 0;
 		// Field order is fixed: expression, max, min, center, vertical scale, time center, time
 		// span, source name, then three integers.
-		Expression = Expression.Parse(mA[i++], cult, null);
+		Expression = Expression.Parse(mA[i++], cult, Scope.Circuit?.Elements.ToList() ?? new List<CircuitElm>());
 		ValueGraph.MaxValue = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
 		ValueGraph.MinValue = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
 		ValueGraph.Center = DecodeHelpers.ParseDoubleLumped(mA[i++], cult);
@@ -232,7 +242,8 @@ public class ScopeTrack
 		var b = int.Parse(mA[i++], cult);
 		var m = int.Parse(mA[i++], cult);
 		var k = int.Parse(mA[i++], cult);
-		uint total = (uint)Scope.Circuit.CurrentIteration;
+		// Before the first step there is one, so that the span below can be rounded.
+		uint total = (uint)Math.Max(1, Scope.Circuit?.CurrentIteration ?? 0);
 		uint hbegin = Scope.getHBeginFromTriggerPos(j, f, h, total);
 		// Rounds the span up to whole time steps and then adds the center; e.g. h=250, total=100,
 		// f=10 gives (2+1)*100+10 = 310.
@@ -285,6 +296,66 @@ public class ScopeTrack
 		Values.Clear();
 		_numSamples = _numRecords = 0;
 		_minValue = _maxValue = 0;
+		_rmsSum = _avgSum = _sumTime = _highSum = 0;
+		_avg = _rms = _dutyCycle = _highTime = timeMeasuredFrequency = fftMaxFrequency = double.NaN;
+		_lastFreqTriggerTime = _firstFreqTriggerTime = _lastTime = double.NaN;
+		_periods = 0;
+		_belowFreqTrigger = false;
+		_userTrigger.Reset();
+	}
+
+	private double _sumTime, _highSum, _firstFreqTriggerTime, _lastTime, _lastValue;
+
+	private int _periods;
+
+	/// <summary>
+	/// Takes the expression's value at this time step and measures the signal as it goes: its
+	/// range, and over whole periods (from one rising crossing of the middle of its range to
+	/// another) its frequency, average, RMS and duty cycle.
+	/// </summary>
+	public void Sample(double time)
+	{
+		double v = _expression != null ? _expression.Eval(time) : 0;
+		double dt = double.IsNaN(_lastTime) ? 0 : time - _lastTime;
+		_value = v;
+		Values.Add(v);
+		if (_numSamples == 0)
+			_minValue = _maxValue = v;
+		_minValue = Math.Min(_minValue, v);
+		_maxValue = Math.Max(_maxValue, v);
+		_numSamples++;
+		_userTrigger.Sample(v);
+		if (Trigger && _userTrigger.IsTriggered)
+			Triggered = true;
+
+		double level = (_minValue + _maxValue) / 2;
+		bool below = v < level;
+		if (_belowFreqTrigger && !below && dt > 0) {
+			// The crossing lies between this sample and the last, where the line between them
+			// meets the level.
+			double tc = time - dt * (v - level) / (v - _lastValue);
+			if (double.IsNaN(_firstFreqTriggerTime)) {
+				// Whole periods start here.
+				_firstFreqTriggerTime = tc;
+				_rmsSum = _avgSum = _sumTime = _highSum = 0;
+			} else {
+				_periods++;
+				timeMeasuredFrequency = _periods / (tc - _firstFreqTriggerTime);
+				_avg = _avgSum / _sumTime;
+				_rms = Math.Sqrt(_rmsSum / _sumTime);
+				_dutyCycle = _highSum / _sumTime;
+				_highTime = _dutyCycle / timeMeasuredFrequency;
+			}
+			_lastFreqTriggerTime = tc;
+		}
+		_avgSum += v * dt;
+		_rmsSum += v * v * dt;
+		_sumTime += dt;
+		if (!below)
+			_highSum += dt;
+		_belowFreqTrigger = below;
+		_lastValue = v;
+		_lastTime = time;
 	}
 
 	public void SetTimeValues(TrackValues times)
@@ -354,6 +425,11 @@ public class ScopeTrack
 			    _userTrigger.Level = _freqTriggerValue = center;
 			else
 			    _userTrigger.Level = _freqTriggerValue = double.NaN;
+			// A trigger that is on waits for the signal to rise through its level.
+			Trigger = !double.IsNaN(_freqTriggerValue);
+			_userTrigger.Event = Trigger ? ScopeTriggerEvent.RisingEdge : ScopeTriggerEvent.None;
+			_userTrigger.Reset();
+			Triggered = false;
 		}
 	}
 
@@ -384,25 +460,100 @@ public class ScopeTrack
 		}
 	}
 
+	/// <summary>
+	/// The spectrum of the samples shown.
+	/// </summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void DrawFrequencyTrack(IGraphics g, float thickness, bool drawGraph)
 	{
+		var tg = _timeGraph;
+		uint hend = tg.FirstIndex + tg.NumDisplaySamples;
+		DrawFft(g, thickness, hend - Math.Min(tg.NumDisplaySamples, _numSamples), hend);
 	}
 
+	/// <summary>
+	/// The values shown, as a line across the time graph.
+	/// </summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void DrawTimeTrack(IGraphics g, float thickness, bool drawGraph)
 	{
+		var tg = _timeGraph;
+		uint n = Math.Min(tg.NumDisplaySamples, _numSamples);
+		if (n == 0 || !drawGraph)
+			return;
+		g.SetColor(_color);
+		g.LineWidth = thickness;
+		uint first = tg.FirstIndex + tg.NumDisplaySamples - n;
+		float px = tg.X(tg.TimeAt(first)), py = ValueGraph.Y(Values[first]);
+		for (uint i = first + 1; i != first + n; i++) {
+			float x = tg.X(tg.TimeAt(i)), y = ValueGraph.Y(Values[i]);
+			// Samples closer than a unit apart add nothing to the line.
+			if (Math.Abs(x - px) < 0.5f && i + 1 != first + n)
+				continue;
+			g.DrawLine(px, py, x, y);
+			px = x;
+			py = y;
+		}
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void DrawTrack(IGraphics g, float thickness, bool drawGraph, bool frequency)
 	{
+		if (_hidden || _timeGraph == null || ValueGraph == null)
+			return;
+		if (frequency)
+			DrawFrequencyTrack(g, thickness, drawGraph);
+		else
+			DrawTimeTrack(g, thickness, drawGraph);
 	}
 
+	/// <summary>
+	/// The power of the samples from hbegin to hend at each frequency, in decibels below the
+	/// strongest, from 0 Hz up to half the sample rate; the strongest line gives fftMaxFrequency.
+	/// </summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void DrawFft(IGraphics g, float thickness, uint hbegin, uint hend)
 	{
+		int n = 1;
+		while (n * 2 <= (int)(hend - hbegin) && n < 4096)
+			n *= 2;
+		if (n < 4)
+			return;
+		hbegin = hend - (uint)n;
+		if (fftData == null || fftData.Length != n) {
+			fftData = new ComplexData(n);
+			fftLastMags = new float[n];
+		}
+		for (int i = 0; i != n; i++) {
+			fftData.Reals[i] = (float)Values[hbegin + (uint)i];
+			fftData.Imags[i] = 0;
+		}
+		Dsp.Fft(fftData, fftSetup, true);
+		Dsp.GetMagnitudesSquared(fftData, fftLastMags);
+		int half = n / 2, peak = 1;
+		for (int i = 2; i < half; i++)
+			if (fftLastMags[i] > fftLastMags[peak])
+				peak = i;
+		var db = new float[half];
+		Dsp.GetDecibelsFromPower(fftLastMags.Take(half).ToArray(), new[] { Math.Max(fftLastMags[peak], 1e-30f) }, db);
+		frequencyDt = (_timeGraph.TimeAt(hend - 1) - _timeGraph.TimeAt(hbegin)) / (n - 1);
+		fftMaxFrequency = peak / (n * frequencyDt);
+
+		// From 0 dB at the top down to -100 dB at the bottom of the track's graph.
+		var vg = ValueGraph;
+		g.SetColor(_color);
+		g.LineWidth = thickness;
+		float left = _timeGraph.Left, width = _timeGraph.Right - _timeGraph.Left;
+		float top = vg.Y(vg.MaxValue), height = vg.Y(vg.MinValue) - top;
+		for (int i = 1; i < half; i++) {
+			float x0 = left + width * (i - 1) / half, x1 = left + width * i / half;
+			float y0 = top + height * Math.Min(1, -Math.Max(db[i - 1], -100f) / 100), y1 = top + height * Math.Min(1, -Math.Max(db[i], -100f) / 100);
+			g.DrawLine(x0, y0, x1, y1);
+		}
+		g.DrawAndFillTextLine(FrequencyString, left + 4, top + 4, 0, frequencyValueFont, _color, Color.Clear);
 	}
+
+	string FrequencyString => CircuitElm.getUnitText(Frequency, "Hz");
 } // HS: ScopeTrack
 
 

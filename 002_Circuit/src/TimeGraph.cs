@@ -3,6 +3,7 @@ using System.Drawing;
 
 using CrossGraphics;
 
+using Color = CrossGraphics.Color;
 using Font = CrossGraphics.Font;
 
 namespace Circuit
@@ -37,6 +38,11 @@ namespace Circuit
         readonly double MaximumRecordDuration = 10;
 
         public double PixelsPerSec { get; }
+
+        /// <summary>
+        /// The time of a sample.
+        /// </summary>
+        public double TimeAt (uint index) => _times[index];
         public double MaxFrequency { get; }
 
         static readonly Font _timeFont = Font.SmallFont.WithTrait(Text.FontTrait.Monospace);
@@ -74,9 +80,33 @@ namespace Circuit
             if (timeOffset >= _nowTime) {
                 NumOffsetSamples = nowIndex - 1;
                 NumDisplaySamples = 1;
+            } else {
+                // The view ends timeOffset before now and spans the display duration; the samples
+                // after its end are the offset ones.
+                _times = times;
+                uint i = nowIndex;
+                while (i > 0 && nowIndex - i < numRecords && times[i] > _nowTime - timeOffset)
+                    i--;
+                NumOffsetSamples = nowIndex - i;
+                uint j = i;
+                while (j > 0 && nowIndex - j + 1 < numRecords && times[j - 1] >= _nowTime - timeOffset - displayDuration)
+                    j--;
+                NumDisplaySamples = System.Math.Max (1, i - j + 1);
             }
-
+            PixelsPerSec = (right - left) / displayDuration;
+            _timeBarDuration = displayDuration;
+            _timeBarStartTime = _nowTime - timeOffset - displayDuration;
         }
+
+        /// <summary>
+        /// The index of the first sample shown.
+        /// </summary>
+        public uint FirstIndex => _nowIndex - NumOffsetSamples - (NumDisplaySamples - 1);
+
+        /// <summary>
+        /// Where a time stands across the graph.
+        /// </summary>
+        public float X (double time) => (float)(Left + (time - _timeBarStartTime) * PixelsPerSec);
 
         public TimeGraph(Scope scope, TrackValues times, ScopeTrackRetentionPolicy retentionPolicy)
         {
@@ -89,8 +119,24 @@ namespace Circuit
         public uint Center { get; set; }
         public uint Time { get; set; }
 
+        /// <summary>
+        /// The time axis: a tick and a label at each tenth of the view, or the frequency axis up
+        /// to the highest frequency the samples hold.
+        /// </summary>
         public void Draw(IGraphics g, float frameTop, bool showFrequency)
         {
+            g.SetColor (Color.White);
+            g.LineWidth = 1;
+            g.DrawLine (Left, frameTop + ControlPanelHeight, Right, frameTop + ControlPanelHeight);
+            for (int i = 0; i <= 10; i++) {
+                float x = Left + (Right - Left) * i / 10;
+                g.DrawLine (x, frameTop + ControlPanelHeight - 4, x, frameTop + ControlPanelHeight);
+                if (i % 2 != 0)
+                    continue;
+                var label = showFrequency ? CircuitElm.getUnitText (MaxFrequency * i / 10, "Hz") : CircuitElm.getUnitText (_timeBarStartTime + _timeBarDuration * i / 10, "s");
+                var m = g.MeasureString (label, _timeFont);
+                g.DrawAndFillTextLine (label, x - m.Width / 2, frameTop + 4, 0, _timeFont, Color.White, Color.Clear);
+            }
         }
     }
 }

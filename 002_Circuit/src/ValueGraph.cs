@@ -31,6 +31,14 @@ namespace Circuit
         static readonly Color minorLineColor;
         static readonly Color majorLineColor;
 
+		static ValueGraph()
+		{
+			_font = Font.SmallFont;
+			_lineFontHeight = (float)_font.Size;
+			minorLineColor = new Color(0x30, 0x30, 0x60);
+			majorLineColor = new Color(0x50, 0x50, 0x90);
+		}
+
 		public ValueGraph(Scope scope, TrackValues values)
 		{
 		}
@@ -43,9 +51,30 @@ namespace Circuit
 		/// </summary>
 		public double Center { get; set; }
 
+		/// <summary>
+		/// Fits the range of values to the frame: the lines stand a whole value apart, from the
+		/// range's whole top down, and a flat range opens to one value each way.
+		/// </summary>
 		public void Setup(double minValue, double maxValue, RectangleF frame)
 		{
+			if (maxValue - minValue < 1e-12) {
+				minValue -= 1;
+				maxValue += 1;
+			}
+			_minValue = minValue;
+			_maxValue = maxValue;
+			_height = (float)(maxValue - minValue);
+			_top = frame.Top;
+			_pixelsPerValue = frame.Height / (maxValue - minValue);
+			_majorSkip = 1;
+			_minLine = System.Math.Ceiling(minValue);
+			Center = (minValue + maxValue) / 2;
 		}
+
+		/// <summary>
+		/// Where a value stands down the graph.
+		/// </summary>
+		public float Y(double value) => (float)(_top + (_maxValue - value) * _pixelsPerValue);
 
 		public void Draw(IGraphics g, TimeGraph time)
 		{
