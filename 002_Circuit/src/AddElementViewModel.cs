@@ -36,7 +36,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                return null;
+                return elements;
             }
         }
 
@@ -50,6 +50,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
+                templateCircuit = value;
             }
         }
 
@@ -63,6 +64,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
+                desiredWidth = value;
             }
         }
 
@@ -71,7 +73,21 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                searchText = value ?? "";
+                FindElements();
             }
+        }
+
+        /// <summary>
+        /// Turning a category's filter on shows only that category; turning it off shows all.
+        /// </summary>
+        private void SetFilter(LibraryCategory category, bool on)
+        {
+            if (on)
+                filterCategory = category;
+            else if (filterCategory == category)
+                filterCategory = LibraryCategory.All;
+            FindElements();
         }
 
         public bool FilterBasic
@@ -79,6 +95,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                SetFilter(LibraryCategory.Basic, value);
             }
         }
 
@@ -87,6 +104,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                SetFilter(LibraryCategory.Analog, value);
             }
         }
 
@@ -95,6 +113,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                SetFilter(LibraryCategory.Silicon, value);
             }
         }
 
@@ -103,6 +122,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                SetFilter(LibraryCategory.Digital, value);
             }
         }
 
@@ -111,6 +131,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                SetFilter(LibraryCategory.ICs, value);
             }
         }
 
@@ -119,12 +140,36 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                SetFilter(LibraryCategory.Circuit, value);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FindElements()
         {
+            var upper = searchText.Trim().ToUpperInvariant();
+            elements = allElements.FindAll(e =>
+                (filterCategory == LibraryCategory.All || e.Category == filterCategory) &&
+                (upper.Length == 0 || e.UpperName.Contains(upper)));
+            OnPropertyChanged(nameof(Elements));
+        }
+
+        /// <summary>
+        /// The group an element is offered in, from what it is.
+        /// </summary>
+        private static LibraryCategory CategoryOf(CircuitElm e)
+        {
+            if (e is WireElm || e is ResistorElm || e is VoltageElm || e is GroundElm || e is SwitchElm || e is CurrentElm)
+                return LibraryCategory.Basic;
+            if (e is SubcircuitHolder || e is SubcircuitElm || e is PortElm)
+                return LibraryCategory.Circuit;
+            if (e is Diode || e is OpAmpElm)
+                return LibraryCategory.Silicon;
+            if (e is GateElm)
+                return LibraryCategory.Digital;
+            if (e is ChipElm)
+                return LibraryCategory.ICs;
+            return LibraryCategory.Analog;
         }
 
         /// <summary>
@@ -134,6 +179,23 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AddElementViewModel(Theme theme = null, bool supportsSubsystems = true, bool supportsAccelerometer = true, bool supportsArduino = true, bool supportsAudioRecording = true, bool supportsAudioPlayback = true)
         {
+            TemplateCircuit = new CirSim(new NoCircuitRepo());
+            if (theme != null)
+                TemplateCircuit.Theme = theme;
+            foreach (var e in TemplateCircuit.CreateTemplates())
+            {
+                // What the platform cannot do is left out of the catalogue.
+                if (!supportsAudioPlayback && e.NeedsAudioSimBandwidth)
+                    continue;
+                if (!supportsArduino && e is IArduinoController)
+                    continue;
+                var category = CategoryOf(e);
+                if (!supportsSubsystems && category == LibraryCategory.Circuit)
+                    continue;
+                AddElement(e, category);
+            }
+            allElements.Sort((a, b) => string.Compare(a.UpperName, b.UpperName, System.StringComparison.Ordinal));
+            FindElements();
         }
 
         /// <summary>
@@ -142,6 +204,7 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddElement(CircuitElm e, LibraryCategory category, string keyEquiv = null)
         {
+            allElements.Add(new LibraryElement(e, category) { KeyEquivalent = keyEquiv });
         }
     }
 }

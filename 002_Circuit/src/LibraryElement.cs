@@ -30,6 +30,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
+                elm = value;
             }
         }
 
@@ -43,6 +44,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
+                category = value;
             }
         }
 
@@ -56,6 +58,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
+                name = value;
             }
         }
 
@@ -69,6 +72,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
+                upper = value;
             }
         }
 
@@ -81,12 +85,20 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
+                key = value;
             }
         }
 
+        /// <summary>
+        /// The entry's name is the element's description.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public LibraryElement(CircuitElm elm, LibraryCategory category)
         {
+            Element = elm;
+            Category = category;
+            Name = elm.LocalizedDescriptionText;
+            UpperName = Name.ToUpperInvariant();
         }
     }
 }

@@ -56,6 +56,15 @@ namespace Circuit {
 		}
 
 		partial class PartsListItemComparer : IComparer<PartsListItem> {
+			/// <summary>
+			/// By type, then name, then properties.
+			/// </summary>
+			public int Compare (PartsListItem x, PartsListItem y) {
+				int c = string.CompareOrdinal (x.Type, y.Type);
+				if (c == 0)
+					c = string.CompareOrdinal (x.Name, y.Name);
+				return c != 0 ? c : string.CompareOrdinal (x.PropertiesString, y.PropertiesString);
+			}
 		}
 	}
 
@@ -88,6 +97,11 @@ namespace Circuit {
 			// properties group together.
 			Name = Type;
 			Properties = new List<KeyValuePair<string, string>> ();
+			// The element's settings, as its edit entries give them.
+			foreach (var p in e.EditParameters) {
+				int i = p.IndexOf ('=');
+				Properties.Add (new KeyValuePair<string, string> (p.Substring (0, i), p.Substring (i + 1)));
+			}
 		}
 	}
 }

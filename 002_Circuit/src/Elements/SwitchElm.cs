@@ -73,6 +73,9 @@ namespace Circuit.Elements
 			mp2 = new CircuitPoint();
 			interpPoint(lead1, lead2, mp1, 0.5, 0.4);
 			interpPoint(lead1, lead2, mp2, 0.5, 0.2);
+			PostPosition = new[] { point1, point2 };
+			_plates[0] = lead1;
+			_plates[1] = lead2;
 		}
 
 		protected override void draw(IGraphics g)

@@ -1,0 +1,46 @@
+using System.IO;
+using System.Linq;
+using Circuit;
+using Circuit.Elements;
+using Xunit;
+
+namespace Circuit.Tests
+{
+	public class CatalogueTests
+	{
+		[Fact]
+		public void SearchAndCategoriesFilterTheCatalogue ()
+		{
+			var vm = new AddElementViewModel ();
+			int all = vm.Elements.Count ();
+			vm.SearchText = "res";
+			Assert.IsType<ResistorElm> (Assert.Single (vm.Elements).Element);
+			vm.SearchText = "";
+			vm.FilterDigital = true;
+			Assert.All (vm.Elements, e => Assert.IsAssignableFrom<GateElm> (e.Element));
+			vm.FilterDigital = false;
+			Assert.Equal (all, vm.Elements.Count ());
+			Assert.DoesNotContain (new AddElementViewModel (supportsSubsystems: false).Elements, e => e.Category == LibraryCategory.Circuit);
+		}
+
+		[Fact]
+		public void HelpHasAPagePerElement ()
+		{
+			var dir = Path.Combine (Path.GetTempPath (), "help-" + System.Guid.NewGuid ());
+			new HelpGenerator (dir, true).Generate ();
+			var names = new AddElementViewModel ().Elements.Select (e => e.Element.GetType ().Name + ".html");
+			Assert.Equal (names.Append ("index.html").OrderBy (n => n), Directory.GetFiles (dir).Select (Path.GetFileName).OrderBy (n => n));
+			Assert.Contains ("<svg ", File.ReadAllText (Path.Combine (dir, "ResistorElm.html")));
+			Directory.Delete (dir, true);
+		}
+
+		[Fact]
+		public void PartsListMergesAndSorts ()
+		{
+			var parts = new PartsList (DrawingTests.Divided ().Elements);
+			Assert.Equal (parts.Items.OrderBy (i => i.Type, System.StringComparer.Ordinal).Select (i => i.Type), parts.Items.Select (i => i.Type));
+			Assert.Equal (2, parts.Items.Single (i => i.Type == "WireElm").Count);
+			Assert.StartsWith ("<table><tr><td>1</td><td>GroundElm</td>", parts.Html);
+		}
+	}
+}
