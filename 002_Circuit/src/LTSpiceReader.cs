@@ -1,4 +1,6 @@
-using CirSimLib;
+using System;
+using System.Linq;
+using Circuit.Elements;
 using System.Runtime.CompilerServices;
 
 namespace Circuit
@@ -13,9 +15,23 @@ namespace Circuit
 		/// </summary>
 		static readonly char[] WS = new [] { ' ' };
 
+		/// <summary>
+		/// Each part line ("V1 N001 0 5") gives its value to the source of the circuit that has the
+		/// part's name; comments, directives and parts the circuit has not are passed over.
+		/// </summary>
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public void Read (string text, CirSim circuit)
 		{
+			foreach (var raw in text.Split ('\n')) {
+				var line = raw.Trim ();
+				if (line.Length == 0 || line[0] == '*' || line[0] == '.')
+					continue;
+				var fields = line.Split (WS, StringSplitOptions.RemoveEmptyEntries);
+				var elm = circuit.Elements.FirstOrDefault (e => e.Name == fields[0]);
+				if (elm != null && fields.Length > 3)
+					SetElmValue (elm, fields[3]);
+			}
+			circuit.SetNeedsAnalysis ();
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]

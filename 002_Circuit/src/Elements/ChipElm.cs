@@ -1093,17 +1093,13 @@ public class GroundElm : CircuitElm
 		const int segments = 3;
 		int[] segmentLengths = { (int)(Circuit.GridSize * 0.7), (int)(Circuit.GridSize * 0.5), (int)(Circuit.GridSize * 0.3) };
 
-		var components = DivideIntoComponents(dy == 0 ? x : y, dy == 0 ? x2 : y2, Circuit.GridSize);
-
 		for (int i = 0; i < segments; i++) {
-			// The three bars sit at offsets −4, 6 and 16 px from the end point.
-			double segY = dy == 0 ? point2.Y + (i * 10 - 4) * -1 : 0;
-			double segX = dx == 0 ? point2.X + (i * 10 - 4) : 0;
-
-			for (int j = 1; j < components.Count; j += 2) {
-				g.DrawLine(Color.Gray, dx == 0 ? (int)segX : (int)components[j - 1], dy == 0 ? (int)segY : (int)components[j - 1],
-					dx == 0 ? (int)segX : (int)components[j], dy == 0 ? (int)segY : (int)components[j]);
-			}
+			// The three bars sit at offsets −4, 6 and 16 px from the end point, across the lead,
+			// each shorter than the one before.
+			var a = new CircuitPoint();
+			var b = new CircuitPoint();
+			interpPoint2(point1, point2, a, b, 1 + (i * 10 - 4) / dn, segmentLengths[i] / dn);
+			g.DrawLine(Color.Gray, a, b);
 		}
 
 		doDots(g);
@@ -1118,6 +1114,8 @@ public class GroundElm : CircuitElm
     {
         base.UpdatePoints();
         calcLeads(42);
+        // The bars reach 16 past point2, and as far to each side.
+        setBbox(point1, point2, 16);
     }
 
     /// <summary>

@@ -57,6 +57,29 @@ namespace Circuit.Elements  {
 			}
 		}
 
+		/// <summary>
+		/// The source's settings, for an importer to write.
+		/// </summary>
+		public SourceSettings ElementDataProvider => new SourceSettings(this);
+
+		public class SourceSettings
+		{
+			readonly WaveformElm _source;
+
+			public SourceSettings(WaveformElm source)
+			{
+				_source = source;
+			}
+
+			/// <summary>
+			/// A current source's current: its peak value.
+			/// </summary>
+			public double CurrentValue { set => _source.maxValue = value; }
+			public double PeakValue { set => _source.maxValue = value; }
+			public double Frequency { set => _source.frequency = value; }
+			public int WaveForm { set => _source.waveform = value; }
+		}
+
 		public override string dump() => base.dump() + " " + waveform + " " + dumpValue(frequency) + " " + dumpValue(maxValue) + " " + dumpValue(bias) + " " + dumpValue(phaseShift) + " " + dumpValue(dutyCycle);
 		
         /// <summary>
@@ -130,6 +153,8 @@ namespace Circuit.Elements  {
         
         public override void UpdatePoints () {
             base.UpdatePoints();
+            // The leads stop at the source's circle.
+            calcLeads(circleSize * 2);
             if (waveform == WF_DEPENDENT && dependentType != DEP_NONE) {
                 _dependentPolygon = calcArrow(point1, point2, DCSize/2, DCSize/2);
             } else {
@@ -185,6 +210,11 @@ namespace Circuit.Elements  {
 		}
         
 		protected void drawWaveform(IGraphics g, ref CircuitPointD center) {
+            // The source's circle, with a period of its sine inside when it is one.
+            g.DrawOval(center.X - circleSize, center.Y - circleSize, 2 * circleSize, 2 * circleSize);
+            if (waveform == WF_AC)
+                for (int i = 0; i != 16; i++)
+                    g.DrawLine(center.X - 10 + i * 20 / 16.0, center.Y - 6 * Math.Sin(i * Math.PI / 8), center.X - 10 + (i + 1) * 20 / 16.0, center.Y - 6 * Math.Sin((i + 1) * Math.PI / 8));
             if (waveform == WF_DC)
                 DrawDC(g);
             else
@@ -227,5 +257,14 @@ namespace Circuit.Elements  {
 
             reset();
         }
+	}
+
+	/// <summary>
+	/// The waveform codes of a source.
+	/// </summary>
+	public static class ElementTypeConstants
+	{
+		public const int DC = 0;
+		public const int AC = 1;
 	}
 }
