@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
 namespace Circuit
@@ -28,11 +29,15 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Write (object bits)
 		{
+			_pendingEntry += bits;
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void WriteLine (object line)
 		{
+			var text = _pendingEntry + line;
+			_pendingEntry = null;
+			Debug.WriteLine (text);
 		}
 
 		/// <summary>
@@ -43,16 +48,23 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void WriteLine (string format, params object[] args)
 		{
+			WriteLine ((object)string.Format (format, args));
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void WriteLine ()
 		{
+			WriteLine ((object)"");
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Error (string line)
 		{
+			// The same error twice in a row is written once.
+			if (line == lastEx)
+				return;
+			lastEx = line;
+			WriteLine ((object)("ERROR: " + line));
 		}
 
 		/// <summary>
@@ -63,16 +75,21 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Error (string format, params object[] args)
 		{
+			Error (string.Format (format, args));
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Error (string context, Exception ex)
 		{
+			Error (context + ": " + ex);
+			Logger?.TrackError?.Invoke (ex, new Dictionary<string, string> { ["Context"] = context });
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Error (Exception ex)
 		{
+			Error (ex.ToString ());
+			Logger?.TrackError?.Invoke (ex, null);
 		}
 
 		public class LoggerExtras
@@ -89,6 +106,8 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Analytics (string name)
 		{
+			if (AnalyticsEnabled)
+				Logger?.TrackEvent?.Invoke (name, null);
 		}
 
 		/// <summary>
@@ -98,6 +117,7 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Analytics (string name, params (string Key, string Value)[] details)
 		{
+			Analytics (name, Array.ConvertAll (details, d => new AnalyticDetail (d.Key, d.Value)));
 		}
 
 		/// <summary>
@@ -106,6 +126,12 @@ namespace Circuit
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public static void Analytics (string name, params AnalyticDetail[] details)
 		{
+			if (!AnalyticsEnabled)
+				return;
+			var props = new Dictionary<string, string> ();
+			foreach (var d in details)
+				props[d.Key] = d.Value;
+			Logger?.TrackEvent?.Invoke (name, props);
 		}
 
 		public struct AnalyticDetail
@@ -133,11 +159,17 @@ namespace Circuit
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			public PerfCounter (string path)
 			{
+				Path = path;
+				_durs = new List<double> ();
 			}
 
+			/// <summary>
+			/// Marks the start of a run, in milliseconds of the process's clock.
+			/// </summary>
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			public void Begin ()
 			{
+				_durs.Add (Stopwatch.GetTimestamp () * 1000.0 / Stopwatch.Frequency);
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using CrossGraphics;
 using UIKit;
@@ -27,8 +28,9 @@ namespace Circuit {
 
         public float VerticalPadding {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { _verticalPadding = value; SetNeedsDisplay(); }
         }
+        float _verticalPadding = 4;
 
         public Multimeter (float fontScale = 1) {
 			// Label fonts come in two sizes, each regular then bold: indexes 0 and 1 at 1.4 times
@@ -79,25 +81,25 @@ namespace Circuit {
         public event Action<CircuitElm, int> ToggleScopeValue
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            add { }
+            add { _toggleScopeValue += value; }
             [MethodImpl(MethodImplOptions.NoInlining)]
-            remove { }
+            remove { _toggleScopeValue -= value; }
         }
 
         public bool Sizeable { get; }
 
-        public string Title { get; }
+        public string Title { get; private set; }
 
         public CircuitElm Element
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { _element = value; Update(); }
         }
 
         public bool FullRowSelect
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { _fullRowSelect = value; SetNeedsDisplay(); }
         }
 
         List<HitRegion> _hitRegions;
@@ -106,12 +108,13 @@ namespace Circuit {
         /// </summary>
         class HitRegion {
             public int InfoIndex;
+            public System.Drawing.RectangleF Frame;
         }
 
         public bool RoundedBackground
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { _roundedBackground = value; SetNeedsDisplay(); }
         }
         float _revWidth;
 
@@ -130,8 +133,30 @@ namespace Circuit {
             }
         }
 
+        /// <summary>
+        /// A touch on a row of a value the scope can show toggles it there.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void TouchesBegan(System.Drawing.PointF loc) {
+            if (_element == null || _hitRegions == null)
+                return;
+            foreach (var r in _hitRegions) {
+                if (r.Frame.Contains(loc) && ValueIndex(_infos[r.InfoIndex]) >= 0) {
+                    _toggleScopeValue?.Invoke(_element, ValueIndex(_infos[r.InfoIndex]));
+                    UpdateScopeState();
+                    SetNeedsDisplay();
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The value of the element a reading shows, as a scope track takes it (0 voltage, 1
+        /// current, 2 power), or -1 when it shows another.
+        /// </summary>
+        static int ValueIndex(string info) {
+            var name = info == null ? "" : info.Split('=')[0].Trim();
+            return name == "Vd" || name == "V" ? 0 : name == "I" ? 1 : name == "P" ? 2 : -1;
         }
 
         bool _updateOnDraw;
@@ -139,7 +164,7 @@ namespace Circuit {
         public bool UpdateOnDraw
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { _updateOnDraw = value; }
         }
 
 
@@ -148,7 +173,7 @@ namespace Circuit {
         public bool DrawElementTitle
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { _drawElementTitle = value; SetNeedsDisplay(); }
         }
 
         string etitle;
@@ -156,7 +181,7 @@ namespace Circuit {
         public string ElementTitle
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set { }
+            set { etitle = value; Update(); }
         }
 
         /// <summary>
@@ -164,16 +189,91 @@ namespace Circuit {
         /// </summary>
         const string ReversePolarityTitle = "Reverse Polarity";
 
+        /// <summary>
+        /// The element's title, then a row for each reading: its name, its number large and its
+        /// unit, and the colour of the scope track that shows it.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Draw (IGraphics c) {
+            if (_updateOnDraw)
+                Update ();
+            var b = Bounds;
+            _valFontHeight = c.MeasureString ("0", ValFont).Height;
+            _labelFontHeight = c.MeasureString ("M", LabelFont).Height;
+            _unitsFontHeight = c.MeasureString ("M", UnitsFont).Height;
+            _lineHeight = Math.Max (_valFontHeight, _labelFontHeight) + 2 * _verticalPadding;
+            if (_needsUnitsWidth) {
+                _unitsWidth = c.MeasureString ("mW", UnitsFont).Width;
+                _needsUnitsWidth = false;
+            }
+            var rows = _infoCount + (_drawElementTitle ? 1 : 0);
+            _desiredHeight = rows * _lineHeight;
+            var back = new System.Drawing.RectangleF (b.X, b.Y, b.Width, Math.Max (b.Height, _desiredHeight));
+            if (_roundedBackground)
+                c.DrawAndFillRoundedRectangle (BackColor, BackColor, back, 8);
+            else
+                c.DrawAndFillRectangle (BackColor, BackColor, back);
+            _hitRegions = new List<HitRegion> ();
+            var y = b.Y;
+            if (_drawElementTitle) {
+                c.DrawAndFillTextLine (Title ?? "", b.X + 8, y + _verticalPadding, b.Width - 16, _labelFonts[1], BrightColor, Color.Clear);
+                y += _lineHeight;
+            }
+            for (int i = 0; i != _infoCount; i++) {
+                var parts = _infos[i].Split ('=');
+                var label = parts[0].Trim ();
+                var value = parts.Length > 1 ? parts[1].Trim () : "";
+                var unit = "";
+                int sp = value.LastIndexOf (' ');
+                if (sp > 0) {
+                    unit = value.Substring (sp + 1);
+                    value = value.Substring (0, sp);
+                }
+                var row = new System.Drawing.RectangleF (b.X, y, b.Width, _lineHeight);
+                if (_scopeStates != null && _scopeStates[i] != null) {
+                    var mark = _fullRowSelect ? row : new System.Drawing.RectangleF (b.X, y, 6, _lineHeight);
+                    c.DrawAndFillRectangle (_scopeColor[i], _fullRowSelect ? _scopeColor[i].WithAlpha (64) : _scopeColor[i], mark);
+                }
+                c.DrawAndFillTextLine (label, b.X + 12, y + _verticalPadding, 0, LabelFont, TextColor, Color.Clear);
+                var vw = c.MeasureString (value, ValFont).Width;
+                c.DrawAndFillTextLine (value, b.Right - 12 - _unitsWidth - 6 - vw, y + _verticalPadding, 0, ValFont, BrightColor, Color.Clear);
+                c.DrawAndFillTextLine (unit, b.Right - 12 - _unitsWidth, y + _verticalPadding + _valFontHeight - _unitsFontHeight, 0, UnitsFont, TextColor, Color.Clear);
+                _hitRegions.Add (new HitRegion { InfoIndex = i, Frame = row });
+                y += _lineHeight;
+            }
         }
 
+        /// <summary>
+        /// Which readings a scope of the circuit shows, and in what colour.
+        /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         void UpdateScopeState () {
+            _scopeStates = new ScopeTrackRetentionPolicy?[_infoCount];
+            _scopeColor = new Color[_infoCount];
+            _brightScopeColor = new Color[_infoCount];
+            var tracks = _element?.Circuit?.Scopes.SelectMany (s => s.Plots).ToList () ?? new List<ScopeTrack> ();
+            for (int i = 0; i != _infoCount; i++) {
+                var k = ValueIndex (_infos[i]);
+                var t = tracks.FirstOrDefault (x => x.Expression is ElementValueExpression e && e.Element == _element && e.ValueIndex == k);
+                if (t == null)
+                    continue;
+                _scopeStates[i] = ScopeTrackRetentionPolicy.Retain;
+                _scopeColor[i] = t._color;
+                _brightScopeColor[i] = t._color.WithAlpha (255);
+            }
 		}
 
+		/// <summary>
+		/// Reads the element's readings again: the meter lines it gives, each "name = value unit".
+		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Update () {
+			Title = etitle ?? _element?.LocalizedDescriptionText;
+			_infos = _element == null ? new string[0] : _element.MeterInfos.Where (s => s != null && s.Contains ('=')).ToArray ();
+			_infoCount = _infos.Length;
+			_needsUnitsWidth = true;
+			UpdateScopeState ();
+			SetNeedsDisplay ();
 		}
 	}
 }

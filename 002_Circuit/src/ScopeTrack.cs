@@ -283,6 +283,12 @@ public class ScopeTrack
 	/// </summary>
 	public CircuitElm Element => _expression?.Elements.FirstOrDefault();
 
+	/// <summary>
+	/// What the track shows: an element's voltage, current or power, another expression, or
+	/// nothing.
+	/// </summary>
+	public ScopeValueType Type => _expression == null ? ScopeValueType.None : _expression is ElementValueExpression e ? (ScopeValueType)(e.ValueIndex + 1) : ScopeValueType.Expression;
+
 	public void ClearElement()
 	{
 		_expression = null;
@@ -556,6 +562,18 @@ public class ScopeTrack
 	string FrequencyString => CircuitElm.getUnitText(Frequency, "Hz");
 } // HS: ScopeTrack
 
+
+/// <summary>
+/// What a track shows.
+/// </summary>
+public enum ScopeValueType
+{
+	None,
+	Voltage,
+	Current,
+	Power,
+	Expression
+}
 
 /// <summary>
 /// Whether a track keeps its values when its scope is closed.

@@ -36,6 +36,12 @@ namespace CrossGraphics
 	{
 		public RectangleF Bounds { get; set; }
 
+		/// <summary>
+		/// Where the content stands in its canvas: a negative value measures from the far edge.
+		/// </summary>
+		public float PositionX { get; set; }
+		public float PositionY { get; set; }
+
 		public event PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>Raised when the content asks to be drawn again.</summary>

@@ -103,6 +103,25 @@ namespace CrossGraphics
 		public enum FontTrait { None = 0, Bold = 1, Italic = 2, Monospace = 4 }
 	}
 
+	public enum FontWeight { Regular, Bold }
+
+	/// <summary>
+	/// A family of the system's fonts at a size and weight, from which a Font is made.
+	/// </summary>
+	public class FontFamily
+	{
+		public double Size { get; }
+		public FontWeight Weight { get; }
+
+		FontFamily (double size, FontWeight weight)
+		{
+			Size = size;
+			Weight = weight;
+		}
+
+		public static FontFamily SystemFontOfSize (double size, FontWeight weight = FontWeight.Regular) => new FontFamily (size, weight);
+	}
+
 	public class Font
 	{
 		public const double SystemFontSize = 14;
@@ -117,6 +136,11 @@ namespace CrossGraphics
 			FamilyName = familyName;
 			Size = size;
 			Traits = traits;
+		}
+
+		public Font (FontFamily family)
+			: this ("System", family.Size, family.Weight == FontWeight.Bold ? Text.FontTrait.Bold : Text.FontTrait.None)
+		{
 		}
 
 		public static Font DefaultWithSize (double size) => new Font ("System", size);

@@ -99,6 +99,10 @@ namespace UIKit
 		public static UIFont SystemFontOfSize (nfloat size) => new UIFont (".SFUI", size);
 
 		public static UIFont BoldSystemFontOfSize (nfloat size) => new UIFont (".SFUI-Bold", size);
+
+		/// <summary>The standard sizes of text and of button titles, in points.</summary>
+		public static nfloat SystemFontSize => 14;
+		public static nfloat ButtonFontSize => 18;
 	}
 
 	/// <summary>The general pasteboard keeps its items in memory, for this process.</summary>
