@@ -1679,7 +1679,7 @@ namespace Circuit
                     if (!isEndpoint && pt.TestPointOnLine(wire.Post(0), wire.Post(1)))
                     {
                         CircuitPoint pos1 = wire.Post(0);
-                        CircuitPoint pos2 = wire.Post(1);
+                        CircuitPoint pos2 = new CircuitPoint(wire.Post(1));
                         // The original wire is shortened to pos1–pt and a new wire covers pt–pos2.
                         // Both halves then receive the original AutoRouteData, if there was any.
                         wire.SetPoints(pos1.X, pos1.Y, pt.X, pt.Y);
@@ -2072,7 +2072,7 @@ namespace Circuit
                                 path.Nodes.Add(new PostRef(wire, end));
                                 path.Nodes.Add(new PostRef(wire, 1 - end));
                                 cur = new CircuitPoint(wire.Post(1 - end));
-                                var others = elmList.Where(e => e != wire && HasPostAt(e, cur)).ToList();
+                                var others = elmList.Where(e => e != wire && HadPostAt(e, cur)).ToList();
                                 var next = others.Count == 1 ? others[0] as WireElm : null;
                                 if (next != null && IsRelocatable(next) && !path.Nodes.Any(n => n.Element == next))
                                 {
@@ -2103,6 +2103,11 @@ namespace Circuit
                 }
             }
         }
+
+        /// <summary>
+        /// Whether an element had a post at p before the move so far.
+        /// </summary>
+        bool HadPostAt(CircuitElm e, CircuitPoint p) => e.Selected ? HasPostAt(e, new CircuitPoint(p.X + _moveDx, p.Y + _moveDy)) : HasPostAt(e, p);
 
         bool IsRelocatable(WireElm w) => !w.Selected && w.IsSelectionRelocatable && (w.AutoRouteData == null || !w.AutoRouteData.ExemptFromDeletion);
 
