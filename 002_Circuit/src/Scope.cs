@@ -315,6 +315,35 @@ namespace Circuit
             // The stopwatch starts on the first touch and is never stopped here.
             if (!wallTime.IsRunning)
                 wallTime.Start();
+
+            // One finger reads the values under it; two pan the time.
+            if (_activeTouches.Count == 1 && _lastTimeGraph != null)
+                PlaceCursor(touches[0].Point.X);
+            else if (_activeTouches.Count == 2) {
+                _panning = true;
+                _panStartPt = touches[0].Point;
+                _panStartOffset = _timeOffset;
+                _cursor = null;
+            }
+        }
+
+        public override void TouchesMoved(CanvasTouch[] touches)
+        {
+            if (_cursor != null && _activeTouches.Count == 1) {
+                PlaceCursor(touches[0].Point.X);
+                _cursorMoved = true;
+            }
+        }
+
+        /// <summary>
+        /// The cursor on the sample nearest the time at x, with a box for every track.
+        /// </summary>
+        void PlaceCursor(float x)
+        {
+            if (_cursor == null)
+                _cursor = new ScopeCursor();
+            _cursor.Update(_tracks, _lastTimeGraph.IndexAt(x), _tracks.Length >= 32 ? uint.MaxValue : (1u << _tracks.Length) - 1);
+            SetNeedsDisplay();
         }
 
         void ScaleTime(double scale)

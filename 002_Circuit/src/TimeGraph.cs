@@ -60,6 +60,7 @@ namespace Circuit
             float left, float right, double maxFrequency)
         {
             _nowIndex = nowIndex;
+            _times = times;
             // nowIndex must already have been written, otherwise this reads a stale or zero time.
             _nowTime = times[_nowIndex];
             Right = right;
@@ -83,7 +84,6 @@ namespace Circuit
             } else {
                 // The view ends timeOffset before now and spans the display duration; the samples
                 // after its end are the offset ones.
-                _times = times;
                 uint i = nowIndex;
                 while (i > 0 && nowIndex - i < numRecords && times[i] > _nowTime - timeOffset)
                     i--;
@@ -102,6 +102,18 @@ namespace Circuit
         /// The index of the first sample shown.
         /// </summary>
         public uint FirstIndex => _nowIndex - NumOffsetSamples - (NumDisplaySamples - 1);
+
+        /// <summary>
+        /// The sample shown at x, the first whose time is not before the time there.
+        /// </summary>
+        public uint IndexAt (float x)
+        {
+            double t = _timeBarStartTime + (x - Left) / PixelsPerSec;
+            uint i = FirstIndex, last = FirstIndex + NumDisplaySamples - 1;
+            while (i < last && _times[i] < t)
+                i++;
+            return i;
+        }
 
         /// <summary>
         /// Where a time stands across the graph.
