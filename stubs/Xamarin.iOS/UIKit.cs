@@ -610,6 +610,32 @@ namespace UIKit
 		public bool AllowsPickingMultipleItems { get; set; }
 
 		public UIBarButtonItem[] AdditionalLeadingNavigationBarButtonItems { get; set; }
+
+		/// <summary>Where imported documents are kept: the user's documents folder.</summary>
+		public string DocumentsDirectory { get; set; } = Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments);
+
+		/// <summary>
+		/// What a tap on the browser's create button does: the delegate is asked for a new document, and the file
+		/// it hands back is copied or moved into the documents folder and reported as imported.
+		/// </summary>
+		public void RequestDocumentCreation ()
+		{
+			Delegate?.DidRequestDocumentCreation (this, (url, mode) => {
+				if (url == null || mode == UIDocumentBrowserImportMode.None)
+					return;
+				System.IO.Directory.CreateDirectory (DocumentsDirectory);
+				var name = System.IO.Path.GetFileNameWithoutExtension (url.Path);
+				var ext = System.IO.Path.GetExtension (url.Path);
+				var dest = System.IO.Path.Combine (DocumentsDirectory, name + ext);
+				for (var i = 2; System.IO.File.Exists (dest); i++)
+					dest = System.IO.Path.Combine (DocumentsDirectory, $"{name} {i}{ext}");
+				if (mode == UIDocumentBrowserImportMode.Move)
+					System.IO.File.Move (url.Path, dest);
+				else
+					System.IO.File.Copy (url.Path, dest);
+				Delegate.DidImportDocument (this, url, NSUrl.FromFilename (dest));
+			});
+		}
 	}
 
 	public class UIDocumentBrowserViewControllerDelegate : NSObject

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Circuit2.Tests
 {
+	[Collection ("Document")]
 	public class DocumentTests
 	{
 		/// <summary>A two-port part with one value, standing for the library's parts.</summary>
@@ -45,6 +46,20 @@ namespace Circuit2.Tests
 			Assert.Same (lamps[1].Ports[0], w.ActiveEndPort);
 			Assert.Same (w, lamps[0].Ports[1].FirstConnection);
 			Assert.False (c.CanUndo);
+		}
+
+		[Fact]
+		public void CreatingADocumentOpensTheBlankTemplate ()
+		{
+			var browser = new UIDocumentBrowserViewController (new[] { Views.DocumentsBrowserDelegate.DocumentType }) {
+				Delegate = new Views.DocumentsBrowserDelegate (),
+				DocumentsDirectory = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ()),
+			};
+
+			browser.RequestDocumentCreation ();
+
+			Assert.Equal (Path.Combine (browser.DocumentsDirectory, "Untitled.icircuit3d"), Document.Path);
+			Assert.Empty (Document.CircuitDocument.Circuit.Children);
 		}
 
 		[Fact]

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Circuit2.Tests
 {
+	[Collection ("Document")]
 	public class StartTests
 	{
 		[Fact]

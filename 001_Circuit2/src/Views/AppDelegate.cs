@@ -193,8 +193,16 @@ namespace Circuit2.Views
 
         public override void DidRequestDocumentCreation (UIDocumentBrowserViewController controller, Action<NSUrl, UIDocumentBrowserImportMode> importHandler)
         {
-            // No template can be chosen yet: the request is cancelled.
-            importHandler (null, UIDocumentBrowserImportMode.None);
+            // The template chooser is not in the build yet: a new document starts from the first
+            // built-in template, the blank one. It is made in the temporary folder and moved in.
+            var template = TemplateManager.Shared.BuiltinItems.FirstOrDefault ();
+            if (template == null) {
+                importHandler (null, UIDocumentBrowserImportMode.None);
+                return;
+            }
+            var url = NSUrl.FromFilename (Path.Combine (Path.GetTempPath (), "Untitled" + TemplateManager.Extension));
+            new CircuitDocument (url).LoadFromTemplate (template);
+            importHandler (url, UIDocumentBrowserImportMode.Move);
         }
 
         public override void DidImportDocument (UIDocumentBrowserViewController controller, NSUrl sourceUrl, NSUrl destinationUrl)
