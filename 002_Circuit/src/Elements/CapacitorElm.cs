@@ -200,6 +200,10 @@ namespace Circuit.Elements
         public override void UpdatePoints()
         {
             base.UpdatePoints();
+            // The plates stand 8 apart in the middle; the offsets across them below are in units,
+            // which interpPoint2 takes as fractions of the gap between the leads.
+            calcLeads(8);
+            double gap = Math.Max(distance(lead1, lead2), 1);
 
 
             if (SizeHeight == 0)
@@ -223,12 +227,12 @@ namespace Circuit.Elements
                     halfGap = Math.Abs(volts[0] - volts[1]).Round();
                     halfGap = halfGap.Constrain(3, 10);
                 }
-                interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight);
-                interpPoint2(lead1, lead2, plate2[0], plate2[1], 1d, plateHeight);
+                interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight / gap);
+                interpPoint2(lead1, lead2, plate2[0], plate2[1], 1d, plateHeight / gap);
 
                 var arrowOffset = 10;
-                interpPoint2(lead1, lead2, bplate1[0], bplate1[1], 0d, halfGap);
-                interpPoint2(lead1, lead2, eplate1[0], eplate1[1], 0d, halfGap * 2 + arrowOffset);
+                interpPoint2(lead1, lead2, bplate1[0], bplate1[1], 0d, halfGap / gap);
+                interpPoint2(lead1, lead2, eplate1[0], eplate1[1], 0d, (halfGap * 2 + arrowOffset) / gap);
 
                 // The arc has a quarter of the lead span as its radius and is centred three
                 // quarters along.
@@ -256,12 +260,12 @@ namespace Circuit.Elements
                     halfGap = Math.Abs(volts[0] - volts[1]).Round();
                     halfGap = halfGap.Constrain(3, 10);
                 }
-                interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight);
-                interpPoint2(lead1, lead2, plate2[0], plate2[1], 1d, plateHeight);
+                interpPoint2(lead1, lead2, plate1[0], plate1[1], 0d, plateHeight / gap);
+                interpPoint2(lead1, lead2, plate2[0], plate2[1], 1d, plateHeight / gap);
 
                 var arrowOffset = 10;
-                interpPoint2(lead1, lead2, bplate1[0], bplate1[1], 0d, halfGap);
-                interpPoint2(lead1, lead2, eplate1[0], eplate1[1], 0d, halfGap * 2 + arrowOffset);
+                interpPoint2(lead1, lead2, bplate1[0], bplate1[1], 0d, halfGap / gap);
+                interpPoint2(lead1, lead2, eplate1[0], eplate1[1], 0d, (halfGap * 2 + arrowOffset) / gap);
 
                 _arcRadius = Math.Abs(point2.Y - point1.Y) / 4f;
                 _arcCenter = new CircuitPoint(xc, point1.Y + _arcRadius * 3);

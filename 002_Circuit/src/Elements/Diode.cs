@@ -42,6 +42,24 @@ namespace Circuit.Elements
 
         public override string DescriptionText => "diode";
 
+        /// <summary>
+        /// The leads in their voltages, and in the middle a triangle pointing from anode to
+        /// cathode against the cathode's bar.
+        /// </summary>
+        protected override void draw(IGraphics g)
+        {
+            double mid = dn / 2;
+            setVoltageColor(g, volts[0]);
+            SymbolLine(g, 0, 0, mid - 8, 0);
+            setVoltageColor(g, volts[1]);
+            SymbolLine(g, mid + 8, 0, dn, 0);
+            g.SetColor(CirSim.whiteColor);
+            g.FillPolygon(SymbolPolygon(mid - 8, -8, mid - 8, 8, mid + 8, 0));
+            SymbolLine(g, mid + 8, -8, mid + 8, 8);
+            doDots(g);
+            drawPosts(g);
+        }
+
         public override void reset()
         {
             base.reset();

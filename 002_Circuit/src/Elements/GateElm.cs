@@ -122,6 +122,46 @@ namespace Circuit.Elements
         }
 
         public override string DescriptionText => not ? "NAND gate" : "AND gate";
+
+        /// <summary>
+        /// The outline of the gate's body, as points along the element and across it.
+        /// </summary>
+        protected virtual double[] BodyOutline(double lo, double hi)
+        {
+            // A box whose right half is rounded off.
+            var arc = ArcPoints((lo + hi) / 2, 0, hsize, -90, 90, 8);
+            var pts = new double[arc.Length + 4];
+            pts[0] = lo;
+            pts[1] = hsize;
+            pts[2] = lo;
+            pts[3] = -hsize;
+            arc.CopyTo(pts, 4);
+            return pts;
+        }
+
+        /// <summary>
+        /// The inputs from their posts to the body, the body, the output's bubble when inverted
+        /// and the output lead, each lead in its voltage.
+        /// </summary>
+        protected override void draw(IGraphics g)
+        {
+            double lo = distance(point1, lead1), hi = distance(point1, lead2);
+            for (int i = 0; i != inputCount; i++)
+            {
+                setVoltageColor(g, volts[i]);
+                g.DrawLine(_inPosts[i], InterpolateSpiral(lo, _inPosts[i].Y - y + _inPosts[i].X - x));
+            }
+            setVoltageColor(g, volts[inputCount]);
+            SymbolLine(g, hi + (not ? bubbleDiameter : 0), 0, dn, 0);
+            g.SetColor(CirSim.whiteColor);
+            g.DrawPolygon(SymbolPolygon(BodyOutline(lo, hi)));
+            if (not)
+            {
+                var c = InterpolateSpiral(hi + bubbleDiameter / 2.0);
+                g.DrawCircle(c, bubbleDiameter / 2.0);
+            }
+            setBbox(InterpolateSpiral(0, -hsize - 8 * inputCount), InterpolateSpiral(dn, hsize + 8 * inputCount), 0);
+        }
     }
 
     /// <summary>
@@ -138,5 +178,20 @@ namespace Circuit.Elements
         protected override bool calcFunction(bool[] inputs) => inputs.Any(b => b);
 
         public override string DescriptionText => not ? "NOR gate" : "OR gate";
+
+        /// <summary>
+        /// A hollow back and two curves that meet at the output.
+        /// </summary>
+        protected override double[] BodyOutline(double lo, double hi)
+        {
+            var top = ArcPoints(lo, hsize * 1.5, hsize * 2.5, -90, -36.87, 6);
+            var bottom = ArcPoints(lo, -hsize * 1.5, hsize * 2.5, 36.87, 90, 6);
+            var back = ArcPoints(lo - hsize * 1.5, 0, hsize * 1.8, 33.69, -33.69, 6);
+            var pts = new double[top.Length + bottom.Length + back.Length];
+            top.CopyTo(pts, 0);
+            bottom.CopyTo(pts, top.Length);
+            back.CopyTo(pts, top.Length + bottom.Length);
+            return pts;
+        }
     }
 }

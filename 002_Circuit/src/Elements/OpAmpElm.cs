@@ -98,6 +98,26 @@ namespace Circuit.Elements
 
         public override double getVoltageDiff() => volts[2] - volts[1];
 
+        /// <summary>
+        /// A triangle pointing to the output, the inverting input above and the other below, each
+        /// lead in its voltage.
+        /// </summary>
+        protected override void draw(IGraphics g)
+        {
+            setVoltageColor(g, volts[0]);
+            SymbolLine(g, 0, -16, 16, -16);
+            setVoltageColor(g, volts[1]);
+            SymbolLine(g, 0, 16, 16, 16);
+            setVoltageColor(g, volts[2]);
+            SymbolLine(g, dn - 16, 0, dn, 0);
+            g.SetColor(CirSim.whiteColor);
+            g.DrawPolygon(SymbolPolygon(16, -28, 16, 28, dn - 16, 0));
+            SymbolLine(g, 20, -16, 28, -16);
+            SymbolLine(g, 20, 16, 28, 16);
+            SymbolLine(g, 24, 12, 24, 20);
+            setBbox(InterpolateSpiral(0, -28), InterpolateSpiral(dn, 28), 0);
+        }
+
         public override void getInfo(string[] arr)
         {
             arr[0] = "op-amp";

@@ -28,6 +28,21 @@ namespace Circuit.Elements
 
         public override string DescriptionText => "port";
 
+        /// <summary>
+        /// A lead from the post to a box with the port's name.
+        /// </summary>
+        protected override void draw(IGraphics g)
+        {
+            setVoltageColor(g, volts[0]);
+            SymbolLine(g, 0, 0, dn, 0);
+            g.SetColor(CirSim.whiteColor);
+            var label = Name ?? Start.ToString();
+            var size = g.MeasureString(label);
+            g.DrawRect(point2.X - size.x / 2 - 4, point2.Y - size.y / 2 - 2, size.x + 8, size.y + 4);
+            drawCenteredText(g, label, point2.X, point2.Y, true);
+            setBbox(point1, point2, 16);
+        }
+
         public override int NPostCount => 1;
 
         public override double getVoltageDiff() => volts[0];
@@ -62,6 +77,21 @@ namespace Circuit.Elements
         public override int GetTypeId() => 408;
 
         public override string dump() => base.dump() + " " + dumpValue(_threshold);
+
+        /// <summary>
+        /// A lead to an octagon, red once it has stopped the simulation.
+        /// </summary>
+        protected override void draw(IGraphics g)
+        {
+            setVoltageColor(g, volts[0]);
+            SymbolLine(g, 0, 0, dn, 0);
+            g.SetColor(_triggered ? Circuit.redColor : CirSim.whiteColor);
+            var sign = new Polygon();
+            for (int i = 0; i != 8; i++)
+                sign.addPoint((int)Math.Round(point2.X + 10 * Math.Cos((i + .5) * Math.PI / 4)), (int)Math.Round(point2.Y + 10 * Math.Sin((i + .5) * Math.PI / 4)));
+            g.DrawPolygon(sign);
+            setBbox(point1, point2, 12);
+        }
 
         public override string DescriptionText => "stop trigger";
 
@@ -128,6 +158,22 @@ namespace Circuit.Elements
         public override string dump() => base.dump() + " " + dumpValue(_onResistance) + " " + dumpValue(_offResistance) + " " + dumpValue(_breakdown) + " " + dumpValue(_holdCurrent);
 
         public override string DescriptionText => "spark gap";
+
+        /// <summary>
+        /// Two leads whose arrow tips face each other across the gap.
+        /// </summary>
+        protected override void draw(IGraphics g)
+        {
+            double mid = dn / 2;
+            setVoltageColor(g, volts[0]);
+            SymbolLine(g, 0, 0, mid - 3, 0);
+            g.FillPolygon(SymbolPolygon(mid - 3, 0, mid - 9, -4, mid - 9, 4));
+            setVoltageColor(g, volts[1]);
+            SymbolLine(g, mid + 3, 0, dn, 0);
+            g.FillPolygon(SymbolPolygon(mid + 3, 0, mid + 9, -4, mid + 9, 4));
+            doDots(g);
+            drawPosts(g);
+        }
 
         double Resistance => _state ? _onResistance : _offResistance;
 

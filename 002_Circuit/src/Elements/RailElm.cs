@@ -62,6 +62,29 @@ namespace Circuit.Elements
 		public override double getVoltageDiff() => volts[0];
 
 		/// <summary>
+		/// A lead from the post in its voltage to the rail's end: its voltage written there, or a
+		/// circle with a period of its wave.
+		/// </summary>
+		protected override void draw(IGraphics g)
+		{
+			setVoltageColor(g, volts[0]);
+			SymbolLine(g, 0, 0, dn - (waveform == WaveForm.DC ? 0 : 12), 0);
+			g.SetColor(CirSim.whiteColor);
+			if (waveform == WaveForm.DC) {
+				var end = InterpolateSpiral(dn + 12);
+				drawCenteredText(g, getShortUnitText(maxVoltage + bias, "V"), end.X, end.Y, true);
+			} else {
+				g.DrawCircle(point2, 12);
+				for (int i = 0; i != 16; i++) {
+					double a0 = i * Math.PI / 8, a1 = (i + 1) * Math.PI / 8;
+					double y0 = waveform == WaveForm.AC ? Math.Sin(a0) : Math.Sign(Math.Sin(a0 + .01)), y1 = waveform == WaveForm.AC ? Math.Sin(a1) : Math.Sign(Math.Sin(a1 - .01));
+					g.DrawLine(point2.X - 8 + i, point2.Y - 5 * y0, point2.X - 7 + i, point2.Y - 5 * y1);
+				}
+			}
+			setBbox(point1, point2, 16);
+		}
+
+		/// <summary>
 		/// The rail's voltage now: the bias plus the waveform of amplitude maxVoltage.
 		/// </summary>
 		public virtual double getVoltage()
