@@ -13,6 +13,21 @@ namespace Circuit2
 		public double RunTime => SimTime;
 
 		public bool IsPlaying { get; set; }
+
+		/// <summary>
+		/// Stamps voltage source vs from ground to net n; the sign says which way it drives.
+		/// </summary>
+		public void Stamp(int n, int vs, int sign)
+		{
+			if (sign < 0)
+			{
+				StampVoltageSource(n, 0, vs);
+			}
+			else
+			{
+				StampVoltageSource(0, n, vs);
+			}
+		}
 	}
 
 	/// <summary>

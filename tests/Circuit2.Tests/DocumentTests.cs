@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Circuit2.Elements;
+using Circuit2.Elements.Batteries;
 using Foundation;
 using UIKit;
 using Xunit;
@@ -10,19 +11,11 @@ namespace Circuit2.Tests
 	[Collection ("Document")]
 	public class DocumentTests
 	{
-		/// <summary>A two-port part with one value, standing for the library's parts.</summary>
-		class Lamp : CircuitElement
-		{
-			double watts = 5;
-			public double Watts { get => watts; set => SetProperty (ref watts, value); }
-			public Lamp () { SetPorts (new[] { new Port ("a"), new Port ("b") }); }
-		}
-
-		static Elements.Circuit TwoLampsWired (out Lamp a, out Lamp b, out Wire w)
+		static Elements.Circuit TwoCellsWired (out AABattery a, out AABattery b, out Wire w)
 		{
 			var c = new Elements.Circuit ();
-			c.Add (a = new Lamp { Name = "A" });
-			c.Add (b = new Lamp { Name = "B", Watts = 7 });
+			c.Add (a = new AABattery { Name = "A" });
+			c.Add (b = new AABattery { Name = "B", Voltage = 7, Charge = 40 });
 			c.Add (w = new Wire (a.Ports[1], b.Ports[0]) { Gauge = 18 });
 			return c;
 		}
@@ -31,20 +24,21 @@ namespace Circuit2.Tests
 		public void APickedDocumentOpensWithTheSavedPartsValuesAndConnections ()
 		{
 			var path = Path.Combine (Path.GetTempPath (), "document-test.icircuit3d");
-			var doc = new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = TwoLampsWired (out _, out _, out _) };
+			var doc = new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = TwoCellsWired (out _, out _, out _) };
 			doc.Save (doc.FileUrl, UIDocumentSaveOperation.ForCreating, null);
 
 			Document.OpenPath (path);
 
 			var c = Document.CircuitDocument.Circuit;
-			var lamps = c.Children.OfType<Lamp> ().ToArray ();
+			var cells = c.Children.OfType<AABattery> ().ToArray ();
 			var w = c.Children.OfType<Wire> ().Single ();
-			Assert.Equal (new[] { "A", "B" }, lamps.Select (l => l.Name));
-			Assert.Equal (7, lamps[1].Watts);
+			Assert.Equal (new[] { "A", "B" }, cells.Select (l => l.Name));
+			Assert.Equal (7, cells[1].Voltage);
+			Assert.Equal (40, cells[1].Charge);
 			Assert.Equal (18, w.Gauge);
-			Assert.Same (lamps[0].Ports[1], w.ActiveStartPort);
-			Assert.Same (lamps[1].Ports[0], w.ActiveEndPort);
-			Assert.Same (w, lamps[0].Ports[1].FirstConnection);
+			Assert.Same (cells[0].Ports[1], w.ActiveStartPort);
+			Assert.Same (cells[1].Ports[0], w.ActiveEndPort);
+			Assert.Same (w, cells[0].Ports[1].FirstConnection);
 			Assert.False (c.CanUndo);
 		}
 
@@ -65,16 +59,16 @@ namespace Circuit2.Tests
 		[Fact]
 		public void AChangeUndoneAndRedoneComesBackAndCountsForTheDocument ()
 		{
-			var doc = new CircuitDocument (NSUrl.FromFilename (Path.GetTempFileName ())) { Circuit = TwoLampsWired (out var a, out var b, out _) };
+			var doc = new CircuitDocument (NSUrl.FromFilename (Path.GetTempFileName ())) { Circuit = TwoCellsWired (out var a, out var b, out _) };
 			doc.Circuit.ClearUndo ();
 
-			b.Watts = 9;
+			b.Voltage = 9;
 			Assert.True (doc.HasUnsavedChanges);
-			Assert.Equal ("Watts", doc.UndoManager.UndoActionName);
+			Assert.Equal ("Voltage", doc.UndoManager.UndoActionName);
 			doc.Circuit.Undo ();
-			Assert.Equal (7, b.Watts);
+			Assert.Equal (7, b.Voltage);
 			doc.Circuit.Redo ();
-			Assert.Equal (9, b.Watts);
+			Assert.Equal (9, b.Voltage);
 
 			a.Delete ();
 			Assert.DoesNotContain (a, doc.Circuit.Children);
@@ -88,16 +82,17 @@ namespace Circuit2.Tests
 		[Fact]
 		public void CopyAndPasteAddsACopy ()
 		{
-			var c = TwoLampsWired (out _, out var b, out _);
+			var c = TwoCellsWired (out _, out var b, out _);
 			b.SetViewMode (ViewMode.Selected);
 
 			c.CopySelected ();
 			c.Paste (UIPasteboard.General, null);
 
-			var copy = Assert.IsType<Lamp> (c.Children.Last ());
+			var copy = Assert.IsType<AABattery> (c.Children.Last ());
 			Assert.NotSame (b, copy);
 			Assert.Equal ("B", copy.Name);
-			Assert.Equal (7, copy.Watts);
+			Assert.Equal (40, copy.Charge);
+			Assert.Equal (7, copy.Voltage);
 			Assert.Equal (4, c.Children.Count);
 		}
 	}

@@ -139,6 +139,14 @@ namespace Circuit2.Elements
         [InspectorIgnore]
 		public virtual bool IsNonLinear => false;
 
+        double voltage = 1.5;
+
+        /// <summary>
+        /// The voltage the element is rated at, for the elements that supply one.
+        /// </summary>
+        [Inspector(Units = "V", Min = 0, Max = 1000)]
+        public double Voltage { get => voltage; set => SetProperty(ref voltage, value); }
+
         [JsonIgnore]
         [Inspector(Units = "A")]
         public virtual double Current => 0.0;

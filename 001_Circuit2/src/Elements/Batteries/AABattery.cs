@@ -9,6 +9,13 @@ namespace Circuit2.Elements.Batteries
     /// </summary>
     public class AABattery : CylinderAlkalineBattery
     {
+        /// <summary>
+        /// 14.5 mm across and 50.5 mm long, in centimetres.
+        /// </summary>
+        public AABattery () : base (1.45, 5.05)
+        {
+        }
+
 		public override string WikipediaUrl => "https://en.wikipedia.org/wiki/AA_battery";
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using SceneKit;
 using Circuit2.Utilities;
-using Circuit2.Resources;
 
 namespace Circuit2.Elements.Batteries
 {

@@ -27,22 +27,22 @@ namespace Circuit2.Elements.Batteries
 
         double dischargedVoltage = 1;
         [Inspector (Units = "V", Min = 0.001, Max = 1000)]
-        public double DischargedVoltage { set { dischargedVoltage = value; } }
+        public double DischargedVoltage { get { return dischargedVoltage; } set { dischargedVoltage = value; } }
 
         double internalResistance = 0.2750;
         [Inspector (Units = "Ω", Min = 0.001, Max = 1000)]
-        public double InternalResistance { set { internalResistance = value; } }
+        public double InternalResistance { get { return internalResistance; } set { internalResistance = value; } }
 
         double capacity = 1;
         [Inspector (Units = "Ah", Min = 0.001, Max = 1000)]
-        public double Capacity { set { capacity = value; } }
+        public double Capacity { get { return capacity; } set { capacity = value; } }
 
         /// <summary>
         /// Held as a percentage, 0 to 100; UpdateSoc divides by 100 before use.
         /// </summary>
         double charge = 0.5;
         [Inspector (Units = "%", Min = 0, Max = 100)]
-        public double Charge { set { charge = value; } }
+        public double Charge { get { return charge; } set { charge = value; } }
 
         [JsonIgnore, Inspector (Units = "J")]
         public double ChargedEnergy => Power * ChargingTime;
