@@ -881,7 +881,7 @@ namespace Circuit
         }
 
         /// <summary>
-        /// Adds a track for the value of an expression; the graph starts again so that all
+        /// Adds a track for the value of an expression; the samples start again so that all
         /// tracks share their times.
         /// </summary>
         public ScopeTrack AddTrack(Expression expression)
@@ -890,8 +890,12 @@ namespace Circuit
                 return null;
             var track = new ScopeTrack(this, expression, ScopeTrackRetentionPolicy.Retain);
             _tracks = _tracks.Concat(new[] { track }).ToArray();
-            if (Circuit != null)
-                StartIteration(Circuit);
+            foreach (var t in _tracks)
+                t.ResetGraph();
+            _times?.Clear();
+            _sampleCount = _numRecords = 0;
+            _recordTime = 0;
+            _triggered = false;
             OnPropertyChanged(nameof(Plots));
             return track;
         }

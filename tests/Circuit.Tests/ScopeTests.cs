@@ -38,6 +38,21 @@ namespace Circuit.Tests
 		}
 	
 		[Fact]
+		public void AScopeThatFollowsTheSelectionShowsTheElementSelectedLast ()
+		{
+			var sim = DrawingTests.Divided ();
+			var scope = new Scope { AutoAddSelected = true };
+			sim.AddScope (scope);
+			var resistors = sim.Elements.OfType<ResistorElm> ().ToArray ();
+			foreach (var r in resistors) {
+				sim.mouseElm = r;
+				sim.Update ();
+				sim.Update ();
+				Assert.Same (r, Assert.Single (scope.Plots).Element);
+			}
+		}
+
+		[Fact]
 		public void FftPutsAToneInItsBinAndBackAgain ()
 		{
 			var d = new ComplexDataD (64);
