@@ -49,7 +49,7 @@ namespace Circuit2
         protected virtual void OnPropertyChanged(string propertyName)
         {
             // A property that holds an entity keeps it bound, so its changes reach OnReferencePropertyChanged.
-            var p = propertyName == null ? null : GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+            var p = FindProperty(GetType(), propertyName);
             if (p != null && typeof(Entity).IsAssignableFrom(p.PropertyType) && p.CanRead && p.GetIndexParameters().Length == 0)
             {
                 var value = (Entity)p.GetValue(this);
@@ -71,7 +71,7 @@ namespace Circuit2
             if (EqualityComparer<T>.Default.Equals(field, value))
                 return false;
             var oldValue = field;
-            AddUndo(e => e.GetType().GetProperty(propertyName).SetValue(e, oldValue), propertyName);
+            AddUndo(e => FindProperty(e.GetType(), propertyName, true).SetValue(e, oldValue), propertyName);
             field = value;
             Notify(propertyName);
             return true;
@@ -82,9 +82,26 @@ namespace Circuit2
         /// </summary>
         protected void AddUndo([CallerMemberName] string propertyName = null)
         {
-            var p = GetType().GetProperty(propertyName);
+            var p = FindProperty(GetType(), propertyName, true);
             var oldValue = p.GetValue(this);
             AddUndo(e => p.SetValue(e, oldValue), propertyName);
+        }
+
+        /// <summary>
+        /// The named property (one that can be set, when asked); where a subclass hides one of its
+        /// base, the subclass's.
+        /// </summary>
+        static PropertyInfo FindProperty(Type type, string name, bool settable = false)
+        {
+            for (var t = type; t != null && name != null; t = t.BaseType)
+            {
+                var p = t.GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (p != null && (!settable || p.CanWrite))
+                {
+                    return p;
+                }
+            }
+            return null;
         }
 
         protected void AddUndo(Action<Entity> undo, [CallerMemberName] string propertyName = null)

@@ -21,8 +21,10 @@ namespace Circuit2.Elements
 		public abstract bool IsRigid { get; }
 
 		[InspectorIgnore]
+		[JsonIgnore]
 		public SCNMatrix4 Origin
 		{
+			get => connectionType.Origin;
 			set
 			{
 				AddUndo();
@@ -49,6 +51,7 @@ namespace Circuit2.Elements
 		[InspectorIgnore]
 		public SCNVector3 Axis
 		{
+			get => connectionType.Axis;
 			set
 			{
 				connectionType.Axis = value;
@@ -58,6 +61,7 @@ namespace Circuit2.Elements
 		[InspectorIgnore]
 		public SCNVector3 EndAnchor
 		{
+			get => connectionType.EndAnchor;
 			set
 			{
 				connectionType.EndAnchor = value;
