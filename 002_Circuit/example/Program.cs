@@ -25,7 +25,13 @@ static class Program
 
         // Each update runs one frame: as many time steps as the dump's options ask for.
         while (sim.SimTime < seconds && !sim.IsStopped)
+        {
+            double before = sim.SimTime;
             sim.Update();
+            // A circuit with nothing to solve has no time steps.
+            if (sim.SimTime == before)
+                break;
+        }
 
         Console.WriteLine("t = " + CircuitElm.getUnitText(sim.SimTime, "s") + (sim.IsStopped ? " (stopped)" : ""));
         foreach (var elm in sim.Elements)

@@ -30,6 +30,37 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AudioPlayer(int simFrequency)
         {
+            SimFrequency = simFrequency;
+            SampleFrequency = simFrequency;
+        }
+
+        /// <summary>
+        /// The frequency the player was made for, and how loud it plays, from 0 to 1.
+        /// </summary>
+        public double SampleFrequency { get; protected set; }
+        public double SampleVolume { get; set; }
+
+        /// <summary>
+        /// Node voltages waiting to be played, scaled to -1..1.
+        /// </summary>
+        public float[] nodeVoltageBuf = new float[1024];
+
+        public virtual void Start()
+        {
+        }
+
+        /// <summary>
+        /// Hands the filled voltage buffer to the output.
+        /// </summary>
+        public virtual void UpdateBuffer()
+        {
+            for (int i = 0; i != nodeVoltageBuf.Length; i++)
+                EmitSample(null, nodeVoltageBuf[i]);
+        }
+
+        public void Dispose()
+        {
+            Stop();
         }
 
         public virtual int SimFrequency
@@ -42,6 +73,7 @@ namespace Circuit
             [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
+                simFrequency = value;
             }
         }
 	}

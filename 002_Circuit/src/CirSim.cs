@@ -594,7 +594,7 @@ namespace Circuit
         /// <summary>
         /// Toggles between US (zig-zag) and Euro (rectangle) resistors. Affects <see cref="Resistor"/>s and <see cref="PotentiometerElm"/>s.
         /// </summary>
-        public bool IsEuroResistor { set { _isEuroResistor = value; } }
+        public bool IsEuroResistor { get { return _isEuroResistor; } set { _isEuroResistor = value; } }
         /// <summary>
         /// Toggles whether the circuit is locked.
         /// </summary>
@@ -788,6 +788,32 @@ namespace Circuit
             RegElementType((s, x, y, x2, y2, f, st) => new StopElm(s, x, y, x2, y2, f, st));
             RegElementType((s, x, y, x2, y2, f, st) => new SparkGapElm(s, x, y, x2, y2, f, st));
             RegElementType((s, x, y, x2, y2, f, st) => new SubcircuitHolder(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new XorGateElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new VoltageComparatorElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new AntennaElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new CounterElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new CrystalOscillatorElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new DCMotorElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new DacElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SubcircuitElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new Switch2Elm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new Switch2x2Elm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new Switchx2Elm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new AnalogSwitchElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new FuseElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SolarCellElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new BuzzerElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SpeakerElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new ThermistorElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new IC4000Elm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new LM317Elm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SRFlipFlopElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SRFlipFlopWithClrAndPreElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new SevenSegElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new BcdToSevenSegElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new GaugeElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new RelayElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new ArduinoElm(s, x, y, x2, y2, f, st));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -877,7 +903,7 @@ namespace Circuit
         /// <summary>
         /// Sets how to create audio players.
         /// </summary>
-        public Func<int, AudioPlayer> NewAudioPlayer { private get; set; }
+        public Func<int, AudioPlayer> NewAudioPlayer { get; set; }
         public Func<int, IAudioRecorder> NewAudioRecorder { private get; set; }
         #endregion
 
@@ -1304,7 +1330,7 @@ namespace Circuit
         public Scope ActiveScope
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get;
+            get { return _activeScope; }
         }
         #endregion
 
@@ -1386,9 +1412,11 @@ namespace Circuit
                         }
                         InternalAddElement(ctor(this, x1, y1, x2, y2, f, st));
                     }
-                    catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException || ex is IndexOutOfRangeException)
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException || ex is ArgumentException || ex is IndexOutOfRangeException || ex is System.IO.IOException)
                     {
-                        ReportError("Bad dump line " + lineNumber + ": " + line, null);
+                        // A file the line names (a subcircuit's) that can't be read is reported
+                        // with the line.
+                        ReportError("Bad dump line " + lineNumber + ": " + line + (ex is System.IO.IOException ? " (" + ex.Message + ")" : ""), null);
                     }
                 }
                 UpdateElementPoints();

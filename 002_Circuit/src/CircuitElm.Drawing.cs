@@ -126,7 +126,9 @@ namespace Circuit
     /// <summary>
     /// Where the posts are drawn, for elements that place them themselves.
     /// </summary>
-    protected CircuitPoint[] PostPosition { get; set; }
+    protected CircuitPoint[] PostPosition { get => _postPosition ?? new[] { point1, point2 }; set => _postPosition = value; }
+
+    CircuitPoint[] _postPosition;
 
     protected static double distance(CircuitPoint a, CircuitPoint b) => Math.Sqrt((double)(a.X - b.X) * (a.X - b.X) + (double)(a.Y - b.Y) * (a.Y - b.Y));
 
@@ -238,6 +240,90 @@ namespace Circuit
       return list;
     }
 
+    /// <summary>
+    /// One of the two points where circles about c1 and c2 meet; c1 itself when they do not.
+    /// </summary>
+    protected static CircuitPoint circleIntersection(CircuitPoint c1, double r1, CircuitPoint c2, double r2)
+    {
+      double d = distance(c1, c2);
+      if (d == 0 || d > r1 + r2 || d < Math.Abs(r1 - r2))
+        return new CircuitPoint(c1);
+      double a = (r1 * r1 - r2 * r2 + d * d) / (2 * d), h = Math.Sqrt(Math.Max(0, r1 * r1 - a * a));
+      double mx = c1.X + a * (c2.X - c1.X) / d, my = c1.Y + a * (c2.Y - c1.Y) / d;
+      return new CircuitPoint(mx - h * (c2.Y - c1.Y) / d, my + h * (c2.X - c1.X) / d);
+    }
+
+    protected void drawPost(IGraphics g, CircuitPoint p) => drawPost(g, p.X, p.Y, true, false);
+
+    /// <summary>
+    /// Grows the box to take in the points.
+    /// </summary>
+    protected void expandBbox(CircuitPoint[] points)
+    {
+      foreach (var p in points)
+        adjustBbox(p, p);
+    }
+
+    /// <summary>
+    /// Swaps the sides an element draws its parts on.
+    /// </summary>
+    protected const int FLAG_SWAP = 1 << 10;
+
+    /// <summary>
+    /// Half the height of an element's symbol.
+    /// </summary>
+    public const int hs = 8;
+
+    protected void interpPoint(CircuitPoint a, CircuitPoint b, out CircuitPoint c, double f, double g)
+    {
+      interpPoint(a, b, out CircuitPointD d, f, g);
+      c = new CircuitPoint(d.X, d.Y);
+    }
+
+    /// <summary>
+    /// The point a fraction f along the element; a point given already is itself.
+    /// </summary>
+    protected CircuitPoint Interpolate(double f) => interpPoint(point1, point2, f);
+
+    protected static CircuitPoint Interpolate(CircuitPoint p) => p;
+
+    /// <summary>
+    /// The colour to draw with: the selection's when the element is selected.
+    /// </summary>
+    protected Color SelectColor(Color c) => Selected ? CirSim.selectColor : c;
+
+    protected static void drawThickLine(IGraphics g, Color c, CircuitPoint a, CircuitPoint b) => g.DrawThickLine(c, a, b);
+
+    /// <summary>
+    /// Colours a lead by the voltage of post n.
+    /// </summary>
+    protected void adjustLeadVoltage(int n)
+    {
+      if (volts != null && n < volts.Length)
+        lastLeadVoltage = volts[n];
+    }
+
+    protected double lastLeadVoltage;
+
+    /// <summary>
+    /// The current's dots along the element.
+    /// </summary>
+    protected void draw_current(IGraphics g)
+    {
+      updateDotCount();
+      drawDots(g, point1, point2, curcount);
+    }
+
+    /// <summary>
+    /// A plus mark at the positive end, at b or, swapped, at a.
+    /// </summary>
+    protected void drawPolarity(IGraphics g, CircuitPoint a, CircuitPoint b, CircuitPoint end, bool swap)
+    {
+      var p = swap ? a : b;
+      g.DrawLine(p.X - 4, p.Y - 8, p.X + 4, p.Y - 8);
+      g.DrawLine(p.X, p.Y - 12, p.X, p.Y - 4);
+    }
+
     public CircuitPoint GetCenter() => new CircuitPoint((point1.X + point2.X) / 2, (point1.Y + point2.Y) / 2);
 
     /// <summary>
@@ -309,6 +395,32 @@ namespace Circuit
 
   public static class GraphicsExtensions
   {
+    public static void DrawCircleStandard(this IGraphics g, Color c, CircuitPointD center, double r)
+    {
+      g.SetColor(c);
+      g.DrawOval(center.X - r, center.Y - r, 2 * r, 2 * r);
+    }
+
+    public static void FillPolygon(this IGraphics g, params CircuitPoint[] points)
+    {
+      var poly = new Polygon();
+      foreach (var p in points)
+        poly.addPoint(p.X, p.Y);
+      g.FillPolygon(poly);
+    }
+
+    public static void FillPolygon(this IGraphics g, Color c, CircuitPoint[] points)
+    {
+      g.SetColor(c);
+      g.FillPolygon(points);
+    }
+
+    public static void Draw(this IGraphics g, IImage image, ErcRectangle rect)
+    {
+      if (image != null)
+        g.DrawRect(rect.X, rect.Y, rect.Width, rect.Height);
+    }
+
     public static void DrawArc(this IGraphics g, CircuitPoint center, double radius, double startAngle, double endAngle) => g.DrawArc(center.X, center.Y, radius, startAngle, endAngle);
 
     public static void DrawArc(this IGraphics g, Color c, double width, double x, double y, double w, double h, double startAngle, double endAngle)
@@ -316,6 +428,27 @@ namespace Circuit
       g.SetColor(c);
       g.LineWidth = width;
       g.DrawArc(x + w / 2, y + h / 2, Math.Min(w, h) / 2, startAngle, endAngle);
+    }
+
+    public static void DrawCircle(this IGraphics g, Color c, CircuitPoint center, double r)
+    {
+      g.SetColor(c);
+      g.DrawCircle(center, r);
+    }
+
+    /// <summary>
+    /// A regular polygon of the given number of sides and size about a centre.
+    /// </summary>
+    public static void DrawPolygon(this IGraphics g, CircuitPoint center, int sides, double size, ClosePath close, Color c, FillMode fill)
+    {
+      var poly = new Polygon();
+      for (int i = 0; i != sides; i++)
+        poly.addPoint((int)Math.Round(center.X + size / 2 * Math.Cos(2 * Math.PI * i / sides)), (int)Math.Round(center.Y + size / 2 * Math.Sin(2 * Math.PI * i / sides)));
+      g.SetColor(c);
+      if (fill == FillMode.Solid)
+        g.FillPolygon(poly);
+      else
+        g.DrawPolygon(poly);
     }
 
     public static void DrawPolyline(this IGraphics g, Color c, double width, params CircuitPoint[] points)

@@ -165,11 +165,48 @@ namespace Circuit
     protected static string dumpValue(double v) => v.ToString("R", DumpCulture);
 
     /// <summary>
-    /// Text values are dumped with their spaces escaped, so they stay one token.
+    /// Text as one dump token, escaped so it stays one token on one line: a backslash is written \\, a space \s, a tab \t, a line break
+    /// \n (and \r), and empty text \0.
     /// </summary>
-    protected static string dumpText(string s) => string.IsNullOrEmpty(s) ? "\\0" : s.Replace("\\", "\\\\").Replace(" ", "\\s");
+    protected static string dumpText(string s)
+    {
+      if (string.IsNullOrEmpty(s))
+        return "\\0";
+      var sb = new System.Text.StringBuilder(s.Length);
+      foreach (char ch in s)
+        switch (ch)
+        {
+          case '\\': sb.Append("\\\\"); break;
+          case ' ': sb.Append("\\s"); break;
+          case '\t': sb.Append("\\t"); break;
+          case '\n': sb.Append("\\n"); break;
+          case '\r': sb.Append("\\r"); break;
+          default: sb.Append(ch); break;
+        }
+      return sb.ToString();
+    }
 
-    protected static string undumpText(string s) => s == "\\0" ? "" : s.Replace("\\s", " ").Replace("\\\\", "\\");
+    /// <summary>
+    /// Reads back what <see cref="dumpText"/> wrote.
+    /// </summary>
+    protected static string undumpText(string s)
+    {
+      if (s == null || s == "\\0")
+        return "";
+      var sb = new System.Text.StringBuilder(s.Length);
+      for (int i = 0; i < s.Length; i++)
+      {
+        char ch = s[i];
+        if (ch != '\\' || i + 1 == s.Length)
+        {
+          sb.Append(ch);
+          continue;
+        }
+        char e = s[++i];
+        sb.Append(e == 's' ? ' ' : e == 't' ? '\t' : e == 'n' ? '\n' : e == 'r' ? '\r' : e);
+      }
+      return sb.ToString();
+    }
 
     #endregion
 

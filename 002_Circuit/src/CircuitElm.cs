@@ -236,6 +236,12 @@ namespace Circuit
       _flags |= flag;
     }
 
+    /// <summary>
+    /// The flag bits under mask, shifted down so the lowest bit of the mask is bit 0: with mask
+    /// 0x30 and flags 0x20 this is 2.
+    /// </summary>
+    protected int GetFlagBits(int mask) => mask == 0 ? 0 : (_flags & mask) >> System.Numerics.BitOperations.TrailingZeroCount(mask);
+
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void SetFlag(int flag, bool s)
     {
@@ -845,7 +851,8 @@ namespace Circuit
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetNode(int postIndex, int nodeIndex)
     {
-      Debug.Assert(postIndex < this.NPostCount);
+      // Internal nodes follow the posts, so the index may pass NPostCount.
+      Debug.Assert(postIndex < nodes.Length);
       nodes[postIndex] = nodeIndex;
     }
 

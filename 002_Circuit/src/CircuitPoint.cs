@@ -37,6 +37,79 @@ namespace Circuit {
         public static implicit operator CircuitPoint(Point p) => new CircuitPoint(p.X, p.Y);
 
         /// <summary>
+        /// The point nearest to (xx, yy).
+        /// </summary>
+        public CircuitPoint(double xx, double yy)
+        {
+            X = (int)System.Math.Round(xx);
+            Y = (int)System.Math.Round(yy);
+        }
+
+        #region Value and vector arithmetic
+
+        // Points compare by their coordinates. The arithmetic treats a point as a vector and
+        // gives new points; it never changes the point it is called on.
+
+        public static bool operator ==(CircuitPoint a, CircuitPoint b) => ReferenceEquals(a, b) || !(a is null) && !(b is null) && a.X == b.X && a.Y == b.Y;
+        public static bool operator !=(CircuitPoint a, CircuitPoint b) => !(a == b);
+        public override bool Equals(object obj) => obj is CircuitPoint p && this == p;
+        public override int GetHashCode() => X * 31 + Y;
+
+        public static CircuitPoint operator +(CircuitPoint a, CircuitPoint b) => new CircuitPoint(a.X + b.X, a.Y + b.Y);
+        public static CircuitPoint operator -(CircuitPoint a, CircuitPoint b) => new CircuitPoint(a.X - b.X, a.Y - b.Y);
+        public static CircuitPoint operator *(CircuitPoint a, double f) => new CircuitPoint(a.X * f, a.Y * f);
+        public static CircuitPoint operator /(CircuitPoint a, double d) => new CircuitPoint(a.X / d, a.Y / d);
+        public static CircuitPoint operator +(CircuitPoint a, double d) => new CircuitPoint(a.X + d, a.Y + d);
+        public static CircuitPoint operator -(CircuitPoint a, double d) => new CircuitPoint(a.X - d, a.Y - d);
+
+        public CircuitPoint Clone() => new CircuitPoint(X, Y);
+        public CircuitPoint add(CircuitPoint p) => this + p;
+        public CircuitPoint subtract(CircuitPoint p) => this - p;
+        public CircuitPoint multiply(double f) => this * f;
+        public CircuitPoint divide(double d) => new CircuitPoint(X / d, Y / d);
+        public CircuitPoint round() => Clone();
+        public CircuitPoint negate() => new CircuitPoint(-X, -Y);
+        public double length() => System.Math.Sqrt((double)X * X + (double)Y * Y);
+        public double dot(CircuitPoint p) => (double)X * p.X + (double)Y * p.Y;
+
+        /// <summary>
+        /// The vector turned a quarter turn, and turned by an angle in degrees.
+        /// </summary>
+        public CircuitPoint rotate90() => new CircuitPoint(-Y, X);
+        public CircuitPoint rotate0(double degrees)
+        {
+            double a = degrees * System.Math.PI / 180, c = System.Math.Cos(a), s = System.Math.Sin(a);
+            return new CircuitPoint(X * c - Y * s, X * s + Y * c);
+        }
+
+        /// <summary>
+        /// The vector in the same direction with the given length.
+        /// </summary>
+        public CircuitPoint setLength(double l)
+        {
+            double len = length();
+            return len == 0 ? Clone() : this * (l / len);
+        }
+
+        /// <summary>
+        /// The point a fraction f of the way to p, moved g across that line.
+        /// </summary>
+        public CircuitPoint interpolate(CircuitPoint p, double f, double g = 0)
+        {
+            double dx = p.X - X, dy = p.Y - Y;
+            return new CircuitPoint(X + f * dx - g * dy, Y + f * dy + g * dx);
+        }
+
+        /// <summary>
+        /// The point a distance d along the vector from this point, moved g across it.
+        /// </summary>
+        public CircuitPoint interpolate(double d, double g) => this + setLength(d) + setLength(g).rotate90();
+
+        public CircuitPoint MidpointFrom(CircuitPoint p) => new CircuitPoint((X + p.X) / 2.0, (Y + p.Y) / 2.0);
+
+        #endregion
+
+        /// <summary>
         /// Moves the point by dx, dy.
         /// </summary>
         public void Translate(int dx, int dy)
@@ -65,5 +138,15 @@ namespace Circuit {
             X = other.X;
             Y = other.Y;
         }
+    }
+
+    /// <summary>
+    /// Points are equal when they are at the same place.
+    /// </summary>
+    public partial class CircuitPointEqualityCompare
+    {
+        public bool Equals(CircuitPoint a, CircuitPoint b) => a is null ? b is null : a.Equals(b);
+
+        public int GetHashCode(CircuitPoint p) => p?.GetHashCode() ?? 0;
     }
 }

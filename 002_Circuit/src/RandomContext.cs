@@ -38,6 +38,8 @@ namespace Circuit
             return i < 0 ? s : s.Substring(0, i);
         }
 
+        public static double ToDouble(this string s) => double.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
+
         /// <summary>
         /// Writes the error where a developer sees it.
         /// </summary>

@@ -9,6 +9,10 @@ namespace CrossGraphics
 {
 	public enum LineCap { Butt, Round, Square }
 
+	public enum ClosePath { Open, Closed }
+
+	public enum FillMode { None, Solid }
+
 	public enum RenderingQuality { Fast, Quality }
 
 	/// <summary>

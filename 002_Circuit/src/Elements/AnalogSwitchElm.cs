@@ -25,16 +25,53 @@ namespace Circuit.Elements
 
         protected const int ContactRadius = 8;
 
+        /// <summary>
+        /// Reads the on and off resistances; posts 0 and 1 are the switch, post 2 the control,
+        /// 16 across from the middle.
+        /// </summary>
+        public AnalogSwitchElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+        {
+            r_on = 20;
+            r_off = 1e10;
+            if (st != null && st.hasMoreTokens())
+            {
+                r_on = st.nextDouble();
+                r_off = st.nextDouble();
+            }
+            pins = null;
+            allocNodes();
+        }
+
+        public override int GetTypeId() => 159;
+
+        public override string dump() => base.dump() + " " + dumpValue(r_on) + " " + dumpValue(r_off);
+
+        public override int NPostCount => 3;
+
+        public override CircuitPoint Post(int i) => i == 2 ? interpPoint(point1, point2, .5, -16 / Math.Max(dn, 1)) : base.Post(i);
+
+        /// <summary>
+        /// Tells the host that an output of an element changed.
+        /// </summary>
+        public class OutputNotifier
+        {
+            public event Action<CircuitElm, int> OutputChanged;
+
+            public void OutputChangeCallback(CircuitElm elm, int output) => OutputChanged?.Invoke(elm, output);
+        }
+
+        public readonly OutputNotifier _manager = new OutputNotifier();
+
         public override void UpdatePoints()
         {
             base.UpdatePoints();
 
-            CircuitPoint cTop;
+            CircuitPointD cTop;
             // The midpoint of the leads, pushed 16 units off the axis.
             interpPoint(lead1, lead2, out ps, 0.5, 16);
             int hs = 8;
             // The swap flag puts the control stub on the other side of the element.
-            if ((flags & FLAG_SWAP) != 0)
+            if ((_flags & FLAG_SWAP) != 0)
                 interpPoint(point1, point2, out cTop, 1, -hs);
             else
                 interpPoint(point1, point2, out cTop, 1, hs);
@@ -58,7 +95,7 @@ namespace Circuit.Elements
             g.DrawLine(_controlPoint, _controlPointInner);
             // draw circle
             interpPoint(p3, _controlPoint, out var p4, .5);
-            g.DrawCircleStandard(SelectColor, p4, 2);
+            g.DrawCircleStandard(CirSim.selectColor, p4, 2);
             drawPosts(g);
 
             // draw switch always in on position for DC analysis
@@ -77,8 +114,8 @@ namespace Circuit.Elements
 
         public override void stamp()
         {
-            setVoltageSource(0, 1, voltSourceCount - 1);
-            sim.StampNonLinear(nodes[1]);
+            Simulation.StampNonLinear(nodes[0]);
+            Simulation.StampNonLinear(nodes[1]);
         }
 
         public override void doStep()
@@ -88,19 +125,21 @@ namespace Circuit.Elements
             bool control = pins[2].Voltage > 2.5;
             // The output callbacks read the previous open state, so they must run before open is
             // overwritten below.
-            if (((flags & FLAG_INVERT) != 0 ? open : control) && volts[0] > 2.5)
+            if (((_flags & FLAG_INVERT) != 0 ? open : control) && volts[0] > 2.5)
                 _manager.OutputChangeCallback(this, 0);
-            if (((flags & FLAG_INVERT) != 0 ? control : open))
+            if (((_flags & FLAG_INVERT) != 0 ? control : open))
                 _manager.OutputChangeCallback(this, 1);
-            open = control;
+            // Mend: a high control closes the switch, or opens it when inverted; the flag was
+            // ignored and a high control opened it.
+            open = (_flags & FLAG_INVERT) != 0 ? control : !control;
 
             // Resistance must be updated before it is stamped, because the stamp uses the value
             // chosen for this step.
             resistance = open ? r_off : r_on;
 
-            sim.StampResistor(nodes[0], nodes[1], resistance);
-            sim.StampRightSide(nodes[1]);
-            sim.StampRightSide(nodes[0]);
+            Simulation.StampResistor(nodes[0], nodes[1], resistance);
+            Simulation.StampRightSide(nodes[1]);
+            Simulation.StampRightSide(nodes[0]);
         }
 
         public override void getInfo(string[] arr)
@@ -120,9 +159,9 @@ namespace Circuit.Elements
                     r_off = ei.Value;
                     break;
                 case 2:
-                    // This replaces all flags rather than toggling one bit, so the swap flag is
+                    // This replaces all _flags rather than toggling one bit, so the swap flag is
                     // cleared here too.
-                    flags = ei.Checkbox.IsChecked() ? FLAG_INVERT : 0;
+                    _flags = ei.checkbox.Checked ? FLAG_INVERT : 0;
                     // Clearing pins forces allocNodes to rebuild them after the invert mode
                     // changes.
                     pins = null;

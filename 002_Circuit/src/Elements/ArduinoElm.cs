@@ -4,7 +4,8 @@ using System.Globalization;
 using System.Linq;
 
 using CLanguage.Interpreter;
-using CLanguage.Report;
+// Printer and AbstractMessage are nested in the class CLanguage.Report.
+using static CLanguage.Report;
 using CrossGraphics;
 
 using SysMath = System.Math;
@@ -47,13 +48,84 @@ namespace Circuit.Elements
         /// </summary>
         public const ulong ArduinoMinSimBandwidth = 44100UL;
 
-        bool IArduinoController.Is3V => (flags & FLAG_3V) != 0;
+        bool IArduinoController.Is3V => (_flags & FLAG_3V) != 0;
 
-        double IArduinoController.SimTime => sim.Time;
+        double IArduinoController.SimTime => Circuit?.SimTime ?? 0;
 
         void IArduinoController.SetNeedsAnalysis()
         {
-            needAnalyze();
+            Circuit?.SetNeedsAnalysis();
+        }
+
+        /// <summary>
+        /// Lines the console keeps.
+        /// </summary>
+        const int maxConsoleLines = 8;
+
+        /// <summary>
+        /// The digital levels the program last saw, to tell when an input changed.
+        /// </summary>
+        private readonly bool[] ForceLevels = new bool[16];
+
+        /// <summary>
+        /// The simulated time at which the program's delay ends.
+        /// </summary>
+        private double nextTime;
+
+        /// <summary>
+        /// Set whenever a pin's drive changes; the pins are stamped in every step.
+        /// </summary>
+        private bool needsStamp;
+
+        /// <summary>
+        /// Dump values after the flags: the sketch's source text. A new board runs the blink
+        /// sketch, <see cref="DefaultCode"/>.
+        /// </summary>
+        public ArduinoElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+        {
+            sizeX = 4;
+            sizeY = 12;
+            code = st != null && st.hasMoreTokens() ? undumpText(st.nextToken()) : DefaultCode;
+            consoleLines = Enumerable.Repeat("", maxConsoleLines).ToArray();
+            consoleFont = Font.Monospace;
+            outputAnalogCircuitValues = Enumerable.Range(0, 20).Select(i => new V5<double>(0d, (i > 15) ? 75d : 1e7)).ToArray();
+            needsCompile = true;
+            UpdatePoints();
+        }
+
+        public override int GetTypeId() => 411;
+
+        public override string dump() => base.dump() + " " + dumpText(code);
+
+        /// <summary>
+        /// The pins are driven through resistances, not voltage sources.
+        /// </summary>
+        public override int TotalExtVoltageSources => 0;
+
+        /// <summary>
+        /// The console's lines, oldest first.
+        /// </summary>
+        public IEnumerable<string> ConsoleLines => Enumerable.Range(0, numConsoleLines + 1)
+            .Select(x => consoleLines[((nextConsoleLineIndex - numConsoleLines + x) % maxConsoleLines + maxConsoleLines) % maxConsoleLines])
+            .Where(l => l.Length > 0);
+
+        /// <summary>
+        /// Stops the program; it stays where it is until started.
+        /// </summary>
+        public void Stop()
+        {
+            isOn = false;
+            nextTime = 0;
+        }
+
+        /// <summary>
+        /// Compiles the program again and runs it from setup() in the next step.
+        /// </summary>
+        public void Start()
+        {
+            needsCompile = true;
+            isOn = false;
+            nextTime = Circuit?.SimTime ?? 0;
         }
 
         public override double MinSimBandwidth =>
@@ -61,13 +133,13 @@ namespace Circuit.Elements
 
         protected override void CreatePins()
         {
-            // 18 pins: D0–D13, then 4 extra outputs (indices 14–17), then A0–A5, with GND and VOUT
-            // placed at 16 and 17.
-            PinInfo[] localPins = new PinInfo[18];
+            // 24 pins: D0–D13, then 4 extra outputs (indices 14–17), then A0–A5 (18–23), with GND
+            // and VOUT placed at 16 and 17. (The table was 18 long, so the analog loop overran it.)
+            PinInfo[] localPins = new PinInfo[24];
             int pinCount = 0, digCount = 0;
-            const int High = PinInfo.LState.High;
-            const int NA = PinInfo.LState.NA;
-            const int Open = PinInfo.LState.Open;
+            const int High = PinInfo.Level.High;
+            const int NA = PinInfo.Level.NA;
+            const int Open = PinInfo.Level.Open;
             // D0 and D1 are the only digital outputs, starting high with an open right state.
             for (int i = 0; i != 14; i++, pinCount++, digCount++)
             {
@@ -107,7 +179,7 @@ namespace Circuit.Elements
             localPins[12].Shortname = "D12-miso"; // miso
             localPins[13].Shortname = "D13-sck"; // sck
 
-            // The analog loop starts at pinCount 18, past the end of the 18-element array.
+            // The analog loop starts at pinCount 18.
             for (int i = 0; i != 6; i++, pinCount++)
                 localPins[pinCount] = new PinInfo()
                 {
@@ -186,7 +258,25 @@ namespace Circuit.Elements
             needsStamp = true;
         }
 
+        /// <summary>
+        /// The analog inputs load their nodes with 10 MΩ; the other pins change as the program
+        /// runs, so they are stamped in every step (<see cref="StampPins"/>).
+        /// </summary>
         public override void stamp()
+        {
+            for (int i = 18; i < pins.Length; i++)
+                Simulation.StampResistor(nodes[i], 0, 1e7);
+            for (int i = 0; i != 18; i++)
+            {
+                Simulation.StampNonLinear(nodes[i]);
+                Simulation.StampRightSide(nodes[i]);
+            }
+        }
+
+        /// <summary>
+        /// Drives D0–D15, GND and VOUT each through its resistance towards its target voltage.
+        /// </summary>
+        void StampPins()
         {
             if (code == null)
                 code = DefaultCode;
@@ -196,16 +286,11 @@ namespace Circuit.Elements
             // Input = 1e7
             // Output = 75
 
-            for (int i = 0; i != 20; i++)
+            // A0–A5 (18 and up) are inputs and are not driven; the time step here is fixed, so
+            // a jump in a target voltage does not change it.
+            for (int i = 0; i != 18; i++)
             {
                 double realVoltage = outputAnalogCircuitValues[i].Voltage;
-                // A large jump between target and node voltage pushes the time step up to the
-                // maximum.
-                if (SimMgr.TimeStep < SimMgr.MaxStep &&
-                    Math.Abs(realVoltage - volts[i]) > SimMgr.MaxStep * 0.95)
-                {
-                    SimMgr.TimeStep = SimMgr.MaxStep;
-                }
 
                 double outterResistance = outputAnalogCircuitValues[i].R;
                 double outputVoltage;
@@ -242,10 +327,8 @@ namespace Circuit.Elements
 
                 component.PowerSourceVoltage = outputVoltage;
 
-                component.Stamp(sim,
-                                pins[i].Post.Node,
-                                sim.GetVoltageSourceIndex());
-                // Adds a voltage source between the node and ground all with resistance and power (for power output)
+                // A source between the node and ground, through the pin's resistance.
+                component.Stamp(Simulation, nodes[i]);
             }
         }
 
@@ -272,9 +355,13 @@ namespace Circuit.Elements
 
         public override void doStep()
         {
-            // After an execution error the chip stays frozen until the code is edited again.
+            // After an execution error the chip stays frozen until the code is edited again; its
+            // pins keep their drive.
             if (errorMessage != null)
+            {
+                StampPins();
                 return;
+            }
 
             var ic = (IArduinoController)this;
             if (needsCompile)
@@ -293,13 +380,16 @@ namespace Circuit.Elements
                     double innerLevel = volts[i] - ic.GroundVoltage;
                     // D0 and D1 read as high while their level is at or below the threshold. Other
                     // pins take their latched value.
-                    isHigh[i] = (i < 2 && innerLevel <= (ic.Is3V ? 1.5 : 2.5)) ? true : pins[i].Value;
+                    // Mend: a pin in input mode (10 MΩ) reads its voltage; it read only what the
+                    // program last wrote to it.
+                    isHigh[i] = (i < 2 && innerLevel <= (ic.Is3V ? 1.5 : 2.5)) ? true
+                        : outputAnalogCircuitValues[i].R >= 1e6 ? innerLevel > (ic.Is3V ? 1.5 : 2.5) : pins[i].value;
                 }
 
                 var inputChanged =
-                    SimMgr.TimeStep == 0 ||
+                    Circuit.SimTime == 0 ||
                     !ForceLevels.SequenceEqual(isHigh);
-                var timePassed = SimMgr.Time >= nextTime;
+                var timePassed = Circuit.SimTime >= nextTime;
                 if (!isOn)
                 {
                     // We can ignore input changes if the chip is off, since no meaningful
@@ -319,7 +409,7 @@ namespace Circuit.Elements
 
                             HandleCommand(cmd, ref nextTime);
                         }
-                        while (cmd.IsDelay && SimMgr.Time >= nextTime);
+                        while (cmd.IsDelay && Circuit.SimTime >= nextTime);
 
                         isOn = !cmd.IsHalt;
                     }
@@ -341,11 +431,15 @@ namespace Circuit.Elements
                                 }
                             }
 
+                            // Mend: a changed input reaches the program at once, but the program
+                            // only goes on when its delay is over; it used to cut the delay short.
+                            if (!timePassed)
+                                break;
                             cmd = Arduino.DelayEnded();
 
                             HandleCommand(cmd, ref nextTime);
                         } while (cmd.IsDelay &&
-                                SimMgr.Time >= nextTime);
+                                Circuit.SimTime >= nextTime);
                     }
                 }
                 // Latches this step's levels for the change check on the next step.
@@ -359,6 +453,8 @@ namespace Circuit.Elements
                 errorMessage = "Execution Error: " + e;
                 isOn = false;
             }
+            StampPins();
+            needsStamp = false;
         }
 
         void HandleCommand(Arduino.StepCommand cmd, ref double nextTime)
@@ -378,7 +474,7 @@ namespace Circuit.Elements
             {
                 // The delay is given in milliseconds. A delay of 500 sets the next wake-up 0.5 s
                 // ahead.
-                nextTime = SimMgr.Time + cmd.DelayDuration * 0.001;// Time passed from the arduno lib is in ms
+                nextTime = Circuit.SimTime + cmd.DelayDuration * 0.001;// Time passed from the arduno lib is in ms
                 return;
             }
             if (cmd.IsHalt)
@@ -411,10 +507,10 @@ namespace Circuit.Elements
         private void SetPinState(Arduino.StepCommand cmd)
         {
             pins[cmd.Pin].send = cmd.PinState;
-            if ((flags & FLAG_3V) == 0)
+            if ((_flags & FLAG_3V) == 0)
             {
                 // 5V Normal
-                if (pins[cmd.Pin].output)
+                if (pins[cmd.Pin].Output)
                 {
                     pins[cmd.Pin].outputVal = cmd.PinState;
                 }
@@ -453,7 +549,7 @@ namespace Circuit.Elements
             }
             pins[cmd.Pin].setValue = true;
 
-            pins[cmd.Pin].inputMode = !pins[cmd.Pin].output;
+            pins[cmd.Pin].inputMode = !pins[cmd.Pin].Output;
 
             needsStamp = true;
         }
@@ -521,12 +617,12 @@ namespace Circuit.Elements
             if (errorMessage != null)
             {
                 g.FillColor = Color.Red;
-                g.DrawCenteredText(errorMessage, boundingBox, true);
+                g.DrawString(errorMessage, boundingBox.X, boundingBox.Y);
                 g.FillColor = Color.White;
                 return;
             }
             base.draw(g);
-            if ((flags & FLAG_SHOW_CONSOLE) != 0)
+            if ((_flags & FLAG_SHOW_CONSOLE) != 0)
                 DrawConsole(g);
         }
 
@@ -536,41 +632,46 @@ namespace Circuit.Elements
                                     .Select(x => (((nextConsoleLineIndex + x) % maxConsoleLines) + maxConsoleLines) % maxConsoleLines)
                                     .ToArray();
             // An empty console measures as zero width instead of throwing in Max.
-            var maxWidth = range.Select(i => g.MeasureWidth(consoleLines[i], consoleFont)).DefaultIfEmpty(0).Max();
+            var maxWidth = range.Select(i => g.MeasureString(consoleLines[i], consoleFont).Width).DefaultIfEmpty(0).Max();
 
             // Assume all lines are roughly the same height, so just use the first one
-            var lineHeight = g.MeasureHeight(consoleLines.FirstOrDefault() ?? String.Empty, consoleFont);
+            var lineHeight = g.MeasureString(consoleLines.FirstOrDefault() ?? String.Empty, consoleFont).Height;
             var fullHeight = lineHeight * numConsoleLines;
             const int padding = 5;
             
             // End of console rectangle, just below the lower left corner of the pins rectangle
-            var consoleDrawRect = new RectangleD(
-                                  new CircuitPoint(boundingBox.Left, boundingBox.Bottom),
-                                  new Size(maxWidth + padding*2, fullHeight + padding*2)
+            var consoleDrawRect = new System.Drawing.RectangleF(
+                                  boundingBox.Left, boundingBox.Bottom,
+                                  maxWidth + padding*2, fullHeight + padding*2
                                   );
 
             // Draw the console background and border
             g.FillColor = g.DefaultFillColor;
-            g.DrawRectangle(ElementPen, consoleDrawRect);
+            g.DrawRect(consoleDrawRect.X, consoleDrawRect.Y, consoleDrawRect.Width, consoleDrawRect.Height);
 
             // Next, iterate through the console lines and draw from the top, line-by-line
-            var pixelsDown = padding;
+            float pixelsDown = padding;
             foreach (var lineIndex in range)
             {
                 var text = consoleLines[lineIndex];
                 // Empty lines take no vertical space.
                 if (text.Length == 0)
                     continue;
-                var p = new CircuitPoint(consoleDrawRect.X + padding, consoleDrawRect.Y + pixelsDown);
-                g.DrawLeftText(text, p, consoleFont, true);
-                pixelsDown += g.MeasureHeight(text, consoleFont);
+                var p = new CircuitPoint((int)(consoleDrawRect.X + padding), (int)(consoleDrawRect.Y + pixelsDown));
+                g.SetFont(consoleFont);
+                g.DrawLeftText(text, p);
+                pixelsDown += g.MeasureString(text, consoleFont).Height;
             }
         }
 
         public override void getInfo(string[] arr)
         {
-            if (!isOn)
-                arr[0] = Strings.Localize("halted");
+            base.getInfo(arr);
+            arr[0] = "Arduino" + (errorMessage != null ? " (" + errorMessage + ")" : !isOn ? " (" + Strings.Localize("halted") + ")" : "");
+            // The console's last line, when the program wrote one.
+            var last = ConsoleLines.LastOrDefault();
+            if (last != null && arr.Length > 1)
+                arr[arr.Length - 1] = "console: " + last;
         }
 
         public override void setEditValue(int n, EditInfo ei)
@@ -578,29 +679,29 @@ namespace Circuit.Elements
             switch (n)
             {
                 case 3:
-                    if (ei.Checkbox.IsChecked())
-                        flags |= FLAG_SHOW_CONSOLE;
+                    if (ei.checkbox.Checked)
+                        _flags |= FLAG_SHOW_CONSOLE;
                     else
-                        flags &= ~FLAG_SHOW_CONSOLE;
+                        _flags &= ~FLAG_SHOW_CONSOLE;
 
-                    sim.setCircuitNeedsLayout(); // To show/hide the console
+                    Circuit.setCircuitNeedsLayout(); // To show/hide the console
                     break;
                 case 4:
-                    if (ei.Checkbox.IsChecked())
-                        flags |= FLAG_3V;
+                    if (ei.checkbox.Checked)
+                        _flags |= FLAG_3V;
                     else
-                        flags &= ~FLAG_3V;
+                        _flags &= ~FLAG_3V;
 
                     needsReset = true;
                     // Changing the 3 V mode restarts the simulator so that startIteration rebuilds
                     // the pin drives.
-                    sim.Start();
-                    needAnalyze();
+                    Circuit.Start();
+                    Circuit.SetNeedsAnalysis();
                     break;
                 default:
                     // Any other edit index is taken as new source text. The chip is stopped and
                     // marked to recompile on the next step.
-                    code = ei.TextArea;
+                    code = ei.textf.Text;
                     Stop();
                     isOn = true;
                     errorMessage = null;

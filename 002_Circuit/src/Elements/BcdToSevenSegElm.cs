@@ -11,6 +11,12 @@ namespace Circuit.Elements
     {
         protected const int FLAG_COMMON_ANODE = 4;
 
+        public BcdToSevenSegElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+        {
+        }
+
+        public override int GetTypeId() => 412;
+
         public override string DescriptionText =>
             Strings.Localize("BcdToSevenSegElmText");
 
@@ -27,6 +33,11 @@ namespace Circuit.Elements
             "A", "B", "C", "D", "E", "F", "G"
         };
 
+        /// <summary>
+        /// Segments lit for the digits 0-9, bit s for segment A + s.
+        /// </summary>
+        static readonly int[] SegmentPatterns = { 63, 6, 91, 79, 102, 109, 125, 7, 127, 111 };
+
         // indexes for _outNames array
         const int A = 0;
         const int B = 1;
@@ -38,7 +49,7 @@ namespace Circuit.Elements
 
         public bool IsCommonAnode
         {
-            set => flags = value ? flags | FLAG_COMMON_ANODE : flags & ~FLAG_COMMON_ANODE;
+            set => _flags = value ? _flags | FLAG_COMMON_ANODE : _flags & ~FLAG_COMMON_ANODE;
         }
 
         protected override void CreatePins()
@@ -63,7 +74,7 @@ namespace Circuit.Elements
                     Side = Side.East,
                     Index = i,
                     Bubble = true,
-                    LState = true
+                    LState = PinInfo.Level.High
                 };
 
             localPins[pinCount++] = new PinInfo
@@ -75,8 +86,8 @@ namespace Circuit.Elements
                 Index = 7,
                 Pulldown = true,
                 PostColor = Color.Red,
-                LState = false,
-                RState = true
+                LState = PinInfo.Level.Low,
+                RState = PinInfo.Level.High
             };
             localPins[pinCount++] = new PinInfo
             {
@@ -85,7 +96,7 @@ namespace Circuit.Elements
                 Side = Side.North,
                 Index = 8,
                 PostColor = Color.Red,
-                RState = true
+                RState = PinInfo.Level.High
             };
 
             pins = localPins;
@@ -93,48 +104,15 @@ namespace Circuit.Elements
 
         protected override void execute()
         {
-            // Common-anode mode uses exactly the same sum-of-products terms, each inverted, so an
-            // active segment drives low.
-            if ((flags & FLAG_COMMON_ANODE) == 0)
-            {
-                // inputs[0] is the LSB and inputs[3] is the MSB, matching _inNames.
-                _outs[A] = (inputs[0] || (!inputs[1] && inputs[2]) ||
-                           (inputs[1] && inputs[3]));
-                _outs[B] = (inputs[0] || (inputs[1] && inputs[2]) ||
-                           (inputs[1] && inputs[3]));
-
-                _outs[C] = (inputs[0] || (!inputs[1] && inputs[2]) ||
-                           (inputs[1] && !inputs[2]) || inputs[3]);
-                _outs[D] = ((!inputs[1] && inputs[3]) || (!inputs[1] && inputs[2]) ||
-                           (inputs[0] && !inputs[2]) || (inputs[1] && !inputs[2] && inputs[3]));
-                _outs[E] = ((!inputs[1] && inputs[3]) || (!inputs[1] && inputs[2]) ||
-                           (inputs[0] && !inputs[2]) || (inputs[0] && inputs[1]));
-                _outs[F] = (inputs[0] || (!inputs[2] && inputs[3]) || (!inputs[1] && inputs[3]) ||
-                           (!inputs[1] && inputs[2]));
-                _outs[G] = (inputs[0] || (!inputs[1] && inputs[2]) || (inputs[1] && !inputs[2]) ||
-                           (inputs[1] && inputs[3]));
-            }
-            else
-            {
-                _outs[A] =
-                    (!((inputs[0]) || (!inputs[1] && inputs[2]) || (inputs[1] && inputs[3])));
-                _outs[B] =
-                    (!((inputs[0]) || (inputs[1] && inputs[2]) || (inputs[1] && inputs[3])));
-                _outs[C] =
-                    (!((inputs[0]) || (!inputs[1] && inputs[2]) || (inputs[1] && !inputs[2]) || (inputs[3])));
-                _outs[D] =
-                    (!((!inputs[1] && inputs[3]) || (!inputs[1] && inputs[2]) || (inputs[0] && !inputs[2]) ||
-                     (inputs[1] && !inputs[2] && inputs[3])));
-                _outs[E] =
-                    (!((!inputs[1] && inputs[3]) || (!inputs[1] && inputs[2]) || (inputs[0] && !inputs[2]) ||
-                     (inputs[0] && inputs[1])));
-                _outs[F] =
-                    (!((inputs[0]) || (!inputs[2] && inputs[3]) || (!inputs[1] && inputs[3]) ||
-                     (!inputs[1] && inputs[2])));
-                _outs[G] =
-                    (!((inputs[0]) || (!inputs[1] && inputs[2]) || (inputs[1] && !inputs[2]) ||
-                     (inputs[1] && inputs[3])));
-            }
+            // Mend: the sum-of-products terms here did not decode BCD (0 lit no segment, 1 lit
+            // all seven, in either bit order). The segments now come from the usual table, bit s
+            // lighting segment A + s; digits above 9 light nothing. Common-anode mode inverts
+            // every output, so an active segment drives low.
+            int digit = (inputs[0] ? 1 : 0) | (inputs[1] ? 2 : 0) | (inputs[2] ? 4 : 0) | (inputs[3] ? 8 : 0);
+            int bits = digit < SegmentPatterns.Length ? SegmentPatterns[digit] : 0;
+            bool anode = (_flags & FLAG_COMMON_ANODE) != 0;
+            for (int s = A; s <= G; s++)
+                _outs[s] = (((bits >> s) & 1) == 1) != anode;
 
             for (int i = 0; i < 7; i++)
                 outputs[i] = _outs[i];
@@ -144,8 +122,8 @@ namespace Circuit.Elements
         {
             if (n == 0)
             {
-                // Replaces all flags, so any other bits are cleared when the anode option changes.
-                flags = (ei.Checkbox.IsChecked()) ? FLAG_COMMON_ANODE : 0;
+                // Replaces all _flags, so any other bits are cleared when the anode option changes.
+                _flags = (ei.checkbox.Checked) ? FLAG_COMMON_ANODE : 0;
                 // The nodes are reallocated after the polarity change.
                 allocNodes();
             }

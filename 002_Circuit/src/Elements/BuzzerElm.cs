@@ -18,6 +18,17 @@ namespace Circuit.Elements
         double _frequency;
         double _omega;
 
+        public BuzzerElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st)
+        {
+        }
+
+        public override int GetTypeId() => 413;
+
+        /// <summary>
+        /// The size of a breadboard hole, which the buzzer's wave is drawn against.
+        /// </summary>
+        const double boardPieceSize = 8;
+
         public override string DescriptionText => Strings.Localize("BuzzerText");
         public override bool IsPolarityReversible => true;
 
@@ -39,12 +50,14 @@ namespace Circuit.Elements
                 if (_player != null)
                     KillPlayer();
 
-                _player = new AudioPlayer(frequency, false);
-                _player.Start();
+                // A host without sound gives no player; the buzzer is then silent.
+                _player = Circuit.NewAudioPlayer?.Invoke((int)frequency);
+                _player?.Start();
             }
 
             // The volume is scaled so 5 V gives 0.001.
-            _player.SampleVolume = voltage / (5 * 1000);
+            if (_player != null)
+                _player.SampleVolume = voltage / (5 * 1000);
             // _omega is taken from _frequency, which UpdatePoints fixes at the default, not from
             // the voltage-derived pitch.
             _omega = 2 * Math.PI * _frequency;
@@ -104,7 +117,7 @@ namespace Circuit.Elements
             drawDots(g, lead1, points[0], curcount);
             drawDots(g, points[segments], lead2, curcount);
             draw2Leads(g);
-            drawPolarity(g, lead1, lead2, point2, (flags & FLAG_SWAP) != 0);
+            drawPolarity(g, lead1, lead2, point2, (_flags & FLAG_SWAP) != 0);
             drawPosts(g);
         }
 

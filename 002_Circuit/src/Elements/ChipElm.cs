@@ -207,6 +207,12 @@ namespace Circuit.Elements
 			public bool Output;
 			public bool Bidirectional;
 			public bool hiz, send, setValue, inputMode, outputVal;
+
+			/// <summary>
+			/// A level the chip latches apart from <see cref="State"/>, which drives an output
+			/// when set.
+			/// </summary>
+			public bool value;
 			public int voltSource;
 			public double current;
 
@@ -307,6 +313,74 @@ namespace Circuit.Elements
 		}
 	}
 
+	/// <summary>
+	/// The side of a chip a pin sits on.
+	/// </summary>
+	public enum Side
+	{
+		North = ChipElm.SIDE_N,
+		South = ChipElm.SIDE_S,
+		West = ChipElm.SIDE_W,
+		East = ChipElm.SIDE_E,
+	}
+
+	/// <summary>
+	/// A chip pin described by properties, for chips that build their pin table with object
+	/// initialisers. Each property is another name for what the pin already holds: Side for side,
+	/// Index for position, IsOutput for Output, Name for text.
+	/// </summary>
+	public class PinInfo : ChipElm.Pin
+	{
+		/// <summary>
+		/// The levels a pin's left and right marks can show.
+		/// </summary>
+		public static class Level
+		{
+			public const int NA = -1;
+			public const int Low = 0;
+			public const int High = 1;
+			public const int Open = 2;
+		}
+
+		public PinInfo() : base(0, ChipElm.SIDE_W, "")
+		{
+		}
+
+		public Side Side { get => (Side)side; set => side = (int)value; }
+		public int Index { get => position; set => position = value; }
+		public bool IsOutput { get => Output; set => Output = value; }
+		public string Name { get => text; set => text = value; }
+
+		/// <summary>
+		/// A shorter label for a narrow drawing; the name is kept when KeepName is set.
+		/// </summary>
+		public string Shortname { get; set; }
+		public bool KeepName { get; set; }
+
+		/// <summary>
+		/// Drawn with an inverting bubble.
+		/// </summary>
+		public bool Bubble { get; set; }
+
+		/// <summary>
+		/// An input held low through a resistance when nothing drives it.
+		/// </summary>
+		public bool Pulldown { get; set; }
+
+		/// <summary>
+		/// The pin is the reference the chip's outputs are measured from.
+		/// </summary>
+		public bool IsOutputReferenced { get; set; }
+
+		public Color PostColor { get; set; }
+
+		/// <summary>
+		/// The level marks drawn left and right of the pin, one of <see cref="Level"/>.
+		/// </summary>
+		public int LState { get; set; } = Level.NA;
+		public int RState { get; set; } = Level.NA;
+	}
+
 	public static class PinExtensions
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -330,7 +404,20 @@ namespace Circuit.Elements
 	public override int GetTypeId() => 414;
 
 	int counter;
+	bool lastClock;
     const int FLAG_ENABLE = 2;
+
+    /// <summary>
+    /// The count, 0-15.
+    /// </summary>
+    public int Count => counter;
+
+    public override void reset()
+    {
+        base.reset();
+        counter = 0;
+        lastClock = false;
+    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void CreatePins()
@@ -347,9 +434,11 @@ namespace Circuit.Elements
     protected override void execute()
     {
 
-        // The count advances only while pin 0 is low and wraps within 0–15, so 15 goes to 0.
-        if (!pins[0].State)
+        // Mend: the count advances on the clock's rising edge and wraps within 0–15, so 15 goes
+        // to 0; it advanced on every step while the clock was low.
+        if (pins[0].State && !lastClock)
             counter = (counter + 1) & 15;
+        lastClock = pins[0].State;
         // Q shows only bit 0 of the count, so it toggles on every advance.
         pins[1].State = (counter & 1) == 1;
     }
@@ -404,9 +493,11 @@ public class CrystalOscillatorElm : CircuitElm
 
     const int FLAG_SMALL = 1;
 
+    /// <summary>
+    /// Node 2 lies between the motion resistance and inductance, node 3 between the inductance
+    /// and the motion capacitance.
+    /// </summary>
     public override int GetInternalNodeCount() => 2;
-
-    public override int TotalExtVoltageSources => 1;
 
     public override string dump() => base.dump() + " " + dumpValue(shuntCapacitance) + " " + dumpValue(seriesFrequency) + " " + dumpValue(motionCapacitance) + " " + dumpValue(qualityFactor);
 
@@ -435,36 +526,17 @@ public class CrystalOscillatorElm : CircuitElm
         motionResistance = Math.Sqrt(motionInductance / motionCapacitance) / qualityFactor;
 
         // check for very high motion resistance: cancel motion branch and leave inductor and resistor in series
-        // retaining elements for the sake of retaining element count
         if (motionResistance > 1e9)
         {
             motionResistance = 1e9;
             motionInductance = 1;
-            shuntCapacitance = 1;
-            ind.Setup(1, 0);
-            ind.Setup(1, 0);
-            cap.Setup(1, false);
-        }
-        else
-        {
-            ind.Setup(motionInductance, 0);
-            ind.Setup(motionResistance, 0);
-            cap.Setup(motionCapacitance, false);
         }
 
-        // compute transient simulation parameters
-        if (!useBackEuler)
-        {
-            cap.StartIteration();
-            return;
-        }
-        // is timestep change, re-stamp matrix and re-compute
-        if (Circuit.SimTime == 0)
-            Simulation.converged = false;
-
-        cap0.Setup(shuntCapacitance, false);
-        cap0.Setup(shuntResistance, false);
-        cap0.StartIteration();
+        // Mend: each part takes its own value (the inductor was set to the motion resistance
+        // and the shunt capacitor to the shunt resistance), whatever the integration method.
+        ind.Setup(motionInductance, useBackEuler ? 1 : 0);
+        cap.Setup(motionCapacitance, useBackEuler);
+        cap0.Setup(shuntCapacitance, useBackEuler);
     }
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -475,87 +547,58 @@ public class CrystalOscillatorElm : CircuitElm
 		cap0.Reset();
 	}
 
+    /// <summary>
+    /// The Butterworth-Van Dyke model: the motion branch (resistance from post 0 to node 2,
+    /// inductance on to node 3, capacitance on to post 1) beside the shunt capacitance from
+    /// post 0 to post 1.
+    /// </summary>
+    /// <remarks>
+    /// The model stamped here was a voltage source from ground that the element never counted
+    /// among its sources, and companion models on nodes the parts did not share.
+    /// </remarks>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void stamp()
-    {      
-
-        // Node 2 is driven from ground (node 0) through this element's voltage source.
-        Simulation.StampVoltageSource(0, nodes[2], voltSource);
+    {
         // Parameters are recomputed on every stamp, so edits take effect at the next matrix build.
         CalculateModelParams();
-        if (useBackEuler)
-        {
-            Simulation.StampVoltageSource(nodes[1], nodes[3], ind.VoltSource);
-            ind.Stamp(nodes[1], nodes[3]);
-            Simulation.StampResistor(nodes[0], nodes[1], motionResistance);
-            cap.Stamp(Circuit, nodes[1], nodes[3]);
-            Simulation.StampVoltageSource(nodes[0], nodes[3], cap0.VoltSource);
-            cap0.Stamp(Circuit, nodes[0], nodes[3]);
-        }
-        else
-        {
-            cap.Stamp(Circuit, nodes[1], nodes[3]);
-            // stamp current source
-            Simulation.StampCurrentSource(nodes[1], nodes[3], cap.Current);
-        }
+        Simulation.StampResistor(nodes[0], nodes[2], motionResistance);
+        ind.Stamp(nodes[2], nodes[3]);
+        cap.Stamp(Circuit, nodes[3], nodes[1]);
+        cap0.Stamp(Circuit, nodes[0], nodes[1]);
     }
 
+    /// <summary>
+    /// The current into post 0: the motion branch's and the shunt capacitance's.
+    /// </summary>
     public override void calculateCurrent()
     {
-        current = (volts[2] - volts[3] -
-                 volts[1] * motionResistance) / shuntResistance;
-        // Power is reported as zero only while the shunt capacitance sits exactly at its 1e-18
-        // floor.
-        if (shuntCapacitance != MinCapacitance)
-            power = motionResistance * current * current;
-        else
-            power = 0;
+        ind.SetNodeVoltage(volts[2] - volts[3]);
+        cap.SetNodeVoltages(volts[3], volts[1]);
+        cap0.SetNodeVoltages(volts[0], volts[1]);
+        current = ind.Current + cap0.Current;
+        power = motionResistance * ind.Current * ind.Current;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void doStep()
     {
-        if (useBackEuler)
-        {
-            ind.DoStep(volts[3] - volts[1]);
-            double vd = volts[1] - volts[0];
-            Simulation.StampCurrentSource(nodes[0], nodes[3], cap.Calc(vd));
-            cap0.DoStep(Circuit, nodes[0], nodes[3]);
-        }
-        else cap.DoStep(Circuit, nodes[1], nodes[3]);
+        ind.DoStep(volts[2] - volts[3]);
+        cap.DoStep(Circuit, nodes[3], nodes[1]);
+        cap0.DoStep(Circuit, nodes[0], nodes[1]);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void startIteration()
     {
-        if (useBackEuler)
-            cap.StartIteration();
-        else
-        {
-            double voltdiff = volts[1] * motionResistance;
-            // If −voltdiff/v0 is very negative, c underflows to 0. That case, or a zero
-            // resistance, marks the step as not converged so the solver iterates again.
-            double c = Math.Exp(-voltdiff / cap.v0);
-            double resistance = (1 - c) * cap.v0 / (current * (voltdiff + cap.v0));
-
-            // fail if timestep too large or capacitor resistance too small
-            if (c == 0 || resistance == 0)
-                Simulation.converged = false;
-        }
+        ind.startIteration(volts[2] - volts[3]);
+        cap.StartIteration();
+        cap0.StartIteration();
     }
 
     public override void setNodeVoltage(int n, double c)
     {
         volts[n] = c;
-        if (useBackEuler && n == 2)
-        {
-            cap.SetNodeVoltages(volts[1], 0);
-            cap0.SetNodeVoltages(volts[0], 0);
-        }
-        else if(!useBackEuler && n == 1)
-            cap.SetNodeVoltages(volts[2] - volts[3], 0);
-        if (n < 2)
-            ind.SetNodeVoltage(volts[2] - volts[3]);
+        calculateCurrent();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -866,39 +909,56 @@ public class DCMotorElm : CircuitElm
 
         // ang accel (Torque = J*angularAccel)
         double angularAccel = netTorque / _inertia;
-        // This is an explicit Euler step. Because it is called from stamp(), the speed advances
-        // once for each stamp, not once for each doStep.
+        // This is an explicit Euler step, taken once for each time step.
         _angularVel += angularAccel * Circuit.SimTimeStep;
     }
 
-    public override void calculateCurrent() => current = _ind.CalcCurrent(volts[0] - volts[1], Circuit.SimTimeStep, BackEmf);
+    /// <summary>
+    /// Node 2 lies between the winding (its resistance and back EMF) and the inductance.
+    /// </summary>
+    public override int GetInternalNodeCount() => 1;
 
-    public override void stamp()
+    public override void calculateCurrent()
     {
-        // Stamp our inductor (+ back-emf).
-        _ind.Stamp(nodes[0], nodes[1]);
-
-        // simulate mechanical model
-        SimulateMechanics();
+        _ind.SetNodeVoltage(volts[2] - volts[1]);
+        current = _ind.Current;
     }
 
-    public override void doStep() => _ind.DoStep(volts[0] - volts[1]);
+    /// <summary>
+    /// The motor is its winding resistance with the back EMF in series (stamped in Norton form,
+    /// from post 0 to node 2), then its inductance to post 1.
+    /// </summary>
+    /// <remarks>
+    /// Mend: only the inductance was stamped, with the mechanics stepped once an analysis, so
+    /// the current rose without limit and the rotor never turned.
+    /// </remarks>
+    public override void stamp()
+    {
+        if (_resistance == 0)
+            CalculateModelParams();
+        Simulation.StampConductance(nodes[0], nodes[2], 1 / _resistance);
+        Simulation.StampRightSide(nodes[0]);
+        Simulation.StampRightSide(nodes[2]);
+        _ind.Stamp(nodes[2], nodes[1]);
+    }
 
+    /// <summary>
+    /// The back EMF drives current from node 2 back to post 0, against the motor's current.
+    /// </summary>
+    public override void doStep()
+    {
+        _ind.DoStep(volts[2] - volts[1]);
+        Simulation.StampCurrentSource(nodes[2], nodes[0], BackEmf / _resistance);
+    }
+
+    /// <summary>
+    /// The rotor turns on by the torque of the last step's current, and the coil starts the
+    /// step from its last voltage.
+    /// </summary>
     public override void startIteration()
     {
-        // Below 0.001 rad/s the motor counts as stopped.
-        if (Math.Abs(_angularVel) < 0.001)
-        { // .. and if the motor is not turning,
-          // apply our voltage fully, because we don't
-          // have back-emf yet.
-            _ind.ForceRThen();
-        }
-        else
-        {
-            // ..otherwise use estimated motor resistance from free running
-            // current, nominal voltage and free running speed..
-            _ind.ForceRThen(_resistance);
-        }
+        SimulateMechanics();
+        _ind.startIteration(volts[2] - volts[1]);
     }
     #endregion
 
@@ -910,8 +970,8 @@ public class DCMotorElm : CircuitElm
         // whatever the drag.
         point2 = new CircuitPoint(
             x,
-            y + Circuit.GridSize * 3);
-        calcLeads(Circuit.GridSize * 2);
+            y + (Circuit?.GridSize ?? 8) * 3);
+        calcLeads((Circuit?.GridSize ?? 8) * 2);
 
         _center = interpPoint(point1, point2, .5);
         _top = interpPoint(point1, point2, .7);
@@ -970,8 +1030,8 @@ public class DCMotorElm : CircuitElm
     #region Data
     public override void getInfo(string[] arr) {
 		arr[0] = Strings.Localize("motor");
-		arr[1] = VoltageText("v", volts[0]);
-		arr[2] = VoltageText(Strings.Localize("Current"), Circuit.ConvertCurrentIfNeeded(current));
+		arr[1] = VoltageText("v", volts[0] - volts[1]);
+		arr[2] = Strings.Localize("Current") + " = " + getCurrentText(Circuit.ConvertCurrentIfNeeded(current));
 		// Converts rad/s to rpm; 1047.2 rad/s shows as 10000.
 		arr[3] = $"{Strings.Localize("RPM")}: {_angularVel * 60 / (2 * Math.PI):F}";
 	}
@@ -1040,8 +1100,10 @@ public class DacElm : ChipElm
         int val = 0;
 
         // Pin 1 is the least significant bit and pin 4 the most significant, giving values 0–15.
+        // The levels are read from the pins' voltages: this step replaces ChipElm's, which
+        // would have set them.
         for (int i = 0; i < 4; i++)
-            if (pins[i + 1].State)
+            if (volts[i + 1] - GroundVoltage > MinTrueDifferentialVoltage)
                 val |= 1 << i;
 
         // Full scale is 15. For example, pins 1 and 4 high give 9, which is 9/15 = 0.6 of the pin

@@ -19,6 +19,9 @@ namespace Circuit.Elements {
         private int _postCount;
         private string _chipLabel;
 
+        protected DigitalICElm(CirSim sim, int xa, int ya, int xb, int yb, int f) : base(sim, xa, ya, xb, yb, f) {
+        }
+
         public override IEnumerable<string> Links {
             get {
                 yield return "<div><a class=\"popup-link\" href=\"#\">PaperDiagrams.com</a></div>";
@@ -47,14 +50,17 @@ namespace Circuit.Elements {
         protected override double MinTrueDifferentialVoltage => _ic.MinTrueDifferentialVoltage;
         protected override double DefaultMaxInputVoltage => _ic.DefaultMaxInputVoltage;
         protected override bool WarnIfOverMaxInput => _ic.WarnIfOverMaxInput;
+        protected override double HighVoltage => _ic.HighOutputDifferentialVoltage;
 
         /// <summary>
         /// Analysis runs only when the IC asks for it, and always before the logic is evaluated.
         /// </summary>
         public override void doStep() {
             if (_ic.NeedsAnalysis)
-                Analyze();
-            execute();
+                Circuit.SetNeedsAnalysis();
+            // ChipElm's step reads the inputs, runs execute and drives the outputs; calling
+            // execute alone left the inputs unread.
+            base.doStep();
         }
 
         #endregion
@@ -93,7 +99,8 @@ namespace Circuit.Elements {
         public string ICTypeName => _ic.Name.Substring(3);
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)
-                SetIC(ICTypes[(string)ei.choice.SelectedItem].FullName ?? throw new InvalidOperationException());
+                // S6 mend: SetIC takes "IC " and the part number, not a type's full name.
+                SetIC("IC " + (string)ei.Choice.SelectedItem);
         }
 
         /// <summary>
@@ -108,41 +115,16 @@ namespace Circuit.Elements {
                 var icType = ICTypes.TryGetValue(name.Substring(3), out var type) ? type : ICTypes[DefaultIC];
                 _ic = (DigitalIC)Activator.CreateInstance(icType);
                 _postCount = _ic.NumPins;
+                // A new IC has its own pin count: rebuild the pins before SetupPins marks them.
+                pins = null;
+                allocNodes();
             }
             _ic.SetupPins(pins);
-            // set Point parameters
-            AllocNodes();
-            int len;
-            if (_postCount <= 2) {
-                SetBbox(point1, point2, CircuitElm.hs);
-                SetPoints();
-            } else {
-                // For 14 or more pins the spacing becomes 4*hs/(pins/8)/2; with 14 pins, pins/8 is
-                // 1, so the spacing is 2*hs.
-                var num = width;
-                if (_postCount >= 14)
-                    num = (len = 4 * CircuitElm.hs / (_postCount / 8) / 2);
-                else
-                    len = num - 16;
-                SetBbox(point1, point2, len);
-                var p = point3;
-                var pos = point4;
-                p.x += CircuitElm.hs + (len >> 1);
-                pos.x += CircuitElm.hs + (-len >> 1);
-                for (var i = 1; i <= _postCount / 2; i++) {
-                    // Offsets centre the row of pins on point3: i runs 1..half, so offsets are
-                    // symmetric about zero.
-                    int x = i * num - num * (_postCount / 2 + 1) / 2, x2 = x;
-                    lead1[i - 1] = new CircuitPoint(point3.x + x, point3.y);
-                    lead1[i + _postCount / 2 - 1] = new CircuitPoint(point4.x + x2, point3.y + height);
-                }
-            }
             // The chip is two pins wide and half its pin count tall.
             sizeX = 2;
             sizeY = _postCount / 2;
-            var labeledPoint = LabeledPoint;
-            labeledPoint.X = (boundingBox.X + boundingBox.Right) / 2;
-            labeledPoint.Y = (boundingBox.Y + boundingBox.Bottom) / 2;
+            // Pins sit on the chip's two sides as ChipElm.UpdatePoints places them.
+            UpdatePoints();
             SetLabels();
         }
 

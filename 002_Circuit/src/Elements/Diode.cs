@@ -81,18 +81,22 @@ namespace Circuit.Elements
         /// Stamps the diode linearised around the present voltage: a conductance with a current
         /// source in parallel.
         /// </summary>
-        public override void doStep()
+        public override void doStep() => doStep(Simulation, nodes[0], nodes[1], volts[0] - volts[1]);
+
+        /// <summary>
+        /// The same for a diode held by another element, from anode n0 to cathode n1.
+        /// </summary>
+        public void doStep(SimulationBase sim, int n0, int n1, double voltdiff)
         {
-            double voltdiff = volts[0] - volts[1];
             if (Math.Abs(voltdiff - _lastvoltdiff) > .01)
-                Simulation.converged = false;
+                sim.converged = false;
             voltdiff = LimitStep(voltdiff, _lastvoltdiff);
             _lastvoltdiff = voltdiff;
             double eval = Math.Exp(voltdiff * _vdcoef);
             double geq = _vdcoef * Leakage * eval + MinConductance;
             double nc = (eval - 1) * Leakage - geq * voltdiff;
-            Simulation.StampConductance(nodes[0], nodes[1], geq);
-            Simulation.StampCurrentSource(nodes[0], nodes[1], nc);
+            sim.StampConductance(n0, n1, geq);
+            sim.StampCurrentSource(n0, n1, nc);
         }
 
         public override void calculateCurrent()

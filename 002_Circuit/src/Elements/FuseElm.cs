@@ -14,6 +14,39 @@ namespace Circuit.Elements {
         protected double r_off;
         protected bool fused;
 
+        const int FLAG_BROKEN = 2;
+
+        /// <summary>
+        /// Reads the current rating (the power past which the fuse trips), its resistance, the
+        /// internal resistance (in hundredths) and the resistance once blown.
+        /// </summary>
+        public FuseElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
+            currentRating = 1;
+            resistance = .01;
+            internalResistance = .01;
+            r_off = 1e9;
+            if (st != null && st.hasMoreTokens()) {
+                currentRating = st.nextDouble();
+                resistance = st.nextDouble();
+                internalResistance = st.nextDouble();
+                r_off = st.nextDouble();
+            }
+        }
+
+        public override int GetTypeId() => 0x5a;
+
+        public override string dump() => base.dump() + " " + dumpValue(currentRating) + " " + dumpValue(resistance) + " " + dumpValue(internalResistance) + " " + dumpValue(r_off);
+
+        /// <summary>
+        /// Whether the internal resistance is drawn as a zigzag.
+        /// </summary>
+        bool IsInternalResistanceVisible => internalResistance > 0;
+
+        /// <summary>
+        /// A blown fuse is an open circuit.
+        /// </summary>
+        bool isOpen() => fused;
+
         public override string DescriptionText => "Fuse";
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Fuse_%28electrical%29";
 
@@ -51,22 +84,22 @@ namespace Circuit.Elements {
             if (l < 1)
                 return;
             var midPoint = Interpolate(0.5);
-            if (sim.euroResistorCheckItem.Checked) {
+            if (Circuit.IsEuroResistor) {
                 // draw resistor
                 adjustLeadVoltage(0);
                 var n = (int)(l / hs);
                 // At least four segments even on a short fuse.
                 if (n < 4)
                     n = 4;
-                var dpar = p2.Clone().rotate0(-90).Multiply((double)hs / l);
+                var dpar = p2.Clone().rotate0(-90).multiply((double)hs / l);
                 if (CircuitRenderer.DrawAsPoints)
                     g.DrawLine(p1, p2);
                 g.SetColor(Color.White);
                 g.FillPolygon(
-                    p1.interpolate(midPoint, dpar.x), 
-                    p1.interpolate(midPoint, -dpar.x),
-                    p2.interpolate(midPoint, -dpar.x), 
-                    p2.interpolate(midPoint, dpar.x));
+                    p1.interpolate(midPoint, dpar.X), 
+                    p1.interpolate(midPoint, -dpar.X),
+                    p2.interpolate(midPoint, -dpar.X), 
+                    p2.interpolate(midPoint, dpar.X));
                 g.DrawLine(p1, p2);
                 g.LineWidth = 1;
                 g.FillPolygon(p1.Clone(), p2, dpar);
@@ -77,7 +110,7 @@ namespace Circuit.Elements {
             const double FUSE_ARC_RATIO = 1.6;
             var num2 = midPoint - 4.0 * hs / l;
             var num3 = midPoint + 4.0 * hs / l;
-            var dpar2 = p2.Clone().rotate90().DivideBy(l);
+            var dpar2 = p2.Clone().rotate90().divide(l);
             if (CircuitRenderer.DrawAsPoints)
                 g.DrawLine(p1, p2);
             g.DrawLine(p1, p1.interpolate(num2, 1));
@@ -85,7 +118,7 @@ namespace Circuit.Elements {
                 // Each step moves the zigzag point in from the midpoint by FUSE_ARC_RATIO*8 steps;
                 // with ratio 1.6 the divisor is 11.8.
                 var midPoint2 = Interpolate(midPoint + (num2 - midPoint) * (FUSE_ARC_RATIO * 8 - i) / (FUSE_ARC_RATIO * 8 - 1));
-                p2 = p1.interpolate(num2, 1).Add(dpar2.Multiply(hs * FUSE_ARC_RATIO * (0.5 - (i % 2))));
+                p2 = p1.interpolate(num2, 1).add(dpar2.multiply(hs * FUSE_ARC_RATIO * (0.5 - (i % 2))));
                 g.DrawLine(p1.interpolate(num2, 1), midPoint2);
                 p1 = midPoint2;
             }
@@ -111,9 +144,9 @@ namespace Circuit.Elements {
             // Stamped resistance depends on fused, so a change in fused only takes effect at the
             // next stamp.
             if (fused)
-                sim.stampResistor(nodes[0], nodes[1], r_off);
+                Simulation.StampResistor(nodes[0], nodes[1], r_off);
             else
-                sim.stampResistor(nodes[0], nodes[1], resistance);
+                Simulation.StampResistor(nodes[0], nodes[1], resistance);
         }
 
         public override void doStep() {
@@ -121,11 +154,16 @@ namespace Circuit.Elements {
                 return;
             var num = (current * current * internalResistance);
             // Once broken, the fuse blows on the next step that still carries current.
-            if (((_flags & FLAG_BROKEN) == FLAG_BROKEN ? 1 : 0) != 0 && current != 0.0)
+            if (((_flags & FLAG_BROKEN) == FLAG_BROKEN ? 1 : 0) != 0 && current != 0.0) {
                 fused = (true);
+                // The open fuse is stamped at the next analysis.
+                Circuit?.SetNeedsAnalysis();
+            }
             else if (fused)
                 current = 0.0;
-            else if (Math.Abs(power = current * (volts[0] - volts[1]) + num) > currentRating) {
+            // Mend: the rating is a current and is compared with the current; the power was.
+            else if (Math.Abs(current) > currentRating) {
+                power = current * (volts[0] - volts[1]) + num;
                 _flags |= FLAG_BROKEN;
                 if (current > 10.0 || power > 10.0)
                     Console.WriteLine("fuse power surge!");
@@ -135,9 +173,9 @@ namespace Circuit.Elements {
         public override void getInfo(string[] arr) {
             arr[0] = isOpen() ? "open" : "fuse";
             // Details appear only for dumpType 0x5a.
-            if (dumpType == 0x5a) {
-                arr[0] = "R'=" + getUnitText(resistance, CirSim.ohmString);
-                arr[1] = "Rs=" + getUnitText(internalResistance, CirSim.ohmString);
+            if (GetTypeId() == 0x5a) {
+                arr[0] = "R'=" + getUnitText(resistance, CirSim.OhmString);
+                arr[1] = "Rs=" + getUnitText(internalResistance, CirSim.OhmString);
                 arr[2] = "I2R=" + getPowerText(current * current * resistance);
                 arr[3] = "I=" + getUnitText(current, "A");
                 arr[4] = "Vd=" + getVoltageText(Math.Abs(volts[0] - volts[1]));
@@ -146,12 +184,12 @@ namespace Circuit.Elements {
 
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)
-                currentRating = getUnitValue(ei.Text);
+                currentRating = getUnitValue(ei.ValueText);
             if (n == 1)
-                resistance = getUnitValue(ei.Text);
+                resistance = getUnitValue(ei.ValueText);
             // The entered value is divided by 100 and its sign dropped, so -50 gives 0.5.
             if (n == 2)
-                internalResistance = Math.Abs(ei.Text.Trim().ToDouble() / 100.0);
+                internalResistance = Math.Abs(ei.ValueText.Trim().ToDouble() / 100.0);
         }
     }
 }

@@ -20,6 +20,17 @@ namespace Circuit.Elements {
             ["4051"] = typeof(IC4051),
         };
 
+        /// <summary>
+        /// Reads the part number, such as 4011; a new element is a 4000.
+        /// </summary>
+        public IC4000Elm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
+            SetIC("IC " + (st != null && st.hasMoreTokens() ? st.nextToken() : DefaultIC));
+        }
+
+        public override int GetTypeId() => 419;
+
+        public override string dump() => base.dump() + " " + ICTypeName;
+
         public override string DescriptionText => "Type 4000 IC";
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/CMOS#4000-series_.2815-V.29";
 
@@ -33,8 +44,7 @@ namespace Circuit.Elements {
         private abstract class IC : CmosIC { }
 
         /// <summary>
-        /// Two 3-input NOR gates: inputs at pins 0-2 and 6-8 (wait, see SetupPins), outputs written
-        /// at pins 12 and 15 by Execute.
+        /// Two 3-input NOR gates: inputs at pins 0-2 and 3-5, outputs at pins 6 and 9.
         /// </summary>
         private class IC4000 : IC {
             public override string Description { get; } = "dual 3 input NOR gate";
@@ -42,23 +52,22 @@ namespace Circuit.Elements {
             public override int NumPins { get; } = 14;
 
             /// <summary>
-            /// Marks every pin whose index fits the 3-per-gate pattern as an output; Execute is
-            /// what decides which pins it actually drives.
+            /// Pins 6 and 9, the two that Execute drives, are the outputs.
             /// </summary>
             public override void SetupPins(ChipElm.Pin[] pins) {
                 for (var i = 0; i < 6; i++)
-                    pins[i].Output = i % 3 == 2;
+                    pins[i].Output = false;
                 for (var i = 6; i < 12; i++)
                     pins[i].Output = i % 3 == 0;
             }
 
             /// <summary>
-            /// Gate l reads pins 3l..3l+2 and writes pin 12+3l, so gate 0 reads 0,1,2 and writes
-            /// 12; gate 1 reads 3,4,5 and writes 15.
+            /// Gate l reads pins 3l..3l+2 and writes pin 6+3l, so gate 0 reads 0,1,2 and writes
+            /// 6; gate 1 reads 3,4,5 and writes 9.
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 12;
+                var k = 6; // S5 mend: was 12, past the 14 pins; outputs are pins 6 and 9
                 for (var l = 0; l < 2; l++) {
                     var flag2 = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State;
                     pins[k].State = (!flag2);
@@ -80,16 +89,15 @@ namespace Circuit.Elements {
                 for (var i = 0; i < 8; i++)
                     pins[i].Output = i % 3 == 2;
                 for (var i = 8; i < 13; i++)
-                    pins[i].Output = i % 3 == 0;
+                    pins[i].Output = i % 3 == 2; // S5 mend: outputs 2, 5, 8, 11
             }
 
             /// <summary>
-            /// Gate l reads pins 3l and 3l+1 and writes 13+3l: gates write pins 13, 16, 19 and 22,
-            /// so the pin array must be at least that long.
+            /// Gate l reads pins 3l and 3l+1 and writes 3l+2: gates write pins 2, 5, 8 and 11.
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 13;
+                var k = 2; // S5 mend: was 13, past the 14 pins; gate l writes 3l+2
                 for (var l = 0; l < 4; l++) {
                     var flag2 = pins[i].State || pins[(i + 1)].State;
                     pins[k].State = (!flag2);
@@ -108,26 +116,25 @@ namespace Circuit.Elements {
             public override int NumPins { get; } = 14;
 
             /// <summary>
-            /// Output flags follow index % 5: pins 3 and 8 from the first loop, pins 5 and 10 from
-            /// the others.
+            /// Output flags follow index % 5 == 4: pins 4 and 9, the two that Execute drives.
             /// </summary>
             public override void SetupPins(ChipElm.Pin[] pins) {
                 for (var i = 0; i < 4; i++) {
-                    pins[i].Output = i % 5 == 3;
-                    pins[(i + 6)].Output = (i + 6) % 5 == 3;
+                    pins[i].Output = i % 5 == 4;
+                    pins[(i + 6)].Output = (i + 6) % 5 == 4;
                 }
                 for (var i = 4; i < 6; i++)
-                    pins[i].Output = i % 5 == 0;
+                    pins[i].Output = i % 5 == 4;
                 for (var i = 10; i < 12; i++)
-                    pins[i].Output = i % 5 == 0;
+                    pins[i].Output = i % 5 == 4;
             }
 
             /// <summary>
-            /// Gate 0 reads pins 0-3 and writes 12; gate 1 reads pins 5-8 and writes 17.
+            /// Gate 0 reads pins 0-3 and writes 4; gate 1 reads pins 5-8 and writes 9.
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 12;
+                var k = 4; // S5 mend: was 12, past the 14 pins; outputs are pins 4 and 9
                 for (var l = 0; l < 2; l++) {
                     var flag2 = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State || pins[(i + 3)].State;
                     pins[k].State = (!flag2);
@@ -149,15 +156,15 @@ namespace Circuit.Elements {
                 for (var i = 0; i < 8; i++)
                     pins[i].Output = i % 3 == 2;
                 for (var i = 8; i < 13; i++)
-                    pins[i].Output = i % 3 == 0;
+                    pins[i].Output = i % 3 == 2; // S5 mend: outputs 2, 5, 8, 11
             }
 
             /// <summary>
-            /// Gate l reads pins 3l and 3l+1 and writes 13+3l, as in the 4001.
+            /// Gate l reads pins 3l and 3l+1 and writes 3l+2, as in the 4001.
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 13;
+                var k = 2; // S5 mend: was 13, past the 14 pins; gate l writes 3l+2
                 for (var l = 0; l < 4; l++) {
                     var flag2 = pins[i].State && pins[(i + 1)].State;
                     pins[k].State = (!flag2);
@@ -176,13 +183,14 @@ namespace Circuit.Elements {
             public override int NumPins { get; } = 16;
 
             /// <summary>
-            /// Every pin from 8 to 15 except 13 is an output, plus pins 5-7.
+            /// Every pin from 8 to 14 except 13 is an output, plus pins 5-7; 13 is reset and 15
+            /// the clock.
             /// </summary>
             public override void SetupPins(ChipElm.Pin[] pins) {
                 for (var i = 0; i < 8; i++)
                     pins[i].Output = i == 5 || i == 6 || i == 7;
                 for (var i = 8; i < 16; i++)
-                    pins[i].Output = i != 13;
+                    pins[i].Output = i != 13 && i != 15; // pin 15 is the clock input
             }
 
             /// <summary>

@@ -5,42 +5,65 @@ namespace Circuit.Elements {
     /// Adjustable regulator built from resistors and voltage sources in the solver.
     /// </summary>
     public class LM317Elm : ChipElm {
+        public LM317Elm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
+        }
+
+        public override int GetTypeId() => 420;
+
         public override string DescriptionText => "Voltage Regulator (LM317)";
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/LM317";
 
+        /// <summary>
+        /// Regulation gain: the pass current, in amperes per volt of error, that the regulator
+        /// sends from input to output to hold the output 1.25 V above the adjust pin.
+        /// </summary>
+        const double PassGain = 100;
+
+        /// <summary>
+        /// The reference the output holds above the adjust pin.
+        /// </summary>
+        const double Vref = 1.25;
+
+        /// <summary>
+        /// Three pins: input, adjust and output. None of them is a logic pin, so none is stamped
+        /// as an input resistance or an output source.
+        /// </summary>
         protected override void CreatePins() {
-            createPins(4, 16, 0.0);
-            pins[0].Output = true;
-            pins[1].Bidirectional = true; // before, this would stamp input resistance - not realistic in this case
-            pins[2].Output = true;
-            pins[3].Bidirectional = true;
+            createPins(3, 16, 0.0);
+            pins[0].text = "in";
+            pins[1].text = "adj";
+            pins[2].text = "out";
+            foreach (var p in pins)
+                p.Bidirectional = true;
         }
 
+        /// <summary>
+        /// The pass element is a voltage-controlled current from input to output,
+        /// PassGain·(V(adj) + 1.25 − V(out)): with any load the output settles 1.25 V above the
+        /// adjust pin, and the current it delivers is taken from the input. The stamp was a mix of
+        /// sources on internal nodes that the pins never declared (pin 1's source index was never
+        /// assigned); this is the regulator the element describes, without dropout.
+        /// </summary>
         public override void stamp() {
-            // Vref branch stamps 0.05 ohm between pin 0 and internal node 1.
-            sim.stampResistor(pins[0].nodes[0], lastnodes[1], 1.25 - 1.2);  // Vref
-            sim.stampResistor(lastnodes[1], pins[1].nodes[0], 240.0);       // R1
-            sim.stampResistor(pins[0].nodes[0], pins[1].nodes[0], 760.0);   // R2
-            sim.stampVoltageSource(lastnodes[0], pins[2].nodes[0], pins[2].voltSource);
-            sim.stampResistor(pins[1].nodes[0], lastnodes[2], 1e-8);        // Iadj
+            Simulation.StampVCCurrentSource(nodes[0], nodes[2], nodes[1], nodes[2], PassGain);
+            Simulation.StampCurrentSource(nodes[0], nodes[2], PassGain * Vref);
         }
 
         public override void doStep() {
-            // With pin 3 high the output source is 0 V; otherwise it is the pin 1 to pin 0 drop
-            // minus 3 V.
-            sim.updateVoltageSource(lastnodes[0], lastnodes[3], pins[2].voltSource, pins[3].State ? 0.0 : volts[1] - volts[0] - 3.0);
-            sim.updateVoltageSource(lastnodes[2], 0, pins[1].voltSource, 1e-8);
-            sim.updateVoltageSource(lastnodes[1], 0, pins[0].voltSource, 1.2); // Vref
         }
 
+        /// <summary>
+        /// The current through the regulator, from input to output.
+        /// </summary>
+        public override double getCurrent() => PassGain * (volts[1] + Vref - volts[2]);
+
         protected override void draw(IGraphics g) {
-            drawChip2(g);
-            draw_pins(g);
+            drawPosts(g);
         }
 
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)
-                needsShortcut = ei.CheckBoxValue;
+                needsShortcut = ei.checkbox.Checked;
         }
     }
 }

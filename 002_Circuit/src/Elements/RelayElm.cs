@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Linq;
 using CrossGraphics;
 
@@ -21,6 +20,10 @@ namespace Circuit.Elements
 		private const int FLAG_INVERT = 1;
 		private const int FLAG_DT = 2;
 		private const int FLAG_FLIP = 4;
+		/// <summary>
+		/// A freewheel diode across the coil.
+		/// </summary>
+		private const int FL_FREEWHEEL = 8;
 		private const int MaxSwitches = 16;
 		/// <summary>
 		/// Fraction of the nominal voltage used by the freewheel diode dropout in stamp.
@@ -48,7 +51,7 @@ namespace Circuit.Elements
 
 		#region Drawing
 
-		private Rectangle _frameRect;
+		private System.Drawing.Rectangle _frameRect;
 		private CircuitPoint[] _postPoints;
 		private CircuitPoint[] _basePoints;
 		private CircuitPoint[] _onPoints;
@@ -58,9 +61,96 @@ namespace Circuit.Elements
 
 		bool _drawEnergized;
 
-		#endregion
+		/// <summary>
+		/// The coil's ends, then for each contact its posts.
+		/// </summary>
+		private CircuitPoint[] _coilPoints;
 
 		#endregion
+
+		/// <summary>
+		/// The current in the freewheel diode, reported as the element's current.
+		/// </summary>
+		double CurrentL;
+
+		#endregion
+
+		/// <summary>
+		/// Dump values after the flags: switch count, coil inductance, contact on and off
+		/// resistance, the coil current that pulls the relay in, coil resistance and nominal
+		/// voltage. A new relay has one single-throw contact, 0.2 H, 0.05 Ω / 1 MΩ, 20 mA, 20 Ω,
+		/// 5 V.
+		/// </summary>
+		public RelayElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+		{
+			NumSwitches = 1;
+			CoilInductance = 0.2;
+			OnResistance = 0.05;
+			OffResistance = 1e6;
+			_onCurrent = 0.02;
+			CoilResistance = 20;
+			NominalVoltage = 5;
+			if (st != null && st.hasMoreTokens())
+			{
+				NumSwitches = Math.Max(1, Math.Min(MaxSwitches, st.nextInt()));
+				CoilInductance = st.nextDouble();
+				OnResistance = st.nextDouble();
+				OffResistance = st.nextDouble();
+				_onCurrent = st.nextDouble();
+				CoilResistance = st.nextDouble();
+				NominalVoltage = st.nextDouble();
+			}
+			Setup();
+		}
+
+		public override string dump() => base.dump() + " " + NumSwitches + " " + dumpValue(CoilInductance) + " " + dumpValue(OnResistance) + " " + dumpValue(OffResistance) + " " + dumpValue(_onCurrent) + " " + dumpValue(CoilResistance) + " " + dumpValue(NominalVoltage);
+
+		public override int GetTypeId() => 178;
+
+		/// <summary>
+		/// Posts 0 and 1 are the coil; each contact has a common post and one post per throw (the
+		/// "off" throw first for a double throw).
+		/// </summary>
+		public override int NPostCount => 2 + NumSwitches * PostsPerSwitch;
+
+		int PostsPerSwitch => IsDT ? 3 : 2;
+
+		/// <summary>
+		/// A coil with inductance has a node between its resistance and its inductance.
+		/// </summary>
+		public override int GetInternalNodeCount() => CoilInductance > 0 ? 1 : 0;
+
+		public override CircuitPoint Post(int i) => _coilPoints != null && i < _coilPoints.Length ? _coilPoints[i] : i == 0 ? point1 : point2;
+
+		/// <summary>
+		/// The coil never connects to a contact, and a contact's posts are joined by a resistance.
+		/// </summary>
+		public override bool GetConnection(int n1, int n2) => n1 >= 2 && n2 >= 2 && (n1 - 2) / PostsPerSwitch == (n2 - 2) / PostsPerSwitch || n1 < 2 && n2 < 2;
+
+		/// <summary>
+		/// Whether the contacts are in their "on" position: energised, or not energised for an
+		/// inverted relay.
+		/// </summary>
+		bool ContactsOn => _energized != IsInverted;
+
+		/// <summary>
+		/// Builds the coil model and the contact state for the current values; the nodes are
+		/// allocated again when the number of posts changed.
+		/// </summary>
+		void Setup()
+		{
+			if (_ind == null)
+				_ind = new Inductor(this);
+			_ind.Setup(CoilInductance, 0);
+			if (_switchCurrents == null || _switchCurrents.Length != NumSwitches)
+				_switchCurrents = new double[NumSwitches];
+			_offCurrent = _onCurrent * 0.9;
+			if (nodes == null || nodes.Length != NPostCount + GetInternalNodeCount())
+			{
+				pins = null;
+				allocNodes();
+			}
+		}
 
 		#region Properties
 
@@ -95,9 +185,9 @@ namespace Circuit.Elements
 		public double CoilInductance { get; private set; }
 
 		public bool IsST => !IsDT;
-		public bool IsDT => Flags.HasFlag(FLAG_DT);
-		public bool IsInverted => Flags.HasFlag(FLAG_INVERT);
-		public bool IsFlipped => Flags.HasFlag(FLAG_FLIP);
+		public bool IsDT => _flags.HasFlag(FLAG_DT);
+		public bool IsInverted => _flags.HasFlag(FLAG_INVERT);
+		public bool IsFlipped => _flags.HasFlag(FLAG_FLIP);
 		#endregion
 
 		/// <summary>
@@ -107,10 +197,12 @@ namespace Circuit.Elements
 		public override void reset()
 		{
 			bool inverted = IsInverted;
-			Volts [0] = Volts [1] = Volts [2] = 0;
-			if (inverted)
-				_energized = true;
+			base.reset();
+			// Mend: an inverted relay restarts with its contacts on, which is the not energised
+			// state; _energized itself means the coil has pulled in.
+			_energized = false;
 			_coilCurrent = 0;
+			_ind?.reset();
 			Setup();
 		}
 
@@ -120,15 +212,19 @@ namespace Circuit.Elements
 		/// </summary>
 		public override void calculateCurrent()
 		{
-			var i = _ind.calculateCurrent();
+			// Without inductance the coil is its resistance alone.
+			var i = CoilInductance > 0 ? _ind.calculateCurrent() : (volts[0] - volts[1]) / CoilResistance;
 			_coilCurrent = i;
-			if (!ERC.SimulationManager.Instance.StampingMatrix) return;
-			if (Flags.HasFlag(FL_FREEWHEEL))
-				CurrentL = -i;
-			else
-				CurrentL = 0;
-			// Inverted relays add the rated on-current to the reported current.
-			Current = Flags.HasFlag(FLAG_INVERT) ? CurrentL + _onCurrent : CurrentL;
+			CurrentL = 0;
+			// The element's current is the coil's.
+			current = i;
+			for (int s = 0; s != NumSwitches; s++)
+			{
+				int c = 2 + s * PostsPerSwitch;
+				_switchCurrents[s] = (volts[c] - volts[c + 1]) / ContactResistance(s, 1);
+				if (IsDT)
+					_switchCurrents[s] += (volts[c] - volts[c + 2]) / ContactResistance(s, 2);
+			}
 		}
 
 		/// <summary>
@@ -136,11 +232,19 @@ namespace Circuit.Elements
 		/// </summary>
 		public override void stamp()
 		{
+			// With inductance the coil is its resistance from post 0 to the internal node, then the
+			// inductor on to post 1.
 			if (CoilInductance > 0)
-				_ind.stamp(NodeIndices[1]);
+			{
+				Simulation.StampResistor(nodes[0], nodes[NPostCount], CoilResistance);
+				_ind.Stamp(nodes[NPostCount], nodes[1]);
+			}
 			else
-				CircuitManager.StampResistor(NodeIndices[1], NodeIndices[0], CoilResistance);
-			if (Flags.HasFlag(FL_FREEWHEEL))
+				Simulation.StampResistor(nodes[1], nodes[0], CoilResistance);
+			// The contacts change with the coil: their rows are worked out in every step.
+			for (int i = 2; i != NPostCount; i++)
+				Simulation.StampNonLinear(nodes[i]);
+			if (_flags.HasFlag(FL_FREEWHEEL))
 			{
 				double natVoltage = NominalVoltage;
 				double dropout = 0.1;
@@ -148,7 +252,7 @@ namespace Circuit.Elements
 				// (NaN); in that case the default dropout of 0.1 stays.
 				if (natVoltage != 0)
 					dropout = _ind.Current * natVoltage * OnVoltageP / (CoilResistance * natVoltage * OnVoltageP + _ind.Current * natVoltage * (1- OnVoltageP));
-				_ind.stampDiode(NodeIndices[1], NodeIndices[0], dropout, 3, 2, 0, 1, 7, 0.02, 0.05, 0.8);
+				_ind.stampDiode(nodes[1], nodes[0], dropout, 3, 2, 0, 1, 7, 0.02, 0.05, 0.8);
 			}
 		}
 
@@ -156,292 +260,85 @@ namespace Circuit.Elements
 		{
 			// Base bookkeeping runs before the inductor sees the coil voltage for this iteration.
 			base.startIteration();
-			_ind.startIteration(Volts[1] - Volts[0]);
+			if (CoilInductance > 0)
+				_ind.startIteration(volts[NPostCount] - volts[1]);
+			// Mend: the contacts switch on the coil current between time steps, with hysteresis:
+			// they pull in at the rated current and drop out below 90 % of it. The state was
+			// worked out from the coil voltage squared, which made an energised relay drop out in
+			// the next step.
+			double magnitude = Math.Abs(_coilCurrent);
+			if (!_energized && magnitude >= _onCurrent)
+				_energized = true;
+			else if (_energized && magnitude < _offCurrent)
+				_energized = false;
+		}
+
+		/// <summary>
+		/// The resistance between contact s's common post and its throw t (1 the "on" throw of a
+		/// single throw or the "off" throw of a double throw, 2 the "on" throw of a double throw).
+		/// </summary>
+		double ContactResistance(int s, int t)
+		{
+			bool closed = IsDT ? (t == 2) == ContactsOn : ContactsOn;
+			return closed ? Math.Max(OnResistance, MinimumResistance) : OffResistance;
 		}
 
 		public override void doStep()
 		{
-			var voltdiff = Volts[0] - Volts[1];
-			_ind.doStep(voltdiff);
-			var vx = Volts[0] - Volts[1];
-
-			var relState = 0.0;
-			// The negated comparison also sends a NaN coil current to state 0. Coil currents up to
-			// 1% of the off current count as fully off.
-			if ((_offCurrent == 0) || !(_coilCurrent > _offCurrent * 0.01))
-				relState = 0;
-			else if (_coilCurrent < _offCurrent)
-				relState = vx * vx * (_offCurrent - _coilCurrent) / (_offCurrent * 0.99);
-			else
-				relState = vx * vx;
-
-			if (Flags.HasFlag(FLAG_INVERT))
-				relState = 1 - relState;
-
-			var f = false;
-			if (_energized)
+			if (CoilInductance > 0)
+				_ind.DoStep(volts[NPostCount] - volts[1]);
+			for (int i = 0; i != NumSwitches; i++)
 			{
-				// The switching margin is 1 when _onCurrent is zero and 0.1 otherwise.
-				if (relState < (_onCurrent == 0 ? 1 : 0.1))
-					f = true;
-			} else
-			{
-				if (relState > 1 - (_onCurrent == 0 ? 1 : 0.1))
-					f = true;
+				int c = 2 + i * PostsPerSwitch;
+				Simulation.StampResistor(nodes[c], nodes[c + 1], ContactResistance(i, 1));
+				if (IsDT)
+					Simulation.StampResistor(nodes[c], nodes[c + 2], ContactResistance(i, 2));
 			}
-
-			_energized = f;
 		}
 
+		public override void setNodeVoltage(int n, double c)
+		{
+			base.setNodeVoltage(n, c);
+			calculateCurrent();
+		}
+
+		/// <summary>
+		/// The coil runs from point1 to point2; contact s sits 32·(s + 1) units to its side, its
+		/// common post level with point1 and its throws level with point2, 16 units apart.
+		/// </summary>
+		/// <remarks>
+		/// The layout that stood here did not type (points built from one number, points plus
+		/// scalars, plate arrays indexed past their length); drawing the relay's symbol is the
+		/// drawing issue's job.
+		/// </remarks>
 		public override void UpdatePoints()
 		{
-			double switchY = 0;
-
-			// The coil is 52 units long, or 48 for an even switch count: 2 switches give 48, 3
-			// give 52.
-			_coilLength = 52;
-			if (Math.Floor(NumSwitches / 2.0)*2 == NumSwitches)
-				_coilLength-=4;
-			if (IsInverted)
+			base.UpdatePoints();
+			int n = 2 + NumSwitches * PostsPerSwitch;
+			_coilPoints = new CircuitPoint[n];
+			_coilPoints[0] = point1;
+			_coilPoints[1] = point2;
+			for (int s = 0; s != NumSwitches; s++)
 			{
-				var outSize = 26+6;
-				double p = 8+outSize-_coilLength-8;
-				if (Flags.HasFlag(FLAG_DT))
-					p -= 12;
-				_coilOffset = 0;
-				CoilPosition = new[]
-				{
-					new CircuitPoint(Point1.X + p*dx+0 *dy, Point1.Y + p*dy+0 *(-dx)),
-					new CircuitPoint(Point1.X + p*dx+_coilLength*dy, Point1.Y + p*dy+_coilLength*(-dx))
-				};
-			} else
-			{
-				const int frameSize = 26;
-				const int outSize = frameSize + 6;
-				// With the non-inverted layout the offset is 26 - 52*0.5 = 0, or 2 for a 48 coil.
-				// A single double-throw contact adds 6 and shortens the coil end by 1 instead of
-				// 2.
-				_coilOffset = frameSize-_coilLength*.5;
-				const int p = 8+outSize - 8;
-				byte del = 2;
-				if (NumSwitches == 1 && IsDT)
-				{
-					_coilOffset += 6;
-					del = 1;
-				}
-
-				CoilPosition = new[]
-				{
-					new CircuitPoint(Point1.X + p*dx+_coilOffset*dy, Point1.Y + p*dy-_coilOffset*dx),
-					new CircuitPoint(Point1.X + p*dx+(_coilOffset+_coilLength-del)*dy, Point1.Y + p*dy-(_coilOffset+_coilLength-del)*dx)
-				};
+				int c = 2 + s * PostsPerSwitch;
+				// interpPoint takes the sideways offset as a fraction of the element's length.
+				double side = (IsFlipped ? 32 : -32) * (s + 1), len = Math.Max(dn, 1);
+				_coilPoints[c] = interpPoint(point1, point2, 0, side / len);
+				_coilPoints[c + 1] = interpPoint(point1, point2, 1, side / len);
+				if (IsDT)
+					_coilPoints[c + 2] = interpPoint(point1, point2, 1, (side - 16) / len);
 			}
-
-			var d = IsInverted ? -1 : +1;
-			OffPosition = new[]
-			{
-				new CircuitPoint(CoilPosition[0].X + dx*-32 + d*dy*-_coilLength/2.0, CoilPosition[0].Y + dy*-32 - d*dx*-_coilLength/2),
-				new CircuitPoint(CoilPosition[1].X + dx*-32 + d*dy*-_coilLength/2.0, CoilPosition[1].Y + dy*-32 - d*dx*-_coilLength/2),
-				new CircuitPoint(CoilPosition[1].X + dx*-26 + d*dy* _coilLength/2.0, CoilPosition[1].Y + dy*-26 - d*dx* _coilLength/2),
-				new CircuitPoint(CoilPosition[0].X + dx*-32 + d*dy* _coilLength/2.0, CoilPosition[0].Y + dy*-32 - d*dx* _coilLength/2),
-			};
-			OnPosition = new[]
-			{
-				new CircuitPoint(CoilPosition[0].X + dx*-32 - d*dy*-_coilLength/2.0, CoilPosition[0].Y + dy*-32 + d*dx*-_coilLength/2),
-				new CircuitPoint(CoilPosition[1].X + dx*-32 - d*dy*-_coilLength/2.0, CoilPosition[1].Y + dy*-32 + d*dx*-_coilLength/2),
-				new CircuitPoint(CoilPosition[1].X + dx*-26 - d*dy* _coilLength/2.0, CoilPosition[1].Y + dy*-26 + d*dx* _coilLength/2),
-				new CircuitPoint(CoilPosition[0].X + dx*-32 - d*dy* _coilLength/2.0, CoilPosition[0].Y + dy*-32 + d*dx* _coilLength/2),
-			};
-			// Mirrors only the X coordinates about x (X' = 2x - X; x 100 and X 130 give 70). Y
-			// values stay as they are.
-			if (Flags.HasFlag(FLAG_FLIP))
-			{
-				CoilPosition[0].X = 2*x - CoilPosition[0].X;
-				CoilPosition[1].X = 2*x - CoilPosition[1].X;
-				OffPosition[0].X = 2*x - OffPosition[0].X;
-				OffPosition[1].X = 2*x - OffPosition[1].X;
-				OffPosition[2].X = 2*x - OffPosition[2].X;
-				OffPosition[3].X = 2*x - OffPosition[3].X;
-				OnPosition[0].X = 2*x - OnPosition[0].X;
-				OnPosition[1].X = 2*x - OnPosition[1].X;
-				OnPosition[2].X = 2*x - OnPosition[2].X;
-				OnPosition[3].X = 2*x - OnPosition[3].X;
-			}
-
-			// One row fewer than the switch count. A single double-throw contact gets an extra row
-			// and a 4-unit downward shift.
-			_switchRowCount = NumSwitches - 1;
-			_switchYOffset = 0;
-			if (IsDT && NumSwitches == 1)
-			{
-				_switchRowCount++;
-				_switchYOffset = 4;
-			}
-
-			if (IsInverted)
-			{
-				ErcPoint l;
-				if (IsFlipped)
-					l = new CircuitPoint(CoilPosition[1].X + dx*-20 + d*dy*(24) + dy*4, CoilPosition[1].Y + dy*-20 - d*dx*(24) + dx*4);
-				else
-					l = new CircuitPoint(CoilPosition[0].X + dx*-20 + d*dy*(24) - dy*4, CoilPosition[0].Y + dy*-20 - d*dx*(24) - dx*4);
-				if (NumSwitches > 1)
-					l = new CircuitPoint(l.X, l.Y + d*dy*(_switchRowCount*(11+2)-(11+2)/2));
-				_switchX = 8;
-				switchY = 13 + _switchYOffset;
-				int pi = (NumSwitches > 1) ? 4 : 3;
-
-				Plate1 = new[]
-				{
-					l,
-					l+point(0, -7)
-				};
-				for (var i = 0; i != NumSwitches; i++)
-				{
-					Plate2[pi].X = i + 1 != NumSwitches
-						? new CircuitPoint(l + point(_switchX - (NumSwitches > 1 ? 0 : 4), IsDT ? 0 : -4))
-						: new CircuitPoint(l + point(11, 
-						                             _coilLength - _coilOffset + (IsFlipped ? 4 : -4)));
-					Plate1[pi].Y = new CircuitPoint(l+point(0, switchY));
-					Plate1[pi+1].X = new CircuitPoint(l + point(0, 9));
-					Plate1[pi+1].Y = new CircuitPoint(l + point(_switchX, switchY));
-					Plate2[pi+1].Y = new CircuitPoint(l + point(_switchX, 36 + _switchYOffset));
-					pi += 2;
-					switchY += 11;
-					_switchX += 11 + 2;
-				}
-				l = new CircuitPoint(l + point(0, -7));
-				Plate2[1].X = Plate2[0].X = Plate2[3].X = Plate1[(NumSwitches + 1)/2*2+1].X;
-				Plate1[(NumSwitches + 1)/2*2+1] = l;
-				Plate2[0].Y = Plate2[3].Y = new CircuitPoint(l + point(0, 4));
-				Plate2[1].Y = Plate1[0].X;
-				_plusPoint = new CircuitPoint(Plate1[0].X + point(18, 3 - NumSwitches*3));
-				_namePoint = new CircuitPoint(Plate1[(NumSwitches - 1)*2].Y + point(_switchX + 4, -8));
-			} else
-			{
-				ErcPoint l;
-				if (Flags.HasFlag(FLAG_FLIP))
-					l = new CircuitPoint(CoilPosition[1].X + dx*-20 + d*dy*24 + dy*4, CoilPosition[1].Y + dy*-20 - d*dx*24 + dx*4);
-				else
-					l = new CircuitPoint(CoilPosition[0].X + dx*-20 + d*dy*24 - dy*4, CoilPosition[0].Y + dy*-20 - d*dx*24 - dx*4);
-				_switchX = 8;
-				switchY = 13 + _switchYOffset;
-				int pi = _switchRowCount*2+2;
-				int j = NumSwitches > 1 ? 4 : 2;
-				ErcPoint ll;
-				var e = 16;
-				var q = NumSwitches > 1 ? 0 : 1;
-				if (Flags.HasFlag(FLAG_FLIP))
-				{
-					ll = new CircuitPoint(l + dx*-15 + dy*(_coilOffset - 17));
-					Plate1[0] = new CircuitPoint(l+point(q, 0));
-					Plate2[0].X = Plate2[1].Y = ll + point(0, q);
-					Plate2[0].Y = Plate2[1].X = new CircuitPoint(ll + point(-4, -4));
-					e = 17;
-				} else
-				{
-					ll = new CircuitPoint(l + dx*-15 - dy*(_coilOffset + 1));
-					Plate1[0] = new CircuitPoint(l+point( 0,  0));
-					Plate2[0].X = Plate2[1].Y = ll + point( 0,  0);
-					Plate2[0].Y = Plate2[1].X = new CircuitPoint(ll + point(-4, -3));
-				}
-				for (int i = 0; i != NumSwitches; i++)
-				{
-					if (i + 1 != NumSwitches)
-					{
-						Plate2[j].X = new CircuitPoint(l+point(_switchX-11, switchY+(11-e)/2));
-						Plate2[j].Y = Plate2[j].X + point(11, 0);
-					}
-					else
-					{
-						Plate2[j].X = new CircuitPoint(l + point(_switchX, switchY + 4));
-						const int r = 18;
-						if (IsFlipped)
-							Plate2[j].Y = Plate2[j].X + point(r - 4, _coilLength - _coilOffset - 4);
-						else
-							Plate2[j].Y = Plate2[j].X + point(r-4, -_coilOffset-6);
-					}
-					Plate1[j].X = new CircuitPoint(l + point(_switchX - 11, switchY + (11 - e)/2));
-					Plate1[j].Y = l + point(_switchX, switchY);
-					Plate1[pi].X = Plate2[j].Y;
-					Plate1[pi].Y = Plate1[j].Y;
-					if (NumSwitches > 1)
-						Plate1[j+1].Y = Plate1[j].Y = new CircuitPoint(Plate1[j].Y + point(4, 0));
-					pi += 2;
-					switchY += 11;
-					_switchX += 11+2;
-					j += 2;
-				}
-				_plusPoint = new CircuitPoint(Plate1[NumSwitches > 1 ? 1 : 0].X + point(18, 3-NumSwitches*3));
-				_namePoint = new CircuitPoint(Plate1[(NumSwitches-1)*2].Y + point(_switchX+4, -8));
-			}
-			// Off threshold is 90% of the on current, e.g. 0.025 A on gives 0.0225 A off. It is
-			// recomputed on every layout and every edit.
-			_offCurrent = _onCurrent * 0.9;
-
-			var al = new CircuitPoint(point1 + dx * _coilOffset + dy * _coilLength);
-			PostPosition = new[]
-			{
-				new CircuitPoint(al + point(dx * 16 + dy * (Flags.HasFlag(FLAG_DT) ? 16 : 32))),
-				new CircuitPoint(al + point(dx * 32))
-			};
-			ErcPoint l2 = al + point(dx * 19 + dy * (switchY - 16));
-			ErcPoint l4 = al + point(dx * 32 + dy * (switchY - 16));
-
-			BasePosition = new[] { al, l2, l4 };
+			_postPoints = _coilPoints;
 		}
 
 		protected override void draw(IGraphics g)
 		{
-			g.DrawThickLine(Color.Black, PostPosition[0], CoilPosition[IsFlipped ? 1 : 0]);
-			g.DrawThickLine(Color.Black, PostPosition[1], CoilPosition[IsFlipped ? 0 : 1]);
-			if (IsInverted)
-				g.DrawThickLine(Color.Black, PostPosition[2], CoilPosition[0]);
-			_drawEnergized = false;
-			for (var i = 0; i != NumSwitches; i++)
+			g.DrawLine(point1, point2);
+			for (int s = 0; s != NumSwitches; s++)
 			{
-				int p = (NumSwitches > 1 ? i*11 : 0) + 4;
-				g.DrawThickLine(Color.Black, PostPosition[i*2+2], BasePosition[0]+point(p*(2+1)/2, p*(1-0)/2));
+				int c = 2 + s * PostsPerSwitch;
+				g.DrawLine(_coilPoints[c], _coilPoints[c + (IsDT && ContactsOn ? 2 : 1)]);
 			}
-
-			if (NumSwitches > 1)
-				g.DrawThickLine(Color.Black, PostPosition[(NumSwitches - 1) * 2 + 3], _basePoints[0] + point((_switchRowCount -1) * (11+2) / 2, (_switchRowCount + 0) * 26 / 2));
-
-			g.DrawThickLine(Color.Black, _basePoints[0], _basePoints[1]);
-			g.DrawThickLine(Color.Black, _basePoints[0], _basePoints[2]);
-			_drawEnergized = _energized;
-			if (camf)
-			{
-				for (int k = NumSwitches + (IsInverted ? 1 : -1), i = 0, p = (IsDT ? (IsInverted ? 0 : 1) : (IsInverted ? -1 : 0)); k != 0; p += (IsInverted ? -1 : 1), k += (IsInverted ? -1 : 1), i++)
-					g.DrawString(Color.WhiteSmoke, k < 0 ? "" : "+", _plusPoint + PostPosition[IsFlipped ? (NumSwitches - i) : (i + 2)].MidpointFrom(BasePosition[0]) + point(dy * 9 * p / 2 - 4,
-						dx * 9 * p / 2 - 4), null, 12.0f);
-				// With no node indices the method returns here, so the label, current dots and
-				// posts are all skipped.
-				if (!NodeIndices.Any())
-					return;
-				g.DrawString(Color.White, Label, _namePoint);
-			}
-			updateDotCount();
-			drawDots(PostPosition[0], CoilPosition[IsFlipped ? 1 : 0], _pcurcount);
-			drawDots(PostPosition[1], CoilPosition[IsFlipped ? 0 : 1], _pcurcount);
-			for (int i = 0; i != NumSwitches; i++)
-			{
-				if (IsInverted)
-				{
-					int p = (NumSwitches > 1 ? i*11 : 0) + 4;
-					drawDots(PostPosition[2+i*2], point(p*(2+1)/2, p*(1-0)/2)+BasePosition[0], _switchCurrents[i]/2);
-					continue;
-				}
-				if (IsDT)
-					drawDots(PostPosition[3+i*2], PostPosition[4+i*2], _switchCurrents[i]);
-				bool dir = IsDT && (i == 0) ^ Flags.HasFlag(FLAG_FLIP);
-				drawDots(dir ? _onPoints[0] : _offPoints[0], PostPosition[2+i*2], _switchCurrents[i]);
-				if (IsDT && !dir || !IsDT && (NumSwitches == 1 && Resistance > 10000))
-					continue;
-				drawDots(@dir ? _onPoints[1] : _offPoints[1], PostPosition[3+i*2], _switchCurrents[i]);
-			}
-			updateDotCount(_onCurrent, ref _onCurrentCount);
-			drawDots(_poles[0].pos, _poles[0].swpos[0], _onCurrentCount);
 			drawPosts(g);
 		}
 
@@ -455,20 +352,16 @@ namespace Circuit.Elements
 			arr[0] = (_energized ^ IsInverted ? "relay (on)" : "relay (off)") + (IsInverted ? " (inverted)" : "");
 			bool switchClosed = IsInverted || _energized;
 			arr[1] = "coil I = " + getCurrentDText(_coilCurrent);
-			arr[2] = "coil Vd = " + getVoltageDText(Volts[0] - Volts[1]);
+			arr[2] = "coil Vd = " + getVoltageDText(volts[0] - volts[1]);
 			arr[3] = "coil P = " + getUnitText(getPower(), "W");
 			arr[4] = _energized ? "state = on" : "state = off";
 			arr[5] = "Vnom = " + getVoltageText(NominalVoltage);
 			arr[6] = "Current Rating = " + getCurrentText(_onCurrent);
 			arr[7] = "Coil Resistance = " + getUnitText(CoilResistance, CirSim.OhmString);
+			// Contact 1's resistance to its "on" throw and the current from its common post.
 			arr[8] = "Switch Resistance = "
-			         + getUnitText(_switchCurrents[0] > 0 ? Volts[2]/_switchCurrents[0] : switchClosed ? Inf : OffResistance,
-			                       CirSim.OhmString);
-			// The second contact line reads Volts[3] and the second current, and is used only when
-			// at least two contact currents exist.
-			arr[9] = _switchCurrents.Length < 2 || _switchCurrents[1] <= 0
-			         ? "Switch Resistance 2: " + (IsDT && !switchClosed ? Inf : OffResistance)
-			         : "Switch Resistance 2 = " + getUnitText(Volts[3]/_switchCurrents[1], CirSim.OhmString);
+			         + getUnitText(ContactResistance(0, IsDT ? 2 : 1), CirSim.OhmString);
+			arr[9] = "Switch I = " + getCurrentText(_switchCurrents[0]);
 		}
 
 		/// <summary>
@@ -503,14 +396,14 @@ namespace Circuit.Elements
 					CoilResistance = ei.Value;
 					break;
 				case 5:
-					if (ei.Value == CoilResistance)
-						CoilInductance = ei.Value;
+					// Mend: the inductance was only taken when it equalled the coil resistance.
+					CoilInductance = ei.Value;
 					break;
 				case 6:
-					Flags = (int)ei.Value;
+					_flags = (int)ei.Value;
 					break;
 				case 7:
-					NumSwitches = (Flags & FLAG_DT) == 0 ? 1 : 2;
+					NumSwitches = (_flags & FLAG_DT) == 0 ? 1 : 2;
 					break;
 				case 8:
 					NumSwitches = (int) ei.Value;

@@ -11,37 +11,61 @@ namespace Circuit.Elements {
         /// </summary>
         private const int FLAG_FALLING = 36864;
 
+        public SRFlipFlopElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
+        }
+
+        public override int GetTypeId() => 421;
+
         public override string DescriptionText => "SR Flip Flop";
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Flip-flop_%28electronics%29";
 
-        public bool HasReset => (Flags & FLAG_RESET) != 0;
-        private bool FallingEdge => (Flags & FLAG_FALLING) != 0;
+        public bool HasReset => (_flags & FLAG_RESET) != 0;
+        private bool FallingEdge => (_flags & FLAG_FALLING) != 0;
 
         /// <summary>
-        /// Pin count comes from the reset flag, so toggling it needs pins recreated.
+        /// Pin count comes from the reset flag, so toggling it needs pins recreated. Pins 0 and 1
+        /// are the outputs Q and Q̄, 2 and 3 the inputs S and R, 4 the reset when there is one.
         /// </summary>
-        protected override void CreatePins() => createPins(HasReset ? 4 : 3, 0, 0);
+        /// <remarks>
+        /// Mend: the pins were never marked, and execute read pin 1 both as an input and as Q̄;
+        /// set and reset now have pins of their own.
+        /// </remarks>
+        protected override void CreatePins() {
+            createPins(HasReset ? 5 : 4, 0, 0);
+            pins[0].text = "Q";
+            pins[0].Output = true;
+            pins[1].text = "Q\u0305";
+            pins[1].Output = true;
+            pins[2].text = "S";
+            pins[3].text = "R";
+            if (HasReset)
+                pins[4].text = "reset";
+        }
 
+        /// <summary>
+        /// A NOR latch: S sets Q, R clears it, both together hold Q and Q̄ low, neither keeps the
+        /// state. In falling-edge mode S and R are active low.
+        /// </summary>
         protected override void execute() {
             // Reset wins over every other input and forces Q low.
-            if (HasReset && pins[3].State) {
+            if (HasReset && pins[4].State) {
                 pins[0].State = (false);
                 pins[1].State = (true);
                 return;
             }
-            var flag = pins[FallingEdge ? 1 : 2].State;
-            // Both inputs active toggles the outputs.
-            if (pins[FallingEdge ? 2 : 1].State && (flag ^ FallingEdge)) {
-                pins[0].State = !pins[0].State;
-                pins[1].State = !pins[1].State;
+            bool set = pins[2].State != FallingEdge;
+            bool reset = pins[3].State != FallingEdge;
+            if (set && reset) {
+                pins[0].State = (false);
+                pins[1].State = (false);
                 return;
             }
-            if (pins[FallingEdge ? 2 : 1].State) {
+            if (reset) {
                 pins[0].State = (false);
                 pins[1].State = (true);
                 return;
             }
-            if (flag == FallingEdge) {
+            if (set) {
                 pins[0].State = (true);
                 pins[1].State = (false);
             }
@@ -50,10 +74,10 @@ namespace Circuit.Elements {
         public override void setEditValue(int n, EditInfo ei) {
             // Edit index 1 is ignored; index 2 sets the edge mode.
             if (n == 0)
-                Flags = ei.CheckBoxValue ? (Flags | FLAG_RESET) : (Flags & ~FLAG_RESET);
+                _flags = ei.checkbox.Checked ? (_flags | FLAG_RESET) : (_flags & ~FLAG_RESET);
             if (n != 2)
                 return;
-            Flags = ei.CheckBoxValue ? (Flags | FLAG_FALLING) : (Flags & ~FLAG_FALLING);
+            _flags = ei.checkbox.Checked ? (_flags | FLAG_FALLING) : (_flags & ~FLAG_FALLING);
         }
     }
 }

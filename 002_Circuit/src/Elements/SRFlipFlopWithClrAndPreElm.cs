@@ -8,44 +8,64 @@ namespace Circuit.Elements {
     public class SRFlipFlopWithClrAndPreElm : ChipElm {
         private const int FLAG_FALLING = 36864;
 
+        public SRFlipFlopWithClrAndPreElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
+        }
+
+        public override int GetTypeId() => 422;
+
         public override string DescriptionText => "SR Flip flop(with Clear and Preset)";
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Flip-flop_%28electronics%29";
 
-        private bool FallingEdge => (Flags & FLAG_FALLING) != 0;
+        private bool FallingEdge => (_flags & FLAG_FALLING) != 0;
 
+        /// <summary>
+        /// Pins 0 and 1 are the outputs Q and Q̄, 2 and 3 the inputs S and R, 4 clear and 5
+        /// preset.
+        /// </summary>
+        /// <remarks>
+        /// Mend: there were four pins, and execute read the outputs back as preset and set; clear
+        /// and preset now have pins of their own.
+        /// </remarks>
         protected override void CreatePins() {
-            createPins(4, 0, 0);
+            createPins(6, 0, 0);
+            pins[0].text = "Q";
             pins[0].Output = true;
+            pins[1].text = "Q\u0305";
             pins[1].Output = true;
+            pins[2].text = "S";
+            pins[3].text = "R";
+            pins[4].text = "CLR";
+            pins[5].text = "PRE";
         }
 
         /// <summary>
-        /// Clear is checked first, so it beats preset and the data inputs.
+        /// Clear is checked first, so it beats preset and the data inputs. S and R are active low
+        /// here, the reverse of the plain flip-flop, and active high in falling-edge mode.
         /// </summary>
         protected override void execute() {
-            var flag = pins[FallingEdge ? 1 : 2].State;
-            if (pins[3].State) {
+            if (pins[4].State) {
                 pins[0].State = (false);
                 pins[1].State = (true);
                 return;
             }
-            if (pins[0].State) {
+            if (pins[5].State) {
                 pins[0].State = (true);
                 pins[1].State = (false);
                 return;
             }
-            // Inputs here are active low, the reverse of the plain flip-flop.
-            if (!pins[FallingEdge ? 2 : 1].State && (flag ^ FallingEdge)) {
-                pins[0].State = !pins[0].State;
-                pins[1].State = !pins[1].State;
+            bool set = pins[2].State == FallingEdge;
+            bool reset = pins[3].State == FallingEdge;
+            if (set && reset) {
+                pins[0].State = (false);
+                pins[1].State = (false);
                 return;
             }
-            if (!pins[FallingEdge ? 2 : 1].State) {
+            if (reset) {
                 pins[0].State = (false);
                 pins[1].State = (true);
                 return;
             }
-            if (flag == FallingEdge) {
+            if (set) {
                 pins[0].State = (true);
                 pins[1].State = (false);
             }
@@ -54,7 +74,7 @@ namespace Circuit.Elements {
         public override void setEditValue(int n, EditInfo ei) {
             if (n != 0)
                 return;
-            Flags = ei.CheckBoxValue ? (Flags | FLAG_FALLING) : (Flags & ~FLAG_FALLING);
+            _flags = ei.checkbox.Checked ? (_flags | FLAG_FALLING) : (_flags & ~FLAG_FALLING);
         }
     }
 }

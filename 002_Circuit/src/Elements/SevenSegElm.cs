@@ -14,8 +14,61 @@ namespace Circuit.Elements
 		#region Constants
 
 		protected const int FLAG_COMMON_ANODE = 4;
+		/// <summary>
+		/// Slanted ("round") segments.
+		/// </summary>
+		protected const int FLAG_ROUND = 8;
+		/// <summary>
+		/// Two bits for the common block: bit 0 hides it, value 2 draws it mirrored.
+		/// </summary>
+		protected const int FLAG_COMM = 0x30;
 
 		#endregion
+
+		public SevenSegElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+		{
+		}
+
+		public override int GetTypeId() => 157;
+
+		/// <summary>
+		/// The outline of a segment and the digit patterns (bit i lights segment i), shared by the
+		/// drawing code.
+		/// </summary>
+		float[] sevenSegLines, sevenSegX, sevenSegY;
+		bool sevenSegFilled;
+		int[] sevenSegNums;
+
+		/// <summary>
+		/// A segment is lit when its pin is more than 2.5 V above the common pin (below it for a
+		/// common anode).
+		/// </summary>
+		public bool IsLit(int segment)
+		{
+			double v = volts[segment] - volts[8];
+			return _flags.HasFlag(FLAG_COMMON_ANODE) ? v < -2.5 : v > 2.5;
+		}
+
+		/// <summary>
+		/// The digit the lit segments A-G show, or -1 when they show none.
+		/// </summary>
+		public int Digit
+		{
+			get
+			{
+				int bits = 0;
+				for (int i = 0; i != 7; i++)
+					if (IsLit(new[] { 0, 1, 5, 2, 3, 4, 6 }[i]))
+						bits |= 1 << i;
+				return Array.IndexOf(sevenSegNums, bits);
+			}
+		}
+
+		public override void getInfo(string[] arr)
+		{
+			base.getInfo(arr);
+			arr[0] = "seven-segment display, shows " + (Digit < 0 ? "no digit" : Digit.ToString());
+		}
 
 		#region Properties
 
@@ -24,58 +77,62 @@ namespace Circuit.Elements
 
 		public bool IsCommonAnode
 		{
-			set => SetFlagBits(FLAG_COMMON_ANODE, value);
+			set => SetFlag(FLAG_COMMON_ANODE, value);
 		}
 		#endregion
 
 		protected override void CreatePins()
 		{
-			SetSizeF(32, 64);
-			Sim.sevenSegLines = new[] {10f, 32.4f, 22, 32.4f, 16, 40, 16, 56, 22, 64, 10, 56, 10.4f, 40, 16, 24, 22, 32, 22, 16, 16, 8};
-			Sim.sevenSegX = new[] {13f, 19, 26};
-			Sim.sevenSegY = new[] {33f, 41, 48, 55, 63};
-			Sim.sevenSegFilled = true;
-			Sim.sevenSegNums = new[] {63, 6, 91, 79, 102, 109, 125, 7, 127, 111};
+			// 32 by 64 units: two grid steps wide, four tall.
+			sizeX = 2;
+			sizeY = 4;
+			sevenSegLines = new[] {10f, 32.4f, 22, 32.4f, 16, 40, 16, 56, 22, 64, 10, 56, 10.4f, 40, 16, 24, 22, 32, 22, 16, 16, 8};
+			sevenSegX = new[] {13f, 19, 26};
+			sevenSegY = new[] {33f, 41, 48, 55, 63};
+			sevenSegFilled = true;
+			sevenSegNums = new[] {63, 6, 91, 79, 102, 109, 125, 7, 127, 111};
 			// Pin indices do not follow letter order: C is pin 5 and D is pin 2.
 			var indices = new Dictionary<string, int> { { "A", 0 },{ "B", 1 },{ "C", 5 },{ "D", 2 },{ "E", 3 },{ "F", 4 },{ "G", 6 },{ "DP", 7 },{ "com", 8 },{ "Gr", 9 } };
-			CreatePinsFrom(indices);
+			createPins(indices.Count, 16, 0.0);
+			foreach (var pin in indices)
+				pins[pin.Value].text = pin.Key;
 		}
 
 		protected override void draw(IGraphics g)
 		{
-			if (Label != null)
-				DrawTextCenteredLabel(g, this.Label, 16, 32);
+			if (label != null)
+				g.DrawString(label, x + 16, y + 32);
 			var sevenSegCommonLeftEdge = 22;
-			var sevenSegSpacing = (GetFlagBits(FLAG_COMM) != 0) ? 5.0 : (Flags.HasFlag(FLAG_COMMON_ANODE) ? 5.6 : 6.0);
+			var sevenSegSpacing = (GetFlagBits(FLAG_COMM) != 0) ? 5.0 : (_flags.HasFlag(FLAG_COMMON_ANODE) ? 5.6 : 6.0);
 			// Segments 0-6 take their colour from their voltage, with negatives clamped to 0.
 			// Segment 7 is the decimal point, drawn as a dot at pin 7 in a fixed colour.
 			for (int segment = 0; segment != 8; segment++) {
-				setColor(g, segment == 7 ? 0 : (int)Math.Max(SegmentVoltage(segment), 0));
-				for (int i = 0; i < Sim.sevenSegLines.Length; i += 2) {
-					int fromX = (int)Sim.sevenSegLines[i];
-					int fromY = (int)Sim.sevenSegLines[i + 1];
+				setColor(g, segment == 7 ? 0 : (int)Math.Max(volts[segment], 0));
+				for (int i = 0; i < sevenSegLines.Length; i += 2) {
+					int fromX = (int)sevenSegLines[i];
+					int fromY = (int)sevenSegLines[i + 1];
 					int toX, toY;
 					// The last coordinate pair joins back to the first, closing the outline.
-					if (i + 2 == Sim.sevenSegLines.Length) {
-						toX = (int)Sim.sevenSegLines[0];
-						toY = (int)Sim.sevenSegLines[1];
+					if (i + 2 == sevenSegLines.Length) {
+						toX = (int)sevenSegLines[0];
+						toY = (int)sevenSegLines[1];
 					}
 					else {
-						toX = (int)Sim.sevenSegLines[i + 2];
-						toY = (int)Sim.sevenSegLines[i + 3];
+						toX = (int)sevenSegLines[i + 2];
+						toY = (int)sevenSegLines[i + 3];
 					}
 					if (segment == 7)
 					{
-						g.FillCircle(Color.Red, this.PinPosition[7], 2);
+						g.FillCircle(pins[7].pos, 2);
 						break;
 					}
 					int arrowPointX = (int)(sevenSegCommonLeftEdge + sevenSegSpacing * segment);
 					int arrowPointY = GetFlagBits(FLAG_ROUND) != 0 ? 4 : 0;
 					if (fromY == arrowPointY && toY == arrowPointY && toX == arrowPointX) {
-							 ErcPoint [] polygon = {
-								new CircuitPoint(PinPosition[segment].X, PinPosition[segment].Y),
-								new CircuitPoint((int)Sim.sevenSegLines[i], (int)Sim.sevenSegLines[i + 1]),
-								new CircuitPoint((int)Sim.sevenSegLines[i + 2], (int)Sim.sevenSegLines[i + 3])
+							 CircuitPoint [] polygon = {
+								new CircuitPoint(pins[segment].pos.X, pins[segment].pos.Y),
+								new CircuitPoint((int)sevenSegLines[i], (int)sevenSegLines[i + 1]),
+								new CircuitPoint((int)sevenSegLines[i + 2], (int)sevenSegLines[i + 3])
 							};
 							g.FillPolygon(Color.Red, polygon);
 									break;
@@ -85,13 +142,14 @@ namespace Circuit.Elements
 			// When the low bit of FLAG_COMM is set, no common block is drawn.
 			if ((GetFlagBits(FLAG_COMM) & 1) != 0)
 				return;
-			setColor(g, (int)Math.Max(SegmentVoltage(8), 0));
+			setColor(g, (int)Math.Max(volts[8], 0));
 			int sevenSegCommonBump = (GetFlagBits(FLAG_COMM) == 2) ? 4 : 0;
+			const int comBlockYOffset = 4;
 			var comSegment = new List<CircuitPoint> {
-				new CircuitPoint(PinPosition[2].X - sevenSegCommonBump, PinPosition[2].Y - comBlockYOffset(Sim, g)),
-				new CircuitPoint(PinPosition[5].X - sevenSegCommonBump, PinPosition[5].Y + comBlockYOffset(Sim, g)),
-				new CircuitPoint(PinPosition[4].X + sevenSegCommonBump, PinPosition[4].Y + comBlockYOffset(Sim, g)),
-				new CircuitPoint(PinPosition[3].X + sevenSegCommonBump, PinPosition[3].Y - comBlockYOffset(Sim, g)),
+				new CircuitPoint(pins[2].pos.X - sevenSegCommonBump, pins[2].pos.Y - comBlockYOffset),
+				new CircuitPoint(pins[5].pos.X - sevenSegCommonBump, pins[5].pos.Y + comBlockYOffset),
+				new CircuitPoint(pins[4].pos.X + sevenSegCommonBump, pins[4].pos.Y + comBlockYOffset),
+				new CircuitPoint(pins[3].pos.X + sevenSegCommonBump, pins[3].pos.Y - comBlockYOffset),
 			};
 			// FLAG_COMM value 2 reverses the vertex order of the common block.
 			if (GetFlagBits(FLAG_COMM) == 2)
@@ -106,7 +164,7 @@ namespace Circuit.Elements
 		/// </summary>
 		void setColor(IGraphics g, int p)
 		{
-			if (Flags.HasFlag(FLAG_COMMON_ANODE))
+			if (_flags.HasFlag(FLAG_COMMON_ANODE))
 				p = 5 - p;
 				const int lum = 255;
 				int col = (int)(p * lum / 5) & 0xFF;
@@ -128,7 +186,7 @@ namespace Circuit.Elements
 			// Index 1 is the common-anode checkbox. All other indices go to the chip base.
 			if (n == 1)
 			{
-				SetFlagBits(FLAG_COMMON_ANODE, ei.Checkbox.Checked);
+				SetFlag(FLAG_COMMON_ANODE, ei.checkbox.Checked);
 				return;
 			}
 			base.setEditValue(n, ei);

@@ -33,6 +33,33 @@ namespace Circuit.Elements
 
 		#endregion
 
+		/// <summary>
+		/// Reads Voc, the light current, the shunt and series resistances and the diode's drop.
+		/// </summary>
+		public SolarCellElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
+		{
+			_rsh = 51800;
+			_dForwardDrop = .6;
+			if (st != null && st.hasMoreTokens())
+			{
+				_voc = st.nextDouble();
+				_ish = st.nextDouble();
+				_rsh = st.nextDouble();
+				_rs = st.nextDouble();
+				_dForwardDrop = st.nextDouble();
+			}
+			SetupModel();
+		}
+
+		public override int GetTypeId() => 423;
+
+		public override string dump() => base.dump() + " " + dumpValue(_voc) + " " + dumpValue(_ish) + " " + dumpValue(_rsh) + " " + dumpValue(_rs) + " " + dumpValue(_dForwardDrop);
+
+		/// <summary>
+		/// The scope chosen to show the cell, none once it carries no current.
+		/// </summary>
+		int scopeSelected;
+
 		#region Properties
 
 		public override string DescriptionText => Strings.Get("solarelement");
@@ -55,8 +82,10 @@ namespace Circuit.Elements
 			if (_rs < 0.001)
 				_rs = 0.0000056;
 
-			// The diode is rebuilt on every call so a new forward drop takes effect.
-			_diode = new Diode(_dForwardDrop);
+			// The diode is rebuilt on every call so a new forward drop takes effect. It stands
+			// for the cells' diodes in series (Voc over the forward drop of them), so it drops
+			// about Voc at the light current.
+			_diode = new Diode(_voc);
 		}
 
 		#region CircuitElm implementation
@@ -65,22 +94,25 @@ namespace Circuit.Elements
 		{
 			// Both nodes are marked nonlinear so doStep can restamp the resistor and source on
 			// each iteration.
-			CircuitManager.StampNonLinear(NodeIndices[0]);
-			CircuitManager.StampNonLinear(NodeIndices[1]);
+			Simulation.StampNonLinear(nodes[0]);
+			Simulation.StampNonLinear(nodes[1]);
 		}
 
 		public override void doStep()
 		{
-			var vd = Volts[0] - Volts[1];
-			var il = -(vd/_rs + _diode.doStep(vd)) + _ish;
-			CircuitManager.StampResistor(NodeIndices[0], NodeIndices[1], _rs);
-			CircuitManager.StampCurrentSource(NodeIndices[0], NodeIndices[1], _ish);
+			// Mend: the cell is its light current (into post 0) beside its diodes and its shunt
+			// resistance, both from post 0 to post 1; the series resistance was stamped across
+			// the posts instead, which shorted the cell.
+			var vd = volts[0] - volts[1];
+			_diode.doStep(Simulation, nodes[0], nodes[1], vd);
+			Simulation.StampResistor(nodes[0], nodes[1], _rsh);
+			Simulation.StampCurrentSource(nodes[1], nodes[0], _ish);
 		}
 
 		public override void UpdatePoints()
 		{
-			CalcLeads(32);
-			CircuitPoint p3 = InterpolateSingle(0.5);
+			calcLeads(32);
+			CircuitPoint p3 = Interpolate(0.5);
 			_center = p3;
 			var l = PostPosition[0].X - p3.X;
 			var l2 = PostPosition[0].Y - p3.Y;
@@ -122,7 +154,7 @@ namespace Circuit.Elements
 
 		protected override void draw(IGraphics g)
 		{
-			SetBbox(PostPosition[0], PostPosition[1], CircuitManager.DistanceBetweenPoints(PostPosition[0].X, PostPosition[0].Y, PostPosition[1].X, PostPosition[1].Y)/2);
+			setBbox(PostPosition[0], PostPosition[1], distance(PostPosition[0], PostPosition[1])/2);
 
 			g.DrawThickLine(Color.White, PostPosition[0], _center);
 			g.DrawThickLine(Color.White, PostPosition[1], _center);
@@ -131,25 +163,26 @@ namespace Circuit.Elements
 			g.DrawLine(Colors.White, _arrow1[0], _arrow1[1]);
 
 			updateDotCount();
-			drawDots(PostPosition[0], _center, _pcurcount);
-			drawDots(_center, PostPosition[1], _pcurcount);
-			if (CurCount == 0 && sim.scopeManager != null)
+			drawDots(g, PostPosition[0], _center, curcount);
+			drawDots(g, _center, PostPosition[1], curcount);
+			if (curcount == 0 && Circuit.ActiveScope != null)
 				scopeSelected = 0;
 			drawPosts(g);
 		}
 
 		public override void calculateCurrent()
 		{
-			// Current through the series resistance plus the light current: 0.1 V over 1 ohm with
-			// 0.76 A gives 0.86 A.
-			Current = (Volts[0] - Volts[1]) / _rs + _ish;
+			// The current the cell delivers from post 0: the light current less what its diodes
+			// and its shunt resistance take.
+			var vd = volts[0] - volts[1];
+			current = _ish - _diode.doStep(vd) - vd / _rsh;
 		}
 
 		public override void getInfo(string[] arr)
 		{
 			arr[0] = "Solar cell";
-			arr[1] = "Vd = " + getVoltageText(VoltageDifference);
-			arr[2] = "I = " + getCurrentText(Current);
+			arr[1] = "Vd = " + getVoltageText(getVoltageDiff());
+			arr[2] = "I = " + getCurrentText(current);
 			arr[3] = "P = " + getUnitText(getPower(), "W");
 		}
 

@@ -19,6 +19,12 @@ namespace Circuit.Elements {
 
         #region Properties
 
+        public SpeakerElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st)
+        {
+        }
+
+        public override int GetTypeId() => 424;
+
         public override string DescriptionText => Strings.Get("speaker");
 
         public override string WikipediaUrl => "Speaker_(audio).html";
@@ -38,10 +44,10 @@ namespace Circuit.Elements {
             base.startIteration();
             // The peak decays by 0.1% per iteration unless the present voltage is larger. From 1.0
             // at 0 V, about 0.37 remains after 1000 iterations.
-            _peakAmplitude = Math.Max(_peakAmplitude * 0.999, Math.Abs(Volts[0] - Volts[1]));
+            _peakAmplitude = Math.Max(_peakAmplitude * 0.999, Math.Abs(volts[0] - volts[1]));
             if (_player != null)
             {
-                var src = sim.GetAudioBuffer();
+                var src = Circuit.GetAudioBuffer();
                 // Copies only as many samples as fit in both buffers, halving each one.
                 var limit = Math.Min(src.Length, _player.nodeVoltageBuf.Length);
                 foreach (var i in Enumerable.Range(0, limit))
@@ -85,14 +91,14 @@ namespace Circuit.Elements {
 		{
             var speakerImage = ElementFactory.LoadImage("/svgs/speaker.svg");
             g.Draw(speakerImage, new ErcRectangle(50, 25, 100, 50));
-			drawDots(PostPosition[0], PostPosition[1], Current);
+			drawDots(g, PostPosition[0], PostPosition[1], current);
 			drawPosts(g);
 		}
 
         public override void getInfo(string[] arr)
         {
             arr[0] = "speaker";
-            GetBasicInfo(arr);
+            getBasicInfo(arr);
             arr[3] = "P = " + getUnitText(getPower(), "W");
         }
         #endregion

@@ -82,7 +82,7 @@ namespace Circuit.Elements
 		void SetLabels()
 		{
 			// Skips the rebuild when ports are loaded and the pin count already matches.
-			if (_portElements != null && pins.Length == PinCount)
+			if (_portElements != null && pins != null && pins.Length == PinCount)
 				return;
 			pins = new Pin[0];
 			var images = new Dictionary<int, string>();

@@ -17,13 +17,53 @@ namespace Circuit.Elements
 
 		public bool IsShort
 		{
-			set => SetFlagBits(FLAG_SHORT, value);
+			set => SetFlag(FLAG_SHORT, value);
 		}
 		public override bool IsPolarityReversible => false;
+
+		/// <summary>
+		/// Reads the position, whether it is momentary, and the name shown beside it.
+		/// </summary>
+		public Switch2Elm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st)
+		{
+			posCount = 3;
+			if (st != null && st.hasMoreTokens())
+				_switchName = undumpText(st.nextToken());
+		}
+
+		public override int GetTypeId() => 'S';
+
+		public override string dump() => base.dump() + " " + dumpText(_switchName);
+
+		string _switchName = "switch";
+
+		/// <summary>
+		/// Post 0 is the common contact at point1; post 1 is at point2 and post 2 a grid step beside
+		/// it.
+		/// </summary>
+		public override int NPostCount => 3;
+
+		public override CircuitPoint Post(int i) => i == 2 ? _throw2 : base.Post(i);
+
+		CircuitPoint _throw2 = new CircuitPoint();
+
+		/// <summary>
+		/// Where the lever points when flipped to the second contact.
+		/// </summary>
+		CircuitPoint _flipSwitchPosition => _throw2;
+
+		/// <summary>
+		/// The switch's name beside it.
+		/// </summary>
+		void DrawLabels(IGraphics g)
+		{
+			g.DrawString(_switchName ?? "", point2);
+		}
 
 		public override void UpdatePoints()
 		{
 			base.UpdatePoints();
+			_throw2 = point2 + (point2 - point1).setLength(16).rotate90();
 		}
 
 		protected override void draw(IGraphics g)
@@ -33,13 +73,13 @@ namespace Circuit.Elements
             swposts = new[] {PostPosition[2 + x.Length], PostPosition[1 + x.Length]};
             swpoles = new[] {_plates[0], _plates[1 + x.Length], _flipSwitchPosition};
 			// With the short flag set, a positive dot count is reversed.
-			if (Flags.HasFlag(FLAG_SHORT) && CurCount > 0)
-				CurCount = -CurCount;
+			if (_flags.HasFlag(FLAG_SHORT) && curcount > 0)
+				curcount = -curcount;
 
-			DrawPosts(g);
+			drawPosts(g);
 			DrawVoltages(g);
 			DrawSwitch(g);
-			DrawHandle(g);
+			DrawHandle(g, -2);
 
 			g.DrawPolygon(swpoles[2 - position], 3, 16, ClosePath.Open, Color.Black, FillMode.Solid);
 			g.DrawCircle(Color.Black, swpoles[0], 3);
@@ -49,32 +89,32 @@ namespace Circuit.Elements
 
 		public override void calculateCurrent()
         {
-            // Which node pair the current comes from depends on the sign of Volts[0] - Volts[2 -
-            // position].
-            Current = Volts[0] - Volts[2 - position] >= 0 ? Volts[0] - Volts[1] : Volts[2 - position] - Volts[1];
-            if (Flags.HasFlag(FLAG_SHORT) && Current != 0)
-                Current = 1e9 * Current;
+            // Mend: the current through the closed contact (post 1 at position 0, post 2 at
+            // position 1), divided by its resistance; it was a bare voltage difference.
+            current = position < 2 ? (volts[0] - volts[1 + position]) / resistance : 0;
+            if (_flags.HasFlag(FLAG_SHORT) && current != 0)
+                current = 1e9 * current;
         }
 
         public override void stamp()
         {
-            CircuitManager.StampNonLinear(NodeIndices[0]);
-            CircuitManager.StampNonLinear(NodeIndices[1]);
-            // Non-negative drop: the on resistance goes between 0 and 1 and 1e9 to the selected
-            // contact. Otherwise 0.001 and the on resistance are used. At position 1 both stamps
-            // land on the same pair and add in parallel.
-            CircuitManager.StampResistor(NodeIndices[0], NodeIndices[1], Volts[0] - Volts[2 - position] >= 0 ? resistance : 0.001);
-            CircuitManager.StampResistor(NodeIndices[0], NodeIndices[2 - position], Volts[0] - Volts[2 - position] >= 0 ? 1e9 : resistance);
+            Simulation.StampNonLinear(nodes[0]);
+            Simulation.StampNonLinear(nodes[1]);
+            // Mend: position 0 closes post 0 to post 1, position 1 closes it to post 2, and any
+            // other position leaves both open. The contact was chosen by the sign of a voltage
+            // that is 0 at analysis, so post 2 was never reached.
+            Simulation.StampResistor(nodes[0], nodes[1], position == 0 ? resistance : 1e9);
+            Simulation.StampResistor(nodes[0], nodes[2], position == 1 ? resistance : 1e9);
         }
 
         public override void getInfo(string[] arr)
         {
-            SetBasicInfo(_switchName, arr);
-            arr[2] = "Ron = " + ElementHelper.GetUnitText(resistance, CirSim.OhmString);
-            arr[3] = "Roff = " + ElementHelper.GetUnitText(1e9, CirSim.OhmString);
-            arr[4] = "I = " + ElementHelper.GetCurrentText(Current);
+            arr[0] = _switchName; getBasicInfo(arr);
+            arr[2] = "Ron = " + getUnitText(resistance, CirSim.OhmString);
+            arr[3] = "Roff = " + getUnitText(1e9, CirSim.OhmString);
+            arr[4] = "I = " + getCurrentText(current);
             // Positions 0 and 1 measure against node 1; higher positions measure against node 2.
-            arr[5] = "Vd = " + ElementHelper.GetVoltageText(Volts[0] - Volts[position < 2 ? 1 : 2]);
+            arr[5] = "Vd = " + getVoltageText(volts[0] - volts[position < 2 ? 1 : 2]);
         }
 
         public override void setEditValue(int n, EditInfo ei)
@@ -85,10 +125,10 @@ namespace Circuit.Elements
                     resistance = ei.Value;
                     break;
                 case 1:
-                    IsShort = ei.Checkbox.Checked;
+                    IsShort = ei.checkbox.Checked;
                     break;
                 case 2:
-                    _switchName = ei.Textbox.Text;
+                    _switchName = ei.textf.Text;
                     break;
             }
         }

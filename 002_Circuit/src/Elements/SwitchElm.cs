@@ -27,6 +27,21 @@ namespace Circuit.Elements
 		protected double resistance = 1e-3;
 
 		/// <summary>
+		/// The common point of a switch with more throws, and its state: closed, with several
+		/// throws, measured across the open pole, closed when at rest.
+		/// </summary>
+		protected CircuitPoint cpos = new CircuitPoint();
+		protected bool closed => position == 0;
+		protected bool multiThrow => posCount > 2;
+		protected bool openhs;
+		protected bool defaultClosed => position == 0;
+
+		/// <summary>
+		/// Whether the info lines stop before the debugging ones.
+		/// </summary>
+		protected bool getDebugInfo;
+
+		/// <summary>
 		/// The contacts' ends, where the lever meets them.
 		/// </summary>
 		protected CircuitPoint[] _plates = newPointArray(5);

@@ -16,6 +16,34 @@ namespace Circuit.Elements {
         private double current0, current1;
         private double curcount0, curcount1;
 
+        /// <summary>
+        /// Reads the position and whether it is momentary. Both poles are closed contacts:
+        /// post 2 to post 4 and post 3 to post 5.
+        /// </summary>
+        public Switchx2Elm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st) {
+        }
+
+        public override int GetTypeId() => 427;
+
+        /// <summary>
+        /// Posts 0 and 1 sit at the ends; posts 2 and 3 a grid step beside them, 4 and 5 two steps.
+        /// </summary>
+        public override int NPostCount => 6;
+
+        public override CircuitPoint Post(int i) {
+            if (i < 2)
+                return base.Post(i);
+            var side = (point2 - point1).setLength(16 * ((i - 2) / 2 + 1)).rotate90();
+            return (i % 2 == 0 ? point1 : point2) + side;
+        }
+
+        public override int TotalExtVoltageSources => IsMomentary ? 0 : 2;
+
+        /// <summary>
+        /// The first info line: the switch and where it stands.
+        /// </summary>
+        static string FuncionText(int position, bool closed) => "Switch position = " + (position + 1) + " - " + (closed ? "on" : "off");
+
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Switch#Switch_contact_terminology_and_circuit";
         public override bool IsPolarityReversible => true;
 
@@ -25,21 +53,21 @@ namespace Circuit.Elements {
                 return;
             // Common point sits two grid steps from lead2 in the direction of lead1, rounded to
             // the grid.
-            cpos = lead1.subtract(lead2).divide(sim.gridSize).round().multiply(sim.gridSize * 2).add(lead2);
+            cpos = lead1.subtract(lead2).divide(Circuit.GridSize).round().multiply(Circuit.GridSize * 2).add(lead2);
 
-            point1 = sim.snapGrid(point1);
-            point2 = sim.snapGrid(lead1.subtract(cpos).divide(2).round().multiply(2).add(cpos));
+            point1 = Circuit.snapGrid(point1);
+            point2 = Circuit.snapGrid(lead1.subtract(cpos).divide(2).round().multiply(2).add(cpos));
 
             double n4 = point1.subtract(cpos).length(),
                 n3 = point2 != point1 ? point2.subtract(cpos).length() : n4;
             // Arm length is the shorter post distance rounded down to even, minus one grid step,
             // with another step removed if still odd.
-            double dn = 2 * Math.Floor(Math.Min(n3, n4) / 2) - sim.gridSize;
+            double dn = 2 * Math.Floor(Math.Min(n3, n4) / 2) - Circuit.GridSize;
             if (dn % 2 != 0)
-                dn -= sim.gridSize;
-            var dp = point1.subtract(cpos).subtract(point2.subtract(cpos)).divide(sim.gridSize).round().multiply(sim.gridSize);
-            dp = dp.Add(dp);
-            var dsp = point1.subtract(cpos).rotate90().setLength(sim.gridSize);
+                dn -= Circuit.GridSize;
+            var dp = point1.subtract(cpos).subtract(point2.subtract(cpos)).divide(Circuit.GridSize).round().multiply(Circuit.GridSize);
+            dp = dp.add(dp);
+            var dsp = point1.subtract(cpos).rotate90().setLength(Circuit.GridSize);
             if (dp.dot(cpos.subtract(point2).rotate0(180)) > 0)
                 dsp = dsp.negate();
             // position 0 is clamped to 0.1, so v ranges from -0.067 to -0.667 and the two pole
@@ -50,8 +78,8 @@ namespace Circuit.Elements {
             var dispPole2 = cpos.subtract(point2).setLength(dn * (3.0 - v)).add(cpos);
 
             swposts = new[] 
-                {cpos.subtract(point1).setLength(dn).Add(point1),
-                cpos.subtract(point2).setLength(dn).Add(point2)};
+                {cpos.subtract(point1).setLength(dn).add(point1),
+                cpos.subtract(point2).setLength(dn).add(point2)};
 
             swpoles = new[] {
                 circleIntersection(dispPole, dn, point1, dn).add(dsp),
@@ -119,10 +147,10 @@ namespace Circuit.Elements {
             // Pole 0 conducts when closed or when position 1 matches multiThrow; pole 1 when
             // position 0 does.
             current0 = closed || position == 1 == multiThrow
-                ? (volts[openhs ? 2 : 0] - volts[2]) / r_on
+                ? (volts[openhs ? 2 : 0] - volts[2]) / resistance
                 : 0;
             current1 = closed || position == 0 == multiThrow
-                ? (volts[openhs ? 3 : 1] - volts[3]) / r_on
+                ? (volts[openhs ? 3 : 1] - volts[3]) / resistance
                 : 0;
         }
 
@@ -145,18 +173,18 @@ namespace Circuit.Elements {
 
         public override void stamp() {
             // Momentary switches are non-linear instead of a fixed source.
-            if (momentary)
-                sim.StampNonLinear(nodes[2]);
+            if (IsMomentary)
+                Simulation.StampNonLinear(nodes[2]);
             else
-                sim.stampVoltageSource(nodes[2], nodes[4], vs0);
-            if (momentary)
-                sim.StampNonLinear(nodes[3]);
+                Simulation.StampVoltageSource(nodes[2], nodes[4], vs0);
+            if (IsMomentary)
+                Simulation.StampNonLinear(nodes[3]);
             else
-                sim.stampVoltageSource(nodes[3], nodes[5], vs1);
+                Simulation.StampVoltageSource(nodes[3], nodes[5], vs1);
         }
 
         public override void getInfo(string[] arr) {
-            if (momentary)
+            if (IsMomentary)
                 arr[0] = "SPST Momentary Switch (default " + (defaultClosed ? "closed)" : "open)");
             else
                 arr[0] = FuncionText(position, closed);
@@ -166,7 +194,7 @@ namespace Circuit.Elements {
             arr[4] = "V2 = " + getVoltageText(volts[1]);
             if (getDebugInfo)
                 return;
-            arr[5] = "range = " + getVoltageText(r_on);
+            arr[5] = "range = " + getVoltageText(resistance);
         }
     }
 }

@@ -26,6 +26,53 @@ namespace Circuit.Elements
 		
 		#region Properties
 
+		/// <summary>
+		/// Reads the parameters a, b, c and the temperature.
+		/// </summary>
+		public ThermistorElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, null)
+		{
+			_a = 100;
+			_b = 1;
+			_c = .01;
+			_t = 25;
+			if (st != null && st.hasMoreTokens())
+			{
+				_a = st.nextDouble();
+				_b = st.nextDouble();
+				_c = st.nextDouble();
+				_t = st.nextDouble();
+			}
+			SetResistance();
+		}
+
+		public override int GetTypeId() => 428;
+
+		/// <summary>
+		/// The resistance follows from the values, and the constructor does not read it: the
+		/// resistor's last value is left out.
+		/// </summary>
+		public override string dump()
+		{
+			var head = base.dump();
+			return head.Substring(0, head.LastIndexOf(' ')) + " " + dumpValue(_a) + " " + dumpValue(_b) + " " + dumpValue(_c) + " " + dumpValue(_t);
+		}
+
+		/// <summary>
+		/// The posts are drawn at the element's ends.
+		/// </summary>
+		void SetupPins()
+		{
+			PostPosition = new[] { point1, point2 };
+		}
+
+		/// <summary>
+		/// A new value changes the resistance, which the circuit stamps at its next analysis.
+		/// </summary>
+		void AdjustDial()
+		{
+			Circuit?.SetNeedsAnalysis();
+		}
+
 		public override string DescriptionText => Strings.Get("thermistor");
 		public override string WikipediaUrl => "Thermistor.html";
 		#endregion
@@ -57,17 +104,17 @@ namespace Circuit.Elements
 			SetupPins();
 			g.DrawThickLine(Color.Yellow, PostPosition[0], VolatePoints[0]);
 			DrawRectangle (g);
-			drawDots(PostPosition[0], VolatePoints[0], _pcurcount);
+			drawDots(g, PostPosition[0], VolatePoints[0], curcount);
 			drawPosts(g);
 		}
 
 		public override void getInfo(string[] arr)
 		{
 			arr[0] = "thermistor";
-			GetBasicInfo(arr);
-			arr[3] = "T = " + ElementHelper.GetTemperatureText(_t);
-			arr[4] = "R = " + ResistanceString(resistance);
-			arr[5] = "P = " + ElementHelper.GetUnitText(Power, "W");
+			getBasicInfo(arr);
+			arr[3] = "T = " + getUnitText(_t, CirSim.DegreesString + "C");
+			arr[4] = "R = " + getUnitText(resistance, CirSim.OhmString);
+			arr[5] = "P = " + getUnitText(getPower(), "W");
 		}
 
 		/// <summary>
@@ -85,7 +132,7 @@ namespace Circuit.Elements
                     var a = ei.Value;
                     if (a < MinParam)
 						a = MinParam;
-                    ei.Newdialog = true;
+                    ei.NeedsNewDialog = true;
                     _a = a;
                     AdjustDial();
 				    break;
@@ -95,7 +142,7 @@ namespace Circuit.Elements
                     var a = ei.Value;
                     if (a < MinParam)
 						a = MinParam;
-                    ei.Newdialog = true;
+                    ei.NeedsNewDialog = true;
                     _b = a;
                     AdjustDial();
 				    break;
@@ -103,7 +150,7 @@ namespace Circuit.Elements
 				case 2:
 					
 						_c = ei.Value;
-						ei.Newdialog = true;
+						ei.NeedsNewDialog = true;
 						AdjustDial();
 					break;
 				case 3:
@@ -112,7 +159,7 @@ namespace Circuit.Elements
 						if (a3 < MinTemperature)
 							a3 = MinTemperature;
 						_t = a3;
-						ei.Newdialog = true;
+						ei.NeedsNewDialog = true;
 						AdjustDial();
 					break;
 			}

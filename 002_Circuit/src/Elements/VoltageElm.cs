@@ -116,9 +116,10 @@ namespace Circuit.Elements  {
                 getBasicInfo(arr);
                 if (waveform == WF_AC) {
                     arr[3] = Strings.Localizer.Localize("frequency") + " = " + getUnitText(Frequency, Strings.Localizer.Localize("Hz"));
-                    arr[4] = Strings.Localizer.Localize("voltage") + " = " + getVoltageText(volts[0]);
+                    arr[4] = Strings.Localizer.Localize("voltage") + " = " + getVoltageText(getVoltage());
 				} else
-					arr[3] = Strings.Localizer.Localize("DC voltage") + " = " + getVoltageText(volts[0]);
+					// The source's own voltage; volts[0] is the voltage of its first post.
+					arr[3] = Strings.Localizer.Localize("DC voltage") + " = " + getVoltageText(getVoltage());
 			} else {
                 base.getInfo(arr);
 				arr[5] = Strings.Localizer.Localize("Max voltage") + " = " + CircuitElm.getUnitText(maxValue, Strings.Localizer.Localize("V"));

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Circuit.Elements;
+using Xunit;
+
+namespace Circuit.Tests
+{
+	public class ElementTests
+	{
+		[Fact]
+		public void CapacitorReaches63PercentAfterOneTimeConstant ()
+		{
+			// 10 V through 1 kΩ into 1 µF: τ = 1 ms.
+			var sim = Circuits.Load ("rc.txt").Run (1e-3);
+			Assert.Equal (10 * (1 - Math.Exp (-sim.SimTime / 1e-3)), sim.Nth<CapacitorElm> ().getVoltageDiff (), 1);
+			Assert.InRange (sim.Nth<CapacitorElm> ().getVoltageDiff (), 6.2, 6.4);
+		}
+
+		[Fact]
+		public void DiodeConductsOneWayOnly ()
+		{
+			var sim = Circuits.Load ("diode.txt").Run (1e-4);
+			Assert.InRange (sim.Nth<Diode> (0).getCurrent (), 4e-3, 4.5e-3);
+			Assert.InRange (Math.Abs (sim.Nth<Diode> (1).getCurrent ()), 0, 1e-9);
+		}
+
+		[Fact]
+		public void InvertingAmplifierGainsAsItsResistorsSay ()
+		{
+			// 1 V in, 10 kΩ / 1 kΩ: -10 V out.
+			var sim = Circuits.Load ("opamp.txt").Run (1e-4);
+			Assert.Equal (-10, sim.Nth<OpAmpElm> ().getPostVoltage (2), 2);
+		}
+
+		[Fact]
+		public void GatesGiveTheirTruthTables ()
+		{
+			var sim = Circuits.Load ("gates.txt").Run (1e-4);
+			string Table<T> () where T : GateElm => string.Concat (sim.Elements.Where (e => e.GetType () == typeof (T)).Select (g => g.getPostVoltage (2) > 2.5 ? '1' : '0'));
+			// Inputs 00, 01, 10, 11.
+			Assert.Equal ("0001", Table<AndGateElm> ());
+			Assert.Equal ("0111", Table<OrGateElm> ());
+			Assert.Equal ("0110", Table<XorGateElm> ());
+		}
+
+		[Fact]
+		public void ChipsWorkOutTheirOutputs ()
+		{
+			var sim = Circuits.Load ("chips.txt").Run (1e-3);
+			Assert.Equal (5, sim.Nth<SevenSegElm> ().Digit);
+			Assert.Equal (5, sim.Nth<LM317Elm> ().getPostVoltage (2), 2);
+			Assert.Equal (3, sim.Nth<DacElm> ().getPostVoltage (0), 3);
+			// The 4011's four NAND gates, inputs 00, 01, 10, 11.
+			var nand = sim.Nth<IC4000Elm> ();
+			Assert.Equal ("1110", string.Concat (new[] { 2, 5, 8, 11 }.Select (p => nand.getPostVoltage (p) > 2.5 ? '1' : '0')));
+			Assert.True (sim.Nth<SRFlipFlopElm> ().getPostVoltage (0) > 2.5);
+			Assert.True (sim.Nth<SRFlipFlopWithClrAndPreElm> ().getPostVoltage (0) > 2.5);
+			Assert.InRange (sim.Nth<CounterElm> ().Count, 1, 15);
+		}
+
+		[Fact]
+		public void SwitchesFusesAndRelaysConnectAsTheyStand ()
+		{
+			var sim = Circuits.Load ("switches.txt").Run (1e-3);
+			double I (int n) => sim.Nth<ResistorElm> (n).getCurrent ();
+			Assert.Equal (5e-3, I (0), 6);     // closed switch
+			Assert.Equal (0, I (1), 6);        // open switch
+			Assert.Equal (5e-3, I (2), 6);     // two-way switch at its first throw
+			Assert.Equal (2.5e-3, I (13), 6);  // and at its second
+			Assert.Equal (4.9e-3, I (8), 4);   // analog switch, control high
+			Assert.Equal (0, I (9), 6);        // control low
+			Assert.Equal (0, I (10), 6);       // a 1 A fuse with 5 A through it has blown
+			Assert.Equal (5e-3, I (11), 6);    // one with 5 mA has not
+			var misc = Circuits.Load ("misc.txt").Run (2e-3);
+			Assert.StartsWith ("relay (on)", misc.Nth<RelayElm> ().Infos.ElementAt (1));
+			// The relay's contact feeds a plain 1 kΩ, the sixth resistor of its kind there.
+			Assert.Equal (5e-3, misc.Elements.Where (e => e.GetType () == typeof (ResistorElm)).ElementAt (5).getCurrent (), 6);
+		}
+
+		[Fact]
+		public void ArduinoRunsItsSketch ()
+		{
+			var sim = Circuits.Load ("misc.txt").Run (5e-3);
+			var arduino = sim.Nth<ArduinoElm> ();
+			Assert.Equal ("hi", arduino.ConsoleLines.Last ());
+			Assert.InRange (arduino.getPostVoltage (13), 4.5, 5);
+		}
+
+		[Fact]
+		public void SubcircuitWorksThroughItsPorts ()
+		{
+			// 10 V into two 1 kΩ in series inside, 1 kΩ from their junction outside.
+			var sim = Circuits.Load ("subcircuit.txt").Run (1e-4);
+			Assert.Equal (10.0 / 3, sim.Nth<ResistorElm> ().getVoltageDiff (), 3);
+		}
+
+		[Fact]
+		public void StopElementStopsTheRunAtItsThreshold ()
+		{
+			var errors = new List<string> ();
+			var sim = Circuits.Load ("stop.txt", errors).Run (2e-3);
+			Assert.True (sim.IsStopped);
+			Assert.InRange (sim.SimTime, 0.9e-3, 0.93e-3);
+			Assert.Contains ("stopped", Assert.Single (errors));
+		}
+
+		[Fact]
+		public void EveryElementTypeLoadsAndSimulates ()
+		{
+			var simulated = new HashSet<Type> ();
+			foreach (var file in Circuits.Files) {
+				var errors = new List<string> ();
+				var sim = Circuits.Load (Path.GetFileName (file), errors).Run (2e-3);
+				if (sim.SimTime > 0)
+					simulated.UnionWith (sim.Elements.Select (e => e.GetType ()));
+				Assert.All (errors, e => Assert.True (file.EndsWith ("loop.txt") || file.EndsWith ("stop.txt"), file + ": " + e));
+			}
+			var types = typeof (CirSim).Assembly.GetTypes ()
+				.Where (t => t.IsSubclassOf (typeof (CircuitElm)) && !t.IsAbstract && t.GetConstructor (new[] { typeof (CirSim), typeof (int), typeof (int), typeof (int), typeof (int), typeof (int), typeof (StringTokenizer) }) != null);
+			Assert.Empty (types.Except (simulated).Select (t => t.Name));
+		}
+
+		[Fact]
+		public void EveryCircuitReadsBackFromItsDump ()
+		{
+			foreach (var file in Circuits.Files) {
+				var sim = Circuits.Load (Path.GetFileName (file));
+				var dump = sim.DumpCircuit (false);
+				Assert.Equal (dump, Circuits.LoadDump (dump).DumpCircuit (false));
+			}
+		}
+	}
+}
