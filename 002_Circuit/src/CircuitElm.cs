@@ -461,9 +461,9 @@ namespace Circuit
       current = 0.0;
     }
 
-    public bool CausingError { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+    public bool CausingError { get => _errorInfoEntity != null; [MethodImpl(MethodImplOptions.NoInlining)] set { _errorInfoEntity = value ? _errorMessage ?? "" : null; } }
 
-    public bool CausingWarning { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+    public bool CausingWarning { get => _warningInfoEntity != null; [MethodImpl(MethodImplOptions.NoInlining)] set { _warningInfoEntity = value ? _errorMessage ?? "" : null; } }
 
     public string ErrorMessage { [MethodImpl(MethodImplOptions.NoInlining)] set { _errorMessage = value; } }
 
@@ -600,11 +600,8 @@ namespace Circuit
       // Cosine of the angle to the horizontal. Example: dx=30, dd=50 gives 0.6; a vertical element
       // gives 0.
       dotOffset = ((double)Math.Abs(dx)) / dd;
-      // The box is rebuilt here only when highlighted or not yet in a circuit.
-      if (this.NeedsHighlight || Circuit == null)
-      {
-        initBoundingBox();
-      }
+      // The box follows the element's ends; elements with a box of their own set it after.
+      initBoundingBox();
       _needsUpdate = true;
       _pointsUpdated = true;
     }
@@ -826,8 +823,8 @@ namespace Circuit
     }
 
     /// <summary>
-    /// Nothing is drawn while the current is exactly zero. Needs at least two entries in
-    /// SimulationNodes.
+    /// Nothing is drawn while the current is exactly zero. An element of one post draws only
+    /// that one.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void drawPosts(CrossGraphics.IGraphics g)
@@ -835,7 +832,8 @@ namespace Circuit
       if (current == 0)
         return;
       drawPost(g, point1.X, point1.Y, SimulationNodes[0], DrawsSquarePost0);
-      drawPost(g, point2.X, point2.Y, SimulationNodes[1], false);
+      if (SimulationNodes.Length > 1)
+        drawPost(g, point2.X, point2.Y, SimulationNodes[1], false);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

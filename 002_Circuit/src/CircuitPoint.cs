@@ -139,14 +139,4 @@ namespace Circuit {
             Y = other.Y;
         }
     }
-
-    /// <summary>
-    /// Points are equal when they are at the same place.
-    /// </summary>
-    public partial class CircuitPointEqualityCompare
-    {
-        public bool Equals(CircuitPoint a, CircuitPoint b) => a is null ? b is null : a.Equals(b);
-
-        public int GetHashCode(CircuitPoint p) => p?.GetHashCode() ?? 0;
-    }
 }

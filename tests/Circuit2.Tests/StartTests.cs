@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Circuit2.Tests
 {
+	[Collection ("Document")]
 	public class StartTests
 	{
 		[Fact]
@@ -19,7 +20,7 @@ namespace Circuit2.Tests
 			main.Start ();
 			try {
 				var deadline = DateTime.UtcNow.AddSeconds (10);
-				while (Document.Path == null && DateTime.UtcNow < deadline)
+				while (Document.Path != path && DateTime.UtcNow < deadline)
 					Thread.Sleep (10);
 
 				var app = UIApplication.SharedApplication;

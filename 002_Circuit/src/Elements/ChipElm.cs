@@ -665,7 +665,8 @@ public class CrystalOscillatorElm : CircuitElm
 		
 		int startArrow = double.IsNegative(current) ? 5 : 0;
 		const int arrowScale = 6;
-		double arrowDx = (dy == 0) ? arrowScale : arrowScale * -dy / dx , arrowDy = (dx == 0) ? arrowScale : arrowScale * dx / dy;
+		// An element along an axis has one of dx, dy zero, which both divisions must skip.
+		double arrowDx = (dy == 0 || dx == 0) ? arrowScale : arrowScale * -dy / dx , arrowDy = (dx == 0 || dy == 0) ? arrowScale : arrowScale * dx / dy;
 		g.DrawLine(Color.Gray, (int)(box[startArrow + 1].X + arrowDx), (int)(box[startArrow + 1].Y + arrowDy), box[startArrow + 1].X, box[startArrow + 1].Y);
 		g.DrawLine(Color.Gray, (int)(box[startArrow + 2].X + arrowDx), (int)(box[startArrow + 2].Y + arrowDy), box[startArrow + 2].X, box[startArrow + 2].Y);
 		g.DrawLine(Color.Gray, (int)(box[2 - startArrow].X + arrowDx), (int)(box[2 - startArrow].Y + arrowDy), box[2 - startArrow].X, box[2 - startArrow].Y);
@@ -1155,24 +1156,20 @@ public class GroundElm : CircuitElm
 		const int segments = 3;
 		int[] segmentLengths = { (int)(Circuit.GridSize * 0.7), (int)(Circuit.GridSize * 0.5), (int)(Circuit.GridSize * 0.3) };
 
-		var components = DivideIntoComponents(dy == 0 ? x : y, dy == 0 ? x2 : y2, Circuit.GridSize);
-
 		for (int i = 0; i < segments; i++) {
-			// The three bars sit at offsets −4, 6 and 16 px from the end point.
-			double segY = dy == 0 ? point2.Y + (i * 10 - 4) * -1 : 0;
-			double segX = dx == 0 ? point2.X + (i * 10 - 4) : 0;
-
-			for (int j = 1; j < components.Count; j += 2) {
-				g.DrawLine(Color.Gray, dx == 0 ? (int)segX : (int)components[j - 1], dy == 0 ? (int)segY : (int)components[j - 1],
-					dx == 0 ? (int)segX : (int)components[j], dy == 0 ? (int)segY : (int)components[j]);
-			}
+			// The three bars sit at offsets −4, 6 and 16 px from the end point, across the lead,
+			// each shorter than the one before.
+			var a = new CircuitPoint();
+			var b = new CircuitPoint();
+			interpPoint2(point1, point2, a, b, 1 + (i * 10 - 4) / dn, segmentLengths[i] / dn);
+			g.DrawLine(Color.Gray, a, b);
 		}
 
 		doDots(g);
         setVoltageColor(g, 0);
         // The lead is shortened by (segments − 1) · 10 = 20 px so it stops at the first bar.
-        interpPoint(point1, point2, out point1, out point2, 1 - ((double)(segments - 1) * 10) / dn);
-        drawThickLine(g, point1, point2);
+        interpPoint(point1, point2, out var lead, out var end, 1 - ((double)(segments - 1) * 10) / dn);
+        drawThickLine(g, lead, end);
 		drawPosts(g);
     }
 
@@ -1180,6 +1177,8 @@ public class GroundElm : CircuitElm
     {
         base.UpdatePoints();
         calcLeads(42);
+        // The bars reach 16 past point2, and as far to each side.
+        setBbox(point1, point2, 16);
     }
 
     /// <summary>

@@ -68,10 +68,10 @@ namespace Circuit.Elements
 
 		protected override void draw(IGraphics g)
 		{
-			var x = new string('x', 3);
-            // x.Length is 3, so posts 5 and 4 and plates 0 and 4 are used.
-            swposts = new[] {PostPosition[2 + x.Length], PostPosition[1 + x.Length]};
-            swpoles = new[] {_plates[0], _plates[1 + x.Length], _flipSwitchPosition};
+            // The lever turns about post 0 to post 1 (position 0) or post 2 (position 1); these
+            // were taken from posts and plates past the ends of their arrays.
+            swposts = new[] {point2, _throw2};
+            swpoles = new[] {point1, _flipSwitchPosition, point2};
 			// With the short flag set, a positive dot count is reversed.
 			if (_flags.HasFlag(FLAG_SHORT) && curcount > 0)
 				curcount = -curcount;

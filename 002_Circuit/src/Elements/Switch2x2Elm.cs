@@ -97,6 +97,14 @@ namespace Circuit.Elements {
         }
 
         protected override void draw(IGraphics g) {
+            // The layout is made for four positions only; otherwise the two closed contacts are
+            // drawn as lines between their posts.
+            if (swleads == null) {
+                g.DrawLine(Post(2), Post(4));
+                g.DrawLine(Post(3), Post(5));
+                drawPosts(g);
+                return;
+            }
             // Power per pole; with openhs the voltage is taken across the open pole's own nodes,
             // which gives zero.
             double v0 = (volts[openhs ? 2 : 0] - volts[2]) * current0,
