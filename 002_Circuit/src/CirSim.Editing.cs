@@ -407,7 +407,7 @@ namespace Circuit
 
         /// <summary>
         /// The box of size around p, both in view units over the scale, in circuit units; true
-        /// when some element's box reaches into it.
+        /// when some element's box holds it.
         /// </summary>
         public bool GetBounds(PointF p, PointF size, out double minPx, out double maxPx, out double minPy, out double maxPy)
         {
@@ -422,12 +422,12 @@ namespace Circuit
         }
 
         /// <summary>
-        /// Whether the box reaches into the element's box.
+        /// Whether the element's box holds the box.
         /// </summary>
         public bool BoundsContainBounds(CircuitElm ce, double minPx, double maxPx, double minPy, double maxPy)
         {
             var r = ce.boundingBox;
-            return r.Left <= maxPx && r.Right >= minPx && r.Top <= maxPy && r.Bottom >= minPy;
+            return r.Left <= minPx && r.Right >= maxPx && r.Top <= minPy && r.Bottom >= maxPy;
         }
 
         /// <summary>

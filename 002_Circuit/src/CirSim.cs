@@ -795,6 +795,7 @@ namespace Circuit
             RegElementType((s, x, y, x2, y2, f, st) => new StopElm(s, x, y, x2, y2, f, st));
             RegElementType((s, x, y, x2, y2, f, st) => new SparkGapElm(s, x, y, x2, y2, f, st));
             RegElementType((s, x, y, x2, y2, f, st) => new SubcircuitHolder(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new DigitalElm(s, x, y, x2, y2, f, st));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

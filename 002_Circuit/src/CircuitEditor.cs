@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Circuit.Elements;
 using CrossGraphics;
+using Rectangle = System.Drawing.Rectangle;
 
 namespace Circuit
 {
@@ -92,7 +93,7 @@ namespace Circuit
 		{
             // The first character of typeName picks the part kind, and dump is split on spaces
             // into its parameters. An empty typeName makes the indexing throw.
-            CircuitElm elem = CirSim.CreateCe(null, typeName.ToCharArray()[0], dump.Split(' '));
+            CircuitElm elem = CirSim.CreateCe(Circuit, typeName.ToCharArray()[0], dump.Split(' '));
 
             if (elem != null)
             {
@@ -185,7 +186,7 @@ namespace Circuit
             var point = new CircuitPoint(touches[0].Position);
 
             CirSim ct = Circuit;
-            ct.snap_grid(ref point);
+            point = ct.snapGrid(point);
 
             LastCircuitPoint = point;
 
@@ -204,8 +205,8 @@ namespace Circuit
                         //it's right mouse or ctrl+click:
                         if (hit != null)
                         {
-                            if (!hit.IsSelected)
-                                ((IList<CircuitElm>)ct.mSelectedArray).Add(hit);
+                            if (!hit.Selected)
+                                hit.Selected = true;
 
                             hit.DrawHandles = true;
                             hit.IsPostHandleSelected = true;
@@ -225,16 +226,16 @@ namespace Circuit
                         // circuit is analyzed again at once.
                         if (element is DigitalElm)
                         {
-                            element.ToggleValue();
-                            ct.Analyze();
+                            ((DigitalElm)element).ToggleValue();
+                            ct.SetNeedsAnalysis();
                             _view.NeedAnalyze();
                         }
                         else
                         {
-                            if (!element.IsSelected)
+                            if (!element.Selected)
                             {
                                 ct.ClearSelection();
-                                element.IsSelected = true;
+                                element.Selected = true;
                             } 
                             if (!hitting)
                             {
@@ -258,7 +259,7 @@ namespace Circuit
 
                 case InteractionMode.Edit:
                     // start wiring mode		
-                    Circuit.SaveUndo();
+                    Circuit.BeginEdit("Wire");
                     ct.hint_type = Controller.Parameters.getHintType(Controller.CurrentTool);
                     ct.mouseMode = MouseMode.Draw;
                     // little hack to make AddElm work with arbitrary drag direction:
@@ -297,7 +298,7 @@ namespace Circuit
                     }
                     else
                     {
-                        ct.UnselectAll(); // so as not to mess up ctrl+click check in mouseDragged
+                        ct.DeselectAll(); // so as not to mess up ctrl+click check in mouseDragged
                     }
                     if (change) IsDirty = true;
                     break;
@@ -332,7 +333,7 @@ namespace Circuit
                     if (ct.dragging)
                     {
                         var point = new CircuitPoint(touches[0].Position);
-                        ct.snap_grid(ref point);
+                        point = ct.snapGrid(point);
                         // Ends the wire drag and returns to select mode before mouseUp, so mouseUp
                         // treats the touch as finished rather than as a draw.
                         ct.dragging = false;
@@ -370,7 +371,7 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
 		public void Cut()
 		{
-			Circuit.Cut();
+			Circuit.CutSelection();
 			IsDirty = true;
 		}
 
@@ -378,20 +379,20 @@ namespace Circuit
 		public void Copy()
 		{
 			// Copying leaves the canvas unchanged, so no redraw is requested.
-			Circuit.Copy();
+			Circuit.CopySelection();
 		}
 
         [MethodImpl(MethodImplOptions.NoInlining)]
 		public void Duplicate()
 		{
-			Circuit.Duplicate();
+			Circuit.DuplicateSelection();
 			IsDirty = true;
 		}
 
         [MethodImpl(MethodImplOptions.NoInlining)]
 		public void Paste()
 		{
-			Circuit.Paste();
+			Circuit.Paste(LastCircuitPoint);
 			IsDirty = true;
 		}
 
@@ -405,7 +406,7 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
 		public void Select()
 		{
-			Circuit.Select();
+			Circuit.ExpandSelection();
 			IsDirty = true;
 		}
 

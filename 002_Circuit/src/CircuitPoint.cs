@@ -21,6 +21,11 @@ namespace Circuit {
             Y = (int) o.Y;
         }
 
+        /// <summary>
+        /// A touch's whole-unit position, as the canvas gives it.
+        /// </summary>
+        public CircuitPoint(Point o) : this(o.X, o.Y) {}
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public CircuitPoint(int xx, int yy)
         {

@@ -32,7 +32,10 @@ namespace Circuit
 			const double DA = Math.PI * 2 / 9;
 			const double PI2 = Math.PI * 2;
 
-			public static readonly double AngleFor1;
+			/// <summary>
+			/// One sector of turn for each tenfold of the value.
+			/// </summary>
+			public static readonly double AngleFor1 = DA / Math.Log (10);
 		}
 
 		DialValue _lastDialValue;
@@ -95,15 +98,14 @@ namespace Circuit
 
 		public EditInfo Info {
 			set {
-				// _element is cleared here, so it has to be assigned before SetValue runs, or the
-				// call on it will fail.
-				_element = null;
+				// The dial turns the value of the element the entry belongs to.
+				_element = value.Element;
 				_info = value;
 
 				DisplayValue ();
 
-				var min = _info.MinValue;
-				var max = _info.MaxValue;
+				var min = _info.FixedMin;
+				var max = _info.FixedMax;
 				var c = Math.Max (Math.Abs (min), Math.Abs (max));
 				// Magnitude is the power of ten at or below 0.3 times the largest bound: for max
 				// 1000, log10(300)=2.48, which gives 100.
@@ -112,7 +114,7 @@ namespace Circuit
 				// formats it with SI prefixes.
 				_largeChanges = Math.Abs (max - min) / _lastMagnitude >= 3;
 
-				switch (_info.Text) {
+				switch (_info.Name) {
 				case "Resistance":
 					_center.X = 0;
 					break;
@@ -131,10 +133,10 @@ namespace Circuit
 		void DisplayValue ()
 		{
 			if (Text == null) {
-				Text = new Text (_font, _info.Text);
+				Text = new Text (_font, _info.Name);
 			} else {
 				Text.Font = _font;
-				Text.String = _info.Text;
+				Text.String = _info.Name;
 			}
 
 			if (ValueText == null) {
@@ -160,7 +162,8 @@ namespace Circuit
 		void SetValue ()
 		{
 			_info.Value = CurrentValue;
-			_element.SetEditValue (0, _info);
+			_element.setEditValue (0, _info);
+			_element.Circuit.SetNeedsAnalysis ();
 		}
 
 		double CurrentValue {
@@ -190,7 +193,7 @@ namespace Circuit
 
 					var val = CurrentValue / scale;
 
-					if (_info.Text == "Inductance" || _info.Text == "Resistance" || _info.Text == "Capacitance") {
+					if (_info.Name == "Inductance" || _info.Name == "Resistance" || _info.Name == "Capacitance") {
 						// These quantities are displayed as whole numbers.
 						val = (int)Math.Round (val);
 					}
@@ -276,7 +279,7 @@ namespace Circuit
 
 		void RefreshColors ()
 		{
-			Dirty = true;
+			IsDirty = true;
 		}
 		#endregion
 
@@ -299,6 +302,7 @@ namespace Circuit
 				return;
 			}
 
+			Measure ();
 			PointF center = _center;
 
 			double minX = center.X - _radius;

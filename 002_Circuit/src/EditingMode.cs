@@ -47,11 +47,14 @@ namespace Circuit
 			var touch = touches [0];
 			var x = (int)((touch.Location.X - appBounds.Width / 2) / circuit.TransformScale);
 			var y = (int)((touch.Location.Y - appBounds.Height / 2) / circuit.TransformScale);
+			// Only posts count as hits here: a touch near an element's body captures it below.
+			_hit = circuit.HitTest (touch.Location, HitTestSize, true);
+			_lastGridPoint = _hit?.CurrentCircuitPoint ?? new CircuitPoint (SetGridX (x, circuit), SetGridY (y, circuit));
 
 			if (_hit != null) {
 				var hit = _hit;
 				if (hit.HitType == HitType.End) {
-					_selElm = hit.Elm;
+					_selElm = hit.Element;
 					_selElmTouchHandle = touch.Handle;
 					_performedMove = false;
 					// The grab offset is measured from point2 of the element, even though the
@@ -78,7 +81,7 @@ namespace Circuit
 					ClearAllSelection ();
 					return;
 				}
-				foreach (var ce in circuit.Elms) {
+				foreach (var ce in circuit.Elements) {
 					if (circuit.BoundsContainBounds (ce, minPx, maxPx, minPy, maxPy)) {
 						_selCaptured = true;
 						_selElm = ce;
@@ -141,11 +144,11 @@ namespace Circuit
 
 				_lastGridPoint = cp;
 				circuit.DraggingWire = true;
-			} else if (_selCaptured && !circuit.IsEmpty (circuit.GetSelCircuits ()) && _selElm != null && _selElmTouchHandle.Equals (touch.Handle)) {
-				var selCircuits = circuit.GetSelCircuits ();
+			} else if (_selCaptured && circuit.SelectedElements.Count > 0 && _selElm != null && _selElmTouchHandle.Equals (touch.Handle)) {
+				var selCircuits = circuit.SelectedElements;
 				// The undo snapshot is taken once per drag, the first time point2 lines up with
 				// the finger's grid point.
-				if (_selElm.point2.Eq (adjH, adjV) && !_performedMove) {
+				if (_selElm.IsSamePosition (adjH, adjV, 1) && !_performedMove) {
 					_performedMove = true;
 					circuit.PushUndoWithValueCapture ();
 					circuit.RecordStateFor (circuit.ToMove (selCircuits));
@@ -216,20 +219,20 @@ namespace Circuit
 
 		public override void Draw (CirSim circuit, IGraphics g, float pointsPerInch)
 		{
-			var selCircuits = circuit.GetSelCircuits ();
+			var selCircuits = circuit.SelectedElements;
 			var selCount = selCircuits.Count;
 
 			if (selCount == 1) {
 				var selElm = selCircuits [0];
 
 				if (!circuit.TransientMode) {
-					selElm.draw (g, pointsPerInch);
+					selElm.Draw (g);
 				}
 
 				if (!(selElm is SubcircuitElm) && !(selElm is SubcircuitHolder)) {
 					g.SetStroke (Theme.EditingMode.WireSelected.ToXFColor (), 1);
-					selElm.drawPost (g, selElm.x, selElm.y, pointsPerInch);
-					selElm.drawPost (g, selElm.x2, selElm.y2, pointsPerInch);
+					selElm.drawPost (g, selElm.x, selElm.y, true, false);
+					selElm.drawPost (g, selElm.x2, selElm.y2, true, false);
 				}
 
 				selElm.drawInfo (g);
@@ -239,9 +242,9 @@ namespace Circuit
 			g.LineWidth = 2.8f;
 			g.StrokeColor = _selectColorLight;
 
-			foreach (var ce in circuit.Elms) {
-				if (ce.IsSelected && !circuit.TransientMode) {
-					ce.draw (g, pointsPerInch);
+			foreach (var ce in circuit.Elements) {
+				if (ce.Selected && !circuit.TransientMode) {
+					ce.Draw (g);
 				}
 			}
 		}
@@ -268,7 +271,7 @@ namespace Circuit
 				// The translation is seeded from the first element's point1 only when there are
 				// two or more elements.
 				if (this.elms.Count > 1) {
-					translation = this.elms [0].point1;
+					translation = new PointF (this.elms [0].point1.X, this.elms [0].point1.Y);
 				}
 			}
 		}

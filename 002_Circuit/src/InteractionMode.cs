@@ -46,5 +46,22 @@ namespace Circuit
 		public virtual void TouchesCancelled (CirSim circuit, CanvasTouch[] touches)
 		{
 		}
+
+		public virtual void TouchesEnded (CirSim circuit, CanvasTouch[] touches)
+		{
+		}
+
+		/// <summary>
+		/// A circuit coordinate on the circuit's grid.
+		/// </summary>
+		protected static int SetGridX (int x, CirSim circuit)
+		{
+			return circuit.snapGrid (new CircuitPoint (x, 0)).X;
+		}
+
+		protected static int SetGridY (int y, CirSim circuit)
+		{
+			return circuit.snapGrid (new CircuitPoint (0, y)).Y;
+		}
 	}
 }

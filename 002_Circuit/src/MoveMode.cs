@@ -28,6 +28,9 @@ namespace Circuit
 		public MoveMode (ICircuitView view)
 			: base (view)
 		{
+			// The view pans and zooms itself where it can.
+			_moveView = view as IScrollableCircuitView;
+			_zoomView = view as IZoomableCircuitView;
 		}
 
 		#region TouchableView methods
@@ -66,7 +69,7 @@ namespace Circuit
 						// A pinch that ended without the finger distance ever changing selects
 						// everything.
 						if (zoomD == zoomStart) {
-							circuit.DoSelectAll ();
+							circuit.SelectAll ();
 						}
 					}
 
@@ -163,6 +166,20 @@ namespace Circuit
 					canScroll = false;
 					canZoom = false;
 				}
+			}
+		}
+
+		/// <summary>
+		/// A lifted finger ends its editing and leaves the gesture; the gesture itself ends when
+		/// the next touch begins with other than two fingers down.
+		/// </summary>
+		public override void TouchesEnded (CirSim circuit, CanvasTouch[] touches)
+		{
+			if (activeTouches != null && activeTouches.Count <= 1)
+				base.TouchesEnded (circuit, touches);
+
+			foreach (var touch in touches) {
+				activeTouches?.Remove (touch.Handle);
 			}
 		}
 

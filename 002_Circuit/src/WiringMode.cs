@@ -77,8 +77,8 @@ namespace Circuit
 				stroke.Points.Add (_lastPoint);
 				_strokes.Add (stroke);
 
-				circuit.clearSelection ();
-				circuit.needAnalyze ();
+				circuit.ClearSelection ();
+				circuit.SetNeedsAnalysis ();
 				return;
 			}
 
@@ -132,7 +132,7 @@ namespace Circuit
 		{
 			g.SetStroke (System.Drawing.Color.Cyan.ToXFColor (), 1);
 
-			foreach (var ce in circuit.Elms) {
+			foreach (var ce in circuit.Elements) {
 				// Each post is drawn in view space, then the saved transform is restored so the
 				// next element begins from the same state.
 				var t = g.CircuitTransform;
@@ -141,8 +141,8 @@ namespace Circuit
 				g.Translate (circuit.View.Bounds.Width / 2, circuit.View.Bounds.Height / 2);
 				g.Scale (circuit.TransformScale, circuit.TransformScale);
 
-				ce.drawPost (g, ce.x, ce.y, pointsPerInch);
-				ce.drawPost (g, ce.x2, ce.y2, pointsPerInch);
+				ce.drawPost (g, ce.x, ce.y, true, false);
+				ce.drawPost (g, ce.x2, ce.y2, true, false);
 
 				g.CircuitTransform = t;
 			}
@@ -177,7 +177,7 @@ namespace Circuit
 				_wiring = false;
 				_wiringTouch = 0;
 
-				circuit.needAnalyze ();
+				circuit.SetNeedsAnalysis ();
 
 				circuit.ProcessSwitchBounds ();
 			}

@@ -15,13 +15,15 @@ namespace CrossGraphics
 	public class CanvasTouch
 	{
 		public nint Id { get; set; }
-		public object Handle { get; set; }
+		public nint Handle { get; set; }
 		public CanvasTouchType Type { get; set; }
+		/// <summary>Where the touch is in the view, where it was last and where it began.</summary>
 		public PointF Location { get; set; }
 		public PointF PreviousLocation { get; set; }
 		public PointF FirstLocation { get; set; }
 		public PointF Point => Location;
-		public PointF Position => Location;
+		/// <summary>Where the touch is on the content, in whole units.</summary>
+		public Point Position { get; set; }
 		public int TapCount { get; set; }
 	}
 
@@ -42,10 +44,40 @@ namespace CrossGraphics
 		public float PositionX { get; set; }
 		public float PositionY { get; set; }
 
+		/// <summary>
+		/// Where the content is drawn in its canvas.
+		/// </summary>
+		public RectangleF Frame { get; set; }
+
+		/// <summary>
+		/// The caption and value a control shows.
+		/// </summary>
+		public Text Text { get; set; }
+		public Text ValueText { get; set; }
+
 		public event PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>Raised when the content asks to be drawn again.</summary>
 		public event EventHandler NeedsDisplay;
+
+		/// <summary>
+		/// Setting it asks for the content to be drawn again.
+		/// </summary>
+		public bool IsDirty {
+			get => _isDirty;
+			set {
+				_isDirty = value;
+				if (value)
+					SetNeedsDisplay ();
+			}
+		}
+		bool _isDirty;
+
+		/// <summary>Raised by the canvas's timer while the content is shown.</summary>
+		public event EventHandler TimerTick;
+
+		/// <summary>The canvas's timer fired.</summary>
+		public void Tick () => TimerTick?.Invoke (this, EventArgs.Empty);
 
 		public virtual void Draw (IGraphics g)
 		{
@@ -84,5 +116,10 @@ namespace CrossGraphics
 		public event EventHandler Clicked;
 
 		public void Click () => Clicked?.Invoke (this, EventArgs.Empty);
+	}
+
+	public static class RectangleExtensions
+	{
+		public static PointF Center (this RectangleF r) => new PointF (r.X + r.Width / 2, r.Y + r.Height / 2);
 	}
 }

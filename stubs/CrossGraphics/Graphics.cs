@@ -53,6 +53,90 @@ namespace CrossGraphics
 		void DrawAndFillTextLine (string text, float x, float y, float maxWidth, Font font, Color fore, Color back);
 		void Translate (double dx, double dy);
 		void Scale (double sx, double sy);
+
+		// What the instruments and editing modes call, in terms of the primitives above.
+
+		void SetStroke (Color c, float width)
+		{
+			StrokeColor = c;
+			LineWidth = width;
+		}
+
+		void SetFillStroke (Color fill, Color stroke, float width)
+		{
+			FillColor = fill;
+			StrokeColor = stroke;
+			LineWidth = width;
+		}
+
+		float StrokeThickness { set => LineWidth = value; }
+
+		/// <summary>
+		/// The transform circuit units are drawn with; a surface that keeps none has the identity.
+		/// </summary>
+		System.Numerics.Matrix3x2 CircuitTransform { get => System.Numerics.Matrix3x2.Identity; set { } }
+
+		/// <summary>A filled circle about its centre.</summary>
+		void DrawOval (double cx, double cy, double radius) => FillOval (cx - radius, cy - radius, 2 * radius, 2 * radius);
+
+		/// <summary>An arc of the given width and colour along the circle of radius r.</summary>
+		void DrawFullCircle (double cx, double cy, double r, double fromAngle, double toAngle, Color color, double thickness)
+		{
+			StrokeColor = color;
+			LineWidth = thickness;
+			DrawArc (cx, cy, r, fromAngle, toAngle);
+		}
+
+		void MoveTo (double x, double y) => Paths.For (this).MoveTo (x, y);
+		void LineTo (double x, double y) => Paths.For (this).LineTo (x, y);
+
+		/// <summary>Draws the lines since the last stroke.</summary>
+		void StrokePath ()
+		{
+			foreach (var (a, b) in Paths.For (this).Take ())
+				DrawLine (a.X, a.Y, b.X, b.Y);
+		}
+
+		SizeF StringSize (Text text)
+		{
+			var m = MeasureString (text.String, text.Font);
+			return new SizeF (m.Width, m.Height);
+		}
+
+		void DrawString (Text text, double x, double y)
+		{
+			SetFont (text.Font);
+			DrawString (text.String, x, y);
+		}
+	}
+
+	/// <summary>
+	/// The lines a surface is given with MoveTo and LineTo until it strokes them.
+	/// </summary>
+	class Paths
+	{
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IGraphics, Paths> all = new System.Runtime.CompilerServices.ConditionalWeakTable<IGraphics, Paths> ();
+
+		public static Paths For (IGraphics g) => all.GetValue (g, _ => new Paths ());
+
+		PointF _at;
+		readonly List<(PointF, PointF)> _lines = new List<(PointF, PointF)> ();
+
+		public void MoveTo (double x, double y) => _at = new PointF ((float)x, (float)y);
+
+		public void LineTo (double x, double y)
+		{
+			var to = new PointF ((float)x, (float)y);
+			_lines.Add ((_at, to));
+			_at = to;
+		}
+
+		public List<(PointF, PointF)> Take ()
+		{
+			var lines = new List<(PointF, PointF)> (_lines);
+			_lines.Clear ();
+			return lines;
+		}
 	}
 
 	/// <summary>
@@ -97,10 +181,24 @@ namespace CrossGraphics
 		public float Descent { get; }
 	}
 
-	public static class Text
+	/// <summary>
+	/// A string in a font, as a control shows it.
+	/// </summary>
+	public class Text
 	{
 		[Flags]
 		public enum FontTrait { None = 0, Bold = 1, Italic = 2, Monospace = 4 }
+
+		public Font Font { get; set; }
+		public string String { get; set; }
+
+		public Text (Font font, string s)
+		{
+			Font = font;
+			String = s;
+		}
+
+		public float Width => new FontMetrics (String, Font).Width;
 	}
 
 	public enum FontWeight { Regular, Bold }
@@ -174,6 +272,8 @@ namespace CrossGraphics
 		public int Count => Points.Count;
 
 		public void addPoint (int x, int y) => Points.Add (new Point (x, y));
+
+		public void addPoint (double x, double y) => addPoint ((int)Math.Round (x), (int)Math.Round (y));
 
 		public void reset () => Points.Clear ();
 	}

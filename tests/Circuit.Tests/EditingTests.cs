@@ -211,6 +211,17 @@ namespace Circuit.Tests
 			SelectR1 (sim);
 			sim.MoveRight ();
 			Assert.DoesNotContain ("w 80 0 64 0 0", Lines (sim));
+
+			// The dial sets the value of its entry's element while a finger holds its ring.
+			sim = Load ();
+			var r2 = sim.Elements.OfType<ResistorElm> ().Last ();
+			var dial = new Dial { Theme = new BlackTheme (), Info = new EditInfo ("Value", 95, 90, 100, 1) { Element = r2 } };
+			dial.Draw (new SvgGraphics (new System.IO.StringWriter ()));
+			dial.TouchesBegan (new[] { new CrossGraphics.CanvasTouch { Location = new PointF (100, 40) } }, CrossGraphics.CanvasKeys.None);
+			dial.Tick ();
+			dial.TouchesEnded (new CrossGraphics.CanvasTouch[0]);
+			Assert.Equal ("r 64 32 64 64 0 0.6", r2.dump ());
+			Assert.Equal (10 * 0.6 / 1000.6, R2Volts (sim), 6);
 		}
 	}
 }
