@@ -1690,12 +1690,12 @@ namespace Circuit
     #region Selection
 
     /// <summary>
-    /// True only when the whole box lies inside r.
+    /// Selected only when the whole box lies inside r.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void selectRect(System.Drawing.Rectangle r)
     {
-      _needsUpdate = r.Contains(boundingBox);
+      Selected = r.Contains(boundingBox);
     }
 
     #endregion

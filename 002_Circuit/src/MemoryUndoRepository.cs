@@ -77,11 +77,14 @@ namespace Circuit
 
         /// <summary>
         /// The state before the edit is kept first when the history does not end on it, as when
-        /// the circuit was loaded after the history began.
+        /// the circuit was loaded after the history began; a history that began with no state
+        /// takes it as its first.
         /// </summary>
         public void Save(string editTitle, string previousState, string currentState)
         {
-           if (_history == null || _history[_currentItemIndex].State != previousState)
+           if (_history != null && _history[_currentItemIndex].State == null)
+               _history[_currentItemIndex].State = previousState;
+           else if (_history == null || _history[_currentItemIndex].State != previousState)
                AddRevision(null, previousState);
            AddRevision(editTitle, currentState);
         }

@@ -151,6 +151,7 @@ namespace Circuit.Tests
 			Assert.True (sim.CanUndo);
 			sim.Undo ();
 			Assert.Equal (before, Lines (sim));
+			Assert.False (sim.CanUndo);
 			Assert.True (sim.CanRedo);
 			sim.Redo ();
 			Assert.Equal (after, Lines (sim));
