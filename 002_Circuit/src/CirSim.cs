@@ -821,6 +821,7 @@ namespace Circuit
             RegElementType((s, x, y, x2, y2, f, st) => new GaugeElm(s, x, y, x2, y2, f, st));
             RegElementType((s, x, y, x2, y2, f, st) => new RelayElm(s, x, y, x2, y2, f, st));
             RegElementType((s, x, y, x2, y2, f, st) => new ArduinoElm(s, x, y, x2, y2, f, st));
+            RegElementType((s, x, y, x2, y2, f, st) => new DigitalElm(s, x, y, x2, y2, f, st));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
