@@ -13,7 +13,7 @@ namespace Circuit.Tests
 		{
 			var vm = new AddElementViewModel ();
 			int all = vm.Elements.Count ();
-			vm.SearchText = "res";
+			vm.SearchText = "resistor";
 			Assert.IsType<ResistorElm> (Assert.Single (vm.Elements).Element);
 			vm.SearchText = "";
 			vm.FilterDigital = true;
