@@ -21,24 +21,28 @@ namespace Circuit2
         }
 
         public string FileName {
+            get { return fileName; }
             set {
                 fileName = value;
             }
         }
 
         public byte[] Bytes {
+            get { return bytes; }
             set {
                 bytes = value;
             }
         }
 
         public string Hash {
+            get { return hash; }
             set {
                 hash = value;
             }
         }
 
         public CompressionFormat Compression {
+            get { return compression; }
             set {
                 compression = value;
             }

@@ -11,6 +11,15 @@ namespace Circuit2.Utilities
 		/// </summary>
 		public ProjectionInfo(SCNNode pov, SCNCamera camera, CGRect viewBounds, bool viewIsFlipped)
 		{
+			Pov = pov;
+			Camera = camera;
+			ViewBounds = viewBounds;
+			ViewIsFlipped = viewIsFlipped;
 		}
+
+		public readonly SCNNode Pov;
+		public readonly SCNCamera Camera;
+		public readonly CGRect ViewBounds;
+		public readonly bool ViewIsFlipped;
 	}
 }
