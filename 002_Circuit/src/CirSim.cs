@@ -964,11 +964,15 @@ namespace Circuit
             // Selection is cleared before removal so the element does not stay selected when held
             // elsewhere.
             element.Selected = false;
-            elmList.Remove(element);
             RemoveFromScopes(element);
             _listLock.EnterWriteLock();
             try
             {
+                // Mend: the element leaves the list under the lock, and the circuit is analysed
+                // again without it; it lets go of what it holds (a player, for one) once the lock
+                // is free, as its handlers may read the circuit.
+                elmList.Remove(element);
+                SetNeedsAnalysis();
                 // The named list is rebuilt under the write lock: elements with a null name are
                 // excluded and the rest are sorted by name. Duplicate names are all kept.
                 NamedElements = elmList.FindAll((ce) => ce.Name != null).OrderBy((ce) => ce.Name).ToList();
@@ -977,6 +981,7 @@ namespace Circuit
             {
                 _listLock.ExitWriteLock();
             }
+            element.delete();
             // The cached bounding box is reset whenever the element set changes; it is also reset
             // when elements are added.
             CircuitBoundingBox = Rectangle.Empty;
