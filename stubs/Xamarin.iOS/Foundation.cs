@@ -272,10 +272,10 @@ namespace Foundation
 		public void Run ()
 		{
 			thread = Thread.CurrentThread;
-			stopping = false;
 			SynchronizationContext.SetSynchronizationContext (new MainThreadContext (this));
 			while (!stopping)
 				RunOnce (TimeSpan.FromMilliseconds (16));
+			stopping = false;
 		}
 
 		/// <summary>Runs what is due, then waits at most the given time for more work.</summary>
