@@ -602,6 +602,8 @@ namespace Circuit
       dotOffset = ((double)Math.Abs(dx)) / dd;
       // The box follows the element's ends; elements with a box of their own set it after.
       initBoundingBox();
+      // The leads run the whole element until the element sets its own.
+      calcLeads(0);
       _needsUpdate = true;
       _pointsUpdated = true;
     }

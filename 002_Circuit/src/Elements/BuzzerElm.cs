@@ -106,7 +106,7 @@ namespace Circuit.Elements
 
             int i;
             for (i = 0; i <= segments; i++)
-                points[i] = interpPoint(lead1, lead2, i / segF, (boardPieceSize * 0.8) * Math.Sin((Math.PI * 12) * i / segF));
+                points[i] = InterpolateSpiral(distance(point1, lead1) + distance(lead1, lead2) * i / segF, (boardPieceSize * 0.8) * Math.Sin((Math.PI * 12) * i / segF));
 
             setBbox(points[0], points[segments], hs);
 

@@ -114,6 +114,33 @@ namespace Circuit.Elements
 			}
 		}
 
+		/// <summary>
+		/// The chip's box, a lead from each pin to it in the pin's voltage with the pin's name
+		/// inside, and the chip's label in the middle.
+		/// </summary>
+		protected override void draw(CrossGraphics.IGraphics g)
+		{
+			int right = x + (sizeX + 1) * 16, bottom = y + Math.Max(sizeY, 1) * 16;
+			for (int i = 0; i != pins.Length; i++)
+			{
+				var p = pins[i];
+				int dx = p.side == SIDE_W ? 8 : p.side == SIDE_E ? -8 : 0, dy = p.side == SIDE_N ? 8 : p.side == SIDE_S ? -8 : 0;
+				setVoltageColor(g, volts[i]);
+				g.DrawLine(p.pos.X, p.pos.Y, p.pos.X + dx, p.pos.Y + dy);
+				if (string.IsNullOrEmpty(p.text))
+					continue;
+				g.SetColor(CirSim.whiteColor);
+				g.setFont(pinNumberFont);
+				var size = g.MeasureString(p.text);
+				g.DrawString(p.text, p.side == SIDE_E ? p.pos.X - 10 - size.x : p.pos.X + (p.side == SIDE_W ? 10 : -size.x / 2), p.pos.Y + size.y / 2 + dy * 2);
+			}
+			g.SetColor(CirSim.whiteColor);
+			g.DrawRect(x + 8, y - 8, right - x - 16, bottom - y);
+			g.setFont(unitsFont);
+			drawCenteredText(g, ChipLabel, (x + right) / 2, (y - 8 + bottom - 8) / 2, true, false);
+			setBbox(x, y - 16, right, bottom);
+		}
+
 		public override void setVoltageSource(int n, int v)
 		{
 			foreach (var p in pins)

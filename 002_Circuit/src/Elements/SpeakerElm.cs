@@ -45,6 +45,12 @@ namespace Circuit.Elements {
             // The peak decays by 0.1% per iteration unless the present voltage is larger. From 1.0
             // at 0 V, about 0.37 remains after 1000 iterations.
             _peakAmplitude = Math.Max(_peakAmplitude * 0.999, Math.Abs(volts[0] - volts[1]));
+            // The player the host hands in plays the circuit's samples, one a time step.
+            if (_player == null && Circuit?.NewAudioPlayer != null)
+            {
+                _player = Circuit.NewAudioPlayer((int)Math.Round(1 / Circuit.SimTimeStep));
+                _player?.Start();
+            }
             if (_player != null)
             {
                 var src = Circuit.GetAudioBuffer();
