@@ -73,6 +73,9 @@ namespace Circuit.Tests
 			Assert.Equal (0, I (9), 6);        // control low
 			Assert.Equal (0, I (10), 6);       // a 1 A fuse with 5 A through it has blown
 			Assert.Equal (5e-3, I (11), 6);    // one with 5 mA has not
+			// The 2×2 and the ×2 switch close their poles at position 0 only.
+			Assert.Equal ("5,0,5,0", string.Join (",", new[] { 4, 14, 6, 16 }.Select (n => Math.Round (I (n) * 1e3))));
+			Assert.Equal (0, I (15) + I (17), 6);
 			var misc = Circuits.Load ("misc.txt").Run (2e-3);
 			Assert.StartsWith ("relay (on)", misc.Nth<RelayElm> ().Infos.ElementAt (1));
 			// The relay's contact feeds a plain 1 kΩ, the sixth resistor of its kind there.

@@ -18,8 +18,8 @@ namespace Circuit.Elements {
         private double curcount0, curcount1;
 
         /// <summary>
-        /// Reads the position and whether it is momentary. Both poles are closed contacts:
-        /// post 2 to post 4 and post 3 to post 5.
+        /// Reads the position and whether it is momentary. The poles are contacts from post 2
+        /// to post 4 and from post 3 to post 5, closed at position 0.
         /// </summary>
         public Switch2x2Elm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st) {
         }
@@ -38,7 +38,10 @@ namespace Circuit.Elements {
             return (i % 2 == 0 ? point1 : point2) + side;
         }
 
-        public override int TotalExtVoltageSources => IsMomentary ? 0 : 2;
+        /// <summary>
+        /// A closed pole is a 0 V source; the poles close only at position 0.
+        /// </summary>
+        public override int TotalExtVoltageSources => IsMomentary || !closed ? 0 : 2;
 
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Switch#Switch_contact_terminology_and_circuit";
 
@@ -155,7 +158,11 @@ namespace Circuit.Elements {
 
         public override void calculateCurrent() {
             // Pole 0 conducts when closed or when position 1 matches multiThrow; pole 1 when
-            // position 0 does.
+            // position 0 does. Open poles carry nothing.
+            if (!closed && !multiThrow) {
+                current0 = current1 = 0;
+                return;
+            }
             current0 = closed || position == 1 == multiThrow
                 ? (volts[openhs ? 2 : 0] - volts[2]) / resistance
                 : 0;
@@ -183,15 +190,21 @@ namespace Circuit.Elements {
         }
 
         public override void stamp() {
-            // Momentary switches are non-linear instead of a fixed source.
+            // Momentary switches are non-linear instead of a fixed source. Mend: the poles are
+            // closed sources only at position 0 and 1 GΩ otherwise; they stood closed whatever
+            // the position.
             if (IsMomentary)
                 Simulation.StampNonLinear(nodes[2]);
-            else
+            else if (closed)
                 Simulation.StampVoltageSource(nodes[2], nodes[4], vs0);
+            else
+                Simulation.StampResistor(nodes[2], nodes[4], 1e9);
             if (IsMomentary)
                 Simulation.StampNonLinear(nodes[3]);
-            else
+            else if (closed)
                 Simulation.StampVoltageSource(nodes[3], nodes[5], vs1);
+            else
+                Simulation.StampResistor(nodes[3], nodes[5], 1e9);
         }
 
         public override void getInfo(string[] arr) {
