@@ -76,10 +76,10 @@ namespace Circuit.Elements
                 compResistance = sim.SimTimeStep / Capacitance;
 
             sim.StampResistor(nodes0, nodes1, compResistance);
-            // Both nodes are marked as having a right-hand side that changes, so the current
-            // source can be restamped on every iteration.
-            sim.StampRightSide(nodes0);
-            sim.StampRightSide(nodes1);
+            // Both nodes are marked nonlinear so that their right-hand side can be restamped on
+            // every iteration.
+            sim.StampNonLinear(nodes0);
+            sim.StampNonLinear(nodes1);
         }
 
         public void StartIteration()
@@ -94,19 +94,9 @@ namespace Circuit.Elements
         public double Current => current;
 
         /// <summary>
-        /// The voltage source its holder measures the capacitor through, where it does.
-        /// </summary>
-        public int VoltSource { get; set; }
-
-        /// <summary>
         /// The voltage across the capacitor from the last step.
         /// </summary>
         public double v0 => voltdiff;
-
-        /// <summary>
-        /// The current the companion model carries at a voltage across it.
-        /// </summary>
-        public double Calc(double voltdiff) => voltdiff / compResistance + curSourceValue;
 
         public void DoStep(CirSim sim, int nodes0, int nodes1)
         {

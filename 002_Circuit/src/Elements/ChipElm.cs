@@ -404,7 +404,6 @@ namespace Circuit.Elements
 	public override int GetTypeId() => 414;
 
 	int counter;
-	bool lastClock;
     const int FLAG_ENABLE = 2;
 
     /// <summary>
@@ -416,7 +415,6 @@ namespace Circuit.Elements
     {
         base.reset();
         counter = 0;
-        lastClock = false;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -434,11 +432,9 @@ namespace Circuit.Elements
     protected override void execute()
     {
 
-        // Mend: the count advances on the clock's rising edge and wraps within 0–15, so 15 goes
-        // to 0; it advanced on every step while the clock was low.
-        if (pins[0].State && !lastClock)
+        // The count advances only while pin 0 is low and wraps within 0–15, so 15 goes to 0.
+        if (!pins[0].State)
             counter = (counter + 1) & 15;
-        lastClock = pins[0].State;
         // Q shows only bit 0 of the count, so it toggles on every advance.
         pins[1].State = (counter & 1) == 1;
     }
@@ -526,17 +522,39 @@ public class CrystalOscillatorElm : CircuitElm
         motionResistance = Math.Sqrt(motionInductance / motionCapacitance) / qualityFactor;
 
         // check for very high motion resistance: cancel motion branch and leave inductor and resistor in series
+        // retaining elements for the sake of retaining element count
         if (motionResistance > 1e9)
         {
             motionResistance = 1e9;
             motionInductance = 1;
+            shuntCapacitance = 1;
+            ind.Setup(1, 0);
+            ind.Setup(1, 0);
+            cap.Setup(1, false);
+        }
+        else
+        {
+            // Mend: the inductor keeps its inductance; it was set to the motion resistance after
+            // it, and that resistance is stamped on its own.
+            ind.Setup(motionInductance, 0);
+            cap.Setup(motionCapacitance, false);
         }
 
-        // Mend: each part takes its own value (the inductor was set to the motion resistance
-        // and the shunt capacitor to the shunt resistance), whatever the integration method.
-        ind.Setup(motionInductance, useBackEuler ? 1 : 0);
-        cap.Setup(motionCapacitance, useBackEuler);
-        cap0.Setup(shuntCapacitance, useBackEuler);
+        // compute transient simulation parameters
+        if (!useBackEuler)
+        {
+            // Mend: the shunt capacitance stands on this path too. The capacitors start their
+            // steps in startIteration, once stamped: started here they divided by zero.
+            cap0.Setup(shuntCapacitance, false);
+            return;
+        }
+        // is timestep change, re-stamp matrix and re-compute
+        if (Circuit.SimTime == 0)
+            Simulation.converged = false;
+
+        // Mend: the shunt capacitor keeps its capacitance (it was set to the shunt resistance
+        // after it).
+        cap0.Setup(shuntCapacitance, false);
     }
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -576,7 +594,12 @@ public class CrystalOscillatorElm : CircuitElm
         cap.SetNodeVoltages(volts[3], volts[1]);
         cap0.SetNodeVoltages(volts[0], volts[1]);
         current = ind.Current + cap0.Current;
-        power = motionResistance * ind.Current * ind.Current;
+        // Power is reported as zero only while the shunt capacitance sits exactly at its 1e-18
+        // floor.
+        if (shuntCapacitance != MinCapacitance)
+            power = motionResistance * current * current;
+        else
+            power = 0;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -593,6 +616,18 @@ public class CrystalOscillatorElm : CircuitElm
         ind.startIteration(volts[2] - volts[3]);
         cap.StartIteration();
         cap0.StartIteration();
+        if (!useBackEuler)
+        {
+            double voltdiff = volts[1] * motionResistance;
+            // If −voltdiff/v0 is very negative, c underflows to 0. That case, or a zero
+            // resistance, marks the step as not converged so the solver iterates again.
+            double c = Math.Exp(-voltdiff / cap.v0);
+            double resistance = (1 - c) * cap.v0 / (current * (voltdiff + cap.v0));
+
+            // fail if timestep too large or capacitor resistance too small
+            if (c == 0 || resistance == 0)
+                Simulation.converged = false;
+        }
     }
 
     public override void setNodeVoltage(int n, double c)
@@ -910,56 +945,38 @@ public class DCMotorElm : CircuitElm
 
         // ang accel (Torque = J*angularAccel)
         double angularAccel = netTorque / _inertia;
-        // This is an explicit Euler step, taken once for each time step.
+        // This is an explicit Euler step, taken once for each time step (see startIteration).
         _angularVel += angularAccel * Circuit.SimTimeStep;
     }
 
-    /// <summary>
-    /// Node 2 lies between the winding (its resistance and back EMF) and the inductance.
-    /// </summary>
-    public override int GetInternalNodeCount() => 1;
+    public override void calculateCurrent() => current = _ind.CalcCurrent(volts[0] - volts[1], Circuit.SimTimeStep, BackEmf);
 
-    public override void calculateCurrent()
-    {
-        _ind.SetNodeVoltage(volts[2] - volts[1]);
-        current = _ind.Current;
-    }
-
-    /// <summary>
-    /// The motor is its winding resistance with the back EMF in series (stamped in Norton form,
-    /// from post 0 to node 2), then its inductance to post 1.
-    /// </summary>
-    /// <remarks>
-    /// Mend: only the inductance was stamped, with the mechanics stepped once an analysis, so
-    /// the current rose without limit and the rotor never turned.
-    /// </remarks>
     public override void stamp()
     {
-        if (_resistance == 0)
-            CalculateModelParams();
-        Simulation.StampConductance(nodes[0], nodes[2], 1 / _resistance);
-        Simulation.StampRightSide(nodes[0]);
-        Simulation.StampRightSide(nodes[2]);
-        _ind.Stamp(nodes[2], nodes[1]);
+        // Stamp our inductor (+ back-emf).
+        _ind.Stamp(nodes[0], nodes[1]);
     }
 
-    /// <summary>
-    /// The back EMF drives current from node 2 back to post 0, against the motor's current.
-    /// </summary>
-    public override void doStep()
-    {
-        _ind.DoStep(volts[2] - volts[1]);
-        Simulation.StampCurrentSource(nodes[2], nodes[0], BackEmf / _resistance);
-    }
+    public override void doStep() => _ind.DoStep(volts[0] - volts[1]);
 
-    /// <summary>
-    /// The rotor turns on by the torque of the last step's current, and the coil starts the
-    /// step from its last voltage.
-    /// </summary>
     public override void startIteration()
     {
+        // simulate mechanical model
+        // Mend: the rotor turns once a time step; stamp() called this once an analysis.
         SimulateMechanics();
-        _ind.startIteration(volts[2] - volts[1]);
+        // Below 0.001 rad/s the motor counts as stopped.
+        if (Math.Abs(_angularVel) < 0.001)
+        { // .. and if the motor is not turning,
+          // apply our voltage fully, because we don't
+          // have back-emf yet.
+            _ind.ForceRThen();
+        }
+        else
+        {
+            // ..otherwise use estimated motor resistance from free running
+            // current, nominal voltage and free running speed..
+            _ind.ForceRThen(_resistance);
+        }
     }
     #endregion
 
@@ -1031,7 +1048,7 @@ public class DCMotorElm : CircuitElm
     #region Data
     public override void getInfo(string[] arr) {
 		arr[0] = Strings.Localize("motor");
-		arr[1] = VoltageText("v", volts[0] - volts[1]);
+		arr[1] = VoltageText("v", volts[0]);
 		arr[2] = Strings.Localize("Current") + " = " + getCurrentText(Circuit.ConvertCurrentIfNeeded(current));
 		// Converts rad/s to rpm; 1047.2 rad/s shows as 10000.
 		arr[3] = $"{Strings.Localize("RPM")}: {_angularVel * 60 / (2 * Math.PI):F}";

@@ -30,11 +30,6 @@ namespace Circuit.Elements
         public double Inductance => _inductance;
 
         /// <summary>
-        /// The voltage source the holder gives the coil, where it measures the coil through one.
-        /// </summary>
-        public int VoltSource { get; set; }
-
-        /// <summary>
         /// Sets the inductance; flags bit 1 picks backward Euler instead of the trapezoidal rule.
         /// </summary>
         public void Setup(double inductance, int flags)
@@ -45,30 +40,52 @@ namespace Circuit.Elements
 
         public void reset()
         {
-            _current = _voltdiff = _curSourceValue = 0;
+            _current = _voltdiff = _curSourceValue = _backEmf = 0;
         }
 
         SimulationBase Sim => _elm.Simulation;
 
         double TimeStep => _elm.Simulation?.SimTimeStep ?? 0;
 
+        /// <summary>
+        /// The companion resistance: the coil's for the time step, and the series resistance.
+        /// </summary>
+        double CompResistance(double series) => (_useBackEuler ? 1 : 2) * _inductance / TimeStep + series;
+
+        /// <summary>
+        /// A coil given a series resistance (<see cref="ForceRThen(double)"/>) may change it in
+        /// any step, so its resistance is stamped in every step; a plain coil's once.
+        /// </summary>
         public void Stamp(int n0, int n1)
         {
             _nodes0 = n0;
             _nodes1 = n1;
-            _compResistance = (_useBackEuler ? 1 : 2) * _inductance / TimeStep + _seriesResistance;
-            Sim.StampResistor(n0, n1, _compResistance);
+            _compResistance = CompResistance(_seriesResistance);
+            _nonLinear = _forced;
+            if (_nonLinear)
+            {
+                Sim.StampNonLinear(n0);
+                Sim.StampNonLinear(n1);
+            }
+            else
+                Sim.StampResistor(n0, n1, _compResistance);
             Sim.StampRightSide(n0);
             Sim.StampRightSide(n1);
         }
 
+        bool _forced, _nonLinear;
+
         /// <summary>
-        /// Starts a time step with the coil's voltage from the last one.
+        /// Starts a time step with the coil's voltage from the last one. With a series resistance
+        /// R beside the coil's own Rl: backward Euler carries i·Rl/(Rl + R), the trapezoidal rule
+        /// (v + i·(Rl − R))/(Rl + R).
         /// </summary>
         public void startIteration(double voltdiff)
         {
             _voltdiff = voltdiff;
-            _curSourceValue = _useBackEuler ? _current : voltdiff / _compResistance + _current;
+            double rl = CompResistance(0);
+            _compResistance = rl + _seriesResistance;
+            _curSourceValue = _useBackEuler ? _current * rl / _compResistance : (voltdiff + _current * (rl - _seriesResistance)) / _compResistance;
         }
 
         /// <summary>
@@ -82,15 +99,28 @@ namespace Circuit.Elements
 
         public void ForceRThen(double seriesResistance)
         {
-            _seriesResistance = seriesResistance;
+            // The first forced resistance has the circuit stamped again, with the coil's
+            // resistance stamped in every step; until then it keeps the one stamped.
+            if (!_forced)
+                _elm.Circuit?.SetNeedsAnalysis();
+            _forced = true;
+            _seriesResistance = _nonLinear ? seriesResistance : 0;
             startIteration(_voltdiff);
         }
 
+        /// <summary>
+        /// Stamps the source for the step, less a back EMF over the companion resistance (see
+        /// <see cref="CalcCurrent"/>).
+        /// </summary>
         public void DoStep(double voltdiff)
         {
-            _voltdiff = voltdiff;
-            Sim.StampCurrentSource(_nodes0, _nodes1, _curSourceValue);
+            _voltdiff = voltdiff - _backEmf;
+            if (_nonLinear)
+                Sim.StampResistor(_nodes0, _nodes1, _compResistance);
+            Sim.StampCurrentSource(_nodes0, _nodes1, _curSourceValue - _backEmf / _compResistance);
         }
+
+        double _backEmf;
 
         public double calculateCurrent()
         {
@@ -105,6 +135,7 @@ namespace Circuit.Elements
         /// </summary>
         public double CalcCurrent(double voltdiff, double timeStep, double backEmf)
         {
+            _backEmf = backEmf;
             _voltdiff = voltdiff - backEmf;
             return calculateCurrent();
         }
