@@ -2476,10 +2476,7 @@ namespace Circuit
             BeginEdit("Delete");
             SelectAutoRouted();
             foreach (var ce in elmList.Where(e => e.Selected).ToList())
-            {
                 DeleteElement(ce);
-                ce.delete();
-            }
             CommitAutoRouted();
             SetNeedsAnalysis();
             EndEdit();

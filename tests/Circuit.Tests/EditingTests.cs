@@ -180,16 +180,24 @@ namespace Circuit.Tests
 			sub.ReadDump ("$ 0 1e-6 10 1 50\np 0 0 0 -16 0 0 in\nr 0 0 0 32 0 1000\nr 0 32 0 64 0 2000\np 0 32 16 32 0 1 out\np 0 64 0 80 0 2 gnd\n", false);
 			sub.SaveSubcircuit ();
 
+			// Placed by name, with 10 V across its in and gnd pins.
 			var host = new CirSim (new NoCircuitRepo ()) { SubcircuitRepo = repo };
-			host.ReadDump ("$ 0 1e-6 10 1 50\n", false);
-			var chip = new SubcircuitElm (host, 96, 0, 96, 32, 0, new StringTokenizer ("divider", System.Globalization.CultureInfo.InvariantCulture));
-			host.AddElement (chip);
-			CircuitPoint p0 = chip.Post (0), p2 = chip.Post (2);
-			host.ReadDump ($"v {p2.X} {p2.Y + 48} {p0.X} {p0.Y} 0 0 40 10 0 0 0.5\ng {p2.X} {p2.Y + 48} {p2.X} {p2.Y + 64} 0\nw {p2.X} {p2.Y} {p2.X} {p2.Y + 48} 0\n", true);
+			host.ReadDump ("$ 0 1e-6 10 1 50\n425 96 0 96 32 0 divider\nv 144 48 96 0 0 0 40 10 0 0 0.5\ng 144 48 144 64 0\nw 144 0 144 48 0\n", false);
+			Assert.Equal (20.0 / 3, Pin (host, 1), 6);
+
+			// Saved again, it is read again where it is placed.
+			sub.Elements.OfType<ResistorElm> ().Last ().setEditValue (0, new EditInfo ("Resistance", 1000));
+			sub.SaveSubcircuit ();
+			Assert.Equal (5, Pin (host, 1), 6);
+		}
+
+		static double Pin (CirSim sim, int pin)
+		{
+			var end = sim.SimTime + 1e-5;
 			do
-				host.Update ();
-			while (host.SimTime < 1e-5 && !host.IsStopped);
-			Assert.Equal (20.0 / 3, chip.getPostVoltage (1), 6);
+				sim.Update ();
+			while (sim.SimTime < end && !sim.IsStopped);
+			return sim.Elements.OfType<SubcircuitElm> ().Single ().getPostVoltage (pin);
 		}
 
 		[Fact]
