@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using CrossGraphics;
+using ErcPoint = Circuit.CircuitPoint;
 
 namespace Circuit.Elements
 {
@@ -53,18 +54,24 @@ namespace Circuit.Elements
 
 		private System.Drawing.Rectangle _frameRect;
 		private CircuitPoint[] _postPoints;
-		private CircuitPoint[] _basePoints;
-		private CircuitPoint[] _onPoints;
-		private CircuitPoint[] _offPoints;
+		private CircuitPoint[] BasePosition;
+		private CircuitPoint[] OnPosition;
+		private CircuitPoint[] OffPosition;
 		private CircuitPoint _plusPoint;
 		private CircuitPoint _namePoint;
 
 		bool _drawEnergized;
 
 		/// <summary>
-		/// The coil's ends, then for each contact its posts.
+		/// The coil's ends as drawn, and the dots' position of the first contact's current.
 		/// </summary>
-		private CircuitPoint[] _coilPoints;
+		private CircuitPoint[] CoilPosition;
+		double _onCurrentCount;
+
+		/// <summary>
+		/// What the switch resistance shows for a closed contact that carries no current.
+		/// </summary>
+		const double Inf = double.PositiveInfinity;
 
 		#endregion
 
@@ -120,18 +127,12 @@ namespace Circuit.Elements
 		/// </summary>
 		public override int GetInternalNodeCount() => CoilInductance > 0 ? 1 : 0;
 
-		public override CircuitPoint Post(int i) => _coilPoints != null && i < _coilPoints.Length ? _coilPoints[i] : i == 0 ? point1 : point2;
+		public override CircuitPoint Post(int i) => i < PostPosition.Length ? PostPosition[i] : i == 0 ? point1 : point2;
 
 		/// <summary>
 		/// The coil never connects to a contact, and a contact's posts are joined by a resistance.
 		/// </summary>
 		public override bool GetConnection(int n1, int n2) => n1 >= 2 && n2 >= 2 && (n1 - 2) / PostsPerSwitch == (n2 - 2) / PostsPerSwitch || n1 < 2 && n2 < 2;
-
-		/// <summary>
-		/// Whether the contacts are in their "on" position: energised, or not energised for an
-		/// inverted relay.
-		/// </summary>
-		bool ContactsOn => _energized != IsInverted;
 
 		/// <summary>
 		/// Builds the coil model and the contact state for the current values; the nodes are
@@ -197,27 +198,23 @@ namespace Circuit.Elements
 		public override void reset()
 		{
 			bool inverted = IsInverted;
-			base.reset();
-			// Mend: an inverted relay restarts with its contacts on, which is the not energised
-			// state; _energized itself means the coil has pulled in.
-			_energized = false;
+			volts [0] = volts [1] = volts [2] = 0;
+			if (inverted)
+				_energized = true;
 			_coilCurrent = 0;
-			_ind?.reset();
+			_ind.reset();
 			Setup();
 		}
 
 		/// <summary>
 		/// The coil current is read from the inductor on every call. The reported currents change
-		/// only while the matrix is being stamped.
+		/// only while the simulation runs.
 		/// </summary>
 		public override void calculateCurrent()
 		{
 			// Without inductance the coil is its resistance alone.
 			var i = CoilInductance > 0 ? _ind.calculateCurrent() : (volts[0] - volts[1]) / CoilResistance;
 			_coilCurrent = i;
-			CurrentL = 0;
-			// The element's current is the coil's.
-			current = i;
 			for (int s = 0; s != NumSwitches; s++)
 			{
 				int c = 2 + s * PostsPerSwitch;
@@ -225,6 +222,13 @@ namespace Circuit.Elements
 				if (IsDT)
 					_switchCurrents[s] += (volts[c] - volts[c + 2]) / ContactResistance(s, 2);
 			}
+			if (Circuit?.SimIsRunning != true) return;
+			if (_flags.HasFlag(FL_FREEWHEEL))
+				CurrentL = -i;
+			else
+				CurrentL = 0;
+			// Inverted relays add the rated on-current to the reported current.
+			current = _flags.HasFlag(FLAG_INVERT) ? CurrentL + _onCurrent : CurrentL;
 		}
 
 		/// <summary>
@@ -232,8 +236,8 @@ namespace Circuit.Elements
 		/// </summary>
 		public override void stamp()
 		{
-			// With inductance the coil is its resistance from post 0 to the internal node, then the
-			// inductor on to post 1.
+			// Mend: with inductance the coil is its resistance from post 0 to the internal node,
+			// then the inductor on to post 1; the inductor was stamped on node 1 alone.
 			if (CoilInductance > 0)
 			{
 				Simulation.StampResistor(nodes[0], nodes[NPostCount], CoilResistance);
@@ -262,15 +266,6 @@ namespace Circuit.Elements
 			base.startIteration();
 			if (CoilInductance > 0)
 				_ind.startIteration(volts[NPostCount] - volts[1]);
-			// Mend: the contacts switch on the coil current between time steps, with hysteresis:
-			// they pull in at the rated current and drop out below 90 % of it. The state was
-			// worked out from the coil voltage squared, which made an energised relay drop out in
-			// the next step.
-			double magnitude = Math.Abs(_coilCurrent);
-			if (!_energized && magnitude >= _onCurrent)
-				_energized = true;
-			else if (_energized && magnitude < _offCurrent)
-				_energized = false;
 		}
 
 		/// <summary>
@@ -279,14 +274,49 @@ namespace Circuit.Elements
 		/// </summary>
 		double ContactResistance(int s, int t)
 		{
-			bool closed = IsDT ? (t == 2) == ContactsOn : ContactsOn;
+			bool closed = IsDT ? (t == 2) == _energized : _energized;
 			return closed ? Math.Max(OnResistance, MinimumResistance) : OffResistance;
 		}
 
 		public override void doStep()
 		{
+			// The inductor sees its own voltage, from the internal node to post 1.
+			var voltdiff = volts[NPostCount] - volts[1];
 			if (CoilInductance > 0)
-				_ind.DoStep(volts[NPostCount] - volts[1]);
+				_ind.DoStep(voltdiff);
+			var vx = volts[0] - volts[1];
+
+			var relState = 0.0;
+			// The negated comparison also sends a NaN coil current to state 0. Coil currents up to
+			// 1% of the off current count as fully off.
+			if ((_offCurrent == 0) || !(_coilCurrent > _offCurrent * 0.01))
+				relState = 0;
+			else if (_coilCurrent < _offCurrent)
+				relState = vx * vx * (_offCurrent - _coilCurrent) / (_offCurrent * 0.99);
+			else
+				relState = vx * vx;
+
+			if (_flags.HasFlag(FLAG_INVERT))
+				relState = 1 - relState;
+
+			var f = false;
+			if (_energized)
+			{
+				// The switching margin is 1 when _onCurrent is zero and 0.1 otherwise.
+				if (relState < (_onCurrent == 0 ? 1 : 0.1))
+					f = true;
+			} else
+			{
+				if (relState > 1 - (_onCurrent == 0 ? 1 : 0.1))
+					f = true;
+			}
+
+			// Mend: f tells the contacts to change over; set as the state, it made an energised
+			// relay drop out in the next step.
+			if (f)
+				_energized = !_energized;
+
+			// The contacts as the state stands.
 			for (int i = 0; i != NumSwitches; i++)
 			{
 				int c = 2 + i * PostsPerSwitch;
@@ -296,49 +326,308 @@ namespace Circuit.Elements
 			}
 		}
 
-		public override void setNodeVoltage(int n, double c)
+		static CircuitPoint point(double x, double y) => new CircuitPoint(x, y);
+
+		/// <summary>
+		/// A point from one number, both its coordinates.
+		/// </summary>
+		static CircuitPoint point(double v) => new CircuitPoint(v, v);
+
+		/// <summary>
+		/// A contact plate as laid out: a line from X to Y; a point stands for a line of no length.
+		/// </summary>
+		struct PlateLine
 		{
-			base.setNodeVoltage(n, c);
-			calculateCurrent();
+			public CircuitPoint X, Y;
+
+			public static implicit operator PlateLine(CircuitPoint p) => new PlateLine { X = p, Y = p };
 		}
 
 		/// <summary>
-		/// The coil runs from point1 to point2; contact s sits 32·(s + 1) units to its side, its
-		/// common post level with point1 and its throws level with point2, 16 units apart.
+		/// The plates of the layout, as many as it numbers; one not laid out yet is at the origin.
 		/// </summary>
-		/// <remarks>
-		/// The layout that stood here did not type (points built from one number, points plus
-		/// scalars, plate arrays indexed past their length); drawing the relay's symbol is the
-		/// drawing issue's job.
-		/// </remarks>
+		class PlateLines
+		{
+			PlateLine[] _lines = new PlateLine[0];
+
+			public ref PlateLine this[int i]
+			{
+				get
+				{
+					for (int n = _lines.Length; n <= i; n++)
+					{
+						Array.Resize(ref _lines, n + 1);
+						_lines[n] = new CircuitPoint();
+					}
+					return ref _lines[i];
+				}
+			}
+
+			public static implicit operator PlateLines(CircuitPoint[] points)
+			{
+				var lines = new PlateLines();
+				for (int i = 0; i != points.Length; i++)
+					lines[i] = points[i];
+				return lines;
+			}
+		}
+
+		PlateLines Plate1 = new PlateLines(), Plate2 = new PlateLines();
+
 		public override void UpdatePoints()
 		{
 			base.UpdatePoints();
-			int n = 2 + NumSwitches * PostsPerSwitch;
-			_coilPoints = new CircuitPoint[n];
-			_coilPoints[0] = point1;
-			_coilPoints[1] = point2;
+			// The layout below takes dx and dy as the element's direction, a unit vector.
+			double dx = dn == 0 ? 0 : this.dx / dn, dy = dn == 0 ? 1 : this.dy / dn;
+			double switchY = 0;
+
+			// The coil is 52 units long, or 48 for an even switch count: 2 switches give 48, 3
+			// give 52.
+			_coilLength = 52;
+			if (Math.Floor(NumSwitches / 2.0)*2 == NumSwitches)
+				_coilLength-=4;
+			if (IsInverted)
+			{
+				var outSize = 26+6;
+				double p = 8+outSize-_coilLength-8;
+				if (_flags.HasFlag(FLAG_DT))
+					p -= 12;
+				_coilOffset = 0;
+				CoilPosition = new[]
+				{
+					new CircuitPoint(point1.X + p*dx+0 *dy, point1.Y + p*dy+0 *(-dx)),
+					new CircuitPoint(point1.X + p*dx+_coilLength*dy, point1.Y + p*dy+_coilLength*(-dx))
+				};
+			} else
+			{
+				const int frameSize = 26;
+				const int outSize = frameSize + 6;
+				// With the non-inverted layout the offset is 26 - 52*0.5 = 0, or 2 for a 48 coil.
+				// A single double-throw contact adds 6 and shortens the coil end by 1 instead of
+				// 2.
+				_coilOffset = frameSize-_coilLength*.5;
+				const int p = 8+outSize - 8;
+				byte del = 2;
+				if (NumSwitches == 1 && IsDT)
+				{
+					_coilOffset += 6;
+					del = 1;
+				}
+
+				CoilPosition = new[]
+				{
+					new CircuitPoint(point1.X + p*dx+_coilOffset*dy, point1.Y + p*dy-_coilOffset*dx),
+					new CircuitPoint(point1.X + p*dx+(_coilOffset+_coilLength-del)*dy, point1.Y + p*dy-(_coilOffset+_coilLength-del)*dx)
+				};
+			}
+
+			var d = IsInverted ? -1 : +1;
+			OffPosition = new[]
+			{
+				new CircuitPoint(CoilPosition[0].X + dx*-32 + d*dy*-_coilLength/2.0, CoilPosition[0].Y + dy*-32 - d*dx*-_coilLength/2),
+				new CircuitPoint(CoilPosition[1].X + dx*-32 + d*dy*-_coilLength/2.0, CoilPosition[1].Y + dy*-32 - d*dx*-_coilLength/2),
+				new CircuitPoint(CoilPosition[1].X + dx*-26 + d*dy* _coilLength/2.0, CoilPosition[1].Y + dy*-26 - d*dx* _coilLength/2),
+				new CircuitPoint(CoilPosition[0].X + dx*-32 + d*dy* _coilLength/2.0, CoilPosition[0].Y + dy*-32 - d*dx* _coilLength/2),
+			};
+			OnPosition = new[]
+			{
+				new CircuitPoint(CoilPosition[0].X + dx*-32 - d*dy*-_coilLength/2.0, CoilPosition[0].Y + dy*-32 + d*dx*-_coilLength/2),
+				new CircuitPoint(CoilPosition[1].X + dx*-32 - d*dy*-_coilLength/2.0, CoilPosition[1].Y + dy*-32 + d*dx*-_coilLength/2),
+				new CircuitPoint(CoilPosition[1].X + dx*-26 - d*dy* _coilLength/2.0, CoilPosition[1].Y + dy*-26 + d*dx* _coilLength/2),
+				new CircuitPoint(CoilPosition[0].X + dx*-32 - d*dy* _coilLength/2.0, CoilPosition[0].Y + dy*-32 + d*dx* _coilLength/2),
+			};
+			// Mirrors only the X coordinates about x (X' = 2x - X; x 100 and X 130 give 70). Y
+			// values stay as they are.
+			if (_flags.HasFlag(FLAG_FLIP))
+			{
+				CoilPosition[0].X = 2*x - CoilPosition[0].X;
+				CoilPosition[1].X = 2*x - CoilPosition[1].X;
+				OffPosition[0].X = 2*x - OffPosition[0].X;
+				OffPosition[1].X = 2*x - OffPosition[1].X;
+				OffPosition[2].X = 2*x - OffPosition[2].X;
+				OffPosition[3].X = 2*x - OffPosition[3].X;
+				OnPosition[0].X = 2*x - OnPosition[0].X;
+				OnPosition[1].X = 2*x - OnPosition[1].X;
+				OnPosition[2].X = 2*x - OnPosition[2].X;
+				OnPosition[3].X = 2*x - OnPosition[3].X;
+			}
+
+			// One row fewer than the switch count. A single double-throw contact gets an extra row
+			// and a 4-unit downward shift.
+			_switchRowCount = NumSwitches - 1;
+			_switchYOffset = 0;
+			if (IsDT && NumSwitches == 1)
+			{
+				_switchRowCount++;
+				_switchYOffset = 4;
+			}
+
+			if (IsInverted)
+			{
+				ErcPoint l;
+				if (IsFlipped)
+					l = new CircuitPoint(CoilPosition[1].X + dx*-20 + d*dy*(24) + dy*4, CoilPosition[1].Y + dy*-20 - d*dx*(24) + dx*4);
+				else
+					l = new CircuitPoint(CoilPosition[0].X + dx*-20 + d*dy*(24) - dy*4, CoilPosition[0].Y + dy*-20 - d*dx*(24) - dx*4);
+				if (NumSwitches > 1)
+					l = new CircuitPoint(l.X, l.Y + d*dy*(_switchRowCount*(11+2)-(11+2)/2));
+				_switchX = 8;
+				switchY = 13 + _switchYOffset;
+				int pi = (NumSwitches > 1) ? 4 : 3;
+
+				Plate1 = new[]
+				{
+					l,
+					l+point(0, -7)
+				};
+				for (var i = 0; i != NumSwitches; i++)
+				{
+					Plate2[pi].X = i + 1 != NumSwitches
+						? new CircuitPoint(l + point(_switchX - (NumSwitches > 1 ? 0 : 4), IsDT ? 0 : -4))
+						: new CircuitPoint(l + point(11, 
+						                             _coilLength - _coilOffset + (IsFlipped ? 4 : -4)));
+					Plate1[pi].Y = new CircuitPoint(l+point(0, switchY));
+					Plate1[pi+1].X = new CircuitPoint(l + point(0, 9));
+					Plate1[pi+1].Y = new CircuitPoint(l + point(_switchX, switchY));
+					Plate2[pi+1].Y = new CircuitPoint(l + point(_switchX, 36 + _switchYOffset));
+					pi += 2;
+					switchY += 11;
+					_switchX += 11 + 2;
+				}
+				l = new CircuitPoint(l + point(0, -7));
+				Plate2[1].X = Plate2[0].X = Plate2[3].X = Plate1[(NumSwitches + 1)/2*2+1].X;
+				Plate1[(NumSwitches + 1)/2*2+1] = l;
+				Plate2[0].Y = Plate2[3].Y = new CircuitPoint(l + point(0, 4));
+				Plate2[1].Y = Plate1[0].X;
+				_plusPoint = new CircuitPoint(Plate1[0].X + point(18, 3 - NumSwitches*3));
+				_namePoint = new CircuitPoint(Plate1[(NumSwitches - 1)*2].Y + point(_switchX + 4, -8));
+			} else
+			{
+				ErcPoint l;
+				if (_flags.HasFlag(FLAG_FLIP))
+					l = new CircuitPoint(CoilPosition[1].X + dx*-20 + d*dy*24 + dy*4, CoilPosition[1].Y + dy*-20 - d*dx*24 + dx*4);
+				else
+					l = new CircuitPoint(CoilPosition[0].X + dx*-20 + d*dy*24 - dy*4, CoilPosition[0].Y + dy*-20 - d*dx*24 - dx*4);
+				_switchX = 8;
+				switchY = 13 + _switchYOffset;
+				int pi = _switchRowCount*2+2;
+				int j = NumSwitches > 1 ? 4 : 2;
+				ErcPoint ll;
+				var e = 16;
+				var q = NumSwitches > 1 ? 0 : 1;
+				if (_flags.HasFlag(FLAG_FLIP))
+				{
+					ll = new CircuitPoint(l + dx*-15 + dy*(_coilOffset - 17));
+					Plate1[0] = new CircuitPoint(l+point(q, 0));
+					Plate2[0].X = Plate2[1].Y = ll + point(0, q);
+					Plate2[0].Y = Plate2[1].X = new CircuitPoint(ll + point(-4, -4));
+					e = 17;
+				} else
+				{
+					ll = new CircuitPoint(l + dx*-15 - dy*(_coilOffset + 1));
+					Plate1[0] = new CircuitPoint(l+point( 0,  0));
+					Plate2[0].X = Plate2[1].Y = ll + point( 0,  0);
+					Plate2[0].Y = Plate2[1].X = new CircuitPoint(ll + point(-4, -3));
+				}
+				for (int i = 0; i != NumSwitches; i++)
+				{
+					if (i + 1 != NumSwitches)
+					{
+						Plate2[j].X = new CircuitPoint(l+point(_switchX-11, switchY+(11-e)/2));
+						Plate2[j].Y = Plate2[j].X + point(11, 0);
+					}
+					else
+					{
+						Plate2[j].X = new CircuitPoint(l + point(_switchX, switchY + 4));
+						const int r = 18;
+						if (IsFlipped)
+							Plate2[j].Y = Plate2[j].X + point(r - 4, _coilLength - _coilOffset - 4);
+						else
+							Plate2[j].Y = Plate2[j].X + point(r-4, -_coilOffset-6);
+					}
+					Plate1[j].X = new CircuitPoint(l + point(_switchX - 11, switchY + (11 - e)/2));
+					Plate1[j].Y = l + point(_switchX, switchY);
+					Plate1[pi].X = Plate2[j].Y;
+					Plate1[pi].Y = Plate1[j].Y;
+					if (NumSwitches > 1)
+						Plate1[j+1].Y = Plate1[j].Y = new CircuitPoint(Plate1[j].Y + point(4, 0));
+					pi += 2;
+					switchY += 11;
+					_switchX += 11+2;
+					j += 2;
+				}
+				_plusPoint = new CircuitPoint(Plate1[NumSwitches > 1 ? 1 : 0].X + point(18, 3-NumSwitches*3));
+				_namePoint = new CircuitPoint(Plate1[(NumSwitches-1)*2].Y + point(_switchX+4, -8));
+			}
+			// Off threshold is 90% of the on current, e.g. 0.025 A on gives 0.0225 A off. It is
+			// recomputed on every layout and every edit.
+			_offCurrent = _onCurrent * 0.9;
+
+			// The posts: the coil's at point1 and point2; contact s 32·(s + 1) units to the side,
+			// its common post level with point1 and its throws level with point2, 16 units apart.
+			var posts = new CircuitPoint[NPostCount];
+			posts[0] = point1;
+			posts[1] = point2;
 			for (int s = 0; s != NumSwitches; s++)
 			{
 				int c = 2 + s * PostsPerSwitch;
 				// interpPoint takes the sideways offset as a fraction of the element's length.
 				double side = (IsFlipped ? 32 : -32) * (s + 1), len = Math.Max(dn, 1);
-				_coilPoints[c] = interpPoint(point1, point2, 0, side / len);
-				_coilPoints[c + 1] = interpPoint(point1, point2, 1, side / len);
+				posts[c] = interpPoint(point1, point2, 0, side / len);
+				posts[c + 1] = interpPoint(point1, point2, 1, side / len);
 				if (IsDT)
-					_coilPoints[c + 2] = interpPoint(point1, point2, 1, (side - 16) / len);
+					posts[c + 2] = interpPoint(point1, point2, 1, (side - 16) / len);
 			}
-			_postPoints = _coilPoints;
+			PostPosition = posts;
+
+			var al = new CircuitPoint(point1 + dx * _coilOffset + dy * _coilLength);
+			ErcPoint l2 = al + point(dx * 19 + dy * (switchY - 16));
+			ErcPoint l4 = al + point(dx * 32 + dy * (switchY - 16));
+
+			BasePosition = new[] { al, l2, l4 };
 		}
 
 		protected override void draw(IGraphics g)
 		{
-			g.DrawLine(point1, point2);
-			for (int s = 0; s != NumSwitches; s++)
+			g.DrawThickLine(Color.Black, PostPosition[0], CoilPosition[IsFlipped ? 1 : 0]);
+			g.DrawThickLine(Color.Black, PostPosition[1], CoilPosition[IsFlipped ? 0 : 1]);
+			if (IsInverted)
+				g.DrawThickLine(Color.Black, PostPosition[2], CoilPosition[0]);
+			_drawEnergized = false;
+			for (var i = 0; i != NumSwitches; i++)
 			{
-				int c = 2 + s * PostsPerSwitch;
-				g.DrawLine(_coilPoints[c], _coilPoints[c + (IsDT && ContactsOn ? 2 : 1)]);
+				int p = (NumSwitches > 1 ? i*11 : 0) + 4;
+				g.DrawThickLine(Color.Black, PostPosition[i*2+2], BasePosition[0]+point(p*(2+1)/2, p*(1-0)/2));
 			}
+
+			if (NumSwitches > 1)
+				g.DrawThickLine(Color.Black, PostPosition[(NumSwitches - 1) * 2 + 3], BasePosition[0] + point((_switchRowCount -1) * (11+2) / 2, (_switchRowCount + 0) * 26 / 2));
+
+			g.DrawThickLine(Color.Black, BasePosition[0], BasePosition[1]);
+			g.DrawThickLine(Color.Black, BasePosition[0], BasePosition[2]);
+			_drawEnergized = _energized;
+			updateDotCount();
+			drawDots(g, PostPosition[0], CoilPosition[IsFlipped ? 1 : 0], curcount);
+			drawDots(g, PostPosition[1], CoilPosition[IsFlipped ? 0 : 1], curcount);
+			for (int i = 0; i != NumSwitches; i++)
+			{
+				if (IsInverted)
+				{
+					int p = (NumSwitches > 1 ? i*11 : 0) + 4;
+					drawDots(g, PostPosition[2+i*2], point(p*(2+1)/2, p*(1-0)/2)+BasePosition[0], _switchCurrents[i]/2);
+					continue;
+				}
+				if (IsDT)
+					drawDots(g, PostPosition[3+i*2], PostPosition[4+i*2], _switchCurrents[i]);
+				bool dir = IsDT && (i == 0) ^ _flags.HasFlag(FLAG_FLIP);
+				drawDots(g, dir ? OnPosition[0] : OffPosition[0], PostPosition[2+i*2], _switchCurrents[i]);
+				if (IsDT && !dir || !IsDT && (NumSwitches == 1 && ContactResistance(i, 1) > 10000))
+					continue;
+				drawDots(g, @dir ? OnPosition[1] : OffPosition[1], PostPosition[3+i*2], _switchCurrents[i]);
+			}
+			_onCurrentCount = updateDotCount(_onCurrent, _onCurrentCount);
+			// The first contact, from its common post to its throw.
+			drawDots(g, PostPosition[2], PostPosition[3], _onCurrentCount);
 			drawPosts(g);
 		}
 
@@ -358,10 +647,14 @@ namespace Circuit.Elements
 			arr[5] = "Vnom = " + getVoltageText(NominalVoltage);
 			arr[6] = "Current Rating = " + getCurrentText(_onCurrent);
 			arr[7] = "Coil Resistance = " + getUnitText(CoilResistance, CirSim.OhmString);
-			// Contact 1's resistance to its "on" throw and the current from its common post.
 			arr[8] = "Switch Resistance = "
-			         + getUnitText(ContactResistance(0, IsDT ? 2 : 1), CirSim.OhmString);
-			arr[9] = "Switch I = " + getCurrentText(_switchCurrents[0]);
+			         + getUnitText(_switchCurrents[0] > 0 ? volts[2]/_switchCurrents[0] : switchClosed ? Inf : OffResistance,
+			                       CirSim.OhmString);
+			// The second contact line reads volts[3] and the second current, and is used only when
+			// at least two contact currents exist.
+			arr[9] = _switchCurrents.Length < 2 || _switchCurrents[1] <= 0
+			         ? "Switch Resistance 2: " + (IsDT && !switchClosed ? Inf : OffResistance)
+			         : "Switch Resistance 2 = " + getUnitText(volts[3]/_switchCurrents[1], CirSim.OhmString);
 		}
 
 		/// <summary>
