@@ -1,5 +1,6 @@
 using SceneKit;
 using CoreGraphics;
+using UIKit;
 
 namespace Circuit2
 {
@@ -10,7 +11,28 @@ namespace Circuit2
     {
         public CircuitTouchLib.Material SchematicBackground;
 
+        /// <summary>
+        /// The themes a workspace is shown in.
+        /// </summary>
+        public static readonly Theme Light = new LightTheme();
+        public static readonly Theme Dark = new DarkTheme();
+
         protected Theme()
+        {
+        }
+
+        /// <summary>
+        /// Colours the app's screens share, whatever the theme.
+        /// </summary>
+        public static class Colors
+        {
+            public static UIColor DocumentBackground => UIColor.FromRGB(242, 242, 247);
+        }
+    }
+
+    public class LightTheme : Theme
+    {
+        public LightTheme()
         {
         }
     }

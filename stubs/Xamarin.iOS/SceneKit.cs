@@ -837,7 +837,13 @@ namespace SceneKit
 		public bool AutomaticallyAdjustsZRange { get; set; }
 	}
 
-	public enum SCNLightType { Ambient, Omni, Directional, Spot, Ies, Probe, Area }
+	public static class SCNLightType
+	{
+		public static readonly NSString Ambient = new NSString ("ambient");
+		public static readonly NSString Omni = new NSString ("omni");
+		public static readonly NSString Directional = new NSString ("directional");
+		public static readonly NSString Spot = new NSString ("spot");
+	}
 
 	public enum SCNShadowMode { Forward, Deferred, Modulated }
 
@@ -850,6 +856,15 @@ namespace SceneKit
 		public nfloat Intensity { get; set; } = 1000;
 		public bool CastsShadow { get; set; }
 		public SCNShadowMode ShadowMode { get; set; }
+		public UIKit.UIColor ShadowColor { get; set; }
+		public nfloat ShadowRadius { get; set; } = 3;
+		public nuint ShadowSampleCount { get; set; } = 1;
+		public double ZNear { get; set; } = 1;
+		public double ZFar { get; set; } = 100;
+		public nfloat AttenuationStartDistance { get; set; }
+		public nfloat AttenuationEndDistance { get; set; }
+		public nfloat FalloffStart { get; set; }
+		public nfloat FalloffEnd { get; set; }
 	}
 
 	public class SCNParticleSystem : NSObject

@@ -163,6 +163,9 @@ namespace UIKit
 
 		public static UIColor FromRGBA (nfloat red, nfloat green, nfloat blue, nfloat alpha) => new UIColor (red, green, blue, alpha);
 
+		/// <summary>Components from 0 to 255.</summary>
+		public static UIColor FromRGB (int red, int green, int blue) => new UIColor (red / 255.0, green / 255.0, blue / 255.0, 1);
+
 		public static UIColor FromCGColor (CGColor color) => new UIColor (color.Components[0], color.Components[1], color.Components[2], color.Alpha);
 
 		public UIColor ColorWithAlpha (nfloat alpha) => new UIColor (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], alpha);
@@ -171,12 +174,12 @@ namespace UIKit
 		public static UIColor Black => new UIColor (0, 1);
 		public static UIColor Clear => new UIColor (0, 0);
 		public static UIColor Gray => new UIColor (0.5, 1);
-		public static UIColor Red => FromRGB (1, 0, 0);
-		public static UIColor Green => FromRGB (0, 1, 0);
-		public static UIColor Blue => FromRGB (0, 0, 1);
-		public static UIColor Cyan => FromRGB (0, 1, 1);
-		public static UIColor Yellow => FromRGB (1, 1, 0);
-		public static UIColor Magenta => FromRGB (1, 0, 1);
+		public static UIColor Red => new UIColor (1, 0, 0, 1);
+		public static UIColor Green => new UIColor (0, 1, 0, 1);
+		public static UIColor Blue => new UIColor (0, 0, 1, 1);
+		public static UIColor Cyan => new UIColor (0, 1, 1, 1);
+		public static UIColor Yellow => new UIColor (1, 1, 0, 1);
+		public static UIColor Magenta => new UIColor (1, 0, 1, 1);
 		public static UIColor Orange => FromRGB (1, 0.5, 0);
 		public static UIColor Purple => FromRGB (0.5, 0, 0.5);
 		public static UIColor Brown => FromRGB (0.6, 0.4, 0.2);
@@ -189,6 +192,11 @@ namespace UIKit
 	public class UIImage : NSObject
 	{
 		public static UIImage FromBundle (string name) => null;
+
+		/// <summary>An image read from a file: here the file's path, kept when the file exists.</summary>
+		public static UIImage FromFile (string filename) => System.IO.File.Exists (filename) ? new UIImage { FileName = filename } : null;
+
+		public string FileName { get; private set; }
 	}
 
 	/// <summary>A path is kept as its points; nothing is drawn.</summary>
@@ -203,7 +211,7 @@ namespace UIKit
 		public void ClosePath () { }
 	}
 
-	public class UIView : UIResponder
+	public partial class UIView : UIResponder
 	{
 		readonly List<UIView> subviews = new List<UIView> ();
 
@@ -267,7 +275,7 @@ namespace UIKit
 		}
 	}
 
-	public class UIViewController : UIResponder
+	public partial class UIViewController : UIResponder
 	{
 		UIView view;
 		bool appeared;
@@ -353,7 +361,8 @@ namespace UIKit
 		{
 			var presented = PresentedViewController;
 			if (presented != null) {
-				presented.DismissViewController (animated, null);
+				if (presented.PresentedViewController != null)
+					presented.DismissViewController (animated, null);
 				presented.Disappear ();
 				presented.PresentingViewController = null;
 				PresentedViewController = null;

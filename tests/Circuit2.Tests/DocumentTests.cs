@@ -43,7 +43,7 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
-		public void CreatingADocumentOpensTheBlankTemplate ()
+		public void CreatingADocumentGoesThroughTheTemplateChooserAndOpensThePick ()
 		{
 			var browser = new UIDocumentBrowserViewController (new[] { Views.DocumentsBrowserDelegate.DocumentType }) {
 				Delegate = new Views.DocumentsBrowserDelegate (),
@@ -52,6 +52,13 @@ namespace Circuit2.Tests
 
 			browser.RequestDocumentCreation ();
 
+			var chooser = Assert.IsType<UI.ChooseTemplateViewController> (((UINavigationController) browser.PresentedViewController).TopViewController);
+			var blank = NSIndexPath.FromItemSection (0, 0);
+			var cell = chooser.CollectionView.CellForItem (blank);
+			Assert.Equal ("Blank", cell.ContentView.Subviews.OfType<UILabel> ().Single ().Text);
+			chooser.CollectionView.TapItem (blank);
+
+			Assert.Null (browser.PresentedViewController);
 			Assert.Equal (Path.Combine (browser.DocumentsDirectory, "Untitled.icircuit3d"), Document.Path);
 			Assert.Empty (Document.CircuitDocument.Circuit.Children);
 		}

@@ -7,7 +7,7 @@ using SceneKit;
 
 namespace Circuit2.Model
 {
-    public class Workspace : Entity
+    public partial class Workspace : Entity
     {
         public static Workspace Shared { get { return shared; } [MethodImpl(MethodImplOptions.NoInlining)] private set { shared = value; } }
 

@@ -189,7 +189,7 @@ namespace Circuit2.UI
         }
 
         [MethodImpl (MethodImplOptions.NoInlining)]
-        public void BindCircuit (Circuit circuit)
+        public void BindCircuit (Elements.Circuit circuit)
         {
             workspace.Circuit = circuit;            
         }
@@ -243,7 +243,7 @@ namespace Circuit2.UI
             // however its geometry is set.
             node.Opacity = 0.0;
             switch (physical) {
-                case ViewMode.XFourCase:
+                case ViewMode.Physical:
                     k.FirstMaterial.Transparency = 0.0f;
                     k.FirstMaterial.Diffuse.Contents = groundWoodImage.Value;
                     node.Geometry = k;
@@ -280,7 +280,7 @@ namespace Circuit2.UI
 
             // The case view uses a sky image, and every other mode uses a solid colour chosen by
             // theme.
-            if (workspace.ViewMode == ViewMode.XFourCase) {
+            if (workspace.ViewMode == ViewMode.Physical) {
 
                 Task loadCaseBackground (bool lowRes)
                 {
@@ -321,10 +321,10 @@ namespace Circuit2.UI
                 // Light and Dark have their own colours; any other theme gets a neutral dark grey.
                 UIColor r = null;
                 switch (workspace.Theme) {
-                    case Theme.Light:
+                    case var t when t == Theme.Light:
                         r = UIColor.FromRGB (194, 178, 128);
                         break;
-                    case Theme.Dark:
+                    case var t when t == Theme.Dark:
                         r = UIColor.FromRGB (5, 22, 46);
                         break;
                     default:

@@ -193,16 +193,11 @@ namespace Circuit2.Views
 
         public override void DidRequestDocumentCreation (UIDocumentBrowserViewController controller, Action<NSUrl, UIDocumentBrowserImportMode> importHandler)
         {
-            // The template chooser is not in the build yet: a new document starts from the first
-            // built-in template, the blank one. It is made in the temporary folder and moved in.
-            var template = TemplateManager.Shared.BuiltinItems.FirstOrDefault ();
-            if (template == null) {
-                importHandler (null, UIDocumentBrowserImportMode.None);
-                return;
-            }
-            var url = NSUrl.FromFilename (Path.Combine (Path.GetTempPath (), "Untitled" + TemplateManager.Extension));
-            new CircuitDocument (url).LoadFromTemplate (template);
-            importHandler (url, UIDocumentBrowserImportMode.Move);
+            // The template chooser makes the new document from the template the user picks; the
+            // browser then moves it in among the user's documents.
+            UI.ChooseTemplateViewController.ImportHandler = (url, mode) =>
+                controller.DismissViewController (true, () => importHandler (url, mode));
+            controller.PresentViewController (new UINavigationController (new UI.ChooseTemplateViewController ()), true, null);
         }
 
         public override void DidImportDocument (UIDocumentBrowserViewController controller, NSUrl sourceUrl, NSUrl destinationUrl)
