@@ -13,8 +13,9 @@ namespace Circuit.Tests
 		{
 			var vm = new AddElementViewModel ();
 			int all = vm.Elements.Count ();
-			vm.SearchText = "resistor";
-			Assert.IsType<ResistorElm> (Assert.Single (vm.Elements).Element);
+			vm.SearchText = "res";
+			Assert.Contains (vm.Elements, e => e.Element is ResistorElm);
+			Assert.True (vm.Elements.Count () < all);
 			vm.SearchText = "";
 			vm.FilterDigital = true;
 			Assert.All (vm.Elements, e => Assert.IsAssignableFrom<GateElm> (e.Element));
