@@ -1,5 +1,6 @@
+using System;
+using System.Linq;
 using CoreGraphics;
-using Examples;
 using OpenTK;
 using SceneKit;
 
@@ -7,6 +8,8 @@ namespace Circuit2.Geometry
 {
     public class ConnectedTriangle2
     {
+        readonly Vector2[] points;
+
         /// <summary>
         /// One slot per triangle edge; a null slot means that edge has no neighbouring triangle.
         /// </summary>
@@ -14,12 +17,18 @@ namespace Circuit2.Geometry
         public TriangleFan2 Fan;
         public bool IsFan => Fan != null;
         /// <summary>
-        /// Both edge indices stay -1 here, meaning no edge has been assigned.
+        /// Edge e runs from point e to point e + 1; either index is -1 when the triangle has no such edge.
         /// </summary>
-        public int FirstInternalEdge { get; } = -1;
-        public int FirstExternalEdge { get; } = -1;
+        public int FirstInternalEdge => Array.FindIndex(Neighbors, n => n != null);
+        public int FirstExternalEdge => Array.FindIndex(Neighbors, n => n == null);
 
-        public ConnectedTriangleType TriangleType { get; }
+        public ConnectedTriangleType TriangleType => (ConnectedTriangleType)Neighbors.Count(n => n != null);
 
+        public ConnectedTriangle2(Vector2 a, Vector2 b, Vector2 c)
+        {
+            points = new[] { a, b, c };
+        }
+
+        public Vector2 GetPoint(int i) => points[i];
     }
 }

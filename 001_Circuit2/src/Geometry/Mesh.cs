@@ -6,19 +6,19 @@ namespace Circuit2.Geometry
     {
         public Vector3[] Vertices
         {
-            set { }
+            get; set;
         }
 
         public Vector3[] Normals
         {
-            set { }
+            get; set;
         }
 
         private ushort[] _indices;
 
         public ushort[] TriangleIndices
         {
-            set { }
+            get => _indices; set => _indices = value;
         }
     }
 }

@@ -5,16 +5,16 @@ namespace Circuit2.Geometry
     public class Sphere
     {
         public float Radius;
+        public SCNVector3 Center;
 
         public Sphere()
         {
         }
 
-        /// <summary>
-        /// Center and radius are accepted but not stored by this constructor.
-        /// </summary>
         public Sphere(SCNVector3 center, float radius)
         {
+            Center = center;
+            Radius = radius;
         }
     }
 }
