@@ -581,7 +581,7 @@ namespace Circuit
         /// <summary>
         /// Toggles whether <see cref="Scope.Value"/> is enabled for all scopes.
         /// </summary>
-        public bool ShowValues { set { _showValues = value; } }
+        public bool ShowValues { get { return _showValues; } set { _showValues = value; } }
         /// <summary>
         /// Toggles whether elements with error should be highlighted.
         /// </summary>

@@ -395,6 +395,12 @@ namespace Circuit
 
   public static class GraphicsExtensions
   {
+    /// <summary>
+    /// Text with its left end at (x, y), or centred on x.
+    /// </summary>
+    public static void DrawLeftText(this IGraphics g, string s, double x, double y) => g.DrawString(s, (float)x, (float)y);
+    public static void DrawCenterText(this IGraphics g, string s, double x, double y) => g.DrawString(s, (float)(x - g.MeasureString(s).x / 2), (float)y);
+
     public static void DrawCircleStandard(this IGraphics g, Color c, CircuitPointD center, double r)
     {
       g.SetColor(c);

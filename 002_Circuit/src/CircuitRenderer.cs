@@ -40,5 +40,36 @@ namespace Circuit
         /// An alpha from a level in decibels: 0 dB is opaque, every 20 dB down divides it by ten.
         /// </summary>
         public static double convertLevelToColorValue(double floor, double level) => 255 * Math.Pow(10, (Math.Max(level, floor) - Math.Max(0, level)) / 20);
+
+        /// <summary>
+        /// How bright the forward part of a bar is for a level (1 full scale): up to 1 at full
+        /// scale; the reverse part lights only past it, up to 1 at twice full scale.
+        /// </summary>
+        public static float TransitionForwardBrightness(float level) => Math.Min(1f, Math.Max(0f, level));
+        public static float TransitionReverseBrightness(float level) => Math.Min(1f, Math.Max(0f, level - 1f));
+
+        /// <summary>
+        /// The colour a fraction t of the way from a to b, alpha included.
+        /// </summary>
+        public static Color TransitionAlphaColor(Color a, Color b, float t) =>
+            new Color((int)(a.R + (b.R - a.R) * t), (int)(a.G + (b.G - a.G) * t), (int)(a.B + (b.B - a.B) * t), (int)(a.A + (b.A - a.A) * t));
+
+        /// <summary>
+        /// A change from one colour to another; its colour is the one halfway.
+        /// </summary>
+        public readonly struct Transition
+        {
+            public readonly Color From, To;
+
+            public Transition(Color from, Color to)
+            {
+                From = from;
+                To = to;
+            }
+
+            public Color color => TransitionAlphaColor(From, To, 0.5f);
+        }
+
+        public static Transition TransitionColor(Color from, Color to) => new Transition(from, to);
     }
 }

@@ -20,6 +20,7 @@ namespace Circuit.Elements {
         private string _customExpressionText;
         private Expression _customExpression;
         private bool _customExpressionParsed;
+        private int _customExpressionParseNamesVersion;
 
         private int style;
         private bool horizontal;
@@ -28,6 +29,7 @@ namespace Circuit.Elements {
         private CircuitPoint lead2o;
 
         private System.Drawing.Rectangle goodBox;
+        private Dictionary<int, Font> boldFonts = new Dictionary<int, Font>();
 
         /// <summary>
         /// Drawn across the element rather than along it.
@@ -74,21 +76,6 @@ namespace Circuit.Elements {
         }
 
         /// <summary>
-        /// The value the gauge shows: the voltage across it, its current, post 0's voltage, or
-        /// the expression's value at the present time (0 when it does not parse).
-        /// </summary>
-        public double Value {
-            get {
-                switch (measure) {
-                    case Measure.Current: return current;
-                    case Measure.Voltage: return volts[0];
-                    case Measure.Expression: return tryEvaluateCustomExpression();
-                    default: return volts[0] - volts[1];
-                }
-            }
-        }
-
-        /// <summary>
         /// Parses the expression on first use, with the circuit's elements for #n.v and the like.
         /// </summary>
         private double tryEvaluateCustomExpression() {
@@ -97,6 +84,42 @@ namespace Circuit.Elements {
                 _customExpressionParsed = true;
             }
             return _customExpression?.Eval(Circuit?.SimTime ?? 0) ?? 0;
+        }
+
+
+        /// <summary>
+        /// Where the value is written: right of the face when vertical, above it when horizontal.
+        /// </summary>
+        double labelX => IsVertical ? goodBox.Right + 2 : goodBox.X + goodBox.Width / 2.0;
+        double labelY => IsVertical ? goodBox.Y + goodBox.Height / 2.0 : goodBox.Y;
+
+        /// <summary>
+        /// The value a bar or a coloured lead shows at full strength.
+        /// </summary>
+        double fullScale = 1;
+
+        static readonly Color lightGray = new Color(192, 192, 192);
+
+        /// <summary>
+        /// Whether post n is the right one of a horizontal gauge or the bottom one of a vertical one.
+        /// </summary>
+        bool isRightOrBottomPost(int n)
+        {
+            var p = n == 0 ? point1 : point2;
+            var q = n == 0 ? point2 : point1;
+            return p.X > q.X || p.Y > q.Y;
+        }
+
+        /// <summary>
+        /// The half of a lead from a toward b: in c up to 45 %, then in the transition's colour.
+        /// </summary>
+        void drawHalf(IGraphics g, CircuitPoint a, CircuitPoint b, Color c, CircuitRenderer.Transition v)
+        {
+            var m = a + (b - a) * 0.45;
+            g.SetColor(c);
+            g.DrawLine(a, m);
+            g.SetColor(v.color);
+            g.DrawLine(m, a + (b - a) * 0.5);
         }
 
         public override string DescriptionText => "Ammeter/Voltmeter/Ohmmeter";
@@ -109,6 +132,8 @@ namespace Circuit.Elements {
         /// the meter.
         /// </summary>
         public override void stamp() {
+            // Mend: the source stands between the posts' nodes (it was given points), and only
+            // for a current: across a voltmeter it would short what it measures.
             if (measure == Measure.Current)
                 Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource, 0);
         }
@@ -119,41 +144,292 @@ namespace Circuit.Elements {
         private bool IsVertical => (_flags & FLAG_VERTICAL) == 0;
         private bool IsHorizontal => (_flags & FLAG_VERTICAL) != 0;
 
-        /// <summary>
-        /// A 24-unit face in the middle of the element, its leads running to the posts.
-        /// </summary>
-        /// <remarks>
-        /// The layout and the drawing that stood here called renderer members that take points
-        /// for colours and colours for points; the gauge's look is the drawing issue's job.
-        /// </remarks>
+        private int LeadLen => (IsVertical ? Circuit.GridSize : Circuit.GridSize / 2);
+
         public override void UpdatePoints() {
             base.UpdatePoints();
-            calcLeads(24);
-            lead1o = lead1;
-            lead2o = lead2;
-            var centre = interpPoint(point1, point2, 0.5);
-            goodBox = new System.Drawing.Rectangle(centre.X - 14, centre.Y - 14, 28, 28);
+            // Midpoint of the two ends, rounded up to the grid before the ends themselves are
+            // snapped.
+            var p12 = new CircuitPoint((int)(Circuit.GridSize * Math.Ceiling((point1.X + point2.X) / 2.0 / Circuit.GridSize)), (int)(Circuit.GridSize * Math.Ceiling((point1.Y + point2.Y) / 2.0 / Circuit.GridSize)));
+            point1 = Circuit.snapGrid(point1);
+            point2 = Circuit.snapGrid(point2);
+            // Leads run along the element when the orientation flag disagrees with the ends lying
+            // on one row.
+            var flag = IsHorizontal ^ point1.Y == point2.Y;
+            var num = (flag ? LeadLen : 0);
+            var num2 = (flag ? 0 : LeadLen);
+
+            // Scales each end's offset from the midpoint down to the lead length; if an end sits
+            // on the midpoint the length is zero and the scale divides by zero.
+            var n = (point1 - p12) * ((double)num / (point1 - p12).length());
+            var n2 = (point2 - p12) * ((double)num / (point2 - p12).length());
+            const int num3 = 12;
+            // Outer leads reach 16/12 of the inner lead length, leaving room for the 12-unit face.
+            var n3 = n * ((num3 + 4.0) / num3);
+            var n4 = n2 * ((num3 + 4.0) / num3);
+
+            lead1 = p12 + n;
+            lead2 = p12 + n2;
+
+            lead1o = p12 + n3;
+            lead2o = p12 + n4;
+            var n5 = new CircuitPoint((p12 - new CircuitPoint(num2, num)) * ((num3 + 4.0) / num3));
+
+            p12 = p12.Translate(new CircuitPoint(num2, num));
+            updateDotCount();
+            setBbox(lead1o, lead2o, 0);
+            adjustBbox(p12 - n5, p12 - n5);
+            adjustBbox(p12 + n5, p12 + n5);
+            adjustBbox(-2, -2, 2, 2);
+            // Square face of half-size 12 plus a 2-unit margin around the centre.
+            goodBox = new System.Drawing.Rectangle((int)(p12.X - num3 - 2.0), (int)(p12.Y - num3 - 2.0), 2 * num3 + 4, 2 * num3 + 4);
         }
 
         protected override void draw(IGraphics g) {
-            draw2Leads(g);
-            g.DrawRect(goodBox.X, goodBox.Y, goodBox.Width, goodBox.Height);
-            string text = measure == Measure.Current ? getCurrentText(Math.Abs(current))
-                : measure == Measure.Expression ? getUnitText(Value, "")
-                : getVoltageText(Math.Abs(Value));
-            g.DrawString(text, goodBox.X, goodBox.Bottom + 4);
-            drawPosts(g);
+            // Colour follows the voltage across the meter within a range of ±320.
+            var power = CircuitRenderer.selectColor(g, volts[0] - volts[1], -320.0, 320.0, Color.Magenta, 0.0);
+            var num = CircuitRenderer.convertLevelToColorValue(-20.0, 20.0);
+            var lightMagenta = CircuitRenderer.HighVoltageColor.alpha((int)num);
+
+            var f = (float)(current * CircuitRenderer.currentMult);
+            drawThickLine(g, lead1o, lead2o);
+            drawThickLine(g, lead1, lead2);
+            g.StrokeColor = power;
+            g.LineWidth = 2.0;
+            drawDots(g, lead1, lead2, f);
+
+            g.StrokeColor = (SelectColor(lightMagenta));
+            var rectangle = goodBox;
+            g.StrokeColor = (power);
+            g.DrawRect(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+            setPowerColor(g, false);
+            if (!boldFonts.TryGetValue(Circuit.powerBrightness, out var fth))
+                boldFonts[Circuit.powerBrightness] = fth = new Font("System", 12);
+
+            g.SetFont(fth);
+
+            double num3;
+            switch (measure) {
+                case Measure.DiffVoltage:
+                    // Only the absolute difference is shown; the sign of the voltage is dropped.
+                    if (Circuit.ShowValues) {
+                        var voltageText = getUnitText(Math.Abs(volts[0] - volts[1]), "V");
+                        g.DrawCenterText(voltageText, labelX, labelY);
+                    }
+                    break;
+                case Measure.Current:
+                    num3 = Math.Abs(current);
+                    if (style == DISP_BAR) {
+                        // Direction of the bar depends on orientation and on which end is higher.
+                        var flag = IsVertical ^ point1.Y < point2.Y;
+                        g.LineWidth = (1.0);
+                        var num4 = CircuitRenderer.convertLevelToColorValue(-20.0, 40.0);
+                        var lightBlue = CircuitRenderer.WrongWayColor.alpha((int)num4);
+                        var n = new CircuitPoint(-num, num);
+                        var n2 = IsVertical ? new CircuitPoint(-num * 0.5, num * 0.5) : new CircuitPoint(num * 0.5, num * 0.5);
+                        CircuitPoint forward, reverse;
+                        if (flag) {
+                            forward = lead1o + n2;
+                            reverse = lead2o + n;
+                        } else {
+                            forward = lead2o + n;
+                            reverse = lead1o + n2;
+                        }
+
+                        // Brightness is driven by twice the absolute current.
+                        var num5 = CircuitRenderer.TransitionForwardBrightness((float)num3 * 2f);
+                        var num6 = CircuitRenderer.TransitionReverseBrightness((float)num3 * 2f);
+
+                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, 1f - num5));
+                        g.DrawLine(lead1o, forward);
+                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, num5));
+                        g.DrawLine(forward, lead2o);
+
+                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, 1f - num6));
+                        g.DrawLine(lead2o, reverse);
+                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, num6));
+                        g.DrawLine(reverse, lead1o);
+                    } else {
+                        g.SetColor(power);
+                        if (Circuit.ShowValues) {
+                            var voltageText = getCurrentText(Math.Abs(current));
+                            if (IsVertical)
+                                g.DrawLeftText(voltageText, labelX, labelY);
+                            else
+                                g.DrawCenterText(voltageText, labelX, labelY - 8.0);
+                        }
+                    }
+                    break;
+                case Measure.Voltage: {
+                    // When either terminal is below zero, each half is drawn from its own side's
+                    // colour and the text gets a minus sign only when both are negative.
+                    if (volts[0] < 0.0 || volts[1] < 0.0) {
+                        CircuitPoint p3;
+                        CircuitPoint p4;
+                        var flag2 = isRightOrBottomPost(0);
+                        if (IsHorizontal ^ flag2) {
+                            p3 = lead1o;
+                            p4 = lead2o;
+                        } else {
+                            p3 = lead2o;
+                            p4 = lead1o;
+                        }
+
+                        var num6 = Math.Abs(volts[0] - volts[1]);
+                        var num7 = (volts[0] >= 0.0) ? CircuitRenderer.convertLevelToColorValue(-20.0, 16.0) : num;
+                        var v = CircuitRenderer.TransitionColor(new Color(255, 255, 255, (int)num), new Color());
+                        drawHalf(g, p3, p4,  CircuitRenderer.NegativeColor.alpha((int)num7), v);
+
+                        var num8 = (volts[1] >= 0.0) ? CircuitRenderer.convertLevelToColorValue(-20.0, 16.0) : num;
+                        v = CircuitRenderer.TransitionColor(new Color(), new Color(255, 255, 255, (int)num));
+
+                        drawHalf(g, p4, p3, CircuitRenderer.PositiveColor.alpha((int)num8), v);
+
+                        if (volts[0] < 0.0 && volts[1] < 0.0) {
+                            var text = "-" + getVoltageText(num6);
+                            if (IsVertical) {
+                                g.DrawLeftText(text, labelX, labelY);
+                                break;
+                            }
+                            g.DrawCenterText(text, labelX, labelY - 8.0);
+                            break;
+                        } else {
+                            var text2 = getVoltageText(num6);
+                            if (IsVertical) {
+                                g.DrawLeftText(text2, labelX, labelY);
+                                break;
+                            }
+                            g.DrawCenterText(text2, labelX, labelY - 8.0);
+                            break;
+                        }
+                    }
+
+                    // Line runs from the higher-voltage terminal, split at 45% and 55% into three
+                    // segments.
+                    var p5 = (volts[0] > volts[1]) ? lead1o : lead2o;
+                    var p6 = (volts[0] > volts[1]) ? lead2o : lead1o;
+                    var p7 = p5 + (p6 - p5) * 0.55;
+                    var p8 = p5 + (p6 - p5) * 0.45;
+                    var num9 = CircuitRenderer.convertLevelToColorValue(-20.0, 40.0);
+                    var v2 = CircuitRenderer.TransitionColor(CircuitRenderer.PositiveColor.alpha((int)num), CircuitRenderer.PositiveColor.alpha((int)num9));
+                    g.SetColor(v2.color);
+                    g.DrawLine(p5, p7);
+                    // Both terminals at or below zero fade the middle and end segments instead of
+                    // using the positive colour.
+                    var flag3 = volts[0] <= 0.0 && volts[1] <= 0.0;
+                    v2 = CircuitRenderer.TransitionColor(CircuitRenderer.PositiveColor.alpha((int)num9), flag3 ? new Color() : CircuitRenderer.PositiveColor.alpha((int)num));
+                    g.SetColor(v2.color);
+                    g.DrawLine(p7, p8);
+                    v2 = CircuitRenderer.TransitionColor(flag3 ? new Color() : CircuitRenderer.PositiveColor.alpha((int)num), CircuitRenderer.PositiveColor.alpha((int)num));
+                    g.SetColor(v2.color);
+                    g.DrawLine(p8, p6);
+                    g.SetColor(power);
+                    if (Circuit.ShowValues) {
+                        var text3 = getVoltageText(Math.Abs(volts[0] - volts[1]));
+                        if (IsVertical) {
+                            g.DrawLeftText(text3, labelX, labelY);
+                            break;
+                        }
+
+                        g.DrawCenterText(text3, labelX, labelY - 8.0);
+                        break;
+                    }
+                    break;
+                }
+                case Measure.Expression:
+                    switch (style) {
+                        case DISP_VALUE: {
+                            var value = tryEvaluateCustomExpression();
+                            var text4 = getUnitText(value, "");
+                            if (IsVertical)
+                                g.DrawLeftText(text4, labelX, labelY);
+                            else
+                                g.DrawCenterText(text4, labelX, labelY - 8.0);
+                            break;
+                        }
+                        case DISP_BAR: {
+                            num3 = tryEvaluateCustomExpression();
+                            // Values within 1E-8 of zero are treated as zero so the bar does not
+                            // flicker around it.
+                            num3 = (Math.Abs(num3) < 1E-8) ? 0.0 : num3;
+                            var flag4 = IsVertical ^ point1.Y < point2.Y;
+                            if (num3 > 0.0)
+                                flag4 = !flag4;
+                            g.LineWidth = 1.0;
+                            var num4 = num3 > 0.0 ? CircuitRenderer.convertLevelToColorValue(-20.0, 40.0) : CircuitRenderer.convertLevelToColorValue(-20.0, 20.0);
+                            var lightBlue = CircuitRenderer.WrongWayColor.alpha((int)num4);
+                            var n = new CircuitPoint(-num, num);
+                            var n2 = IsVertical ? new CircuitPoint(num * 0.3, -num * 0.3) : new CircuitPoint(-num * 0.3, -num * 0.3);
+                            CircuitPoint forward2, reverse2;
+                            if (flag4) {
+                                forward2 = lead2o + n;
+                                reverse2 = lead1o + n2;
+                            } else {
+                                forward2 = lead1o + n2;
+                                reverse2 = lead2o + n;
+                            }
+
+                            // Brightness scales by the full-scale setting; a full-scale value of
+                            // zero divides by zero.
+                            var forwardBrightness = CircuitRenderer.TransitionForwardBrightness((float)Math.Abs(num3 / fullScale));
+                            var reverseBrightness = CircuitRenderer.TransitionReverseBrightness((float)Math.Abs(num3 / fullScale));
+
+                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, 1f - forwardBrightness));
+                            g.DrawLine(lead1o, forward2);
+                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, forwardBrightness));
+                            g.DrawLine(forward2, lead2o);
+
+                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, 1f - reverseBrightness));
+                            g.DrawLine(lead2o, reverse2);
+                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, reverseBrightness));
+                            g.DrawLine(reverse2, lead1o);
+                            break;
+                        }
+                        case DISP_VOLTAGE: {
+                            var num10 = tryEvaluateCustomExpression();
+                            var flag5 = IsHorizontal ^ point1.Y < point2.Y;
+                            if (num10 > 0.0)
+                                flag5 = !flag5;
+                            var num11 = Math.Abs(num10);
+                            // Magnitudes under 1E-4 count as zero and larger ones are capped at
+                            // full scale.
+                            num11 = (num11 < 1E-4) ? 0.0 : num11;
+                            num11 = (num11 < fullScale) ? num11 : fullScale;
+                            var p9 = flag5 ? lead2o : lead1o;
+                            var p10 = flag5 ? lead1o : lead2o;
+                            var p11 = p9 + (p10 - p9) * 0.55;
+                            var p12 = p9 + (p10 - p9) * 0.45;
+                            var v3 = CircuitRenderer.TransitionColor(new Color(255, 255, 255, (int)num), new Color());
+                            g.SetColor(v3.color);
+                            g.DrawLine(p9, p11);
+                            // Below full scale, brightness is linear in the fraction of full
+                            // scale; at half scale the level is 5.
+                            num = ((num11 >= fullScale) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 55.0 * (num11 / fullScale - 0.5) + 5.0));
+                            num = ((num10 >= 0.0) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 40.0));
+                            v3 = CircuitRenderer.TransitionColor(num10 > 0.0 ? CircuitRenderer.PositiveColor.alpha((int)num) : CircuitRenderer.NegativeColor.alpha((int)num), new Color(255, 255, 255, 32));
+                            g.SetColor(v3.color);
+                            g.DrawLine(p11, p12);
+                            num11 = (Math.Abs(num10) < 1E-4) ? 0.0 : Math.Abs(num10);
+                            num = ((num11 >= fullScale) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 55.0 * (num11 / fullScale - 0.5) + 5.0));
+                            v3 = CircuitRenderer.TransitionColor((num10 > 0.0) ? CircuitRenderer.PositiveColor.alpha((int)num) : CircuitRenderer.NegativeColor.alpha((int)num), new Color(255, 255, 255, 32));
+                            g.SetColor(v3.color);
+                            g.DrawLine(p12, p10);
+                            break;
+                        }
+                    }
+                    break;
+            }
         }
 
         public override void getInfo(string[] arr) {
             arr[0] = "A/V/Ω";
-            // One line for the measure; the expression shows its plain value.
-            switch (measure) {
-                case Measure.Current: arr[1] = "I = " + getCurrentText(current); break;
-                case Measure.Voltage: arr[1] = "V = " + getVoltageText(volts[0]); break;
-                case Measure.Expression: arr[1] = "Y = " + getUnitText(Value, ""); break;
-                default: arr[1] = "ΔV = " + getVoltageDText(volts[0] - volts[1]); break;
+            // dumpType 0 shows current and voltage; any other value shows only current.
+            if (GetTypeId() == 0) {
+                arr[0] = "I = " + getBasicInfo(arr);
+                arr[1] = "ΔV = " + getVoltageDText(Math.Abs(volts[0] - volts[1]));
+                return;
             }
+            arr[1] = "Y = " + getCurrentText(current);
         }
 
         public override void setEditValue(int n, EditInfo ei) {
@@ -161,8 +437,15 @@ namespace Circuit.Elements {
                 style = (int)ei.Value;
                 // Reparse the expression only when it has never been parsed or the global name set
                 // has changed since.
-                // The expression is parsed again on its next use.
-                _customExpressionParsed = false;
+                if (!_customExpressionParsed
+                    || _customExpressionParseNamesVersion != (Circuit?.NamedElementsVersion ?? 0)) {
+                    _customExpression = null;
+                    var expression = null as Expression;
+                    Expression.Parse(_customExpressionText, ref expression);
+                    _customExpression = expression;
+                    _customExpressionParsed = true;
+                    _customExpressionParseNamesVersion = Circuit?.NamedElementsVersion ?? 0;
+                }
                 horizontal = ((_flags & FLAG_VERTICAL) != 0);
                 ei.NeedsNewDialog = true;
                 return;
@@ -171,8 +454,6 @@ namespace Circuit.Elements {
                 measure = (Measure)ei.Value;
                 horizontal = ((_flags & FLAG_VERTICAL) != 0);
                 ei.NeedsNewDialog = true;
-                // A change between ammeter and voltmeter changes the sources.
-                Circuit?.SetNeedsAnalysis();
             }
         }
     }
