@@ -57,7 +57,7 @@ namespace Circuit
         /**
          * Time step in seconds.
          */
-        public double SimTimeStep { get => _simTimeStep; protected set => _simTimeStep = value; }
+        public double SimTimeStep { get => _simTimeStep; protected internal set => _simTimeStep = value; }
         /**
          * Did simulation converge?
          */

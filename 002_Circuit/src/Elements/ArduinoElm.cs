@@ -286,11 +286,17 @@ namespace Circuit.Elements
             // Input = 1e7
             // Output = 75
 
-            // A0–A5 (18 and up) are inputs and are not driven; the time step here is fixed, so
-            // a jump in a target voltage does not change it.
+            // A0–A5 (18 and up) are inputs and are not driven.
             for (int i = 0; i != 18; i++)
             {
                 double realVoltage = outputAnalogCircuitValues[i].Voltage;
+                // A large jump between target and node voltage pushes the time step up to the
+                // maximum.
+                if (Circuit.SimTimeStep < Circuit.MaxStep &&
+                    Math.Abs(realVoltage - volts[i]) > Circuit.MaxStep * 0.95)
+                {
+                    Circuit.SimTimeStep = Circuit.MaxStep;
+                }
 
                 double outterResistance = outputAnalogCircuitValues[i].R;
                 double outputVoltage;
@@ -387,7 +393,7 @@ namespace Circuit.Elements
                 }
 
                 var inputChanged =
-                    Circuit.SimTime == 0 ||
+                    Circuit.SimTimeStep == 0 ||
                     !ForceLevels.SequenceEqual(isHigh);
                 var timePassed = Circuit.SimTime >= nextTime;
                 if (!isOn)
@@ -667,7 +673,8 @@ namespace Circuit.Elements
         public override void getInfo(string[] arr)
         {
             base.getInfo(arr);
-            arr[0] = "Arduino" + (errorMessage != null ? " (" + errorMessage + ")" : !isOn ? " (" + Strings.Localize("halted") + ")" : "");
+            if (!isOn)
+                arr[0] = Strings.Localize("halted");
             // The console's last line, when the program wrote one.
             var last = ConsoleLines.LastOrDefault();
             if (last != null && arr.Length > 1)
