@@ -33,11 +33,6 @@ namespace Circuit.Elements
             "A", "B", "C", "D", "E", "F", "G"
         };
 
-        /// <summary>
-        /// Segments lit for the digits 0-9, bit s for segment A + s.
-        /// </summary>
-        static readonly int[] SegmentPatterns = { 63, 6, 91, 79, 102, 109, 125, 7, 127, 111 };
-
         // indexes for _outNames array
         const int A = 0;
         const int B = 1;
@@ -104,15 +99,47 @@ namespace Circuit.Elements
 
         protected override void execute()
         {
-            // Mend: the sum-of-products terms here did not decode BCD (0 lit no segment, 1 lit
-            // all seven, in either bit order). The segments now come from the usual table, bit s
-            // lighting segment A + s; digits above 9 light nothing. Common-anode mode inverts
-            // every output, so an active segment drives low.
-            int digit = (inputs[0] ? 1 : 0) | (inputs[1] ? 2 : 0) | (inputs[2] ? 4 : 0) | (inputs[3] ? 8 : 0);
-            int bits = digit < SegmentPatterns.Length ? SegmentPatterns[digit] : 0;
-            bool anode = (_flags & FLAG_COMMON_ANODE) != 0;
-            for (int s = A; s <= G; s++)
-                _outs[s] = (((bits >> s) & 1) == 1) != anode;
+            // Common-anode mode uses exactly the same sum-of-products terms, each inverted, so an
+            // active segment drives low.
+            // Mend: the terms are those of a BCD decoder; the ones here did not decode BCD (0 lit
+            // no segment, 1 lit all seven, in either bit order).
+            if ((_flags & FLAG_COMMON_ANODE) == 0)
+            {
+                // inputs[0] is the LSB and inputs[3] is the MSB, matching _inNames.
+                _outs[A] = (inputs[3] || inputs[1] || (inputs[2] && inputs[0]) ||
+                           (!inputs[2] && !inputs[0]));
+                _outs[B] = (!inputs[2] || (!inputs[1] && !inputs[0]) ||
+                           (inputs[1] && inputs[0]));
+
+                _outs[C] = (inputs[2] || !inputs[1] || inputs[0]);
+                _outs[D] = (inputs[3] || (!inputs[2] && !inputs[0]) || (!inputs[2] && inputs[1]) ||
+                           (inputs[1] && !inputs[0]) || (inputs[2] && !inputs[1] && inputs[0]));
+                _outs[E] = ((!inputs[2] && !inputs[0]) || (inputs[1] && !inputs[0]));
+                _outs[F] = (inputs[3] || (!inputs[1] && !inputs[0]) || (inputs[2] && !inputs[1]) ||
+                           (inputs[2] && !inputs[0]));
+                _outs[G] = (inputs[3] || (!inputs[2] && inputs[1]) || (inputs[2] && !inputs[1]) ||
+                           (inputs[1] && !inputs[0]));
+            }
+            else
+            {
+                _outs[A] =
+                    (!(inputs[3] || inputs[1] || (inputs[2] && inputs[0]) || (!inputs[2] && !inputs[0])));
+                _outs[B] =
+                    (!(!inputs[2] || (!inputs[1] && !inputs[0]) || (inputs[1] && inputs[0])));
+                _outs[C] =
+                    (!(inputs[2] || !inputs[1] || inputs[0]));
+                _outs[D] =
+                    (!(inputs[3] || (!inputs[2] && !inputs[0]) || (!inputs[2] && inputs[1]) ||
+                     (inputs[1] && !inputs[0]) || (inputs[2] && !inputs[1] && inputs[0])));
+                _outs[E] =
+                    (!((!inputs[2] && !inputs[0]) || (inputs[1] && !inputs[0])));
+                _outs[F] =
+                    (!(inputs[3] || (!inputs[1] && !inputs[0]) || (inputs[2] && !inputs[1]) ||
+                     (inputs[2] && !inputs[0])));
+                _outs[G] =
+                    (!(inputs[3] || (!inputs[2] && inputs[1]) || (inputs[2] && !inputs[1]) ||
+                     (inputs[1] && !inputs[0])));
+            }
 
             for (int i = 0; i < 7; i++)
                 outputs[i] = _outs[i];
@@ -122,7 +149,7 @@ namespace Circuit.Elements
         {
             if (n == 0)
             {
-                // Replaces all _flags, so any other bits are cleared when the anode option changes.
+                // Replaces all flags, so any other bits are cleared when the anode option changes.
                 _flags = (ei.checkbox.Checked) ? FLAG_COMMON_ANODE : 0;
                 // The nodes are reallocated after the polarity change.
                 allocNodes();
