@@ -58,7 +58,8 @@ namespace Circuit.Elements {
         public override double getCurrent() => PassGain * (volts[1] + Vref - volts[2]);
 
         protected override void draw(IGraphics g) {
-            drawPosts(g);
+            // The chip and its pins, as every chip draws them.
+            base.draw(g);
         }
 
         public override void setEditValue(int n, EditInfo ei) {

@@ -82,10 +82,8 @@ namespace Circuit.Elements
 			if (_rs < 0.001)
 				_rs = 0.0000056;
 
-			// The diode is rebuilt on every call so a new forward drop takes effect. It stands
-			// for the cells' diodes in series (Voc over the forward drop of them), so it drops
-			// about Voc at the light current.
-			_diode = new Diode(_voc);
+			// The diode is rebuilt on every call so a new forward drop takes effect.
+			_diode = new Diode(_dForwardDrop);
 		}
 
 		#region CircuitElm implementation
