@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using Circuit2.Compute;
-using Circuit2.Compute.Parts.PartModel;
 using Graph3D.Vrml;
 using Microsoft.AppCenter.Crashes;
 using NGraphics;
@@ -14,15 +12,37 @@ using NGraphics;
 namespace Circuit2.FileFormats.Eagle
 {
     /// <summary>
-    /// Setters are public and getters private, so callers can fill these values but not read them
-    /// back through this type.
+    /// What a reader read: a library file's library, or a board with the libraries it carries,
+    /// and the layers.
     /// </summary>
     public class EagleFile
     {
-        public Library? Library      { set; private get; }
-        public Board?   Board        { set; private get; }
+        public Library? Library      { set; get; }
+        public Board?   Board        { set; get; }
         
-        public List<Layer>? Layers     { set; private get; }
+        public List<Layer>? Layers     { set; get; } = new List<Layer>();
+
+        public Grid Grid { get; } = new Grid();
+
+        IEnumerable<Library> Libraries => (Board?.Libraries ?? new List<Library>()).Append(Library).OfType<Library>();
+
+        public void AddElement(Layer layer) => Layers?.Add(layer);
+
+        /// <summary>
+        /// With create, a library not found is made: one of the board's, or the file's own.
+        /// </summary>
+        public Library? LibraryByName(string name, bool create)
+        {
+            var lib = Libraries.FirstOrDefault(l => l.Name == name);
+            if (lib == null && create)
+            {
+                lib = new Library { Name = name };
+                if (Board != null) Board.Libraries.Add(lib); else Library = lib;
+            }
+            return lib;
+        }
+
+        public Package? PackageByName(string name) => Libraries.SelectMany(l => l.Packages).FirstOrDefault(p => p.Name == name);
     }
 
     public abstract class EagleReader
@@ -63,6 +83,12 @@ namespace Circuit2.FileFormats.Eagle
             this.strings = System.Text.Encoding.Default.GetString(destination.FileEntries.First().FileData).Split('\0');
         }
         
+        /// <summary>
+        /// The records of the binary format (EAGLE before version 6) are laid down nowhere in this
+        /// code; EDecompression stops the reader before it gets here.
+        /// </summary>
+        public override EagleFile Read() => throw new NotSupportedException(EDecompression.Unknown);
+
         int indent = 0;
 
         void Note(string f, params object[] args)

@@ -10,11 +10,13 @@ namespace Circuit2.FileFormats.Eagle {
 		private string descriptionHtml;
 		
         public string Name {
+			get => name;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => name = value;
 		}
 
 		public string DescriptionHtml {
+			get => descriptionHtml;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => descriptionHtml = value;
 		}

@@ -14,11 +14,13 @@ namespace Circuit2.FileFormats.Eagle {
 		private List<Package> packages = new List<Package> ();
 		
         public List<DeviceSet> DeviceSets {
+			get => deviceSets;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => deviceSets = value;
 		}
 
 		public List<Package> Packages {
+			get => packages;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => packages = value;
 		}
@@ -42,21 +44,25 @@ namespace Circuit2.FileFormats.Eagle {
 		private Drawing plain = new Drawing ();
 
 		public List<Library> Libraries {
+			get => libraries;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => libraries = value;
 		}
 
 		public List<Instance> Elements {
+			get => elements;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => elements = value;
 		}
         
         public List<Signal> Signals {
+			get => signals;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => signals = value;
 		}
 		
         public Drawing Plain {
+			get => plain;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => plain = value;
 		}
@@ -83,21 +89,27 @@ namespace Circuit2.FileFormats.Eagle {
 		private double y;
 		private String value;
 		public Package Package {
+			get => package;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => package = value;
 		}
 
 		public double X {
+			get => x;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x = value;
 		}
 
 		public double Y {
+			get => y;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y = value;
 		}
 
+		public string PackageName { get; set; }
+
 		public string Value {
+			get => value;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => this.value = value;
 		}
@@ -109,16 +121,19 @@ namespace Circuit2.FileFormats.Eagle {
 		private Layer other;
 
 		public int Number {
+			get => number;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => number = value;
 		}
 
 		public UIColor Color {
+			get => color;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => color = value;
 		}
 
 		public Layer Other {
+			get => other;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => other = value;
 		}
@@ -132,6 +147,7 @@ namespace Circuit2.FileFormats.Eagle {
 		private List<ContactRef> contactRefs = new List<ContactRef>();
 
 		public List<ContactRef> ContactRefs {
+			get => contactRefs;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => contactRefs = value;
 		}
@@ -156,16 +172,19 @@ namespace Circuit2.FileFormats.Eagle {
 		private string padName;
 
 		public string ElementName {
+			get => elementName;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => elementName = value;
 		}
 
 		public int ElementIndex {
+			get => elementIndex;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => elementIndex = value;
 		}
 
 		public string PadName {
+			get => padName;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => padName = value;
 		}
@@ -177,11 +196,13 @@ namespace Circuit2.FileFormats.Eagle {
 		private Instance element;
 
 		public Library Library {
+			get => library;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => library = value;
 		}
 
 		public Instance Element {
+			get => element;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => element = value;
 		}
@@ -191,6 +212,7 @@ namespace Circuit2.FileFormats.Eagle {
 		private Package package;
 
 		public Package Package {
+			get => package;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => package = value;
 		}
@@ -200,6 +222,7 @@ namespace Circuit2.FileFormats.Eagle {
 		private List<Device> devices = new List<Device>();
 
 		public List<Device> Devices {
+			get => devices;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => devices = value;
 		}
@@ -225,6 +248,7 @@ namespace Circuit2.FileFormats.Eagle {
 		private List<DrawingElement> children = new List<DrawingElement>();
 
 		public List<DrawingElement> Children {
+			get => children;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => children = value;
 		}
@@ -244,20 +268,31 @@ namespace Circuit2.FileFormats.Eagle {
 		private Layer layer;
 		private Rotation rotation;
 
+		/// <summary>
+		/// A member-wise copy: the copy shares the layer and drawing.
+		/// </summary>
 		[MethodImpl (MethodImplOptions.NoInlining)]
-		public abstract DrawingElement Clone ();
+		public virtual DrawingElement Clone () => (DrawingElement)MemberwiseClone ();
+
+		/// <summary>
+		/// The layer's number as the file gives it; the readers look the Layer up by it.
+		/// </summary>
+		public int LayerIndex { get; set; }
 
 		public Drawing Drawing {
+			get => drawing;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => drawing = value;
 		}
 
 		public Layer Layer {
+			get => layer;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => layer = value;
 		}
 
 		public Rotation Rotation {
+			get => rotation;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => rotation = value;
 		}
@@ -271,21 +306,25 @@ namespace Circuit2.FileFormats.Eagle {
 		private float width;
 
 		public float X {
+			get => x;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x = value;
 		}
 
 		public float Y {
+			get => y;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y = value;
 		}
 
 		public float Radius {
+			get => radius;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => radius = value;
 		}
 
 		public float Width {
+			get => width;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => width = value;
 		}
@@ -298,21 +337,25 @@ namespace Circuit2.FileFormats.Eagle {
 		private float y2;
 
 		public float X1 {
+			get => x1;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x1 = value;
 		}
 
 		public float Y1 {
+			get => y1;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y1 = value;
 		}
 
 		public float X2 {
+			get => x2;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x2 = value;
 		}
 
 		public float Y2 {
+			get => y2;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y2 = value;
 		}
@@ -328,6 +371,7 @@ namespace Circuit2.FileFormats.Eagle {
 		} = new List<CGPoint>();
 
 		public float Width {
+			get => width;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => width = value;
 		}
@@ -339,16 +383,19 @@ namespace Circuit2.FileFormats.Eagle {
 		private string extent;
 
 		public float X {
+			get => x;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x = value;
 		}
 
 		public float Y {
+			get => y;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y = value;
 		}
 
 		public string Extent {
+			get => extent;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => extent = value;
 		}
@@ -356,6 +403,7 @@ namespace Circuit2.FileFormats.Eagle {
         private float drill;
 
 		public float Drill {
+			get => drill;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => drill = value;
 		}
@@ -374,39 +422,55 @@ namespace Circuit2.FileFormats.Eagle {
 		private bool clockwise;
 
 		public float X1 {
+			get => x1;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x1 = value;
 		}
 
 		public float Y1 {
+			get => y1;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y1 = value;
 		}
 
 		public float X2 {
+			get => x2;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x2 = value;
 		}
 
 		public float Y2 {
+			get => y2;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y2 = value;
 		}
 
 		public float Width {
+			get => width;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => width = value;
 		}
         
         public float? Curve {
+			get => curve;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => curve = value;
 		}
         
         public bool Clockwise {
+			get => clockwise;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => clockwise = value;
 		}
+	}
+
+	public class Dimension : DrawingElement {
+	}
+
+	public class Grid {
+	}
+
+	public class Frame : DrawingElement {
 	}
 
 	public class Smd : DrawingElement {
@@ -416,21 +480,25 @@ namespace Circuit2.FileFormats.Eagle {
 		private float dy;
 
 		public float X {
+			get => x;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => x = value;
 		}
 
 		public float Y {
+			get => y;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => y = value;
 		}
 
 		public float DX {
+			get => dx;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => dx = value;
 		}
 
 		public float DY {
+			get => dy;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => dy = value;
 		}

@@ -47,6 +47,48 @@ namespace Circuit2.FileFormats.Eagle {
 			}
 		}
 
+		/// <summary>
+		/// The layers first, then each library's packages, then a board's plain shapes, its
+		/// placed elements and the pads its signals join.
+		/// </summary>
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override EagleFile Read () {
+			eagleFile = new EagleFile ();
+			EagleProperties.SetProperties (document.Root, eagleFile, EagleProperties.eaglefile, icult);
+			ReadLayers ();
+			var xboard = drawing.Element (ns + "board");
+			if (xboard != null) {
+				eagleFile.Board = board = new Board ();
+				EagleProperties.SetProperties (xboard, board, EagleProperties.board, icult);
+			}
+			foreach (var xlib in drawing.Descendants (ns + "library")) {
+				library = eagleFile.LibraryByName (xlib.Attribute ("name")?.Value, true);
+				foreach (var xp in xlib.Elements (ns + "packages").Elements (ns + "package")) {
+					var package = new Package { Library = library };
+					EagleProperties.SetProperties (xp, package, EagleProperties.package, icult);
+					ReadDrawing (package, xp);
+					library.Packages.Add (package);
+				}
+			}
+			if (board == null)
+				return eagleFile;
+			ReadDrawing (board.Plain, xboard.Element (ns + "plain") ?? new XElement (ns + "plain"));
+			foreach (var xe in xboard.Elements (ns + "elements").Elements (ns + "element")) {
+				var instance = new Instance ();
+				EagleProperties.SetProperties (xe, instance, EagleProperties.instance, icult);
+				instance.Package = eagleFile.PackageByName (instance.PackageName);
+				board.AddElement (instance);
+			}
+			foreach (var xs in xboard.Elements (ns + "signals").Elements (ns + "signal")) {
+				var signal = new Signal ();
+				EagleProperties.SetProperties (xs, signal, EagleProperties.signal, icult);
+				foreach (var xc in xs.Elements (ns + "contactref"))
+					signal.AddElement (new ContactRef { ElementName = xc.Attribute ("element")?.Value, PadName = xc.Attribute ("pad")?.Value });
+				board.AddElement (signal);
+			}
+			return eagleFile;
+		}
+
         [MethodImpl (MethodImplOptions.NoInlining)]
 		private void ReadDrawing (Drawing sheet, XElement symbol) {
 			foreach (var draw in symbol.Elements()) {

@@ -39,6 +39,13 @@ namespace Circuit2.FileFormats.Eagle
 		}
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override EagleFile Read()
+		{
+			ReadEagle ();
+			return eagleFile;
+		}
+
+		[MethodImpl (MethodImplOptions.NoInlining)]
 		private void ReadEagle()
 		{
 			// Only "eagle" and "drawing" are recognised at this level; any other node name,
@@ -295,13 +302,10 @@ namespace Circuit2.FileFormats.Eagle
 					if (reader.Name == "text")
 					{
 						var text = new Text ();
-						var textLine = new TextLine();
 						EagleProperties.SetProperties(reader, text, EagleProperties.text, icult);
-						text.TextLines.Add(textLine);
-					    EagleProperties.ParseVector(textLine, reader, icult);
 						// Consumes the element's text content and moves the reader past the end
 						// tag.
-						textLine.Text = reader.ReadElementContentAsString();
+						text.Value = reader.ReadElementContentAsString();
 						text.Layer = layerIndex[text.LayerIndex];
 						sheet.AddElement (text);
 					}

@@ -1,6 +1,4 @@
-using Circuit2.FileFormats.Schematic;
 using Circuit2.Geometry;
-using Circuit.iOS;
 using CoreGraphics;
 using NGraphics;
 using SceneKit;
@@ -15,8 +13,8 @@ namespace Circuit2.FileFormats.Eagle
 		/// <summary>
 		/// Coordinates and drill start as NaN, marking attributes the element did not supply.
 		/// </summary>
-		public float X { set; private get; } = float.NaN;
-		public float Y { set; private get; } = float.NaN;
-		public float Drill { set; private get; } = float.NaN;
+		public float X { set; get; } = float.NaN;
+		public float Y { set; get; } = float.NaN;
+		public float Drill { set; get; } = float.NaN;
 	}
 }

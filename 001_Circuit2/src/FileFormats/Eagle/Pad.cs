@@ -1,6 +1,4 @@
-using Circuit2.FileFormats.Schematic;
 using Circuit2.Geometry;
-using Circuit.iOS;
 using CoreGraphics;
 using NGraphics;
 using SceneKit;
@@ -15,9 +13,21 @@ namespace Circuit2.FileFormats.Eagle
 		/// <summary>
 		/// Every field starts as NaN, so an unset drill or diameter differs from zero.
 		/// </summary>
-		public float X { set; private get; } = float.NaN;
-		public float Y { set; private get; } = float.NaN;
-		public float Drill { set; private get; } = float.NaN;
-        public float Diameter { set; private get; } = float.NaN;
+		public float X { set; get; } = float.NaN;
+		public float Y { set; get; } = float.NaN;
+		public float Drill { set; get; } = float.NaN;
+        public float Diameter { set; get; } = float.NaN;
+        /// <summary>
+        /// The pad's name in the package; the readers keep Name the same.
+        /// </summary>
+        public string Number { set; get; }
+
+        /// <summary>
+        /// The file gives a pad no layer: pads stand on EAGLE's Pads layer, 17.
+        /// </summary>
+        public Pad ()
+        {
+            LayerIndex = 17;
+        }
 	}
 }

@@ -1,6 +1,4 @@
-using Circuit2.FileFormats.Schematic;
 using Circuit2.Geometry;
-using Circuit.iOS;
 using CoreGraphics;
 using NGraphics;
 using SceneKit;
@@ -15,7 +13,7 @@ namespace Circuit2.FileFormats.Eagle
 		/// <summary>
 		/// Both coordinates start as NaN until the element supplies them.
 		/// </summary>
-		public float X { set; private get; } = float.NaN;
-		public float Y { set; private get; } = float.NaN;
+		public float X { set; get; } = float.NaN;
+		public float Y { set; get; } = float.NaN;
 	}
 }

@@ -1,6 +1,4 @@
-using Circuit2.FileFormats.Schematic;
 using Circuit2.Geometry;
-using Circuit.iOS;
 using CoreGraphics;
 using NGraphics;
 using SceneKit;
@@ -16,14 +14,14 @@ namespace Circuit2.FileFormats.Eagle
 		/// Every coordinate starts as NaN, so an attribute missing from the element can be told
 		/// apart from a real zero.
 		/// </summary>
-		public float X { set; private get; } = float.NaN;
-        public float Y { set; private get; } = float.NaN;
-        public float Size { set; private get; } = float.NaN;
+		public float X { set; get; } = float.NaN;
+        public float Y { set; get; } = float.NaN;
+        public float Size { set; get; } = float.NaN;
         /// <summary>
         /// Font, Align and Value stay null until the element supplies them.
         /// </summary>
-        public string Font { set; private get; } = null;
-        public string Align { set; private get; } = null;
-        public string Value { set; private get; } = null;
+        public string Font { set; get; } = null;
+        public string Align { set; get; } = null;
+        public string Value { set; get; } = null;
 	}
 }
