@@ -7,7 +7,7 @@ namespace Circuit.Elements {
     public class SRFlipFlopElm : ChipElm {
         public const int FLAG_RESET = 2;
         /// <summary>
-        /// Falling-edge mode swaps the roles of pins 1 and 2.
+        /// Falling-edge mode swaps the roles of the set and reset pins, 2 and 3.
         /// </summary>
         private const int FLAG_FALLING = 36864;
 
@@ -28,7 +28,7 @@ namespace Circuit.Elements {
         /// </summary>
         /// <remarks>
         /// Mend: the pins were never marked, and execute read pin 1 both as an input and as Q̄;
-        /// set and reset now have pins of their own.
+        /// set and reset have pins of their own, 2 and 3, and the reset 4.
         /// </remarks>
         protected override void CreatePins() {
             createPins(HasReset ? 5 : 4, 0, 0);
@@ -42,10 +42,6 @@ namespace Circuit.Elements {
                 pins[4].text = "reset";
         }
 
-        /// <summary>
-        /// A NOR latch: S sets Q, R clears it, both together hold Q and Q̄ low, neither keeps the
-        /// state. In falling-edge mode S and R are active low.
-        /// </summary>
         protected override void execute() {
             // Reset wins over every other input and forces Q low.
             if (HasReset && pins[4].State) {
@@ -53,19 +49,21 @@ namespace Circuit.Elements {
                 pins[1].State = (true);
                 return;
             }
-            bool set = pins[2].State != FallingEdge;
-            bool reset = pins[3].State != FallingEdge;
-            if (set && reset) {
-                pins[0].State = (false);
-                pins[1].State = (false);
+            var flag = pins[FallingEdge ? 3 : 2].State;
+            // Both inputs active toggles the outputs.
+            if (pins[FallingEdge ? 2 : 3].State && (flag ^ FallingEdge)) {
+                pins[0].State = !pins[0].State;
+                pins[1].State = !pins[1].State;
                 return;
             }
-            if (reset) {
+            if (pins[FallingEdge ? 2 : 3].State) {
                 pins[0].State = (false);
                 pins[1].State = (true);
                 return;
             }
-            if (set) {
+            // Mend: set is active high like reset (the flip-flop with clear and preset is the
+            // one with active-low inputs); it set Q while its input was low.
+            if (flag != FallingEdge) {
                 pins[0].State = (true);
                 pins[1].State = (false);
             }

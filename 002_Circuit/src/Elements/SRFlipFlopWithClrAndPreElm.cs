@@ -43,6 +43,7 @@ namespace Circuit.Elements {
         /// here, the reverse of the plain flip-flop, and active high in falling-edge mode.
         /// </summary>
         protected override void execute() {
+            var flag = pins[FallingEdge ? 3 : 2].State;
             if (pins[4].State) {
                 pins[0].State = (false);
                 pins[1].State = (true);
@@ -53,19 +54,20 @@ namespace Circuit.Elements {
                 pins[1].State = (false);
                 return;
             }
-            bool set = pins[2].State == FallingEdge;
-            bool reset = pins[3].State == FallingEdge;
-            if (set && reset) {
-                pins[0].State = (false);
-                pins[1].State = (false);
+            // Inputs here are active low, the reverse of the plain flip-flop.
+            // Mend: both inputs active (low) toggle the outputs; the set input was taken as
+            // active high here.
+            if (!pins[FallingEdge ? 2 : 3].State && (flag == FallingEdge)) {
+                pins[0].State = !pins[0].State;
+                pins[1].State = !pins[1].State;
                 return;
             }
-            if (reset) {
+            if (!pins[FallingEdge ? 2 : 3].State) {
                 pins[0].State = (false);
                 pins[1].State = (true);
                 return;
             }
-            if (set) {
+            if (flag == FallingEdge) {
                 pins[0].State = (true);
                 pins[1].State = (false);
             }
