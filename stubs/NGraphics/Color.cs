@@ -1,4 +1,10 @@
-// Stand-in for the maker's NGraphics vector graphics library (not served here): the colour value type.
+// Stand-in for the maker's NGraphics vector graphics library (not served here), written from its callers:
+// colours, sizes, rectangles, points, pens and brushes are plain values; canvases draw nothing (an image
+// canvas gives an image of its size).
+using System;
+using System.Globalization;
+using System.Linq;
+
 namespace NGraphics
 {
 	public struct Color
@@ -6,5 +12,93 @@ namespace NGraphics
 		public double R, G, B, A;
 
 		public Color (double r, double g, double b, double a = 1) { R = r; G = g; B = b; A = a; }
+
+		/// <summary>Hue, saturation and brightness from 0 to 1.</summary>
+		public static Color FromHSB (double hue, double saturation, double brightness, double alpha = 1)
+		{
+			var h = (hue - Math.Floor (hue)) * 6;
+			var i = (int) Math.Floor (h);
+			var f = h - i;
+			var (v, p, q, t) = (brightness, brightness * (1 - saturation), brightness * (1 - saturation * f), brightness * (1 - saturation * (1 - f)));
+			var (r, g, b) = i switch { 0 => (v, t, p), 1 => (q, v, p), 2 => (p, v, t), 3 => (p, q, v), 4 => (t, p, v), _ => (v, p, q) };
+			return new Color (r, g, b, alpha);
+		}
+
+		/// <summary>Reads "#RRGGBB" or "#RRGGBBAA", or three or four components from 0 to 1 after any words.</summary>
+		public static bool TryParse (string s, out Color color)
+		{
+			color = default;
+			if (string.IsNullOrWhiteSpace (s))
+				return false;
+			s = s.Trim ().Trim ('"');
+			if (s.StartsWith ("#", StringComparison.Ordinal)) {
+				var hex = s.Substring (1);
+				if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse (hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v))
+					return false;
+				if (hex.Length == 6)
+					v = (v << 8) | 0xff;
+				color = new Color ((v >> 24) / 255.0, ((v >> 16) & 0xff) / 255.0, ((v >> 8) & 0xff) / 255.0, (v & 0xff) / 255.0);
+				return true;
+			}
+			var parts = s.Split (new[] { ' ', ',', '(', ')' }, StringSplitOptions.RemoveEmptyEntries);
+			var nums = parts.Select (p => double.TryParse (p, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? (double?) d : null).SkipWhile (d => d == null).ToArray ();
+			if ((nums.Length != 3 && nums.Length != 4) || nums.Any (d => d == null))
+				return false;
+			color = new Color (nums[0].Value, nums[1].Value, nums[2].Value, nums.Length == 4 ? nums[3].Value : 1);
+			return true;
+		}
+	}
+
+	public static class Colors
+	{
+		public static readonly Color White = new Color (1, 1, 1);
+		public static readonly Color Black = new Color (0, 0, 0);
+		public static readonly Color Clear = new Color (0, 0, 0, 0);
+	}
+
+	public struct Size
+	{
+		public double Width, Height;
+
+		public Size (double width, double height) { Width = width; Height = height; }
+	}
+
+	public struct Point
+	{
+		public double X, Y;
+
+		public Point (double x, double y) { X = x; Y = y; }
+	}
+
+	public struct Rect
+	{
+		public double X, Y, Width, Height;
+
+		public Rect (double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
+
+		public double Left => X;
+		public double Top => Y;
+		public double Right => X + Width;
+		public double Bottom => Y + Height;
+	}
+
+	public class Pen
+	{
+		public Pen (Color color, double width = 1) { Color = color; Width = width; }
+
+		public Color Color { get; }
+
+		public double Width { get; }
+	}
+
+	public abstract class Brush
+	{
+	}
+
+	public class SolidBrush : Brush
+	{
+		public SolidBrush (Color color) { Color = color; }
+
+		public Color Color { get; }
 	}
 }

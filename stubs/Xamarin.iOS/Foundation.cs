@@ -24,7 +24,7 @@ namespace Foundation
 		public string Selector { get; set; }
 	}
 
-	public class NSObject : IDisposable
+	public partial class NSObject : IDisposable
 	{
 		static long nextHandle;
 
@@ -37,7 +37,7 @@ namespace Foundation
 		public virtual void Dispose () { }
 	}
 
-	public class NSString : NSObject
+	public partial class NSString : NSObject
 	{
 		readonly string value;
 

@@ -286,7 +286,7 @@ namespace SceneKit
 		public override string ToString () => $"{Row0}\n{Row1}\n{Row2}\n{Row3}";
 	}
 
-	public class SCNNode : NSObject
+	public partial class SCNNode : NSObject
 	{
 		readonly List<SCNNode> children = new List<SCNNode> ();
 		SCNVector3 position, scale = SCNVector3.One;
@@ -820,7 +820,7 @@ namespace SceneKit
 	{
 	}
 
-	public class SCNCamera : NSObject
+	public partial class SCNCamera : NSObject
 	{
 		public static SCNCamera Create () => new SCNCamera ();
 
@@ -960,7 +960,7 @@ namespace SceneKit
 			new SCNPhysicsSliderJoint { BodyA = bodyA, AxisA = axisA, AnchorA = anchorA, BodyB = bodyB, AxisB = axisB, AnchorB = anchorB };
 	}
 
-	public class SCNPhysicsWorld : NSObject
+	public partial class SCNPhysicsWorld : NSObject
 	{
 		readonly List<SCNPhysicsBehavior> behaviors = new List<SCNPhysicsBehavior> ();
 
@@ -987,7 +987,7 @@ namespace SceneKit
 		public static void SetAnimationTimingFunction (CoreAnimation.CAMediaTimingFunction function) { }
 	}
 
-	public class SCNScene : NSObject
+	public partial class SCNScene : NSObject
 	{
 		public static SCNScene Create () => new SCNScene ();
 
@@ -1017,7 +1017,7 @@ namespace SceneKit
 	/// Draws nothing. While it is playing, the main run loop ticks it about 60 times a second: each tick calls
 	/// the renderer delegate's Update, then DidSimulatePhysics, with the time in seconds.
 	/// </summary>
-	public class SCNView : UIKit.UIView, ISCNSceneRenderer
+	public partial class SCNView : UIKit.UIView, ISCNSceneRenderer
 	{
 		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew ();
 

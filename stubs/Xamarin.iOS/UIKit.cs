@@ -78,7 +78,7 @@ namespace UIKit
 		public virtual void WillTerminate (UIApplication application) { }
 	}
 
-	public class UIResponder : NSObject
+	public partial class UIResponder : NSObject
 	{
 		public virtual NSUndoManager UndoManager { get; } = new NSUndoManager ();
 	}
@@ -86,7 +86,7 @@ namespace UIKit
 	[Flags]
 	public enum UIKeyModifierFlags { AlphaShift = 1 << 16, Shift = 1 << 17, Control = 1 << 18, Alternate = 1 << 19, Command = 1 << 20, NumericPad = 1 << 21 }
 
-	public class UIFont : NSObject
+	public partial class UIFont : NSObject
 	{
 		UIFont (string name, nfloat size) { Name = name; PointSize = size; }
 
@@ -151,7 +151,7 @@ namespace UIKit
 		public nfloat Scale { get; } = 2;
 	}
 
-	public class UIColor : NSObject
+	public partial class UIColor : NSObject
 	{
 		public UIColor (nfloat red, nfloat green, nfloat blue, nfloat alpha) { CGColor = new CGColor (red, green, blue, alpha); }
 
@@ -189,7 +189,7 @@ namespace UIKit
 		public override int GetHashCode () => HashCode.Combine (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], CGColor.Components[3]);
 	}
 
-	public class UIImage : NSObject
+	public partial class UIImage : NSObject
 	{
 		public static UIImage FromBundle (string name) => null;
 
@@ -308,7 +308,11 @@ namespace UIKit
 
 		public UINavigationItem NavigationItem { get; } = new UINavigationItem ();
 
-		public virtual UIPopoverPresentationController PopoverPresentationController => null;
+		UIPopoverPresentationController popover;
+
+		/// <summary>A controller presented as a popover has one; others have none.</summary>
+		public virtual UIPopoverPresentationController PopoverPresentationController =>
+			ModalPresentationStyle == UIModalPresentationStyle.Popover ? popover ??= new UIPopoverPresentationController () : null;
 
 		public virtual void LoadView () { }
 
@@ -388,7 +392,7 @@ namespace UIKit
 		public UIBarButtonItem[] RightBarButtonItems { get; set; }
 	}
 
-	public class UINavigationController : UIViewController
+	public partial class UINavigationController : UIViewController
 	{
 		readonly List<UIViewController> stack = new List<UIViewController> ();
 
@@ -455,7 +459,7 @@ namespace UIKit
 
 	public enum UIModalPresentationStyle { FullScreen, PageSheet, FormSheet, CurrentContext, Custom, OverFullScreen, OverCurrentContext, Popover, None = -1, Automatic = -2 }
 
-	public class UIPopoverPresentationController : NSObject
+	public partial class UIPopoverPresentationController : NSObject
 	{
 		public UIBarButtonItem BarButtonItem { get; set; }
 
@@ -508,7 +512,7 @@ namespace UIKit
 		}
 	}
 
-	public class UISwitch : UIView
+	public partial class UISwitch : UIControl
 	{
 		public bool On { get; set; }
 

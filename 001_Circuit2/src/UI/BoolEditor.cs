@@ -1,11 +1,20 @@
 using System;
 using UIKit;
+using Circuit2.Utilities;
 
 namespace Circuit2.UI
 {
 	public class BoolEditor : InspectorEditor
 	{
 		readonly UISwitch checkbox;
+
+		public BoolEditor (EditInfo editInfo, double width) : base (editInfo, width, DefaultHeight, true)
+		{
+			checkbox = new UISwitch ();
+			checkbox.ValueChanged += HandleCheckboxChanged;
+			AddArrangedSubview (checkbox);
+			UpdateUI ();
+		}
 
 		protected override void UpdateUI ()
 		{

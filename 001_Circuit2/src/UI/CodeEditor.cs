@@ -3,6 +3,7 @@ using Foundation;
 using UIKit;
 using CLanguage.Editor;
 using CLanguage;
+using Circuit2.Utilities;
 
 namespace Circuit2.UI
 {
@@ -11,6 +12,15 @@ namespace Circuit2.UI
 		string committedValue;
 
 		readonly CEditor ceditor;
+
+		public CodeEditor (EditInfo editInfo, double width) : base (editInfo, width, DefaultHeight * 6, true)
+		{
+			WantsFullScreenWhenCompact = true;
+			ceditor = new CEditor ();
+			ceditor.TextChanged += HandleTextEdited;
+			AddArrangedSubview (ceditor);
+			UpdateUI ();
+		}
 
 		protected override void UpdateUI ()
 		{

@@ -2,12 +2,23 @@ using System;
 
 using UIKit;
 using NGraphics;
+using Circuit2.Utilities;
 
 namespace Circuit2.UI
 {
 	public class ColorEditor : InspectorEditorWithTextField
 	{
 		readonly ColorPicker picker;
+
+		public ColorEditor (EditInfo editInfo, double width) : base (editInfo, width, DefaultHeight + 260)
+		{
+			picker = new ColorPicker (new CoreGraphics.CGRect (0, 0, width, 260), editAlpha: true);
+			AddArrangedSubview (picker);
+			UpdateUI ();
+			picker.EditingBegan += HandlePickerEditingBegan;
+			picker.Edited += HandlePickerEdited;
+			picker.EditingEnded += HandlePickerEditingEnded;
+		}
 
 		protected override void UpdateUI ()
 		{

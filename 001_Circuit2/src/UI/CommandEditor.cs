@@ -9,6 +9,14 @@ namespace Circuit2.UI
 	{
 		readonly UIButton button;
 
+		public CommandEditor (EditInfo editInfo, double width) : base (editInfo, width, DefaultHeight, false)
+		{
+			button = UIButton.FromType (UIButtonType.System);
+			button.SetTitle (editInfo.PrettyName, UIControlState.Normal);
+			button.TouchUpInside += HandleButton;
+			AddArrangedSubview (button);
+		}
+
 		/// <summary>
 		/// Each tap commits directly without a begin or end edit session.
 		/// </summary>

@@ -10,6 +10,22 @@ namespace Circuit2.UI
 	{
 		readonly UIPickerView picker;
 
+		public ChoiceEditor (EditInfo editInfo, double width) : base (editInfo, width, DefaultHeight * 3, true)
+		{
+			picker = new UIPickerView {
+				DataSource = new ChoiceDataSource (editInfo),
+				Delegate = this,
+			};
+			AddArrangedSubview (picker);
+			UpdateUI ();
+		}
+
+		[Export ("pickerView:titleForRow:forComponent:")]
+		public string GetTitle (UIPickerView pickerView, nint row, nint component)
+		{
+			return EditInfo.ValueChoices[row];
+		}
+
 		[Export ("pickerView:didSelectRow:inComponent:")]
 		public void Selected (UIPickerView pickerView, nint row, nint component)
 		{
@@ -34,5 +50,9 @@ namespace Circuit2.UI
 		{
 			this.editInfo = editInfo;
 		}
+
+		public override nint GetComponentCount (UIPickerView pickerView) => 1;
+
+		public override nint GetRowsInComponent (UIPickerView pickerView, nint component) => editInfo.ValueChoices.Length;
 	}
 }

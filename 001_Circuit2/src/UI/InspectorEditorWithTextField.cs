@@ -1,6 +1,7 @@
 using System;
 using Foundation;
 using UIKit;
+using Circuit2.Utilities;
 
 namespace Circuit2.UI
 {
@@ -10,6 +11,17 @@ namespace Circuit2.UI
 
 		readonly UITextField text;
 
+		protected InspectorEditorWithTextField (EditInfo editInfo, double width, double height) : base (editInfo, width, height, true)
+		{
+			text = new UITextField {
+				Font = ValueFont,
+				TextAlignment = UITextAlignment.Center,
+				KeyboardType = UIKeyboardType.NumbersAndPunctuation,
+			};
+			text.EditingChanged += HandleTextEdited;
+			text.EditingDidEnd += HandleEditingEnded;
+			AddEditorView (text);
+		}
 
 		protected void AddEditorView (UIView view)
 		{

@@ -1,6 +1,7 @@
 using System;
 
 using UIKit;
+using Circuit2.Utilities;
 
 namespace Circuit2.UI
 {
@@ -8,6 +9,17 @@ namespace Circuit2.UI
 	{
 		string committedValue;
 		readonly UITextView text;
+
+		public MultiLineTextEditor (EditInfo editInfo, double width) : base (editInfo, width, DefaultHeight * 2, true)
+		{
+			text = new UITextView {
+				Font = ValueFont,
+				Editable = editInfo.CanEdit,
+			};
+			text.Changed += HandleTextEdited;
+			AddArrangedSubview (text);
+			UpdateUI ();
+		}
 
 		protected override void UpdateUI ()
 		{

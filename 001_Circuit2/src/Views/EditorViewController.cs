@@ -12,12 +12,9 @@ using UIKit;
 using CoreGraphics;
 using SceneKit;
 using ARKit;
-using SpriteKit;
 using MobileCoreServices;
 
-using Undoable = Circuit2.Utilities.IUndoable<Circuit2.Model.Workspace, Circuit2.Elements.Element>;
 using Circuit2.Utilities;
-using Circuit2.Accessibility;
 
 namespace Circuit2.Views
 {
@@ -138,7 +135,7 @@ namespace Circuit2.Views
             };
             rootNode.AddChildNode(editNode);
 
-            infoView = new UI.CircuitPowerView ();
+            infoView = new UI.CircuitPowerView (CGRect.Empty);
 
             // Do this last, just in case exceptions are thrown
             workspace = new Model.Workspace (new UI.SceneController (rootNode, groundNode, editNode), UI.ValueHistory.ValueHistoryKeys.Circuit);

@@ -1,0 +1,614 @@
+// Stand-in for Apple's UIKit as Xamarin.iOS names it (iOS is not on these machines): what the editor's screen
+// uses. Nothing is drawn and no animation runs (an animation's changes and its completion happen at once);
+// touches, events, controls, responders, gestures and layout anchors keep their state. A host or a test hands
+// a view touches as iOS would, through the view's Touches* overrides.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using CoreAnimation;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace Foundation
+{
+	/// <summary>An unordered set of objects, kept in the order they were added.</summary>
+	public class NSSet : NSObject, IEnumerable
+	{
+		readonly List<NSObject> items = new List<NSObject> ();
+
+		public NSSet (params NSObject[] objs) { foreach (var o in objs) if (!items.Contains (o)) items.Add (o); }
+
+		public nuint Count => (nuint) items.Count;
+
+		public NSObject AnyObject => items.FirstOrDefault ();
+
+		public bool Contains (NSObject obj) => items.Contains (obj);
+
+		public T[] ToArray<T> () where T : NSObject => items.OfType<T> ().ToArray ();
+
+		public IEnumerator GetEnumerator () => items.GetEnumerator ();
+	}
+
+	public partial class NSObject
+	{
+		static readonly List<(NSObject target, Selector selector, NSTimer timer)> performs = new List<(NSObject, Selector, NSTimer)> ();
+
+		/// <summary>Calls the method exported under the selector after the delay, on the main loop.</summary>
+		public void PerformSelector (Selector selector, NSObject withObject, double delay)
+		{
+			NSTimer timer = null;
+			timer = NSTimer.CreateScheduledTimer (delay, t => {
+				lock (performs)
+					performs.RemoveAll (p => p.timer == timer);
+				Send (this, selector, withObject);
+			});
+			lock (performs)
+				performs.Add ((this, selector, timer));
+		}
+
+		public static void CancelPreviousPerformRequest (NSObject aTarget, Selector selector, NSObject argument)
+		{
+			lock (performs) {
+				foreach (var p in performs.Where (p => p.target == aTarget && p.selector.Equals (selector)).ToArray ()) {
+					p.timer.Invalidate ();
+					performs.Remove (p);
+				}
+			}
+		}
+
+		/// <summary>Calls the target's method exported under the selector, as Objective-C's message send does.</summary>
+		public static void Send (NSObject target, Selector selector, params object[] args)
+		{
+			var m = target.GetType ().GetMethods (System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+				.FirstOrDefault (x => x.GetCustomAttributes (typeof (ExportAttribute), true).Cast<ExportAttribute> ().Any (e => e.Selector == selector.Name));
+			m?.Invoke (m.IsStatic ? null : target, args.Take (m.GetParameters ().Length).ToArray ());
+		}
+
+		public virtual void SetValueForKey (NSObject value, NSString key) { }
+	}
+}
+
+namespace CoreGraphics
+{
+	/// <summary>A drawing context: nothing here draws.</summary>
+	public partial class CGContext : NSObject
+	{
+	}
+}
+
+namespace CoreAnimation
+{
+	public class CALayer : NSObject
+	{
+		readonly Dictionary<string, NSObject> values = new Dictionary<string, NSObject> ();
+
+		public CGColor BorderColor { get; set; }
+		public nfloat BorderWidth { get; set; }
+		public nfloat CornerRadius { get; set; }
+		public bool MasksToBounds { get; set; }
+		public CGColor ShadowColor { get; set; }
+		public float ShadowOpacity { get; set; }
+
+		public override void SetValueForKey (NSObject value, NSString key) => values[key] = value;
+
+		public NSObject ValueForKey (NSString key) => values.TryGetValue (key, out var v) ? v : null;
+	}
+}
+
+namespace UIKit
+{
+	public enum UITouchPhase { Began, Moved, Stationary, Ended, Cancelled }
+
+	/// <summary>A finger on the screen: where it is in the window, and where it was.</summary>
+	public class UITouch : NSObject
+	{
+		public UITouch (UIView view, CGPoint location)
+		{
+			View = view;
+			Window = view?.Window;
+			locationInWindow = previousInWindow = view == null ? location : view.ConvertPointToView (location, null);
+			Timestamp = DateTime.UtcNow.TimeOfDay.TotalSeconds;
+		}
+
+		CGPoint locationInWindow, previousInWindow;
+
+		public UIView View { get; }
+
+		public UIWindow Window { get; }
+
+		public UITouchPhase Phase { get; set; }
+
+		public nint TapCount { get; set; } = 1;
+
+		public double Timestamp { get; private set; }
+
+		/// <summary>The finger moves to the point, given in its view.</summary>
+		public void MoveTo (CGPoint location)
+		{
+			previousInWindow = locationInWindow;
+			locationInWindow = View == null ? location : View.ConvertPointToView (location, null);
+			Phase = UITouchPhase.Moved;
+			Timestamp = DateTime.UtcNow.TimeOfDay.TotalSeconds;
+		}
+
+		public CGPoint LocationInView (UIView view) => view == null ? locationInWindow : view.ConvertPointFromView (locationInWindow, null);
+
+		public CGPoint PreviousLocationInView (UIView view) => view == null ? previousInWindow : view.ConvertPointFromView (previousInWindow, null);
+	}
+
+	public enum UIEventType { Touches, Motion, RemoteControl, Presses }
+
+	public class UIEvent : NSObject
+	{
+		public UIEvent (NSSet allTouches) { AllTouches = allTouches; }
+
+		public UIEventType Type => UIEventType.Touches;
+
+		public NSSet AllTouches { get; }
+
+		public double Timestamp { get; } = DateTime.UtcNow.TimeOfDay.TotalSeconds;
+	}
+
+	public partial class UIResponder
+	{
+		static UIResponder firstResponder;
+
+		public virtual bool CanBecomeFirstResponder => false;
+
+		public bool IsFirstResponder => firstResponder == this;
+
+		public virtual bool BecomeFirstResponder ()
+		{
+			if (!CanBecomeFirstResponder)
+				return false;
+			firstResponder = this;
+			return true;
+		}
+
+		public virtual bool ResignFirstResponder ()
+		{
+			if (firstResponder == this)
+				firstResponder = null;
+			return true;
+		}
+
+		public virtual void Cut (NSObject sender) { }
+		public virtual void Copy (NSObject sender) { }
+		public virtual void Paste (NSObject sender) { }
+		public virtual void Delete (NSObject sender) { }
+		public virtual void SelectAll (NSObject sender) { }
+
+		public virtual void TouchesBegan (NSSet touches, UIEvent evt) { }
+		public virtual void TouchesMoved (NSSet touches, UIEvent evt) { }
+		public virtual void TouchesEnded (NSSet touches, UIEvent evt) { }
+		public virtual void TouchesCancelled (NSSet touches, UIEvent evt) { }
+	}
+
+	[Flags]
+	public enum UIViewAutoresizing { None = 0, FlexibleLeftMargin = 1, FlexibleWidth = 2, FlexibleRightMargin = 4, FlexibleTopMargin = 8, FlexibleHeight = 16, FlexibleBottomMargin = 32, FlexibleMargins = 45, FlexibleDimensions = 18, All = 63 }
+
+	[Flags]
+	public enum UIViewAnimationOptions { LayoutSubviews = 1, AllowUserInteraction = 2, BeginFromCurrentState = 4, CurveEaseInOut = 0, CurveEaseOut = 0x20000 }
+
+	public enum UILayoutConstraintAxis { Horizontal, Vertical }
+
+	public enum UIUserInterfaceSizeClass { Unspecified, Compact, Regular }
+
+	public enum UIUserInterfaceStyle { Unspecified, Light, Dark }
+
+	public enum UIUserInterfaceIdiom { Unspecified = -1, Phone, Pad }
+
+	public class UITraitCollection : NSObject
+	{
+		public UIUserInterfaceSizeClass HorizontalSizeClass { get; set; } = UIUserInterfaceSizeClass.Regular;
+
+		public UIUserInterfaceSizeClass VerticalSizeClass { get; set; } = UIUserInterfaceSizeClass.Regular;
+
+		public UIUserInterfaceStyle UserInterfaceStyle { get; set; } = UIUserInterfaceStyle.Light;
+	}
+
+	public class UIDevice : NSObject
+	{
+		public static UIDevice CurrentDevice { get; } = new UIDevice ();
+
+		/// <summary>The device plays an iPad on iOS 14.</summary>
+		public bool CheckSystemVersion (int major, int minor) => major < 14 || (major == 14 && minor == 0);
+
+		public UIUserInterfaceIdiom UserInterfaceIdiom => UIUserInterfaceIdiom.Pad;
+	}
+
+	/// <summary>An anchor makes constraints of its view's size; nothing solves them.</summary>
+	public class NSLayoutDimension : NSObject
+	{
+		readonly UIView view;
+		readonly NSLayoutAttribute attribute;
+
+		internal NSLayoutDimension (UIView view, NSLayoutAttribute attribute) { this.view = view; this.attribute = attribute; }
+
+		public NSLayoutConstraint ConstraintEqualTo (nfloat constant)
+		{
+			var c = NSLayoutConstraint.Create (view, attribute, NSLayoutRelation.Equal, null, NSLayoutAttribute.NoAttribute, 1, constant);
+			view.AddConstraint (c);
+			return c;
+		}
+	}
+
+	public class UILayoutGuide : NSObject
+	{
+		readonly UIView view;
+
+		internal UILayoutGuide (UIView view) { this.view = view; }
+
+		/// <summary>The safe area is the whole view here: no bars or rounded corners cut into it.</summary>
+		public CGRect LayoutFrame => view.Bounds;
+	}
+
+	public interface IUIInteraction
+	{
+	}
+
+	public class UIGestureRecognizer : NSObject
+	{
+		public UIGestureRecognizerState State { get; set; }
+
+		public UIView View { get; internal set; }
+
+		public bool Enabled { get; set; } = true;
+
+		public virtual CGPoint LocationInView (UIView view) => CGPoint.Empty;
+	}
+
+	public enum UIGestureRecognizerState { Possible, Began, Changed, Ended, Cancelled, Failed, Recognized = Ended }
+
+	public class UITapGestureRecognizer : UIGestureRecognizer
+	{
+		readonly Action action;
+		readonly Action<UITapGestureRecognizer> typedAction;
+
+		public UITapGestureRecognizer (Action action) { this.action = action; }
+
+		public UITapGestureRecognizer (Action<UITapGestureRecognizer> action) { typedAction = action; }
+
+		public nuint NumberOfTapsRequired { get; set; } = 1;
+
+		/// <summary>What a recognised tap does: the recognizer ends and tells its action.</summary>
+		public void Tap ()
+		{
+			State = UIGestureRecognizerState.Ended;
+			action?.Invoke ();
+			typedAction?.Invoke (this);
+		}
+	}
+
+	public partial class UIView
+	{
+		readonly List<UIGestureRecognizer> gestureRecognizers = new List<UIGestureRecognizer> ();
+		readonly List<IUIInteraction> interactions = new List<IUIInteraction> ();
+		CALayer layer;
+
+		public CALayer Layer => layer ??= new CALayer ();
+
+		public CGPoint Center {
+			get => new CGPoint (Frame.X + Frame.Width / 2, Frame.Y + Frame.Height / 2);
+			set => Frame = new CGRect (value.X - Frame.Width / 2, value.Y - Frame.Height / 2, Frame.Width, Frame.Height);
+		}
+
+		public nfloat Alpha { get; set; } = 1;
+
+		public bool UserInteractionEnabled { get; set; } = true;
+
+		public UIViewAutoresizing AutoresizingMask { get; set; }
+
+		public UIEdgeInsets SafeAreaInsets => UIEdgeInsets.Zero;
+
+		public UILayoutGuide SafeAreaLayoutGuide => new UILayoutGuide (this);
+
+		public NSLayoutDimension WidthAnchor => new NSLayoutDimension (this, NSLayoutAttribute.Width);
+
+		public NSLayoutDimension HeightAnchor => new NSLayoutDimension (this, NSLayoutAttribute.Height);
+
+		public virtual CGSize IntrinsicContentSize => new CGSize (-1, -1);
+
+		public UITraitCollection TraitCollection { get; } = new UITraitCollection ();
+
+		public UIWindow Window => this as UIWindow ?? Superview?.Window;
+
+		/// <summary>How many times the view was asked to draw itself again.</summary>
+		public int DisplayRequests { get; private set; }
+
+		public UIGestureRecognizer[] GestureRecognizers {
+			get => gestureRecognizers.ToArray ();
+			set {
+				gestureRecognizers.Clear ();
+				foreach (var g in value ?? new UIGestureRecognizer[0])
+					AddGestureRecognizer (g);
+			}
+		}
+
+		public void AddGestureRecognizer (UIGestureRecognizer gestureRecognizer)
+		{
+			gestureRecognizers.Add (gestureRecognizer);
+			gestureRecognizer.View = this;
+		}
+
+		public IUIInteraction[] Interactions => interactions.ToArray ();
+
+		public void AddInteraction (IUIInteraction interaction) => interactions.Add (interaction);
+
+		public void AddSubviews (params UIView[] views)
+		{
+			foreach (var v in views)
+				AddSubview (v);
+		}
+
+		public void Add (UIView view) => AddSubview (view);
+
+		public void SendSubviewToBack (UIView view)
+		{
+			if (subviews.Remove (view))
+				subviews.Insert (0, view);
+		}
+
+		public void BringSubviewToFront (UIView view)
+		{
+			if (subviews.Remove (view))
+				subviews.Add (view);
+		}
+
+		public virtual void Draw (CGRect rect) { }
+
+		public void SetNeedsDisplay () => DisplayRequests++;
+
+		public void SetNeedsDisplayInRect (CGRect rect) => DisplayRequests++;
+
+		public virtual void LayoutSubviews () { }
+
+		public void SetNeedsLayout () { }
+
+		public void LayoutIfNeeded () => LayoutSubviews ();
+
+		public virtual void TraitCollectionDidChange (UITraitCollection previousTraitCollection) { }
+
+		public void SetContentHuggingPriority (float priority, UILayoutConstraintAxis axis) { }
+
+		public void SetContentCompressionResistancePriority (float priority, UILayoutConstraintAxis axis) { }
+
+		public bool EndEditing (bool force)
+		{
+			foreach (var v in subviews.ToArray ())
+				v.EndEditing (force);
+			return IsFirstResponder && ResignFirstResponder ();
+		}
+
+		/// <summary>The point, given in this view, in the other view (in the window when that is null).</summary>
+		public CGPoint ConvertPointToView (CGPoint point, UIView toView)
+		{
+			for (var v = this; v != null && !(v is UIWindow); v = v.Superview)
+				point = new CGPoint (point.X + v.Frame.X, point.Y + v.Frame.Y);
+			return toView == null ? point : toView.ConvertPointFromView (point, null);
+		}
+
+		public CGPoint ConvertPointFromView (CGPoint point, UIView fromView)
+		{
+			if (fromView != null)
+				point = fromView.ConvertPointToView (point, null);
+			for (var v = this; v != null && !(v is UIWindow); v = v.Superview)
+				point = new CGPoint (point.X - v.Frame.X, point.Y - v.Frame.Y);
+			return point;
+		}
+
+		public static void Animate (double duration, Action animation) => animation ();
+
+		public static void Animate (double duration, Action animation, Action completion)
+		{
+			animation ();
+			completion?.Invoke ();
+		}
+
+		public static void Animate (double duration, double delay, UIViewAnimationOptions options, Action animation, Action completion) => Animate (duration, animation, completion);
+	}
+
+	public class UIViewPropertyAnimator : NSObject
+	{
+		public static UIViewPropertyAnimator CreateRunningPropertyAnimator (double duration, double delay, UIViewAnimationOptions options, Action animations, Action<UIViewAnimatingPosition> completion)
+		{
+			animations ();
+			completion?.Invoke (UIViewAnimatingPosition.End);
+			return new UIViewPropertyAnimator ();
+		}
+	}
+
+	public enum UIViewAnimatingPosition { End, Start, Current }
+
+	public class UIPresentationController : NSObject
+	{
+		readonly UIViewController presented;
+
+		internal UIPresentationController (UIViewController presented) { this.presented = presented; }
+
+		/// <summary>The presented view fills its preferred size, or the screen when it has none.</summary>
+		public CGRect FrameOfPresentedViewInContainerView =>
+			presented.PreferredContentSize.Width > 0 ? new CGRect (CGPoint.Empty, presented.PreferredContentSize) : UIScreen.MainScreen.Bounds;
+	}
+
+	public partial class UIViewController
+	{
+		readonly List<UIViewController> children = new List<UIViewController> ();
+		UIPresentationController presentationController;
+
+		public virtual bool PrefersHomeIndicatorAutoHidden => false;
+
+		public UITraitCollection TraitCollection => View.TraitCollection;
+
+		public CGSize PreferredContentSize { get; set; }
+
+		public UIPresentationController PresentationController => presentationController ??= new UIPresentationController (this);
+
+		public UIViewController[] ChildViewControllers => children.ToArray ();
+
+		public virtual void ViewDidLayoutSubviews () { }
+
+		public virtual void DidReceiveMemoryWarning () { }
+
+		public void AddChildViewController (UIViewController childController)
+		{
+			if (!children.Contains (childController))
+				children.Add (childController);
+			childController.ParentViewController = this;
+		}
+
+		public void RemoveFromParentViewController ()
+		{
+			ParentViewController?.children.Remove (this);
+			ParentViewController = null;
+		}
+
+		public virtual void DidMoveToParentViewController (UIViewController parent) { }
+
+		public virtual void WillMoveToParentViewController (UIViewController parent) { }
+	}
+
+	public class UIKeyboardEventArgs : EventArgs
+	{
+		public CGRect FrameBegin { get; set; }
+
+		public CGRect FrameEnd { get; set; }
+
+		public double AnimationDuration { get; set; }
+	}
+
+	public static class UIKeyboard
+	{
+		/// <summary>No keyboard shows here; the observers are kept until their token is disposed.</summary>
+		public static class Notifications
+		{
+			public static NSObject ObserveWillShow (EventHandler<UIKeyboardEventArgs> handler) => new Observer ();
+
+			public static NSObject ObserveWillHide (EventHandler<UIKeyboardEventArgs> handler) => new Observer ();
+
+			class Observer : NSObject
+			{
+			}
+		}
+	}
+
+	public enum UIControlEvent { TouchDown = 1, TouchUpInside = 64, ValueChanged = 4096, EditingDidBegin = 65536, EditingChanged = 131072, EditingDidEnd = 262144 }
+
+	public class UIControl : UIView
+	{
+		public UIControl () { }
+
+		public UIControl (CGRect frame) : base (frame) { }
+
+		public bool Enabled { get; set; } = true;
+
+		public bool Selected { get; set; }
+
+		public event EventHandler ValueChanged;
+		public event EventHandler TouchUpInside;
+		public event EventHandler TouchDown;
+		public event EventHandler EditingDidBegin;
+		public event EventHandler EditingChanged;
+		public event EventHandler EditingDidEnd;
+
+		/// <summary>What a user's action on the control does: the handlers of that event hear of it.</summary>
+		public void SendActionForControlEvents (UIControlEvent events)
+		{
+			var h = events switch {
+				UIControlEvent.ValueChanged => ValueChanged,
+				UIControlEvent.TouchUpInside => TouchUpInside,
+				UIControlEvent.TouchDown => TouchDown,
+				UIControlEvent.EditingDidBegin => EditingDidBegin,
+				UIControlEvent.EditingChanged => EditingChanged,
+				_ => EditingDidEnd,
+			};
+			h?.Invoke (this, EventArgs.Empty);
+		}
+	}
+
+	public class UISegmentedControl : UIControl
+	{
+		readonly List<string> titles;
+
+		public UISegmentedControl (params string[] titles) { this.titles = titles.ToList (); }
+
+		public nint NumberOfSegments => titles.Count;
+
+		public nint SelectedSegment { get; set; } = -1;
+
+		public nint SelectedSegmentIndex { get => SelectedSegment; set => SelectedSegment = value; }
+
+		public string TitleAt (nint segment) => titles[(int) segment];
+	}
+
+	public class UIDropInteractionDelegate : NSObject
+	{
+	}
+
+	public class UIDropInteraction : NSObject, IUIInteraction
+	{
+		public UIDropInteraction (UIDropInteractionDelegate dropDelegate) { Delegate = dropDelegate; }
+
+		public UIDropInteractionDelegate Delegate { get; }
+	}
+
+	public enum UIPopoverArrowDirection { Up = 1, Down = 2, Left = 4, Right = 8, Any = 15, Unknown = -1 }
+
+	public partial class UIPopoverPresentationController
+	{
+		public UIPopoverArrowDirection PermittedArrowDirections { get; set; } = UIPopoverArrowDirection.Any;
+	}
+
+	public partial class UINavigationController
+	{
+		public bool NavigationBarHidden { get; set; }
+	}
+
+	public partial class UIImage
+	{
+		public static UIImage GetSystemImage (string name) => new UIImage { FileName = name };
+
+		/// <summary>The image's bytes as a JPEG file would hold them: here the bytes of its file, when it has one.</summary>
+		public NSData AsJPEG () => NSData.FromArray (FileName != null && System.IO.File.Exists (FileName) ? System.IO.File.ReadAllBytes (FileName) : new byte[0]);
+	}
+
+	public static class UIGraphics
+	{
+		/// <summary>No view draws here, so there is never a current context.</summary>
+		public static CGContext GetCurrentContext () => null;
+	}
+}
+
+namespace UIKit
+{
+	public enum UIImpactFeedbackStyle { Light, Medium, Heavy }
+
+	/// <summary>No device buzzes here; the generator counts the impacts it was asked for.</summary>
+	public class UIImpactFeedbackGenerator : NSObject
+	{
+		public UIImpactFeedbackGenerator (UIImpactFeedbackStyle style) { Style = style; }
+
+		public UIImpactFeedbackStyle Style { get; }
+
+		public int Impacts { get; private set; }
+
+		public void Prepare () { }
+
+		public void ImpactOccurred () => Impacts++;
+	}
+
+	public class UISelectionFeedbackGenerator : NSObject
+	{
+		public void Prepare () { }
+
+		public void SelectionChanged () { }
+	}
+
+	public partial class UISwitch
+	{
+		/// <summary>What every switch looks like unless it says otherwise.</summary>
+		public static UISwitch Appearance { get; } = new UISwitch ();
+	}
+}
