@@ -28,6 +28,9 @@ namespace Circuit2
         public CoreAudioRecorder (int simFrequency)
         {
             SimFrequency = simFrequency;
+            _bufferTime = 0.05;
+            _numAudioSamplesPerBuffer = (int)(simFrequency * _bufferTime);
+            _bufferLead = 1;
         }
 
         /// <summary>

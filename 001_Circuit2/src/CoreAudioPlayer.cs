@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using AudioToolbox;
-using CoreFoundation;
 using Foundation;
-using AudioUnit;
-using CoreAnimation;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
 
@@ -35,6 +32,8 @@ namespace Circuit2
         public CoreAudioPlayer (ulong simBandwidth)
         {
             SimBandwidth = simBandwidth;
+            _bufferTime = 0.05;
+            _numAudioSamplesPerBuffer = (int)(simBandwidth * _bufferTime);
         }
 
         [MethodImpl (MethodImplOptions.NoInlining)]

@@ -1,4 +1,3 @@
-using CoreImage;
 using Foundation;
 using Metal;
 using UIKit;

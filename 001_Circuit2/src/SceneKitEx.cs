@@ -114,6 +114,16 @@ namespace Circuit2
             }
         }
 
+        /// <summary>
+        /// The point moved by the matrix, the vector written as a row on its left.
+        /// </summary>
+        public static SCNVector3 MultiplyReversed (this SCNMatrix4 t, SCNVector3 v) => SCNVector3.TransformPosition (v, t);
+
+        /// <summary>
+        /// The source's i-th vector with a fourth component of 0.
+        /// </summary>
+        public static SCNVector4 GetFloatVector4 (this SCNGeometrySource source, int i) => new SCNVector4 (source.Vectors[i], 0);
+
         [MethodImpl (MethodImplOptions.NoInlining)]
         public static void MoveTo (this UIBezierPath path, double x, double y)
         {
@@ -197,8 +207,8 @@ namespace Circuit2
                 //
                 // Add these one by one...
                 //
-                foreach (var geometry in parentNode.Geometry.Sources) {
-                    if (geometry.SemanticString != SCNGeometrySource.SemanticTexcoord) continue;
+                foreach (var geometry in parentNode.Geometry.GeometrySources) {
+                    if (geometry.Semantic != SCNGeometrySource.SemanticTexcoord) continue;
                     for (var i = 0; i < geometry.VectorCount; i++) {
                         var v = geometry.GetFloatVector4 (i);
 
@@ -210,20 +220,20 @@ namespace Circuit2
 
                         // Texture coordinates are used as positions directly, without the x0, y0
                         // offset that the normals get.
-                        node.WorldPosition = parentNode.ConvertPositionFromNode (new SCNVector3 ((float)v.x, (float)v.y, 0), null);
+                        node.WorldPosition = parentNode.ConvertPositionFromNode (new SCNVector3 ((float)v.X, (float)v.Y, 0), null);
                     }
                     // Only the first texture-coordinate source is used.
                     break;
                 }
 
-                foreach (var geometry in parentNode.Geometry.Sources) {
-                    if (geometry.SemanticString != SCNGeometrySource.SemanticNormal) continue;
+                foreach (var geometry in parentNode.Geometry.GeometrySources) {
+                    if (geometry.Semantic != SCNGeometrySource.SemanticNormal) continue;
                     for (var i = 0; i < geometry.VectorCount; i++) {
                         var v = geometry.GetFloatVector4 (i);
 
                         var path = new UIBezierPath ();
                         path.MoveTo (0, 0);
-                        path.AddLineTo (new CoreGraphics.CGPoint ((float)v.x, (float)v.y));
+                        path.AddLineTo (new CoreGraphics.CGPoint ((float)v.X, (float)v.Y));
 
                         // Thin extrusion (0.05) so that each normal reads as a line.
                         var node = SCNNode.FromGeometry (SCNShape.Create (
@@ -238,7 +248,7 @@ namespace Circuit2
 
                         // Each normal marker is offset by the sweep origin plus its xy scaled by
                         // MMScale.
-                        node.WorldPosition = parentNode.ConvertPositionFromNode (new SCNVector3 (x0 + v.x * (float)MathEx.MMScale, y0 + v.y * (float)MathEx.MMScale, 0), null);
+                        node.WorldPosition = parentNode.ConvertPositionFromNode (new SCNVector3 (x0 + v.X * (float)MathEx.MMScale, y0 + v.Y * (float)MathEx.MMScale, 0), null);
 
                     }
                     // Only the first normal source is used.

@@ -718,6 +718,8 @@ namespace SceneKit
 
 		public SCNVector3[] Vectors { get; private set; } = new SCNVector3[0];
 
+		public nint VectorCount => Vectors.Length;
+
 		public static SCNGeometrySource FromVertices (SCNVector3[] vertices) => new SCNGeometrySource { Semantic = SemanticVertex, Vectors = vertices };
 
 		public static SCNGeometrySource FromNormals (SCNVector3[] normals) => new SCNGeometrySource { Semantic = SemanticNormal, Vectors = normals };

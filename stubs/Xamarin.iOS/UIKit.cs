@@ -209,6 +209,15 @@ namespace UIKit
 		public void AddLineTo (CGPoint point) => Points.Add (point);
 
 		public void ClosePath () { }
+
+		/// <summary>An oval is kept as the corners of its rectangle.</summary>
+		public static UIBezierPath FromOval (CGRect rect)
+		{
+			var path = new UIBezierPath ();
+			path.MoveTo (rect.Location);
+			path.AddLineTo (new CGPoint (rect.Right, rect.Bottom));
+			return path;
+		}
 	}
 
 	public partial class UIView : UIResponder

@@ -39,6 +39,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m11")]
         public string M11
         {
+            get
+            {
+                return m11Field;
+            }
+
             set
             {
                 m11Field = value;
@@ -48,6 +53,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m12")]
         public string M12
         {
+            get
+            {
+                return m12Field;
+            }
+
             set
             {
                 m12Field = value;
@@ -57,6 +67,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m13")]
         public string M13
         {
+            get
+            {
+                return m13Field;
+            }
+
             set
             {
                 m13Field = value;
@@ -66,6 +81,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m21")]
         public string M21
         {
+            get
+            {
+                return m21Field;
+            }
+
             set
             {
                 m21Field = value;
@@ -75,6 +95,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m22")]
         public string M22
         {
+            get
+            {
+                return m22Field;
+            }
+
             set
             {
                 m22Field = value;
@@ -84,6 +109,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m23")]
         public string M23
         {
+            get
+            {
+                return m23Field;
+            }
+
             set
             {
                 m23Field = value;
@@ -93,6 +123,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m31")]
         public string M31
         {
+            get
+            {
+                return m31Field;
+            }
+
             set
             {
                 m31Field = value;
@@ -102,6 +137,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m32")]
         public string M32
         {
+            get
+            {
+                return m32Field;
+            }
+
             set
             {
                 m32Field = value;
@@ -111,6 +151,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m33")]
         public string M33
         {
+            get
+            {
+                return m33Field;
+            }
+
             set
             {
                 m33Field = value;
@@ -139,6 +184,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "mils")]
         public string Mils
         {
+            get
+            {
+                return milsField;
+            }
+
             set
             {
                 milsField = value;
@@ -148,6 +198,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "color")]
         public string Color
         {
+            get
+            {
+                return colorField;
+            }
+
             set
             {
                 colorField = value;
@@ -157,6 +212,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "opacity")]
         public string Opacity
         {
+            get
+            {
+                return opacityField;
+            }
+
             set
             {
                 opacityField = value;
@@ -166,6 +226,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "banded")]
         public string Banded
         {
+            get
+            {
+                return bandedField;
+            }
+
             set
             {
                 bandedField = value;
@@ -178,6 +243,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "bezier")]
         public Bezier Bezier
         {
+            get
+            {
+                return bezierField;
+            }
+
             set
             {
                 bezierField = value;
@@ -199,6 +269,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "x")]
         public string X
         {
+            get
+            {
+                return xField;
+            }
+
             set
             {
                 xField = value;
@@ -208,6 +283,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "y")]
         public string Y
         {
+            get
+            {
+                return yField;
+            }
+
             set
             {
                 yField = value;
@@ -230,6 +310,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "x")]
         public string X
         {
+            get
+            {
+                return xField;
+            }
+
             set
             {
                 xField = value;
@@ -239,6 +324,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "y")]
         public string Y
         {
+            get
+            {
+                return yField;
+            }
+
             set
             {
                 yField = value;
@@ -261,6 +351,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "cp0")]
         public Cp0 Cp0
         {
+            get
+            {
+                return cp0Field;
+            }
+
             set
             {
                 cp0Field = value;
@@ -270,6 +365,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "cp1")]
         public Cp1 Cp1
         {
+            get
+            {
+                return cp1Field;
+            }
+
             set
             {
                 cp1Field = value;
@@ -296,6 +396,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "instance")]
         public List<Instance> Instance
         {
+            get
+            {
+                return instanceField;
+            }
+
             set
             {
                 instanceField = value;
@@ -332,7 +437,7 @@ namespace Circuit2.FileFormats.Fritzing
 
         private string titleField;
 
-        private string tagsField;
+        private List<string> tagsField;
 
         private Properties propertiesField;
 
@@ -355,6 +460,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "boards")]
         public Boards Boards
         {
+            get
+            {
+                return boardsField;
+            }
+
             set
             {
                 boardsField = value;
@@ -369,6 +479,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "views")]
         public Views Views
         {
+            get
+            {
+                return viewsField;
+            }
+
             set
             {
                 viewsField = value;
@@ -385,6 +500,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "instances")]
         public Instances Instances
         {
+            get
+            {
+                return instancesField;
+            }
+
             set
             {
                 instancesField = value;
@@ -395,6 +515,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "fritzingVersion")]
         public string FritzingVersion
         {
+            get
+            {
+                return fritzingVersionField;
+            }
+
             set
             {
                 fritzingVersionField = value;
@@ -404,6 +529,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "icon")]
         public string Icon
         {
+            get
+            {
+                return iconField;
+            }
+
             set
             {
                 iconField = value;
@@ -417,6 +547,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "version")]
         public string Version
         {
+            get
+            {
+                return versionField;
+            }
+
             set
             {
                 versionField = value;
@@ -426,6 +561,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "date")]
         public string Date
         {
+            get
+            {
+                return dateField;
+            }
+
             set
             {
                 dateField = value;
@@ -435,6 +575,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "author")]
         public string Author
         {
+            get
+            {
+                return authorField;
+            }
+
             set
             {
                 authorField = value;
@@ -444,6 +589,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "description")]
         public string Description
         {
+            get
+            {
+                return descriptionField;
+            }
+
             set
             {
                 descriptionField = value;
@@ -453,15 +603,26 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "title")]
         public string Title
         {
+            get
+            {
+                return titleField;
+            }
+
             set
             {
                 titleField = value;
             }
         }
 
-        [System.Xml.Serialization.XmlElementAttribute(ElementName = "tags")]
-        public string Tags
+        [System.Xml.Serialization.XmlArrayAttribute(ElementName = "tags")]
+        [System.Xml.Serialization.XmlArrayItemAttribute(ElementName = "tag")]
+        public List<string> Tags
         {
+            get
+            {
+                return tagsField;
+            }
+
             set
             {
                 tagsField = value;
@@ -477,6 +638,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "properties")]
         public Properties Properties
         {
+            get
+            {
+                return propertiesField;
+            }
+
             set
             {
                 propertiesField = value;
@@ -499,6 +665,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "connectors")]
         public Connectors Connectors
         {
+            get
+            {
+                return connectorsField;
+            }
+
             set
             {
                 connectorsField = value;
@@ -517,6 +688,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "buses")]
         public Buses Buses
         {
+            get
+            {
+                return busesField;
+            }
+
             set
             {
                 busesField = value;
@@ -526,6 +702,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "url")]
         public string Url
         {
+            get
+            {
+                return urlField;
+            }
+
             set
             {
                 urlField = value;
@@ -535,6 +716,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "referenceFile")]
         public string ReferenceFile
         {
+            get
+            {
+                return referenceFileField;
+            }
+
             set
             {
                 referenceFileField = value;
@@ -548,6 +734,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "moduleId")]
         public string ModuleId
         {
+            get
+            {
+                return moduleIdField;
+            }
+
             set
             {
                 moduleIdField = value;
@@ -572,6 +763,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "property")]
         public List<Property> Property
         {
+            get
+            {
+                return propertyField;
+            }
+
             set
             {
                 propertyField = value;
@@ -591,6 +787,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "layerId")]
         public string LayerId
         {
+            get
+            {
+                return layerIdField;
+            }
+
             set
             {
                 layerIdField = value;
@@ -614,6 +815,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "layer")]
         public List<Layer> Layer
         {
+            get
+            {
+                return layerField;
+            }
+
             set
             {
                 layerField = value;
@@ -623,6 +829,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "image")]
         public string Image
         {
+            get
+            {
+                return imageField;
+            }
+
             set
             {
                 imageField = value;
@@ -642,6 +853,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "layers")]
         public Layers Layers
         {
+            get
+            {
+                return layersField;
+            }
+
             set
             {
                 layersField = value;
@@ -668,6 +884,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "svgId")]
         public string SvgId
         {
+            get
+            {
+                return svgIdField;
+            }
+
             set
             {
                 svgIdField = value;
@@ -677,6 +898,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "layer")]
         public string Layer
         {
+            get
+            {
+                return layerField;
+            }
+
             set
             {
                 layerField = value;
@@ -686,6 +912,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "terminalId")]
         public string TerminalId
         {
+            get
+            {
+                return terminalIdField;
+            }
+
             set
             {
                 terminalIdField = value;
@@ -698,6 +929,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "hybrid")]
         public string Hybrid
         {
+            get
+            {
+                return hybridField;
+            }
+
             set
             {
                 hybridField = value;
@@ -718,6 +954,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "connectorId")]
         public string ConnectorId
         {
+            get
+            {
+                return connectorIdField;
+            }
+
             set
             {
                 connectorIdField = value;
@@ -736,6 +977,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "nodeMember")]
         public List<NodeMember> NodeMember
         {
+            get
+            {
+                return nodeMemberField;
+            }
+
             set
             {
                 nodeMemberField = value;
@@ -745,6 +991,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "id")]
         public string Id
         {
+            get
+            {
+                return idField;
+            }
+
             set
             {
                 idField = value;
@@ -765,6 +1016,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "bus")]
         public List<Bus> Bus
         {
+            get
+            {
+                return busField;
+            }
+
             set
             {
                 busField = value;
@@ -791,6 +1047,11 @@ namespace Circuit2.FileFormats.Fritzing
         [System.Xml.Serialization.XmlElementAttribute(ElementName = "module")]
         public List<Module> Module
         {
+            get
+            {
+                return moduleField;
+            }
+
             set
             {
                 moduleField = value;

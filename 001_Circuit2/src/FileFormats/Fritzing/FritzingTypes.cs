@@ -22,6 +22,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "moduleId")]
 		public string ModuleId
 		{
+			get
+			{
+				return moduleId;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -32,6 +37,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "title")]
 		public string Title
 		{
+			get
+			{
+				return title;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -42,6 +52,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "instance")]
 		public string Instance
 		{
+			get
+			{
+				return instance;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -52,6 +67,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "width")]
 		public string Width
 		{
+			get
+			{
+				return width;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -62,6 +82,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "height")]
 		public string Height
 		{
+			get
+			{
+				return height;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -81,6 +106,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlElement (ElementName = "board")]
 		public Board Board
 		{
+			get
+			{
+				return board;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -111,6 +141,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "name")]
 		public string Name
 		{
+			get
+			{
+				return name;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -121,6 +156,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "backgroundColor")]
 		public string BackgroundColor
 		{
+			get
+			{
+				return backgroundColor;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -131,6 +171,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "gridSize")]
 		public string GridSize
 		{
+			get
+			{
+				return gridSize;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -141,6 +186,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "showGrid")]
 		public string ShowGrid
 		{
+			get
+			{
+				return showGrid;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -151,6 +201,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "alignToGrid")]
 		public string AlignToGrid
 		{
+			get
+			{
+				return alignToGrid;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -161,6 +216,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "viewFromBelow")]
 		public string ViewFromBelow
 		{
+			get
+			{
+				return viewFromBelow;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -171,6 +231,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "autorouteViaRingThickness")]
 		public string AutorouteViaRingThickness
 		{
+			get
+			{
+				return autorouteViaRingThickness;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -181,6 +246,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "GPG_Keepout")]
 		public string GPG_Keepout
 		{
+			get
+			{
+				return gPG_Keepout;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -191,6 +261,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "DRC_Keepout")]
 		public string DRC_Keepout
 		{
+			get
+			{
+				return dRC_Keepout;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -201,6 +276,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "autorouteViaHoleSize")]
 		public string AutorouteViaHoleSize
 		{
+			get
+			{
+				return autorouteViaHoleSize;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -211,6 +291,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "autorouteTraceWidth")]
 		public string AutorouteTraceWidth
 		{
+			get
+			{
+				return autorouteTraceWidth;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -235,6 +320,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlElement (ElementName = "view")]
 		public System.Collections.Generic.List<View> View
 		{
+			get
+			{
+				return view;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -245,6 +335,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlElement (ElementName = "breadboardView")]
 		public BreadboardView BreadboardView
 		{
+			get
+			{
+				return breadboardView;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -255,6 +350,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlElement (ElementName = "pcbView")]
 		public PcbView PcbView
 		{
+			get
+			{
+				return pcbView;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -265,6 +365,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlElement (ElementName = "schematicView")]
 		public SchematicView SchematicView
 		{
+			get
+			{
+				return schematicView;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -275,6 +380,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlElement (ElementName = "iconView")]
 		public IconView IconView
 		{
+			get
+			{
+				return iconView;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -293,6 +403,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "name")]
 		public string Name
 		{
+			get
+			{
+				return name;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -303,6 +418,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlAttribute (AttributeName = "value")]
 		public string Value
 		{
+			get
+			{
+				return this.value;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{
@@ -316,6 +436,11 @@ namespace Circuit2.FileFormats.Fritzing
 		[XmlText ()]
 		public string Text
 		{
+			get
+			{
+				return text;
+			}
+
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set
 			{

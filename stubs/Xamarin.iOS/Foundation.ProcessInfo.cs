@@ -1,0 +1,20 @@
+// Stand-in for Apple's Foundation as Xamarin.iOS names it: the process's information (the system counts as
+// the iOS the code asks about, 13) and boxed values.
+namespace Foundation
+{
+	public struct NSOperatingSystemVersion
+	{
+		public nint Major, Minor, PatchVersion;
+	}
+
+	public class NSProcessInfo : NSObject
+	{
+		public static NSProcessInfo ProcessInfo { get; } = new NSProcessInfo ();
+
+		public NSOperatingSystemVersion OperatingSystemVersion => new NSOperatingSystemVersion { Major = 13 };
+	}
+
+	public class NSValue : NSObject
+	{
+	}
+}
