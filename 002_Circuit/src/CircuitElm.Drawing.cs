@@ -442,6 +442,12 @@ namespace Circuit
       g.DrawCircle(center, r);
     }
 
+    public static void FillCircle(this IGraphics g, Color c, CircuitPoint center, double r)
+    {
+      g.SetColor(c);
+      g.FillCircle(center, r);
+    }
+
     /// <summary>
     /// A regular polygon of the given number of sides and size about a centre.
     /// </summary>

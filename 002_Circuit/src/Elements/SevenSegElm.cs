@@ -123,7 +123,7 @@ namespace Circuit.Elements
 					}
 					if (segment == 7)
 					{
-						g.FillCircle(pins[7].pos, 2);
+						g.FillCircle(Color.Red, pins[7].pos, 2);
 						break;
 					}
 					int arrowPointX = (int)(sevenSegCommonLeftEdge + sevenSegSpacing * segment);
