@@ -76,10 +76,10 @@ namespace Circuit.Elements
                 compResistance = sim.SimTimeStep / Capacitance;
 
             sim.StampResistor(nodes0, nodes1, compResistance);
-            // Both nodes are marked nonlinear so that their right-hand side can be restamped on
-            // every iteration.
-            sim.StampNonLinear(nodes0);
-            sim.StampNonLinear(nodes1);
+            // Both nodes are marked as having a right-hand side that changes, so the current
+            // source can be restamped on every iteration.
+            sim.StampRightSide(nodes0);
+            sim.StampRightSide(nodes1);
         }
 
         public void StartIteration()

@@ -53,27 +53,24 @@ namespace Circuit.Elements
         double CompResistance(double series) => (_useBackEuler ? 1 : 2) * _inductance / TimeStep + series;
 
         /// <summary>
-        /// A coil given a series resistance (<see cref="ForceRThen(double)"/>) may change it in
-        /// any step, so its resistance is stamped in every step; a plain coil's once.
+        /// Stamps the companion resistance, with the series resistance last asked for (see
+        /// <see cref="ForceRThen(double)"/>).
         /// </summary>
         public void Stamp(int n0, int n1)
         {
             _nodes0 = n0;
             _nodes1 = n1;
+            _seriesResistance = _requestedSeriesResistance;
             _compResistance = CompResistance(_seriesResistance);
-            _nonLinear = _forced;
-            if (_nonLinear)
-            {
-                Sim.StampNonLinear(n0);
-                Sim.StampNonLinear(n1);
-            }
-            else
-                Sim.StampResistor(n0, n1, _compResistance);
+            Sim.StampResistor(n0, n1, _compResistance);
             Sim.StampRightSide(n0);
             Sim.StampRightSide(n1);
         }
 
-        bool _forced, _nonLinear;
+        /// <summary>
+        /// The series resistance asked for; it is stamped at the next analysis.
+        /// </summary>
+        double _requestedSeriesResistance;
 
         /// <summary>
         /// Starts a time step with the coil's voltage from the last one. With a series resistance
@@ -90,7 +87,8 @@ namespace Circuit.Elements
 
         /// <summary>
         /// Starts a time step with the stored coil voltage, as <see cref="startIteration"/> does;
-        /// the second form puts a resistance in series with the coil for this step.
+        /// the second form puts a resistance in series with the coil, from the next analysis on,
+        /// which a new resistance asks for.
         /// </summary>
         public void ForceRThen()
         {
@@ -99,12 +97,9 @@ namespace Circuit.Elements
 
         public void ForceRThen(double seriesResistance)
         {
-            // The first forced resistance has the circuit stamped again, with the coil's
-            // resistance stamped in every step; until then it keeps the one stamped.
-            if (!_forced)
+            _requestedSeriesResistance = seriesResistance;
+            if (seriesResistance != _seriesResistance)
                 _elm.Circuit?.SetNeedsAnalysis();
-            _forced = true;
-            _seriesResistance = _nonLinear ? seriesResistance : 0;
             startIteration(_voltdiff);
         }
 
@@ -115,8 +110,6 @@ namespace Circuit.Elements
         public void DoStep(double voltdiff)
         {
             _voltdiff = voltdiff - _backEmf;
-            if (_nonLinear)
-                Sim.StampResistor(_nodes0, _nodes1, _compResistance);
             Sim.StampCurrentSource(_nodes0, _nodes1, _curSourceValue - _backEmf / _compResistance);
         }
 
