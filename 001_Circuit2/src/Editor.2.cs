@@ -20,6 +20,11 @@ namespace Circuit2
 
         public Heartbeat HeartbeatReceiver { get; } = new Heartbeat();
 
+        /// <summary>
+        /// The view the circuit's scene is shown in.
+        /// </summary>
+        public SCNView SceneView { get; set; }
+
         public SCNMatrix4 CameraTransform { get; private set; } = SCNMatrix4.Identity;
 
         /// <summary>

@@ -1,3 +1,7 @@
+using System;
+using System.Linq;
+using Circuit2.Elements;
+
 namespace Circuit2
 {
 	public partial class Simulation
@@ -15,19 +19,190 @@ namespace Circuit2
 		public bool IsPlaying { get; set; }
 
 		/// <summary>
-		/// Stamps voltage source vs from ground to net n; the sign says which way it drives.
+		/// Simulated time and the step, in seconds, as the parts read them.
 		/// </summary>
-		public void Stamp(int n, int vs, int sign)
+		public double Time => SimTime;
+
+		public double TimeStep => SimTimeStep;
+
+		/// <summary>
+		/// A part that samples fast (a scope) bounds the step; the smallest bound asked for
+		/// holds until the next analysis.
+		/// </summary>
+		public double MaximumTimeStep
 		{
-			if (sign < 0)
+			get => SimTimeStep;
+			set
 			{
-				StampVoltageSource(n, 0, vs);
-			}
-			else
-			{
-				StampVoltageSource(0, n, vs);
+				if (value > 0 && value < SimTimeStep)
+				{
+					SimTimeStep = value;
+				}
 			}
 		}
+
+		/// <summary>
+		/// The slowest bandwidth the simulation follows, in Hz.
+		/// </summary>
+		public ulong MinSimBandwidth => simBandwidth;
+
+		/// <summary>
+		/// The smallest conductance a branch has, from which an open contact's resistance is taken.
+		/// </summary>
+		public readonly double MinimumBranchConductance = 1 / Circuit.CircuitElm.OpenSwitchResistance;
+
+		public const ulong DefaultSimBandwidth = 1000;
+
+		public const int MaxSubIterations = 5000;
+
+		/// <summary>
+		/// Set when the simulation stopped at an error, with its message.
+		/// </summary>
+		public bool HasError { get; private set; }
+
+		public string ErrorMessage { get; private set; }
+
+		/// <summary>
+		/// Raised on the main thread after the simulation reported an error.
+		/// </summary>
+		public event EventHandler Error;
+
+		/// <summary>
+		/// The right side of the circuit's equations and their last solution, as the parts' own
+		/// models set and read them.
+		/// </summary>
+		public SolverMA Solver { get; }
+
+		Netlist netlist;
+		ElementNets[] elements;
+		int[] circuitPermute = new int[0];
+		bool circuitNonLinear;
+		double[] origMatrix = new double[0], origRightSide = new double[0], lastRightSide = new double[0];
+		bool shouldAutoSetBandwidth, keepInRealTime, logAnalysisTiming;
+		bool failedToConverge, pendingError, needsReset;
+		ulong simBandwidth;
+		int subIterations = 1;
+		readonly System.Diagnostics.Stopwatch wallClock = new System.Diagnostics.Stopwatch();
+		double wallStartSimTime;
+
+		/// <summary>
+		/// The element being stamped, whose branches AddBranch adds.
+		/// </summary>
+		CircuitElement stamping;
+
+		/// <summary>
+		/// A branch of the element being stamped joins the two nets: its conductance is stamped
+		/// between them.
+		/// </summary>
+		public void AddBranch(int n1, int n2)
+		{
+			StampConductance(n1, n2, stamping?.Conductance ?? MinimumBranchConductance);
+		}
+
+		/// <summary>
+		/// Solves the step with the values set so far, for a part that works its step out on the
+		/// nets' voltages at once; the nets take them until the iteration's own solve.
+		/// </summary>
+		public void SolveStep()
+		{
+			if (circuitMatrixFullSize == 0)
+			{
+				return;
+			}
+			var m = _circuitMatrix;
+			var permute = circuitPermute;
+			if (circuitNonLinear)
+			{
+				m = (double[])_circuitMatrix.Clone();
+				permute = new int[circuitMatrixFullSize];
+				if (lu_factor(m, circuitMatrixFullSize, permute) != 0)
+				{
+					return;
+				}
+			}
+			var x = (double[])_circuitRightSide.Clone();
+			lu_solve(m, circuitMatrixFullSize, permute, x);
+			for (var n = 0; n < nodeListCount; n++)
+			{
+				SetNetVoltage(n, x[n]);
+			}
+		}
+
+		/// <summary>
+		/// Goes on from the time the earlier simulation of the circuit had reached.
+		/// </summary>
+		public void ContinueFrom(Simulation previous)
+		{
+			SimTime = previous.SimTime;
+			SetSimTimeToNow();
+		}
+
+		/// <summary>
+		/// Gives net n its solved voltage: the parts on it and their ports take it.
+		/// </summary>
+		void SetNetVoltage(int n, double voltage)
+		{
+			volts[n] = voltage;
+			var net = netlist.Nets[n];
+			net.voltage = voltage;
+			foreach (var l in net.Links)
+			{
+				l.Element.SetNetVoltage(this, l.Nets.nets, l.Nets.volts, l.PostIndex, voltage);
+				if (l.PostIndex < l.Element.CircuitPortCount)
+				{
+					l.Element.Ports[l.PostIndex].SetVoltage(voltage);
+				}
+			}
+		}
+
+		internal void SetRightSide(int row, double value)
+		{
+			if (row > 0 && row < _circuitRightSide.Length)
+			{
+				_circuitRightSide[row] = value;
+			}
+		}
+
+		internal double LastRightSide(int row) => row >= 0 && row < lastRightSide.Length ? lastRightSide[row] : 0;
+	}
+
+	/// <summary>
+	/// The right side of the simulation's matrix equations, row by row: the current driven into
+	/// a net, or the voltage of a source on its row.
+	/// </summary>
+	public class SolverMA
+	{
+		readonly Simulation simulation;
+
+		public SolverMA(Simulation simulation)
+		{
+			this.simulation = simulation;
+		}
+
+		/// <summary>
+		/// Sets what row n is driven with in this step.
+		/// </summary>
+		public void SetU(int n, double u) => simulation.SetRightSide(n, u);
+
+		/// <summary>
+		/// Adds a current flowing into net n in this step.
+		/// </summary>
+		public void AddJunctionCurrent2(int n, double current) => simulation.StampRightSide(n, current);
+
+		/// <summary>
+		/// Sets the current flowing into the net of the element's port in this step.
+		/// </summary>
+		public void SetJunctionCurrent(int elementId, Port port, double current) => SetU(port.Net, current);
+
+		/// <summary>
+		/// The current driven into net n in the last solved step.
+		/// </summary>
+		public double Current(int n) => simulation.LastRightSide(n);
+
+		/// <summary>
+		/// Simulated time, in seconds.
+		/// </summary>
+		public double T => simulation.SimTime;
 	}
 
 	/// <summary>

@@ -30,6 +30,8 @@ namespace Circuit2
 
         public Simulation LastSimulation { get; private set; }
 
+        public bool IsRunning => state == SimState.Running;
+
         /// <summary>
         /// Measures real elapsed time, separate from simulated time.
         /// </summary>
@@ -81,11 +83,23 @@ namespace Circuit2
                     List<Elements.Wire> wires;
                     lock (sim.netlistWires)
                     {
+                        // The circuit's wires as they are now are the netlist.
+                        if (sim.Circuit != null)
+                        {
+                            sim.netlistWires.Clear();
+                            sim.netlistWires.AddRange(sim.Circuit.Children.OfType<Elements.Wire>());
+                        }
                         wires = sim.netlistWires.ToList();
                     }
                     var needsReset = sim._needsReset || sim.restartDC;
                     sim._needsAnalysis = sim._needsReset = sim.dirty = sim.restartDC = false;
-                    sim.LastSimulation = new Simulation(wires, needsReset) { ShouldAutoSetBandwidth = sim.autoSetBandwidth };
+                    var next = new Simulation(wires, needsReset) { ShouldAutoSetBandwidth = sim.autoSetBandwidth };
+                    // Analysed again without a reset, the circuit goes on from the time it had.
+                    if (!needsReset && sim.LastSimulation != null)
+                    {
+                        next.ContinueFrom(sim.LastSimulation);
+                    }
+                    sim.LastSimulation = next;
                 }
                 sim.LastSimulation?.Update();
                 Thread.Sleep(16);

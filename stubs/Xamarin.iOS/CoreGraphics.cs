@@ -94,4 +94,22 @@ namespace CoreGraphics
 
 		public nfloat Alpha => Components[3];
 	}
+
+	/// <summary>A drawing context: its state stack is kept, nothing is drawn.</summary>
+	public class CGContext : IDisposable
+	{
+		int savedStates;
+
+		public void SaveState () => savedStates++;
+
+		public void RestoreState () => savedStates--;
+
+		public void FillRect (CGRect rect) { }
+
+		public void TranslateCTM (nfloat tx, nfloat ty) { }
+
+		public void ScaleCTM (nfloat sx, nfloat sy) { }
+
+		public void Dispose () { }
+	}
 }

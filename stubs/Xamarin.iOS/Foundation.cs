@@ -35,6 +35,9 @@ namespace Foundation
 		public void BeginInvokeOnMainThread (Action action) => NSRunLoop.Main.Post (action);
 
 		public virtual void Dispose () { }
+
+		/// <summary>The object as text, as the debugger shows it.</summary>
+		public virtual string Description => GetType ().Name;
 	}
 
 	public class NSString : NSObject

@@ -64,6 +64,8 @@ namespace SceneKit
 		public static SCNVector3 operator * (float s, SCNVector3 a) => a * s;
 		public static SCNVector3 operator * (SCNVector3 a, SCNVector3 b) => new SCNVector3 (a.X * b.X, a.Y * b.Y, a.Z * b.Z);
 		public static SCNVector3 operator / (SCNVector3 a, float s) => new SCNVector3 (a.X / s, a.Y / s, a.Z / s);
+		public static SCNVector3 operator * (SCNVector3 a, double s) => a * (float) s;
+		public static SCNVector3 operator / (SCNVector3 a, double s) => a / (float) s;
 		public static bool operator == (SCNVector3 a, SCNVector3 b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
 		public static bool operator != (SCNVector3 a, SCNVector3 b) => !(a == b);
 		public bool Equals (SCNVector3 other) => this == other;
@@ -599,7 +601,26 @@ namespace SceneKit
 		public static SCNGeometry Create (SCNGeometrySource[] sources, SCNGeometryElement[] elements) =>
 			new SCNGeometry { GeometrySources = sources, GeometryElements = elements };
 
-		public virtual bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max)
+		SCNVector3? setMin, setMax;
+
+		/// <summary>The box set with SetBoundingBox, or the one around the geometry's shape.</summary>
+		public bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max)
+		{
+			if (setMin.HasValue) {
+				min = setMin.Value;
+				max = setMax.Value;
+				return true;
+			}
+			return GetShapeBoundingBox (ref min, ref max);
+		}
+
+		public void SetBoundingBox (ref SCNVector3 min, ref SCNVector3 max)
+		{
+			setMin = min;
+			setMax = max;
+		}
+
+		protected virtual bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max)
 		{
 			var vs = GeometrySources.Where (s => s.Semantic == SCNGeometrySource.SemanticVertex).SelectMany (s => s.Vectors).ToArray ();
 			if (vs.Length == 0) {
@@ -635,7 +656,7 @@ namespace SceneKit
 		public static SCNBox Create (nfloat width, nfloat height, nfloat length, nfloat chamferRadius) =>
 			new SCNBox { Width = width, Height = height, Length = length, ChamferRadius = chamferRadius };
 
-		public override bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Width, (float) Height, (float) Length, ref min, ref max);
+		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Width, (float) Height, (float) Length, ref min, ref max);
 	}
 
 	public class SCNCylinder : SCNGeometry
@@ -646,7 +667,7 @@ namespace SceneKit
 
 		public static SCNCylinder Create (nfloat radius, nfloat height) => new SCNCylinder { Radius = radius, Height = height };
 
-		public override bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Radius * 2, (float) Height, (float) Radius * 2, ref min, ref max);
+		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Radius * 2, (float) Height, (float) Radius * 2, ref min, ref max);
 	}
 
 	public class SCNCone : SCNGeometry
@@ -658,7 +679,7 @@ namespace SceneKit
 		public static SCNCone Create (nfloat topRadius, nfloat bottomRadius, nfloat height) =>
 			new SCNCone { TopRadius = topRadius, BottomRadius = bottomRadius, Height = height };
 
-		public override bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max)
+		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max)
 		{
 			var r = (float) Math.Max (TopRadius, BottomRadius);
 			return Box (r * 2, (float) Height, r * 2, ref min, ref max);
@@ -672,7 +693,7 @@ namespace SceneKit
 
 		public static SCNSphere Create (nfloat radius) => new SCNSphere { Radius = radius };
 
-		public override bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Radius * 2, (float) Radius * 2, (float) Radius * 2, ref min, ref max);
+		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Radius * 2, (float) Radius * 2, (float) Radius * 2, ref min, ref max);
 	}
 
 	public class SCNPlane : SCNGeometry
@@ -682,7 +703,7 @@ namespace SceneKit
 
 		public static SCNPlane Create (nfloat width, nfloat height) => new SCNPlane { Width = width, Height = height };
 
-		public override bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Width, (float) Height, 0, ref min, ref max);
+		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) Width, (float) Height, 0, ref min, ref max);
 	}
 
 	public class SCNTube : SCNGeometry
@@ -696,7 +717,7 @@ namespace SceneKit
 		public static SCNTube Create (nfloat innerRadius, nfloat outerRadius, nfloat height) =>
 			new SCNTube { InnerRadius = innerRadius, OuterRadius = outerRadius, Height = height };
 
-		public override bool GetBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) OuterRadius * 2, (float) Height, (float) OuterRadius * 2, ref min, ref max);
+		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) OuterRadius * 2, (float) Height, (float) OuterRadius * 2, ref min, ref max);
 	}
 
 	public class SCNShape : SCNGeometry

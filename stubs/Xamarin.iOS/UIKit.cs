@@ -180,6 +180,11 @@ namespace UIKit
 		public static UIColor Orange => FromRGB (1, 0.5, 0);
 		public static UIColor Purple => FromRGB (0.5, 0, 0.5);
 		public static UIColor Brown => FromRGB (0.6, 0.4, 0.2);
+		public static UIColor DarkGray => new UIColor (1.0 / 3, 1);
+		public static UIColor LightGray => new UIColor (2.0 / 3, 1);
+
+		/// <summary>Makes the colour the fill of the current context; nothing is drawn.</summary>
+		public void SetFill () { }
 
 		public override bool Equals (object obj) => obj is UIColor c && c.CGColor.Components.SequenceEqual (CGColor.Components);
 
@@ -189,6 +194,26 @@ namespace UIKit
 	public class UIImage : NSObject
 	{
 		public static UIImage FromBundle (string name) => null;
+
+		public CGSize Size { get; internal set; }
+	}
+
+	/// <summary>Image contexts give images of the size asked for; nothing is drawn into them.</summary>
+	public static class UIGraphics
+	{
+		[ThreadStatic] static Stack<(CGContext Context, CGSize Size)> contexts;
+
+		public static void BeginImageContextWithOptions (CGSize size, bool opaque, nfloat scale)
+		{
+			(contexts ??= new Stack<(CGContext, CGSize)> ()).Push ((new CGContext (), size));
+		}
+
+		public static CGContext GetCurrentContext () => contexts != null && contexts.Count > 0 ? contexts.Peek ().Context : null;
+
+		public static UIImage GetImageFromCurrentImageContext () =>
+			contexts != null && contexts.Count > 0 ? new UIImage { Size = contexts.Peek ().Size } : null;
+
+		public static void EndImageContext () => contexts?.Pop ();
 	}
 
 	/// <summary>A path is kept as its points; nothing is drawn.</summary>

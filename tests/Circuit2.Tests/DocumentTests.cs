@@ -1,7 +1,11 @@
 using System.IO;
 using System.Linq;
 using Circuit2.Elements;
+using System;
+using System.Threading;
+using Circuit2.Elements.Actuators;
 using Circuit2.Elements.Batteries;
+using Circuit2.Elements.Switches;
 using Foundation;
 using UIKit;
 using Xunit;
@@ -11,12 +15,15 @@ namespace Circuit2.Tests
 	[Collection ("Document")]
 	public class DocumentTests
 	{
-		static Elements.Circuit TwoCellsWired (out AABattery a, out AABattery b, out Wire w)
+		static Elements.Circuit CellSwitchMotor (out AABattery a, out SpstRockerSwitch s, out DCMotor m)
 		{
 			var c = new Elements.Circuit ();
-			c.Add (a = new AABattery { Name = "A" });
-			c.Add (b = new AABattery { Name = "B", Voltage = 7, Charge = 40 });
-			c.Add (w = new Wire (a.Ports[1], b.Ports[0]) { Gauge = 18 });
+			c.Add (a = new AABattery { Name = "A", Voltage = 3, Charge = 40 });
+			c.Add (s = new SpstRockerSwitch { Name = "S" });
+			c.Add (m = new DCMotor { Name = "M", InternalResistance = 6 });
+			c.Add (new Wire (a.Ports[0], s.Ports[0]));
+			c.Add (new Wire (s.Ports[1], m.Ports[0]));
+			c.Add (new Wire (m.Ports[1], a.Ports[1]) { Gauge = 18 });
 			return c;
 		}
 
@@ -24,21 +31,26 @@ namespace Circuit2.Tests
 		public void APickedDocumentOpensWithTheSavedPartsValuesAndConnections ()
 		{
 			var path = Path.Combine (Path.GetTempPath (), "document-test.icircuit3d");
-			var doc = new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = TwoCellsWired (out _, out _, out _) };
+			var saved = CellSwitchMotor (out _, out var switch0, out _);
+			switch0.On = true;
+			var doc = new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = saved };
 			doc.Save (doc.FileUrl, UIDocumentSaveOperation.ForCreating, null);
 
 			Document.OpenPath (path);
 
 			var c = Document.CircuitDocument.Circuit;
-			var cells = c.Children.OfType<AABattery> ().ToArray ();
-			var w = c.Children.OfType<Wire> ().Single ();
-			Assert.Equal (new[] { "A", "B" }, cells.Select (l => l.Name));
-			Assert.Equal (7, cells[1].Voltage);
-			Assert.Equal (40, cells[1].Charge);
-			Assert.Equal (18, w.Gauge);
-			Assert.Same (cells[0].Ports[1], w.ActiveStartPort);
-			Assert.Same (cells[1].Ports[0], w.ActiveEndPort);
-			Assert.Same (w, cells[0].Ports[1].FirstConnection);
+			var a = Assert.IsType<AABattery> (c.Children[0]);
+			var s = Assert.IsType<SpstRockerSwitch> (c.Children[1]);
+			var m = Assert.IsType<DCMotor> (c.Children[2]);
+			var w = c.Children.OfType<Wire> ().ToArray ();
+			Assert.Equal (new[] { "A", "S", "M" }, new Element[] { a, s, m }.Select (l => l.Name));
+			Assert.Equal ((3.0, 40.0), (a.Voltage, a.Charge));
+			Assert.True (s.On);
+			Assert.Equal (6, m.InternalResistance);
+			Assert.Equal (new[] { 22, 22, 18 }, w.Select (x => x.Gauge));
+			Assert.Equal (new[] { a.Ports[0], s.Ports[1], m.Ports[1] }, w.Select (x => x.ActiveStartPort));
+			Assert.Equal (new[] { s.Ports[0], m.Ports[0], a.Ports[1] }, w.Select (x => x.ActiveEndPort));
+			Assert.Same (w[0], a.Ports[0].FirstConnection);
 			Assert.False (c.CanUndo);
 		}
 
@@ -59,30 +71,32 @@ namespace Circuit2.Tests
 		[Fact]
 		public void AChangeUndoneAndRedoneComesBackAndCountsForTheDocument ()
 		{
-			var doc = new CircuitDocument (NSUrl.FromFilename (Path.GetTempFileName ())) { Circuit = TwoCellsWired (out var a, out var b, out _) };
+			var doc = new CircuitDocument (NSUrl.FromFilename (Path.GetTempFileName ())) { Circuit = CellSwitchMotor (out var a, out _, out var m) };
 			doc.Circuit.ClearUndo ();
 
-			b.Voltage = 9;
+			a.Voltage = 9;
 			Assert.True (doc.HasUnsavedChanges);
 			Assert.Equal ("Voltage", doc.UndoManager.UndoActionName);
 			doc.Circuit.Undo ();
-			Assert.Equal (7, b.Voltage);
+			Assert.Equal (3, a.Voltage);
 			doc.Circuit.Redo ();
-			Assert.Equal (9, b.Voltage);
+			Assert.Equal (9, a.Voltage);
 
-			a.Delete ();
-			Assert.DoesNotContain (a, doc.Circuit.Children);
-			Assert.Empty (doc.Circuit.Children.OfType<Wire> ());
-			doc.Circuit.Undo ();
-			doc.Circuit.Undo ();
-			Assert.Contains (a, doc.Circuit.Children);
+			m.Delete ();
+			Assert.DoesNotContain (m, doc.Circuit.Children);
 			Assert.Single (doc.Circuit.Children.OfType<Wire> ());
+			while (doc.Circuit.CanUndo && !doc.Circuit.Children.Contains (m))
+				doc.Circuit.Undo ();
+			doc.Circuit.Undo ();
+			doc.Circuit.Undo ();
+			Assert.Contains (m, doc.Circuit.Children);
+			Assert.Equal (3, doc.Circuit.Children.OfType<Wire> ().Count ());
 		}
 
 		[Fact]
 		public void CopyAndPasteAddsACopy ()
 		{
-			var c = TwoCellsWired (out _, out var b, out _);
+			var c = CellSwitchMotor (out var b, out _, out _);
 			b.SetViewMode (ViewMode.Selected);
 
 			c.CopySelected ();
@@ -90,10 +104,41 @@ namespace Circuit2.Tests
 
 			var copy = Assert.IsType<AABattery> (c.Children.Last ());
 			Assert.NotSame (b, copy);
-			Assert.Equal ("B", copy.Name);
+			Assert.Equal ("A", copy.Name);
 			Assert.Equal (40, copy.Charge);
-			Assert.Equal (7, copy.Voltage);
-			Assert.Equal (4, c.Children.Count);
+			Assert.Equal (3, copy.Voltage);
+			Assert.Equal (7, c.Children.Count);
+		}
+
+		[Fact]
+		public void CurrentFlowsThroughTheMotorWhileTheSwitchIsOn ()
+		{
+			var c = CellSwitchMotor (out _, out var s, out var m);
+			c.Editor = new Editor { Circuit = c };
+			double t = 0;
+			bool RunUntil (Func<bool> done)
+			{
+				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end; Thread.Sleep (10)) {
+					c.UpdateSimulation (t += 0.01);
+					if (done ())
+						return true;
+				}
+				return false;
+			}
+			c.IsSimulating = true;
+			try {
+				Assert.True (RunUntil (() => c.Simulator.LastSimulation?.RunTime > 0.1));
+				Assert.Equal (0, m.Current, 6);
+				s.On = true;
+				Assert.True (RunUntil (() => m.Current > 0));
+				Assert.Equal (0.5, m.Current, 3);
+				Assert.Equal (0.5, c.Children.OfType<Wire> ().First ().Current, 3);
+				s.On = false;
+				Assert.True (RunUntil (() => Math.Abs (m.Current) < 1e-6));
+			}
+			finally {
+				c.IsSimulating = false;
+			}
 		}
 	}
 }

@@ -18,9 +18,14 @@ namespace Circuit2.Elements
             return volts != null && port.Net > 0 && port.Net < volts.Length ? volts[port.Net] : 0;
         }
 
+        /// <summary>
+        /// The current from the connection's start to its end, through its conductance.
+        /// </summary>
         public double GetBranchCurrent(Connection connection)
         {
-            return connection.Current;
+            var start = connection.ActiveStartElement?.GetActivePort(connection.Start);
+            var end = connection.ActiveEndElement?.GetActivePort(connection.End);
+            return start == null || end == null ? 0 : (GetPortVoltage(start) - GetPortVoltage(end)) * connection.Conductance;
         }
     }
 

@@ -209,6 +209,59 @@ namespace Circuit2.Elements
             Children.Add(element);
         }
 
+        /// <summary>
+        /// While set, the simulator works the circuit out on its own thread, and each frame's
+        /// update shows what it found.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public bool IsSimulating
+        {
+            get => simulator.IsRunning;
+            set
+            {
+                if (value == simulator.IsRunning)
+                {
+                    return;
+                }
+                if (value)
+                {
+                    simulator.CalcCircuitInfo();
+                    simulator.Start();
+                }
+                else
+                {
+                    simulator.Stop();
+                }
+                Notify();
+            }
+        }
+
+        double lastUpdateTime;
+        readonly Random updateRandom = new Random();
+
+        /// <summary>
+        /// Updates the parts for the frame at the time, in seconds since the circuit started; an
+        /// element being dragged gets an update of its own.
+        /// </summary>
+        public void UpdateSimulation(double time, Element draggedElement = null)
+        {
+            var info = new UpdateInfo(updateRandom, default(ProjectionInfo), null)
+            {
+                Editor = Editor,
+                Animated = true,
+                Time = time,
+                Dt = Math.Max(0, time - lastUpdateTime),
+            };
+            if (draggedElement != null)
+            {
+                draggedElement.Update(ref info);
+                return;
+            }
+            lastUpdateTime = time;
+            Update(ref info);
+        }
+
         public bool IsEmpty() => Children.Count == 0;
 
         /// <summary>

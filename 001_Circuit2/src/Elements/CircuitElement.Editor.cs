@@ -17,7 +17,7 @@ using Circuit2.Views;
 
 namespace Circuit2.Elements
 {
-    public abstract class CircuitElement : Element
+    public abstract partial class CircuitElement : Element
     {
         protected const double TtlOnVoltage = 3d;
 
@@ -247,7 +247,11 @@ namespace Circuit2.Elements
 
         public override void Update(ref UpdateInfo info)
         {
-            InvalidatePortConnections();
+            if (info.Time >= nextPortUpdateTime)
+            {
+                nextPortUpdateTime = info.Time + portUpdateThrottleDuration;
+                InvalidatePortConnections();
+            }
 
             string msg = null;
             // The first smoking condition in the order it was added supplies the error text. If
@@ -289,7 +293,11 @@ namespace Circuit2.Elements
 
         public override void UpdateAfterPhysics(ref UpdateInfo info)
         {
-            InvalidatePortConnections();
+            if (info.Time >= nextPortUpdateTime)
+            {
+                nextPortUpdateTime = info.Time + portUpdateThrottleDuration;
+                InvalidatePortConnections();
+            }
 
             string msg = null;
             if (smokeConditions != null)

@@ -15,6 +15,11 @@ namespace Circuit2.Elements
 		SCNNode pulsorNode;
 
 		/// <summary>
+		/// The conductance the connection stamps between its nets, all its posts together.
+		/// </summary>
+		public override double Conductance => connectionType.Conductance * connectionType.PostCount;
+
+		/// <summary>
 		/// The glowing node at the connection's middle control point.
 		/// </summary>
 		SCNNode PulsorNode {

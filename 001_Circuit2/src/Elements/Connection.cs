@@ -256,8 +256,8 @@ namespace Circuit2.Elements
 
 		public override void Stamp (Simulation simulation, int[] nets, int[] volts)
 		{
-			Port p0 = connectedStartPort;
-			Port p1 = connectedEndPort;
+			Port p0 = connectedStartPort ?? start.Element.GetActivePort (start);
+			Port p1 = connectedEndPort ?? end.Element.GetActivePort (end);
 			// One conductance is stamped per post. Each pass uses the same two nets, so a
 			// PostCount of 2 stamps the conductance twice.
 			for (int i = 0; i != connectionType.PostCount; ++i) {

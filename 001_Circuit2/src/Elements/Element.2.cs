@@ -109,7 +109,7 @@ namespace Circuit2.Elements
 		/// <summary>
 		/// How many points the element joins: its circuit ports.
 		/// </summary>
-		public int PointsCount => circuitPortCount;
+		public int PointsCount => CircuitPortCount;
 
 		/// <summary>
 		/// Puts a node of the element's own under its transform node.
@@ -123,6 +123,105 @@ namespace Circuit2.Elements
 		{
 			EditMode = mode;
 		}
+
+		/// <summary>
+		/// What the editor does with the element: running its physics, dragging it, using it.
+		/// </summary>
+		[Newtonsoft.Json.JsonIgnore]
+		[InspectorIgnore]
+		public EntryNode EntryNode { get; } = new EntryNode();
+
+		/// <summary>
+		/// How the part lies on the ground.
+		/// </summary>
+		[Newtonsoft.Json.JsonIgnore]
+		[InspectorIgnore]
+		public CircuitTouchLib.ElementFlags Flags { get; set; }
+
+		/// <summary>
+		/// The part's size: the box around the geometry of its part node and the nodes under it.
+		/// </summary>
+		protected virtual ElementFrame Frame
+		{
+			get
+			{
+				SCNVector3 min = SCNVector3.Zero, max = SCNVector3.Zero, lo = SCNVector3.Zero, hi = SCNVector3.Zero;
+				var any = false;
+				foreach (var n in new[] { PartNode }.Concat(Descendants(PartNode)))
+				{
+					if (n.GetBoundingBox(ref lo, ref hi))
+					{
+						lo = n.ConvertPositionToNode(lo, PartNode);
+						hi = n.ConvertPositionToNode(hi, PartNode);
+						min = any ? new SCNVector3(Math.Min(min.X, Math.Min(lo.X, hi.X)), Math.Min(min.Y, Math.Min(lo.Y, hi.Y)), Math.Min(min.Z, Math.Min(lo.Z, hi.Z))) : new SCNVector3(Math.Min(lo.X, hi.X), Math.Min(lo.Y, hi.Y), Math.Min(lo.Z, hi.Z));
+						max = any ? new SCNVector3(Math.Max(max.X, Math.Max(lo.X, hi.X)), Math.Max(max.Y, Math.Max(lo.Y, hi.Y)), Math.Max(max.Z, Math.Max(lo.Z, hi.Z))) : new SCNVector3(Math.Max(lo.X, hi.X), Math.Max(lo.Y, hi.Y), Math.Max(lo.Z, hi.Z));
+						any = true;
+					}
+				}
+				return new ElementFrame(max.X - min.X, max.Y - min.Y, max.Z - min.Z);
+			}
+		}
+
+		/// <summary>
+		/// The pieces the part's geometry is built of.
+		/// </summary>
+		[Newtonsoft.Json.JsonIgnore]
+		[InspectorIgnore]
+		public PartGeometries Geometries => geometries ??= new PartGeometries(this);
+
+		PartGeometries geometries;
+
+		/// <summary>
+		/// A part's body built from its frame: a cylinder along X as long as the frame, and the
+		/// shaft of a motor out of its end.
+		/// </summary>
+		public class PartGeometries
+		{
+			readonly Element element;
+
+			public PartGeometries(Element element)
+			{
+				this.element = element;
+			}
+
+			/// <summary>
+			/// The body's length along X.
+			/// </summary>
+			public double Length => element.Frame.X;
+
+			/// <summary>
+			/// The material all the pieces show; null until the body is built.
+			/// </summary>
+			public SCNMaterial Material { get; private set; }
+
+			public void Update()
+			{
+				var f = element.Frame;
+				Material ??= SCNMaterial.Create();
+				var body = SCNCylinder.Create((nfloat)(f.Y / 2), (nfloat)f.X);
+				body.FirstMaterial = Material;
+				element.geometryNode.Geometry = body;
+				element.geometry = body;
+				element.geometryNode.EulerAngles = new SCNVector3(0, 0, (float)(Math.PI / 2));
+				foreach (var n in element.geometryNode.ChildNodes)
+				{
+					n.RemoveFromParentNode();
+				}
+				if (element is Actuators.MotorBase m && m.ShaftLength > 0)
+				{
+					var shaft = SCNNode.FromGeometry(SCNCylinder.Create((nfloat)(f.Y / 10), (nfloat)m.ShaftLength));
+					shaft.Geometry.FirstMaterial = Material;
+					shaft.Position = new SCNVector3(0, (float)((f.X + m.ShaftLength) / 2), 0);
+					element.geometryNode.AddChildNode(shaft);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The materials of the part's surfaces, and what each was last given.
+		/// </summary>
+		protected readonly CircuitTouchLib.PropertyTable<SCNMaterial> materials = new CircuitTouchLib.PropertyTable<SCNMaterial>();
+		protected readonly CircuitTouchLib.PropertyTable<CircuitTouchLib.MaterialVertexArray> materialVertices = new CircuitTouchLib.PropertyTable<CircuitTouchLib.MaterialVertexArray>();
 
 		/// <summary>
 		/// The port a reference to this element's port stands for.
@@ -154,5 +253,34 @@ namespace Circuit2.Elements
 			}
 			base.UnbindReference(propertyName, reference, undoable);
 		}
+	}
+
+	/// <summary>
+	/// The size of a part along X, Y and Z: its width, height and depth.
+	/// </summary>
+	public struct ElementFrame
+	{
+		public readonly double X, Y, Z;
+
+		public ElementFrame(double x, double y, double z)
+		{
+			X = x;
+			Y = y;
+			Z = z;
+		}
+
+		public double Width => X;
+		public double Height => Y;
+		public double Depth => Z;
+
+		/// <summary>
+		/// The rounding of the part's edges: half its height.
+		/// </summary>
+		public double Radius => Y / 2;
+
+		/// <summary>
+		/// A fraction of the size, as a vector.
+		/// </summary>
+		public static SCNVector3 operator /(ElementFrame f, double d) => new SCNVector3(f.X / d, f.Y / d, f.Z / d);
 	}
 }

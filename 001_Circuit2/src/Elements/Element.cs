@@ -365,13 +365,16 @@ namespace Circuit2.Elements
         /// Ports at indexes below circuitPortCount are the ones that take part in the electrical
         /// circuit.
         /// </summary>
-        private Port[] ports;
-        private int circuitPortCount;
+        private Collection<Port> ports;
+        /// <summary>
+        /// Negative while every port takes part in the circuit.
+        /// </summary>
+        private int circuitPortCount = -1;
         private EditMode editMode;
 
         [JsonIgnore]
         [Inspector(InlineList = true)]
-        public Port[] Ports { get { return ports; } [MethodImpl(MethodImplOptions.NoInlining)] private set { ports = value; } }
+        public Collection<Port> Ports { get { return ports; } [MethodImpl(MethodImplOptions.NoInlining)] private set { ports = value; } }
 
         [InspectorIgnore]
         [JsonIgnore]
@@ -379,7 +382,7 @@ namespace Circuit2.Elements
 
         [JsonIgnore]
         [InspectorIgnore]
-        public int CircuitPortCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return circuitPortCount; } }
+        public int CircuitPortCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return circuitPortCount < 0 ? ports.Count : Math.Min(circuitPortCount, ports.Count); } }
 
         [JsonIgnore]
         [InspectorIgnore]
@@ -562,7 +565,8 @@ namespace Circuit2.Elements
             Node.AddChildNode(schematicNode);
             Node.AddChildNode(nodeOverlaysNode);
             hitBoxes = new Collection<HitBox>();
-            ports = new Port[0];
+            ports = new Collection<Port>();
+            ports.CollectionChanged += HandlePortsChanged;
             cachedFriction = DefaultFriction;
             UpdateNodeName();
             InvalidateGeometryAndMaterial();
@@ -729,25 +733,18 @@ namespace Circuit2.Elements
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void RemovePort(int portIndex)
         {
-            var p = ports[portIndex];
-            p.Node.RemoveFromParentNode();
-            ports = ports.Where((x, i) => i != portIndex).ToArray();
-            for (var i = 0; i < ports.Length; i++)
+            ports.RemoveAt(portIndex);
+            if (circuitPortCount > portIndex)
             {
-                ports[i].Index = i;
+                circuitPortCount--;
             }
-            circuitPortCount = Math.Min(circuitPortCount, ports.Length);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void ClearPorts()
         {
-            foreach (var p in ports)
-            {
-                p.Node.RemoveFromParentNode();
-            }
-            ports = new Port[0];
-            circuitPortCount = 0;
+            ports.Clear();
+            circuitPortCount = -1;
         }
 
         /// <summary>
@@ -757,13 +754,37 @@ namespace Circuit2.Elements
         protected void SetPorts(Port[] newPorts, int circuitPorts = -1)
         {
             ClearPorts();
-            ports = newPorts;
-            circuitPortCount = circuitPorts < 0 ? newPorts.Length : circuitPorts;
-            for (var i = 0; i < newPorts.Length; i++)
+            ports.AddRange(newPorts);
+            circuitPortCount = circuitPorts;
+        }
+
+        /// <summary>
+        /// A port added to Ports belongs to the element, its node under the element's; every
+        /// port takes its place in the list as its index.
+        /// </summary>
+        void HandlePortsChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            if (e.OldItems != null)
             {
-                newPorts[i].Element = this;
-                newPorts[i].Index = i;
-                TransformNode.AddChildNode(newPorts[i].Node);
+                foreach (Port p in e.OldItems)
+                {
+                    p.Node.RemoveFromParentNode();
+                }
+            }
+            if (e.NewItems != null)
+            {
+                foreach (Port p in e.NewItems)
+                {
+                    if (p.Element != this)
+                    {
+                        p.Element = this;
+                    }
+                    TransformNode.AddChildNode(p.Node);
+                }
+            }
+            for (var i = 0; i < ports.Count; i++)
+            {
+                ports[i].Index = i;
             }
         }
 

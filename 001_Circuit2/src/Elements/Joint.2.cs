@@ -3,6 +3,33 @@ using SceneKit;
 
 namespace Circuit2.Elements
 {
+	/// <summary>
+	/// A part the user drags in: joints stop their physics while it moves.
+	/// </summary>
+	public interface EntryElement
+	{
+		bool IsBeingDragged { get; }
+	}
+
+	/// <summary>
+	/// A piece of a mechanism whose pose is worked out again once it is dirty.
+	/// </summary>
+	public interface Bone
+	{
+		bool Dirty { get; set; }
+	}
+
+	/// <summary>
+	/// What the editor does with the part a port belongs to: running its physics, dragging it, or
+	/// using it otherwise.
+	/// </summary>
+	public class EntryNode
+	{
+		public bool IsRunning { get; set; }
+		public bool IsBeingDragged { get; set; }
+		public bool IsInUse { get; set; }
+	}
+
 	public abstract partial class Joint
 	{
 		public enum RunPhysics

@@ -72,6 +72,13 @@ namespace Circuit2.Elements
         }
 
         /// <summary>
+        /// The port's voltage over the ground from the last step, not rounded.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public double VoltageDiff => voltage;
+
+        /// <summary>
         /// The net the simulation put the port on; 0 while it is on none.
         /// </summary>
         [JsonIgnore]
@@ -88,10 +95,10 @@ namespace Circuit2.Elements
         public SCNVector3 P1 { get; set; }
 
         /// <summary>
-        /// Where connections attach: the outer end.
+        /// Where connections attach: the outer end. Moving it moves the inner end with it.
         /// </summary>
         [InspectorIgnore]
-        public SCNVector3 Position => P1;
+        public SCNVector3 Position { get => P1; set { P0 += value - P1; P1 = value; UpdatePortGeometry(); } }
 
         /// <summary>
         /// The outward direction of the port, from its inner end to its outer end.
@@ -111,6 +118,20 @@ namespace Circuit2.Elements
         [InspectorIgnore]
         public (SCNNode BodyNode, SCNPhysicsBody PhysicsBody, SCNMatrix4 BodyTransform) PhysicsInfo =>
             (element.PositionNode, element.PositionNode.PhysicsBody, element.PositionNode.Transform);
+
+        /// <summary>
+        /// How far along its element's direction the port sits from the element's middle.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public double Dx { get; set; }
+
+        /// <summary>
+        /// What the editor does with the port's element.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public EntryNode ParentEntryNode => element?.EntryNode;
 
         [InspectorIgnore]
         public bool IsInternal => type == Type.Internal;
@@ -227,6 +248,15 @@ namespace Circuit2.Elements
 
         public Port(string name) : base(name)
         {
+        }
+
+        /// <summary>
+        /// A port at the point, in the element's coordinates.
+        /// </summary>
+        public Port(double x, double y, double z)
+        {
+            var p = new SCNVector3(x, y, z);
+            Set(Type.Lug, p, p, 0.25, HitBox.Expansion.Both, HitBox.Expansion.Both, HitBox.Expansion.Both, 0.05, CircuitTouchLib.Material.Type.Lead);
         }
 
         public Port(string name, Type type, SCNVector3 internalPoint, SCNVector3 externalPoint, double hitRadius,

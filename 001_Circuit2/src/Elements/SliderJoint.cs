@@ -135,7 +135,7 @@ namespace Circuit2.Elements
 				if (world == null)
 				{
 					Debug.WriteLine("ID: {0}\tSCNPhysicsWorld", ID);
-					world = ParentGroup.ParentDocument.ParentController.DocumentView.Scene.PhysicsWorld;
+					world = Circuit?.Editor?.SceneView?.Scene?.PhysicsWorld;
 				}
 
 			   // When an endpoint node is in use, this returns before enabled is set, so the next

@@ -32,7 +32,7 @@ namespace Circuit2.Elements
         /// </summary>
         [JsonIgnore]
         [InspectorIgnore]
-        public List<Connection> ConnectionSet => (Ports ?? new Port[0]).SelectMany(p => p.Connections).Distinct().ToList();
+        public List<Connection> ConnectionSet => Ports.SelectMany(p => p.Connections).Distinct().ToList();
 
         /// <summary>
         /// Set while the wire is pulled longer than it is.

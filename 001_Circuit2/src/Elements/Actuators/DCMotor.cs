@@ -18,37 +18,54 @@ namespace Circuit2.Elements.Actuators
     private Port cathode = null;
 
     private double length = 0.025*Global.mm;
-    public double Length { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double Length { get => length; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref length, value)) InvalidateGeometry(); } }
 
     private double radius = 0.011*Global.mm;
-    public double Radius { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double Radius { get => radius; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref radius, value)) InvalidateGeometry(); } }
 
-    private double speed;
+    private double speed = 12000;
     [Inspector(Units = "RPM")]
-    public double Speed { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+    public double Speed { get => speed; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref speed, value); } }
 
-    private double voltage;
+    private double voltage = 3;
     [Inspector(Units = "V")]
-    public double Voltage { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public new double Voltage { get => voltage; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref voltage, value); } }
 
-    private double stallTorque;
+    private double stallTorque = 0.002;
     [Inspector(Units = "Nm")]
-    public double StallTorque { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double StallTorque { get => stallTorque; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref stallTorque, value); } }
 
-    private double internalResistance;
+    private double internalResistance = 1.5;
     [Inspector(Units = "Ω")]
-    public double InternalResistance { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double InternalResistance { get => internalResistance; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref internalResistance, value); } }
 
-    private double freeRunningCurrent;
+    private double freeRunningCurrent = 0.15;
     [Inspector(Units = "A")]
-    public double FreeRunningCurrent { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double FreeRunningCurrent { get => freeRunningCurrent; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref freeRunningCurrent, value); } }
 
     private bool clockwise = false;
-    public bool Clockwise { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public bool Clockwise { get => clockwise; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref clockwise, value); } }
 
     public DCMotor() : base(2)
     {
+      SetPorts();
     }
+
+    /// <summary>
+    /// The body is a cylinder along X.
+    /// </summary>
+    protected override ElementFrame Frame => new ElementFrame(length, 2*radius, 2*radius);
+
+    /// <summary>
+    /// The winding's conductance.
+    /// </summary>
+    public override double Conductance => 1/internalResistance;
+
+    /// <summary>
+    /// At the rated voltage the motor runs free at its rated speed, less the drop the free-running
+    /// current makes in the winding.
+    /// </summary>
+    protected override double Kv => speed > 0 ? (voltage - freeRunningCurrent*internalResistance)/(speed*PI/30) : 0;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     static DCMotor()
@@ -63,19 +80,24 @@ namespace Circuit2.Elements.Actuators
       anode = new Port(Geometries.Length*0.5 + 0.0069*Global.mm, 0, 0.0000000001);
       cathode = new Port(-Geometries.Length*0.5 - 0.0069*Global.mm, 0, 0.0000000001);
       ShaftLength = 0.0062*Global.mm;
+      // The anode and cathode are in the circuit; the rotor takes the third slot.
+      SetPorts(new[] { anode, cathode, new Port() }, 2);
+      SetRotorPort();
     }
 
-    public override int InternalNodeCount { [MethodImpl(MethodImplOptions.NoInlining)] get; }
-    public override int VoltageSourceCount { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    /// <summary>
+    /// The node between the winding and the back EMF, and the back EMF's source.
+    /// </summary>
+    public override int InternalNodeCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 1; } }
+    public override int VoltageSourceCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 1; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Stamp(Simulation simulator, int[] nets, int[] volts)
     {
-      // The winding branch, and the two branches joining the rotor net, couple the electrical side
-      // to the shaft.
-      simulator.AddBranch(volts[1], nets[2]);
-      simulator.AddBranch(volts[1], Rotor.Net);
-      simulator.AddBranch(Rotor.Net, nets[2]);
+      // The winding branch joins the anode to the inner net, and the back EMF, a source from there
+      // to the cathode, couples the electrical side to the shaft.
+      simulator.AddBranch(nets[0], nets[2]);
+      simulator.StampVoltageSource(nets[2], nets[1], volts[0]);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -85,23 +107,21 @@ namespace Circuit2.Elements.Actuators
       // Back EMF is proportional to shaft speed with opposite sign, so a faster rotor lowers the
       // net drive voltage.
       var backEmf = -Kv*shaftSpeed;
-      simulator.Solver.SetU(nets[1], 0);
-      simulator.Solver.SetU(nets[2], (float)backEmf);
-      // The supply voltage is applied on the voltage source row before each solve.
-      simulator.Solver.SetU(volts[1], (float)voltage);
-      simulator.SolveStep();
+      // The back EMF is applied on the voltage source row before each solve.
+      simulator.UpdateVoltageSource(nets[2], nets[1], volts[0], backEmf);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void CalculateCurrent(Simulation simulator, int[] nets, int[] volts)
     {
-      // Current is derived from the winding voltage difference scaled by Inductance.
-      BranchCurrent = VoltageDifference(nets[2], nets[1])*Inductance;
+      // Current is derived from the winding voltage difference scaled by its conductance.
+      var winding = simulator.volts[nets[0]] - simulator.volts[nets[2]];
+      BranchCurrent = winding*Conductance;
 
       JouleHeating =
       (
-      VoltageDifference(nets[2], nets[1])*
-      VoltageDifference(nets[2], nets[3])*Conductance +
+      winding*
+      winding*Conductance +
       0
       );
     }

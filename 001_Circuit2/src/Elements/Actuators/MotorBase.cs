@@ -13,7 +13,7 @@ namespace Circuit2.Elements.Actuators
   public abstract class MotorBase : CircuitElement
   {
     private readonly Port rotor;
-    public Port Rotor { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public Port Rotor { [MethodImpl(MethodImplOptions.NoInlining)] get { return rotor; } }
     private readonly int rotorPortIndex;
 
     protected double lastRads = 0;
@@ -26,9 +26,9 @@ namespace Circuit2.Elements.Actuators
     {
       [MethodImpl(MethodImplOptions.NoInlining)] get
       {
-        // The motor is considered running only when ports 3 and 1 differ by more than 1 mV;
+        // The motor is considered running only when ports 0 and 1 differ by more than 1 mV;
         // otherwise Update is skipped.
-        return VoltageDifference(3, 1) > 0.001;
+        return VoltageDifference(0, 1) > 0.001;
       }
     }
 
@@ -36,7 +36,33 @@ namespace Circuit2.Elements.Actuators
     protected MotorBase(int rotorPortIndex)
     {
       this.rotorPortIndex = rotorPortIndex;
+      rotor = new Port("Rotor");
     }
+
+    /// <summary>
+    /// The back EMF over the shaft's speed, in volts per radian a second.
+    /// </summary>
+    [JsonIgnore]
+    [InspectorIgnore]
+    protected virtual double Kv => 0;
+
+    /// <summary>
+    /// The motor's body: the hole drilled through its mount, and the lengths of its shaft and of
+    /// the rail it sits on.
+    /// </summary>
+    [JsonIgnore]
+    [InspectorIgnore]
+    public double DrillDiameter { get; protected set; }
+
+    [JsonIgnore]
+    [InspectorIgnore]
+    public double ShaftLength { get; protected set; }
+
+    [JsonIgnore]
+    [InspectorIgnore]
+    public double RailLength { get; protected set; }
+
+    public override double Current => BranchCurrent;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void SetRotorPort()
@@ -60,7 +86,7 @@ namespace Circuit2.Elements.Actuators
       // A null joint is ignored; otherwise its velocity is zeroed and the owning bone marked dirty
       // so the pose is recomputed.
       if (j == null) return;
-      j.Velocity = 0;
+      j.TargetAngularVelocity = 0;
       if (j.Parent is Bone b)
       {
         b.Dirty = true;

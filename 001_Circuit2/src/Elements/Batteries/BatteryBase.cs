@@ -103,8 +103,9 @@ namespace Circuit2.Elements.Batteries
 
         public override void Stamp (Simulation simulation, int [] nets, int [] volts)
         {
-            // Stamps the single voltage source declared by VoltageSourceCount onto the first net.
-            simulation.Stamp (nets [0], volts [0], -1);
+            // Stamps the single voltage source declared by VoltageSourceCount from the negative
+            // port to the positive one, at the rated voltage.
+            simulation.StampVoltageSource (nets [1], nets [0], volts [0], Voltage);
         }
 
         public override void Update (ref UpdateInfo info)

@@ -14,6 +14,19 @@ namespace Circuit2.Elements.Switches {
 
 		protected override void UpdateSwitchTransform() {}
 
+		protected override SCNNode GetBodyGeometry() => GetBoxBody();
+
+		/// <summary>
+		/// The slider: a third of the body's length, standing out of its top.
+		/// </summary>
+		protected override SCNNode GetSwitchGeometry() {
+			var f = Frame;
+			var slider = SCNNode.FromGeometry(SCNBox.Create((nfloat)(f.Width / 3), (nfloat)f.Height, (nfloat)(f.Depth / 2), 0));
+			slider.Geometry.FirstMaterial = materials[PropertyIDs.switchFront];
+			slider.Position = new SCNVector3(0, (float)f.Height, 0);
+			return slider;
+		}
+
 		/// <summary>
 		/// The contact slides 11 units along Direction, and the sign follows IsOpen, so toggling
 		/// moves every post by 22 units.
@@ -32,7 +45,7 @@ namespace Circuit2.Elements.Switches {
 
 		protected override void UpdateBodyMaterial() {
 			materialVertices[PropertyIDs.body].SetUpdated(materials[PropertyIDs.body],
-				MaterialVertexArray.GetEffectColor(Selected, IsMouseElm, color.color));
+				MaterialVertexArray.GetEffectColor(IsSelected, CurrentViewMode == ViewMode.Hover, Color));
 		}
 		
 		protected override void UpdateSwitchMaterial() {

@@ -8,7 +8,25 @@ namespace Circuit2.Elements.Switches {
 		public override int NumPositions { get; } = 2;
 
 		public SpdtSwitch() {
+			// The common contact and the two it throws between.
+			con1 = Contact("1");
+			con2 = Contact("2");
+			con3 = Contact("3");
+			// The contacts stand a quarter of the length apart along the switch.
+			con1.Dx = -Frame.Width / 4;
+			con3.Dx = Frame.Width / 4;
+			SetPorts(new[] { con1, con2, con3 });
 		}
+
+		/// <summary>
+		/// The resistance of a closed contact, in ohms.
+		/// </summary>
+		const double resistanceComplement = 0.05;
+
+		/// <summary>
+		/// The inner node the open contact leads to.
+		/// </summary>
+		public override int InternalNodeCount => 1;
 
 		public override int VoltageSourceCount { get; } = 1;
 		/// <summary>

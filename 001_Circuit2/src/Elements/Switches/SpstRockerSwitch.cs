@@ -4,6 +4,7 @@ using SceneKit;
 using UIKit;
 using Circuit2.Utilities;
 using Metal;
+using CircuitTouchLib;
 
 namespace Circuit2.Elements.Switches {
 	/// <summary>
@@ -17,6 +18,22 @@ namespace Circuit2.Elements.Switches {
 		
 		public SpstRockerSwitch() {
 			Flags |= ElementFlags.Vertical;
+		}
+
+		/// <summary>
+		/// The rocker, and the point on it that faces the pressing finger.
+		/// </summary>
+		readonly SCNNode switchOuterNormalNode = SCNNode.Create(), posturePortForNormalNode = SCNNode.Create();
+
+		protected override SCNNode GetBodyGeometry() => GetBoxBody();
+
+		protected override SCNNode GetSwitchGeometry() {
+			var f = Frame;
+			switchOuterNormalNode.Geometry = SCNBox.Create((nfloat)(f.Width * 0.8), (nfloat)(f.Height * 0.5), (nfloat)(f.Depth * 0.6), 0);
+			switchOuterNormalNode.Geometry.FirstMaterial = materials[PropertyIDs.switchFront];
+			if (posturePortForNormalNode.ParentNode == null)
+				switchOuterNormalNode.AddChildNode(posturePortForNormalNode);
+			return switchOuterNormalNode;
 		}
 
 		protected override void UpdateSwitchTransform() {
@@ -45,7 +62,7 @@ namespace Circuit2.Elements.Switches {
 
 		protected override void UpdateBodyMaterial() {
 			materialVertices[PropertyIDs.body].SetUpdated(materials[PropertyIDs.body],
-				MaterialVertexArray.GetEffectColor(Selected, IsMouseElm, color.color));
+				MaterialVertexArray.GetEffectColor(IsSelected, CurrentViewMode == ViewMode.Hover, Color));
 		}
 		
 		protected override void UpdateSwitchMaterial() {

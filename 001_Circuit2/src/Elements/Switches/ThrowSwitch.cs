@@ -55,20 +55,87 @@ namespace Circuit2.Elements.Switches
             set => SetProperty(ref position, value);
         }
 
-        public UIKit.UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref color, value); }
+        public UIKit.UIColor Color { get => color; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref color, value); }
 
         /// <summary>
         /// Width of switch in UI world (meters).
         /// </summary>
-        public double Width { [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref width, value); }
+        public double Width { get => width; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref width, value); }
         /// <summary>
         /// Height of switch in UI world (meters).
         /// </summary>
-        public double Height { [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref height, value); }
+        public double Height { get => height; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref height, value); }
         /// <summary>
         /// Length of switch in UI world (meters).
         /// </summary>
-        public double Length { [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref length, value); }
+        public double Length { get => length; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref length, value); }
+
+        /// <summary>
+        /// Open while the switch is off: its contacts do not touch.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public bool IsOpen { get => !On; set => On = !value; }
+
+        /// <summary>
+        /// The contacts the wires attach to, and the points on the moving part that close them.
+        /// </summary>
+        protected Port con1, con2, con3;
+        protected SCNNode com1 = SCNNode.Create(), com2 = SCNNode.Create();
+
+        /// <summary>
+        /// Where the contacts sit, in the order of the ports.
+        /// </summary>
+        protected SCNVector3[] ConnectionPosts => connectionPosts ??= new SCNVector3[Ports.Count];
+
+        SCNVector3[] connectionPosts;
+
+        /// <summary>
+        /// Where the body sits in the part, the way it lies, and the way across it on the ground.
+        /// </summary>
+        protected SCNVector3 Position => GeometryNode.Position;
+
+        protected SCNVector3 Direction => Flags.HasFlag(CircuitTouchLib.ElementFlags.Horizontal) ? SCNVector3.UnitX : SCNVector3.UnitZ;
+
+        protected SCNVector3 Normal => SCNVector3.Cross(SCNVector3.UnitY, Direction);
+
+        /// <summary>
+        /// The switch's size: its length along X, height and width.
+        /// </summary>
+        protected override ElementFrame Frame => new ElementFrame(length, height, width);
+
+        /// <summary>
+        /// A contact of the switch, as the wires attach to it.
+        /// </summary>
+        protected static Port Contact(string name)
+        {
+            var p = new Port(name);
+            p.Set(Port.Type.Lug, SCNVector3.Zero, SCNVector3.Zero, 0.25,
+                HitBox.Expansion.Both, HitBox.Expansion.Both, HitBox.Expansion.Both, 0.005, CircuitTouchLib.Material.Type.Lead);
+            return p;
+        }
+
+        /// <summary>
+        /// A body the size of the frame, with rounded edges.
+        /// </summary>
+        protected SCNNode GetBoxBody()
+        {
+            var f = Frame;
+            var body = SCNNode.FromGeometry(SCNBox.Create((nfloat)f.Width, (nfloat)f.Height, (nfloat)f.Depth, (nfloat)(f.Radius / 2)));
+            body.Geometry.FirstMaterial = materials[CircuitTouchLib.PropertyIDs.body];
+            return body;
+        }
+
+        protected override void OnPropertyChanged(string propertyName)
+        {
+            base.OnPropertyChanged(propertyName);
+            if (propertyName == nameof(SwitchPosition) || propertyName == nameof(On))
+            {
+                // The contacts move, and the circuit is worked out again with them.
+                OnSwitchPositionChanged();
+                Circuit?.Simulator.SetNeedsAnalysis();
+            }
+        }
 
         UIKit.UIColor color;
 
@@ -199,27 +266,27 @@ namespace Circuit2.Elements.Switches
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public SpstSwitch()
 		{
+			// Two contacts, closed by the two points of the moving part.
+			con1 = Contact("1");
+			con2 = Contact("2");
+			SetPorts(new[] { con1, con2 });
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnSwitchPositionChanged()
         {
-            var oldNeedsRemove = CirSim.needsRemove;
             base.OnSwitchPositionChanged();
-            // Keeps a pending removal that was set before this change from being cleared by
-            // base.OnSwitchPositionChanged.
-            CirSim.needsRemove = CirSim.needsRemove || oldNeedsRemove;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public override void Stamp(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void Stamp(Simulation simulation, int[] nets, int[] volts)
         {
-            // At position 0 a zero-volt source joins ports 0 and 2; the count below must stay in
+            // While on, a zero-volt source joins ports 0 and 1; the count below must stay in
             // step with this.
-            if (SwitchPosition == 0) CirSim.sim.stampVoltageSource(nets[Ports[0].Index], nets[Ports[2].Index], -1, 0);
+            if (SwitchPosition != 0) simulation.StampVoltageSource(nets[Ports[0].Index], nets[Ports[1].Index], volts[0], 0);
         }
 
-        public override int VoltageSourceCount => SwitchPosition == 0 ? 1 : 0;
+        public override int VoltageSourceCount => SwitchPosition != 0 ? 1 : 0;
 
         /// <summary>
         /// Toggle switch between its two positions.
