@@ -24,7 +24,7 @@ namespace Foundation
 		public string Selector { get; set; }
 	}
 
-	public class NSObject : IDisposable
+	public partial class NSObject : IDisposable
 	{
 		static long nextHandle;
 
@@ -40,7 +40,7 @@ namespace Foundation
 		public virtual string Description => GetType ().Name;
 	}
 
-	public class NSString : NSObject
+	public partial class NSString : NSObject
 	{
 		readonly string value;
 

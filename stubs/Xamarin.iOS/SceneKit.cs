@@ -288,7 +288,7 @@ namespace SceneKit
 		public override string ToString () => $"{Row0}\n{Row1}\n{Row2}\n{Row3}";
 	}
 
-	public class SCNNode : NSObject
+	public partial class SCNNode : NSObject
 	{
 		readonly List<SCNNode> children = new List<SCNNode> ();
 		SCNVector3 position, scale = SCNVector3.One;
@@ -841,7 +841,7 @@ namespace SceneKit
 	{
 	}
 
-	public class SCNCamera : NSObject
+	public partial class SCNCamera : NSObject
 	{
 		public static SCNCamera Create () => new SCNCamera ();
 
@@ -858,7 +858,13 @@ namespace SceneKit
 		public bool AutomaticallyAdjustsZRange { get; set; }
 	}
 
-	public enum SCNLightType { Ambient, Omni, Directional, Spot, Ies, Probe, Area }
+	public static class SCNLightType
+	{
+		public static readonly NSString Ambient = new NSString ("ambient");
+		public static readonly NSString Omni = new NSString ("omni");
+		public static readonly NSString Directional = new NSString ("directional");
+		public static readonly NSString Spot = new NSString ("spot");
+	}
 
 	public enum SCNShadowMode { Forward, Deferred, Modulated }
 
@@ -871,6 +877,15 @@ namespace SceneKit
 		public nfloat Intensity { get; set; } = 1000;
 		public bool CastsShadow { get; set; }
 		public SCNShadowMode ShadowMode { get; set; }
+		public UIKit.UIColor ShadowColor { get; set; }
+		public nfloat ShadowRadius { get; set; } = 3;
+		public nuint ShadowSampleCount { get; set; } = 1;
+		public double ZNear { get; set; } = 1;
+		public double ZFar { get; set; } = 100;
+		public nfloat AttenuationStartDistance { get; set; }
+		public nfloat AttenuationEndDistance { get; set; }
+		public nfloat FalloffStart { get; set; }
+		public nfloat FalloffEnd { get; set; }
 	}
 
 	public class SCNParticleSystem : NSObject
@@ -966,7 +981,7 @@ namespace SceneKit
 			new SCNPhysicsSliderJoint { BodyA = bodyA, AxisA = axisA, AnchorA = anchorA, BodyB = bodyB, AxisB = axisB, AnchorB = anchorB };
 	}
 
-	public class SCNPhysicsWorld : NSObject
+	public partial class SCNPhysicsWorld : NSObject
 	{
 		readonly List<SCNPhysicsBehavior> behaviors = new List<SCNPhysicsBehavior> ();
 
@@ -993,7 +1008,7 @@ namespace SceneKit
 		public static void SetAnimationTimingFunction (CoreAnimation.CAMediaTimingFunction function) { }
 	}
 
-	public class SCNScene : NSObject
+	public partial class SCNScene : NSObject
 	{
 		public static SCNScene Create () => new SCNScene ();
 
@@ -1023,7 +1038,7 @@ namespace SceneKit
 	/// Draws nothing. While it is playing, the main run loop ticks it about 60 times a second: each tick calls
 	/// the renderer delegate's Update, then DidSimulatePhysics, with the time in seconds.
 	/// </summary>
-	public class SCNView : UIKit.UIView, ISCNSceneRenderer
+	public partial class SCNView : UIKit.UIView, ISCNSceneRenderer
 	{
 		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew ();
 

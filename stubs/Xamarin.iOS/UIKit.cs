@@ -78,7 +78,7 @@ namespace UIKit
 		public virtual void WillTerminate (UIApplication application) { }
 	}
 
-	public class UIResponder : NSObject
+	public partial class UIResponder : NSObject
 	{
 		public virtual NSUndoManager UndoManager { get; } = new NSUndoManager ();
 	}
@@ -86,7 +86,7 @@ namespace UIKit
 	[Flags]
 	public enum UIKeyModifierFlags { AlphaShift = 1 << 16, Shift = 1 << 17, Control = 1 << 18, Alternate = 1 << 19, Command = 1 << 20, NumericPad = 1 << 21 }
 
-	public class UIFont : NSObject
+	public partial class UIFont : NSObject
 	{
 		UIFont (string name, nfloat size) { Name = name; PointSize = size; }
 
@@ -151,7 +151,7 @@ namespace UIKit
 		public nfloat Scale { get; } = 2;
 	}
 
-	public class UIColor : NSObject
+	public partial class UIColor : NSObject
 	{
 		public UIColor (nfloat red, nfloat green, nfloat blue, nfloat alpha) { CGColor = new CGColor (red, green, blue, alpha); }
 
@@ -163,6 +163,9 @@ namespace UIKit
 
 		public static UIColor FromRGBA (nfloat red, nfloat green, nfloat blue, nfloat alpha) => new UIColor (red, green, blue, alpha);
 
+		/// <summary>Components from 0 to 255.</summary>
+		public static UIColor FromRGB (int red, int green, int blue) => new UIColor (red / 255.0, green / 255.0, blue / 255.0, 1);
+
 		public static UIColor FromCGColor (CGColor color) => new UIColor (color.Components[0], color.Components[1], color.Components[2], color.Alpha);
 
 		public UIColor ColorWithAlpha (nfloat alpha) => new UIColor (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], alpha);
@@ -171,17 +174,15 @@ namespace UIKit
 		public static UIColor Black => new UIColor (0, 1);
 		public static UIColor Clear => new UIColor (0, 0);
 		public static UIColor Gray => new UIColor (0.5, 1);
-		public static UIColor Red => FromRGB (1, 0, 0);
-		public static UIColor Green => FromRGB (0, 1, 0);
-		public static UIColor Blue => FromRGB (0, 0, 1);
-		public static UIColor Cyan => FromRGB (0, 1, 1);
-		public static UIColor Yellow => FromRGB (1, 1, 0);
-		public static UIColor Magenta => FromRGB (1, 0, 1);
+		public static UIColor Red => new UIColor (1, 0, 0, 1);
+		public static UIColor Green => new UIColor (0, 1, 0, 1);
+		public static UIColor Blue => new UIColor (0, 0, 1, 1);
+		public static UIColor Cyan => new UIColor (0, 1, 1, 1);
+		public static UIColor Yellow => new UIColor (1, 1, 0, 1);
+		public static UIColor Magenta => new UIColor (1, 0, 1, 1);
 		public static UIColor Orange => FromRGB (1, 0.5, 0);
 		public static UIColor Purple => FromRGB (0.5, 0, 0.5);
 		public static UIColor Brown => FromRGB (0.6, 0.4, 0.2);
-		public static UIColor DarkGray => new UIColor (1.0 / 3, 1);
-		public static UIColor LightGray => new UIColor (2.0 / 3, 1);
 
 		/// <summary>Makes the colour the fill of the current context; nothing is drawn.</summary>
 		public void SetFill () { }
@@ -191,29 +192,16 @@ namespace UIKit
 		public override int GetHashCode () => HashCode.Combine (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], CGColor.Components[3]);
 	}
 
-	public class UIImage : NSObject
+	public partial class UIImage : NSObject
 	{
 		public static UIImage FromBundle (string name) => null;
 
+		/// <summary>An image read from a file: here the file's path, kept when the file exists.</summary>
+		public static UIImage FromFile (string filename) => System.IO.File.Exists (filename) ? new UIImage { FileName = filename } : null;
+
+		public string FileName { get; private set; }
+
 		public CGSize Size { get; internal set; }
-	}
-
-	/// <summary>Image contexts give images of the size asked for; nothing is drawn into them.</summary>
-	public static class UIGraphics
-	{
-		[ThreadStatic] static Stack<(CGContext Context, CGSize Size)> contexts;
-
-		public static void BeginImageContextWithOptions (CGSize size, bool opaque, nfloat scale)
-		{
-			(contexts ??= new Stack<(CGContext, CGSize)> ()).Push ((new CGContext (), size));
-		}
-
-		public static CGContext GetCurrentContext () => contexts != null && contexts.Count > 0 ? contexts.Peek ().Context : null;
-
-		public static UIImage GetImageFromCurrentImageContext () =>
-			contexts != null && contexts.Count > 0 ? new UIImage { Size = contexts.Peek ().Size } : null;
-
-		public static void EndImageContext () => contexts?.Pop ();
 	}
 
 	/// <summary>A path is kept as its points; nothing is drawn.</summary>
@@ -228,7 +216,7 @@ namespace UIKit
 		public void ClosePath () { }
 	}
 
-	public class UIView : UIResponder
+	public partial class UIView : UIResponder
 	{
 		readonly List<UIView> subviews = new List<UIView> ();
 
@@ -292,7 +280,7 @@ namespace UIKit
 		}
 	}
 
-	public class UIViewController : UIResponder
+	public partial class UIViewController : UIResponder
 	{
 		UIView view;
 		bool appeared;
@@ -325,7 +313,11 @@ namespace UIKit
 
 		public UINavigationItem NavigationItem { get; } = new UINavigationItem ();
 
-		public virtual UIPopoverPresentationController PopoverPresentationController => null;
+		UIPopoverPresentationController popover;
+
+		/// <summary>A controller presented as a popover has one; others have none.</summary>
+		public virtual UIPopoverPresentationController PopoverPresentationController =>
+			ModalPresentationStyle == UIModalPresentationStyle.Popover ? popover ??= new UIPopoverPresentationController () : null;
 
 		public virtual void LoadView () { }
 
@@ -378,7 +370,8 @@ namespace UIKit
 		{
 			var presented = PresentedViewController;
 			if (presented != null) {
-				presented.DismissViewController (animated, null);
+				if (presented.PresentedViewController != null)
+					presented.DismissViewController (animated, null);
 				presented.Disappear ();
 				presented.PresentingViewController = null;
 				PresentedViewController = null;
@@ -404,7 +397,7 @@ namespace UIKit
 		public UIBarButtonItem[] RightBarButtonItems { get; set; }
 	}
 
-	public class UINavigationController : UIViewController
+	public partial class UINavigationController : UIViewController
 	{
 		readonly List<UIViewController> stack = new List<UIViewController> ();
 
@@ -471,7 +464,7 @@ namespace UIKit
 
 	public enum UIModalPresentationStyle { FullScreen, PageSheet, FormSheet, CurrentContext, Custom, OverFullScreen, OverCurrentContext, Popover, None = -1, Automatic = -2 }
 
-	public class UIPopoverPresentationController : NSObject
+	public partial class UIPopoverPresentationController : NSObject
 	{
 		public UIBarButtonItem BarButtonItem { get; set; }
 
@@ -524,7 +517,7 @@ namespace UIKit
 		}
 	}
 
-	public class UISwitch : UIView
+	public partial class UISwitch : UIControl
 	{
 		public bool On { get; set; }
 
