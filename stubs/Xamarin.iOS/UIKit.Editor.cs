@@ -574,10 +574,25 @@ namespace UIKit
 		public NSData AsJPEG () => NSData.FromArray (FileName != null && System.IO.File.Exists (FileName) ? System.IO.File.ReadAllBytes (FileName) : new byte[0]);
 	}
 
+	/// <summary>
+	/// No view draws here, so there is a current context only while an image context is open; an image
+	/// context gives an image of the size asked for, with nothing drawn into it.
+	/// </summary>
 	public static class UIGraphics
 	{
-		/// <summary>No view draws here, so there is never a current context.</summary>
-		public static CGContext GetCurrentContext () => null;
+		[ThreadStatic] static Stack<(CGContext Context, CGSize Size)> contexts;
+
+		public static void BeginImageContextWithOptions (CGSize size, bool opaque, nfloat scale)
+		{
+			(contexts ??= new Stack<(CGContext, CGSize)> ()).Push ((new CGContext (), size));
+		}
+
+		public static CGContext GetCurrentContext () => contexts != null && contexts.Count > 0 ? contexts.Peek ().Context : null;
+
+		public static UIImage GetImageFromCurrentImageContext () =>
+			contexts != null && contexts.Count > 0 ? new UIImage { Size = contexts.Peek ().Size } : null;
+
+		public static void EndImageContext () => contexts?.Pop ();
 	}
 }
 
