@@ -184,6 +184,9 @@ namespace UIKit
 		public static UIColor Purple => FromRGB (0.5, 0, 0.5);
 		public static UIColor Brown => FromRGB (0.6, 0.4, 0.2);
 
+		/// <summary>Makes the colour the fill of the current context; nothing is drawn.</summary>
+		public void SetFill () { }
+
 		public override bool Equals (object obj) => obj is UIColor c && c.CGColor.Components.SequenceEqual (CGColor.Components);
 
 		public override int GetHashCode () => HashCode.Combine (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], CGColor.Components[3]);
@@ -197,6 +200,8 @@ namespace UIKit
 		public static UIImage FromFile (string filename) => System.IO.File.Exists (filename) ? new UIImage { FileName = filename } : null;
 
 		public string FileName { get; private set; }
+
+		public CGSize Size { get; internal set; }
 	}
 
 	/// <summary>A path is kept as its points; nothing is drawn.</summary>
