@@ -215,6 +215,30 @@ namespace UIKit
 
 		public void ClosePath () { }
 
+		public nfloat LineWidth { get; set; } = 1;
+
+		public void ApplyTransform (CGAffineTransform transform)
+		{
+			for (var i = 0; i < Points.Count; i++)
+				Points[i] = transform.TransformPoint (Points[i]);
+		}
+
+		/// <summary>Nothing is drawn.</summary>
+		public void Stroke () { }
+
+		/// <summary>An arc is kept as points along it, one every 10 degrees or less.</summary>
+		public static UIBezierPath FromArc (CGPoint center, nfloat radius, nfloat startAngle, nfloat endAngle, bool clockwise)
+		{
+			var path = new UIBezierPath ();
+			var sweep = clockwise ? (endAngle - startAngle + 4 * Math.PI) % (2 * Math.PI) : -((startAngle - endAngle + 4 * Math.PI) % (2 * Math.PI));
+			var n = (int) Math.Ceiling (Math.Abs (sweep) / (Math.PI / 18)) + 1;
+			for (var i = 0; i < n; i++) {
+				var a = startAngle + sweep * i / Math.Max (1, n - 1);
+				path.Points.Add (new CGPoint (center.X + radius * Math.Cos (a), center.Y + radius * Math.Sin (a)));
+			}
+			return path;
+		}
+
 		/// <summary>An oval is kept as the corners of its rectangle.</summary>
 		public static UIBezierPath FromOval (CGRect rect)
 		{

@@ -24,5 +24,7 @@ namespace Circuit2.Elements
 		SpiMosi = 16,
 		SpiMiso = 17,
 		SpiSck = 18,
+		PowerVin3v3 = 19,
+		PowerVin5v = 20,
 	}
 }

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO.Compression;
 using System.Linq;
-using AudioUnit;
 using CircuitTouchLib;
 using CoreGraphics;
 using Newtonsoft.Json;
@@ -33,6 +32,7 @@ namespace Circuit2.Elements.Boards
 
         public UIColor Color
         {
+            get => color;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set => color = value;
         }
@@ -40,6 +40,7 @@ namespace Circuit2.Elements.Boards
         [Utilities.Inspector(Units = "Ω", Min = 0.001, Max = 1000)]
         public double InternalResistance
         {
+            get => internalResistance;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set => internalResistance = value;
         }
@@ -47,6 +48,7 @@ namespace Circuit2.Elements.Boards
         [Utilities.Inspector(Order = 200, IsCode = true)]
         public string ArduinoCode
         {
+            get => arduinoCode;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set => arduinoCode = value;
         }
@@ -56,14 +58,14 @@ namespace Circuit2.Elements.Boards
         {
             // Throws if called before InitializeController has set the controller.
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            get => controller.IsPowerOn;
+            get => controller.IsOn;
         }
 
         [JsonIgnore]
         public string PowerPin
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            get => controller.PowerPin?.Name;
+            get => controller.PowerPins.FirstOrDefault()?.Name;
         }
 
         [JsonIgnore]
@@ -71,7 +73,7 @@ namespace Circuit2.Elements.Boards
         public BoardPin[] DisplayPins
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            get => Utilities.A(controller.BoardInputs);
+            get => controller.Ports.OfType<BoardPin>().ToArray();
         }
 
         [JsonIgnore]
@@ -98,6 +100,29 @@ namespace Circuit2.Elements.Boards
         }
 
         public PinsStyle PinsStyle { set { pinsStyle = value; UpdatePinsStyle(); } }
+
+        /// <summary>
+        /// A board's file by name from the boards that ship with the app, read once; a name the app
+        /// ships no board for (no boards archive is here) gives a file with that name and no data.
+        /// </summary>
+        public static FileData LoadEagleFile(string name)
+        {
+            return boardFileDatas.GetOrAdd(name, n =>
+            {
+                var entry = boardsZip?.GetEntry(n);
+                var bytes = (byte[])null;
+                if (entry != null)
+                {
+                    using (var s = entry.Open())
+                    using (var m = new System.IO.MemoryStream())
+                    {
+                        s.CopyTo(m);
+                        bytes = m.ToArray();
+                    }
+                }
+                return new FileData { FileName = n, Bytes = bytes };
+            });
+        }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected BoardBase()
@@ -134,7 +159,7 @@ namespace Circuit2.Elements.Boards
         /// One voltage source per power pin, so the solver must have the controller before it sizes
         /// the matrix.
         /// </summary>
-        public override int VoltageSourceCount => controller.NumberOfPowerPins;
+        public override int VoltageSourceCount => controller.VoltageSourceCount;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public override void Stamp(Simulation simulator, int[] nets, int[] volts)
@@ -157,11 +182,11 @@ namespace Circuit2.Elements.Boards
             // the circuit.
             try
             {
-                controller.Step(Voltage, nets[0]);
+                controller.DoStep(simulator, nets, volts);
             }
             catch (Exception ex)
             {
-                Utilities.TraceEx(ex);
+                System.Diagnostics.Debug.WriteLine(ex);
             }
         }
 
@@ -182,7 +207,7 @@ namespace Circuit2.Elements.Boards
         {
             // Ports whose name starts with "3" get three connections, others one; every LED is
             // created yellow.
-            controller = ArduinoController.FromParticleBoard(boardName, fileName, Utilities.A<BoardPortDef, Port>(portDefs, p => new Port(count: p.Name.StartsWith("3") ? 3 : 1)), Utilities.A<BoardLedDef, BoardLed>(ledDefs, l => new BoardLed(UIColor.Yellow)));
+            controller = ArduinoController.FromParticleBoard(boardName, fileName, Array.ConvertAll<BoardPortDef, Port>(portDefs, p => new BoardPin(count: p.Name.StartsWith("3") ? 3 : 1) { Name = p.Name, Position = p.Point }), Array.ConvertAll<BoardLedDef, BoardLed>(ledDefs, l => new BoardLed { Name = l.Name, Color = UIColor.Yellow }));
             // Port definitions are kept in order, so UpdatePinsStyle can address them by index.
             for (int i = 0; i < portDefs.Length; ++i)
             {
@@ -227,10 +252,11 @@ namespace Circuit2.Elements.Boards
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UpdateBoardPhysics()
         {
+            InvalidatePhysicsBody();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void BindPinStyle(int i, BoardPortDef pd, Port p)
+        private void BindPinStyle(int i, BoardPortDef pd, BoardPin p)
         {
             SetPinVisibility(i, pd, p);
             // Once the port's child is removed, its definition is hidden and physics is refreshed.
@@ -259,7 +285,7 @@ namespace Circuit2.Elements.Boards
             {
                 // The port matched by name may be null when no output shares the definition's
                 // name.
-                action(index, allPortDefs[index], controller.BoardOutputs.FirstOrDefault(o => o.Name == allPortDefs[index].Name));
+                action(index, allPortDefs[index], controller.Ports.FirstOrDefault(o => o.Name == allPortDefs[index].Name));
             }
         }
 
@@ -267,21 +293,26 @@ namespace Circuit2.Elements.Boards
         {
             public string Name { get; }
 
+            public SCNVector3 Point { get; }
+
+            /// <summary>
+            /// A hidden definition shows no pin.
+            /// </summary>
+            public bool IsHidden { get; set; }
+
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public BoardPortDef(string name, SCNVector3 point)
             {
                 Name = name;
+                Point = point;
             }
         }
 
         protected class BoardLedDef
         {
             private string name;
-            public string Name { set => name = value; }
-            /// <summary>
-            /// The setter ignores the value, so LED transforms are never stored.
-            /// </summary>
-            public SCNMatrix4 Transform { set { } }
+            public string Name { get => name; set => name = value; }
+            public SCNMatrix4 Transform { get; set; }
         }
     }
 }

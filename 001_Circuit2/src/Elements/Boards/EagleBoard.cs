@@ -8,13 +8,11 @@ using SceneKit;
 using System.Collections.Generic;
 using System.Linq;
 using Circuit.Elements;
-using Circuit.Elements.Hidden;
 using Circuit2.FileFormats.Eagle;
 using Foundation;
-using Circuit2.Efl;
 using System.Diagnostics;
-using Circuit.Elements.Passive;
 using Circuit2.Utilities;
+using CLanguage.Interpreter;
 
 namespace Circuit2.Elements.Boards
 {
@@ -32,18 +30,18 @@ namespace Circuit2.Elements.Boards
 		GeoInfo geoInfo;
 
 		/// <summary>
-		/// Each file's archive is unzipped and parsed once; the first entry is read, with retries
-		/// on failure.
+		/// Each file is parsed once.
 		/// </summary>
-		static readonly Utilities.Cache<FileData, EagleFile> readerCache = new Utilities.Cache<FileData, EagleFile>(f => new EagleFile(Retry.Do(() => BoardManipulator.Unzip(f.Data).First())));
+		static readonly Utilities.Cache<FileData, EagleFile> readerCache = new Utilities.Cache<FileData, EagleFile>(f => new EagleXDocumentReader(new System.IO.MemoryStream(f.Bytes)).Read());
 
 		public FileData File
 		{
+			get => file;
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				file = value;
-				InvalidateState();
+				InvalidateGeometryAndMaterial();
 			}
 		}
 
@@ -52,31 +50,75 @@ namespace Circuit2.Elements.Boards
 		{
 		}
 
+		/// <summary>
+		/// Millimetres in the scene's units, and the thickness of a board.
+		/// </summary>
+		const double mm = 0.001 * Global.mm, thickness = 1.6 * mm;
+
+		/// <summary>
+		/// The board as its file draws it: a plate over its outline (the Dimension layer's wires, or
+		/// else its pads) with a pin on top for each pad and SMD of its elements, named by the signal
+		/// that joins the pad, else by element and pad ("JP1.1"). A board whose file holds no data
+		/// (no .brd files ship here for the catalogue's boards) is a blank plate with no pins.
+		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void UpdateGeometry()
 		{
+			var reader = file?.Bytes != null ? readerCache[file] : null;
+			var pads = new List<(string Name, double X, double Y)>();
+			foreach (var e in reader?.Board?.Elements.Where(e => e.Package != null) ?? Enumerable.Empty<Instance>())
+			{
+				var turn = e.Rotation.Degrees * Math.PI / 180;
+				foreach (var pad in e.Package.Children.Where(d => d is Pad || d is Smd))
+				{
+					var (name, x, y) = pad is Pad p ? (p.Name, (double)p.X, (double)p.Y) : (pad.Name, ((Smd)pad).X, ((Smd)pad).Y);
+					x = e.Rotation.Mirror ? -x : x;
+					var signal = reader.Board.Signals.FirstOrDefault(g => g.ContactRefs.Any(c => c.ElementName == e.Name && c.PadName == name));
+					pads.Add((signal?.Name ?? e.Name + "." + name, e.X + x * Math.Cos(turn) - y * Math.Sin(turn), e.Y + x * Math.Sin(turn) + y * Math.Cos(turn)));
+				}
+			}
+			var outline = reader?.Board?.Plain.Children.OfType<FileFormats.Eagle.Wire>().Where(w => w.Layer?.Number == 20).SelectMany(w => new[] { (X: (double)w.X1, Y: (double)w.Y1), (X: (double)w.X2, Y: (double)w.Y2) }).ToList();
+			var corners = outline?.Count > 0 ? outline : pads.Select(p => (p.X, p.Y)).ToList();
+			if (corners.Count == 0)
+			{
+				corners.AddRange(new[] { (0.0, 0.0), (50.0, 30.0) });
+			}
+			double minX = corners.Min(c => c.X), maxX = corners.Max(c => c.X), minY = corners.Min(c => c.Y), maxY = corners.Max(c => c.Y);
+			geoInfo = new GeoInfo
+			{
+				topOffset = new CGPoint(minX, -maxY),
+				bottomOffset = new CGPoint(minX, minY),
+				pointsSize = new Vector2i((int)Math.Ceiling((maxX - minX) * 10), (int)Math.Ceiling((maxY - minY) * 10)),
+				bounds = new NBounds(0, Math.Max(maxX - minX, maxY - minY)),
+			};
+			GeometryNode.Geometry = SCNBox.Create((maxX - minX) * mm, thickness, (maxY - minY) * mm, 0);
+			var pins = pads.Select(p => new BoardPin { Name = p.Name, Position = new SCNVector3((p.X - (minX + maxX) / 2) * mm, thickness / 2, -(p.Y - (minY + maxY) / 2) * mm) }).ToArray();
+			SetPorts(pins);
+			InitializeController(file?.FileName, Name, pins, new BoardLed[0]);
+			SetBoardPhysics(new CGSize((maxX - minX) * mm, (maxY - minY) * mm));
 		}
 
-		static readonly UIKit.UIColor black = Color.FromArgb(0x000421);
+		static readonly UIKit.UIColor black = UIColor.FromRGB(0x00, 0x04, 0x21);
 		static readonly Regex sizeRe = new Regex(@"([0-9.]+)in ([0-9.]+)in");
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void DisposeBuffersAndTextures()
 		{
+			base.DisposeBuffersAndTextures();
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void PrintSize()
 		{
-			Debug.WriteLine($"{this.file.OriginalFileName} ({this.holder.TotalWidth:0.000}, {this.holder.TotalHeight:0.000})");
+			Debug.WriteLine($"{this.file.FileName} ({this.Frame.Width:0.000}, {this.Frame.Depth:0.000})");
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		void AddPackage3D(SCNNode gn, Instance e, CGPoint offset)
 		{
-			var pi = new MaterialNodeInfo (e.StableId)
-			           .WithGeo(new GeoPackages(e.Package().Name).NGeo)
-			           .At(e.X - offset.X, -e.Y - offset.Y, e.Rotation.Angle, e.Rotation.MirrorY)
+			var pi = new MaterialNodeInfo (e.Name)
+			           .WithGeo(new GeoPackages(e.Package.Name).NGeo)
+			           .At(e.X - offset.X, -e.Y - offset.Y, e.Rotation.Degrees, e.Rotation.Mirror)
 			           .WithScale(1, -1, -1);
 
 			var node = Scene.New(pi.Id, Generator.BToM(pi));
@@ -88,19 +130,48 @@ namespace Circuit2.Elements.Boards
 		static readonly UIFont fb = UIFont.FromName("Helvetica-Bold", 0.2f);
 		const float wscale = 1.25f;
 
+		/// <summary>
+		/// The plate in the board's colour; its top and bottom show what the file draws on each
+		/// side (a blank board shows its colour).
+		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected override void UpdateMaterial()
 		{
+			var side = SCNMaterial.Create();
+			side.Diffuse.Contents = color;
+			GeometryNode.Geometry.Materials = new[] { side, side, side, side, Side(true), Side(false) };
+		}
+
+		SCNMaterial Side(bool isTop)
+		{
+			var m = SCNMaterial.Create();
+			m.Diffuse.Contents = color;
+			if (file?.Bytes == null)
+			{
+				return m;
+			}
+			UIGraphics.BeginImageContextWithOptions(new CGSize(geoInfo.pointsSize.X, geoInfo.pointsSize.Y), false, 1);
+			try
+			{
+				// Bottom layers (16 and those named b...) show underneath, the others on top.
+				DrawElements(file, e => (e.Layer?.Number == 16 || e.Layer?.Name?.StartsWith("b") == true) != isTop, geoInfo, isTop, 0, UIGraphics.GetCurrentContext());
+				m.Diffuse.Contents = UIGraphics.GetImageFromCurrentImageContext();
+			}
+			finally
+			{
+				UIGraphics.EndImageContext();
+			}
+			return m;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		static void DrawElements(Material material, Predicate<DrawingElement> predicate, GeoInfo info, bool isTop, int colorId, CGContext c)
+		static void DrawElements(FileData file, Predicate<DrawingElement> predicate, GeoInfo info, bool isTop, int colorId, CGContext c)
 		{
-			var reader = readerCache[material.FileData];
+			var reader = readerCache[file];
 			// The layer with color 24 is looked up only for boards whose bounds span at least 10
 			// units; smaller boards draw no text.
 			var dimensionLayer = info.bounds.Max - info.bounds.Min >= 10 ?
-				reader.Drawing.Board.Layers.FirstOrDefault(z => z.Color == 24) : null;
+				reader.Layers.FirstOrDefault(z => z.Color == 24) : null;
 
 			Debug.WriteLine($"DimensionLayer={dimensionLayer}");
 
@@ -118,11 +189,11 @@ namespace Circuit2.Elements.Boards
 					}
 					else if (le is Pad pad)
 					{
-						return pad.Material;
+						return pad.Layer.Color;
 					}
 					else if (t)
 					{
-						if (le is Wire w)
+						if (le is FileFormats.Eagle.Wire w)
 						{
 							return w.Layer.Color;
 						}
@@ -156,13 +227,11 @@ namespace Circuit2.Elements.Boards
 
 				if (dimensionLayer != null)
 				{
-					foreach (var z in (from d in reader.Drawing.Board.Elements
-						where d.YourType() == YourType.Text
-						select d).Cast<Text>())
+					foreach (var z in reader.Board.Plain.Children.OfType<Text>())
 					{
 						c.SetStrokeColor(new CGColor(z.Layer.Color / 255f, 0, 0));
 						c.SelectFont(fb.Name, 0.2f, CGTextEncoding.MacRoman);
-						c.ShowTextAtPoint(z.X - info.topOffset.X, z.Y + info.topOffset.Y, z.Contents.Replace ("\\", ""));
+						c.ShowTextAtPoint(z.X - info.topOffset.X, z.Y + info.topOffset.Y, z.Value.Replace ("\\", ""));
 					}
 				}
 			}, spare2: (gf) =>
@@ -173,28 +242,30 @@ namespace Circuit2.Elements.Boards
 
 			// Ratsnest layer wires, element wires mirrored in Y, and tPlace package wires placed
 			// by their instance transform are drawn together, thinnest first.
-			DrawWires((from w in (from de in reader.Drawing.Board.Elements
-				where de.YourType() == YourType.Layer
-				select de as Layer).SelectMany(z => z)
-				where w.Layer.Is("Ratsnest")
+			DrawWires((from w in reader.Board.Signals.SelectMany(z => z.Children).OfType<FileFormats.Eagle.Wire>()
+				where w.Layer.Name == "Ratsnest"
 				let transformOffset = isTop ? info.topOffset : info.bottomOffset
 				select (w, new CGAffineTransform(1, 0, 0, 1, transformOffset.X, transformOffset.Y))).Concat((
-				from b in reader.Drawing.Board.Elements
-				where b.YourType() == YourType.Element
-				from w in (IEnumerable<DrawingElement>)(b as Element)
-				where w.YourType() == YourType.Wire
-				select (w as Wire, CGAffineTransform.MakeScale(1, -1))).Concat(
-				from pi in reader.Pcb.Elements
-				where pi.PackageInstance != null
+				from w in reader.Board.Plain.Children.OfType<FileFormats.Eagle.Wire>()
+				select (w, CGAffineTransform.MakeScale(1, -1))).Concat(
+				from pi in reader.Board.Elements
+				where pi.Package != null
 				let pa = pi.Package
-				from w in pa.Wires.Where(z => z.Layer.Is("tPlace"))
-				select (w, Utilities.CGAffineTransform.XY (pi.PackageInstance.X - info.topOffset.X, -pi.PackageInstance.Y -info.topOffset.Y,pi.PackageInstance.Rotation.Angle, pi.PackageInstance.Rotation.MirrorY,
-					pi.PackageInstance.Rotation.Flip))))
-				.OrderBy(z => z.Item1.width).ToList(), c);
+				from w in pa.Children.OfType<FileFormats.Eagle.Wire>().Where(z => z.Layer.Name == "tPlace")
+				select (w, XY (pi.X - info.topOffset.X, -pi.Y -info.topOffset.Y,pi.Rotation.Degrees, pi.Rotation.Mirror,
+					pi.Rotation.Spin))))
+				.OrderBy(z => z.Item1.Width).ToList(), c);
 		}
 
+		/// <summary>
+		/// A package's drawing mirrored, turned by its degrees and moved to (x, y); spinning
+		/// turns only text.
+		/// </summary>
+		static CGAffineTransform XY(double x, double y, double degrees, bool mirror, bool spin) =>
+			CGAffineTransform.Multiply(CGAffineTransform.Multiply(CGAffineTransform.MakeScale(mirror ? -1 : 1, 1), CGAffineTransform.MakeRotation(degrees * Math.PI / 180)), CGAffineTransform.MakeTranslation(x, y));
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		static void DrawWires(List<(Wire, CGAffineTransform)> wires, CGContext c)
+		static void DrawWires(List<(FileFormats.Eagle.Wire, CGAffineTransform)> wires, CGContext c)
 		{
 			foreach (var wire in wires)
 			{
@@ -204,7 +275,7 @@ namespace Circuit2.Elements.Boards
 
 					// A zero curve draws a straight segment; otherwise the wire is drawn as an arc
 					// whose sweep is the curve value, taking the long way past 180.
-					if (w.Curve.Length1 == 0)
+					if ((w.Curve ?? 0) == 0)
 					{
 						c.AddLines(new[]
 						{
@@ -215,14 +286,14 @@ namespace Circuit2.Elements.Boards
 					}
 					else
 					{
-						var angleComt = Wire.CalculateCoordinate(w.X1, w.Y1, w.X2, w.Y2, w.Curve.Length1);
+						var angleComt = FileFormats.Eagle.Wire.CalculateCoordinate(w.X1, w.Y1, w.X2, w.Y2, w.Curve.Value);
 						var path = UIBezierPath.FromArc(new CGPoint(angleComt.X, angleComt.Y), angleComt.Ray,
-							                angleComt.StartAngle, angleComt.EndAngle, w.Curve.Length1 > 180);
+							                angleComt.StartAngle, angleComt.EndAngle, w.Curve > 180);
 
-						c.SetLineWidth((float) w.width);
-						path.LineWidth = (float) w.width;
+						c.SetLineWidth((float) w.Width);
+						path.LineWidth = (float) w.Width;
 
-						if (w.Curve.Length1 < 0)
+						if (w.Curve < 0)
 						{
 							// Negative curves rescale the arc so its bounding box spans from the
 							// second end point to the first, with the origin at the second end
@@ -234,11 +305,11 @@ namespace Circuit2.Elements.Boards
 
 							var f2 = new CGAffineTransform(
 								xx: (fx - fx2) /
-								    (path.Points().Max(p => p.X) - path.Points().Min(p => p.X)),
+								    (path.Points.Max(p => p.X) - path.Points.Min(p => p.X)),
 								yx: 0,
 								xy: 0,
 								yy: (fy - fy2) /
-								    (path.Points().Max(p => p.Y) - path.Points().Min(p => p.Y)),
+								    (path.Points.Max(p => p.Y) - path.Points.Min(p => p.Y)),
 								x0: fx, y0: fy);
 
 							var newP = Scene.Transformed(path, f2);
@@ -298,6 +369,11 @@ namespace Circuit2.Elements.Boards
 		public virtual ulong MinSimBandwidth { get; }
 		public bool IsOn { get => isOn; protected set => isOn = value; }
 		public BoardPin[] PowerPins => powerPins;
+
+		/// <summary>
+		/// The number-th pin of the name, counting from 1.
+		/// </summary>
+		public BoardPin this[string name, int number] => ports?.OfType<BoardPin>().Where(p => p.Name == name).ElementAtOrDefault(number - 1);
 		public bool Is3V { get; }
 		public double GroundVoltage => groundVoltage;
 		public double Current { get; }
@@ -327,21 +403,21 @@ namespace Circuit2.Elements.Boards
 			// throwing.
 			var pins = ports?.OfType<BoardPin>().ToArray() ?? new BoardPin[0];
 
-			gnds = pins.Where(z => z.ElectricalType == PortElectricalType.Ground).ToArray();
-			allv3s = pins.Where(z => z.ElectricalType == PortElectricalType.Power3v3 || z.ElectricalType == PortElectricalType.PowerVin3v3).ToArray();
-			v3s = pins.Where(z => z.ElectricalType == PortElectricalType.Power3v3).ToArray();
-			vdds = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVdd3v3).ToArray();
-			allv5s = pins.Where(z => z.ElectricalType == PortElectricalType.Power5v || z.ElectricalType == PortElectricalType.PowerVin5v).ToArray();
-			v5s = pins.Where(z => z.ElectricalType == PortElectricalType.Power5v).ToArray();
-			vccs = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVccBuck3v3).ToArray();
-			vusbs = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVccBuck5v).ToArray();
+			gnds = pins.Where(z => z.ElectricalType == PortElectricalType.Gnd).ToArray();
+			allv3s = pins.Where(z => z.ElectricalType == PortElectricalType.V3 || z.ElectricalType == PortElectricalType.PowerVin3v3).ToArray();
+			v3s = pins.Where(z => z.ElectricalType == PortElectricalType.V3).ToArray();
+			vdds = pins.Where(z => z.ElectricalType == PortElectricalType.Vdd).ToArray();
+			allv5s = pins.Where(z => z.ElectricalType == PortElectricalType.V5 || z.ElectricalType == PortElectricalType.PowerVin5v).ToArray();
+			v5s = pins.Where(z => z.ElectricalType == PortElectricalType.V5).ToArray();
+			vccs = pins.Where(z => z.ElectricalType == PortElectricalType.Vcc).ToArray();
+			vusbs = pins.Where(z => z.ElectricalType == PortElectricalType.Vusb).ToArray();
 			allvins = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.PowerVin5v).ToArray();
-			vins = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVin).ToArray();
-			vbats = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVccBuckBat).ToArray();
+			vins = pins.Where(z => z.ElectricalType == PortElectricalType.Vin).ToArray();
+			vbats = pins.Where(z => z.ElectricalType == PortElectricalType.Vbat).ToArray();
 
 			// PowerVin3v3 is tested twice; the set is VIN 3.3 V, VIN 5 V and the two buck types,
 			// so plain Power3v3/Power5v pins are derived rails, not sources.
-			powerPins = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.PowerVccBuck3v3 || z.ElectricalType == PortElectricalType.PowerVin5v || z.ElectricalType == PortElectricalType.PowerVccBuck5v).ToArray();
+			powerPins = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.Vcc || z.ElectricalType == PortElectricalType.PowerVin5v || z.ElectricalType == PortElectricalType.Vusb).ToArray();
 
 			// Initialize runs from the base constructor, before a subclass constructor body has
 			// set its own fields.
@@ -358,7 +434,7 @@ namespace Circuit2.Elements.Boards
 			setNeedsAnalysis?.Invoke();
 		}
 
-		public virtual int VoltageSourceCount { get; }
+		public virtual int VoltageSourceCount => PowerPins.Count(z => z.Connections.Any());
 
 		public virtual void Stamp(Simulation simulation, int[] nets, int[] volts)
 		{
@@ -373,15 +449,15 @@ namespace Circuit2.Elements.Boards
 				// Connections[0] is taken as the source's other end; the Any() filter above
 				// ensures it exists.
 				var from = nets[v.Connections[0]];
-				var to = nets[v.NetId];
+				var to = nets[v.Index];
 
-				simulation.stampVoltageSource(from, to, volts[voltageSourceIndex]);
+				simulation.StampVoltageSource(from, to, volts[voltageSourceIndex]);
 				v.OffsetVoltage = 0;
 				v.Current = 0;
 
 				// The internal resistance is stamped in parallel with each source; its value comes
 				// from the InternalResistance setter, which also requests a new analysis.
-				simulation.stampResistor(to, from, internalResistance);
+				simulation.StampResistor(to, from, internalResistance);
 
 				if (v.Voltage == 0)
 				{
@@ -395,7 +471,7 @@ namespace Circuit2.Elements.Boards
 				voltageSourceIndex++;
 			}
 
-			gndsConnected = gnds.Where(z => z.Connected).ToArray();
+			gndsConnected = gnds.Where(z => z.HasConnection).ToArray();
 
 			// Sized by the count of stamped sources and filled in the same order, so index x in
 			// SetCurrent matches volts[x].
@@ -449,57 +525,57 @@ namespace Circuit2.Elements.Boards
 			// threshVoltage; VIN pins count one volt below their reading and 5 V/VBUS pins are
 			// scaled by vcc5to3v3. If no listed pin is connected, Average() throws on the empty
 			// sequence.
-			var is3V = allv3s.Where(z => z.Connected).Select(z => z.Voltage).Concat(allvins.Where(z => z.Connected).Select(z => z.Voltage - 1)).Concat(v5s.Where(z => z.Connected).Select(z => Constants.vcc5to3v3 * z.Voltage)).Concat(vusbs.Where(z => z.Connected).Select(z => Constants.vcc5to3v3 * z.Voltage)).Average() >= threshVoltage;
+			var is3V = allv3s.Where(z => z.HasConnection).Select(z => z.Voltage).Concat(allvins.Where(z => z.HasConnection).Select(z => z.Voltage - 1)).Concat(v5s.Where(z => z.HasConnection).Select(z => Constants.vcc5to3v3 * z.Voltage)).Concat(vusbs.Where(z => z.HasConnection).Select(z => Constants.vcc5to3v3 * z.Voltage)).Average() >= threshVoltage;
 
 			if (is3V)
 			{
-				v3s.Each(z =>
+				Array.ForEach(v3s, z =>
 				{
 					// Derived 3.3 V rail from a 5 V-driven board: output 3.3 gives 3.4/3*3.3 - 0.8
 					// = 2.94 V, clamped at zero so low outputs never go negative.
-					z.Voltage = (float)Math.Max(3.4 / 3 * z.OutputVoltage - 0.8, 0);
+					z.SetVoltage((float)Math.Max(3.4 / 3 * z.OutputVoltage - 0.8, 0));
 				});
-				v5s.Each(z =>
+				Array.ForEach(v5s, z =>
 				{
-					z.Voltage = z.OutputVoltage;
+					z.SetVoltage(z.OutputVoltage);
 				});
 			}
 			else
 			{
-				v3s.Each(z =>
+				Array.ForEach(v3s, z =>
 				{
-					z.Voltage = z.OutputVoltage;
+					z.SetVoltage(z.OutputVoltage);
 				});
-				v5s.Each(z =>
+				Array.ForEach(v5s, z =>
 				{
 					// Derived 5 V rail from a 3.3 V-driven board: output 3.4 gives 5/3.4*3.4 - 1.5
 					// = 3.5 V, clamped at zero.
-					z.Voltage = (float)Math.Max(5f / 3.4 * z.OutputVoltage - 1.5, 0);
+					z.SetVoltage((float)Math.Max(5f / 3.4 * z.OutputVoltage - 1.5, 0));
 				});
 			}
-			vdds.Each(z =>
+			Array.ForEach(vdds, z =>
 			{
-				z.Voltage = z.OutputVoltage;
+				z.SetVoltage(z.OutputVoltage);
 			});
-			vccs.Each(z =>
+			Array.ForEach(vccs, z =>
 			{
-				z.Voltage = z.OutputVoltage * Constants.vcc5to3v3;
+				z.SetVoltage(z.OutputVoltage * Constants.vcc5to3v3);
 			});
-			vusbs.Each(z =>
+			Array.ForEach(vusbs, z =>
 			{
-				z.Voltage = z.OutputVoltage;
+				z.SetVoltage(z.OutputVoltage);
 			});
-			vins.Each(z =>
+			Array.ForEach(vins, z =>
 			{
-				z.Voltage = z.OutputVoltage - 1;
+				z.SetVoltage(z.OutputVoltage - 1);
 			});
-			vbats.Each(z =>
+			Array.ForEach(vbats, z =>
 			{
 				// A zero output stays zero; otherwise the battery pin is raised by 3.4/3.3, so 3.3
 				// V becomes 3.4 V.
-				z.Voltage = (z.OutputVoltage == 0) ? 0 : 3.4f / 3.3f * z.OutputVoltage;
+				z.SetVoltage((z.OutputVoltage == 0) ? 0 : 3.4f / 3.3f * z.OutputVoltage);
 			});
-			Leds?.Each(z => z.SetOn(true));
+			if (Leds != null) Array.ForEach(Leds, z => z.SetOn(true));
 		}
 
 		public virtual void DoStep(Simulation simulator, int[] nets, int[] volts)
@@ -516,10 +592,10 @@ namespace Circuit2.Elements.Boards
 				simulator.RaiseDisplayException(errorMessage);
 			}
 
-			powersConnected.Each(v =>
+			Array.ForEach(powersConnected, v =>
 			{
 				var from = nets[v.Connections[0]];
-				var to = nets[v.NetId];
+				var to = nets[v.Index];
 
 				// A negative sum means the external net pushes against the board's supply, which
 				// is reported as a burnt board.
@@ -531,7 +607,7 @@ namespace Circuit2.Elements.Boards
 				// The voltage-source slot is found by the pin's position in voltageSourcePorts,
 				// which Stamp fills in the same PowerPins order as the sources it stamped; both
 				// lists must keep that order or each pin drives another pin's source.
-				simulator.updateVoltageSource(from, to, volts[Array.IndexOf(voltageSourcePorts, v)], v.Voltage + v.OffsetVoltage);
+				simulator.UpdateVoltageSource(from, to, volts[Array.IndexOf(voltageSourcePorts, v)], v.Voltage + v.OffsetVoltage);
 				v.StampedVoltage = v.Voltage + v.OffsetVoltage;
 				// Current is the target net's absolute voltage over internalResistance; with the
 				// resistance left at zero this gives infinity or NaN.
@@ -573,6 +649,17 @@ namespace Circuit2.Elements.Boards
 
 		static readonly char[] portNameSplits = new[] { '_', ' ' };
 
+		/// <summary>
+		/// A pin's type from the first part of its name: "GND", "VIN", "VBAT", "RESET", "3V3", "5V" ...;
+		/// a name that names no type is Unknown.
+		/// </summary>
+		public static PortElectricalType ElectricalTypeOf(string name)
+		{
+			var first = (name ?? "").Split(portNameSplits)[0].ToUpperInvariant();
+			return first == "3V3" || first == "3.3V" ? PortElectricalType.V3 : first == "5V" ? PortElectricalType.V5 :
+				!first.All(char.IsDigit) && Enum.TryParse(first, true, out PortElectricalType t) ? t : PortElectricalType.Unknown;
+		}
+
 	}
 
 	public partial class ArduinoController : BoardController, IArduinoController
@@ -584,7 +671,7 @@ namespace Circuit2.Elements.Boards
 		bool needsReset = true;
 		bool arduinoOn = false;
 
-		readonly Lazy<ArduinoMachineInfo> arduinoMachineInfo;
+		readonly Lazy<Machine> arduinoMachineInfo;
 
 		string code;
 
@@ -621,7 +708,7 @@ namespace Circuit2.Elements.Boards
 		const double minSampleCount = 10;
 		ulong neededBandwidth;
 
-		public ArduinoMachineInfo MachineInfo { get; }
+		public Machine MachineInfo { get; }
 		public double SimTime { get; }
 
 		public override void Initialize()
@@ -682,20 +769,20 @@ namespace Circuit2.Elements.Boards
 				int from = nets[v.Connections[0]];
 				int to = nets[v.Connections[1]];
 				simulation.stampWire(from, to);
-				simulation.stampRightSide(from);
+				simulation.StampRightSide(from);
 			}
 			foreach (var v in scls)
 			{
-				int from = nets[v.NetId];
+				int from = nets[v.Index];
 				int to = nets[v.Connections[1]];
 				simulation.stampWire(from, to);
-				simulation.stampRightSide(from);
+				simulation.StampRightSide(from);
 			}
 
 			foreach (var v in analogPins)
 			{
-				int from = nets[v.NetId];
-				simulation.stampNonLinear(from);
+				int from = nets[v.Index];
+				simulation.StampNonLinear(from);
 			}
 
 			foreach (var v in powerPins)
@@ -706,7 +793,7 @@ namespace Circuit2.Elements.Boards
 					simulation.StampVoltageSourceCommon(from);
 				}
 			}
-			simulation.stampNonLinear(0);
+			simulation.StampNonLinear(0);
 		}
 
 		public override void StartIteration(Simulation simulation)
@@ -757,7 +844,52 @@ namespace Circuit2.Elements.Boards
 
 		public PinMode Mode { set => mode = value; }
 
-		public bool IsOutput { get; }
+		public bool IsOutput => mode == PinMode.Output;
+
+		public PortElectricalType ElectricalType { get; set; }
+
+		/// <summary>
+		/// The indexes, among the board's ports, of the ports this pin is joined to on the board:
+		/// a supply pin's source runs from the first of them.
+		/// </summary>
+		public new readonly List<int> Connections = new List<int>();
+
+		public double OffsetVoltage;
+		public double StampedVoltage;
+
+		/// <summary>
+		/// Called when what is plugged into the pin changes.
+		/// </summary>
+		public Action WhenChanged;
+
+		public Connection Child => FirstConnection;
+
+		readonly int count = int.MaxValue;
+
+		public BoardPin()
+		{
+		}
+
+		/// <summary>
+		/// A pin that takes count connections at most.
+		/// </summary>
+		public BoardPin(int count)
+		{
+			this.count = count;
+		}
+
+		public override bool CanAddConnection => base.Connections.Count < count;
+
+		/// <summary>
+		/// A pin putting out PWM follows its wave.
+		/// </summary>
+		public void StartIteration(Simulation simulator)
+		{
+			if (isPwm)
+			{
+				SetPwmVoltage(simulator.Time, pwmFrequency, pwmDutyCycle);
+			}
+		}
 		public double PwmFrequency { set => pwmFrequency = value; }
 		public double PwmFreqTimeZero { set => pwmFreqTimeZero = value; }
 		public double PwmDutyCycle { set => pwmDutyCycle = value; }
@@ -778,9 +910,9 @@ namespace Circuit2.Elements.Boards
 			// changed nonzero frequency picks the square-wave half-cycle from elapsed time: 2.5 ms
 			// at 100 Hz rounds 0.5 up to 1 half-cycle, which is odd, so the current voltage is
 			// kept. Zero frequency gives zero.
-			Voltage = pwmFrequency >= 20000 ? dc :
+			SetVoltage(pwmFrequency >= 20000 ? dc :
 				(dc != 0 && newFrequency != pwmFrequency) ? (newFrequency == 0 ? 0 :
-					(Math.Round((simTime - pwmFreqTimeZero) * 2 * newFrequency) % 2) * Voltage) : Voltage;
+					(Math.Round((simTime - pwmFreqTimeZero) * 2 * newFrequency) % 2) * Voltage) : Voltage);
 		}
 
 		/// <summary>
@@ -808,7 +940,7 @@ namespace Circuit2.Elements.Boards
 
 		readonly Lazy<SCNNode> lightNode;
 
-		public UIColor Color { set => color = value; }
+		public UIColor Color { get => color; set => color = value; }
 
 		public BoardLed(Random random) : this()
 		{
@@ -823,7 +955,7 @@ namespace Circuit2.Elements.Boards
 			isOn = on;
 			// Only emission materials are replaced, lit red when on and black when off; other
 			// materials are cloned unchanged. Nothing happens while lightNode is null.
-			lightNode?.Value.ReplaceByMaterialNMatching (mi=> mi is EmissionMaterialMatching ? new EmissionMaterialMatching (2) { SetLight = new UIColor (isOn ? 1 : 0, 0, 0, 1) } : mi.Clone ());
+			if (lightNode != null) lightNode.Value.Geometry.FirstMaterial.Emission.Contents = new UIColor (isOn ? 1 : 0, 0, 0, 1);
 		}
 	}
 
@@ -831,7 +963,7 @@ namespace Circuit2.Elements.Boards
 	{
 		public Esp8266Dev()
 		{
-			Eagle = BoardBase.LoadEagleFile("ESP8266-Dev.brd");
+			File = BoardBase.LoadEagleFile("ESP8266-Dev.brd");
 		}
 	}
 
@@ -839,7 +971,7 @@ namespace Circuit2.Elements.Boards
 	{
 		public Esp01()
 		{
-			Eagle = BoardBase.LoadEagleFile("ESP-01.brd");
+			File = BoardBase.LoadEagleFile("ESP-01.brd");
 		}
 	}
 }

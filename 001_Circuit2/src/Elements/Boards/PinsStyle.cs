@@ -8,5 +8,7 @@ namespace Circuit2.Elements.Boards
 		None = 0,
 		TopPins = 1,
 		BottomPins = 3,
+		FyzBot = 4,
+		TeensyUsb = 5,
 	}
 }

@@ -117,7 +117,7 @@ namespace Circuit2.FileFormats.Eagle {
 
 	public class Layer : EagleElement {
 		private int number;
-		private UIColor color;
+		private int color;
 		private Layer other;
 
 		public int Number {
@@ -126,7 +126,10 @@ namespace Circuit2.FileFormats.Eagle {
 			set => number = value;
 		}
 
-		public UIColor Color {
+		/// <summary>
+		/// The layer's colour as EAGLE numbers it in its palette.
+		/// </summary>
+		public int Color {
 			get => color;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => color = value;
@@ -461,6 +464,23 @@ namespace Circuit2.FileFormats.Eagle {
 			get => clockwise;
 			[MethodImpl (MethodImplOptions.NoInlining)]
 			set => clockwise = value;
+		}
+
+		/// <summary>
+		/// The arc from (x1, y1) to (x2, y2) turning counter-clockwise through curve degrees: its
+		/// centre, radius and the angles (radians) of its ends.
+		/// </summary>
+		public static (double X, double Y, double Ray, double StartAngle, double EndAngle) CalculateCoordinate (double x1, double y1, double x2, double y2, double curve)
+		{
+			var sweep = curve * Math.PI / 180;
+			var chord = Math.Sqrt ((x2 - x1) * (x2 - x1) + (y2 - y1) * (y2 - y1));
+			var ray = chord / 2 / Math.Sin (sweep / 2);
+			// The centre lies on the chord's perpendicular bisector, ray cos(sweep / 2) away.
+			var d = ray * Math.Cos (sweep / 2) / chord;
+			var x = (x1 + x2) / 2 - (y2 - y1) * d;
+			var y = (y1 + y2) / 2 + (x2 - x1) * d;
+			var start = Math.Atan2 (y1 - y, x1 - x);
+			return (x, y, Math.Abs (ray), start, start + sweep);
 		}
 	}
 

@@ -27,7 +27,7 @@ namespace Circuit2.FileFormats.Eagle
 		public static readonly Dictionary<string, string> dimension = Map ("layer=LayerIndex");
 		public static readonly Dictionary<string, string> hole = Map ("x", "y", "drill");
 		public static readonly Dictionary<string, string> frame = Map ("layer=LayerIndex");
-		public static readonly Dictionary<string, string> layer = Map ("number", "name");
+		public static readonly Dictionary<string, string> layer = Map ("number", "name", "color");
 		public static readonly Dictionary<string, string> eaglefile = Map ();
 		public static readonly Dictionary<string, string> grid = Map ();
 		public static readonly Dictionary<string, string> library = Map ("name");

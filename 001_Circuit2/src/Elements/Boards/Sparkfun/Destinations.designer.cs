@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using System.Runtime.CompilerServices;
-using CircuitTouch;
-using Circuit2.Elements.ICs.Digital;
 
 namespace Circuit2.Elements.Boards.Sparkfun
 {
