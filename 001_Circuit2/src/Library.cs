@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Foundation;
-
-using Circuit.Elements.Controls;
 
 namespace Circuit2
 {
@@ -21,6 +20,25 @@ namespace Circuit2
             get;
         }
 
+        /// <summary>
+        /// Every item, whatever its category.
+        /// </summary>
+        public Utilities.Collection<LibraryItem> All => ru;
+
+        static readonly Lazy<Library> shared = new Lazy<Library> (() => new Library ());
+
+        /// <summary>
+        /// The library, built the first time it is asked for.
+        /// </summary>
+        public static Library Load () => shared.Value;
+
+        public static Task<Library> LoadAsync () => Task.Run (Load);
+
+        /// <summary>
+        /// Where the library keeps what the user adds to it.
+        /// </summary>
+        public static NSUrl Directory => NSUrl.FromFilename (System.IO.Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal), "Library"));
+
         public Library ()
         {
             // Picks this category's items out of the flat list and sorts them by title,
@@ -34,8 +52,8 @@ namespace Circuit2
 
             var a2 = new List<LibraryItem>();
 
-            foreach (var i in cir1Library.Items) {
-                var t = i.Builder.Type;
+            foreach (var i in cir1Library.Elements) {
+                var t = i.Element.GetType();
                 try {
                     var d = DefaultImages.ImageFromName(t.Name);
                     var zap = DefaultImages.FlavorFromImage(d);
@@ -63,9 +81,9 @@ namespace Circuit2
                     {
                         continue;
                     }
-                    // The factory captures the type, not an instance, so each call makes a new
-                    // element through its public parameterless constructor.
-                    a2.Add (new LibraryItem (lc, title, ()=> (Elements.Element)Activator.CreateInstance (t)));
+                    // The factory captures the type's name, not an instance, so each call makes a new
+                    // element as the check above did.
+                    a2.Add (new LibraryItem (lc, title, ()=> CircuitApp.TryCreate<Elements.Element> (t.Name)));
                 }
                 catch (MissingMethodException) {
                 }
@@ -107,12 +125,12 @@ namespace Circuit2
                         // The chip title is the property name followed by the model and display
                         // names when they are present, e.g. "A B C".
                         var names = new List<string> {i.Name};
-                        var c = icelm.Chip;
-                        if (c.ModelName != null) {
-                            names.Add(c.ModelName);
+                        var c = icelm;
+                        if (c.ICTypeName != null) {
+                            names.Add(c.ICTypeName);
                         }
-                        if (c.DisplayName != null) {
-                            names.Add(c.DisplayName.ToString());
+                        if (c.Title != null) {
+                            names.Add(c.Title.ToString());
                         }
                         a2.Add (new LibraryItem (LibraryCategories.Chips,
                             string.Join (" ", names), () => {
@@ -211,5 +229,15 @@ namespace Circuit2
             Title = title;
             this.ctor = ctor;
         }
+
+        /// <summary>
+        /// A category's items; null for a leaf.
+        /// </summary>
+        public Utilities.Collection<LibraryItem> Children { get; set; }
+
+        /// <summary>
+        /// A new part of the item's kind; null for a category.
+        /// </summary>
+        public Elements.Element Create () => ctor?.Invoke ();
     }
 }

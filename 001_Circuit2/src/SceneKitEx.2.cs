@@ -71,6 +71,8 @@ namespace Circuit2
             /// A body that moves with its node and does not react to forces; one that may not rest
             /// is woken at every step.
             /// </summary>
+            public static SCNPhysicsBody CreateKinematicBody(SCNPhysicsShape shape) => SCNPhysicsBody.CreateBody(SCNPhysicsBodyType.Kinematic, shape);
+
             public static SCNPhysicsBody CreateKinematicBody(SCNPhysicsShape shape, bool allowsResting)
             {
                 var body = SCNPhysicsBody.CreateBody(SCNPhysicsBodyType.Kinematic, shape);

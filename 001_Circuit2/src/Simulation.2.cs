@@ -166,6 +166,51 @@ namespace Circuit2
 		internal double LastRightSide(int row) => row >= 0 && row < lastRightSide.Length ? lastRightSide[row] : 0;
 	}
 
+	public partial class Simulation
+	{
+		/// <summary>
+		/// What the simulations share: the services parts offer them (chips among them), and the
+		/// circuits' graph, assembled again when a part changed.
+		/// </summary>
+		public static class SimulationManager
+		{
+			static readonly System.Collections.Generic.List<object> services = new System.Collections.Generic.List<object>();
+
+			public static object[] Services
+			{
+				get
+				{
+					lock (services)
+					{
+						return services.ToArray();
+					}
+				}
+			}
+
+			public static void AddService(object service)
+			{
+				lock (services)
+				{
+					if (!services.Contains(service))
+					{
+						services.Add(service);
+					}
+				}
+			}
+
+			/// <summary>
+			/// Every circuit is analysed again.
+			/// </summary>
+			public static void AssembleCircuitGraph()
+			{
+				foreach (var s in Simulator.All)
+				{
+					s.SetNeedsAnalysis();
+				}
+			}
+		}
+	}
+
 	/// <summary>
 	/// The right side of the simulation's matrix equations, row by row: the current driven into
 	/// a net, or the voltage of a source on its row.

@@ -33,6 +33,31 @@ namespace Circuit2
         public bool IsRunning => state == SimState.Running;
 
         /// <summary>
+        /// Every circuit's simulator, so that all can be told the circuits changed.
+        /// </summary>
+        static readonly List<System.WeakReference<Simulator>> all = new List<System.WeakReference<Simulator>>();
+
+        public Simulator()
+        {
+            lock (all)
+            {
+                all.RemoveAll(w => !w.TryGetTarget(out _));
+                all.Add(new System.WeakReference<Simulator>(this));
+            }
+        }
+
+        internal static Simulator[] All
+        {
+            get
+            {
+                lock (all)
+                {
+                    return all.Select(w => w.TryGetTarget(out var s) ? s : null).Where(s => s != null).ToArray();
+                }
+            }
+        }
+
+        /// <summary>
         /// Measures real elapsed time, separate from simulated time.
         /// </summary>
         readonly Stopwatch wallTimer = new Stopwatch();

@@ -93,5 +93,7 @@ namespace CoreGraphics
 		public nfloat[] Components { get; }
 
 		public nfloat Alpha => Components[3];
+
+		public void Dispose () { }
 	}
 }

@@ -106,8 +106,8 @@ namespace Circuit2.Tests
 			var c = CellSwitchMotor (out var b, out _, out _);
 			b.SetViewMode (ViewMode.Selected);
 
-			c.CopySelected ();
-			c.Paste (UIPasteboard.General, null);
+			c.CopySelection (UIPasteboard.General, Library.Load ());
+			c.PasteWithSelection (UIPasteboard.General, Library.Load ());
 
 			var copy = Assert.IsType<AABattery> (c.Children.Last ());
 			Assert.NotSame (b, copy);
@@ -115,6 +115,14 @@ namespace Circuit2.Tests
 			Assert.Equal (40, copy.Charge);
 			Assert.Equal (3, copy.Voltage);
 			Assert.Equal (7, c.Children.Count);
+			Assert.Equal (new Element[] { copy }, c.SelectedElements);
+
+			c.DuplicateSelection (Library.Load (), true);
+			Assert.Equal (new Element[] { c.Children.Last () }, c.SelectedElements);
+			c.CutSelection (UIPasteboard.General, Library.Load ());
+			Assert.Equal (7, c.Children.Count);
+			c.PasteWithSelection (UIPasteboard.General, Library.Load ());
+			Assert.Equal (8, c.Children.Count);
 		}
 
 		[Fact]

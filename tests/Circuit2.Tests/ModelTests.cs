@@ -1,3 +1,8 @@
+using System.Linq;
+using Circuit2.Elements;
+using Circuit2.Elements.Actuators;
+using Circuit2.Elements.Batteries;
+using Circuit2.Elements.Circuit1;
 using Circuit2.Model;
 using Foundation;
 using Xunit;
@@ -23,6 +28,36 @@ namespace Circuit2.Tests
 			Assert.Equal (SurfaceType.Grid, restored.SurfaceType);
 			Assert.False (restored.HDR);
 			Assert.True (new Workspace ().HDR);
+		}
+
+		[Fact]
+		public void TheLibraryListsItsCategoriesAndEveryItemCreatesItsPart ()
+		{
+			var library = Library.Load ();
+
+			Assert.Equal (new[] { "Physical Elements", "Symbols", "Chips" }, library.Items.Select (c => c.Title));
+			Assert.Equal (library.All.Count, library.Items.Sum (c => c.Children.Count));
+			Assert.All (library.All, i => Assert.NotNull (i.Create ().Node));
+			Assert.IsType<DCMotor> (library.All.Single (i => i.Title == "DC Motor").Create ());
+			Assert.Equal (14, library.All.Single (i => i.Title == "IC4000").Create ().Ports.Count);
+		}
+
+		[Fact]
+		public void AFlatChipTakesPartInTheCircuitThroughItsElement ()
+		{
+			var c = new Elements.Circuit ();
+			var b = new AABattery { Voltage = 3 };
+			var r = Assert.IsType<Chip> (Library.Load ().All.Single (i => i.Title == "Resistor").Create ());
+			c.Add (b);
+			c.Add (r);
+			c.Add (new Wire (b.Ports[0], r.Ports[0]));
+			c.Add (new Wire (r.Ports[1], b.Ports[1]));
+
+			var s = new Simulation (c.Children.OfType<Wire> ().ToList (), true);
+			s.Update (true);
+
+			Assert.Equal (3, r.Ports[0].Voltage, 3);
+			Assert.Equal (0.003, r.Current, 6);
 		}
 
 		[Fact]

@@ -210,6 +210,81 @@ namespace Circuit2.Elements
         }
 
         /// <summary>
+        /// The editor's clipboard commands on the selection, through the pasteboard given; the
+        /// parts go as they are, with their own types, so the library they came from is not
+        /// asked again.
+        /// </summary>
+        public void CutSelection(UIPasteboard pasteboard, Library library)
+        {
+            CopySelection(pasteboard, library);
+            DeleteSelected();
+        }
+
+        public void CopySelection(UIPasteboard pasteboard, Library library)
+        {
+            var selected = SelectedElements;
+            if (selected.Length > 0)
+            {
+                CircuitLoader.Copy(pasteboard, selected);
+            }
+        }
+
+        public void DeleteSelection()
+        {
+            DeleteSelected();
+        }
+
+        /// <summary>
+        /// Copies of the selection are added beside it; with select set they become the selection.
+        /// </summary>
+        public void DuplicateSelection(Library library, bool select)
+        {
+            var selected = SelectedElements;
+            if (selected.Length == 0)
+            {
+                return;
+            }
+            var copies = SerializationHelper.Clone(selected);
+            foreach (var e in copies)
+            {
+                e.Transform = e.Transform * SCNMatrix4.CreateTranslation(DuplicateOffset, 0, DuplicateOffset);
+            }
+            AddElements(copies);
+            if (select)
+            {
+                Select(copies);
+            }
+        }
+
+        /// <summary>
+        /// The parts on the pasteboard are added, and become the selection.
+        /// </summary>
+        public void PasteWithSelection(UIPasteboard pasteboard, Library library)
+        {
+            var pasted = CircuitLoader.Paste(pasteboard);
+            if (pasted == null || pasted.Length == 0)
+            {
+                return;
+            }
+            AddElements(pasted);
+            Select(pasted);
+        }
+
+        void Select(Element[] elements)
+        {
+            // What was pasted before is no longer part of the selection either.
+            foreach (var c in Children.Where(c => c.CurrentViewMode == ViewMode.Pasted).ToArray())
+            {
+                c.SetViewMode(ViewMode.Normal);
+            }
+            DeselectAllExcept(null);
+            foreach (var e in elements)
+            {
+                e.SetViewMode(ViewMode.Pasted);
+            }
+        }
+
+        /// <summary>
         /// While set, the simulator works the circuit out on its own thread, and each frame's
         /// update shows what it found.
         /// </summary>

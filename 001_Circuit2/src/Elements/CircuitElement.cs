@@ -1,4 +1,6 @@
+using CoreGraphics;
 using Newtonsoft.Json;
+using SceneKit;
 using UIKit;
 using Circuit2.Utilities;
 
@@ -37,6 +39,39 @@ namespace Circuit2.Elements
         [JsonIgnore]
         [InspectorIgnore]
         public UIColor WaterColor { get; protected set; } = UIColor.Black;
+
+        /// <summary>
+        /// Materials shared by the flat parts: one that shows nothing, and the grey of their sides.
+        /// </summary>
+        public static readonly SCNMaterial SharedInvisibleMaterial = new SCNMaterial { Transparency = 0 };
+
+        public static readonly SCNMaterial SharedSideMaterial = new SCNMaterial { Diffuse = { Contents = UIColor.Gray } };
+
+        /// <summary>
+        /// An image of the material's surface, the given scale in pixels a side, mirrored for a
+        /// part's underside.
+        /// </summary>
+        public static UIImage RenderMaterialTextureImage(CircuitTouchLib.Material material, float scale, bool flip = false)
+        {
+            var side = System.Math.Max(1, (int)System.Math.Ceiling(scale));
+            UIGraphics.BeginImageContextWithOptions(new CGSize(side, side), false, 1);
+            try
+            {
+                var c = UIGraphics.GetCurrentContext();
+                if (flip)
+                {
+                    c.TranslateCTM(side, 0);
+                    c.ScaleCTM(-1, 1);
+                }
+                material.DiffuseColor.SetFill();
+                c.FillRect(new CGRect(0, 0, side, side));
+                return UIGraphics.GetImageFromCurrentImageContext();
+            }
+            finally
+            {
+                UIGraphics.EndImageContext();
+            }
+        }
 
         /// <summary>
         /// The voltage of port i over port j, from the last step.

@@ -132,6 +132,13 @@ namespace Circuit2.Elements
 		public EntryNode EntryNode { get; } = new EntryNode();
 
 		/// <summary>
+		/// The name of the library category the part is listed under; null for a physical part.
+		/// </summary>
+		[Newtonsoft.Json.JsonIgnore]
+		[InspectorIgnore]
+		public virtual string PrimitiveCategory => null;
+
+		/// <summary>
 		/// How the part lies on the ground.
 		/// </summary>
 		[Newtonsoft.Json.JsonIgnore]

@@ -127,6 +127,13 @@ namespace Circuit2.Elements
         public double Dx { get; set; }
 
         /// <summary>
+        /// The post of a two-dimensional element the port stands for.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public global::Circuit.CircuitPoint PostPoint { get; set; }
+
+        /// <summary>
         /// What the editor does with the port's element.
         /// </summary>
         [JsonIgnore]

@@ -1,6 +1,5 @@
 using System;
 using Circuit2.Utilities;
-using Circuit2.Simulation;
 using System.Runtime.CompilerServices;
 using System.Linq;
 
@@ -14,11 +13,19 @@ namespace Circuit2.Elements.Circuit1
     {
 		public override bool AllowSelfConnections => true;
 
+		/// <summary>
+		/// A chip showing the two-dimensional element, a symbol unit a sixteenth of a tenth of an
+		/// inch, on a lead-grey body.
+		/// </summary>
+		public Chip(global::Circuit.CircuitElm elm) : base(elm, physicalPointToPositionScale / symbolicPointToPositionScale, CircuitTouchLib.Material.Type.Lead, 0)
+		{
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void SetPostPort(int postIndex, global::Circuit.CircuitPoint postPoint, System.Drawing.Point center)
         {
             // hack for chip elements; ignore replacing circuit post by element position for Circuit posts that exist as services already in folder graph instead of via setpost
-            Ports[postIndex].Update(postPoint.x - center.X, 0, postPoint.y - center.Y);
+            Ports[postIndex].Position = new SceneKit.SCNVector3(postPoint.X - center.X, 0, postPoint.Y - center.Y);
             Ports[postIndex].PostPoint = postPoint;
         }
 
@@ -28,7 +35,7 @@ namespace Circuit2.Elements.Circuit1
             // whole wrap around method just to stop stupid removal of Chip service which SHOULD ONLY HAPPEN on needing removal!!! or topology change
             var s = Simulation.SimulationManager.Services;
             base.UpdateSymbol(ref info);
-            if (CirSim.needsRemove) return;
+            if (Elm1.IsDeleted) return;
             var newresult = Simulation.SimulationManager.Services.OfType<Circuit2.Elements.Virtual.Chip>().ToArray();
             if (newresult.Length != s.OfType<Circuit2.Elements.Virtual.Chip>().Count())
             {
@@ -36,11 +43,10 @@ namespace Circuit2.Elements.Circuit1
             }
             // A control panel is created and shown only the first time, when none is registered
             // yet.
-            if (CirSim.Circuit.controlPanel == null)
+            if (global::Circuit.ControlPanel.Shown == null)
             {
                 global::Circuit.ControlPanel cp = new global::Circuit.ControlPanel();
                 cp.Show();
-                CirSim.Circuit.RegisterControlPanel(cp);
             }
         }
 

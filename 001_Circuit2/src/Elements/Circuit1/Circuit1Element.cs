@@ -1,7 +1,7 @@
 using System;
-using Circuit2.Circuit;
+using System.Linq;
 using Circuit.Elements;
-using Circuit2.Simulation;
+using CircuitTouchLib;
 using System.Runtime.CompilerServices;
 using Circuit2.Utilities;
 using NGraphics;
@@ -12,7 +12,7 @@ namespace Circuit2.Elements.Circuit1
     /// Shows a classic two-dimensional circuit element as a flat textured box and hands all
     /// simulation calls to Elm1.
     /// </summary>
-    public abstract class Circuit1Element : CircuitElement, IHasEditInfos
+    public abstract partial class Circuit1Element : CircuitElement, IHasEditInfos
     {
         private string dump;
         protected static readonly double physicalPointToPositionScale;
@@ -42,7 +42,7 @@ namespace Circuit2.Elements.Circuit1
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected Circuit1Element(double scale, Material bodyMaterial, int padding)
-            : base(new global::Circuit.CircuitElm())
+            : base()
         {
             // Every element's scale is symbolicPointToPositionScale times the given scale;
             // UpdateSymbol sets its temporary copy's scale to 1 so the edit values are read at one
@@ -72,9 +72,15 @@ namespace Circuit2.Elements.Circuit1
         protected Circuit1Element(global::Circuit.CircuitElm elm, double scale, Material bodyMaterial, int padding)
             : this(scale, bodyMaterial, padding)
         {
-            // Gives elm a protected copy of itself, built only after the chained constructor has
-            // finished setting up this element.
-            elm.Protected1Elm = new global::Circuit.CircuitElm(elm);
+            // Takes elm into this element's own circuit, only after the chained constructor has
+            // finished setting up this element, with a port for each of its posts.
+            Elm1 = elm;
+            CirSim.AddElement(elm);
+            SetPorts(Enumerable.Range(0, elm.NPostCount).Select(i => new Port(0, 0, 0)).ToArray());
+            for (var i = 0; i < elm.NPostCount; i++)
+            {
+                SetPostPort(i, elm.Post(i), new System.Drawing.Point());
+            }
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -87,67 +93,73 @@ namespace Circuit2.Elements.Circuit1
 		[MethodImpl(MethodImplOptions.NoInlining)]
         private static void SetupCircuit(global::Circuit.CirSim cir1)
         {            
-            cir1.VoltageColor = global::Circuit.OColor.ORange;
-            cir1.SelectColor = new global::Circuit.OColor(System.Drawing.Color.FromArgb(255, 255, 0));
-            cir1.CurrentColor = new global::Circuit.OColor(System.Drawing.Color.FromArgb(255, 0, 188));
-            cir1.PositiveColor = new global::Circuit.OColor(System.Drawing.Color.FromArgb(0, 255, 0));
-            cir1.NegativeColor = new global::Circuit.OColor(System.Drawing.Color.FromArgb(255, 0, 0));
-            cir1.NeutralColor = new global::Circuit.OColor(System.Drawing.Color.FromArgb(149, 149, 149));
+            // The symbols draw in the dark theme's colours: voltages green, red and grey on black.
+            cir1.ThemeName = "Black";
         }
 
         public override bool AllowSelfConnections => false;
         /// <summary>
         /// The value is always made positive, so the current's direction is lost here.
         /// </summary>
-        public override double Current => Math.Abs(Elm1.CCurrent);
-        public override bool IsVoltage => Elm1.IsVoltage();
-        public override double PowerOutput => Elm1.CPower;
-        public override ulong MinSimBandwidth => ElementUtils.ActivityMinSimBandwidth(Elm1.GetSimActivity(0));
+        public override double Current => Math.Abs(Elm1.getCurrent());
+        public override bool IsVoltage => Elm1 is VoltageElm;
+        public override double PowerOutput => Elm1.getPower();
+        public override ulong MinSimBandwidth => (ulong)Elm1.MinSimBandwidth;
         public override int InternalNodeCount => Elm1.GetInternalNodeCount();
-        public override bool IsNonLinear => Elm1.NonLinear();
+        public override bool IsNonLinear => false;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override void SetNetVoltage(Simulation.Simulation simulation, int[] nets, int[] volts, int netIndex, double voltage)
+        public override void SetNetVoltage(Simulation simulation, int[] nets, int[] volts, int netIndex, double voltage)
         {
-            Elm1.SetVoltage(netIndex, new global::Circuit.ExtVoltage(voltage));
+            Elm1.setNodeVoltage(netIndex, voltage);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override void CalculateCurrent(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void CalculateCurrent(Simulation simulation, int[] nets, int[] volts)
         {
-            Elm1.CalculateCurrent(nets, volts);
+            Elm1.calculateCurrent();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void SetCurrent(int x, double c)
         {
-            Elm1.SetCurrent(x, c);
+            Elm1.setCurrent(x, c);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Reset(ResetOptions options)
         {
-            Elm1.Reset();
+            Elm1.reset();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override void Stamp(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void Stamp(Simulation simulation, int[] nets, int[] volts)
         {
-            Elm1.Stamp(nets, volts);
+            // The element stamps into this simulation, on the nets and sources it was given.
+            Elm1.Simulation = simulation;
+            for (var i = 0; i < nets.Length; i++)
+            {
+                Elm1.SetNode(i, nets[i]);
+            }
+            for (var j = 0; j < volts.Length; j++)
+            {
+                Elm1.setVoltageSource(j, volts[j]);
+            }
+            Elm1.stamp();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override void StartIteration(Simulation.Simulation simulation)
+        public override void StartIteration(Simulation simulation)
         {
-            Elm1.StartIteration();
+            Elm1.startIteration();
         }
 
-        public override int VoltageSourceCount => Elm1.VoltageSourceCount;
+        public override int VoltageSourceCount => Elm1.TotalExtVoltageSources;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public override void DoStep(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void DoStep(Simulation simulation, int[] nets, int[] volts)
         {
-            Elm1.DoStep(nets, volts);
+            Elm1.doStep();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -185,55 +197,49 @@ namespace Circuit2.Elements.Circuit1
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void SetPostPort(int postIndex, global::Circuit.CircuitPoint postPoint, System.Drawing.Point center)
         {
-            var x = postPoint.x + center.X;
-            var y = postPoint.y + center.Y;
+            var x = postPoint.X + center.X;
+            var y = postPoint.Y + center.Y;
             // Moves symbolic coordinates so symbolicPointToPositionScale becomes the origin, then
             // scales them to world units; the y value is subtracted, which flips its direction
             // into world z.
-            Ports[postIndex].Update((x - symbolicPointToPositionScale) / symbolicPointToPositionScale * pointToPositionScale, 0, (symbolicPointToPositionScale - y) / symbolicPointToPositionScale * pointToPositionScale);
+            Ports[postIndex].Position = new SceneKit.SCNVector3((x - symbolicPointToPositionScale) / symbolicPointToPositionScale * pointToPositionScale, 0, (symbolicPointToPositionScale - y) / symbolicPointToPositionScale * pointToPositionScale);
             Ports[postIndex].PostPoint = postPoint;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override void Update(ref UpdateInfo info)
         {
-            var location = info.Panel.TransformCanvasToModel(new[] {
-                new Vector2(info.CanvasPosition3D.X, info.CanvasPosition3D.Z) })[0];
-            var topLeft = info.TopLeft;
-            var bottomRight = info.BottomRight;
-
-            var center = new System.Drawing.Point((int)location.X - padding, (int)location.Y - padding);
-            var origin = new System.Drawing.Point((int)topLeft.X - padding, (int)topLeft.Y - padding);
-            // With no bottom-right corner, the origin is used for both ends of the element.
-            Elm1.SetPoints(origin, bottomRight == default(Vector3) ? origin : new System.Drawing.Point((int)bottomRight.X - padding, (int)bottomRight.Y - padding), CirSim, AssemblyElm1, (e, pi, p) =>
+            // The element's points are worked out again, and each port is placed at its post, the
+            // posts taken from the element's own top-left corner less the padding.
+            var center = new System.Drawing.Point(-padding, -padding);
+            Elm1.SetPoints();
+            for (var pi = 0; pi < Elm1.NPostCount && pi < Ports.Count; pi++)
             {
-                // Replaces each post with the canvas's own post when one exists, then places this
-                // element's port at the post.
-                var equivalentPost = CirSim.canvas.GetCirPostForElement(e, pi);
-                if (equivalentPost != null)
-                    e.SetPost(pi, equivalentPost); // use our own instance instead of the temp one
-                ((Circuit1Element)e.Protected1Elm).SetPostPort(pi, p, center);
-            });
+                SetPostPort(pi, Elm1.Post(pi), center);
+            }
             // Stops here when the element is being removed, so base.Update never runs on it.
-            if (CirSim.needsRemove) return;
+            if (Elm1.IsDeleted) return;
 
-            info.UpdateProtected1Elm(Elm1);
             base.Update(ref info);
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void UpdateGeometry()
         {
-            Elm1.ElementLocalSetup(AssemblyElm1, CirSim);
-            var w = Elm1.GetElementWidthForPhysics();
-            var h = Elm1.GetElementHeightForPhysics();
+            Elm1.SetPoints();
+            // The element's box, from symbol units into world units.
+            var w = Elm1.boundingBox.Width * pointToPositionScale / symbolicPointToPositionScale;
+            var h = Elm1.boundingBox.Height * pointToPositionScale / symbolicPointToPositionScale;
+            GeometryNode.Geometry = SceneKit.SCNBox.Create((nfloat)w, thickness, (nfloat)h, 0);
+            GeometryNode.Geometry.Materials = new SceneKit.SCNMaterial[6];
             SetElementPhysics(w, h);
             // manual lift on a surface because it can tilt causing z-fighting
             const float lift = .00001f;
             // Unit vector at right angles to the element, scaled by .005 world units and used to
             // lift the box slightly off the surface.
-            var element = Elm1.newp1.Sub(Elm1.newp0).GetPerpendicular2().Normalized()
-                          * .005f * (float)pointToPositionScale / symbolicPointToPositionScale;
+            var d = Elm1.point2 - Elm1.point1;
+            var length = Math.Max(1, Math.Sqrt(d.X * d.X + d.Y * d.Y));
+            var element = (x: -d.Y / length * .005f * pointToPositionScale / symbolicPointToPositionScale, z: d.X / length * .005f * pointToPositionScale / symbolicPointToPositionScale);
             ((SceneKit.SCNBox)GeometryNode.Geometry).WidthSegmentCount = 1 + (int)Math.Ceiling(w / .02);
             ((SceneKit.SCNBox)GeometryNode.Geometry).HeightSegmentCount = 1 + (int)Math.Ceiling(h / .02);
             // Box material slots are 0 top, 1 invisible, 2 and 3 sides, 5 bottom; slot 4 keeps the
@@ -244,12 +250,11 @@ namespace Circuit2.Elements.Circuit1
             GeometryNode.Geometry.Materials[3] = CircuitElement.SharedSideMaterial;
             GeometryNode.Geometry.Materials[5] = materialBottom;
             GeometryNode.Position = new SceneKit.SCNVector3(
-                (float)(Elm1.newp0.x + Elm1.newp1.x) / 2 + lift * element.z,
+                (float)(Elm1.point1.X + Elm1.point2.X) / 2 + lift * element.z,
                 -(float)pointToPositionScale,
-                (float)(Elm1.newp0.y + Elm1.newp1.y) / 2 + lift * -element.x);
+                (float)(Elm1.point1.Y + Elm1.point2.Y) / 2 + lift * -element.x);
             GeometryNode.EulerAngles = new SceneKit.SCNVector3(0,
-                (float)Math.Atan2(-Elm1.Direction.Normalized().y, Elm1.Direction.Normalized().x), 0);
-            OverlayGeometryNode.Geometry = null;
+                (float)Math.Atan2(-d.Y / length, d.X / length), 0);
             // work around an ios 9 bug where the shape is in the wrong place if the origin is not 0,0,0
             GeometryNode.Geometry.BoundingBox = new SceneKit.SCNVector3().Only();
         }
@@ -258,8 +263,8 @@ namespace Circuit2.Elements.Circuit1
         protected virtual void SetElementPhysics(double w, double h)
         {
             GeometryNode.PhysicsBody = SceneKit.SCNPhysicsBody.CreateKinematicBody(
-                ((SceneKit.SCNBox)GeometryNode.Geometry).ToBoxShape(new SceneKit.SCNVector3((float) ((Elm1.newp0.x + Elm1.newp1.x)/2),
-                    -(float) pointToPositionScale, (float) ((Elm1.newp0.y + Elm1.newp1.y)/2)), .02f, false, false));
+                ((SceneKit.SCNBox)GeometryNode.Geometry).ToBoxShape(new SceneKit.SCNVector3((float) ((Elm1.point1.X + Elm1.point2.X)/2),
+                    -(float) pointToPositionScale, (float) ((Elm1.point1.Y + Elm1.point2.Y)/2)), .02f, false, false));
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -274,14 +279,11 @@ namespace Circuit2.Elements.Circuit1
 
             EditInfo[] infos;
             {
-                // Create an EditContext with a temporary Element
-                var context = new EditContext();
                 // A fresh element from Factory, set to scale 1, provides the current set of edit
                 // values without touching this element.
                 var elm = (Circuit1Element)Factory();
                 elm.pointToPositionScale = 1;
-                context.ele = elm;
-                infos = context.AllEditInfos;
+                infos = elm.GetEditInfos(null).ToArray();
             }
 
             // lastDrawTime is below zero on the first draw and after a failed draw, which sets it
@@ -301,13 +303,8 @@ namespace Circuit2.Elements.Circuit1
                 {
                     for (var n = 0; n < infos.Length; ++n)
                     {
-                        var info_n = infos[n];
-                        var ename = info_n.Name ?? string.Empty;
                         var result = infos[n];
-                        result.UpdateValue(
-                            newValue => { if (!Object.Equals(newValue, lastEditInfos[n])) needsRerender = true; },
-                            oldValue => { if (ename == "Package" && !Object.Equals(oldValue, lastEditInfos[n])) needsRerender = true; },
-                            firstTime: true);
+                        if (n >= lastEditInfos.Length || !Object.Equals(result.Value, lastEditInfos[n].Value)) needsRerender = true;
                     }
                 }
                 else
@@ -321,7 +318,7 @@ namespace Circuit2.Elements.Circuit1
 
             const float divFactor = 1.01f;
             var t = symbolTexture;
-            var topLeft = info.TopLeft;
+            var topLeft = new System.Drawing.Point(Elm1.boundingBox.X, Elm1.boundingBox.Y);
             // Texture size in pixels is the element size plus padding on both sides, scaled, then
             // divided by 1.01 so the drawing fits in the texture.
             var width = (2 * Width + padding * 2) * (float) pointToPositionScale / symbolicPointToPositionScale / divFactor;
@@ -343,14 +340,14 @@ namespace Circuit2.Elements.Circuit1
                     c.ScaleCTM(1 / divFactor, -1 / divFactor);
                     // These check items are shared simulator state, so they are set from this
                     // element just before it draws.
-                    CirSim.dotsCheckItem.State = Elm1.IsShowCurrentEnabled(); // set showing dots to show current
-                    CirSim.voltsCheckItem.State = Elm1.IsShowVoltageEnabled(); // set showing voltage
+                    CirSim.ShowDots = true; // set showing dots to show current
+                    CirSim.ShowVoltage = true; // set showing voltage
                     lock (GRAphicsLock)
                     {
-                        var drawGraphics = new global::Circuit.RenderGraphics2 { context = c };
-                        Elm1.Draw(drawGraphics,
-                            new System.Drawing.Point(padding - (int)(topLeft.X / pointToPositionScale * symbolicPointToPositionScale),
-                            padding - (int)(topLeft.Y / pointToPositionScale * symbolicPointToPositionScale)), false);
+                        // The symbol is drawn from its own top-left corner, less the padding.
+                        var drawGraphics = new global::Circuit.PngGraphics((int)width, (int)height, 1);
+                        drawGraphics.Translate(padding - topLeft.X, padding - topLeft.Y);
+                        Elm1.Draw(drawGraphics, drawSelected: false);
                     }
                 });
             }

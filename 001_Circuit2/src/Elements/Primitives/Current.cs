@@ -1,6 +1,7 @@
 namespace Circuit2.Elements.Primitives
 {
   using System.Runtime.CompilerServices;
+  using SceneKit;
 
   /// <summary>
   /// Element with no behaviour beyond what CircuitElement provides.
@@ -10,6 +11,8 @@ namespace Circuit2.Elements.Primitives
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Current()
     {
+      // Its two ends, the current entering at the first and leaving at the second.
+      SetPorts(new[] { new Port(0, 0.5, 0), new Port(0, -0.5, 0) });
     }
   }
 }
