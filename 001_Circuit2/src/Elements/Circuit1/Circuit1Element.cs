@@ -21,7 +21,7 @@ namespace Circuit2.Elements.Circuit1
         private readonly Material bodyMaterial;
         protected readonly float thickness;
         private readonly int padding;
-        private DrawableMTLTexture symbolTexture;
+        private Circuit2.Utilities.DrawableMTLTexture symbolTexture;
         private readonly SceneKit.SCNMaterial materialTop;
         private readonly SceneKit.SCNMaterial materialBottom;
         private double lastDrawTime;
@@ -332,7 +332,7 @@ namespace Circuit2.Elements.Circuit1
             }
             else
             {
-                symbolTexture = DrawableMTLTexture.getTexture((int)width, (int)height, delegate(CoreGraphics.CGContext c)
+                symbolTexture = Circuit2.Utilities.DrawableMTLTexture.getTexture((int)width, (int)height, delegate(CoreGraphics.CGContext c)
                 {
                     // Flips the y axis so CoreGraphics, which counts y upward, matches the drawing
                     // code's downward y; 1/divFactor undoes the enlargement made in the size.
