@@ -1,5 +1,7 @@
 // Stand-in for the maker's NGraphics (not served here), written from its callers: a drawable draws on a
 // canvas; nothing here draws, and the image an image canvas gives is blank, of the canvas's size.
+using System.Collections.Generic;
+
 namespace NGraphics
 {
 	public interface IImage
@@ -9,14 +11,46 @@ namespace NGraphics
 
 	public interface ICanvas
 	{
-		void FillRectangle (Rect frame, Color color);
+		void SaveState ();
 
-		void DrawRectangle (Rect frame, Pen pen, Brush brush);
+		void RestoreState ();
 
-		void DrawImage (IImage image, Rect frame);
+		void Transform (Transform transform);
 
-		void DrawLine (Point start, Point end, Pen pen);
+		void DrawText (string text, Rect frame, Font font, TextAlignment alignment = TextAlignment.Left, Pen pen = null, Brush brush = null);
+
+		void DrawPath (IEnumerable<PathOp> ops, Pen pen = null, Brush brush = null);
+
+		void DrawRectangle (Rect frame, Size corner, Pen pen = null, Brush brush = null);
+
+		void DrawEllipse (Rect frame, Pen pen = null, Brush brush = null);
+
+		void DrawImage (IImage image, Rect frame, double alpha = 1.0);
 	}
+
+	/// <summary>Shapes drawn through a canvas's own members; nothing here draws.</summary>
+	public static class CanvasExtensions
+	{
+		public static void FillRectangle (this ICanvas canvas, Rect frame, Color color) { }
+
+		public static void DrawRectangle (this ICanvas canvas, Rect frame, Pen pen, Brush brush) { }
+
+		public static void DrawLine (this ICanvas canvas, Point start, Point end, Pen pen) { }
+	}
+
+	public abstract class PathOp
+	{
+	}
+
+	public class Transform
+	{
+	}
+
+	public class Font
+	{
+	}
+
+	public enum TextAlignment { Left, Center, Right }
 
 	public interface IImageCanvas : ICanvas
 	{
@@ -39,13 +73,21 @@ namespace NGraphics
 
 		public CoreGraphics.CGContext Context { get; }
 
-		public void FillRectangle (Rect frame, Color color) { }
+		public void SaveState () { }
 
-		public void DrawRectangle (Rect frame, Pen pen, Brush brush) { }
+		public void RestoreState () { }
 
-		public void DrawImage (IImage image, Rect frame) { }
+		public void Transform (Transform transform) { }
 
-		public void DrawLine (Point start, Point end, Pen pen) { }
+		public void DrawText (string text, Rect frame, Font font, TextAlignment alignment = TextAlignment.Left, Pen pen = null, Brush brush = null) { }
+
+		public void DrawPath (IEnumerable<PathOp> ops, Pen pen = null, Brush brush = null) { }
+
+		public void DrawRectangle (Rect frame, Size corner, Pen pen = null, Brush brush = null) { }
+
+		public void DrawEllipse (Rect frame, Pen pen = null, Brush brush = null) { }
+
+		public void DrawImage (IImage image, Rect frame, double alpha = 1.0) { }
 	}
 
 	class ImageCanvas : CGContextCanvas, IImageCanvas

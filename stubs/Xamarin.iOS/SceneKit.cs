@@ -516,6 +516,9 @@ namespace SceneKit
 
 		public void RemoveAllAnimations () { }
 
+		/// <summary>No animation runs here, so a node has none.</summary>
+		public string[] GetAnimationKeys () => new string[0];
+
 		public void RunAction (SCNAction action) => action?.Apply (this);
 
 		public void RunAction (SCNAction action, Action completionHandler)

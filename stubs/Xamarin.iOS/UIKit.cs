@@ -170,19 +170,20 @@ namespace UIKit
 
 		public UIColor ColorWithAlpha (nfloat alpha) => new UIColor (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], alpha);
 
-		public static UIColor White => new UIColor (1, 1);
-		public static UIColor Black => new UIColor (0, 1);
-		public static UIColor Clear => new UIColor (0, 0);
-		public static UIColor Gray => new UIColor (0.5, 1);
-		public static UIColor Red => new UIColor (1, 0, 0, 1);
-		public static UIColor Green => new UIColor (0, 1, 0, 1);
-		public static UIColor Blue => new UIColor (0, 0, 1, 1);
-		public static UIColor Cyan => new UIColor (0, 1, 1, 1);
-		public static UIColor Yellow => new UIColor (1, 1, 0, 1);
-		public static UIColor Magenta => new UIColor (1, 0, 1, 1);
-		public static UIColor Orange => FromRGB (1, 0.5, 0);
-		public static UIColor Purple => FromRGB (0.5, 0, 0.5);
-		public static UIColor Brown => FromRGB (0.6, 0.4, 0.2);
+		/// <summary>Each named colour is one object, as UIKit's are.</summary>
+		public static UIColor White { get; } = new UIColor (1, 1);
+		public static UIColor Black { get; } = new UIColor (0, 1);
+		public static UIColor Clear { get; } = new UIColor (0, 0);
+		public static UIColor Gray { get; } = new UIColor (0.5, 1);
+		public static UIColor Red { get; } = new UIColor (1, 0, 0, 1);
+		public static UIColor Green { get; } = new UIColor (0, 1, 0, 1);
+		public static UIColor Blue { get; } = new UIColor (0, 0, 1, 1);
+		public static UIColor Cyan { get; } = new UIColor (0, 1, 1, 1);
+		public static UIColor Yellow { get; } = new UIColor (1, 1, 0, 1);
+		public static UIColor Magenta { get; } = new UIColor (1, 0, 1, 1);
+		public static UIColor Orange { get; } = FromRGB (1, 0.5, 0);
+		public static UIColor Purple { get; } = FromRGB (0.5, 0, 0.5);
+		public static UIColor Brown { get; } = FromRGB (0.6, 0.4, 0.2);
 
 		/// <summary>Makes the colour the fill of the current context; nothing is drawn.</summary>
 		public void SetFill () { }

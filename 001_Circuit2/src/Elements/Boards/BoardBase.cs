@@ -208,6 +208,7 @@ namespace Circuit2.Elements.Boards
             // Ports whose name starts with "3" get three connections, others one; every LED is
             // created yellow.
             controller = ArduinoController.FromParticleBoard(boardName, fileName, Array.ConvertAll<BoardPortDef, Port>(portDefs, p => new BoardPin(count: p.Name.StartsWith("3") ? 3 : 1) { Name = p.Name, Position = p.Point }), Array.ConvertAll<BoardLedDef, BoardLed>(ledDefs, l => new BoardLed { Name = l.Name, Color = UIColor.Yellow }));
+            SetPorts(controller.Ports);
             // Port definitions are kept in order, so UpdatePinsStyle can address them by index.
             for (int i = 0; i < portDefs.Length; ++i)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
-using CLanguage.Editor.iOS;
 using CoreGraphics;
 using SceneKit;
 using UIKit;
@@ -26,6 +25,7 @@ namespace Circuit2.Elements.Boards
 
         public FileData File
         {
+            get => file;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set => this.file = value;
         }
@@ -48,7 +48,7 @@ namespace Circuit2.Elements.Boards
         static FritzingPart()
         {
             // Holds up to 200 loaded boards; bjg runs only when a file is not already cached.
-            geometries = new Utilities.Cache<FileData, LoadedBoard>(bjg, 200, CachePriority.Default);
+            geometries = new Utilities.Cache<FileData, LoadedBoard>(bjg, 200);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -75,7 +75,7 @@ namespace Circuit2.Elements.Boards
             SCNTransaction.Begin();
             // The template is cloned only once per node; later color changes reuse the existing
             // child.
-            if (node.ChildNodes.Length == 0)
+            if (GeometryNode.ChildNodes.Length == 0)
             {
                 var clone = lb.TemplateNode.Clone();
                 // Without Metal roughness shaders the clone gets flat materials; this assumes the
@@ -90,10 +90,14 @@ namespace Circuit2.Elements.Boards
                     materials[4].Diffuse.Contents = UIColor.White;
                     SCNTransaction.DisableActions = false;
                 }
-                node.AddChildNode(clone);
+                // The colour rows go under the part's node, so hiding its children leaves the one row shown.
+                foreach (var row in clone.ChildNodes)
+                {
+                    GeometryNode.AddChildNode(row);
+                }
             }
 
-            foreach (var child in node.ChildNodes)
+            foreach (var child in GeometryNode.ChildNodes)
             {
                 // Every child is hidden first, so only the chosen color row is shown below.
                 child.Hidden = true;
@@ -119,10 +123,10 @@ namespace Circuit2.Elements.Boards
             // Color rows are named by palette index, e.g. index 3 shows the node "Row3".
             var colorVisibilityNameToToggle = "Row" + colorIndex.ToString();
             // The search is recursive; if no node has that name, the next line fails on null.
-            var colorNode = node.GetChildNode(colorVisibilityNameToToggle, true);
+            var colorNode = GeometryNode.FindChildNode(colorVisibilityNameToToggle, true);
             colorNode.Hidden = false;
 
-            bool powerIsOn = ParentPowerIsOn;
+            bool powerIsOn = Circuit?.IsSimulating == true;
             // Emission is only updated while power is off, which clears the glow on the visible
             // row.
             if (!powerIsOn)
@@ -139,10 +143,10 @@ namespace Circuit2.Elements.Boards
                 SCNTransaction.DisableActions = true;
                 var mat = materials[0];
                 // Board color at 75% opacity over the wood texture.
-                mat.Diffuse.Contents = PartsLibrary.Colors[colorIndex].ui.ColorWithAlpha((System.nfloat)0.75);
+                mat.Diffuse.Contents = PartsLibrary.Colors[colorIndex].ui.ColorWithAlpha((nfloat)0.75);
                 mat.Normal.ContentsTransform = SCNMatrix4.CreateTranslation(0, 0, -1);
                 mat.Specular.Contents = UIColor.Clear;
-                materials[4].Diffuse.Contents = PartsLibrary.Colors[colorIndex].ui.ColorWithAlpha((System.nfloat)0.75);
+                materials[4].Diffuse.Contents = PartsLibrary.Colors[colorIndex].ui.ColorWithAlpha((nfloat)0.75);
                 SCNTransaction.DisableActions = false;
             }
             SCNTransaction.Commit();
