@@ -124,6 +124,24 @@ namespace Circuit2
         /// </summary>
         public static SCNVector4 GetFloatVector4 (this SCNGeometrySource source, int i) => new SCNVector4 (source.Vectors[i], 0);
 
+        /// <summary>
+        /// Scales the matrix in place, after what it does already.
+        /// </summary>
+        public static void Scale (ref this SCNMatrix4 m, float x, float y, float z) => m = m * SCNMatrix4.Scale (x, y, z);
+
+        public static void Translate (ref this SCNMatrix4 m, float x, float y, float z) => m = m * SCNMatrix4.CreateTranslation (x, y, z);
+
+        public static void RotateAboutAxis (ref this SCNMatrix4 m, SCNVector3 axis, double angle) => m = m * SCNMatrix4.CreateFromAxisAngle (axis, (float)angle);
+
+        /// <summary>
+        /// A physics shape of the cylinder, or the cone, placed at the offset.
+        /// </summary>
+        public static SCNPhysicsShape ToCylinderShape (this SCNCylinder geometry, SCNVector3 offset) =>
+            SCNPhysicsShape.Create (new[] { SCNPhysicsShape.Create (geometry) }, new[] { SCNMatrix4.CreateTranslation (offset) });
+
+        public static SCNPhysicsShape ToConeShape (this SCNCone geometry, SCNVector3 offset) =>
+            SCNPhysicsShape.Create (new[] { SCNPhysicsShape.Create (geometry) }, new[] { SCNMatrix4.CreateTranslation (offset) });
+
         [MethodImpl (MethodImplOptions.NoInlining)]
         public static void MoveTo (this UIBezierPath path, double x, double y)
         {

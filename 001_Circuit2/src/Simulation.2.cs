@@ -199,6 +199,17 @@ namespace Circuit2
 			}
 
 			/// <summary>
+			/// The bandwidth a simulation runs at while parts make sound: the lowest the sounders
+			/// take, which sets the rate of their samples.
+			/// </summary>
+			public static ulong LowSimBandwidth => CircuitElement.MinAudioSimBandwidth;
+
+			/// <summary>
+			/// The simulation's steps a second at that bandwidth (ten a cycle, as its time step takes).
+			/// </summary>
+			public static ulong OscilloscopeTimeBase => 10 * LowSimBandwidth;
+
+			/// <summary>
 			/// Every circuit is analysed again.
 			/// </summary>
 			public static void AssembleCircuitGraph()

@@ -1,5 +1,7 @@
 // Stand-in for Apple's AVFoundation audio engine as Xamarin.iOS names it: the graph of nodes is kept,
 // no sound reaches a device.
+using System;
+using System.Collections.Generic;
 using Foundation;
 
 namespace AVFoundation
@@ -16,10 +18,50 @@ namespace AVFoundation
 
 	public class AVAudioOutputNode : AVAudioNode
 	{
+		public AVAudioFormat GetBusOutputFormat (nuint bus) => new AVAudioFormat (AVAudioCommonFormat.PCMFloat32, 44100, 2, false);
 	}
+
+	public enum AVAudioCommonFormat { Other, PCMFloat32, PCMFloat64, PCMInt16, PCMInt32 }
 
 	public class AVAudioFormat : NSObject
 	{
+		public AVAudioFormat () { }
+
+		public AVAudioFormat (AVAudioCommonFormat format, double sampleRate, uint channels, bool interleaved)
+		{
+			CommonFormat = format;
+			SampleRate = sampleRate;
+			ChannelCount = channels;
+		}
+
+		public AVAudioCommonFormat CommonFormat { get; }
+		public double SampleRate { get; }
+		public uint ChannelCount { get; }
+	}
+
+	/// <summary>A buffer of float samples, one array a channel; FrameLength of them are valid.</summary>
+	public class AVAudioPcmBuffer : NSObject
+	{
+		public AVAudioPcmBuffer (AVAudioFormat format, uint frameCapacity)
+		{
+			Format = format;
+			FrameCapacity = frameCapacity;
+			FloatChannelData = new float[Math.Max (1, (int) format.ChannelCount)][];
+			for (var i = 0; i < FloatChannelData.Length; i++)
+				FloatChannelData[i] = new float[frameCapacity];
+		}
+
+		public AVAudioFormat Format { get; }
+		public uint FrameCapacity { get; }
+		public uint FrameLength { get; set; }
+		public float[][] FloatChannelData { get; private set; }
+
+		public NSObject Copy ()
+		{
+			var copy = (AVAudioPcmBuffer) MemberwiseClone ();
+			copy.FloatChannelData = Array.ConvertAll (FloatChannelData, c => (float[]) c.Clone ());
+			return copy;
+		}
 	}
 
 	public class AVAudioPlayerNode : AVAudioNode
@@ -29,6 +71,11 @@ namespace AVFoundation
 		public bool Playing { get; private set; }
 
 		public void Play () => Playing = Engine?.Running == true;
+
+		/// <summary>The buffers scheduled, in order; none is played out, so none completes.</summary>
+		public List<AVAudioPcmBuffer> ScheduledBuffers { get; } = new List<AVAudioPcmBuffer> ();
+
+		public void ScheduleBuffer (AVAudioPcmBuffer buffer, Action completionHandler) => ScheduledBuffers.Add (buffer);
 
 		public void Stop () => Playing = false;
 	}

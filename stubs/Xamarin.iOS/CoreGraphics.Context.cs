@@ -12,6 +12,13 @@ namespace CoreGraphics
 		public void ConcatCTM (CGAffineTransform transform) { }
 		public void SelectFont (string name, nfloat size, CGTextEncoding encoding) { }
 		public void ShowTextAtPoint (nfloat x, nfloat y, string text) { }
+		public void SetShadow (CGSize offset, nfloat blur) { }
+		public void SetShadow (CGSize offset, nfloat blur, CGColor color) { }
+		public void DrawImage (CGRect rect, CGImage image) { }
+	}
+
+	public class CGImage
+	{
 	}
 
 	public enum CGTextEncoding { FontSpecific, MacRoman }

@@ -792,6 +792,7 @@ namespace SceneKit
 		public SCNFilterMode MagnificationFilter { get; set; } = SCNFilterMode.Linear;
 		public SCNFilterMode MipFilter { get; set; } = SCNFilterMode.None;
 		public nfloat Intensity { get; set; } = 1;
+		public NSObject BorderColor { get; set; }
 
 		public static SCNMaterialProperty Create (NSObject contents) => new SCNMaterialProperty { Contents = contents };
 	}
@@ -818,6 +819,7 @@ namespace SceneKit
 		public nfloat Transparency { get; set; } = 1;
 		public SCNTransparencyMode TransparencyMode { get; set; }
 		public bool DoubleSided { get; set; }
+		public bool LocksAmbientWithDiffuse { get; set; }
 		public SCNCullMode CullMode { get; set; }
 		public bool LitPerPixel { get; set; } = true;
 		public bool ReadsFromDepthBuffer { get; set; } = true;

@@ -195,7 +195,12 @@ namespace UIKit
 
 	public partial class UIImage : NSObject
 	{
-		public static UIImage FromBundle (string name) => null;
+		/// <summary>An image of the app's bundle: a file of that name (or that name .png) in its Resources folder.</summary>
+		public static UIImage FromBundle (string name) =>
+			new[] { name, name + ".png" }.Select (n => System.IO.Path.Combine (AppContext.BaseDirectory, "Resources", n)).Where (System.IO.File.Exists).Select (FromFile).FirstOrDefault ();
+
+		/// <summary>Nothing is drawn, so an image is no bitmap.</summary>
+		public CGImage CGImage => null;
 
 		/// <summary>An image read from a file: here the file's path, kept when the file exists.</summary>
 		public static UIImage FromFile (string filename) => System.IO.File.Exists (filename) ? new UIImage { FileName = filename } : null;

@@ -33,6 +33,37 @@ namespace Circuit2.Utilities
         }
 
         /// <summary>
+        /// Images drawn at the size each call asks for.
+        /// </summary>
+        public DynamicMaterialCache()
+        {
+            materials = new Cache<TKey, SCNMaterial>();
+        }
+
+        /// <summary>
+        /// The key's image, width by height, drawn the first time the key is asked for.
+        /// </summary>
+        public UIImage Materialize(ref TKey key, Action<TKey, CGContext, float, float, int> drawImage, int width, int height, int propertyId)
+        {
+            var material = materials[key];
+            if (material == null)
+            {
+                UIGraphics.BeginImageContextWithOptions(new CGSize(width, height), false, 1);
+                try
+                {
+                    drawImage(key, UIGraphics.GetCurrentContext(), width, height, propertyId);
+                    material = new SCNMaterial { Diffuse = { Contents = UIGraphics.GetImageFromCurrentImageContext() } };
+                }
+                finally
+                {
+                    UIGraphics.EndImageContext();
+                }
+                materials[key] = material;
+            }
+            return material.Diffuse.ContentImage;
+        }
+
+        /// <summary>
         /// The caller draws the whole image for a key and an int argument.
         /// </summary>
         public DynamicMaterialCache(string name, Func<TKey, int, UIImage> drawImage)

@@ -3,7 +3,7 @@ using Circuit2.Utilities;
 using SceneKit;
 using AVFoundation;
 using Newtonsoft.Json;
-using Circuit2.Simulation;
+using static Circuit2.Simulation;
 using AudioToolbox;
 using System.Runtime.CompilerServices;
 using Foundation;
@@ -19,6 +19,7 @@ namespace Circuit2.Elements.Audio
         {
             resistance = 1;
             frequency = 1000;
+            SetPorts();
         }
 
         [Inspector(Units = "Ω", Min = 1, Max = 10000)]
@@ -29,24 +30,24 @@ namespace Circuit2.Elements.Audio
 
         [JsonIgnore]
         [Inspector(Units = "W")]
-        public double Power { [MethodImpl(MethodImplOptions.NoInlining)] get => powerLowPass; }
+        public double Power { [MethodImpl(MethodImplOptions.NoInlining)] get => JouleHeating; }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public override void Stamp(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void Stamp(Simulation simulation, int[] nets, int[] volts)
         {
-            CirSim.sim.stampResistor(nets[anode.Index], nets[cathode.Index], resistance);
+            simulation.StampResistor(nets[anode.Index], nets[cathode.Index], resistance);
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public override void CalculateCurrent(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void CalculateCurrent(Simulation simulation, int[] nets, int[] volts)
         {
             // Ohm's law over the two ports; resistance defaults to 1 and has a minimum of 1 in the
             // inspector, which keeps the division away from zero.
-            Current = (volts[anode.Index] - volts[cathode.Index]) / resistance;
+            BranchCurrent = (simulation.volts[nets[anode.Index]] - simulation.volts[nets[cathode.Index]]) / resistance;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public override void StartIteration(Simulation.Simulation simulation)
+        public override void StartIteration(Simulation simulation)
         {
             // At 1000 Hz a 1 V drop across 1 Ω gives 1 × 1 × 10⁶ before volume scaling.
             EmitSample(simulation, Current * resistance * Math.Pow(frequency, 2));
@@ -54,6 +55,16 @@ namespace Circuit2.Elements.Audio
 
         Port anode, cathode;
         double resistance, frequency;
+
+        /// <summary>
+        /// The leads come out of the bottom, either side of the middle.
+        /// </summary>
+        void SetPorts()
+        {
+            anode = new Port(Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
+            cathode = new Port(-Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
+            SetPorts(new[] { anode, cathode });
+        }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void UpdateGeometry()
@@ -120,10 +131,10 @@ namespace Circuit2.Elements.Audio
         {
             // Cache key mixes frequency and colour, so two buzzers with equal frequency and colour
             // share one body image.
-            var product = frequency.GetHashCode() ^ Color.GetHashCode();
-            var material = mats.Materialize(ref product, DrawBodyImage, 512, 512, (int)PackedProperty);
+            var product = (uint)(frequency.GetHashCode() ^ Color.GetHashCode());
+            var material = mats.Materialize(ref product, DrawBodyImage, 512, 512, CircuitTouchLib.PropertyIDs.body);
             GeometryNode.Geometry.Materials[1].Diffuse.Contents = material;
-            GeometryNode.Geometry.Materials[1].Diffuse.ContentColor = Color.ToCGColor();
+            GeometryNode.Geometry.Materials[1].Diffuse.ContentColor = Color;
         }
 
         static readonly DynamicMaterialCache<uint> mats = new DynamicMaterialCache<uint>();
@@ -146,6 +157,7 @@ namespace Circuit2.Elements.Audio
         public Speaker()
         {
             impedance = 10;
+            SetPorts();
         }
 
         [Inspector(Units = "Ω", Min = 1, Max = 10000)]
@@ -153,22 +165,22 @@ namespace Circuit2.Elements.Audio
 
         [JsonIgnore]
         [Inspector(Units = "W")]
-        public double Power { [MethodImpl(MethodImplOptions.NoInlining)] get => powerLowPass; }
+        public double Power { [MethodImpl(MethodImplOptions.NoInlining)] get => JouleHeating; }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public override void Stamp(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void Stamp(Simulation simulation, int[] nets, int[] volts)
         {
-            CirSim.sim.stampResistor(nets[anode.Index], nets[cathode.Index], impedance);
+            simulation.StampResistor(nets[anode.Index], nets[cathode.Index], impedance);
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public override void CalculateCurrent(Simulation.Simulation simulation, int[] nets, int[] volts)
+        public override void CalculateCurrent(Simulation simulation, int[] nets, int[] volts)
         {
-            Current = (volts[anode.Index] - volts[cathode.Index]) / impedance;
+            BranchCurrent = (simulation.volts[nets[anode.Index]] - simulation.volts[nets[cathode.Index]]) / impedance;
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        public override void StartIteration(Simulation.Simulation simulation)
+        public override void StartIteration(Simulation simulation)
         {
             // The sample is the voltage across the speaker: 0.1 A through 10 Ω gives 1.
             EmitSample(simulation, Current * impedance);
@@ -176,6 +188,13 @@ namespace Circuit2.Elements.Audio
 
         Port anode, cathode;
         double impedance;
+
+        void SetPorts()
+        {
+            anode = new Port(Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
+            cathode = new Port(-Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
+            SetPorts(new[] { anode, cathode });
+        }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void UpdateGeometry()
@@ -232,7 +251,7 @@ namespace Circuit2.Elements.Audio
     /// </summary>
     public abstract class AudioBase : CircuitElement, IHasColor
     {
-        CoreAudioPlayer player;
+        Player player;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected AudioBase()
@@ -245,7 +264,7 @@ namespace Circuit2.Elements.Audio
 
         protected double volume;
 
-        UIKit.UIColor color;
+        UIKit.UIColor color = UIKit.UIColor.Black;
 
         public UIKit.UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] get => color; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref color, value); }
 
@@ -255,6 +274,14 @@ namespace Circuit2.Elements.Audio
         public override ulong MinSimBandwidth => ulong.MaxValue;
 
         public override bool NeedsAudioSimBandwidth => true;
+
+        public override double Current => BranchCurrent;
+
+        /// <summary>
+        /// The body's diameter and height in points, and the scene's units a point takes: a point
+        /// is a millimetre.
+        /// </summary>
+        protected readonly double Width = 12, Height = 9, pointToPositionScale = 0.001 * Global.mm;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public override void Mutate(Random random)
@@ -282,7 +309,7 @@ namespace Circuit2.Elements.Audio
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        protected void EmitZero(Simulation.Simulation simulation)
+        protected void EmitZero(Simulation simulation)
         {
             // Player threads get behind. Automatically call this to avoid sounding bad.
             while (player?.AudioEngine.OutputNode != null && player.AudioNode.Playing && player.Rate < SimulationManager.OscilloscopeTimeBase / SimulationManager.LowSimBandwidth / 2)
@@ -290,10 +317,10 @@ namespace Circuit2.Elements.Audio
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-        protected void EmitSample(Simulation.Simulation simulation, double voltage)
+        protected void EmitSample(Simulation simulation, double voltage)
         {
             // Made on first use at LowSimBandwidth; with no output node the sample is dropped.
-            player = player ?? new CoreAudioPlayer(SimulationManager.LowSimBandwidth);
+            player = player ?? new Player(SimulationManager.LowSimBandwidth);
             if (player.AudioEngine.OutputNode == null) return;
             // Gain is 0.3^(volume×0.08) × volume/10000: at volume 50 this is 0.3⁴ × 0.005 ≈
             // 4.05e-5, and at volume 0 it is 0.
