@@ -48,6 +48,23 @@ namespace Circuit2
             }
         }
 
+        double dpi = 72;
+
+        /// <summary>
+        /// The image's dots per inch, for a file that holds one.
+        /// </summary>
+        public double Dpi {
+            get { return dpi; }
+            set {
+                dpi = value;
+            }
+        }
+
+        /// <summary>
+        /// The image the file holds.
+        /// </summary>
+        public UIKit.UIImage GetUIImage () => UIKit.UIImage.LoadFromData (NSData.FromArray (bytes ?? new byte[0]));
+
         /// <summary>
         /// The text after the last '.', lower-cased; a name with no dot returns the whole name, and
         /// a null name throws.

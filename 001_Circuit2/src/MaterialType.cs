@@ -9,5 +9,6 @@ namespace Circuit2
 		Gold = 1,
 		Silver = 2,
 		Crystal = 3,
+		Fabric = 4,
 	}
 }

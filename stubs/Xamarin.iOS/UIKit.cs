@@ -202,6 +202,16 @@ namespace UIKit
 		public string FileName { get; private set; }
 
 		public CGSize Size { get; internal set; }
+
+		/// <summary>An image read from a PNG's bytes: its size, from the PNG's header; null for other data.</summary>
+		public static UIImage LoadFromData (NSData data)
+		{
+			var b = data?.ToArray ();
+			if (b == null || b.Length < 24 || b[1] != 'P' || b[2] != 'N' || b[3] != 'G')
+				return null;
+			int Int (int at) => b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3];
+			return new UIImage { Size = new CGSize (Int (16), Int (20)) };
+		}
 	}
 
 	/// <summary>A path is kept as its points; nothing is drawn.</summary>

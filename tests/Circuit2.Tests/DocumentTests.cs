@@ -129,7 +129,6 @@ namespace Circuit2.Tests
 		public void CurrentFlowsThroughTheMotorWhileTheSwitchIsOn ()
 		{
 			var c = CellSwitchMotor (out _, out var s, out var m);
-			c.Editor = new Editor { Circuit = c };
 			double t = 0;
 			bool RunUntil (Func<bool> done)
 			{

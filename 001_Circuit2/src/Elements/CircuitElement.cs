@@ -74,6 +74,26 @@ namespace Circuit2.Elements
         }
 
         /// <summary>
+        /// A wire lead from the element's middle, the length along X (negative for the other
+        /// side).
+        /// </summary>
+        protected static Port Lead(string name, double length)
+        {
+            var p = new Port(name);
+            p.Set(Port.Type.Wire, SCNVector3.Zero, new SCNVector3((float)length, 0, 0), 0.25,
+                HitBox.Expansion.Both, HitBox.Expansion.Both, HitBox.Expansion.Both, 0.05, CircuitTouchLib.Material.Type.Lead);
+            return p;
+        }
+
+        /// <summary>
+        /// Writes a line about the element to the debug log, under the tag.
+        /// </summary>
+        protected static void Info(string tag, string format, params object[] args)
+        {
+            System.Diagnostics.Debug.WriteLine(tag + ": " + string.Format(System.Globalization.CultureInfo.InvariantCulture, format, args));
+        }
+
+        /// <summary>
         /// The voltage of port i over port j, from the last step.
         /// </summary>
         protected double VoltageDifference(int i, int j)

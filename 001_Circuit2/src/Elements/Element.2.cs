@@ -132,6 +132,15 @@ namespace Circuit2.Elements
 		public EntryNode EntryNode { get; } = new EntryNode();
 
 		/// <summary>
+		/// Builds the part's geometry and its material again, now.
+		/// </summary>
+		protected void UpdateGeometryAndMaterial()
+		{
+			UpdateNode(UpdateGeometry);
+			UpdateNode(UpdateMaterial);
+		}
+
+		/// <summary>
 		/// The name of the library category the part is listed under; null for a physical part.
 		/// </summary>
 		[Newtonsoft.Json.JsonIgnore]
@@ -200,6 +209,53 @@ namespace Circuit2.Elements
 			/// The material all the pieces show; null until the body is built.
 			/// </summary>
 			public SCNMaterial Material { get; private set; }
+
+			/// <summary>
+			/// Builds the body from the shared geometry the cache keeps, after the callback set
+			/// the pieces up.
+			/// </summary>
+			public void Update(Action<PartGeometries> configure, Utilities.Cache<int, SCNGeometry> cache)
+			{
+				configure(this);
+				Material ??= SCNMaterial.Create();
+				var body = cache[0];
+				element.geometryNode.Geometry = body;
+				element.geometry = body;
+				element.geometryNode.EulerAngles = new SCNVector3(0, 0, (float)(Math.PI / 2));
+			}
+
+			/// <summary>
+			/// Every piece shows the colour.
+			/// </summary>
+			public void SetColor(UIKit.UIColor color)
+			{
+				Material ??= SCNMaterial.Create();
+				Material.Diffuse.Contents = color;
+				if (element.geometry != null)
+				{
+					element.geometry.FirstMaterial = Material;
+				}
+			}
+
+			/// <summary>
+			/// Where the body stands and how it is turned, within the part.
+			/// </summary>
+			public Pose Pose
+			{
+				get => pose;
+				set
+				{
+					pose = value;
+					var m = value.Orientation;
+					element.geometryNode.Transform = new SCNMatrix4(
+						m.M11, m.M12, m.M13, 0,
+						m.M21, m.M22, m.M23, 0,
+						m.M31, m.M32, m.M33, 0,
+						value.Position.X, value.Position.Y, value.Position.Z, 1);
+				}
+			}
+
+			Pose pose;
 
 			public void Update()
 			{
@@ -289,5 +345,20 @@ namespace Circuit2.Elements
 		/// A fraction of the size, as a vector.
 		/// </summary>
 		public static SCNVector3 operator /(ElementFrame f, double d) => new SCNVector3(f.X / d, f.Y / d, f.Z / d);
+	}
+
+	/// <summary>
+	/// A position and an orientation.
+	/// </summary>
+	public class Pose
+	{
+		public readonly OpenTK.Vector3 Position;
+		public readonly OpenTK.Matrix3 Orientation;
+
+		public Pose(OpenTK.Vector3 position, OpenTK.Matrix3 orientation)
+		{
+			Position = position;
+			Orientation = orientation;
+		}
 	}
 }

@@ -15,6 +15,7 @@ namespace Circuit2.Elements
 
         public UIColor Color
         {
+            get => color;
             set
             {
                 color = value;
@@ -26,6 +27,7 @@ namespace Circuit2.Elements
 
         public MaterialType Material
         {
+            get => materialType;
             set
             {
                 materialType = value;
@@ -38,6 +40,7 @@ namespace Circuit2.Elements
         [Inspector(Min = 0, Max = 1)]
         public double Roughness
         {
+            get => roughness;
             set
             {
                 roughness = value;
@@ -49,6 +52,7 @@ namespace Circuit2.Elements
 
         public bool Sticky
         {
+            get => sticky;
             set
             {
                 sticky = value;

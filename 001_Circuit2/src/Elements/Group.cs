@@ -277,7 +277,7 @@ namespace Circuit2.Elements
         {
             // Topology is rebuilt before the base and child updates, so they see the current
             // physics state.
-            UpdateTopology(info.Editor.Circuit.IsClean, info.Animated, info.Editor.InvalidatedElements);
+            UpdateTopology(Circuit.IsClean, info.Animated, info.Editor?.InvalidatedElements);
             base.Update(ref info);
 
             // The child array is snapshotted once. Children added later are not updated by this

@@ -11,6 +11,7 @@ namespace Circuit2.Elements
 
         public FileData File
         {
+            get => file;
             set
             {
                 file = value;
@@ -26,6 +27,7 @@ namespace Circuit2.Elements
         [Inspector(Units = "px/in", Min = 1, Max = 1000)]
         public double Dpi
         {
+            get => dpi;
             set
             {
                 dpi = value;
@@ -38,6 +40,7 @@ namespace Circuit2.Elements
         [Inspector(Units = "mm")]
         public double Thickness
         {
+            get => thickness;
             set
             {
                 thickness = value;

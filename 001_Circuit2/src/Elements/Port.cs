@@ -127,6 +127,13 @@ namespace Circuit2.Elements
         public double Dx { get; set; }
 
         /// <summary>
+        /// How far a rotor port has turned, in radians.
+        /// </summary>
+        [JsonIgnore]
+        [InspectorIgnore]
+        public double TheAngleRads { get; set; }
+
+        /// <summary>
         /// The post of a two-dimensional element the port stands for.
         /// </summary>
         [JsonIgnore]
@@ -406,7 +413,7 @@ namespace Circuit2.Elements
 
         public override void Update(ref UpdateInfo info)
         {
-            var circuit = info.Editor.Circuit;
+            var circuit = element.Circuit;
             // Motor analyses take priority over the DC result when they exist. An unconnected port
             // shows 0 V.
             var analysis = circuit.MotorNorton ?? circuit.MotorThevenin ?? circuit.Dc;

@@ -1,10 +1,16 @@
 using System;
 using SceneKit;
+using CircuitTouchLib;
 
 namespace Circuit2.Elements
 {
     public class TestBox : Element
     {
+        /// <summary>
+        /// The radius of the box's leads, and half its width.
+        /// </summary>
+        const double Radius = 1;
+
         public TestBox(Random rand)
         {
             // Internal points sit at 80% of the external distance along X, so each lug lies inside
@@ -27,7 +33,7 @@ namespace Circuit2.Elements
             // points.
             var body = SCNBox.Create(2 * Radius, 1, 1, 0);
             body.FirstMaterial.Diffuse.Contents = new RGB(0, 1, 0).UIColor;
-            bodyNode.Geometry = body;
+            geometryNode.Geometry = body;
         }
     }
 }

@@ -64,10 +64,19 @@ namespace Circuit2.Utilities
             return value;
         }
 
+        /// <summary>
+        /// Keeps the value for the key; putting nothing drops what the key had, so the next Get
+        /// makes it anew.
+        /// </summary>
         public void Put(TKey key, TValue value)
         {
             lock (cache)
             {
+                if (EqualityComparer<TValue>.Default.Equals(value, default(TValue)))
+                {
+                    cache.Remove(key);
+                    return;
+                }
                 cache[key] = new Entry { Value = value, LastAccessTime = Caches.Now, AccessCount = 1 };
             }
         }

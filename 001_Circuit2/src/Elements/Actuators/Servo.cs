@@ -33,22 +33,23 @@ namespace Circuit2.Elements.Actuators
     private const double freeRunningCurrent = 0.1;
     private double stallTorqueNm = 0.1234;
     [Inspector(Units = "Nm")]
-    public double StallTorque { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double StallTorque { get => stallTorqueNm; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref stallTorqueNm, value); } }
 
     private double maxSpeed = 360;
     [Inspector(Units = "°/s", Min = 1, Max = 1e6)]
-    public double MaxSpeed { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+    public double MaxSpeed { get => maxSpeed; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref maxSpeed, value); } }
+    private double targetAngle = 90;
     [JsonIgnore]
     [Inspector(Units = "°", Min = 0, Max = 180)]
-    public double TargetAngle { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double TargetAngle { get => targetAngle; [MethodImpl(MethodImplOptions.NoInlining)] set { targetAngle = value; Notify(); } }
     private UIColor color = StandardColors.DarkRed;
-    public UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public UIColor Color { get => color; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref color, value)) InvalidateMaterial(); } }
 
-    private ServoSize size = ServoSize.Std;
-    public ServoSize Size { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    private ServoSize size = ServoSize.Regular;
+    public ServoSize Size { get => size; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref size, value)) { SetPorts(); InvalidateGeometry(); } } }
 
     private bool continuous = false;
-    public bool Continuous { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public bool Continuous { get => continuous; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref continuous, value); } }
 
     private double tLast;
 
@@ -60,7 +61,28 @@ namespace Circuit2.Elements.Actuators
 
     public Servo() : base(3)
     {
+      SetPorts();
     }
+
+    /// <summary>
+    /// The body is as wide, tall and long as its size.
+    /// </summary>
+    protected override ElementFrame Frame
+    {
+      get
+      {
+        GetSizeDims(out var width, out var height, out var length, out _);
+        return new ElementFrame(length, height, width);
+      }
+    }
+
+    /// <summary>
+    /// At its supply the motor turns at its top speed, less the drop the free-running current
+    /// makes in the winding.
+    /// </summary>
+    protected override double Kv => (voltage - freeRunningCurrent*internalResistance)/maxSpeedRadsPerSec;
+
+    public override double Conductance => 1/internalResistance;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void SetPorts()
@@ -72,6 +94,9 @@ namespace Circuit2.Elements.Actuators
       cathode   = new Port(      0, width*0.5 + width*0.46, railHeight);
       signal    = new Port(      0, width*0.5 + width*0.46, height);
       DrillDiameter = width*0.5;
+      // The supply, its ground and the signal are in the circuit; the rotor takes the fourth slot.
+      SetPorts(new[] { anode, cathode, signal, new Port() }, 3);
+      SetRotorPort();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -92,7 +117,7 @@ namespace Circuit2.Elements.Actuators
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected override void UpdateMaterial()
     {
-      if (Geometries.Material != null) Material.SetColorRecursive(Geometries, color);
+      if (Geometries.Material != null) Geometries.SetColor(color);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -102,7 +127,7 @@ namespace Circuit2.Elements.Actuators
       {
         // Unknown sizes fall through to the standard dimensions.
         default:
-        case ServoSize.Std  : width = 19.8*Global.mm; height = 40.5*Global.mm; length = 40*Global.mm; mass =  38; break;
+        case ServoSize.Regular: width = 19.8*Global.mm; height = 40.5*Global.mm; length = 40*Global.mm; mass =  38; break;
         case ServoSize.Micro: width = 12.0*Global.mm; height = 31.0*Global.mm; length = 32*Global.mm; mass =  12; break;
         case ServoSize.Large: width = 40.5*Global.mm; height = 65.3*Global.mm; length = 54*Global.mm; mass = 192; break;
       }
@@ -110,8 +135,11 @@ namespace Circuit2.Elements.Actuators
       RailLength = width;
     }
 
-    public override int InternalNodeCount { [MethodImpl(MethodImplOptions.NoInlining)] get; }
-    public override int VoltageSourceCount { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    /// <summary>
+    /// The winding's far end, and the source that steps the signal onto it.
+    /// </summary>
+    public override int InternalNodeCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 1; } }
+    public override int VoltageSourceCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 1; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Stamp(Simulation simulator, int[] nets, int[] volts)
@@ -122,10 +150,13 @@ namespace Circuit2.Elements.Actuators
       simulator.AddBranch   (nets[2], Rotor.Net);
       simulator.AddBranch   (Rotor.Net, nets[3]);
       simulator.AddBranch   (nets[0], nets[1]);
-      simulator.AddVoltStep (nets[1], nets[3], volts[0]);
+      simulator.StampVoltageSource (nets[1], nets[3], volts[0]);
     }
 
-    public override ulong MinSimBandwidth { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    /// <summary>
+    /// Pulses from 0.8 to 2.5 ms are told apart to the tenth of a degree: steps of 10 µs.
+    /// </summary>
+    public override ulong MinSimBandwidth { [MethodImpl(MethodImplOptions.NoInlining)] get { return 10000; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Reset(ResetOptions options)

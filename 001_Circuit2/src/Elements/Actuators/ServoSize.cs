@@ -10,5 +10,6 @@ namespace Circuit2.Elements.Actuators
 		Micro = 2,
 		SubMicro = 3,
 		Nano = 4,
+		Large = 5,
 	}
 }

@@ -12,14 +12,17 @@ namespace Circuit2.Elements.Batteries
 	/// </summary>
 	public class Li18650Battery : LiIonBatteryBase, IHasColor
 	{
-		public static readonly double Diameter;
+		/// <summary>
+		/// 18 mm across and 65 mm long, in centimetres.
+		/// </summary>
+		public static readonly double Diameter = 1.8;
 
-		private static readonly double length;
+		private static readonly double length = 6.5;
 
 		/// <summary>
 		/// Battery mass in kg.
 		/// </summary>
-		public static readonly double BatteryMass;
+		public static readonly double BatteryMass = 0.046;
 
 		static Lazy<SCNGeometry> sharedGeometry;
 
@@ -31,16 +34,21 @@ namespace Circuit2.Elements.Batteries
 
 		public override void Mutate (Random random)
 		{
+			// A cell of another colour.
+			Color = UIColor.FromHSBA (random.NextDouble (), 0.8, 0.7, 1);
 		}
 
 		UIColor color;
 		/// <summary>
 		/// Common.Set runs the callback, so a colour change refreshes the material.
 		/// </summary>
-		public UIColor Color { set { Common.Set (ref color, value, () => UpdateMaterial ()); } }
+		public UIColor Color { get => color; set { Common.Set (ref color, value, () => UpdateMaterial ()); } }
 
 		protected override void UpdateMaterial ()
 		{
+			if (GeometryNode.Geometry != null && color != null) {
+				GeometryNode.Geometry.FirstMaterial.Diffuse.Contents = color;
+			}
 		}
 	}
 }

@@ -17,6 +17,13 @@ namespace Circuit2.Elements.Circuit1
 		/// A chip showing the two-dimensional element, a symbol unit a sixteenth of a tenth of an
 		/// inch, on a lead-grey body.
 		/// </summary>
+		/// <summary>
+		/// A chip that takes its element from the dump set next, as a saved document sets it.
+		/// </summary>
+		public Chip() : base(physicalPointToPositionScale / symbolicPointToPositionScale, CircuitTouchLib.Material.Type.Lead, 0)
+		{
+		}
+
 		public Chip(global::Circuit.CircuitElm elm) : base(elm, physicalPointToPositionScale / symbolicPointToPositionScale, CircuitTouchLib.Material.Type.Lead, 0)
 		{
 		}

@@ -27,6 +27,23 @@ namespace Circuit2.Elements.Circuit1
         static readonly object GRAphicsLock = new object();
 
         /// <summary>
+        /// The element shown: it is in this element's own circuit, with a port for each of its posts.
+        /// </summary>
+        void SetElement(global::Circuit.CircuitElm elm)
+        {
+            Elm1 = elm;
+            if (!CirSim.Elements.Contains(elm))
+            {
+                CirSim.AddElement(elm);
+            }
+            SetPorts(Enumerable.Range(0, elm.NPostCount).Select(i => new Port(0, 0, 0)).ToArray());
+            for (var i = 0; i < elm.NPostCount; i++)
+            {
+                SetPostPort(i, elm.Post(i), new System.Drawing.Point());
+            }
+        }
+
+        /// <summary>
         /// The element's size in symbol units, half on each side of its middle.
         /// </summary>
         protected double Width => Elm1.boundingBox.Width / 2.0;

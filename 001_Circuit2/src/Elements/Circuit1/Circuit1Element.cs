@@ -31,6 +31,7 @@ namespace Circuit2.Elements.Circuit1
         [InspectorIgnore]
         public string Dump
         {
+            get => Elm1?.dump() ?? dump;
             [MethodImpl(MethodImplOptions.NoInlining)]
             set {
                 dump = value;
@@ -73,19 +74,19 @@ namespace Circuit2.Elements.Circuit1
             : this(scale, bodyMaterial, padding)
         {
             // Takes elm into this element's own circuit, only after the chained constructor has
-            // finished setting up this element, with a port for each of its posts.
-            Elm1 = elm;
-            CirSim.AddElement(elm);
-            SetPorts(Enumerable.Range(0, elm.NPostCount).Select(i => new Port(0, 0, 0)).ToArray());
-            for (var i = 0; i < elm.NPostCount; i++)
-            {
-                SetPostPort(i, elm.Post(i), new System.Drawing.Point());
-            }
+            // finished setting up this element.
+            SetElement(elm);
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleDumpChanged()
         {
+            // The element is read again from its dump line, unless it is the one shown.
+            if (dump != null && dump != Elm1?.dump())
+            {
+                CirSim.ReadDump(dump, false, false);
+                SetElement(CirSim.Elements.First());
+            }
             SetupCircuit(CirSim);
             UpdateAfterChange();
         }

@@ -11,19 +11,19 @@ namespace Circuit2.Elements.Geometries
   {
     private double width = Global.DefaultSizeMM;
     [Inspector(Min = 1e-3, Max = 10000, Units = "mm")]
-    public double Width {[MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double Width { get => width; [MethodImpl(MethodImplOptions.NoInlining)] set { width = value; UpdateGeometry(); } }
 
     private double height = Global.DefaultSizeMM;
     [Inspector(Min = 1e-3, Max = 10000, Units = "mm")]
-    public double Height {[MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double Height { get => height; [MethodImpl(MethodImplOptions.NoInlining)] set { height = value; UpdateGeometry(); } }
 
     private double depth = Global.DefaultSizeMM;
     [Inspector(Min = 1e-3, Max = 10000, Units = "mm")]
-    public double Depth {[MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double Depth { get => depth; [MethodImpl(MethodImplOptions.NoInlining)] set { depth = value; UpdateGeometry(); } }
 
     private double chamfer = Global.DefaultSizeMM/5;
     [Inspector(Min = 0, Max = 10000, Units = "mm")]
-    public double ChamferRadius {[MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double ChamferRadius { get => chamfer; [MethodImpl(MethodImplOptions.NoInlining)] set { chamfer = value; UpdateGeometry(); } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Mutate(Random random)

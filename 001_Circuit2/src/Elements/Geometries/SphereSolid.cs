@@ -12,7 +12,7 @@ namespace Circuit2.Elements.Geometries
   {
     private double radius = Global.DefaultSizeMM;
     [Inspector(Min = 1e-3, Max = 10000, Units = "mm")]
-    public double Radius {[MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double Radius { get => radius; [MethodImpl(MethodImplOptions.NoInlining)] set { radius = value; UpdateGeometry(); } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Mutate(Random random)

@@ -12,27 +12,35 @@ namespace Circuit2.Elements.Primitives
   /// </summary>
   public abstract class Capacitor : CircuitElement, IHasColor
   {
-    public override string DescriptionText { [MethodImpl(MethodImplOptions.NoInlining)] get; }
-    public override string WikipediaUrl { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public override string DescriptionText { [MethodImpl(MethodImplOptions.NoInlining)] get { return "Capacitor"; } }
+    public override string WikipediaUrl { [MethodImpl(MethodImplOptions.NoInlining)] get { return "https://en.wikipedia.org/wiki/Capacitor"; } }
 
     private readonly CapacitorModel model = new CapacitorModel();
 
     private double capacitance = 0.0001;
     [Inspector(UnitsScale=1e-6, Units="µF")]
-    public double Capacitance { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double Capacitance { get => capacitance; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref capacitance, value)) SetModel(); } }
 
     private double maxVoltage = 16;
     [Inspector(Units="V")]
-    public double MaxVoltage { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double MaxVoltage { get => maxVoltage; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref maxVoltage, value); } }
 
     private UIColor color = StandardColors.Tan;
-    public UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public UIColor Color { get => color; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref color, value)) InvalidateMaterial(); } }
 
-    public override bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public override bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get { return true; } }
+
+    /// <summary>
+    /// The companion conductance the model stands for in a step.
+    /// </summary>
+    public override double Conductance => model.Conductance;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Capacitor()
     {
+      // Two leads, and the model set up for the capacitance.
+      SetPorts(new[] { Lead("1", PortWireLength), Lead("2", -PortWireLength) });
+      SetModel();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -72,6 +80,7 @@ namespace Circuit2.Elements.Primitives
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void DoStep(Simulation simulator, int[] nets, int[] volts)
     {
+      model.SetNodeVoltages(Ports[0].VoltageDiff, Ports[1].VoltageDiff);
       model.DoStep(simulator, nets[0], nets[1]);
     }
 

@@ -11,10 +11,16 @@ namespace Circuit2.Elements.Primitives
   public class CapacitorModel
   {
     private bool isTrapezoidal;
-    public bool IsTrapezoidal { [MethodImpl(MethodImplOptions.NoInlining)] set { isTrapezoidal = value; } }
+    public bool IsTrapezoidal { get => isTrapezoidal; [MethodImpl(MethodImplOptions.NoInlining)] set { isTrapezoidal = value; } }
 
     private double capacitance;
-    public double Capacitance { [MethodImpl(MethodImplOptions.NoInlining)] set { capacitance = value; } }
+    public double Capacitance { get => capacitance; [MethodImpl(MethodImplOptions.NoInlining)] set { capacitance = value; } }
+
+    /// <summary>
+    /// The conductance that stands for the capacitor over a step: its capacitance over the step,
+    /// twice that with the trapezoidal rule.
+    /// </summary>
+    public double Conductance => compResistance > 0 ? 1/compResistance : 0;
 
     public const double MinCapacitance = 1e-12;
 
@@ -26,6 +32,7 @@ namespace Circuit2.Elements.Primitives
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Reset()
     {
+      current = voltdiff = curSourceValue = 0;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -44,33 +51,34 @@ namespace Circuit2.Elements.Primitives
       // Both branches stamp the same zero current source; the integration method only changes
       // DoStep.
       if (isTrapezoidal)
-        sim.AddCurrentSource(nodes1, nodes0, 0);
+        sim.StampCurrentSource(nodes1, nodes0, 0);
       else
-        sim.AddCurrentSource(nodes1, nodes0, 0);
+        sim.StampCurrentSource(nodes1, nodes0, 0);
       sim.AddBranch(nodes1, nodes0);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void StartIteration()
     {
-      double sh = 0;
+      // The step of the last iteration stands for this one's, until DoStep sees the simulation's.
+      double sh = lastTimeStep/(isTrapezoidal ? 2*capacitance : capacitance);
       compResistance = sh;
-      curSourceValue = -voltdiff/sh - current;
-      lastTimeStep = 0;
+      curSourceValue = sh > 0 ? -voltdiff/sh - current : 0;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void DoStep(Simulation sim, int nodes0, int nodes1)
     {
       double v = voltdiff;
+      lastTimeStep = sim.TimeStep;
       if (isTrapezoidal)
       {
-        double sh = 0;
+        double sh = lastTimeStep/(2*capacitance);
         curSourceValue = -v/sh - current;
       }
       else
       {
-        double geq = capacitance/0;
+        double geq = capacitance/lastTimeStep;
         // Equal and opposite junction currents on the two nodes keep net current at zero.
         sim.Solver.AddJunctionCurrent2(nodes1, -v*geq);
         sim.Solver.AddJunctionCurrent2(nodes0,  v*geq);
@@ -84,7 +92,7 @@ namespace Circuit2.Elements.Primitives
       voltdiff = volts0 - volts1;
     }
 
-    public double Current { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public double Current { [MethodImpl(MethodImplOptions.NoInlining)] get { return current; } }
 
     private double curSourceValue;
     private double compResistance;

@@ -10,11 +10,11 @@ namespace Circuit2.Elements.Primitives
 
   public class Diode : DiodeBase, IHasColor
   {
-    public override string WikipediaUrl { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public override string WikipediaUrl { [MethodImpl(MethodImplOptions.NoInlining)] get { return "https://en.wikipedia.org/wiki/Diode"; } }
 
     private UIColor color = StandardColors.DarkRed;
-    public UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
-    public override bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public UIColor Color { get => color; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref color, value)) InvalidateMaterial(); } }
+    public override bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get { return true; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public Diode() : base()
@@ -24,6 +24,8 @@ namespace Circuit2.Elements.Primitives
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Mutate(Random random)
     {
+      // A diode of another colour.
+      Color = UIColor.FromHSBA(random.NextDouble(), 0.8, 0.6, 1);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -46,6 +48,8 @@ namespace Circuit2.Elements.Primitives
     [MethodImpl(MethodImplOptions.NoInlining)]
     static Diode()
     {
+      // The body: a glass cylinder 2 mm across and 4 mm long.
+      geometries = new Cache<int, SCNGeometry>(k => SCNCylinder.Create(1 * Global.mm, 4 * Global.mm));
     }
   }
 }

@@ -1,6 +1,5 @@
 namespace Circuit2.Elements.Primitives
 {
-  using Mutators;
   using Newtonsoft.Json;
   using System;
   using System.Runtime.CompilerServices;
@@ -8,7 +7,6 @@ namespace Circuit2.Elements.Primitives
   using OpenTK;
   using Utilities;
   using SceneKit;
-  using Circuit2.Elements.Mutators;
 
   using static System.Math;
 
@@ -23,20 +21,20 @@ namespace Circuit2.Elements.Primitives
 
     private double fwdrop = defaultdrop;
     [Inspector(Units="V")]
-    public double ForwardVoltage { [MethodImpl(MethodImplOptions.NoInlining)] set { } }
+    public double ForwardVoltage { get => fwdrop; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref fwdrop, value)) model.ForwardDrop = value; } }
 
     private double maxVoltage = 120;
     [Inspector(Units="V")]
-    public double MaxVoltage { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double MaxVoltage { get => maxVoltage; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref maxVoltage, value); } }
 
     private double maxCurrent = 1;
     [Inspector(Units="A")]
-    public double MaxCurrent { [MethodImpl(MethodImplOptions.NoInlining)] set {} }
+    public double MaxCurrent { get => maxCurrent; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref maxCurrent, value); } }
 
     protected const float DiodeOpacity = 0.75f;
 
-    public override string DescriptionText { [MethodImpl(MethodImplOptions.NoInlining)] get; }
-    public override string WikipediaUrl { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public override string DescriptionText { [MethodImpl(MethodImplOptions.NoInlining)] get { return "Diode"; } }
+    public override string WikipediaUrl { [MethodImpl(MethodImplOptions.NoInlining)] get { return "https://en.wikipedia.org/wiki/Diode"; } }
     public override bool IsNonLinear { [MethodImpl(MethodImplOptions.NoInlining)] get; } = true;
 
     public override bool PortsTurnToWire { [MethodImpl(MethodImplOptions.NoInlining)] get; } = true;
@@ -44,6 +42,9 @@ namespace Circuit2.Elements.Primitives
     [MethodImpl(MethodImplOptions.NoInlining)]
     public DiodeBase()
     {
+      model = new DiodeModel(fwdrop);
+      // The anode, where the current goes in, and the cathode.
+      SetPorts(new[] { Lead("Anode", AnodePortWireLength), Lead("Cathode", -PortWireLength) });
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -126,11 +127,11 @@ namespace Circuit2.Elements.Primitives
       emitterMaterial?.Emission.SetColor(hue*(float)(0.02 + 0.2*Max(intensityR, Max(intensityG, intensityB))));
 
       var c2 = hue*(float)Dots.Value;
-      hue.SetColor(new
+      hue = new
         SCNVector3(
           (float)Pow(c2.X, 1),
           (float)Pow(c2.Y, 1),
-          (float)Pow(c2.Z, 1))*10);
+          (float)Pow(c2.Z, 1))*10;
     }
   }
 }

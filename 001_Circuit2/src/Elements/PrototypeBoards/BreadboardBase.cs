@@ -1,6 +1,5 @@
 namespace Circuit2.Elements.PrototypeBoards
 {
-  using Mutators;
   using OpenTK;
   using SceneKit;
   using System.Linq;
@@ -18,7 +17,7 @@ namespace Circuit2.Elements.PrototypeBoards
   public abstract class BreadboardBase : CircuitElement, IHasColor
   {
     [InspectorIgnore, Newtonsoft.Json.JsonIgnore]
-    public UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public UIColor Color { [MethodImpl(MethodImplOptions.NoInlining)] get { return isDoubled ? StandardColors.BoardRed : hasPower ? StandardColors.BoardBlue : StandardColors.BoardWhite; } }
 
     const double Depth = 8.25;
     const double GapTunnelWidth = 2.3;
@@ -43,6 +42,7 @@ namespace Circuit2.Elements.PrototypeBoards
       this.numCols = numCols;
       this.isDoubled = isDoubled;
       this.hasPower = hasPower;
+      SetPorts();
     }
 
     private class BreadPort : Port
@@ -72,7 +72,7 @@ namespace Circuit2.Elements.PrototypeBoards
         for (int i = 0; i != numRows; i++)
         {
           Ports.Add(new BreadPort()
-            {Position = new Vector3(-i, 0, (float)(j - VPadding))*(float)Global.mils,
+            {Position = new SCNVector3(-i, 0, (float)(j - VPadding))*(float)Global.mils,
             Row = i, Column = j, Side = PortSide.Left
           });
         }
@@ -85,7 +85,7 @@ namespace Circuit2.Elements.PrototypeBoards
           for (int i = 0; i != numRows; i++)
           {
             Ports.Add(new BreadPort()
-              {Position = new Vector3(-i, 0, (float)(j - VPadding))*(float)Global.mils,
+              {Position = new SCNVector3(-i, 0, (float)(j - VPadding))*(float)Global.mils,
               Row = i, Column = j, Side = PortSide.Right,
             });
           }
@@ -99,14 +99,14 @@ namespace Circuit2.Elements.PrototypeBoards
         for (int j = 0; j != numCols*2; j++)
         {
           Ports.Add(new BreadPort()
-            {Position = new Vector3(+2.25f, 0, (float)(j*0.5 - VPadding))*(float)Global.mils,
+            {Position = new SCNVector3(+2.25f, 0, (float)(j*0.5 - VPadding))*(float)Global.mils,
             Row = 2, Column = j/2, Side = PortSide.LeftPower,
           });
         }
         for (int j = 0; j != numCols*2; j++)
         {
           Ports.Add(new BreadPort()
-            {Position = new Vector3((float)(-numRows - 0.25), 0, (float)(j*0.5 - VPadding))*(float)Global.mils,
+            {Position = new SCNVector3((float)(-numRows - 0.25), 0, (float)(j*0.5 - VPadding))*(float)Global.mils,
             Row = numRows + 1, Column = j/2, Side = PortSide.RightPower,
           });
         }
@@ -115,7 +115,7 @@ namespace Circuit2.Elements.PrototypeBoards
 
     public override bool AllowSelfConnections { [MethodImpl(MethodImplOptions.NoInlining)] get; } = true;
 
-    public override int VoltageSourceCount { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+    public override int VoltageSourceCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Stamp(Simulation simulation, int[] nets, int[] volts)
@@ -227,6 +227,64 @@ namespace Circuit2.Elements.PrototypeBoards
         }
       }
       EndGeometryUpdate();
+    }
+
+    /// <summary>
+    /// The board's geometry is built from boxes put together between these two calls.
+    /// </summary>
+    SCNNode building;
+
+    void BeginGeometryUpdate()
+    {
+      building = new SCNNode();
+    }
+
+    void EndGeometryUpdate()
+    {
+      foreach (var n in GeometryNode.ChildNodes)
+      {
+        n.RemoveFromParentNode();
+      }
+      foreach (var n in building.ChildNodes)
+      {
+        GeometryNode.AddChildNode(n);
+      }
+      building = null;
+    }
+
+    /// <summary>
+    /// A point on the board's grid, a row and a column a tenth of an inch apart.
+    /// </summary>
+    static SCNVector3 Point3D(double row, double y, double column) => new SCNVector3(-row, y, column)*Global.mils;
+
+    /// <summary>
+    /// Where the port is, in the board's coordinates.
+    /// </summary>
+    SCNVector3 PortLocation(int index) => index >= 0 && index < Ports.Count ? Ports[index].Position : SCNVector3.Zero;
+
+    void AddBox(SCNVector3 center, double width, double length, double depth, UIColor color)
+    {
+      var box = SCNNode.FromGeometry(SCNBox.Create(width, depth, length, 0));
+      box.Geometry.FirstMaterial.Diffuse.Contents = color;
+      box.Position = center;
+      building.AddChildNode(box);
+    }
+
+    enum Bevel
+    {
+      Left,
+      Right,
+    }
+
+    /// <summary>
+    /// The slanted edge of a rail beside the point, to its left or its right.
+    /// </summary>
+    void AddBevelGeometry(Bevel side, SCNVector3 location, UIColor color)
+    {
+      var bevel = SCNNode.FromGeometry(SCNBox.Create(0.5*Global.mils, Depth*Global.mils, 1.6*Global.mils, 0.25*Global.mils));
+      bevel.Geometry.FirstMaterial.Diffuse.Contents = color;
+      bevel.Position = location + new SCNVector3((float)((side == Bevel.Left ? -0.8 : 0.8)*Global.mils), 0, 0);
+      building.AddChildNode(bevel);
     }
 
   }
