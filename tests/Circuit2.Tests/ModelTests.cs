@@ -62,7 +62,7 @@ namespace Circuit2.Tests
 		{
 			var library = Library.Load ();
 
-			Assert.Equal (new[] { "Physical Elements", "Symbols", "Chips" }, library.Items.Select (c => c.Title));
+			Assert.Equal (new[] { "Physical Elements", "Symbols", "Chips", "Boards" }, library.Items.Select (c => c.Title));
 			Assert.Equal (library.All.Count, library.Items.Sum (c => c.Children.Count));
 			Assert.All (library.All, i => Assert.NotNull (i.Create ().Node));
 			Assert.IsType<DCMotor> (library.All.Single (i => i.Title == "DC Motor").Create ());
