@@ -175,6 +175,9 @@ namespace Circuit2
                 }
             }
 
+            // The boards of the app's own catalogue.
+            a2.AddRange (Elements.Boards.BoardsLibrary.Boards);
+
             // ru must be set before Items, because Ensure reads it.
             ru = new Utilities.Collection<LibraryItem> (a2);
 
