@@ -1,4 +1,8 @@
+using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Circuit2.Elements;
+using Circuit2.Elements.Geometries;
 
 namespace Circuit2.FileFormats
 {
@@ -16,5 +20,14 @@ namespace Circuit2.FileFormats
 			Types.Add ("SceneKit");
             Types.Add("VRML");
         }
+
+		/// <summary>
+		/// The model file becomes one imported geometry, which keeps it.
+		/// </summary>
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override Task<Element[]> CreateElementsAsync (Elements.Circuit circuit, string fileName, byte[] data)
+		{
+			return Task.FromResult (new Element[] { new ImportedGeometry { Name = Path.GetFileNameWithoutExtension (fileName), File = new FileData { FileName = fileName, Bytes = data } } });
+		}
 	}
 }

@@ -1,4 +1,7 @@
+using System.IO;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using Circuit2.Elements;
 
 namespace Circuit2.FileFormats
 {
@@ -14,6 +17,16 @@ namespace Circuit2.FileFormats
 			Extensions.Add (".JPG");
 			Extensions.Add (".JPEG");
 			Types.Add ("Image");
+		}
+
+		/// <summary>
+		/// The picture becomes an image part at the file's dots per inch, 0.1 mm thick.
+		/// </summary>
+		[MethodImpl (MethodImplOptions.NoInlining)]
+		public override Task<Element[]> CreateElementsAsync (Elements.Circuit circuit, string fileName, byte[] data)
+		{
+			var file = new FileData { FileName = fileName, Bytes = data };
+			return Task.FromResult (new Element[] { new Image { Name = Path.GetFileNameWithoutExtension (fileName), File = file, Dpi = file.Dpi, Thickness = 0.1 } });
 		}
 	}
 }

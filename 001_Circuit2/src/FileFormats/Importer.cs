@@ -48,7 +48,7 @@ namespace Circuit2.FileFormats
 			select t, StringComparer.OrdinalIgnoreCase);
 
 		[MethodImpl (MethodImplOptions.NoInlining)]
-		public abstract Task<Element[]> CreateElementsAsync (Circuit circuit, string fileName, byte[] data);
+		public abstract Task<Element[]> CreateElementsAsync (Elements.Circuit circuit, string fileName, byte[] data);
 
 		public HashSet<string> Extensions
 		{

@@ -281,7 +281,7 @@ namespace Circuit2.Elements.Audio
         /// The body's diameter and height in points, and the scene's units a point takes: a point
         /// is a millimetre.
         /// </summary>
-        protected readonly double Width = 12, Height = 9, pointToPositionScale = 0.001 * Global.mm;
+        protected readonly double Width = 12, Height = 9, pointToPositionScale = Global.mm;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public override void Mutate(Random random)

@@ -53,7 +53,7 @@ namespace Circuit2.Elements.Boards
 		/// <summary>
 		/// Millimetres in the scene's units, and the thickness of a board.
 		/// </summary>
-		const double mm = 0.001 * Global.mm, thickness = 1.6 * mm;
+		const double mm = Global.mm, thickness = 1.6 * mm;
 
 		/// <summary>
 		/// The board as its file draws it: a plate over its outline (the Dimension layer's wires, or

@@ -59,7 +59,7 @@ namespace Circuit2.Elements.Boards
             var svg = entries.Where(e => image != "" && e.Key.EndsWith(image, StringComparison.OrdinalIgnoreCase)).Select(e => XDocument.Load(new MemoryStream(e.Value)).Root).FirstOrDefault();
 
             // The picture's size in millimetres, and millimetres per unit of its drawing.
-            const double mm = 0.001 * Global.mm;
+            const double mm = Global.mm;
             var width = Length(svg?.Attribute("width")?.Value) ?? 10;
             var height = Length(svg?.Attribute("height")?.Value) ?? 10;
             var box = svg?.Attribute("viewBox")?.Value.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
