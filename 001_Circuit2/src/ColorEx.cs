@@ -21,6 +21,16 @@ namespace Circuit2
             }
         }
 
+        /// <summary>
+        /// The colour with each component less its fraction of itself, a darker shade for
+        /// fractions above 0.
+        /// </summary>
+        public static CoreGraphics.CGColor ValueWithBlend(this CoreGraphics.CGColor color, float r, float g, float b, float a)
+        {
+            var c = color.Components;
+            return new CoreGraphics.CGColor(c[0] * (1 - r), c[1] * (1 - g), c[2] * (1 - b), c[3] * (1 - a));
+        }
+
         static UIColor ToColor(SCNVector3 rgb) => new UIColor(rgb.X, rgb.Y, rgb.Z, 1);
 
         /// <summary>

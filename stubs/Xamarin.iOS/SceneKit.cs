@@ -667,6 +667,7 @@ namespace SceneKit
 		public nfloat Radius { get; set; } = 0.5;
 		public nfloat Height { get; set; } = 1;
 		public nint RadialSegmentCount { get; set; } = 48;
+		public nint HeightSegmentCount { get; set; } = 1;
 
 		public static SCNCylinder Create (nfloat radius, nfloat height) => new SCNCylinder { Radius = radius, Height = height };
 
@@ -759,8 +760,10 @@ namespace SceneKit
 
 		public nint PrimitiveCount { get; private set; }
 
+		public nint BytesPerIndex { get; private set; }
+
 		public static SCNGeometryElement FromData (NSData data, SCNGeometryPrimitiveType primitiveType, nint primitiveCount, nint bytesPerIndex) =>
-			new SCNGeometryElement { Data = data, PrimitiveType = primitiveType, PrimitiveCount = primitiveCount };
+			new SCNGeometryElement { Data = data, PrimitiveType = primitiveType, PrimitiveCount = primitiveCount, BytesPerIndex = bytesPerIndex };
 	}
 
 	public enum SCNWrapMode { Clamp = 1, Repeat = 2, ClampToBorder = 3, Mirror = 4 }
