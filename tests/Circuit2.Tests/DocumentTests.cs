@@ -92,8 +92,8 @@ namespace Circuit2.Tests
 			m.Delete ();
 			Assert.DoesNotContain (m, doc.Circuit.Children);
 			Assert.Single (doc.Circuit.Children.OfType<Wire> ());
-			while (doc.Circuit.CanUndo && !doc.Circuit.Children.Contains (m))
-				doc.Circuit.Undo ();
+			// The motor comes back, then its two wires.
+			doc.Circuit.Undo ();
 			doc.Circuit.Undo ();
 			doc.Circuit.Undo ();
 			Assert.Contains (m, doc.Circuit.Children);

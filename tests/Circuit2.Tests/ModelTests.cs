@@ -42,21 +42,22 @@ namespace Circuit2.Tests
 			c.Add (new Diode { ForwardVoltage = 0.7 });
 			c.Add (new BoxSolid { Width = 12 });
 			c.Add (new Block { Columns = 3 });
+			c.Add (new Wheel { Radius = 30 });
 			c.Add (new Elements.Image { Dpi = 300, File = FileBank.Instance.Images[0] });
 			c.Add (new TestBox (new System.Random (1)));
 			c.Add (Library.Load ().All.Single (i => i.Title == "Resistor").Create ());
 
 			var copy = CircuitLoader.Clone (new Element.PasteboardData (c.Children.ToArray ())).Elements;
 
-			Assert.Equal (new[] { 3, 4, 2, 0, 12, 0, 2, 2 }, copy.Select (e => e.Ports.Count));
+			Assert.Equal (new[] { 3, 4, 2, 0, 12, 1, 0, 2, 2 }, copy.Select (e => e.Ports.Count));
 			Assert.All (copy, e => Assert.Same (e.Node, e.Ports.FirstOrDefault ()?.Node.ParentNode?.ParentNode ?? e.Node));
 			Assert.Equal (1, ((SpdtSlideSwitch)copy[0]).SwitchPosition);
 			Assert.Equal (ServoSize.Micro, ((Servo)copy[1]).Size);
 			Assert.Equal (0.7, ((Diode)copy[2]).ForwardVoltage);
 			Assert.Equal (12, ((BoxSolid)copy[3]).Width);
-			Assert.Equal (3, ((Block)copy[4]).Columns);
-			Assert.Equal ((300.0, "blank.png"), (((Elements.Image)copy[5]).Dpi, ((Elements.Image)copy[5]).File.FileName));
-			Assert.StartsWith ("r ", ((Chip)copy[7]).Dump);
+			Assert.Equal ((3, 30.0), (((Block)copy[4]).Columns, ((Wheel)copy[5]).Radius));
+			Assert.Equal ((300.0, "blank.png"), (((Elements.Image)copy[6]).Dpi, ((Elements.Image)copy[6]).File.FileName));
+			Assert.StartsWith ("r ", ((Chip)copy[8]).Dump);
 		}
 
 		[Fact]

@@ -9,6 +9,7 @@ namespace Circuit2.Elements.Geometries {
 		double width = 40, radius = 20;
 
 		public double Width {
+			get => width;
 			set {
 				width = value;
 				UpdateGeometryAndMaterial();
@@ -16,6 +17,7 @@ namespace Circuit2.Elements.Geometries {
 		}
 
 		public double Radius {
+			get => radius;
 			set {
 				radius = value;
 				UpdateGeometryAndMaterial();
@@ -30,9 +32,12 @@ namespace Circuit2.Elements.Geometries {
 		
 		void SetPorts() {
 			var ports = Ports;
+			if (ports.Count == 0)
+				ports.Add(new Port());
 			// A single port faces 90° and sits at the left edge, one radius up.
-			ports[0].Normal = 90 * CircuitTouchLib.MathUtil.DegToRad;
+			var normal = 90 * CircuitTouchLib.MathUtil.DegToRad;
 			ports[0].Position = new SCNVector3((float)(-width / 2), 0, (float)radius);
+			ports[0].P0 = ports[0].Position - new SCNVector3((float)Math.Cos(normal), 0, (float)Math.Sin(normal));
 		}
 
 		protected override void UpdateGeometry() {
@@ -58,6 +63,15 @@ namespace Circuit2.Elements.Geometries {
 			var texture = $"wheel{width:.#}x{radius}x{type}.* " +
 				(type == 'H' ? $"{(int)width / spokeThickness / 5 - 1}H" : $"{(int)(2 * Math.PI * (radius + tireThickness/2) / spokeThickness / 5) - 1}A") + ".png";
 			Set(PropertyIDs.wheel, RC.GraphicsFile(texture));
+		}
+
+		/// <summary>
+		/// The surface shows the contents, on the wheel's body.
+		/// </summary>
+		void Set(int propertyId, Foundation.NSObject contents) {
+			materials[propertyId].Diffuse.Contents = contents;
+			if (Node.Geometry != null)
+				Node.Geometry.FirstMaterial = materials[propertyId];
 		}
 	}
 }
