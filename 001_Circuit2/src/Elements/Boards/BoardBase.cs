@@ -127,6 +127,8 @@ namespace Circuit2.Elements.Boards
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected BoardBase()
         {
+            // Until its file gives it pins, a board has the controller of none.
+            controller = BoardControllers.None;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
