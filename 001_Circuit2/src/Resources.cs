@@ -6,7 +6,7 @@ namespace Circuit2
     /// <summary>
     /// Text resources shipped inside the app's assembly.
     /// </summary>
-    public static class Resources
+    public static partial class Resources
     {
         /// <summary>
         /// The named resource of the type's assembly as text, or null when there is none.

@@ -22,11 +22,17 @@ namespace Circuit2
         }
 
         /// <summary>
+        /// The colour the ground fades into in the distance.
+        /// </summary>
+        public static UIColor GroundColor => UIColor.FromRGB(194, 178, 128);
+
+        /// <summary>
         /// Colours the app's screens share, whatever the theme.
         /// </summary>
         public static class Colors
         {
             public static UIColor DocumentBackground => UIColor.FromRGB(242, 242, 247);
+            public static UIColor Workspace => UIColor.FromRGB(232, 232, 237);
         }
     }
 

@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using CoreGraphics;
 using UIKit;
 using Foundation;
+using SceneKit;
 using System.Runtime.CompilerServices;
 
 namespace Circuit2
@@ -13,7 +17,7 @@ namespace Circuit2
             c.SaveState ();
             c.TranslateCTM ((float)center.X, (float)center.Y);
             c.ScaleCTM (0.01f, reverse ? -0.01f : 0.01f);
-            text.DrawString (CoreGraphics.CGPoint.Empty, new UIStringAttributes {
+            new NSString (text).DrawString (CoreGraphics.CGPoint.Empty, new UIStringAttributes {
                 Font = font
             });
             c.RestoreState ();
@@ -43,12 +47,49 @@ namespace Circuit2
                 var attrs = new UIStringAttributes {
                     Font = font,
                 };
-                var textSize = font.MeasureString (text);
+                var textSize = new NSString (text).GetSizeUsingAttributes (attrs);
                 // e.g. a frame 1 wide on a 2x screen gives 500 minus the text width.
                 var xOffset = frame.Width * Resolution / UIScreen.MainScreen.Scale - textSize.Width;
-                text.DrawString (new CGPoint (xOffset, 0), attrs);
+                new NSString (text).DrawString (new CGPoint (xOffset, 0), attrs);
                 c.RestoreState ();
             }
+        }
+    
+        /// <summary>
+        /// The view's subviews of the type, at any depth.
+        /// </summary>
+        public static IEnumerable<T> GetSubviews<T> (this UIView view) where T : UIView
+        {
+            foreach (var v in view.Subviews) {
+                if (v is T t)
+                    yield return t;
+                foreach (var d in v.GetSubviews<T> ())
+                    yield return d;
+            }
+        }
+
+        /// <summary>
+        /// A point the scene view projected, as a point of the view.
+        /// </summary>
+        public static CGPoint ToCGPoint (this SCNVector3 v) => new CGPoint (v.X, v.Y);
+
+        /// <summary>
+        /// Sends the error to the crash reports, and on to the debug output.
+        /// </summary>
+        public static void Report (this Exception ex)
+        {
+            System.Diagnostics.Debug.WriteLine (ex);
+            Microsoft.AppCenter.Crashes.Crashes.TrackError (ex);
+        }
+    
+        /// <summary>
+        /// Does the action to each item in turn; done when all are.
+        /// </summary>
+        public static System.Threading.Tasks.Task ForEachInArrayAsync<T> (this T[] items, Action<T> action)
+        {
+            foreach (var x in items)
+                action (x);
+            return System.Threading.Tasks.Task.CompletedTask;
         }
     }
 }

@@ -95,6 +95,19 @@ namespace Foundation
 
 		public byte[] ToArray () => (byte[]) bytes.Clone ();
 
+		public bool Save (string file, bool auxiliaryFile, out NSError error)
+		{
+			error = null;
+			try {
+				System.IO.File.WriteAllBytes (file, bytes);
+				return true;
+			}
+			catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) {
+				error = new NSError (e.Message);
+				return false;
+			}
+		}
+
 		public override string ToString () => System.Text.Encoding.UTF8.GetString (bytes);
 	}
 

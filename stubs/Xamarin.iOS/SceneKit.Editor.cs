@@ -227,3 +227,34 @@ namespace SceneKit
 		public UIImage Snapshot () => new UIImage ();
 	}
 }
+
+namespace SceneKit
+{
+	/// <summary>Text as geometry: it keeps its string and font; its box is its container's frame, or its string measured at 0.6 em a character.</summary>
+	public class SCNText : SCNGeometry
+	{
+		public static SCNText Create (NSObject str, nfloat extrusionDepth) => new SCNText { String = str, ExtrusionDepth = extrusionDepth };
+
+		public NSObject String { get; set; }
+
+		public nfloat ExtrusionDepth { get; set; }
+
+		public UIFont Font { get; set; } = UIFont.FromName ("Helvetica", 36);
+
+		public string AlignmentMode { get; set; }
+
+		public CGRect ContainerFrame { get; set; }
+
+		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max)
+		{
+			var frame = ContainerFrame;
+			if (frame.IsEmpty) {
+				var size = (float) Font.PointSize;
+				frame = new CGRect (0, 0, (String?.ToString () ?? "").Length * size * 0.6, size);
+			}
+			min = new SCNVector3 ((float) frame.X, (float) frame.Y, 0);
+			max = new SCNVector3 ((float) frame.Right, (float) frame.Bottom, (float) ExtrusionDepth);
+			return true;
+		}
+	}
+}

@@ -1060,9 +1060,23 @@ namespace SceneKit
 		}
 
 		public SCNScene Scene { get; set; }
-		public SCNNode PointOfView { get; set; }
 		public bool Playing { get; set; }
 		public bool Loops { get; set; }
+
+		SCNNode pointOfView;
+
+		/// <summary>Unless one is set, the first node of the scene that has a camera, as SceneKit picks it.</summary>
+		public SCNNode PointOfView {
+			get => pointOfView ?? (pointOfView = FirstCamera (Scene?.RootNode));
+			set => pointOfView = value;
+		}
+
+		static SCNNode FirstCamera (SCNNode node)
+		{
+			if (node == null || node.Camera != null)
+				return node;
+			return node.ChildNodes.Select (FirstCamera).FirstOrDefault (n => n != null);
+		}
 		public nint PreferredFramesPerSecond { get; set; } = 60;
 		public bool AutoenablesDefaultLighting { get; set; }
 		public bool AllowsCameraControl { get; set; }

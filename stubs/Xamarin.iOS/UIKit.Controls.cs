@@ -60,6 +60,8 @@ namespace Foundation
 		}
 
 		public void DrawString (CGRect rect, UIKit.UIStringAttributes attributes) { }
+
+		public void DrawString (CGPoint point, UIKit.UIStringAttributes attributes) { }
 	}
 }
 
@@ -424,6 +426,51 @@ namespace UIKit
 			State = state;
 			location = locationInView;
 			action?.Invoke (this);
+		}
+	}
+}
+
+namespace UIKit
+{
+	public enum UIDocumentPickerMode { Import, Open, ExportToService, MoveToService }
+
+	public class UIDocumentPickedAtUrlsEventArgs : EventArgs
+	{
+		public UIDocumentPickedAtUrlsEventArgs (NSUrl[] urls) { Urls = urls; }
+
+		public NSUrl[] Urls { get; }
+	}
+
+	/// <summary>Picks documents of the types (or takes the documents to export); a user's pick or cancel goes to its handlers.</summary>
+	public class UIDocumentPickerViewController : UIViewController
+	{
+		public UIDocumentPickerViewController (string[] allowedUTIs, UIDocumentPickerMode mode) { AllowedUtis = allowedUTIs; Mode = mode; }
+
+		public UIDocumentPickerViewController (NSUrl[] urls, UIDocumentPickerMode mode) { Urls = urls; Mode = mode; }
+
+		public string[] AllowedUtis { get; }
+
+		public NSUrl[] Urls { get; }
+
+		public UIDocumentPickerMode Mode { get; }
+
+		public bool AllowsMultipleSelection { get; set; }
+
+		public event EventHandler<UIDocumentPickedAtUrlsEventArgs> DidPickDocumentAtUrls;
+
+		public event EventHandler WasCancelled;
+
+		/// <summary>What the user's pick does: the picker goes away and its handlers get the documents.</summary>
+		public void Pick (NSUrl[] urls)
+		{
+			DismissViewController (true, null);
+			DidPickDocumentAtUrls?.Invoke (this, new UIDocumentPickedAtUrlsEventArgs (urls));
+		}
+
+		public void Cancel ()
+		{
+			DismissViewController (true, null);
+			WasCancelled?.Invoke (this, EventArgs.Empty);
 		}
 	}
 }

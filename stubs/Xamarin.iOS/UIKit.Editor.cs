@@ -157,6 +157,9 @@ namespace UIKit
 
 		public virtual bool CanBecomeFirstResponder => false;
 
+		/// <summary>A view's next responder is its controller, if it is a controller's view, else its superview; a controller's is its view's superview, else its parent or the one presenting it.</summary>
+		public virtual UIResponder NextResponder => null;
+
 		public bool IsFirstResponder => firstResponder == this;
 
 		public virtual bool BecomeFirstResponder ()
@@ -273,6 +276,17 @@ namespace UIKit
 
 		public nuint NumberOfTapsRequired { get; set; } = 1;
 
+		CGPoint location;
+
+		public override CGPoint LocationInView (UIView view) => view == null || View == null ? location : view.ConvertPointFromView (location, View);
+
+		/// <summary>What a recognised tap at the point (in the recognizer's view) does: the recognizer ends and tells its action.</summary>
+		public void Tap (CGPoint locationInView)
+		{
+			location = locationInView;
+			Tap ();
+		}
+
 		/// <summary>What a recognised tap does: the recognizer ends and tells its action.</summary>
 		public void Tap ()
 		{
@@ -290,12 +304,20 @@ namespace UIKit
 
 		public CALayer Layer => layer ??= new CALayer ();
 
+		internal UIViewController ViewController;
+
+		public override UIResponder NextResponder => (UIResponder) ViewController ?? Superview;
+
 		public CGPoint Center {
 			get => new CGPoint (Frame.X + Frame.Width / 2, Frame.Y + Frame.Height / 2);
 			set => Frame = new CGRect (value.X - Frame.Width / 2, value.Y - Frame.Height / 2, Frame.Width, Frame.Height);
 		}
 
 		public nfloat Alpha { get; set; } = 1;
+
+		public string AccessibilityLabel { get; set; }
+
+		public string AccessibilityValue { get; set; }
 
 		public bool UserInteractionEnabled { get; set; } = true;
 
@@ -363,11 +385,18 @@ namespace UIKit
 
 		public void SetNeedsDisplayInRect (CGRect rect) => DisplayRequests++;
 
-		public virtual void LayoutSubviews () { }
+		/// <summary>Places the subviews by the constraints the view holds.</summary>
+		public virtual void LayoutSubviews () => ApplyConstraints ();
 
 		public void SetNeedsLayout () { }
 
-		public void LayoutIfNeeded () => LayoutSubviews ();
+		/// <summary>Lays out the view, then its subviews, at once.</summary>
+		public void LayoutIfNeeded ()
+		{
+			LayoutSubviews ();
+			foreach (var v in subviews.ToArray ())
+				v.LayoutIfNeeded ();
+		}
 
 		public virtual void TraitCollectionDidChange (UITraitCollection previousTraitCollection) { }
 
@@ -439,6 +468,8 @@ namespace UIKit
 		UIPresentationController presentationController;
 
 		public virtual bool PrefersHomeIndicatorAutoHidden => false;
+
+		public override UIResponder NextResponder => (UIResponder) (IsViewLoaded ? View.Superview : null) ?? (UIResponder) ParentViewController ?? PresentingViewController;
 
 		public UITraitCollection TraitCollection => View.TraitCollection;
 
@@ -625,5 +656,22 @@ namespace UIKit
 	{
 		/// <summary>What every switch looks like unless it says otherwise.</summary>
 		public static UISwitch Appearance { get; } = new UISwitch ();
+	}
+}
+
+namespace UIKit
+{
+	public partial class UIBarButtonItem
+	{
+		/// <summary>A view the item shows instead of its title or image.</summary>
+		public UIView CustomView { get; set; }
+	}
+
+	/// <summary>No storyboard ships here: a storyboard is known by its name only.</summary>
+	public class UIStoryboard : NSObject
+	{
+		public string Name { get; private set; }
+
+		public static UIStoryboard FromName (string name, NSBundle storyboardBundleOrNil) => new UIStoryboard { Name = name };
 	}
 }

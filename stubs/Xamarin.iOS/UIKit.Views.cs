@@ -51,6 +51,76 @@ namespace UIKit
 		public void AddConstraint (NSLayoutConstraint constraint) => constraints.Add (constraint);
 
 		public void AddConstraints (NSLayoutConstraint[] constraints) => this.constraints.AddRange (constraints);
+
+		/// <summary>
+		/// A small layout engine: each active equality the view holds about an edge, the size or the
+		/// centre of one of its descendants sets it from the view's bounds, a constant, or another
+		/// view's frame (placed earlier); what a view's constraints leave open keeps its value.
+		/// </summary>
+		protected void ApplyConstraints ()
+		{
+			var active = constraints.Where (c => c.Active && c.Relation == NSLayoutRelation.Equal && c.FirstItem is UIView v && v != this).ToArray ();
+			if (active.Length == 0)
+				return;
+			for (var pass = 0; pass < 2; pass++) {
+				foreach (var group in active.GroupBy (c => (UIView) c.FirstItem)) {
+					var view = group.Key;
+					var r = RectIn (view);
+					nfloat? left = null, right = null, width = null, centerX = null, top = null, bottom = null, height = null, centerY = null;
+					foreach (var c in group) {
+						nfloat v = c.Constant;
+						if (c.SecondItem is UIView other)
+							v += c.Multiplier * Attribute (other == this ? Bounds : RectIn (other), c.SecondAttribute);
+						switch (c.FirstAttribute) {
+						case NSLayoutAttribute.Left: case NSLayoutAttribute.Leading: left = v; break;
+						case NSLayoutAttribute.Right: case NSLayoutAttribute.Trailing: right = v; break;
+						case NSLayoutAttribute.Width: width = v; break;
+						case NSLayoutAttribute.CenterX: centerX = v; break;
+						case NSLayoutAttribute.Top: top = v; break;
+						case NSLayoutAttribute.Bottom: bottom = v; break;
+						case NSLayoutAttribute.Height: height = v; break;
+						case NSLayoutAttribute.CenterY: centerY = v; break;
+						}
+					}
+					var (x, w) = Solve (r.X, r.Width, left, right, width, centerX);
+					var (y, h) = Solve (r.Y, r.Height, top, bottom, height, centerY);
+					var origin = view.Superview == this || view.Superview == null ? new CGPoint (x, y) : view.Superview.ConvertPointFromView (new CGPoint (x, y), this);
+					view.Frame = new CGRect (origin, new CGSize (w, h));
+				}
+			}
+		}
+
+		CGRect RectIn (UIView view) =>
+			view.Superview == this || view.Superview == null ? view.Frame : new CGRect (view.Superview.ConvertPointToView (view.Frame.Location, this), view.Frame.Size);
+
+		static nfloat Attribute (CGRect r, NSLayoutAttribute a) => a switch {
+			NSLayoutAttribute.Left or NSLayoutAttribute.Leading => r.Left,
+			NSLayoutAttribute.Right or NSLayoutAttribute.Trailing => r.Right,
+			NSLayoutAttribute.Top => r.Top,
+			NSLayoutAttribute.Bottom => r.Bottom,
+			NSLayoutAttribute.Width => r.Width,
+			NSLayoutAttribute.Height => r.Height,
+			NSLayoutAttribute.CenterX => r.X + r.Width / 2,
+			NSLayoutAttribute.CenterY => r.Y + r.Height / 2,
+			_ => 0,
+		};
+
+		static (nfloat, nfloat) Solve (nfloat pos, nfloat size, nfloat? start, nfloat? end, nfloat? length, nfloat? center)
+		{
+			if (length.HasValue)
+				size = length.Value;
+			else if (start.HasValue && end.HasValue)
+				size = end.Value - start.Value;
+			else if (center.HasValue && (start.HasValue || end.HasValue))
+				size = 2 * Math.Abs (center.Value - (start ?? end).Value);
+			if (start.HasValue)
+				pos = start.Value;
+			else if (end.HasValue)
+				pos = end.Value - size;
+			else if (center.HasValue)
+				pos = center.Value - size / 2;
+			return (pos, size);
+		}
 	}
 
 	public partial class UIViewController

@@ -340,12 +340,17 @@ namespace UIKit
 			get {
 				if (view == null) {
 					LoadView ();
-					view ??= new UIView (UIScreen.MainScreen.Bounds);
+					if (view == null)
+						View = new UIView (UIScreen.MainScreen.Bounds);
 					ViewDidLoad ();
 				}
 				return view;
 			}
-			set => view = value;
+			set {
+				view = value;
+				if (value != null)
+					value.ViewController = this;
+			}
 		}
 
 		public bool IsViewLoaded => view != null;
@@ -387,6 +392,8 @@ namespace UIKit
 			appeared = true;
 			_ = View;
 			ViewWillAppear (false);
+			View.LayoutIfNeeded ();
+			ViewDidLayoutSubviews ();
 			ViewDidAppear (false);
 		}
 
@@ -401,8 +408,11 @@ namespace UIKit
 
 		public virtual void PresentViewController (UIViewController viewControllerToPresent, bool animated, Action completionHandler)
 		{
-			if (PresentedViewController != null)
-				throw new InvalidOperationException ("Attempt to present a view controller while already presenting one");
+			// UIKit refuses the second presentation, with a warning only.
+			if (PresentedViewController != null) {
+				System.Diagnostics.Debug.WriteLine ($"Warning: Attempt to present {viewControllerToPresent} on {this} which is already presenting {PresentedViewController}");
+				return;
+			}
 			PresentedViewController = viewControllerToPresent;
 			viewControllerToPresent.PresentingViewController = this;
 			viewControllerToPresent.AppearIfNeeded ();
@@ -427,6 +437,11 @@ namespace UIKit
 			}
 			else if (PresentingViewController != null) {
 				PresentingViewController.DismissViewController (animated, completionHandler);
+				return;
+			}
+			else if (ParentViewController != null) {
+				// A child of a presented controller dismisses what presented it.
+				ParentViewController.DismissViewController (animated, completionHandler);
 				return;
 			}
 			completionHandler?.Invoke ();
@@ -473,7 +488,7 @@ namespace UIKit
 
 	public enum UIBarButtonSystemItem { Done, Cancel, Edit, Save, Add, Action = 9, Undo = 21, Redo = 22 }
 
-	public class UIBarButtonItem : NSObject
+	public partial class UIBarButtonItem : NSObject
 	{
 		readonly EventHandler handler;
 

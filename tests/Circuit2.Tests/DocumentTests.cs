@@ -70,9 +70,10 @@ namespace Circuit2.Tests
 			Assert.Equal ("Blank", cell.ContentView.Subviews.OfType<UILabel> ().Single ().Text);
 			chooser.CollectionView.TapItem (blank);
 
-			Assert.Null (browser.PresentedViewController);
 			Assert.Equal (Path.Combine (browser.DocumentsDirectory, "Untitled.icircuit3d"), Document.Path);
-			Assert.Empty (Document.CircuitDocument.Circuit.Children);
+			var editor = Assert.IsType<Views.EditorViewController> (((UINavigationController) browser.PresentedViewController).TopViewController);
+			Assert.Same (Document.CircuitDocument.Circuit, editor.Circuit);
+			Assert.Empty (editor.Circuit.Children);
 		}
 
 		[Fact]

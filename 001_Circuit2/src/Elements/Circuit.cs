@@ -8,8 +8,6 @@ using Newtonsoft.Json;
 using Circuit2.Utilities;
 using Circuit2.Elements;
 using Circuit2.Views;
-// Until Views/EditorViewController.cs is in the build, the editor is its view, Circuit2.Editor.
-using EditorViewController = Circuit2.Editor;
 
 namespace Circuit2.Elements
 {
@@ -24,7 +22,7 @@ namespace Circuit2.Elements
     /// on this element to get the simulator response.
     /// </para>
     /// </summary>
-    public class Circuit : Group
+    public partial class Circuit : Group
     {
         readonly Simulator simulator;
 

@@ -3,7 +3,7 @@ namespace Circuit2.Elements
     /// <summary>
     /// Holds what the Editor should do with various input. A given editor can allow an element lock, assembly, both, or neither. 
     /// </summary>
-    public class EditMode
+    public partial class EditMode
     {
         public readonly SimulationMode Simulation;
 

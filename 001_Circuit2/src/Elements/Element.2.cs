@@ -19,7 +19,8 @@ namespace Circuit2.Elements
 			/// <summary>
 			/// The editor the update runs in, with its circuit.
 			/// </summary>
-			public Editor Editor;
+			public Views.EditorViewController Editor;
+			public UpdateConsole Console;
 			public bool Animated;
 			/// <summary>
 			/// Children may be updated in TotalPartitions slices, this update doing slice Partition.
@@ -96,7 +97,7 @@ namespace Circuit2.Elements
 		/// </summary>
 		public Circuit Circuit => this as Circuit ?? group?.Circuit;
 
-		public Editor Editor => Circuit?.Editor;
+		public Views.EditorViewController Editor => Circuit?.Editor;
 
 		public virtual bool PortsAreFlipped => false;
 

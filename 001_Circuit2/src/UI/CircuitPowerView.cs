@@ -2,6 +2,7 @@ using Circuit2.Elements;
 using CoreGraphics;
 using Foundation;
 using UIKit;
+using EasyLayout;
 
 namespace Circuit2.UI
 {
@@ -11,8 +12,8 @@ namespace Circuit2.UI
 
 		NSTimer timer;
 
-		Circuit circuit;
-		public Circuit Circuit
+		Elements.Circuit circuit;
+		public Elements.Circuit Circuit
 		{
 			set => circuit = value;
 		}

@@ -56,10 +56,13 @@ namespace Circuit2.UI
 
 		void DisplayValue ()
 		{
+			// The value as the dial shows it, for VoiceOver.
+			AccessibilityValue = string.Format ("{0:00.00}", Value);
 		}
 
 		void SetValue ()
 		{
+			DisplayValue ();
 		}
 
 		bool _dragging = false;

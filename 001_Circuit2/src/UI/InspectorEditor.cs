@@ -30,6 +30,13 @@ namespace Circuit2.UI
 		}
 
 		public EditInfo EditInfo { get; }
+
+		public string ShortTitle => EditInfo.ShortTitle;
+
+		/// <summary>
+		/// On a compact screen an editor that wants it takes the whole screen, others part of it.
+		/// </summary>
+		public CompactPartialScreenSize CompactPreferredSizeClass => WantsFullScreenWhenCompact ? CompactPartialScreenSize.Full : CompactPartialScreenSize.Partial;
 		protected bool IsEditing => editing;
 
 		static readonly Selector commitEditSel = new Selector ("commitEdit");
@@ -145,5 +152,11 @@ namespace Circuit2.UI
 				SetContentHuggingPriority (249, UILayoutConstraintAxis.Vertical);
 			}
 		}
+	}
+
+	public enum CompactPartialScreenSize
+	{
+		Partial,
+		Full,
 	}
 }

@@ -14,7 +14,7 @@ namespace Circuit2.UI
 		NSTimer timer;
 
 		readonly WeakReference<EditorViewController> controller;
-		public Circuit Circuit => controller.TryGetTarget(out var editor) ? (Circuit) editor.DisplayedSurface.Layout : null;
+		public Elements.Circuit Circuit => controller.TryGetTarget(out var editor) ? (Elements.Circuit) editor.DisplayedSurface.Layout : null;
 
 		public InspectorViewController(EditorViewController controller)
 		{
@@ -47,7 +47,7 @@ namespace Circuit2.UI
 			if(Circuit != null)
 			{
 				// A null Circuit keeps the previous selection, but the UI is rebuilt anyway.
-				selectedElements = Circuit.SelectionOpinion;
+				selectedElements = Circuit.SelectedElements;
 			}
 			RebuildUI();
 		}
@@ -70,7 +70,7 @@ namespace Circuit2.UI
 		{
 			// With no selection the array is empty, so old cells are cleared and only the title
 			// updates.
-			var editInfo = selectedElements != null ? selectedElements.SelectMany((arg) => arg.CreateEditInfo()).ToArray() : new EditInfo[0];
+			var editInfo = selectedElements != null ? selectedElements.SelectMany((arg) => EditInfo.Find(arg)).ToArray() : new EditInfo[0];
 			var scale = (double) UIScreen.MainScreen.Scale;
 
 			ClearUI(true);
@@ -101,7 +101,7 @@ namespace Circuit2.UI
 
 		void UpdateUI()
 		{
-			this.Title = selectedElements == null || selectedElements.Length == 0 ? "Select One Part" : selectedElements.Length != 1 ? "Multiple Parts Selected" : selectedElements[0].LocalizedName;
+			this.Title = selectedElements == null || selectedElements.Length == 0 ? "Select One Part" : selectedElements.Length != 1 ? "Multiple Parts Selected" : selectedElements[0].Name;
 
 			if (inspectorCells == null)
 				return;

@@ -1,6 +1,5 @@
 using CoreGraphics;
 using Foundation;
-using Graphics;
 using NGraphics;
 using SceneKit;
 using UIKit;

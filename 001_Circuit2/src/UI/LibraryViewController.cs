@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 
 using CoreGraphics;
+using EasyLayout;
 
 using Foundation;
 using UIKit;
@@ -18,7 +19,7 @@ namespace Circuit2.UI
 	public partial class LibraryViewController : UIViewController
 	{
 		public readonly Library library;
-		static readonly float DefaultWidth = EditorView.RequiredMinimumSidebarWidth;
+		static readonly float DefaultWidth = Editor.RequiredMinimumSidebarWidth;
 
 		readonly LibrarySearchBox searchBox;
 		readonly UIScrollView scrollView;
@@ -160,6 +161,15 @@ namespace Circuit2.UI
 			if(g.State == UIGestureRecognizerState.Ended)
 			{
 				View.EndEditing(true);
+
+				// A tap anywhere in an item's square of the grid picks the item.
+				var sceneView = View.Subviews.OfType<SCNView>().FirstOrDefault();
+				var picked = sceneView == null ? null : ItemAt(sceneView, g.LocationInView(sceneView));
+				if (picked != null)
+				{
+					ItemSelected?.Invoke(picked.LibraryItem, null);
+					DismissViewController(true, null);
+				}
 			}
 		}
 
@@ -196,14 +206,14 @@ namespace Circuit2.UI
 					var match = true;
 					if (searchText.Length > 0)
 					{
-						match = wat.Name.ToLower().Contains(searchText.ToLower());
+						match = wat.Title.ToLower().Contains(searchText.ToLower());
 					}
 
 					if(match)
 					{
-						if (category != LibraryCategory.Any)
+						if (category != null)
 						{
-							match = wat.ContainsCategory(category);
+							match = wat.Category == category;
 						}
 					}
 
@@ -375,10 +385,7 @@ namespace Circuit2.UI
 		async void LoadVisibleItems(double visibleMinZ, double visibleMaxZ, SCNNode pov, bool isScrolling)
 		{
 			var visibleItems = new HashSet<ItemInstance>();
-			var updateInfo = new Element.UpdateInfo(Editor.Graphics.ElementSpacing, 0, false, CircuitDocument.AmbientTemperature, ElementState.Stopped)
-			{
-				POV = pov.Position
-			};
+			var updateInfo = new Element.UpdateInfo(random, default(Utilities.ProjectionInfo), null);
 
 			foreach (var instance in instances)
 			{
@@ -398,14 +405,15 @@ namespace Circuit2.UI
 
 		void LoadVisibleItem(bool isScrolling, Element.UpdateInfo updateInfo, ItemInstance inst)
 		{
+			inst.Load();
 			if (inst.Element != null)
 			{
 				// An element with no nodes yet needs its first graphics build; after that the full
 				// update is used.
-				if (inst.Element.NodeTree.RootObject.Nodes.Count == 0)
+				if (inst.Element.Geometry == null)
 					inst.Element.UpdateGraphics(updateInfo);
 				else
-					inst.Element.UpdateEverything(updateInfo, updateInfo != null);
+					inst.Element.UpdateEverything(updateInfo, true);
 			}
 
 			if (!inst.LayoutNode.ChildNodes.Contains(inst.RotationNode))
@@ -422,9 +430,8 @@ namespace Circuit2.UI
 			if (!isScrolling && !inst.DidLayout && inst.Element != null)
 			{
 				inst.DidLayout = true;
-				// Starts from int max and min so the first node's box replaces both bounds.
-				var (Min, Max) = inst.Element.NodeTree.RootObject.Nodes.AggregateInArray((Min: SCNVector3.One * int.MaxValue, Max: SCNVector3.One * int.MinValue),
-																					   (a, b) => (Min: a.Min.Min(b.WorldBoundingBox.Min), Max: a.Max.Max(b.WorldBoundingBox.Max)));
+				// The part's box, about the rotation node's place.
+				var (Min, Max) = new Geometry.Box3(inst.Element.Bounds.Min - inst.RotationNode.WorldPosition, inst.Element.Bounds.Max - inst.RotationNode.WorldPosition);
 
 				// Offsetting the rotation node by the negated box centre places the part at the
 				// middle of its cell.
@@ -474,7 +481,7 @@ namespace Circuit2.UI
 
 			public Element Element;
 
-			public string Title => LibraryItem.Name;
+			public string Title => LibraryItem.Title;
 			public LibraryCategory Category => LibraryItem.Category;
 
 			static readonly float labelFontSize = 250;
@@ -526,11 +533,26 @@ namespace Circuit2.UI
 				LayoutNode.AddChildNode(LoadingNode);
 			}
 
+			/// <summary>
+			/// Makes the item's part, shown in RotationNode in place of any part shown before.
+			/// </summary>
+			public void Load()
+			{
+				if (loaded)
+					return;
+				foreach (var n in RotationNode.ChildNodes)
+					n.RemoveFromParentNode();
+				Element = LibraryItem.Create();
+				if (Element != null)
+					RotationNode.AddChildNode(Element.Node);
+				loaded = Element != null;
+			}
+
 			public void Unload()
 			{
 				RotationNode.RemoveFromParentNode();
 
-				Element?.Dispose();
+				Element?.DisposeBuffersAndTextures();
 				Element = null;
 
 				loaded = false;
@@ -667,7 +689,7 @@ namespace Circuit2.UI
 					BackgroundColor = UIColor.Clear,
 				};
 
-				var categoryTitles = Enum.GetValues(typeof(LibraryCategory)).Cast<LibraryCategory>().Select((c) => CategoryToString(c)).ToArray();
+				var categoryTitles = Categories.Select((c) => CategoryToString(c)).ToArray();
 				segments = new UISegmentedControl(categoryTitles)
 				{
 					SelectedSegment = 0
@@ -749,10 +771,10 @@ namespace Circuit2.UI
 
 			void Segments_ValueChanged(object sender, EventArgs e)
 			{
-				// The segment index matches the enum declaration order; titles were built from
-				// Enum.GetValues in that order. A missing selection (-1) sends no event.
+				// The segment index matches the order of Categories, from which the titles were
+				// built. A missing selection (-1) sends no event.
 				var index = (int) (showSpecific ? highSegs.SelectedSegment : segments.SelectedSegment);
-				var categories = Enum.GetValues(typeof(LibraryCategory));
+				var categories = Categories;
 				if(index >= 0 && index < categories.Length)
 				{
 					FilterChanged?.Invoke(searchField.Text, (LibraryCategory) categories.GetValue(index));

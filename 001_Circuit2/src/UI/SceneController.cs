@@ -29,7 +29,7 @@ namespace Circuit2.UI
 		}
 	}
 
-    public class SceneController : IDisposable
+    public partial class SceneController : IDisposable
     {
         readonly bool isAR;
 

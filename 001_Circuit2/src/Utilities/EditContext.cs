@@ -5,8 +5,6 @@ using Foundation;
 using SceneKit;
 using System.Runtime.CompilerServices;
 using Circuit2.Views;
-// Until Views/EditorViewController.cs is in the build, the editor is its view, Circuit2.Editor.
-using EditorViewController = Circuit2.Editor;
 
 using static Circuit2.MathEx;
 
@@ -56,7 +54,7 @@ namespace Circuit2.Utilities
         public void SetCameraTransform (SCNMatrix4 transform, string why) {
             editor.TryGetTarget(out var ed);
             if (ed is EditorViewController controller)
-                controller.AnimateCameraTransform (transform);
+                controller.SetCameraTransform (transform, why);
         }
     }
 }

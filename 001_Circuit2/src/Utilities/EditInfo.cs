@@ -80,6 +80,31 @@ namespace Circuit2.Utilities
 
         public string Title => PrettyName;
 
+        public string LocalizedName => PrettyName;
+
+        /// <summary>
+        /// Where the member stands in the inspector's order.
+        /// </summary>
+        public int SortOrder => attribute?.Order ?? 0;
+
+        /// <summary>
+        /// How many classes down from Object the member is declared: a base class's members come
+        /// before a subclass's.
+        /// </summary>
+        public int MemberDepth {
+            get {
+                var depth = 0;
+                for (var t = Member?.DeclaringType; t != null; t = t.BaseType)
+                    depth++;
+                return depth;
+            }
+        }
+
+        /// <summary>
+        /// Whether the user can act on the value now: edit it, run the command, or read the label.
+        /// </summary>
+        public bool EvaluateAvailability () => Member == null || IsCommand || CanEdit;
+
         public object Value {
             get {
                 if (Member is PropertyInfo p)

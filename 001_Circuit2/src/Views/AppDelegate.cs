@@ -94,7 +94,7 @@ namespace Circuit2.Views
             var bookmark = NSUserDefaults.StandardUserDefaults.ValueForKey (new NSString ("OpenedUrlBookmarkData")) as NSData;
             var lastDocPath = bookmark == null ? null : NSUrl.FromBookmarkData (bookmark, NSUrlBookmarkResolutionOptions.WithoutUI, null, out _, out _)?.Path;
             if (lastDocPath != null) {
-                Document.OpenPath (lastDocPath);
+                DocumentsBrowserDelegate.PresentDocument (docBrowser, NSUrl.FromFilename (lastDocPath));
             }
         }
 
@@ -188,7 +188,7 @@ namespace Circuit2.Views
         {
             var url = documentUrls.FirstOrDefault ();
             if (url != null)
-                Document.OpenPath (url.Path);
+                PresentDocument (controller, url);
         }
 
         public override void DidRequestDocumentCreation (UIDocumentBrowserViewController controller, Action<NSUrl, UIDocumentBrowserImportMode> importHandler)
@@ -202,7 +202,22 @@ namespace Circuit2.Views
 
         public override void DidImportDocument (UIDocumentBrowserViewController controller, NSUrl sourceUrl, NSUrl destinationUrl)
         {
-            Document.OpenPath (destinationUrl.Path);
+            PresentDocument (controller, destinationUrl);
+        }
+
+        /// <summary>
+        /// Opens the document and shows its circuit in an editor, in a navigation controller
+        /// presented from the browser, in place of one shown before.
+        /// </summary>
+        internal static void PresentDocument (UIDocumentBrowserViewController browser, NSUrl url)
+        {
+            Document.OpenPath (url.Path);
+            if (Document.CircuitDocument == null)
+                return;
+            if (browser.PresentedViewController != null)
+                browser.DismissViewController (false, null);
+            var editor = new EditorViewController (Task.FromResult (url), isAR: false);
+            browser.PresentViewController (new UINavigationController (editor), true, null);
         }
     }
 }

@@ -18,7 +18,7 @@ using Circuit2.Utilities;
 
 namespace Circuit2.Views
 {
-    public class EditorViewController : UIViewController
+    public partial class EditorViewController : UIViewController
     {
         bool debug = false;
 
@@ -1073,9 +1073,8 @@ namespace Circuit2.Views
             var library = await libraryUI.Value;
             await ac.DismissViewControllerAsync (true);
             library.PopoverPresentationController.BarButtonItem = sender as UIBarButtonItem;
-            library.SelectedLibraryItem += (item, templateElement) => {
-                HandleLibraryItemSelected (item, templateElement);
-            };
+            library.ItemSelected -= HandleLibraryItemSelected;
+            library.ItemSelected += HandleLibraryItemSelected;
             PresentViewController (library, true, null);
         }
 
@@ -1083,49 +1082,44 @@ namespace Circuit2.Views
         [Export ("importCircuit:")]
         public void ImportCircuit (NSObject sender)
         {
-            Import (new[] { FileFormats.CircuitFileFormats.iCircuit3D.Importer });
+            Import (FileFormats.Importer.CircuitImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export ("importImage:")]
         public void ImportImage (NSObject sender)
         {
-            Import (new[] { FileFormats.ImageFileFormats.Png.Importer, FileFormats.ImageFileFormats.Jpeg.Importer, FileFormats.ImageFileFormats.HeIf.Importer });
+            Import (FileFormats.Importer.ImageImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export("importGeometry:")]
         public void ImportGeometry(NSObject sender)
         {
-            Import(new[] { FileFormats.Importer.DAE });
+            Import(FileFormats.Importer.GeometryImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export("importRobot:")]
         public void ImportRobot(NSObject sender)
         {
-            Import(new[] { FileFormats.RobotFileFormats.Urdf.Importer });
+            Import(FileFormats.Importer.RobotImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export("importAnything:")]
         public void ImportAnything(NSObject sender)
         {
-            Import(
-                Circuit2.FileFormats.CircuitFileFormats.FileFormats.Concat (
-                Circuit2.FileFormats.ImageFileFormats.FileFormats.Concat (
-                Circuit2.FileFormats.GeometryFileFormats.FileFormats.Concat (
-                Circuit2.FileFormats.RobotFileFormats.FileFormats)))
-                    .Select(x => x.Importer).ToArray());
+            Import(Circuit2.FileFormats.Importer.AllImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void Import (FileFormats.Importer[] importers)
         {
             // The picker accepts each extension once, even when several importers share it.
-            var dps = new UIDocumentPickerViewController (importers.SelectMany (x => x.Extensions).Distinct ().ToArray (), UIDocumentPickerMode.Import);
+            var dps = new UIDocumentPickerViewController (importers.SelectMany (x => x.Extensions).Select (x => x.TrimStart ('.')).Distinct ().ToArray (), UIDocumentPickerMode.Import);
             if (importers.Length == 1) {
-                dps.Title = "Open " + importers[0].Name;
+                dps.Title = "Open " + importers[0].Types[0];
             }
 
             dps.DidPickDocumentAtUrls += async (s, e) => {
@@ -1134,10 +1128,10 @@ namespace Circuit2.Views
                     // Support opening directories that contain the file and its media
                     //
                     Debug.WriteLine ($"IMPORTED: {url.Path}");
-                    var type = FileFormats.CircuitFileFormats.iCircuit3D.Importer.Load;
+                    var type = FileFormats.Importer.CircuitImporters;
                     // A picked directory that lacks document.xml and holds no known extension is
-                    // read whole by the single importer of the circuit type; otherwise each file
-                    // goes to the one importer matching its extension.
+                    // read whole by the first circuit importer offered; otherwise each file goes
+                    // to the one importer matching its extension.
                     if (Directory.Exists(url.Path)) {
                         var dirFiles = Directory.EnumerateFiles (url.Path).ToArray();
                         var first = Path.Combine(url.Path, "document.xml");
@@ -1146,13 +1140,13 @@ namespace Circuit2.Views
                         else {
                             bool found = false;
                             foreach (var dirFile in dirFiles) {
-                                var ext = Path.GetExtension (dirFile).Trim ('.').ToLowerInvariant ();
-                                found = found || FileFormats.GeometryFileFormats.FileFormats.Concat (FileFormats.CircuitFileFormats.FileFormats).Concat (FileFormats.RobotFileFormats.FileFormats).Concat(FileFormats.ExpressionFileFormats.FileFormats).Concat(FileFormats.ImageFileFormats.FileFormats).SelectMany(x => x.Extensions).Contains(ext);
+                                var ext = Path.GetExtension (dirFile).ToUpperInvariant ();
+                                found = found || FileFormats.Importer.AllImporters.SelectMany(x => x.Extensions).Contains(ext);
                             }
                             if (!found) {
-                                var importer = importers.Single(x => x.Type == type);
+                                var importer = importers.FirstOrDefault(x => type.Contains (x));
                                 try {
-                                    var items = ((FileFormats.Importer<XElement>)importer).Read (url.Path);
+                                    var items = await importer.CreateElementsAsync (Circuit, Path.GetFileName (url.Path), File.ReadAllBytes (url.Path));
                                     AddPositionedElements (items.ToArray (), SCNVector3.Zero, new Random ());
                                 }
                                 catch (Exception ex) {
@@ -1161,13 +1155,13 @@ namespace Circuit2.Views
                             }
                             else {
                                 foreach (var dirFile in dirFiles) {
-                                    Func<string[], bool> anyPath = paths => paths.Any(path => dirFile.ToLowerInvariant ().EndsWith("." + path, StringComparison.Ordinal));
+                                    Func<IEnumerable<string>, bool> anyPath = paths => paths.Any(path => dirFile.ToUpperInvariant ().EndsWith(path, StringComparison.Ordinal));
                                     // SingleOrDefault throws when two importers match one file,
                                     // and that file is not caught here.
                                     var importer = importers.SingleOrDefault (x => anyPath(x.Extensions));
                                     if (importer != null) {
                                         try {
-                                            var items = importer.Read (dirFile);
+                                            var items = await importer.CreateElementsAsync (Circuit, Path.GetFileName (dirFile), File.ReadAllBytes (dirFile));
                                             AddPositionedElements (items.ToArray (), SCNVector3.Zero, new Random ());
                                         }
                                         catch (Exception ex) {
@@ -1179,12 +1173,12 @@ namespace Circuit2.Views
                         }
                     }
                     else {
-                        var ext = Path.GetExtension (url.Path).Trim('.').ToLowerInvariant ();
+                        var ext = Path.GetExtension (url.Path).ToUpperInvariant ();
                         // With no importer for the extension, source is null and the read fails
                         // into the error alert.
                         var source = importers.FirstOrDefault (x => x.Extensions.Contains(ext));
                         try {
-                            var items = source.Read (url.Path);
+                            var items = await source.CreateElementsAsync (Circuit, Path.GetFileName (url.Path), File.ReadAllBytes (url.Path));
                             AddPositionedElements (items.ToArray (), SCNVector3.Zero, new Random ());
                         }
                         catch (Exception ex) {
@@ -1280,7 +1274,7 @@ namespace Circuit2.Views
                 }
             }
             var libFile = new XElement("library", new XAttribute("name", name),
-                Circuit.GetSelectionElements ().OrderBy (x => Circuit.IndexOf (x)).Select (x => x.Xml).ToArray());
+                Circuit.SelectedElements.OrderBy (x => Circuit.IndexOf (x)).Select (x => x.Xml).ToArray());
             using (var ms = new MemoryStream ()) {
                 libFile.Save (ms);
                 var d = NSData.FromArray (ms.ToArray ());
@@ -1296,7 +1290,10 @@ namespace Circuit2.Views
             //
             // Update the scene
             //
-            double t = 0;
+            tsw = tsw ?? new Stopwatch ();
+            tsw.Restart ();
+            Circuit.Update (ref info);
+            double t = tsw.Elapsed.TotalSeconds;
             if (info.Console != null) info.Console.HighFrequencyUpdateTime = t;
         }
 
@@ -1310,6 +1307,13 @@ namespace Circuit2.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         void HandleDragContact (object sender, SCNPhysicsContactEventArgs e)
         {
+            // A dragged part that runs into another is put down where it touched it.
+            foreach (var t in updateControllers.Where (x => x.IsDragging).ToArray ()) {
+                var node = t.DraggedElement.Node;
+                if (e.Contact.NodeA == node || e.Contact.NodeB == node) {
+                    t.TouchesEnded (null);
+                }
+            }
         }
 
         public class WireHitResult
@@ -1584,6 +1588,9 @@ namespace Circuit2.Views
         [Conditional("DEBUG")]
         void TestDrawing()
         {
+            // Shows the debug overlay and has it draw again, to check that it draws.
+            ShowDebug ();
+            debugView.SetNeedsDisplay ();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1701,7 +1708,7 @@ namespace Circuit2.Views
             var isPartial = editor.CompactPreferredSizeClass == UI.CompactPartialScreenSize.Partial;
             var animationDuration = UI.Settings.PresentAnimationDuration;
             pc.View.BackgroundColor = UI.Appearance.FunctionalBackgroundColor;
-            if (viewController is Circuit2.UI.InspectorEditor e) {
+            if (editor is Circuit2.UI.InspectorEditor e) {
                 pc.Title = e.ShortTitle;
             }
             else if (info != null) {
@@ -1850,15 +1857,15 @@ namespace Circuit2.Views
             await PresentViewControllerAsync (ac, true);
             var library = await libraryUI.Value;
             await ac.DismissViewControllerAsync (animated);
-            library.SelectedLibraryItem += (item, templateElement) => {
-                HandleLibraryItemSelected (item, templateElement);
-            };
+            library.ItemSelected -= HandleLibraryItemSelected;
+            library.ItemSelected += HandleLibraryItemSelected;
+            var nav = new UINavigationController (library);
             // A null sender centres the popover in the view; otherwise it is anchored to the bar
             // button.
-            SetupPopover (library,
+            SetupPopover (nav,
                           sender == null ? (CGPoint?)new CGPoint (View.Center.X, View.Center.Y) :
                           null, sender as UIBarButtonItem);
-            PresentPopover (library, sender as UIBarButtonItem, animated);
+            PresentPopover (nav, sender as UIBarButtonItem, animated);
         }
 
         UIViewController presentedEditorControllerVC;
@@ -2016,6 +2023,11 @@ namespace Circuit2.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetupARCoachingOverlay ()
         {
+            // The coaching overlay covers the AR view and follows its size.
+            if (coachingOverlay == null)
+                return;
+            coachingOverlay.Frame = sceneView.Bounds;
+            coachingOverlay.AutoresizingMask = UIViewAutoresizing.FlexibleDimensions;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

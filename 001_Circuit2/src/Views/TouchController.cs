@@ -1,0 +1,170 @@
+using System;
+using System.Linq;
+using CoreGraphics;
+using Foundation;
+using SceneKit;
+using UIKit;
+using Circuit2.Elements;
+
+namespace Circuit2.Views
+{
+    /// <summary>
+    /// Follows one finger on the editor's scene. A finger put down on a port that can start a wire
+    /// draws a wire to the port it is lifted over. One put down on a part selects the part, and
+    /// drags it along the level it stands on as the finger moves; the move is one undoable edit. A
+    /// tap on a part that was selected already opens its inspector; a tap on nothing clears the
+    /// selection.
+    /// </summary>
+    public class TouchController
+    {
+        /// <summary>
+        /// What the finger landed on.
+        /// </summary>
+        public class CircuitTouch
+        {
+            public Element Element;
+            public Port Port;
+            public SCNVector3 WorldPosition;
+        }
+
+        /// <summary>
+        /// Points the finger may move before a tap becomes a drag.
+        /// </summary>
+        const double DragDistance = 8;
+
+        readonly UI.SceneController sceneController;
+
+        public UITouch Touch { get; }
+
+        public CircuitTouch CurrentCircuitTouch { get; private set; }
+
+        public bool IsDragging { get; private set; }
+
+        public Element DraggedElement => IsDragging ? CurrentCircuitTouch?.Element : null;
+
+        CGPoint startLocation;
+        bool wasSelected;
+        bool isWiring;
+        SCNMatrix4 startTransform;
+        SCNVector3 grabOffset;
+
+        public TouchController (UITouch touch, UI.SceneController sceneController)
+        {
+            Touch = touch;
+            this.sceneController = sceneController;
+        }
+
+        Elements.Circuit Circuit => sceneController.EditorViewController?.Circuit;
+
+        CGPoint Location => Touch.LocationInView (sceneController.SceneView);
+
+        /// <summary>
+        /// False when the finger landed on nothing that it edits, so it needs no following.
+        /// </summary>
+        public bool TouchesBegan (NSSet touches, UIEvent evt)
+        {
+            if (!touches.Contains (Touch))
+                return true;
+            var circuit = Circuit;
+            var editor = sceneController.EditorViewController;
+            startLocation = Location;
+            var hit = sceneController.HitTest (startLocation);
+            if (hit == null || circuit == null) {
+                circuit?.DeselectAllExcept (null);
+                editor?.OnSelectionChanged ();
+                return false;
+            }
+            var (element, port, world) = hit.Value;
+            CurrentCircuitTouch = new CircuitTouch { Element = element, Port = port, WorldPosition = world };
+            if (port != null && port.CanStartWiring) {
+                isWiring = true;
+                return true;
+            }
+            wasSelected = element.IsSelected;
+            if (!wasSelected) {
+                circuit.DeselectAllExcept (element);
+                element.SetViewMode (ViewMode.Selected);
+                editor?.OnSelectionChanged ();
+            }
+            startTransform = element.Transform;
+            grabOffset = world - element.Node.Position;
+            return true;
+        }
+
+        public bool TouchesMoved (NSSet touches, UIEvent evt)
+        {
+            if (!touches.Contains (Touch))
+                return true;
+            var element = CurrentCircuitTouch?.Element;
+            if (element == null || isWiring)
+                return true;
+            var loc = Location;
+            if (!IsDragging) {
+                var dx = loc.X - startLocation.X;
+                var dy = loc.Y - startLocation.Y;
+                if (Math.Sqrt (dx * dx + dy * dy) < DragDistance || !element.IsDraggable)
+                    return true;
+                IsDragging = true;
+            }
+            var p = sceneController.PointOnLevel (loc, CurrentCircuitTouch.WorldPosition.Y);
+            if (p != null) {
+                // The node moves while the finger does; the element takes the move when it is lifted.
+                element.Node.Position = p.Value - grabOffset;
+                sceneController.UpdateSelectionHandNode ();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Ends the wire, the drag or the tap; touches is null when the finger went away unseen.
+        /// </summary>
+        public bool TouchesEnded (NSSet touches)
+        {
+            if (touches != null && !touches.Contains (Touch))
+                return true;
+            var circuit = Circuit;
+            var editor = sceneController.EditorViewController;
+            var element = CurrentCircuitTouch?.Element;
+            if (element == null || circuit == null)
+                return false;
+            if (isWiring) {
+                var end = sceneController.HitTest (Location);
+                var endPort = end?.port;
+                var startPort = CurrentCircuitTouch.Port;
+                if (endPort != null && endPort != startPort && endPort.CanAddConnection &&
+                    (endPort.Element != startPort.Element || startPort.Element.AllowSelfConnections)) {
+                    using (sceneController.EditingLock ()) {
+                        circuit.Add (new Wire (startPort, endPort));
+                    }
+                }
+            }
+            else if (IsDragging) {
+                var moved = element.Node.Transform;
+                element.Node.Transform = startTransform;
+                using (sceneController.EditingLock ()) {
+                    element.Transform = moved;
+                }
+                IsDragging = false;
+            }
+            else if (wasSelected && editor != null) {
+                editor.ShowInspectorPopup (element, startLocation, CurrentCircuitTouch.WorldPosition, element.Node.ConvertPositionFromNode (CurrentCircuitTouch.WorldPosition, null));
+            }
+            CurrentCircuitTouch = null;
+            return false;
+        }
+
+        /// <summary>
+        /// A dragged part goes back where it was.
+        /// </summary>
+        public bool TouchesCancelled (NSSet touches)
+        {
+            if (touches != null && !touches.Contains (Touch))
+                return true;
+            if (IsDragging)
+                CurrentCircuitTouch.Element.Node.Transform = startTransform;
+            IsDragging = false;
+            CurrentCircuitTouch = null;
+            return false;
+        }
+    }
+}

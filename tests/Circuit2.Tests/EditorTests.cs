@@ -1,0 +1,189 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Circuit2.Elements;
+using Circuit2.Elements.Actuators;
+using Circuit2.Elements.Batteries;
+using Circuit2.Views;
+using CoreGraphics;
+using Foundation;
+using SceneKit;
+using UIKit;
+using Xunit;
+
+namespace Circuit2.Tests
+{
+	[Collection ("Document")]
+	public class EditorTests
+	{
+		/// <summary>
+		/// A part with one pin that wires start from.
+		/// </summary>
+		class Header : Element
+		{
+			public Header ()
+			{
+				var pin = new Port ("pin");
+				pin.Set (Port.Type.Hard, new SCNVector3 (0, 0.45f, 0), new SCNVector3 (0, 0.5f, 0), 0.25,
+					HitBox.Expansion.Both, HitBox.Expansion.Both, HitBox.Expansion.Both, 0.05, CircuitTouchLib.Material.Type.Lead);
+				SetPorts (new[] { pin });
+			}
+		}
+
+		/// <summary>
+		/// The document picked in the browser, shown in the editor it presents.
+		/// </summary>
+		static EditorViewController Open (Elements.Circuit circuit)
+		{
+			var path = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName () + ".icircuit3d");
+			new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = circuit }.Save (NSUrl.FromFilename (path), UIDocumentSaveOperation.ForCreating, null);
+			var browser = new UIDocumentBrowserViewController (new[] { DocumentsBrowserDelegate.DocumentType }) { Delegate = new DocumentsBrowserDelegate () };
+			browser.Delegate.DidPickDocumentsAtUrls (browser, new[] { NSUrl.FromFilename (path) });
+			return Assert.IsType<EditorViewController> (((UINavigationController) browser.PresentedViewController).TopViewController);
+		}
+
+		static void Touch (UIView view, params CGPoint[] path)
+		{
+			var touch = new UITouch (view, path[0]);
+			var set = new NSSet (touch);
+			view.TouchesBegan (set, new UIEvent (set));
+			foreach (var p in path.Skip (1)) {
+				touch.MoveTo (p);
+				view.TouchesMoved (set, new UIEvent (set));
+			}
+			view.TouchesEnded (set, new UIEvent (set));
+		}
+
+		static CGPoint OnScreen (SCNView view, SCNVector3 world)
+		{
+			var p = view.ProjectPoint (world);
+			return new CGPoint (p.X, p.Y);
+		}
+
+		[Fact]
+		public void APickedDocumentIsShownInTheEditorAndSimulatesUnderTheRenderer ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A", Voltage = 3 });
+			c.Add (new DCMotor { Name = "M", InternalResistance = 6 });
+			c.Add (new Wire (c.Children[0].Ports[0], c.Children[1].Ports[0]));
+			c.Add (new Wire (c.Children[1].Ports[1], c.Children[0].Ports[1]));
+
+			var editor = Open (c);
+
+			Assert.Equal (new[] { "A", "M" }, editor.Circuit.Children.Take (2).Select (x => x.Name));
+			Assert.Same (editor, editor.Circuit.Editor);
+			Assert.Contains (editor.SceneView, editor.View.Subviews);
+			Assert.NotNull (editor.Circuit.Node.ParentNode);
+			var run = editor.View.GetSubviews<UIButton> ().Single (b => b.Title (UIControlState.Normal) == "Run");
+			run.Tap ();
+			var motor = (DCMotor) editor.Circuit.Children[1];
+			var beat = false;
+			editor.HeartbeatReceiver.OnNextHeartbeat (() => beat = true);
+			try {
+				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !(beat && motor.Current > 0);)
+					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+				Assert.True (beat);
+				Assert.Equal (0.5, motor.Current, 2);
+			}
+			finally {
+				editor.Circuit.IsSimulating = false;
+			}
+		}
+
+		[Fact]
+		public void TouchesSelectDragAndWirePartsAndUndoTakesTheDragBack ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			var editor = Open (c);
+			var a = editor.Circuit.Children[0];
+			var header = new Header { Transform = SCNMatrix4.CreateTranslation (-3, 0, 0) };
+			editor.Circuit.Add (header);
+			var view = editor.SceneView;
+
+			var start = OnScreen (view, a.Bounds.Center);
+			Touch (view, start);
+			Assert.Equal (new[] { a }, editor.Circuit.SelectedElements);
+
+			Touch (view, start, new CGPoint (start.X + 50, start.Y), new CGPoint (start.X + 100, start.Y));
+			var moved = a.Node.Position;
+			Assert.True (moved.X > 0.5 && Math.Abs (moved.Y) < 1e-4, $"moved to {moved}");
+
+			Touch (view, OnScreen (view, header.Ports[0].TransformNode.WorldPosition), OnScreen (view, a.Ports[0].TransformNode.WorldPosition));
+			var wire = Assert.Single (editor.Circuit.Children.OfType<Wire> ());
+			Assert.Same (header.Ports[0], wire.ActiveStartPort);
+			Assert.Same (a.Ports[0], wire.ActiveEndPort);
+
+			Touch (view, new CGPoint (5, 5));
+			Assert.Empty (editor.Circuit.SelectedElements);
+
+			var undo = editor.NavigationItem.RightBarButtonItems.Single (b => b.AccessibilityLabel == "Undo");
+			undo.Tap ();
+			undo.Tap ();
+			Assert.Empty (editor.Circuit.Children.OfType<Wire> ());
+			undo.Tap ();
+			Assert.Equal (SCNVector3.Zero, a.Node.Position);
+		}
+
+		[Fact]
+		public void ATapOnTheSelectedPartOpensItsInspectorWhoseEditorsEditIt ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			var editor = Open (c);
+			var a = (AABattery) editor.Circuit.Children[0];
+			var at = OnScreen (editor.SceneView, a.Bounds.Center);
+
+			Touch (editor.SceneView, at);
+			Touch (editor.SceneView, at);
+
+			var popup = Assert.IsType<UI.InspectorEditViewController> (((UINavigationController) editor.PresentedViewController).TopViewController);
+			Assert.Same (a, popup.Element);
+			var voltage = popup.View.GetSubviews<UI.DialEditor> ().Single (x => x.EditInfo.PrettyName == "Voltage (V)");
+			var text = voltage.GetSubviews<UITextField> ().Single ();
+			text.Type ("3.3");
+			text.SendActionForControlEvents (UIControlEvent.EditingDidEnd);
+			Assert.Equal (3.3, a.Voltage);
+			Assert.Equal ("Voltage", editor.Circuit.NextUndoDescription);
+		}
+	
+		[Fact]
+		public void APartPickedInTheLibraryIsAddedToTheCircuit ()
+		{
+			var path = Path.Combine (Path.GetTempPath (), "library-test.icircuit3d");
+			new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = new Elements.Circuit () }.Save (NSUrl.FromFilename (path), UIDocumentSaveOperation.ForCreating, null);
+			var main = new Thread (() => UIApplication.Main (new[] { path }, null, "AppDelegate"));
+			main.Start ();
+			T OnMain<T> (Func<T> f) { var r = default (T); NSRunLoop.Main.Invoke (() => r = f ()); return r; }
+			T Await<T> (Func<T> f) where T : class
+			{
+				for (var end = DateTime.UtcNow.AddSeconds (10); DateTime.UtcNow < end; Thread.Sleep (20))
+					if (OnMain (f) is T r)
+						return r;
+				return null;
+			}
+			try {
+				var editor = Await (() => ((UIApplication.SharedApplication.KeyWindow?.RootViewController as UIDocumentBrowserViewController)?.PresentedViewController as UINavigationController)?.TopViewController as EditorViewController);
+				OnMain (() => { editor.NavigationItem.RightBarButtonItems.Single (b => b.AccessibilityLabel == "Add").Tap (); return 0; });
+				var library = Await (() => (editor.PresentedViewController as UINavigationController)?.TopViewController as UI.LibraryViewController);
+				var item = Await (() => library.View.GetSubviews<SCNView> ().Single ().Scene.RootNode.ChildNodes.FirstOrDefault (n => n.Camera == null));
+				OnMain (() => {
+					var sceneView = library.View.GetSubviews<SCNView> ().Single ();
+					var p = sceneView.ProjectPoint (item.WorldPosition);
+					library.View.GestureRecognizers.OfType<UITapGestureRecognizer> ().First ().Tap (sceneView.ConvertPointToView (new CGPoint (p.X, p.Y), library.View));
+					return 0;
+				});
+				var part = Await (() => editor.Circuit.Children.FirstOrDefault ());
+				Assert.IsType (OnMain (() => library.library.All[0].Create ().GetType ()), part);
+				Assert.True (OnMain (() => part.IsSelected));
+				Assert.Null (OnMain (() => editor.PresentedViewController));
+			}
+			finally {
+				NSRunLoop.Main.Stop ();
+				main.Join ();
+			}
+		}
+	}
+}
