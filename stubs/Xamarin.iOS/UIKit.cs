@@ -482,6 +482,8 @@ namespace UIKit
 		}
 
 		public override void ViewWillAppear (bool animated) => TopViewController.AppearIfNeeded ();
+
+		public override void ViewWillDisappear (bool animated) => TopViewController.Disappear ();
 	}
 
 	public enum UIBarButtonItemStyle { Plain, Bordered, Done }
@@ -629,9 +631,20 @@ namespace UIKit
 			return NSData.FromArray (new byte[0]);
 		}
 
+		bool autosaving;
+
+		/// <summary>An open document with changes saves itself soon after, as iOS autosaves.</summary>
 		public void UpdateChangeCount (UIDocumentChangeKind change)
 		{
 			changeCount = change == UIDocumentChangeKind.Cleared ? 0 : change == UIDocumentChangeKind.Undone ? changeCount - 1 : changeCount + 1;
+			if (changeCount == 0 || autosaving || DocumentState != UIDocumentState.Normal)
+				return;
+			autosaving = true;
+			NSTimer.CreateScheduledTimer (1, _ => {
+				autosaving = false;
+				if (HasUnsavedChanges && DocumentState == UIDocumentState.Normal)
+					Save (FileUrl, UIDocumentSaveOperation.ForOverwriting, null);
+			});
 		}
 
 		public virtual void Open (UIOperationHandler completionHandler)

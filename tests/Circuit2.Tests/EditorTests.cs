@@ -18,20 +18,6 @@ namespace Circuit2.Tests
 	public class EditorTests
 	{
 		/// <summary>
-		/// A part with one pin that wires start from.
-		/// </summary>
-		class Header : Element
-		{
-			public Header ()
-			{
-				var pin = new Port ("pin");
-				pin.Set (Port.Type.Hard, new SCNVector3 (0, 0.45f, 0), new SCNVector3 (0, 0.5f, 0), 0.25,
-					HitBox.Expansion.Both, HitBox.Expansion.Both, HitBox.Expansion.Both, 0.05, CircuitTouchLib.Material.Type.Lead);
-				SetPorts (new[] { pin });
-			}
-		}
-
-		/// <summary>
 		/// The document picked in the browser, shown in the editor it presents.
 		/// </summary>
 		static EditorViewController Open (Elements.Circuit circuit)
@@ -76,32 +62,41 @@ namespace Circuit2.Tests
 			Assert.Same (editor, editor.Circuit.Editor);
 			Assert.Contains (editor.SceneView, editor.View.Subviews);
 			Assert.NotNull (editor.Circuit.Node.ParentNode);
-			var run = editor.View.GetSubviews<UIButton> ().Single (b => b.Title (UIControlState.Normal) == "Run");
-			run.Tap ();
+			Assert.True (editor.Circuit.IsSimulating);
 			var motor = (DCMotor) editor.Circuit.Children[1];
 			var beat = false;
 			editor.HeartbeatReceiver.OnNextHeartbeat (() => beat = true);
+			var power = editor.View.GetSubviews<UI.CircuitPowerView> ().Single ().GetSubviews<UILabel> ().First ();
 			try {
-				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !(beat && motor.Current > 0);)
+				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !(beat && motor.Current > 0 && power.Text != null);)
 					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
 				Assert.True (beat);
 				Assert.Equal (0.5, motor.Current, 2);
+				Assert.StartsWith ("Using", power.Text);
 			}
 			finally {
-				editor.Circuit.IsSimulating = false;
+				var sim = editor.View.GetSubviews<UISwitch> ().Single (x => !x.Hidden);
+				sim.On = false;
+				sim.SendActionForControlEvents (UIControlEvent.ValueChanged);
 			}
+			Assert.False (editor.Circuit.IsSimulating);
+			Assert.Empty (editor.View.GetSubviews<UI.CircuitPowerView> ());
 		}
 
 		[Fact]
-		public void TouchesSelectDragAndWirePartsAndUndoTakesTheDragBack ()
+		public void TouchesSelectDragAndWirePartsUndoTakesTheDragBackAndDoneSaves ()
 		{
 			var c = new Elements.Circuit ();
 			c.Add (new AABattery { Name = "A" });
+			c.Add (new DCMotor { Name = "M", Transform = SCNMatrix4.CreateTranslation (-3, 0, 0) });
 			var editor = Open (c);
+			editor.Circuit.IsSimulating = false;
 			var a = editor.Circuit.Children[0];
-			var header = new Header { Transform = SCNMatrix4.CreateTranslation (-3, 0, 0) };
-			editor.Circuit.Add (header);
+			var m = editor.Circuit.Children[1];
 			var view = editor.SceneView;
+			var undo = editor.NavigationItem.RightBarButtonItems.Single (b => b.Title == "Undo");
+			var redo = editor.NavigationItem.RightBarButtonItems.Single (b => b.Title == "Redo");
+			Assert.False (undo.Enabled);
 
 			var start = OnScreen (view, a.Bounds.Center);
 			Touch (view, start);
@@ -111,20 +106,32 @@ namespace Circuit2.Tests
 			var moved = a.Node.Position;
 			Assert.True (moved.X > 0.5 && Math.Abs (moved.Y) < 1e-4, $"moved to {moved}");
 
-			Touch (view, OnScreen (view, header.Ports[0].TransformNode.WorldPosition), OnScreen (view, a.Ports[0].TransformNode.WorldPosition));
+			Touch (view, OnScreen (view, a.Ports[0].TransformNode.WorldPosition), OnScreen (view, m.Ports[0].TransformNode.WorldPosition));
 			var wire = Assert.Single (editor.Circuit.Children.OfType<Wire> ());
-			Assert.Same (header.Ports[0], wire.ActiveStartPort);
-			Assert.Same (a.Ports[0], wire.ActiveEndPort);
+			Assert.Same (a.Ports[0], wire.ActiveStartPort);
+			Assert.Same (m, wire.ActiveEndElement);
 
 			Touch (view, new CGPoint (5, 5));
 			Assert.Empty (editor.Circuit.SelectedElements);
 
-			var undo = editor.NavigationItem.RightBarButtonItems.Single (b => b.AccessibilityLabel == "Undo");
-			undo.Tap ();
+			Assert.True (undo.Enabled);
 			undo.Tap ();
 			Assert.Empty (editor.Circuit.Children.OfType<Wire> ());
+			Assert.True (redo.Enabled);
 			undo.Tap ();
 			Assert.Equal (SCNVector3.Zero, a.Node.Position);
+			Assert.False (undo.Enabled);
+			redo.Tap ();
+			redo.Tap ();
+
+			var browser = editor.ParentViewController.PresentingViewController;
+			editor.NavigationItem.LeftBarButtonItems.Single (b => b.Title == "Done").Tap ();
+			Assert.Null (browser.PresentedViewController);
+			for (var end = DateTime.UtcNow.AddSeconds (3); DateTime.UtcNow < end && Document.CircuitDocument.HasUnsavedChanges;)
+				NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+			var saved = new CircuitDocument (Document.CircuitDocument.FileUrl);
+			saved.Open (null);
+			Assert.Single (saved.Circuit.Children.OfType<Wire> ());
 		}
 
 		[Fact]
@@ -166,7 +173,7 @@ namespace Circuit2.Tests
 			}
 			try {
 				var editor = Await (() => ((UIApplication.SharedApplication.KeyWindow?.RootViewController as UIDocumentBrowserViewController)?.PresentedViewController as UINavigationController)?.TopViewController as EditorViewController);
-				OnMain (() => { editor.NavigationItem.RightBarButtonItems.Single (b => b.AccessibilityLabel == "Add").Tap (); return 0; });
+				OnMain (() => { editor.NavigationItem.RightBarButtonItems.Last ().Tap (); return 0; });
 				var library = Await (() => (editor.PresentedViewController as UINavigationController)?.TopViewController as UI.LibraryViewController);
 				var item = Await (() => library.View.GetSubviews<SCNView> ().Single ().Scene.RootNode.ChildNodes.FirstOrDefault (n => n.Camera == null));
 				OnMain (() => {

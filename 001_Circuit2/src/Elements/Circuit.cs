@@ -306,7 +306,8 @@ namespace Circuit2.Elements
                 {
                     simulator.Stop();
                 }
-                Notify();
+                // Running or not is no change to the document, which passes over this name.
+                Notify("SimulationStopped");
             }
         }
 

@@ -154,6 +154,9 @@ namespace Circuit2.Elements
         public bool IsHard => type == Type.Hard;
 
         [InspectorIgnore]
+        public bool IsLug => type == Type.Lug;
+
+        [InspectorIgnore]
         public bool IsWire => type == Type.Wire;
 
         [InspectorIgnore]

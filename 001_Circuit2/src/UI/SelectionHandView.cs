@@ -45,10 +45,9 @@ namespace Circuit2.UI
 				return;
 			circuit.IsSimulating = !circuit.IsSimulating;
 			IsSimHintVisible = false;
-			UpdateSimButton ();
 		}
 
-		void UpdateSimButton ()
+		public void UpdateSimButton ()
 		{
 			var simulating = SceneController?.EditorViewController?.Circuit?.IsSimulating ?? false;
 			simButton.SetTitle (simulating ? "Stop" : "Run", UIControlState.Normal);

@@ -75,6 +75,7 @@ namespace Circuit2.Views
         readonly UIBarButtonItem workspaceButton;
         readonly UIBarButtonItem assembleItem;
         readonly UIBarButtonItem lockItem;
+        readonly UIBarButtonItem doneItem;
 
         ARCoachingOverlayView coachingOverlay;
 
@@ -140,6 +141,10 @@ namespace Circuit2.Views
             // Do this last, just in case exceptions are thrown
             workspace = new Model.Workspace (new UI.SceneController (rootNode, groundNode, editNode), UI.ValueHistory.ValueHistoryKeys.Circuit);
             workspace.PrepareForSceneView ();
+            if (Document.CircuitDocument != null) {
+                Document.CircuitDocument.CircuitChanged += Document_CircuitChanged;
+                Document.CircuitDocument.UndoStateChanged += Document_UndoStateChanged;
+            }
 
             // The library loads once, on first use; later calls await the same task.
             libraryUI = new Lazy<Task<UI.LibraryViewController>> (async delegate {
@@ -161,8 +166,9 @@ namespace Circuit2.Views
             };
             assembleItem = new UIBarButtonItem(UIImage.GetSystemImage("hammer.fill"), UIBarButtonItemStyle.Plain, (s, e) => SwitchToPhysical (s as NSObject));
             lockItem = new UIBarButtonItem(UIImage.GetSystemImage("lock.fill"), UIBarButtonItemStyle.Plain, delegate {
-                LockEditing ();
+                if (workspace.AllowsEdit) LockEditing (); else UnlockEditing ();
             });
+            doneItem = new UIBarButtonItem (UIBarButtonSystemItem.Done, HandleDone);
             if (UIDevice.CurrentDevice.CheckSystemVersion(13, 0)) {
                 workspaceButton = new UIBarButtonItem (UIImage.GetSystemImage ("ellipsis.circle"), UIBarButtonItemStyle.Plain, (s, e) => ShowWorkspaceInspector (s as NSObject)) {
                     AccessibilityLabel = "Settings",
@@ -173,6 +179,7 @@ namespace Circuit2.Views
                     AccessibilityLabel = "Settings",
                 };
             }
+            UpdateUndoAndRedoButtons ();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -180,15 +187,15 @@ namespace Circuit2.Views
         {
             var mode = workspace.EditMode;
             if (mode.IsSchematicOnly) {
-                NavigationItem.LeftBarButtonItems = new[] { workspaceButton, lockItem };
+                NavigationItem.LeftBarButtonItems = new[] { doneItem, workspaceButton, lockItem };
                 NavigationItem.RightBarButtonItems = new [] { undoButton, redoButton, };
             }
             else if (mode.IsSingleCircuitOnly) {
-                NavigationItem.LeftBarButtonItems = new[] { workspaceButton, };
+                NavigationItem.LeftBarButtonItems = new[] { doneItem, workspaceButton, };
                 NavigationItem.RightBarButtonItems = new [] { undoButton, redoButton, addButton };
             }
             else {
-                NavigationItem.LeftBarButtonItems = new[] { assembleItem, workspaceButton, };
+                NavigationItem.LeftBarButtonItems = new[] { doneItem, assembleItem, workspaceButton, };
                 NavigationItem.RightBarButtonItems = new [] { undoButton, redoButton, addButton };
             }
         }
@@ -408,7 +415,8 @@ namespace Circuit2.Views
 
                 simModeSwitch.BackgroundColor = UI.Appearance.FunctionalBackgroundColor.ColorWithAlpha (0.7f);
                 simModeSwitch.On = true;
-                simModeSwitch.Hidden = true;
+                simModeSwitch.Hidden = false;
+                simModeSwitch.ValueChanged += (s, e) => Circuit.IsSimulating = simModeSwitch.On;
             }
             else {
                 simModeSegments.Hidden = true;
@@ -464,6 +472,7 @@ namespace Circuit2.Views
             // Render time and per-frame touch controllers restart each time the view appears.
             rendererTime = 0;
             updateControllers = new TouchController[0];
+            workspace.Circuit.IsSimulating = simModeSwitch.On;
 
             kbdShowSub = UIKeyboard.Notifications.ObserveWillShow (HandleKeyboardWillShow);
             kbdHideSub = UIKeyboard.Notifications.ObserveWillHide (HandleKeyboardWillHide);
@@ -551,12 +560,14 @@ namespace Circuit2.Views
             ViewBounds = View.Bounds;
             SafeViewBounds = View.SafeAreaLayoutGuide.LayoutFrame;
             powerViewFrame = new CGRect (0, (float)(ViewBounds.Height - UI.Settings.PowerViewHeight), (float)UI.Settings.PowerViewWidth, (float)UI.Settings.PowerViewHeight);
+            infoView.Frame = powerViewFrame;
             if (UIDevice.CurrentDevice.CheckSystemVersion (13, 0)) {
                 simModeFrame = new CGRect (ViewBounds.Width - 220 - 50, 5, 220, 32);
             }
             else {
                 simModeFrame = new CGRect (ViewBounds.Width - 120, 5, 120, 32);
             }
+            simModeSwitch.Frame = new CGRect (simModeFrame.Right, simModeFrame.Y, 50, simModeFrame.Height);
         }
 
         public override bool PrefersHomeIndicatorAutoHidden => true;
@@ -658,6 +669,7 @@ namespace Circuit2.Views
             // middle of a scene rebuild.
             await sceneController.WaitUntilNotBusy ();
             Circuit.ActionPerformed += UpdateView;
+            Circuit.PropertyChanged += Circuit_PropertyChanged;
             circuitWasBound = true;
         }
 
@@ -667,6 +679,7 @@ namespace Circuit2.Views
             // The flag keeps the handler from being removed when it was never added.
             if (circuitWasBound) {
                 circuit.ActionPerformed -= UpdateView;
+                circuit.PropertyChanged -= Circuit_PropertyChanged;
                 circuitWasBound = false;
             }
 		}
@@ -692,6 +705,27 @@ namespace Circuit2.Views
 		{
             workspace.Url = null;
 			NSUserDefaults.StandardUserDefaults.RemoveObject (new NSString (OpenedUrlBookmarkDataKey));
+        }
+
+        /// <summary>
+        /// The switch, the selection hand's button and the power readout show whether the circuit
+        /// simulates.
+        /// </summary>
+        void Circuit_PropertyChanged (object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "SimulationStopped")
+                return;
+            simModeSwitch.On = Circuit.IsSimulating;
+            sceneController.SelectionHandView.UpdateSimButton ();
+            if (Circuit.IsSimulating) {
+                infoView.Circuit = Circuit;
+                View.AddSubview (infoView);
+                infoView.Start ();
+            }
+            else if (infoView.Superview != null) {
+                infoView.Stop ();
+                infoView.RemoveFromSuperview ();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1648,8 +1682,6 @@ namespace Circuit2.Views
             redoButton.AccessibilityLabel = Circuit.NextRedoDescription;
 
             var circuitEmpty = Circuit.IsEmpty();
-            // The add button is enabled only while the circuit is empty.
-            addButton.Enabled = circuitEmpty;
             addButton.AccessibilityLabel = circuitEmpty ?
                 "Add object to workspace" :
                 ("Add new object to section " + Circuit.IndexOf(Circuit.CoordinateSpace).ToString());

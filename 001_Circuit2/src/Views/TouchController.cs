@@ -9,11 +9,11 @@ using Circuit2.Elements;
 namespace Circuit2.Views
 {
     /// <summary>
-    /// Follows one finger on the editor's scene. A finger put down on a port that can start a wire
-    /// draws a wire to the port it is lifted over. One put down on a part selects the part, and
-    /// drags it along the level it stands on as the finger moves; the move is one undoable edit. A
-    /// tap on a part that was selected already opens its inspector; a tap on nothing clears the
-    /// selection.
+    /// Follows one finger on the editor's scene. A finger put down on a part's port (a free hard
+    /// port, a lug or a lead) draws a wire to the port it is lifted over. One put down on a part
+    /// selects the part, and drags it along the level it stands on as the finger moves; the move is
+    /// one undoable edit. A tap on a part that was selected already opens its inspector; a tap on
+    /// nothing clears the selection.
     /// </summary>
     public class TouchController
     {
@@ -76,7 +76,8 @@ namespace Circuit2.Views
             }
             var (element, port, world) = hit.Value;
             CurrentCircuitTouch = new CircuitTouch { Element = element, Port = port, WorldPosition = world };
-            if (port != null && port.CanStartWiring) {
+            // A free hard port starts a wire, and so does a lug or a lead, which take any number.
+            if (port != null && (port.CanStartWiring || port.IsLug || port.IsWire)) {
                 isWiring = true;
                 return true;
             }
