@@ -113,5 +113,18 @@ namespace Circuit2
             }
             return SCNVector3.TransformVector(v, SCNMatrix4.CreateFromAxisAngle(axis, angle));
         }
+
+        /// <summary>
+        /// Adds the child turning and scaling about the middle of its box.
+        /// </summary>
+        public static void AddChildNodeToCenter(this SCNNode node, SCNNode child)
+        {
+            SCNVector3 min = SCNVector3.Zero, max = SCNVector3.Zero;
+            if (child.GetBoundingBox(ref min, ref max))
+            {
+                child.Pivot = SCNMatrix4.CreateTranslation((min + max) / 2);
+            }
+            node.AddChildNode(child);
+        }
     }
 }

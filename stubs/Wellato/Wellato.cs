@@ -7,3 +7,20 @@ namespace Wellato.App
 	{
 	}
 }
+
+namespace Wellato.UI
+{
+	/// <summary>A kind of file a picker offers: its name and extensions (with the dot).</summary>
+	public class FilePickerFilter
+	{
+		public FilePickerFilter (string name, params string[] extensions)
+		{
+			Name = name;
+			Extensions = extensions;
+		}
+
+		public string Name { get; }
+
+		public string[] Extensions { get; }
+	}
+}

@@ -176,6 +176,8 @@ namespace SceneKit
 
 		public static SCNMatrix4 Scale (float s) => Scale (s, s, s);
 
+		public static SCNMatrix4 Translate (float x, float y, float z) => CreateTranslation (x, y, z);
+
 		public static SCNMatrix4 Scale (SCNVector3 s) => Scale (s.X, s.Y, s.Z);
 
 		public static SCNMatrix4 CreateRotationX (float angle)
@@ -548,6 +550,8 @@ namespace SceneKit
 		public static SCNAction Unhide () => new SCNAction (n => n.Hidden = false);
 
 		public static SCNAction MoveBy (SCNVector3 delta, double duration) => new SCNAction (n => n.Position += delta);
+
+		public static SCNAction MoveBy (nfloat deltaX, nfloat deltaY, nfloat deltaZ, double duration) => MoveBy (new SCNVector3 ((float)deltaX, (float)deltaY, (float)deltaZ), duration);
 
 		public static SCNAction MoveTo (SCNVector3 location, double duration) => new SCNAction (n => n.Position = location);
 

@@ -338,4 +338,26 @@ namespace UIKit
 
 		public virtual void ItemSelected (UICollectionView collectionView, NSIndexPath indexPath) { }
 	}
+
+	public enum UITableViewStyle { Plain, Grouped, InsetGrouped }
+
+	/// <summary>A list of rows; the controller that owns it hears of a row the user selects.</summary>
+	public class UITableView : UIView
+	{
+		public UITableView (CGRect frame, UITableViewStyle style) : base (frame) { Style = style; }
+
+		public UITableViewStyle Style { get; private set; }
+	}
+
+	public class UITableViewCell : UIView
+	{
+		public UILabel TextLabel { get; } = new UILabel ();
+	}
+
+	public class UITableViewController : UIViewController
+	{
+		public UITableView TableView { get; set; }
+
+		public virtual void RowSelected (UITableView tableView, NSIndexPath indexPath) { }
+	}
 }

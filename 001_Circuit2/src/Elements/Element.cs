@@ -9,8 +9,6 @@ using CoreGraphics;
 using System.Runtime.CompilerServices;
 using Circuit2.Utilities;
 using Circuit2.UI;
-// Until UI/InspectorElement.cs is in the build, the presented inspector is held as an object.
-using InspectorElement = System.Object;
 
 namespace Circuit2.Elements
 {

@@ -83,7 +83,7 @@ namespace Circuit2.UI
                     UpdateInterval = strobe.Interval;
                     var prop = EditInfo.Member as PropertyInfo;
                     if (prop != null) {
-                        EditInfo.OnValueChanged += (s, e) => { UpdateCell (); };
+                        EditInfo.ValueUpdated += (s, e) => { UpdateCell (); };
                     }
                 }
             }
@@ -126,7 +126,7 @@ namespace Circuit2.UI
                 // With a positive UpdateInterval, a refresh happens only once that much time has
                 // passed since the last accepted one; 0 means refresh on every tick.
                 if (UpdateInterval > 0) {
-                    var now = info.Interval;
+                    var now = info.Time;
                     if (now - lastUpdateTime < UpdateInterval) {
                         return;
                     }
@@ -143,11 +143,15 @@ namespace Circuit2.UI
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void UpdateCell ()
         {
+            // The cell fills its row.
+            Frame = new CGRect (0, 0, Width, Height);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual void LayoutCell ()
         {
+            // The cell's hit targets follow its frame.
+            needsHitTargets = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -166,6 +170,8 @@ namespace Circuit2.UI
         {
             if (needsHitTargets) {
                 needsHitTargets = false;
+                ClearHitBoxes ();
+                AddHitBox (new HitBox (new SCNVector3 ((float)Frame.GetMidX (), (float)Frame.GetMidY (), 0), new SCNVector3 ((float)Frame.Width, (float)Frame.Height, 0.1f)));
             }
         }
     }

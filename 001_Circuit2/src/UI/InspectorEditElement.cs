@@ -29,7 +29,13 @@ namespace Circuit2.UI
 
         protected readonly string initialStringValue;
 
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return EditInfo.CanEdit; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected InspectorEditElement (InspectorElement inspector, EditInfo editInfo) : base (inspector, editInfo, UITextAlignment.Left)
+        {
+            initialStringValue = editInfo.StringValue;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static InspectorEditElement ()
@@ -78,7 +84,14 @@ namespace Circuit2.UI
         readonly SCNText text;
         readonly SCNNode valueNode;
 
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return EditInfo.CanEdit; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InspectorEditTextElement (InspectorElement inspector, EditInfo editInfo) : base (inspector, editInfo)
+        {
+            text = SCNText.Create (new NSString (""), 0);
+            valueNode = AddValueNode (text, ValueFont, UIColor.Blue);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void LayoutCell ()
@@ -103,7 +116,12 @@ namespace Circuit2.UI
 
     public partial class InspectorEditBoolElement : InspectorEditTextElement
     {
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return EditInfo.CanEdit; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InspectorEditBoolElement (InspectorElement inspector, EditInfo editInfo) : base (inspector, editInfo)
+        {
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnTapped (TouchEvent touch)
@@ -117,16 +135,31 @@ namespace Circuit2.UI
 
     public partial class InspectorEditNumberElement : InspectorEditTextElement
     {
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return EditInfo.CanEdit; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InspectorEditNumberElement (InspectorElement inspector, EditInfo editInfo) : base (inspector, editInfo)
+        {
+        }
     }
 
     public partial class InspectorEditCodeElement : InspectorEditTextElement
     {
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return EditInfo.CanEdit; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InspectorEditCodeElement (InspectorElement inspector, EditInfo editInfo) : base (inspector, editInfo)
+        {
+        }
     }
 
     public partial class InspectorEditColorElement : InspectorEditTextElement
     {
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return EditInfo.CanEdit; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InspectorEditColorElement (InspectorElement inspector, EditInfo editInfo) : base (inspector, editInfo)
+        {
+        }
     }
 }

@@ -14,7 +14,7 @@ using System.Reflection;
 using Circuit2.Elements;
 using CoreGraphics;
 
-using CircuitObject3D = Circuit2.Graph3D.Object3D;
+using CircuitObject3D = Graph3D.Object3D;
 
 namespace Circuit2.UI
 {

@@ -20,7 +20,27 @@ namespace Circuit2.UI
         readonly SCNNode textn;
         readonly UITextAlignment alignment;
 
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return false; } }
+
+        /// <summary>
+        /// Whether the label shows.
+        /// </summary>
+        public bool TextNodeEnabled {
+            get => !textn.Hidden;
+            set => textn.Hidden = !value;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InspectorLabelledElement (InspectorElement inspector, Circuit2.Utilities.EditInfo editInfo, UITextAlignment alignment) : base (inspector, editInfo, alignment)
+        {
+            this.alignment = alignment;
+            var label = SCNText.Create (new NSString (editInfo.PrettyName ?? ""), 0);
+            label.Font = LabelFont;
+            SetTextMaterial (label, new SCNMaterial { Diffuse = { Contents = UIColor.Black } });
+            textn = SCNNode.FromGeometry (label);
+            Node.AddChildNode (textn);
+            Measure ();
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static InspectorLabelledElement ()
@@ -48,6 +68,25 @@ namespace Circuit2.UI
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected void Measure ()
         {
+            // A label longer than the cell is shrunk to fit its width.
+            SCNVector3 min = SCNVector3.Zero, max = SCNVector3.Zero;
+            textn.GetBoundingBox (ref min, ref max);
+            var w = max.X - min.X;
+            var s = w > Width ? (float)(Width / w) : 1;
+            textn.Scale = new SCNVector3 (s, s, 1);
+        }
+
+        /// <summary>
+        /// The node of a value's text, in the right half of the row.
+        /// </summary>
+        protected SCNNode AddValueNode (SCNText text, UIFont font, UIColor color)
+        {
+            text.Font = font;
+            SetTextMaterial (text, new SCNMaterial { Diffuse = { Contents = color } });
+            var node = SCNNode.FromGeometry (text);
+            node.Position = new SCNVector3 ((float)(Width / 2), 0, 0);
+            Node.AddChildNode (node);
+            return node;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -24,7 +24,14 @@ namespace Circuit2.UI
         string presentedValue;
         readonly SCNText text;
         readonly SCNNode textn;
-        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get; }
+        public override bool Hittable { [MethodImpl(MethodImplOptions.NoInlining)] get { return false; } }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public InspectorValueElement (InspectorElement inspector, EditInfo editInfo) : base (inspector, editInfo, UITextAlignment.Left)
+        {
+            text = SCNText.Create (new NSString (""), 0);
+            textn = AddValueNode (text, ValueFont, UIColor.DarkGray);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         static InspectorValueElement ()
@@ -80,7 +87,7 @@ namespace Circuit2.UI
                     var valueText = EditInfo.Value?.ToString () ?? "null";
                     // For members with a min-width attribute, the text is rebuilt from the
                     // attribute's example.
-                    var minWidthStr = EditInfo.Member.GetCustomAttribute<InspectorMinWidthAttribute> (inherit: true);
+                    var minWidthStr = EditInfo.Member?.GetCustomAttribute<InspectorMinWidthAttribute> (inherit: true);
                     if (minWidthStr != null) {
                         var exampleInterpretter = new StringInterpretter(valueText, minWidthStr.Example);
                         valueText = exampleInterpretter.ToPlainString ();

@@ -126,6 +126,27 @@ namespace Circuit2.Utilities
 
         public bool HasMinMax => attribute != null && attribute.Max > attribute.Min;
 
+        /// <summary>
+        /// The value is another entity the object holds bound, not a value of its own.
+        /// </summary>
+        public bool IsBinding => Value is Entity;
+
+        /// <summary>
+        /// A colour shows as its 32-bit hex code.
+        /// </summary>
+        public bool CoerceUIColor32 => attribute?.IsColor == true;
+
+        /// <summary>
+        /// The next id of a cell that shows no member.
+        /// </summary>
+        public static int NextId = 1;
+
+        /// <summary>
+        /// Runs the command (from the view and the item it was started from, if any); null for
+        /// values.
+        /// </summary>
+        public Action<EditInfo, UIView, object> ExecuteAction => IsCommand ? (info, view, sender) => Commit () : (Action<EditInfo, UIView, object>)null;
+
         public double Min => HasMinMax ? attribute.Min : double.MinValue;
 
         public double Max => HasMinMax ? attribute.Max : double.MaxValue;

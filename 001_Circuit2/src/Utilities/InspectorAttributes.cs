@@ -86,6 +86,23 @@ namespace Circuit2.Utilities
     }
 
     /// <summary>
+    /// Marks a value that changes all the time: its cell shows it again at most once an interval
+    /// (in seconds), and whenever it changes.
+    /// </summary>
+    public class InspectableStrobeAttribute : Attribute
+    {
+        public double Interval { get; set; }
+    }
+
+    /// <summary>
+    /// The value shows at least as wide as the example's text.
+    /// </summary>
+    public class InspectorMinWidthAttribute : Attribute
+    {
+        public string Example { get; set; }
+    }
+
+    /// <summary>
     /// Marks a property the property editor should not show.
     /// </summary>
     public class InspectorIgnoreAttribute : Attribute

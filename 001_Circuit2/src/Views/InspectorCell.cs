@@ -17,6 +17,7 @@ namespace Circuit2.Views
 		{
 			set
 			{
+				TextLabel.Text = value;
 			}
 		}
 
@@ -24,15 +25,29 @@ namespace Circuit2.Views
 		{
 			set
 			{
+				memberDepth = value;
 			}
 		}
 
 		public nfloat Height
 		{
+			get
+			{
+				return height;
+			}
 			set
 			{
+				height = value;
 			}
 		}
+
+		int memberDepth;
+		nfloat height = 44;
+
+		/// <summary>
+		/// What kind of value the row holds ("File" for a file's name).
+		/// </summary>
+		public string RowType { get; set; }
 
 		public virtual void OnTargetPropertyChanged(OldInspectorViewController controller, object? sender, PropertyChangedEventArgs e)
 		{

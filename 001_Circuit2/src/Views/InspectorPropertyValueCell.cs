@@ -1,6 +1,5 @@
 using Circuit2.Utilities;
 using CoreGraphics;
-using Graphics;
 using UIKit;
 
 namespace Circuit2.Views
@@ -32,16 +31,27 @@ namespace Circuit2.Views
 			}
 		}
 
+		/// <summary>
+		/// The view that shows the value; it takes the keys while the value is edited.
+		/// </summary>
+		protected UIView valueView;
+
+		protected bool IsEditing { get; private set; }
+
 		private void ShowValue()
 		{
+			valueView?.SetNeedsDisplay();
 		}
 
 		protected virtual void BeginEditing()
 		{
+			IsEditing = valueView.BecomeFirstResponder();
 		}
 
 		protected virtual void EndEditing()
 		{
+			valueView?.ResignFirstResponder();
+			IsEditing = false;
 		}
 	}
 }

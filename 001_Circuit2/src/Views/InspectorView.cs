@@ -70,7 +70,7 @@ namespace Circuit2.Views
         {
             // Index path section and row map directly onto Sections and Cells, so the table's
             // counts must match the inspector's lists.
-            var cell = inspector.Sections[indexPath.Section].Cells[indexPath.Row];
+            var cell = inspector.Sections[(int)indexPath.Section].Cells[indexPath.Row];
 
             switch (cell.RowType) {
             case "File": {
@@ -97,6 +97,9 @@ namespace Circuit2.Views
                     return;
 
                 InvokeOnMainThread (() => {
+                    foreach (var c in inspector.Sections.SelectMany (x => x.Cells)) {
+                        c.OnTargetPropertyChanged (this, sender, e);
+                    }
                 });
             }
         }
@@ -133,10 +136,13 @@ namespace Circuit2.Views
     {
         public readonly string Name;
 
+        public readonly InspectorCell[] Cells;
+
         public double Height => Cells.Sum (x => x.Height);
 
         public InspectorSection (IEnumerable<InspectorCell> cells)
         {
+            Cells = cells.ToArray ();
         }
     }
 

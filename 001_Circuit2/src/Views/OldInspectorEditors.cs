@@ -19,6 +19,7 @@ namespace Circuit2.Views
 
         public OldDialView ()
         {
+            AddGestureRecognizer (new UIPanGestureRecognizer (HandlePan));
         }
 
         public EditInfo Info
@@ -31,10 +32,14 @@ namespace Circuit2.Views
 
         void DisplayValue ()
         {
+            // The value as the dial shows it, for VoiceOver.
+            AccessibilityValue = string.Format ("{0:00.00}", CurrentValue);
+            SetNeedsDisplay ();
         }
 
         void SetValue ()
         {
+            DisplayValue ();
         }
 
         DialValue _lastDialValue;
@@ -70,7 +75,15 @@ namespace Circuit2.Views
 
         void HandlePan (UIPanGestureRecognizer g)
         {
-
+            // Each step of the drag ticks, and the dial shows its value again.
+            _dragging = g.State == UIGestureRecognizerState.Began || g.State == UIGestureRecognizerState.Changed;
+            if (g.State == UIGestureRecognizerState.Began) {
+                feedback.Prepare ();
+            }
+            else if (_dragging) {
+                feedback.SelectionChanged ();
+            }
+            SetValue ();
         }
 
         /// <summary>
@@ -80,10 +93,21 @@ namespace Circuit2.Views
 
         void Measure ()
         {
+            // The rings keep the proportions of the dial's 78-point face.
+            _radius = (float)(Math.Min (Bounds.Width, Bounds.Height) / 2);
+            _midStartRadius = _radius * 48 / 78;
+            _midEndRadius = _radius * 6 / 78;
         }
 
         public override void Draw (CGRect rect)
         {
+            Measure ();
+            var c = UIGraphics.GetCurrentContext ();
+            var mid = new CGPoint (Bounds.Width / 2, Bounds.Height / 2);
+            c.SetLineWidth (3);
+            c.SetStrokeColor (UIColor.Gray.CGColor);
+            c.StrokeEllipseInRect (new CGRect (mid.X - _radius, mid.Y - _radius, 2 * _radius, 2 * _radius));
+            c.StrokeEllipseInRect (new CGRect (mid.X - _midStartRadius, mid.Y - _midStartRadius, 2 * _midStartRadius, 2 * _midStartRadius));
         }
     }
 
@@ -102,14 +126,22 @@ namespace Circuit2.Views
 
         public OldCodeEditor ()
         {
+            textView = new UITextView (Bounds) {
+                AutoresizingMask = UIViewAutoresizing.FlexibleDimensions,
+            };
+            textView.Changed += TextView_Changed;
+            AddSubview (textView);
         }
 
         void DisplayValue ()
         {
+            textView.Text = _info?.StringValue ?? "";
         }
 
         void TextView_Changed (object sender, EventArgs e)
         {
+            // The code is the value as it is typed.
+            _info?.EditString (textView.Text);
         }
     }
 }
