@@ -50,12 +50,12 @@ namespace Circuit
         }
 
         /// <summary>
-        /// Hands the filled voltage buffer to the output.
+        /// Hands the newest sample of the refilled voltage buffer, its last, to the output: the
+        /// buffer is refilled each time step, and the player plays one sample a step.
         /// </summary>
         public virtual void UpdateBuffer()
         {
-            for (int i = 0; i != nodeVoltageBuf.Length; i++)
-                EmitSample(null, nodeVoltageBuf[i]);
+            EmitSample(null, nodeVoltageBuf[nodeVoltageBuf.Length - 1]);
         }
 
         public void Dispose()

@@ -178,8 +178,8 @@ namespace Circuit
         }
 
         /// <summary>
-        /// The voltage across the first audio element over the last time steps; the speakers play
-        /// it.
+        /// The voltage across the first speaker over the last time steps, the newest last (silence
+        /// before the start); the speakers play it.
         /// </summary>
         public double[] GetAudioBuffer() => _audioBuffer.ToArray();
 
@@ -188,11 +188,11 @@ namespace Circuit
         /// </summary>
         const int AudioBufferLength = 1024;
 
-        readonly List<double> _audioBuffer = new List<double>();
+        readonly List<double> _audioBuffer = new List<double>(new double[AudioBufferLength]);
 
         void RecordAudioSample()
         {
-            var speaker = runElms.FirstOrDefault(e => e.NeedsAudioSimBandwidth);
+            var speaker = runElms.OfType<SpeakerElm>().FirstOrDefault();
             if (speaker == null)
                 return;
             _audioBuffer.Add(speaker.getVoltageDiff());

@@ -686,11 +686,12 @@ namespace Circuit
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void interpPoint(CircuitPoint a, CircuitPoint b, out CircuitPointD c, double f, double g)
     {
-      // interpolate between lead points
+      // interpolate between the points, g units across them
       var xpd = b.X - a.X;
       var ypd = b.Y - a.Y;
-      var gx = lead2.X - lead1.X;
-      var gy = lead2.Y - lead1.Y;
+      var len = Math.Max(Math.Sqrt(xpd * xpd + ypd * ypd), 1);
+      var gx = ypd / len;
+      var gy = -xpd / len;
       c = new CircuitPointD((a.X + f * xpd) + g * gx + .48, (a.Y + f * ypd) + g * gy + .48);
     }
 

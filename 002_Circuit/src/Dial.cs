@@ -102,8 +102,6 @@ namespace Circuit
 				_element = value.Element;
 				_info = value;
 
-				DisplayValue ();
-
 				var min = _info.FixedMin;
 				var max = _info.FixedMax;
 				var c = Math.Max (Math.Abs (min), Math.Abs (max));
@@ -114,17 +112,20 @@ namespace Circuit
 				// formats it with SI prefixes.
 				_largeChanges = Math.Abs (max - min) / _lastMagnitude >= 3;
 
+				var sector = 0;
 				switch (_info.Name) {
 				case "Resistance":
-					_center.X = 0;
+					sector = 0;
 					break;
 				case "Capacitance":
-					_center.X = 1;
+					sector = 1;
 					break;
 				}
-				// Each of the nine sectors covers 2π/9; the sector index comes from _center.X,
-				// which is set only for Resistance and Capacitance.
-				_lastDialValue = new DialValue () { Angle = _center.X * (Math.PI * 2) / 9 };
+				// Each of the nine sectors covers 2π/9; a capacitance starts in sector 1, any
+				// other entry in sector 0.
+				_lastDialValue = new DialValue () { Angle = sector * (Math.PI * 2) / 9 };
+
+				DisplayValue ();
 			}
 		}
 
@@ -164,6 +165,7 @@ namespace Circuit
 			_info.Value = CurrentValue;
 			_element.setEditValue (0, _info);
 			_element.Circuit.SetNeedsAnalysis ();
+			DisplayValue ();
 		}
 
 		double CurrentValue {

@@ -95,7 +95,7 @@ namespace Circuit
 				var touch = touches [0];
 				// Moves smaller than half a scaled grid step are ignored to reduce jitter.
 				var gridMinLoca = 0.5 * circuit.TransformScale;
-				if (Math.Abs (_lastPoint.X - touch.Location.X) < gridMinLoca && Math.Abs (_lastPoint.Y - touch.Location.Y) < gridMinLoca) {
+				if (Math.Abs (_lastPoint.X * circuit.TransformScale + appBounds.Width / 2 - touch.Location.X) < gridMinLoca && Math.Abs (_lastPoint.Y * circuit.TransformScale + appBounds.Height / 2 - touch.Location.Y) < gridMinLoca) {
 					return;
 				}
 				var x = (int)((touch.Location.X - appBounds.Width / 2 + 0.5) / circuit.TransformScale);

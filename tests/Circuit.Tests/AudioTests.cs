@@ -36,10 +36,11 @@ namespace Circuit.Tests
 			Assert.Equal (1480, buzzer.SimFrequency);
 			Assert.Equal (0.001, buzzer.SampleVolume, 9);
 
-			// The speaker plays the samples of its voltage, halved, at the simulation's rate.
-			var speaker = Assert.Single (Play ("v 0 64 0 0 0 1 440 2 0 0 0.5\n424 64 0 64 64 0 8\n"));
-			Assert.Equal (100000, speaker.SimFrequency);
+			// The speaker plays the samples of its own voltage (not a buzzer's before it), halved,
+			// at the simulation's rate: one a time step.
+			var speaker = Play ("v 200 64 200 0 0 0 40 5 0 0 0.5\n413 200 0 200 64 0 1000\ng 200 64 200 80 0\nv 0 64 0 0 0 1 440 2 0 0 0.5\n424 64 0 64 64 0 8\n").Single (p => p.SimFrequency == 100000);
 			Assert.Equal (1, speaker.Samples.Max (), 2);
+			Assert.InRange (speaker.Samples.Count, 500, 510);
 		}
 	}
 }

@@ -231,6 +231,12 @@ namespace Circuit.Tests
 			dial.TouchesEnded (new CrossGraphics.CanvasTouch[0]);
 			Assert.Equal ("r 64 32 64 64 0 0.6", r2.dump ());
 			Assert.Equal (10 * 0.6 / 1000.6, R2Volts (sim), 6);
+			// Handed another entry once drawn, it turns that one the same way.
+			var r1 = sim.Elements.OfType<ResistorElm> ().First ();
+			dial.Info = new EditInfo ("Value", 95, 90, 100, 1) { Element = r1 };
+			dial.TouchesBegan (new[] { new CrossGraphics.CanvasTouch { Location = new PointF (100, 40) } }, CrossGraphics.CanvasKeys.None);
+			dial.Tick ();
+			Assert.Equal ("r 64 0 64 32 0 0.6", r1.dump ());
 		}
 	}
 }

@@ -86,7 +86,7 @@ namespace Circuit.Elements
 
             setBbox(point1, point2, 0);
             draw2Leads(g);
-            setBbox(_controlPoint, _controlPointInner, 0);
+            adjustBbox(_controlPoint, _controlPointInner);
             // An open switch moves the moving contact 8 units off axis, and a closed one leaves it
             // on the axis.
             int opoff = open ? 8 : 0; // Relative offset coordinate of the opening contact

@@ -743,7 +743,7 @@ public class CrystalOscillatorElm : CircuitElm
 		arr[0] = (Circuit.SimIsRunning || Circuit.HasError) ?
 					Strings.Localize("crystal oscillator (dynamic) - ") + shuntCapacitance + Strings.Localize("F shunt cap") : Strings.Localize("crystal oscillator (stasis) - ") + shuntCapacitance + Strings.Localize("F shunt cap");
 		arr[1] = VoltageText("Vcc", volts[3]);
-		arr[2] = VoltageText(Strings.Localize("Iathrough"), current);
+		arr[2] = Strings.Localize("Iathrough") + " = " + getCurrentText(current);
 		arr[3] = FrequencyText("series resonant Fr", seriesResonantFrequency);
 		arr[4] = FrequencyText("series freq", seriesFrequency);
 		arr[5] = "Rm = " + getUnitText(motionResistance, Strings.Localize("Ω"));
@@ -844,13 +844,13 @@ public class CurrentElm : WaveformElm
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void getInfo(string[] arr)
     {
-        // A nonzero frequency switches the label to an RMS reading.
-        arr[0] = (frequency == 0) ? Strings.Localize("I") : Strings.Localize("I(rms)");
+        // A waveform other than DC switches the label to an RMS reading.
+        arr[0] = IsDC ? Strings.Localize("I") : Strings.Localize("I(rms)");
         getBasicInfo(arr, 1);
         // The reading is shown with its sign flipped relative to the stored current.
         arr[3] = $"{Strings.Localize("I")} = {getCurrentDText(-current)}";
         // For DC, arr[4] is left as the caller supplied it.
-        if (frequency > 0)
+        if (!IsDC)
             arr[4] = $"I(avg) = {getCurrentDText(bias)}";
     }
 

@@ -215,7 +215,7 @@ namespace Circuit.Elements {
             arr[4] = "V2 = " + getVoltageText(volts[1]);
             if (getDebugInfo)
                 return;
-            arr[5] = "range = " + getVoltageText(resistance);
+            arr[5] = "range = " + getUnitText(resistance, CirSim.OhmString);
         }
     }
 }

@@ -34,13 +34,10 @@ namespace Circuit.Elements  {
             base.reset();
         }
         /// <summary>
-        /// Dependent waveforms stamp nothing here. DC stamps a fixed source of its DC voltage.
-        /// Other waveforms stamp a source with no value, which doStep fills in
-        /// each step.
+        /// DC stamps a fixed source of its DC voltage. Other waveforms, dependent ones too, stamp
+        /// a source with no value, which doStep fills in each step.
         /// </summary>
         public override void stamp() {
-            if (waveform == WF_DEPENDENT)
-                return;
             if (waveform == WF_DC)
                 Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource, getVoltage());
             else
