@@ -11,6 +11,11 @@ namespace CircuitTouchLib
         public const double DegToRad = Math.PI / 180;
 
         public static double DegreesToRadians(double degrees) => degrees * DegToRad;
+
+        /// <summary>
+        /// The nearest whole number.
+        /// </summary>
+        public static int RoundToInt(this nfloat value) => (int)Math.Round(value);
     }
 
     /// <summary>

@@ -1,14 +1,10 @@
-using Circuit2.ViewModel;
 using Circuit2.Model;
-using Circuit2.Model.Parts;
 using CoreGraphics;
 using UIKit;
 using SceneKit;
-using Circuit3D;
 using Circuit2.Views;
 using Foundation;
 using ObjCRuntime;
-using Circuit2.Rendering;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Concurrent;

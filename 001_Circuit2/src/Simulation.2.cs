@@ -100,6 +100,56 @@ namespace Circuit2
 		}
 
 		/// <summary>
+		/// The elements whose sources take their value again every step, and whether their stamps
+		/// are being run again for it.
+		/// </summary>
+		readonly System.Collections.Generic.List<CircuitElement> restamped = new System.Collections.Generic.List<CircuitElement>();
+		bool restamping;
+
+		/// <summary>
+		/// A source of v volts from n1 to n2 (n2 the positive end) behind a series resistance of r
+		/// ohms. The element's stamp runs again at every step, where only the value is set: a
+		/// source that follows the time (a generator) or its settings (a supply) takes its value
+		/// then.
+		/// </summary>
+		public void StampVoltageSource(int n1, int n2, int vs, double r, double v)
+		{
+			if (restamping)
+			{
+				UpdateVoltageSource(n1, n2, vs, v);
+				return;
+			}
+			StampVoltageSource(n1, n2, vs, v);
+			StampMatrix(nodeListCount + vs, nodeListCount + vs, r);
+			if (stamping != null && !restamped.Contains(stamping))
+			{
+				restamped.Add(stamping);
+			}
+		}
+
+		/// <summary>
+		/// Runs the stamps of the sources that take their value every step.
+		/// </summary>
+		void RestampSources()
+		{
+			restamping = true;
+			try
+			{
+				foreach (var en in elements)
+				{
+					if (restamped.Contains(en.Element))
+					{
+						en.Element.Stamp(this, en.nets, en.volts);
+					}
+				}
+			}
+			finally
+			{
+				restamping = false;
+			}
+		}
+
+		/// <summary>
 		/// Solves the step with the values set so far, for a part that works its step out on the
 		/// nets' voltages at once; the nets take them until the iteration's own solve.
 		/// </summary>

@@ -542,6 +542,7 @@ namespace Circuit2
 				{
 					converged = true;
 					Array.Copy(origRightSide, _circuitRightSide, circuitMatrixFullSize);
+					RestampSources();
 					if (circuitNonLinear)
 					{
 						Array.Copy(origMatrix, _circuitMatrix, origMatrix.Length);

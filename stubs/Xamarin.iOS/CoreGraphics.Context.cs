@@ -57,7 +57,7 @@ namespace CoreGraphics
 		public static CGColorSpace CreateDeviceRGB () => new CGColorSpace ();
 	}
 
-	public class CGBitmapContext : CGContext
+	public partial class CGBitmapContext : CGContext
 	{
 		public CGBitmapContext (byte[] data, nint width, nint height, nint bitsPerComponent, nint bytesPerRow, CGColorSpace colorSpace, CGImageAlphaInfo bitmapInfo)
 		{

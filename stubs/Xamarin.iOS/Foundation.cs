@@ -203,6 +203,12 @@ namespace Foundation
 	/// The main run loop: actions posted to the main thread, timers, and the handlers registered for each
 	/// turn (the renderer ticks). <see cref="Run"/> runs it on the calling thread, which becomes the main thread.
 	/// </summary>
+	/// <summary>The thread the main loop runs on is the main thread; before the loop runs, any thread is.</summary>
+	public class NSThread : NSObject
+	{
+		public static bool IsMain => NSRunLoop.Main.IsMainOrNone;
+	}
+
 	public class NSRunLoop : NSObject
 	{
 		public static NSRunLoop Main { get; } = new NSRunLoop ();
@@ -214,6 +220,9 @@ namespace Foundation
 		volatile bool stopping;
 
 		public bool IsMainThread => Thread.CurrentThread == thread;
+
+		/// <summary>On the main thread, or on any while no loop runs.</summary>
+		internal bool IsMainOrNone => thread == null || IsMainThread;
 
 		public void AddTimer (NSTimer timer, NSRunLoopMode mode)
 		{

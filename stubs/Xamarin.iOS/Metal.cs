@@ -13,12 +13,15 @@ namespace Metal
 	{
 		public static IMTLDevice CreateSystemDefaultDevice () => new Device ();
 
+		/// <summary>The one device of the system.</summary>
+		public static IMTLDevice SystemDefault { get; } = new Device ();
+
 		class Device : IMTLDevice
 		{
 			public IMTLTexture CreateTexture (MTLTextureDescriptor descriptor) => new Texture ();
 		}
 
-		class Texture : IMTLTexture
+		class Texture : Foundation.NSObject, IMTLTexture
 		{
 			public void ReplaceRegion (MTLRegion region, nuint level, IntPtr pixelBytes, nuint bytesPerRow) { }
 		}
@@ -29,13 +32,22 @@ namespace Metal
 		void ReplaceRegion (MTLRegion region, nuint level, IntPtr pixelBytes, nuint bytesPerRow);
 	}
 
-	public enum MTLPixelFormat { RGBA8Unorm = 70 }
+	public enum MTLPixelFormat { R32Float = 55, RGBA8Unorm = 70 }
+
+	public enum MTLTextureType { k1D, k1DArray, k2D, k2DArray, k2DMultisample, kCube, kCubeArray, k3D }
+
+	public enum MTLStorageMode { Shared, Managed, Private, Memoryless }
 
 	public class MTLTextureDescriptor
 	{
+		public MTLTextureType TextureType { get; set; } = MTLTextureType.k2D;
 		public MTLPixelFormat PixelFormat { get; set; }
-		public nuint Width { get; set; }
-		public nuint Height { get; set; }
+		public nuint Width { get; set; } = 1;
+		public nuint Height { get; set; } = 1;
+		public nuint Depth { get; set; } = 1;
+		public nuint ArrayLength { get; set; } = 1;
+		public nuint MipmapLevelCount { get; set; } = 1;
+		public MTLStorageMode StorageMode { get; set; }
 
 		public static MTLTextureDescriptor CreateTexture2DDescriptor (MTLPixelFormat pixelFormat, nuint width, nuint height, bool mipmapped) =>
 			new MTLTextureDescriptor { PixelFormat = pixelFormat, Width = width, Height = height };
@@ -43,6 +55,8 @@ namespace Metal
 
 	public struct MTLOrigin
 	{
+		public nint X, Y, Z;
+		public MTLOrigin (nint x, nint y, nint z) { X = x; Y = y; Z = z; }
 	}
 
 	public struct MTLSize

@@ -796,6 +796,7 @@ namespace SceneKit
 		public SCNFilterMode MipFilter { get; set; } = SCNFilterMode.None;
 		public nfloat Intensity { get; set; } = 1;
 		public NSObject BorderColor { get; set; }
+		public nint MappingChannel { get; set; }
 
 		public static SCNMaterialProperty Create (NSObject contents) => new SCNMaterialProperty { Contents = contents };
 	}

@@ -60,6 +60,9 @@ namespace Foundation
 		}
 
 		public void DrawString (CGRect rect, UIKit.UIStringAttributes attributes) { }
+
+		public CGSize DrawString (CGRect rect, UIKit.UIFont font, UIKit.UILineBreakMode mode, UIKit.UITextAlignment alignment) =>
+			GetSizeUsingAttributes (new UIKit.UIStringAttributes { Font = font });
 	}
 }
 

@@ -593,6 +593,11 @@ namespace UIKit
 			contexts != null && contexts.Count > 0 ? new UIImage { Size = contexts.Peek ().Size } : null;
 
 		public static void EndImageContext () => contexts?.Pop ();
+
+		/// <summary>Makes the context the current one until it is popped.</summary>
+		public static void PushContext (CGContext context) => (contexts ??= new Stack<(CGContext, CGSize)> ()).Push ((context, CGSize.Empty));
+
+		public static void PopContext () => contexts?.Pop ();
 	}
 }
 

@@ -188,6 +188,9 @@ namespace UIKit
 		/// <summary>Makes the colour the fill of the current context; nothing is drawn.</summary>
 		public void SetFill () { }
 
+		/// <summary>Makes the colour the stroke of the current context; nothing is drawn.</summary>
+		public void SetStroke () { }
+
 		public override bool Equals (object obj) => obj is UIColor c && c.CGColor.Components.SequenceEqual (CGColor.Components);
 
 		public override int GetHashCode () => HashCode.Combine (CGColor.Components[0], CGColor.Components[1], CGColor.Components[2], CGColor.Components[3]);

@@ -112,6 +112,14 @@ namespace Circuit2.Elements
 		public int PointsCount => CircuitPortCount;
 
 		/// <summary>
+		/// Runs the physics work; there is no physics step to wait for here.
+		/// </summary>
+		protected void RunAction(Action action)
+		{
+			action();
+		}
+
+		/// <summary>
 		/// Puts a node of the element's own under its transform node.
 		/// </summary>
 		protected void Add(SCNNode node)

@@ -28,10 +28,14 @@ namespace Circuit2.Elements
 		Element stickyElement;
 		Element stuckElement;
 
-		public Element StickyElement { set { stickyElement = value; } }
-		public Element StuckElement { set { stuckElement = value; } }
+		public Element StickyElement { get { return stickyElement; } set { stickyElement = value; connectionSet.Hold(0, value); } }
+		public Element StuckElement { get { return stuckElement; } set { stuckElement = value; connectionSet.Hold(1, value); } }
 		public SCNMatrix4 StuckTransform
 		{
+			get
+			{
+				return PositionNode.Transform;
+			}
 			set
 			{
 				PositionNode.Transform = value;
@@ -41,9 +45,56 @@ namespace Circuit2.Elements
 		bool enabled;
 		bool isRunning;
 
+		SCNMatrix4 origin = SCNMatrix4.Identity;
+
+		/// <summary>
+		/// Where the glue sits.
+		/// </summary>
+		public SCNMatrix4 Origin
+		{
+			get { return origin; }
+			set { SetProperty(ref origin, value); }
+		}
+
+		/// <summary>
+		/// The physics joints that no element owns: the glues' own, while they are in the world.
+		/// </summary>
+		static readonly List<SCNPhysicsBehavior> UnownedTethersList = new List<SCNPhysicsBehavior>();
+
+		/// <summary>
+		/// The parties the glue holds together: its sticky and its stuck element while each is in
+		/// a group. It tells when one leaves its group, its Count then the parties left.
+		/// </summary>
+		readonly ConnectionSet connectionSet = new ConnectionSet();
+
+		class ConnectionSet : Entity
+		{
+			readonly Element[] parties = new Element[2];
+
+			public int Count => parties.Count(p => p?.Group != null);
+
+			/// <summary>
+			/// The element holds the party's place, followed from now on in place of the one before.
+			/// </summary>
+			public void Hold(int place, Element party)
+			{
+				if (parties[place] != null)
+					UnbindReference(nameof(parties), parties[place]);
+				parties[place] = party;
+				if (party != null)
+					BindReference(nameof(parties), party);
+			}
+
+			protected override void OnReferencePropertyChanged(object sender, PropertyChangedEventArgs e)
+			{
+				if (e.PropertyName == nameof(Element.Group) && ((Element)sender).Group == null)
+					Notify(nameof(Count));
+			}
+		}
+
 		#region Constructors
 
-		public Glue() { }
+		public Glue() { BindReference(nameof(connectionSet), connectionSet); }
 
 		#endregion
 
@@ -67,7 +118,7 @@ namespace Circuit2.Elements
 		public override void Update(ref UpdateInfo info)
 		{
 			// Physics is switched off for pasteboard copies so they do not act on the live world.
-			if(ParentGroup.IsOnPasteboard || ParentGroup.TouchesPasteboard){
+			if(Group.IsOnPasteboard || Group.TouchesPasteboard){
 				if(enabled){
 					enabled = false;
 					isRunning = false;
@@ -78,7 +129,7 @@ namespace Circuit2.Elements
 				StartPhysicsC(stickyElement, stuckElement);
 			}
 			base.Update(ref info);
-			Debug.WriteLine("Flag: " + ParentGroup.IsOnPasteboard + ParentGroup.TouchesPasteboard + enabled);
+			Debug.WriteLine("Flag: " + Group.IsOnPasteboard + Group.TouchesPasteboard + enabled);
 		}
 
 		void StartPhysicsC(Element sticky, Element stuck)
@@ -119,31 +170,31 @@ namespace Circuit2.Elements
 				if (world == null)
 				{
 					Debug.WriteLine("SCNPhysicsWorld");
-					world = ParentGroup.ParentDocument.ParentController.DocumentView.Scene.PhysicsWorld;
+					world = Circuit?.Editor?.SceneView?.Scene?.PhysicsWorld;
 				}
-				var sp2 = sp.StartingPorts;
+				var sp2 = sp.Ports;
 				if (sp2.Count == 0)
 					return;
 				// Two starting ports are assumed from here on. Whether the first port lies left of
 				// the element's MinX decides which port is picked.
-				var sx = sp2[0].PhysicsInfo.BodyNode.Convert(SCNVector3.Zero, null).X < stickyElement.MinX;
+				var sx = sp2[0].PhysicsInfo.BodyNode.ConvertPositionToNode(SCNVector3.Zero, null).X < stickyElement.Bounds.Min.X;
 				Port p1 = null;
 				if (sx)
 				{
-					if (sp2[0].PhysicsInfo.BodyNode.Convert(SCNVector3.Zero, null).X - sp2[1].PhysicsInfo.BodyNode.Convert(SCNVector3.Zero, null).X < 0)
+					if (sp2[0].PhysicsInfo.BodyNode.ConvertPositionToNode(SCNVector3.Zero, null).X - sp2[1].PhysicsInfo.BodyNode.ConvertPositionToNode(SCNVector3.Zero, null).X < 0)
 						p1 = sp2[0];
 					else
 						p1 = sp2[1];
 				}
 				else
 				{
-					if (sp2[0].PhysicsInfo.BodyNode.Convert(SCNVector3.Zero, null).X - sp2[1].PhysicsInfo.BodyNode.Convert(SCNVector3.Zero, null).X < 0)
+					if (sp2[0].PhysicsInfo.BodyNode.ConvertPositionToNode(SCNVector3.Zero, null).X - sp2[1].PhysicsInfo.BodyNode.ConvertPositionToNode(SCNVector3.Zero, null).X < 0)
 						p1 = sp2[1];
 					else
 						p1 = sp2[0];
 				}
 				var p0 = sp.GetActivePort(p1);
-				var p2 = ep.StartingPorts[0];
+				var p2 = ep.Ports[0];
 				(SCNNode BodyNode, SCNPhysicsBody physicsBody, SCNMatrix4 BodyTransform) startPI = p0.PhysicsInfo; // stickyNode
 				SCNVector3 startAxis = p0.Normal;
 				SCNVector3 startAnchor = p0.Position;
@@ -171,7 +222,7 @@ namespace Circuit2.Elements
 				{
 					// The pasteboard state is checked again when the action runs, since the group
 					// may have moved since it was scheduled.
-					if (ParentGroup.IsOnPasteboard || ParentGroup.TouchesPasteboard)
+					if (Group.IsOnPasteboard || Group.TouchesPasteboard)
 					{
 						enabled = false;
 						return;

@@ -44,6 +44,14 @@ namespace Circuit2.Elements
             }
         }
 
+        /// <summary>
+        /// A group in no circuit is a copy on its way to or from the pasteboard; one that touches
+        /// the pasteboard holds such a group.
+        /// </summary>
+        public bool IsOnPasteboard => Circuit == null;
+
+        public bool TouchesPasteboard => children.OfType<Group>().Any(g => g.IsOnPasteboard || g.TouchesPasteboard);
+
         public void RemoveElement(Element element)
         {
             children.Remove(element);

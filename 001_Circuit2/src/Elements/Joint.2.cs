@@ -53,14 +53,6 @@ namespace Circuit2.Elements
 		}
 
 		/// <summary>
-		/// Runs the physics work; there is no physics step to wait for here.
-		/// </summary>
-		protected void RunAction(Action action)
-		{
-			action();
-		}
-
-		/// <summary>
 		/// Joins the two bodies at the anchors, each along its axis, in the physics world of the
 		/// start body's scene.
 		/// </summary>

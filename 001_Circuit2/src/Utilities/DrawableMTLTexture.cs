@@ -15,10 +15,76 @@ namespace Circuit2.Utilities
 
         public readonly int Width, Height;
 
-        DrawableMTLTexture(int width, int height)
+        /// <summary>
+        /// A texture width by height pixels on the system's Metal device, to be drawn by Render.
+        /// </summary>
+        public DrawableMTLTexture(int width, int height)
         {
             Width = width;
             Height = height;
+            var device = Metal.MTLDevice.SystemDefault;
+            if (device != null && width > 0 && height > 0)
+            {
+                Texture = (width, height, device.CreateTexture(Metal.MTLTextureDescriptor.CreateTexture2DDescriptor(Metal.MTLPixelFormat.RGBA8Unorm, (nuint)width, (nuint)height, false)));
+            }
+        }
+
+        /// <summary>
+        /// The texture the drawing goes to, with its size in pixels; its texture is null where
+        /// there is no Metal device.
+        /// </summary>
+        public (int width, int height, Metal.IMTLTexture texture) Texture { get; }
+
+        public bool TextureAvailable => Texture.texture != null;
+
+        bool needsUpdate = true, rendering;
+
+        /// <summary>
+        /// Set while a drawing is asked for and not yet rendered: a new texture asks for its
+        /// first, a rendered one for the next when SetNeedsUpdate is called.
+        /// </summary>
+        public bool NeedsUpdate => needsUpdate;
+
+        public void SetNeedsUpdate()
+        {
+            needsUpdate = true;
+        }
+
+        /// <summary>
+        /// Renders into the texture through the callback, which takes the request.
+        /// </summary>
+        public void Render(Metal.IMTLDevice device, Action<(int width, int height, Metal.IMTLTexture texture)> render)
+        {
+            rendering = true;
+            try
+            {
+                needsUpdate = false;
+                render(Texture);
+                DrawTime = clock.Elapsed.TotalSeconds;
+            }
+            finally
+            {
+                rendering = false;
+            }
+        }
+
+        /// <summary>
+        /// Runs the action unless a rendering is under way.
+        /// </summary>
+        public void InvokeIfCallbackInactive(Action action)
+        {
+            if (!rendering)
+            {
+                action();
+            }
+        }
+
+        /// <summary>
+        /// The frame takes what was rendered: the last drawing is now the one shown.
+        /// </summary>
+        public void Update()
+        {
+            LastDrawTime = DrawTime;
         }
 
         /// <summary>

@@ -9,11 +9,22 @@ namespace Circuit2.Utilities
     {
         readonly Cache<TKey, SCNMaterial> materials;
 
+        readonly Action<TKey, CGContext, float, float, int> drawImage;
+
+        /// <summary>
+        /// The key's material, its image drawn the first time the key is asked for at the parts'
+        /// texture size; null where the cache was given no drawing.
+        /// </summary>
         public SCNMaterial this[TKey key]
         {
             get
             {
-                return null;
+                if (drawImage == null)
+                {
+                    return null;
+                }
+                Materialize(ref key, drawImage, CircuitTouchLib.MainViewController.TextureSize, CircuitTouchLib.MainViewController.TextureSize, 0);
+                return materials[key];
             }
         }
 
@@ -38,6 +49,14 @@ namespace Circuit2.Utilities
         public DynamicMaterialCache()
         {
             materials = new Cache<TKey, SCNMaterial>();
+        }
+
+        /// <summary>
+        /// Images the function draws, a key's at the parts' texture size.
+        /// </summary>
+        public DynamicMaterialCache(Action<TKey, CGContext, float, float, int> drawImage) : this()
+        {
+            this.drawImage = drawImage;
         }
 
         /// <summary>

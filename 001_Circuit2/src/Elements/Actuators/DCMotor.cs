@@ -86,18 +86,22 @@ namespace Circuit2.Elements.Actuators
     }
 
     /// <summary>
-    /// The node between the winding and the back EMF, and the back EMF's source.
+    /// The node between the back EMF and the winding, and the rotor's net; the back EMF's source.
     /// </summary>
-    public override int InternalNodeCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 1; } }
+    public override int InternalNodeCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 2; } }
     public override int VoltageSourceCount { [MethodImpl(MethodImplOptions.NoInlining)] get { return 1; } }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Stamp(Simulation simulator, int[] nets, int[] volts)
     {
-      // The winding branch joins the anode to the inner net, and the back EMF, a source from there
-      // to the cathode, couples the electrical side to the shaft.
-      simulator.AddBranch(nets[0], nets[2]);
-      simulator.StampVoltageSource(nets[2], nets[1], volts[0]);
+      // The winding branch, and the two branches joining the rotor net, couple the electrical side
+      // to the shaft. The winding runs from the inner net to the cathode, the rotor net joins the
+      // anode and the inner net across the back EMF, a source between them.
+      Rotor.Net = nets[3];
+      simulator.AddBranch(nets[1], nets[2]);
+      simulator.AddBranch(nets[0], Rotor.Net);
+      simulator.AddBranch(Rotor.Net, nets[2]);
+      simulator.StampVoltageSource(nets[0], nets[2], volts[0]);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -107,21 +111,23 @@ namespace Circuit2.Elements.Actuators
       // Back EMF is proportional to shaft speed with opposite sign, so a faster rotor lowers the
       // net drive voltage.
       var backEmf = -Kv*shaftSpeed;
+      simulator.Solver.SetU(nets[1], 0);
+      simulator.Solver.SetU(nets[2], (float)backEmf);
       // The back EMF is applied on the voltage source row before each solve.
-      simulator.UpdateVoltageSource(nets[2], nets[1], volts[0], backEmf);
+      simulator.UpdateVoltageSource(nets[0], nets[2], volts[0], backEmf);
+      simulator.SolveStep();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void CalculateCurrent(Simulation simulator, int[] nets, int[] volts)
     {
       // Current is derived from the winding voltage difference scaled by its conductance.
-      var winding = simulator.volts[nets[0]] - simulator.volts[nets[2]];
-      BranchCurrent = winding*Conductance;
+      BranchCurrent = (simulator.volts[nets[2]] - simulator.volts[nets[1]])*Conductance;
 
       JouleHeating =
       (
-      winding*
-      winding*Conductance +
+      (simulator.volts[nets[2]] - simulator.volts[nets[1]])*
+      (simulator.volts[nets[2]] - simulator.volts[nets[3]])*Conductance +
       0
       );
     }

@@ -5,6 +5,7 @@ using Circuit2.Utilities;
 using UIKit;
 using Foundation;
 using CoreGraphics;
+using CoreAnimation;
 
 namespace Circuit2.Elements.Instruments {
 	public sealed class DCSupply : InstrumentBase {
@@ -21,8 +22,23 @@ namespace Circuit2.Elements.Instruments {
 		double voltage = 10, maxCurrent = .1;
 		readonly ScreenLabel voltsValueLabel, currentValueLabel;
 
+		/// <summary>
+		/// The negative port on the left and the positive on the right, psep apart; the screen
+		/// on the top shows the voltage over the current.
+		/// </summary>
+		public DCSupply() : base(new Descriptor(width, height, depth)) {
+			SetPorts(new[] { new Port(-psep / 2, 0, 0), new Port(psep / 2, 0, 0) });
+			var screen = new Screen(0, 0, width, depth / 2);
+			voltsValueLabel = new ScreenLabel(screen, depth / 4, 0, 0, width, depth / 4, CATextLayerAlignmentMode.Right);
+			currentValueLabel = new ScreenLabel(screen, depth / 4, 0, depth / 4, width, depth / 4, CATextLayerAlignmentMode.Right);
+			screen.AddLabel(voltsValueLabel);
+			screen.AddLabel(currentValueLabel);
+			screens.Add(screen);
+		}
+
 		[Circuit2.Utilities.Inspector(Units = "V")]
 		public double Voltage {
+			get { return voltage; }
 			set {
 				voltage = value;
 				// Setters refresh the readouts at once instead of waiting for the update interval.
@@ -32,6 +48,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "A")]
 		public double MaxCurrent {
+			get { return maxCurrent; }
 			set {
 				maxCurrent = value;
 				UpdateScreens();

@@ -79,6 +79,7 @@ namespace Circuit2.Elements.Instruments {
 		bool setScreensProp;
 
 		public UIColor Color {
+			get { return color; }
 			set {
 				color = value;
 				SetNeedsDrawScreens();
@@ -90,6 +91,42 @@ namespace Circuit2.Elements.Instruments {
 		protected InstrumentBase(Descriptor descriptor, double updateSeconds = 1) {
 			this.descriptor = descriptor;
 			this.updateSeconds = updateSeconds;
+			// The screens are drawn on the instrument's top, at the pixels a millimetre of the parts.
+			screensPixelWidth = (int)Math.Ceiling(descriptor.Width * PixelsPerMM);
+			screensPixelHeight = (int)Math.Ceiling(descriptor.Depth * PixelsPerMM);
+			screensDrawable = new Circuit2.Utilities.DrawableMTLTexture(screensPixelWidth, screensPixelHeight);
+			SetGeometry();
+		}
+
+		/// <summary>
+		/// The box the descriptor gives.
+		/// </summary>
+		protected override ElementFrame Frame => new ElementFrame(descriptor.Width, descriptor.Height, descriptor.Depth);
+
+		/// <summary>
+		/// The simulated time at the start of the last step, in seconds.
+		/// </summary>
+		protected double SimulationTime { get; private set; }
+
+		/// <summary>
+		/// The current the instrument's source drove out of its positive port in the last step.
+		/// </summary>
+		protected double CurrentIn { get; private set; }
+
+		public override void StartIteration(Simulation simulation) {
+			SimulationTime = simulation.Time;
+			base.StartIteration(simulation);
+		}
+
+		public override void SetCurrent(int x, double c) {
+			CurrentIn = c;
+		}
+
+		/// <summary>
+		/// Runs the action on the main thread and waits for it.
+		/// </summary>
+		protected void InvokeOnMainThread(Action action) {
+			NSRunLoop.Main.Invoke(action);
 		}
 
 		public override void Mutate(Random random) {}
@@ -202,6 +239,7 @@ namespace Circuit2.Elements.Instruments {
 			string text;
 
 			public string Text {
+				get { return text; }
 				set {
 					if (value != text) {
 						text = value;

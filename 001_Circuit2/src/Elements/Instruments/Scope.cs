@@ -13,7 +13,7 @@ using Metal;
 using Foundation;
 
 namespace Circuit2.Elements.Instruments {
-	public abstract class Scope : InstrumentBase {
+	public class Scope : InstrumentBase {
 		/// <summary>
 		/// Not used by the shown code; Stamp adds nothing to the circuit.
 		/// </summary>
@@ -52,6 +52,95 @@ namespace Circuit2.Elements.Instruments {
 		/// </summary>
 		const int DataLength = 4096;
 		double lastTriggerSimTime;
+
+		/// <summary>
+		/// The samples taken since the buffers started: row 0 their times, then a row a channel
+		/// (its Index); null until the first sample and whenever dropped.
+		/// </summary>
+		float[][] data;
+		int numSamples;
+
+		/// <summary>
+		/// The frequency of channel 0, in Hz, from its last period.
+		/// </summary>
+		double frequency;
+
+		/// <summary>
+		/// A signal the scope shows in place of its probes (a recording), and one it plays out;
+		/// the app sets neither here.
+		/// </summary>
+		[Newtonsoft.Json.JsonIgnore]
+		[Circuit2.Utilities.InspectorIgnore]
+		public CoreAudioRecorder InputSignal { get; set; }
+
+		[Newtonsoft.Json.JsonIgnore]
+		[Circuit2.Utilities.InspectorIgnore]
+		public CoreAudioPlayer OutputSignal { get; set; }
+
+		/// <summary>
+		/// Four channels, each a positive probe on the right and a negative on the left, psep
+		/// apart, a channel's strip apart along the depth; a screen for the traces, and two for the
+		/// readouts of the top and the bottom value.
+		/// </summary>
+		public Scope() : base(new Descriptor(width, height, depth)) {
+			numChannels = 4;
+			channels = new Channel[numChannels];
+			visibles = new float[MaxChannels];
+			var ports = new Port[2 * numChannels];
+			for (var i = 0; i < numChannels; i++) {
+				var z = (i - (numChannels - 1) / 2.0) * channelWidth;
+				ports[2 * i] = new Port(psep / 2, 0, z);
+				ports[2 * i + 1] = new Port(-psep / 2, 0, z);
+				channels[i] = new Channel(i + 1, ports[2 * i + 1], ports[2 * i]);
+				RgbFromIndex(i, out channels[i].Red, out channels[i].Green, out channels[i].Blue);
+			}
+			SetPorts(ports);
+			screens.Add(new Screen(0, 0, screenWidth, screenHeight));
+			screens.Add(new Screen(0, screenHeight, screenWidth / 2, depth - screenHeight));
+			screens.Add(new Screen(screenWidth / 2, screenHeight, screenWidth / 2, depth - screenHeight));
+		}
+
+		/// <summary>
+		/// Each step takes every channel's voltage from its probes (over its negative probe where
+		/// that is connected), following its extremes and its rising crossings of their middle,
+		/// whose spacing is its period; every sampleInterval steps a sample goes into the buffers.
+		/// Buffers that were dropped, taken for the screen or filled start again.
+		/// </summary>
+		public override void CalculateCurrent(Simulation simulation, int[] nets, int[] volts) {
+			simStepCount++;
+			var t = simulation.Time;
+			foreach (var channel in channels) {
+				channel.IsConnected = channel.PositivePort.Connections.Count > 0;
+				channel.NegativePortIsConnected = channel.NegativePort.Connections.Count > 0;
+				var v = channel.PositivePort.VoltageDiff - (channel.NegativePortIsConnected ? channel.NegativePort.VoltageDiff : 0);
+				channel.Value = v;
+				channel.MinValue = channel.MinAcc = Math.Min(channel.MinAcc, v);
+				channel.MaxValue = channel.MaxAcc = Math.Max(channel.MaxAcc, v);
+				var above = v > (channel.MinAcc + channel.MaxAcc) / 2;
+				if (above && !channel.IsTriggered) {
+					if (t > channel.TriggerSimTime)
+						channel.Frequency = 1 / (t - channel.TriggerSimTime);
+					channel.TriggerSimTime = t;
+				}
+				channel.IsTriggered = above;
+			}
+			frequency = channels[0].Frequency;
+			if (simStepCount % Math.Max(1, sampleInterval) != 0)
+				return;
+			lock (this) {
+				if (data == null || data.Length != numChannels + 1 || numSamples == DataLength) {
+					data = new float[numChannels + 1][];
+					for (var i = 0; i < data.Length; i++)
+						data[i] = new float[DataLength];
+					numSamples = 0;
+				}
+				data[0][numSamples] = (float)t;
+				foreach (var channel in channels)
+					data[channel.Index][numSamples] = (float)channel.Value;
+				numSamples++;
+				sampleTime = t;
+			}
+		}
 		readonly SCNMaterial screenMat;
 		nint channelsDeviceHandle;
 		readonly float[] visibles;
@@ -97,6 +186,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "s")]
 		public double DisplayTime {
+			get { return displayTime; }
 			// Ignored while an output signal is set. Clearing data forces a refill on the next
 			// update.
 			set {
@@ -114,6 +204,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "s")]
 		public bool Trigger {
+			get { return trigger; }
 			set {
 				// Records the trigger time only on a rising false→true change.
 				if (!trigger && value)
@@ -306,7 +397,7 @@ namespace Circuit2.Elements.Instruments {
 				var channel = channels[2 - 2*Convert.ToInt32(isTop)];
 				char mag = '\0';
 				var v = isTop ? channel.MaxValue : channel.MinValue;
-				ValueDisplay.Format(v, 3, ref mag);
+				ValueDisplay.Format(v, 3, out mag);
 				// Scales the value into the unit shown by the magnitude character; '_' means no
 				// scaling.
 				if (mag != '_')
@@ -324,7 +415,7 @@ namespace Circuit2.Elements.Instruments {
 			for (int i = 0; i < 8; i++) {
 				var rect = new CGRect(frame.X + frame.Width * i / 8, frame.Y, frame.Width / 8, frame.Height);
 				// The fill is half the inverse of the channel colour.
-				c.SetFillColor(new nfloat(.5 * (1 - channel.Red)), new nfloat(.5 * (1 - channel.Green)), new nfloat(.5 * (1 - channel.Blue)), 1);
+				c.SetFillColor((nfloat)(.5 * (1 - channel.Red)), (nfloat)(.5 * (1 - channel.Green)), (nfloat)(.5 * (1 - channel.Blue)), 1);
 				if (i % 2 == 0)
 					c.FillRect(new CGRect(rect.X - 1, rect.Y, rect.Width + 2, rect.Height + 1));
 				else
@@ -395,6 +486,14 @@ namespace Circuit2.Elements.Instruments {
 			Text.Draw("-20", 10, keyText, new RectangleF(0 + 1 * dw, 8 * dh + .5f, dw - 1, 2 * dh - .5f),
 				UIColor.White, Text.AlignRight);
 		}
+		/// <summary>
+		/// The key of the text layer of the top's scale; the scale's marks, top to bottom after
+		/// its measure, divs apart.
+		/// </summary>
+		const int keyText = 2;
+		static readonly string[] vertMarks = { "V", "20", "10", "0", "-10", "-20" };
+		const int divs = 4;
+
 		static void DrawBottomImage(int key, CGContext c, float w, float h, int propId) {
 			const int hdiv = 8;
 			var dw = w / hdiv;

@@ -7,6 +7,7 @@ using Metal;
 using Foundation;
 using CoreGraphics;
 using UIKit;
+using CoreAnimation;
 
 namespace Circuit2.Elements.Instruments {
 	/// <summary>
@@ -38,7 +39,28 @@ namespace Circuit2.Elements.Instruments {
 			frequencyValueLabel, amplitudeValueLabel, offsetValueLabel, dutyCycleValueLabel,
 			phaseValueLabel;
 
+		/// <summary>
+		/// The output's negative port on the left and its positive on the right, psep apart; the
+		/// screen shows a row a setting.
+		/// </summary>
+		public WaveGenerator() : base(new Descriptor(width, height, depth)) {
+			SetPorts(new[] { new Port(-psep / 2, 0, 0), new Port(psep / 2, 0, 0) });
+			frequencyValueLabel = AddRow(0);
+			amplitudeValueLabel = AddRow(1);
+			offsetValueLabel = AddRow(2);
+			dutyCycleValueLabel = AddRow(3);
+			phaseValueLabel = AddRow(4);
+			screens.Add(mainScreen);
+		}
+
+		ScreenLabel AddRow(int row) {
+			var label = new ScreenLabel(mainScreen, screenHeight / 5, 0, row * screenHeight / 5, screenWidth, screenHeight / 5, CATextLayerAlignmentMode.Right);
+			mainScreen.AddLabel(label);
+			return label;
+		}
+
 		public Waveform Waveform {
+			get { return waveform; }
 			set {
 				waveform = value;
 				UpdateScreens();
@@ -52,6 +74,7 @@ namespace Circuit2.Elements.Instruments {
 		/// </summary>
 		[Circuit2.Utilities.Inspector(Units = "Hz", Min = .001, Max = 1e6)]
 		public double Frequency {
+			get { return frequency; }
 			set {
 				frequency = value;
 				UpdateScreens();
@@ -60,6 +83,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "V", Min = .001, Max = 1000)]
 		public double Amplitude {
+			get { return amplitude; }
 			set {
 				amplitude = value;
 				UpdateScreens();
@@ -68,6 +92,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "V", Min = -1000, Max = 1000)]
 		public double Offset {
+			get { return offset; }
 			set {
 				offset = value;
 				UpdateScreens();
@@ -76,6 +101,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "%", Min = 0, Max = 100)]
 		public double DutyCycle {
+			get { return dutyCycle; }
 			set {
 				dutyCycle = value;
 				UpdateScreens();
@@ -84,6 +110,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "°", Min = 0, Max = 360)]
 		public double Phase {
+			get { return phase; }
 			set {
 				phase = value;
 				UpdateScreens();
@@ -92,6 +119,7 @@ namespace Circuit2.Elements.Instruments {
 
 		[Circuit2.Utilities.Inspector(Units = "A", Min = .001, Max = 1000)]
 		public double MaxCurrent {
+			get { return maxCurrent; }
 			set {
 				maxCurrent = value;
 				UpdateScreens();
@@ -116,7 +144,7 @@ namespace Circuit2.Elements.Instruments {
 			case Waveform.DC:
 				v = amplitude + offset;
 				break;
-			case Waveform.Sine:
+			case Waveform.AC:
 				// Phase is added in radians to the angle 2πft.
 				v = amplitude * Math.Sin(2 * Math.PI * frequency*SimulationTime + phase) + offset;
 				break;
@@ -153,6 +181,11 @@ namespace Circuit2.Elements.Instruments {
 		readonly InstrumentBase.Screen mainScreen = new InstrumentBase.Screen(0, 0, screenWidth, screenHeight);
 		readonly double freqTimeZero, phaseShift;
 		protected override void UpdateScreens() {
+			frequencyValueLabel.Text = ValueDisplay.Format(frequency, 3, out var f) + ValueDisplay.Units[f == '\0' ? 3 : 0] + "Hz";
+			amplitudeValueLabel.Text = ValueDisplay.Format(amplitude, 3, out var a) + ValueDisplay.Units[a == '\0' ? 3 : 0] + ValueDisplay.Measures[0];
+			offsetValueLabel.Text = ValueDisplay.Format(offset, 3, out var o) + ValueDisplay.Units[o == '\0' ? 3 : 0] + ValueDisplay.Measures[0];
+			dutyCycleValueLabel.Text = ValueDisplay.Format(dutyCycle, 3, out var d) + ValueDisplay.Units[d == '\0' ? 3 : 0] + "%";
+			phaseValueLabel.Text = ValueDisplay.Format(phase, 3, out var p) + ValueDisplay.Units[p == '\0' ? 3 : 0] + "°";
 			mainScreen.SetNeedsDraw();
 		}
 
@@ -160,6 +193,11 @@ namespace Circuit2.Elements.Instruments {
 			screen.Draw(UIColor.Red, c);
 		}
 		static readonly double psep = depth - 5;
+
+		/// <summary>
+		/// The key of the text layer the generator's drawings use.
+		/// </summary>
+		const int textMaterialKey = 1;
 		static readonly Circuit2.Utilities.DynamicMaterialCache<int>
 			tops = new Circuit2.Utilities.DynamicMaterialCache<int>(DrawTopImage),
 			bottoms = new Circuit2.Utilities.DynamicMaterialCache<int>(DrawBottomImage);
