@@ -6,7 +6,7 @@ namespace Circuit2
 {
     /// <summary>
     /// Values as the instruments' screens show them: a number to the digits asked for, scaled to
-    /// its engineering prefix (Evaluator.Scales), then the measure.
+    /// its engineering prefix (the simulator library's Evaluator.Scales), then the measure.
     /// </summary>
     public static class ValueDisplay
     {
@@ -34,7 +34,8 @@ namespace Circuit2
                 magnitude = '\0';
                 return value.ToString(CultureInfo.InvariantCulture);
             }
-            var scale = Evaluator.Scales.LastOrDefault(s => Math.Abs(value) >= s.Scale) ?? Evaluator.Scales[0];
+            var scales = global::Circuit.Evaluator.Scales;
+            var scale = scales.FirstOrDefault(s => Math.Abs(value) >= s.Scale) ?? scales[scales.Length - 1];
             magnitude = (char)('_' + (int)Math.Round(Math.Log10(scale.Scale)));
             var scaled = value / scale.Scale;
             var power = (int)Math.Floor(Math.Log10(Math.Abs(scaled)));

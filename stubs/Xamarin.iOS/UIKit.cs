@@ -343,12 +343,17 @@ namespace UIKit
 			get {
 				if (view == null) {
 					LoadView ();
-					view ??= new UIView (UIScreen.MainScreen.Bounds);
+					if (view == null)
+						View = new UIView (UIScreen.MainScreen.Bounds);
 					ViewDidLoad ();
 				}
 				return view;
 			}
-			set => view = value;
+			set {
+				view = value;
+				if (value != null)
+					value.ViewController = this;
+			}
 		}
 
 		public bool IsViewLoaded => view != null;
@@ -390,6 +395,8 @@ namespace UIKit
 			appeared = true;
 			_ = View;
 			ViewWillAppear (false);
+			View.LayoutIfNeeded ();
+			ViewDidLayoutSubviews ();
 			ViewDidAppear (false);
 		}
 
@@ -404,8 +411,11 @@ namespace UIKit
 
 		public virtual void PresentViewController (UIViewController viewControllerToPresent, bool animated, Action completionHandler)
 		{
-			if (PresentedViewController != null)
-				throw new InvalidOperationException ("Attempt to present a view controller while already presenting one");
+			// UIKit refuses the second presentation, with a warning only.
+			if (PresentedViewController != null) {
+				System.Diagnostics.Debug.WriteLine ($"Warning: Attempt to present {viewControllerToPresent} on {this} which is already presenting {PresentedViewController}");
+				return;
+			}
 			PresentedViewController = viewControllerToPresent;
 			viewControllerToPresent.PresentingViewController = this;
 			viewControllerToPresent.AppearIfNeeded ();
@@ -430,6 +440,11 @@ namespace UIKit
 			}
 			else if (PresentingViewController != null) {
 				PresentingViewController.DismissViewController (animated, completionHandler);
+				return;
+			}
+			else if (ParentViewController != null) {
+				// A child of a presented controller dismisses what presented it.
+				ParentViewController.DismissViewController (animated, completionHandler);
 				return;
 			}
 			completionHandler?.Invoke ();
@@ -470,13 +485,15 @@ namespace UIKit
 		}
 
 		public override void ViewWillAppear (bool animated) => TopViewController.AppearIfNeeded ();
+
+		public override void ViewWillDisappear (bool animated) => TopViewController.Disappear ();
 	}
 
 	public enum UIBarButtonItemStyle { Plain, Bordered, Done }
 
 	public enum UIBarButtonSystemItem { Done, Cancel, Edit, Save, Add, Action = 9, Undo = 21, Redo = 22 }
 
-	public class UIBarButtonItem : NSObject
+	public partial class UIBarButtonItem : NSObject
 	{
 		readonly EventHandler handler;
 
@@ -617,9 +634,20 @@ namespace UIKit
 			return NSData.FromArray (new byte[0]);
 		}
 
+		bool autosaving;
+
+		/// <summary>An open document with changes saves itself soon after, as iOS autosaves.</summary>
 		public void UpdateChangeCount (UIDocumentChangeKind change)
 		{
 			changeCount = change == UIDocumentChangeKind.Cleared ? 0 : change == UIDocumentChangeKind.Undone ? changeCount - 1 : changeCount + 1;
+			if (changeCount == 0 || autosaving || DocumentState != UIDocumentState.Normal)
+				return;
+			autosaving = true;
+			NSTimer.CreateScheduledTimer (1, _ => {
+				autosaving = false;
+				if (HasUnsavedChanges && DocumentState == UIDocumentState.Normal)
+					Save (FileUrl, UIDocumentSaveOperation.ForOverwriting, null);
+			});
 		}
 
 		public virtual void Open (UIOperationHandler completionHandler)

@@ -18,7 +18,7 @@ using Circuit2.Utilities;
 
 namespace Circuit2.Views
 {
-    public class EditorViewController : UIViewController
+    public partial class EditorViewController : UIViewController
     {
         bool debug = false;
 
@@ -75,6 +75,7 @@ namespace Circuit2.Views
         readonly UIBarButtonItem workspaceButton;
         readonly UIBarButtonItem assembleItem;
         readonly UIBarButtonItem lockItem;
+        readonly UIBarButtonItem doneItem;
 
         ARCoachingOverlayView coachingOverlay;
 
@@ -140,6 +141,10 @@ namespace Circuit2.Views
             // Do this last, just in case exceptions are thrown
             workspace = new Model.Workspace (new UI.SceneController (rootNode, groundNode, editNode), UI.ValueHistory.ValueHistoryKeys.Circuit);
             workspace.PrepareForSceneView ();
+            if (Document.CircuitDocument != null) {
+                Document.CircuitDocument.CircuitChanged += Document_CircuitChanged;
+                Document.CircuitDocument.UndoStateChanged += Document_UndoStateChanged;
+            }
 
             // The library loads once, on first use; later calls await the same task.
             libraryUI = new Lazy<Task<UI.LibraryViewController>> (async delegate {
@@ -161,8 +166,9 @@ namespace Circuit2.Views
             };
             assembleItem = new UIBarButtonItem(UIImage.GetSystemImage("hammer.fill"), UIBarButtonItemStyle.Plain, (s, e) => SwitchToPhysical (s as NSObject));
             lockItem = new UIBarButtonItem(UIImage.GetSystemImage("lock.fill"), UIBarButtonItemStyle.Plain, delegate {
-                LockEditing ();
+                if (workspace.AllowsEdit) LockEditing (); else UnlockEditing ();
             });
+            doneItem = new UIBarButtonItem (UIBarButtonSystemItem.Done, HandleDone);
             if (UIDevice.CurrentDevice.CheckSystemVersion(13, 0)) {
                 workspaceButton = new UIBarButtonItem (UIImage.GetSystemImage ("ellipsis.circle"), UIBarButtonItemStyle.Plain, (s, e) => ShowWorkspaceInspector (s as NSObject)) {
                     AccessibilityLabel = "Settings",
@@ -173,6 +179,7 @@ namespace Circuit2.Views
                     AccessibilityLabel = "Settings",
                 };
             }
+            UpdateUndoAndRedoButtons ();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -180,15 +187,15 @@ namespace Circuit2.Views
         {
             var mode = workspace.EditMode;
             if (mode.IsSchematicOnly) {
-                NavigationItem.LeftBarButtonItems = new[] { workspaceButton, lockItem };
+                NavigationItem.LeftBarButtonItems = new[] { doneItem, workspaceButton, lockItem };
                 NavigationItem.RightBarButtonItems = new [] { undoButton, redoButton, };
             }
             else if (mode.IsSingleCircuitOnly) {
-                NavigationItem.LeftBarButtonItems = new[] { workspaceButton, };
+                NavigationItem.LeftBarButtonItems = new[] { doneItem, workspaceButton, };
                 NavigationItem.RightBarButtonItems = new [] { undoButton, redoButton, addButton };
             }
             else {
-                NavigationItem.LeftBarButtonItems = new[] { assembleItem, workspaceButton, };
+                NavigationItem.LeftBarButtonItems = new[] { doneItem, assembleItem, workspaceButton, };
                 NavigationItem.RightBarButtonItems = new [] { undoButton, redoButton, addButton };
             }
         }
@@ -408,7 +415,8 @@ namespace Circuit2.Views
 
                 simModeSwitch.BackgroundColor = UI.Appearance.FunctionalBackgroundColor.ColorWithAlpha (0.7f);
                 simModeSwitch.On = true;
-                simModeSwitch.Hidden = true;
+                simModeSwitch.Hidden = false;
+                simModeSwitch.ValueChanged += (s, e) => Circuit.IsSimulating = simModeSwitch.On;
             }
             else {
                 simModeSegments.Hidden = true;
@@ -464,6 +472,7 @@ namespace Circuit2.Views
             // Render time and per-frame touch controllers restart each time the view appears.
             rendererTime = 0;
             updateControllers = new TouchController[0];
+            workspace.Circuit.IsSimulating = simModeSwitch.On;
 
             kbdShowSub = UIKeyboard.Notifications.ObserveWillShow (HandleKeyboardWillShow);
             kbdHideSub = UIKeyboard.Notifications.ObserveWillHide (HandleKeyboardWillHide);
@@ -551,12 +560,14 @@ namespace Circuit2.Views
             ViewBounds = View.Bounds;
             SafeViewBounds = View.SafeAreaLayoutGuide.LayoutFrame;
             powerViewFrame = new CGRect (0, (float)(ViewBounds.Height - UI.Settings.PowerViewHeight), (float)UI.Settings.PowerViewWidth, (float)UI.Settings.PowerViewHeight);
+            infoView.Frame = powerViewFrame;
             if (UIDevice.CurrentDevice.CheckSystemVersion (13, 0)) {
                 simModeFrame = new CGRect (ViewBounds.Width - 220 - 50, 5, 220, 32);
             }
             else {
                 simModeFrame = new CGRect (ViewBounds.Width - 120, 5, 120, 32);
             }
+            simModeSwitch.Frame = new CGRect (simModeFrame.Right, simModeFrame.Y, 50, simModeFrame.Height);
         }
 
         public override bool PrefersHomeIndicatorAutoHidden => true;
@@ -658,6 +669,7 @@ namespace Circuit2.Views
             // middle of a scene rebuild.
             await sceneController.WaitUntilNotBusy ();
             Circuit.ActionPerformed += UpdateView;
+            Circuit.PropertyChanged += Circuit_PropertyChanged;
             circuitWasBound = true;
         }
 
@@ -667,6 +679,7 @@ namespace Circuit2.Views
             // The flag keeps the handler from being removed when it was never added.
             if (circuitWasBound) {
                 circuit.ActionPerformed -= UpdateView;
+                circuit.PropertyChanged -= Circuit_PropertyChanged;
                 circuitWasBound = false;
             }
 		}
@@ -692,6 +705,27 @@ namespace Circuit2.Views
 		{
             workspace.Url = null;
 			NSUserDefaults.StandardUserDefaults.RemoveObject (new NSString (OpenedUrlBookmarkDataKey));
+        }
+
+        /// <summary>
+        /// The switch, the selection hand's button and the power readout show whether the circuit
+        /// simulates.
+        /// </summary>
+        void Circuit_PropertyChanged (object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName != "SimulationStopped")
+                return;
+            simModeSwitch.On = Circuit.IsSimulating;
+            sceneController.SelectionHandView.UpdateSimButton ();
+            if (Circuit.IsSimulating) {
+                infoView.Circuit = Circuit;
+                View.AddSubview (infoView);
+                infoView.Start ();
+            }
+            else if (infoView.Superview != null) {
+                infoView.Stop ();
+                infoView.RemoveFromSuperview ();
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1073,9 +1107,8 @@ namespace Circuit2.Views
             var library = await libraryUI.Value;
             await ac.DismissViewControllerAsync (true);
             library.PopoverPresentationController.BarButtonItem = sender as UIBarButtonItem;
-            library.SelectedLibraryItem += (item, templateElement) => {
-                HandleLibraryItemSelected (item, templateElement);
-            };
+            library.ItemSelected -= HandleLibraryItemSelected;
+            library.ItemSelected += HandleLibraryItemSelected;
             PresentViewController (library, true, null);
         }
 
@@ -1083,49 +1116,44 @@ namespace Circuit2.Views
         [Export ("importCircuit:")]
         public void ImportCircuit (NSObject sender)
         {
-            Import (new[] { FileFormats.CircuitFileFormats.iCircuit3D.Importer });
+            Import (FileFormats.Importer.CircuitImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export ("importImage:")]
         public void ImportImage (NSObject sender)
         {
-            Import (new[] { FileFormats.ImageFileFormats.Png.Importer, FileFormats.ImageFileFormats.Jpeg.Importer, FileFormats.ImageFileFormats.HeIf.Importer });
+            Import (FileFormats.Importer.ImageImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export("importGeometry:")]
         public void ImportGeometry(NSObject sender)
         {
-            Import(new[] { FileFormats.Importer.DAE });
+            Import(FileFormats.Importer.GeometryImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export("importRobot:")]
         public void ImportRobot(NSObject sender)
         {
-            Import(new[] { FileFormats.RobotFileFormats.Urdf.Importer });
+            Import(FileFormats.Importer.RobotImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         [Export("importAnything:")]
         public void ImportAnything(NSObject sender)
         {
-            Import(
-                Circuit2.FileFormats.CircuitFileFormats.FileFormats.Concat (
-                Circuit2.FileFormats.ImageFileFormats.FileFormats.Concat (
-                Circuit2.FileFormats.GeometryFileFormats.FileFormats.Concat (
-                Circuit2.FileFormats.RobotFileFormats.FileFormats)))
-                    .Select(x => x.Importer).ToArray());
+            Import(Circuit2.FileFormats.Importer.AllImporters);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void Import (FileFormats.Importer[] importers)
         {
             // The picker accepts each extension once, even when several importers share it.
-            var dps = new UIDocumentPickerViewController (importers.SelectMany (x => x.Extensions).Distinct ().ToArray (), UIDocumentPickerMode.Import);
+            var dps = new UIDocumentPickerViewController (importers.SelectMany (x => x.Extensions).Select (x => x.TrimStart ('.')).Distinct ().ToArray (), UIDocumentPickerMode.Import);
             if (importers.Length == 1) {
-                dps.Title = "Open " + importers[0].Name;
+                dps.Title = "Open " + importers[0].Types[0];
             }
 
             dps.DidPickDocumentAtUrls += async (s, e) => {
@@ -1134,10 +1162,10 @@ namespace Circuit2.Views
                     // Support opening directories that contain the file and its media
                     //
                     Debug.WriteLine ($"IMPORTED: {url.Path}");
-                    var type = FileFormats.CircuitFileFormats.iCircuit3D.Importer.Load;
+                    var type = FileFormats.Importer.CircuitImporters;
                     // A picked directory that lacks document.xml and holds no known extension is
-                    // read whole by the single importer of the circuit type; otherwise each file
-                    // goes to the one importer matching its extension.
+                    // read whole by the first circuit importer offered; otherwise each file goes
+                    // to the one importer matching its extension.
                     if (Directory.Exists(url.Path)) {
                         var dirFiles = Directory.EnumerateFiles (url.Path).ToArray();
                         var first = Path.Combine(url.Path, "document.xml");
@@ -1146,13 +1174,13 @@ namespace Circuit2.Views
                         else {
                             bool found = false;
                             foreach (var dirFile in dirFiles) {
-                                var ext = Path.GetExtension (dirFile).Trim ('.').ToLowerInvariant ();
-                                found = found || FileFormats.GeometryFileFormats.FileFormats.Concat (FileFormats.CircuitFileFormats.FileFormats).Concat (FileFormats.RobotFileFormats.FileFormats).Concat(FileFormats.ExpressionFileFormats.FileFormats).Concat(FileFormats.ImageFileFormats.FileFormats).SelectMany(x => x.Extensions).Contains(ext);
+                                var ext = Path.GetExtension (dirFile).ToUpperInvariant ();
+                                found = found || FileFormats.Importer.AllImporters.SelectMany(x => x.Extensions).Contains(ext);
                             }
                             if (!found) {
-                                var importer = importers.Single(x => x.Type == type);
+                                var importer = importers.FirstOrDefault(x => type.Contains (x));
                                 try {
-                                    var items = ((FileFormats.Importer<XElement>)importer).Read (url.Path);
+                                    var items = await importer.CreateElementsAsync (Circuit, Path.GetFileName (url.Path), File.ReadAllBytes (url.Path));
                                     AddPositionedElements (items.ToArray (), SCNVector3.Zero, new Random ());
                                 }
                                 catch (Exception ex) {
@@ -1161,13 +1189,13 @@ namespace Circuit2.Views
                             }
                             else {
                                 foreach (var dirFile in dirFiles) {
-                                    Func<string[], bool> anyPath = paths => paths.Any(path => dirFile.ToLowerInvariant ().EndsWith("." + path, StringComparison.Ordinal));
+                                    Func<IEnumerable<string>, bool> anyPath = paths => paths.Any(path => dirFile.ToUpperInvariant ().EndsWith(path, StringComparison.Ordinal));
                                     // SingleOrDefault throws when two importers match one file,
                                     // and that file is not caught here.
                                     var importer = importers.SingleOrDefault (x => anyPath(x.Extensions));
                                     if (importer != null) {
                                         try {
-                                            var items = importer.Read (dirFile);
+                                            var items = await importer.CreateElementsAsync (Circuit, Path.GetFileName (dirFile), File.ReadAllBytes (dirFile));
                                             AddPositionedElements (items.ToArray (), SCNVector3.Zero, new Random ());
                                         }
                                         catch (Exception ex) {
@@ -1179,12 +1207,12 @@ namespace Circuit2.Views
                         }
                     }
                     else {
-                        var ext = Path.GetExtension (url.Path).Trim('.').ToLowerInvariant ();
+                        var ext = Path.GetExtension (url.Path).ToUpperInvariant ();
                         // With no importer for the extension, source is null and the read fails
                         // into the error alert.
                         var source = importers.FirstOrDefault (x => x.Extensions.Contains(ext));
                         try {
-                            var items = source.Read (url.Path);
+                            var items = await source.CreateElementsAsync (Circuit, Path.GetFileName (url.Path), File.ReadAllBytes (url.Path));
                             AddPositionedElements (items.ToArray (), SCNVector3.Zero, new Random ());
                         }
                         catch (Exception ex) {
@@ -1280,7 +1308,7 @@ namespace Circuit2.Views
                 }
             }
             var libFile = new XElement("library", new XAttribute("name", name),
-                Circuit.GetSelectionElements ().OrderBy (x => Circuit.IndexOf (x)).Select (x => x.Xml).ToArray());
+                Circuit.SelectedElements.OrderBy (x => Circuit.IndexOf (x)).Select (x => x.Xml).ToArray());
             using (var ms = new MemoryStream ()) {
                 libFile.Save (ms);
                 var d = NSData.FromArray (ms.ToArray ());
@@ -1296,7 +1324,10 @@ namespace Circuit2.Views
             //
             // Update the scene
             //
-            double t = 0;
+            tsw = tsw ?? new Stopwatch ();
+            tsw.Restart ();
+            Circuit.Update (ref info);
+            double t = tsw.Elapsed.TotalSeconds;
             if (info.Console != null) info.Console.HighFrequencyUpdateTime = t;
         }
 
@@ -1310,6 +1341,13 @@ namespace Circuit2.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         void HandleDragContact (object sender, SCNPhysicsContactEventArgs e)
         {
+            // A dragged part that runs into another is put down where it touched it.
+            foreach (var t in updateControllers.Where (x => x.IsDragging).ToArray ()) {
+                var node = t.DraggedElement.Node;
+                if (e.Contact.NodeA == node || e.Contact.NodeB == node) {
+                    t.TouchesEnded (null);
+                }
+            }
         }
 
         public class WireHitResult
@@ -1584,6 +1622,9 @@ namespace Circuit2.Views
         [Conditional("DEBUG")]
         void TestDrawing()
         {
+            // Shows the debug overlay and has it draw again, to check that it draws.
+            ShowDebug ();
+            debugView.SetNeedsDisplay ();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1641,8 +1682,6 @@ namespace Circuit2.Views
             redoButton.AccessibilityLabel = Circuit.NextRedoDescription;
 
             var circuitEmpty = Circuit.IsEmpty();
-            // The add button is enabled only while the circuit is empty.
-            addButton.Enabled = circuitEmpty;
             addButton.AccessibilityLabel = circuitEmpty ?
                 "Add object to workspace" :
                 ("Add new object to section " + Circuit.IndexOf(Circuit.CoordinateSpace).ToString());
@@ -1701,7 +1740,7 @@ namespace Circuit2.Views
             var isPartial = editor.CompactPreferredSizeClass == UI.CompactPartialScreenSize.Partial;
             var animationDuration = UI.Settings.PresentAnimationDuration;
             pc.View.BackgroundColor = UI.Appearance.FunctionalBackgroundColor;
-            if (viewController is Circuit2.UI.InspectorEditor e) {
+            if (editor is Circuit2.UI.InspectorEditor e) {
                 pc.Title = e.ShortTitle;
             }
             else if (info != null) {
@@ -1850,15 +1889,15 @@ namespace Circuit2.Views
             await PresentViewControllerAsync (ac, true);
             var library = await libraryUI.Value;
             await ac.DismissViewControllerAsync (animated);
-            library.SelectedLibraryItem += (item, templateElement) => {
-                HandleLibraryItemSelected (item, templateElement);
-            };
+            library.ItemSelected -= HandleLibraryItemSelected;
+            library.ItemSelected += HandleLibraryItemSelected;
+            var nav = new UINavigationController (library);
             // A null sender centres the popover in the view; otherwise it is anchored to the bar
             // button.
-            SetupPopover (library,
+            SetupPopover (nav,
                           sender == null ? (CGPoint?)new CGPoint (View.Center.X, View.Center.Y) :
                           null, sender as UIBarButtonItem);
-            PresentPopover (library, sender as UIBarButtonItem, animated);
+            PresentPopover (nav, sender as UIBarButtonItem, animated);
         }
 
         UIViewController presentedEditorControllerVC;
@@ -2016,6 +2055,11 @@ namespace Circuit2.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetupARCoachingOverlay ()
         {
+            // The coaching overlay covers the AR view and follows its size.
+            if (coachingOverlay == null)
+                return;
+            coachingOverlay.Frame = sceneView.Bounds;
+            coachingOverlay.AutoresizingMask = UIViewAutoresizing.FlexibleDimensions;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
