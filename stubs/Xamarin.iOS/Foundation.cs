@@ -301,6 +301,8 @@ namespace Foundation
 			while (!stopping)
 				RunOnce (TimeSpan.FromMilliseconds (16));
 			stopping = false;
+			// Stopped, the loop runs no more: what is invoked then runs on its caller's thread.
+			thread = null;
 		}
 
 		/// <summary>Runs what is due, then waits at most the given time for more work.</summary>

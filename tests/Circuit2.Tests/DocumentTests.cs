@@ -31,8 +31,9 @@ namespace Circuit2.Tests
 		public void APickedDocumentOpensWithTheSavedPartsValuesAndConnections ()
 		{
 			var path = Path.Combine (Path.GetTempPath (), "document-test.icircuit3d");
-			var saved = CellSwitchMotor (out _, out var switch0, out _);
+			var saved = CellSwitchMotor (out var cell, out var switch0, out _);
 			switch0.On = true;
+			saved.Add (new Glue { StickyElement = cell, StuckElement = switch0 });
 			var doc = new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = saved };
 			doc.Save (doc.FileUrl, UIDocumentSaveOperation.ForCreating, null);
 
@@ -51,7 +52,12 @@ namespace Circuit2.Tests
 			Assert.Equal (new[] { a.Ports[0], s.Ports[1], m.Ports[1] }, w.Select (x => x.ActiveStartPort));
 			Assert.Equal (new[] { s.Ports[0], m.Ports[0], a.Ports[1] }, w.Select (x => x.ActiveEndPort));
 			Assert.Same (w[0], a.Ports[0].FirstConnection);
+			var glue = c.Children.OfType<Glue> ().Single ();
+			Assert.Equal ((a, s), (glue.StickyElement, glue.StuckElement));
 			Assert.False (c.CanUndo);
+			// The glue goes with one of its parts.
+			s.Delete ();
+			Assert.DoesNotContain (glue, c.Children);
 		}
 
 		[Fact]

@@ -4,6 +4,7 @@ using Circuit2.Elements.Actuators;
 using Circuit2.Elements.Batteries;
 using Circuit2.Elements.Circuit1;
 using Circuit2.Elements.Geometries;
+using Circuit2.Elements.Instruments;
 using Circuit2.Elements.Primitives;
 using Circuit2.Elements.Switches;
 using Circuit2.Model;
@@ -46,10 +47,13 @@ namespace Circuit2.Tests
 			c.Add (new Elements.Image { Dpi = 300, File = FileBank.Instance.Images[0] });
 			c.Add (new TestBox (new System.Random (1)));
 			c.Add (Library.Load ().All.Single (i => i.Title == "Resistor").Create ());
+			c.Add (new DCSupply { Voltage = 12 });
+			c.Add (new WaveGenerator { Waveform = Waveform.Square, Frequency = 50 });
+			c.Add (new Scope ());
 
 			var copy = CircuitLoader.Clone (new Element.PasteboardData (c.Children.ToArray ())).Elements;
 
-			Assert.Equal (new[] { 3, 4, 2, 0, 12, 1, 0, 2, 2 }, copy.Select (e => e.Ports.Count));
+			Assert.Equal (new[] { 3, 4, 2, 0, 12, 1, 0, 2, 2, 2, 2, 8 }, copy.Select (e => e.Ports.Count));
 			Assert.All (copy, e => Assert.Same (e.Node, e.Ports.FirstOrDefault ()?.Node.ParentNode?.ParentNode ?? e.Node));
 			Assert.Equal (1, ((SpdtSlideSwitch)copy[0]).SwitchPosition);
 			Assert.Equal (ServoSize.Micro, ((Servo)copy[1]).Size);
@@ -58,6 +62,45 @@ namespace Circuit2.Tests
 			Assert.Equal ((3, 30.0), (((Block)copy[4]).Columns, ((Wheel)copy[5]).Radius));
 			Assert.Equal ((300.0, "blank.png"), (((Elements.Image)copy[6]).Dpi, ((Elements.Image)copy[6]).File.FileName));
 			Assert.StartsWith ("r ", ((Chip)copy[8]).Dump);
+			Assert.Equal (12, ((DCSupply)copy[9]).Voltage);
+			Assert.Equal ((Waveform.Square, 50.0), (((WaveGenerator)copy[10]).Waveform, ((WaveGenerator)copy[10]).Frequency));
+		}
+
+		static object Field (object o, string name)
+		{
+			for (var t = o.GetType (); t != null; t = t.BaseType) {
+				var f = t.GetField (name, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				if (f != null)
+					return f.GetValue (o);
+			}
+			return null;
+		}
+
+		[Fact]
+		public void TheSupplyShowsTheCurrentItGivesAndTheScopeTheGeneratorsFrequency ()
+		{
+			var c = new Elements.Circuit ();
+			var s = new DCSupply { Voltage = 5 };
+			var r = Library.Load ().All.Single (i => i.Title == "Resistor").Create ();
+			var g = new WaveGenerator { Waveform = Waveform.Square, Frequency = 50, Amplitude = 3 };
+			var scope = new Scope ();
+			foreach (var e in new Element[] { s, r, g, scope })
+				c.Add (e);
+			c.Add (new Wire (s.Ports[1], r.Ports[0]));
+			c.Add (new Wire (r.Ports[1], s.Ports[0]));
+			c.Add (new Wire (g.Ports[1], scope.Ports[0]));
+			c.Add (new Wire (g.Ports[0], scope.Ports[1]));
+
+			var sim = new Simulation (c.Children.OfType<Wire> ().ToList (), true);
+			for (var i = 0; i < 10; i++)
+				sim.Update ();
+			var info = new Element.UpdateInfo (new System.Random (1), default, null);
+			s.Update (ref info);
+
+			Assert.Equal (("5.00 V", "5.00 mA"), (((InstrumentBase.ScreenLabel)Field (s, "voltsValueLabel")).Text, ((InstrumentBase.ScreenLabel)Field (s, "currentValueLabel")).Text));
+			var channel = ((System.Array)Field (scope, "channels")).GetValue (0);
+			Assert.InRange ((double)Field (channel, "Frequency"), 49.5, 50.5);
+			Assert.Equal (3, (double)Field (channel, "MaxValue") - (double)Field (channel, "MinValue"), 6);
 		}
 
 		[Fact]
