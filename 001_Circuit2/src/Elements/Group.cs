@@ -215,6 +215,7 @@ namespace Circuit2.Elements
             if (selected.Length > 0)
             {
                 SerializationHelper.Cut<Entity[]>(selected);
+                App.Instance.PlayPasteSound();
                 RemoveElements(selected);
             }
         }
@@ -226,6 +227,7 @@ namespace Circuit2.Elements
             if (selected.Length > 0)
             {
                 SerializationHelper.Copy<Entity[]>(selected);
+                App.Instance.PlayPasteSound();
             }
         }
 
@@ -235,6 +237,7 @@ namespace Circuit2.Elements
             var selected = SelectedElements;
             if (selected.Length > 0)
             {
+                App.Instance.PlayMagnetSound();
                 RemoveElements(selected);
             }
         }
@@ -245,6 +248,7 @@ namespace Circuit2.Elements
             var selected = SelectedElements;
             if (selected.Length > 0)
             {
+                App.Instance.PlayPasteSound();
                 AddElements(SerializationHelper.Clone(selected));
             }
         }
@@ -260,6 +264,7 @@ namespace Circuit2.Elements
             var element = SerializationHelper.Paste<Element[]>(UIPasteboard.General)?.FirstOrDefault();
             if (element != null)
             {
+                App.Instance.PlayPasteSound();
                 AddElements(new[] { element });
             }
         }
@@ -269,6 +274,7 @@ namespace Circuit2.Elements
             var element = SerializationHelper.Paste<Element[]>(pasteboard)?.FirstOrDefault();
             if (element != null)
             {
+                App.Instance.PlayPasteSound();
                 AddElements(new[] { element });
             }
         }

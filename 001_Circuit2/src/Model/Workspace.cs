@@ -5,6 +5,8 @@ using CoreGraphics;
 using UIKit;
 using SceneKit;
 
+using CircuitTouchLib;
+
 namespace Circuit2.Model
 {
     public partial class Workspace : Entity
