@@ -19,17 +19,17 @@ namespace Circuit.Tests
 			SpinWait.SpinUntil (() => sim.SimTime > 0, 5000);
 			Assert.True (sim.SimTime > 0);
 			updater.Pause ();
-			Thread.Sleep (100);
+			Thread.Sleep (300);
 			double paused = sim.SimTime;
-			Thread.Sleep (100);
+			Thread.Sleep (300);
 			Assert.Equal (paused, sim.SimTime);
 			updater.Run ();
 			SpinWait.SpinUntil (() => sim.SimTime > paused, 5000);
 			Assert.True (sim.SimTime > paused);
 			updater.Stop ();
-			Thread.Sleep (100);
+			Thread.Sleep (300);
 			double stopped = sim.SimTime;
-			Thread.Sleep (100);
+			Thread.Sleep (300);
 			Assert.Equal (stopped, sim.SimTime);
 		}
 
