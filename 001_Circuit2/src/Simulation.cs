@@ -141,7 +141,11 @@ namespace Circuit2
 		{
 			public readonly List<Net> Nets = new List<Net>();
 			public readonly List<ElementNets> Elements = new List<ElementNets>();
-			public int VoltageSourceCount;
+			/// <summary>
+			/// The element of each voltage source, by the source's number.
+			/// </summary>
+			public readonly List<CircuitElement> VoltageSources = new List<CircuitElement>();
+			public int VoltageSourceCount => VoltageSources.Count;
 		}
 
 		private class NetlistBuilder
@@ -181,7 +185,8 @@ namespace Circuit2
 				{
 					for (var j = 0; j < en.volts.Length; j++)
 					{
-						en.volts[j] = Netlist.VoltageSourceCount++;
+						en.volts[j] = Netlist.VoltageSourceCount;
+						Netlist.VoltageSources.Add(en.Element);
 					}
 				}
 			}
@@ -458,8 +463,7 @@ namespace Circuit2
 			}
 			else
 			{
-				var vs = badMatrixIndex - nodeListCount;
-				element = elements.FirstOrDefault(en => en.volts.Contains(vs))?.Element;
+				element = netlist.VoltageSources[badMatrixIndex - nodeListCount];
 			}
 			ReportError("Singular matrix!", element);
 		}
@@ -582,13 +586,7 @@ namespace Circuit2
 						else
 						{
 							var vs = j - nodeListCount;
-							foreach (var en in elements)
-							{
-								if (en.volts.Contains(vs))
-								{
-									en.Element.SetCurrent(vs, res);
-								}
-							}
+							netlist.VoltageSources[vs].SetCurrent(vs, res);
 						}
 					}
 					if (!circuitNonLinear)
