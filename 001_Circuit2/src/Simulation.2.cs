@@ -86,9 +86,9 @@ namespace Circuit2
 		double wallStartSimTime;
 
 		/// <summary>
-		/// The element being stamped, whose branches AddBranch adds.
+		/// The element being stamped, with its nets, whose branches AddBranch adds.
 		/// </summary>
-		CircuitElement stamping;
+		ElementNets stamping;
 
 		/// <summary>
 		/// A branch of the element being stamped joins the two nets: its conductance is stamped
@@ -96,14 +96,14 @@ namespace Circuit2
 		/// </summary>
 		public void AddBranch(int n1, int n2)
 		{
-			StampConductance(n1, n2, stamping?.Conductance ?? MinimumBranchConductance);
+			StampConductance(n1, n2, stamping?.Element.Conductance ?? MinimumBranchConductance);
 		}
 
 		/// <summary>
 		/// The elements whose sources take their value again every step, and whether their stamps
 		/// are being run again for it.
 		/// </summary>
-		readonly System.Collections.Generic.List<CircuitElement> restamped = new System.Collections.Generic.List<CircuitElement>();
+		readonly System.Collections.Generic.List<ElementNets> restamped = new System.Collections.Generic.List<ElementNets>();
 		bool restamping;
 
 		/// <summary>
@@ -135,12 +135,9 @@ namespace Circuit2
 			restamping = true;
 			try
 			{
-				foreach (var en in elements)
+				foreach (var en in restamped)
 				{
-					if (restamped.Contains(en.Element))
-					{
-						en.Element.Stamp(this, en.nets, en.volts);
-					}
+					en.Element.Stamp(this, en.nets, en.volts);
 				}
 			}
 			finally

@@ -400,7 +400,7 @@ namespace Circuit2
 				foreach (var en in elements)
 				{
 					en.Element.ClearSimulatorError();
-					stamping = en.Element;
+					stamping = en;
 					// A wire finds its nets on the ports at its ends.
 					en.Element.Stamp(this, en.Element is Connection ? null : en.nets, en.volts);
 				}
