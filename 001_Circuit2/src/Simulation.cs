@@ -382,6 +382,7 @@ namespace Circuit2
 				circuitMatrixFullSize = circuitMatrixSize = nodeListCount + netlist.VoltageSourceCount;
 				_circuitMatrix = new double[circuitMatrixFullSize * circuitMatrixFullSize];
 				_circuitRightSide = new double[circuitMatrixFullSize];
+				lastRightSide = new double[circuitMatrixFullSize];
 				circuitPermute = new int[circuitMatrixFullSize];
 				circuitRowInfo = new Circuit.RowInfo[circuitMatrixFullSize];
 				for (var i = 0; i < circuitMatrixFullSize; i++)
@@ -569,7 +570,7 @@ namespace Circuit2
 							return;
 						}
 					}
-					lastRightSide = (double[])_circuitRightSide.Clone();
+					Array.Copy(_circuitRightSide, lastRightSide, circuitMatrixFullSize);
 					lu_solve(_circuitMatrix, circuitMatrixFullSize, circuitPermute, _circuitRightSide);
 					for (var j = 0; j < circuitMatrixFullSize; j++)
 					{
