@@ -146,8 +146,8 @@ namespace Circuit2.Model
             if (cam == null || circuit == null)
                 return;
             var bounds = circuit.Bounds;
-            var size = Math.Max ((bounds.Max - bounds.Min).Length, 4);
-            var center = (bounds.Min + bounds.Max) / 2;
+            var size = Math.Max (bounds.Size.Length, 4);
+            var center = bounds.Center;
             var dir = SCNVector3.Normalize (new SCNVector3 (0, 1, 1));
             LookAt (cam, center + dir * size * 1.5f, center);
             ViewZoomed = false;

@@ -146,18 +146,14 @@ namespace Circuit2.UI
         }
 
         /// <summary>
-        /// The middle of the selected parts, and the box around them.
+        /// The box around the selected parts; null while none is selected.
         /// </summary>
-        public bool GetSelectionBounds (out SCNVector3 min, out SCNVector3 max)
+        Geometry.Box3? SelectionBounds ()
         {
-            min = max = SCNVector3.Zero;
             var selected = Circuit?.SelectedElements;
             if (selected == null || selected.Length == 0)
-                return false;
-            var boxes = selected.Select (x => x.Bounds).ToArray ();
-            min = new SCNVector3 (boxes.Min (b => b.Min.X), boxes.Min (b => b.Min.Y), boxes.Min (b => b.Min.Z));
-            max = new SCNVector3 (boxes.Max (b => b.Max.X), boxes.Max (b => b.Max.Y), boxes.Max (b => b.Max.Z));
-            return true;
+                return null;
+            return new Geometry.Box3 (selected.Select (x => x.Bounds));
         }
 
         /// <summary>
@@ -169,11 +165,12 @@ namespace Circuit2.UI
             var hand = SelectionHandView;
             if (hand == null)
                 return;
-            if (SceneView == null || !GetSelectionBounds (out var min, out var max)) {
+            var box = SceneView == null ? null : SelectionBounds ();
+            if (box == null) {
                 hand.Hidden = true;
                 return;
             }
-            var p = SceneView.ProjectPoint ((min + max) / 2);
+            var p = SceneView.ProjectPoint (box.Value.Center);
             hand.Center = new CGPoint (p.X, p.Y);
             hand.Hidden = false;
         }
@@ -185,15 +182,7 @@ namespace Circuit2.UI
         {
             if (camNode == null)
                 return 0;
-            SCNVector3 center;
-            if (GetSelectionBounds (out var min, out var max))
-                center = (min + max) / 2;
-            else if (Circuit != null) {
-                var b = Circuit.Bounds;
-                center = (b.Min + b.Max) / 2;
-            }
-            else
-                center = SCNVector3.Zero;
+            var center = (SelectionBounds () ?? Circuit?.Bounds)?.Center ?? SCNVector3.Zero;
             return (camNode.WorldPosition - center).Length;
         }
 
