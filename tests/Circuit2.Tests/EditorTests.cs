@@ -41,11 +41,7 @@ namespace Circuit2.Tests
 			view.TouchesEnded (set, new UIEvent (set));
 		}
 
-		static CGPoint OnScreen (SCNView view, SCNVector3 world)
-		{
-			var p = view.ProjectPoint (world);
-			return new CGPoint (p.X, p.Y);
-		}
+		static CGPoint OnScreen (SCNView view, SCNVector3 world) => view.ProjectPoint (world).ToCGPoint ();
 
 		[Fact]
 		public void APickedDocumentIsShownInTheEditorAndSimulatesUnderTheRenderer ()
@@ -197,8 +193,7 @@ namespace Circuit2.Tests
 				var item = Await (() => library.View.GetSubviews<SCNView> ().Single ().Scene.RootNode.ChildNodes.FirstOrDefault (n => n.Camera == null));
 				OnMain (() => {
 					var sceneView = library.View.GetSubviews<SCNView> ().Single ();
-					var p = sceneView.ProjectPoint (item.WorldPosition);
-					library.View.GestureRecognizers.OfType<UITapGestureRecognizer> ().First ().Tap (sceneView.ConvertPointToView (new CGPoint (p.X, p.Y), library.View));
+					library.View.GestureRecognizers.OfType<UITapGestureRecognizer> ().First ().Tap (sceneView.ConvertPointToView (OnScreen (sceneView, item.WorldPosition), library.View));
 					return 0;
 				});
 				var part = Await (() => editor.Circuit.Children.FirstOrDefault ());

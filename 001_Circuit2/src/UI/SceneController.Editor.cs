@@ -170,8 +170,7 @@ namespace Circuit2.UI
                 hand.Hidden = true;
                 return;
             }
-            var p = SceneView.ProjectPoint (box.Value.Center);
-            hand.Center = new CGPoint (p.X, p.Y);
+            hand.Center = SceneView.ProjectPoint (box.Value.Center).ToCGPoint ();
             hand.Hidden = false;
         }
 
