@@ -19,13 +19,11 @@ namespace Circuit2.UI
 		/// </summary>
 		ItemInstance ItemAt(SCNView sceneView, CoreGraphics.CGPoint point)
 		{
-			var near = sceneView.UnprojectPoint(new SCNVector3((float)point.X, (float)point.Y, 0));
-			var far = sceneView.UnprojectPoint(new SCNVector3((float)point.X, (float)point.Y, 1));
-			if (instances == null || near.Y == far.Y)
+			var p = SceneController.PointOnLevel(sceneView, point, 0);
+			if (instances == null || p == null)
 				return null;
-			var p = near + (far - near) * (near.Y / (near.Y - far.Y));
 			var half = lastThumbSize * lastMmpp / 2;
-			return instances.FirstOrDefault((wat) => System.Math.Abs(wat.LayoutNode.Position.X - p.X) <= half && System.Math.Abs(wat.LayoutNode.Position.Z - p.Z) <= half);
+			return instances.FirstOrDefault((wat) => System.Math.Abs(wat.LayoutNode.Position.X - p.Value.X) <= half && System.Math.Abs(wat.LayoutNode.Position.Z - p.Value.Z) <= half);
 		}
 
 		private partial class LibrarySceneView
