@@ -454,7 +454,7 @@ namespace Foundation
 				return;
 			var u = undos.Pop ();
 			IsUndoing = true;
-			try { Perform (u.target, u.selector, u.arg); SetActionName (u.name); }
+			try { Send (u.target, u.selector, u.arg); SetActionName (u.name); }
 			finally { IsUndoing = false; }
 		}
 
@@ -464,7 +464,7 @@ namespace Foundation
 				return;
 			var r = redos.Pop ();
 			IsRedoing = true;
-			try { Perform (r.target, r.selector, r.arg); SetActionName (r.name); }
+			try { Send (r.target, r.selector, r.arg); SetActionName (r.name); }
 			finally { IsRedoing = false; }
 		}
 
@@ -472,13 +472,6 @@ namespace Foundation
 		{
 			undos.Clear ();
 			redos.Clear ();
-		}
-
-		static void Perform (NSObject target, ObjCRuntime.Selector selector, NSObject arg)
-		{
-			var m = target.GetType ().GetMethods (System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
-				.FirstOrDefault (x => x.GetCustomAttributes (typeof (ExportAttribute), true).Cast<ExportAttribute> ().Any (e => e.Selector == selector.Name));
-			m?.Invoke (m.IsStatic ? null : target, m.GetParameters ().Length == 0 ? null : new object[] { arg });
 		}
 	}
 
