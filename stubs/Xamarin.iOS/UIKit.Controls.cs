@@ -417,11 +417,8 @@ namespace UIKit
 	public class UIPanGestureRecognizer : UIGestureRecognizer
 	{
 		readonly Action<UIPanGestureRecognizer> action;
-		CGPoint location;
 
 		public UIPanGestureRecognizer (Action<UIPanGestureRecognizer> action) { this.action = action; }
-
-		public override CGPoint LocationInView (UIView view) => view == null || View == null ? location : view.ConvertPointFromView (location, View);
 
 		/// <summary>What a finger dragging over the view does: the recognizer goes through the state with the point, given in its view.</summary>
 		public void Pan (UIGestureRecognizerState state, CGPoint locationInView)

@@ -260,7 +260,10 @@ namespace UIKit
 
 		public bool Enabled { get; set; } = true;
 
-		public virtual CGPoint LocationInView (UIView view) => CGPoint.Empty;
+		/// <summary>Where the gesture is, in the recognizer's view.</summary>
+		internal CGPoint location;
+
+		public CGPoint LocationInView (UIView view) => view == null || View == null ? location : view.ConvertPointFromView (location, View);
 	}
 
 	public enum UIGestureRecognizerState { Possible, Began, Changed, Ended, Cancelled, Failed, Recognized = Ended }
@@ -275,10 +278,6 @@ namespace UIKit
 		public UITapGestureRecognizer (Action<UITapGestureRecognizer> action) { typedAction = action; }
 
 		public nuint NumberOfTapsRequired { get; set; } = 1;
-
-		CGPoint location;
-
-		public override CGPoint LocationInView (UIView view) => view == null || View == null ? location : view.ConvertPointFromView (location, View);
 
 		/// <summary>What a recognised tap at the point (in the recognizer's view) does: the recognizer ends and tells its action.</summary>
 		public void Tap (CGPoint locationInView)
