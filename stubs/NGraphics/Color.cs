@@ -14,15 +14,8 @@ namespace NGraphics
 		public Color (double r, double g, double b, double a = 1) { R = r; G = g; B = b; A = a; }
 
 		/// <summary>Hue, saturation and brightness from 0 to 1.</summary>
-		public static Color FromHSB (double hue, double saturation, double brightness, double alpha = 1)
-		{
-			var h = (hue - Math.Floor (hue)) * 6;
-			var i = (int) Math.Floor (h);
-			var f = h - i;
-			var (v, p, q, t) = (brightness, brightness * (1 - saturation), brightness * (1 - saturation * f), brightness * (1 - saturation * (1 - f)));
-			var (r, g, b) = i switch { 0 => (v, t, p), 1 => (q, v, p), 2 => (p, v, t), 3 => (p, q, v), 4 => (t, p, v), _ => (v, p, q) };
-			return new Color (r, g, b, alpha);
-		}
+		public static Color FromHSB (double hue, double saturation, double brightness, double alpha = 1) =>
+			UIKit.UIColor.FromHSBA (hue, saturation, brightness, alpha).ToNGColor ();
 
 		/// <summary>Reads "#RRGGBB" or "#RRGGBBAA", or three or four components from 0 to 1 after any words.</summary>
 		public static bool TryParse (string s, out Color color)
