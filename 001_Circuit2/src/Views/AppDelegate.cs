@@ -90,8 +90,8 @@ namespace Circuit2.Views
 
         void OpenLastDocument ()
         {
-            // The editor remembers the open document as bookmark data under "OpenedUrlBookmarkData".
-            var bookmark = NSUserDefaults.StandardUserDefaults.ValueForKey (new NSString ("OpenedUrlBookmarkData")) as NSData;
+            // The editor remembers the open document as bookmark data under its key.
+            var bookmark = NSUserDefaults.StandardUserDefaults.ValueForKey (new NSString (EditorViewController.OpenedUrlBookmarkDataKey)) as NSData;
             var lastDocPath = bookmark == null ? null : NSUrl.FromBookmarkData (bookmark, NSUrlBookmarkResolutionOptions.WithoutUI, null, out _, out _)?.Path;
             if (lastDocPath != null) {
                 DocumentsBrowserDelegate.PresentDocument (docBrowser, NSUrl.FromFilename (lastDocPath));
