@@ -15,10 +15,17 @@ namespace Circuit2
         readonly AVAudioEngine engine = new AVAudioEngine ();
         readonly AVAudioPlayerNode node = new AVAudioPlayerNode ();
 
-        public void Prepare ()
+        /// <summary>
+        /// The player feeds the engine's mixer, joined once when the output is made.
+        /// </summary>
+        public AudioOutput ()
         {
             engine.AttachNode (node);
             engine.Connect (node, engine.MainMixerNode, null);
+        }
+
+        public void Prepare ()
+        {
             engine.Prepare ();
         }
 
