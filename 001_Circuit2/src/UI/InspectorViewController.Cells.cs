@@ -6,6 +6,26 @@ namespace Circuit2.UI
 {
 	public partial class InspectorViewController
 	{
+		abstract partial class InspectorCell
+		{
+			/// <summary>
+			/// A label right of the name that shows the value, and shows it again as it changes.
+			/// </summary>
+			protected UILabel AddValueLabel(UIFont font)
+			{
+				var label = new UILabel
+				{
+					TextColor = UIColor.White,
+					Font = font,
+					Frame = new CGRect(nameLabel.Frame.Right + 8, 0, 0, Frame.Height),
+					Text = editInfo.StringValue,
+				};
+				AddSubview(label);
+				editInfo.ValueUpdated += (s, e) => label.Text = editInfo.StringValue;
+				return label;
+			}
+		}
+
 		/// <summary>
 		/// A value beside its name.
 		/// </summary>
@@ -13,18 +33,8 @@ namespace Circuit2.UI
 		{
 			public ValueCell(EditInfo editInfo, double scale) : base(editInfo, scale)
 			{
-				valueLabel = new UILabel
-				{
-					TextColor = UIColor.White,
-					Font = ControlPanel.LabelFont,
-					Frame = new CGRect(nameLabel.Frame.Right + 8, 0, 0, Frame.Height),
-				};
-				AddSubview(valueLabel);
-				ShowValue();
-				editInfo.ValueUpdated += (s, e) => ShowValue();
+				valueLabel = AddValueLabel(ControlPanel.LabelFont);
 			}
-
-			void ShowValue() => valueLabel.Text = editInfo.StringValue;
 		}
 
 		/// <summary>
@@ -34,18 +44,8 @@ namespace Circuit2.UI
 		{
 			public EditorCell(EditInfo editInfo, double scale) : base(editInfo, scale)
 			{
-				valueLabel = new UILabel
-				{
-					TextColor = UIColor.White,
-					Font = UIFont.FromName(EditorFontName, ControlPanel.LabelFont.PointSize),
-					Frame = new CGRect(nameLabel.Frame.Right + 8, 0, 0, Frame.Height),
-				};
-				AddSubview(valueLabel);
-				ShowValue();
-				editInfo.ValueUpdated += (s, e) => ShowValue();
+				valueLabel = AddValueLabel(UIFont.FromName(EditorFontName, ControlPanel.LabelFont.PointSize));
 			}
-
-			void ShowValue() => valueLabel.Text = editInfo.StringValue;
 		}
 	}
 }

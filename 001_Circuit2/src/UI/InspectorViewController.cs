@@ -128,7 +128,7 @@ namespace Circuit2.UI
 			});
 		}
 		
-		abstract class InspectorCell : UIView
+		abstract partial class InspectorCell : UIView
 		{
 			protected readonly EditInfo editInfo;
 			protected readonly UILabel nameLabel;
