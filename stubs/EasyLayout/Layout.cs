@@ -13,9 +13,9 @@ namespace EasyLayout
 {
 	public static class Layout
 	{
-		public static nfloat GetCenterX (this CGRect rect) => rect.X + rect.Width / 2;
+		public static nfloat GetCenterX (this CGRect rect) => rect.GetMidX ();
 
-		public static nfloat GetCenterY (this CGRect rect) => rect.Y + rect.Height / 2;
+		public static nfloat GetCenterY (this CGRect rect) => rect.GetMidY ();
 
 		public static NSLayoutConstraint[] ConstrainLayout (this UIView view, Expression<Func<bool>> constraints)
 		{

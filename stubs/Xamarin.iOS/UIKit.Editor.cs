@@ -308,7 +308,7 @@ namespace UIKit
 		public override UIResponder NextResponder => (UIResponder) ViewController ?? Superview;
 
 		public CGPoint Center {
-			get => new CGPoint (Frame.X + Frame.Width / 2, Frame.Y + Frame.Height / 2);
+			get => new CGPoint (Frame.GetMidX (), Frame.GetMidY ());
 			set => Frame = new CGRect (value.X - Frame.Width / 2, value.Y - Frame.Height / 2, Frame.Width, Frame.Height);
 		}
 

@@ -100,8 +100,8 @@ namespace UIKit
 			NSLayoutAttribute.Bottom => r.Bottom,
 			NSLayoutAttribute.Width => r.Width,
 			NSLayoutAttribute.Height => r.Height,
-			NSLayoutAttribute.CenterX => r.X + r.Width / 2,
-			NSLayoutAttribute.CenterY => r.Y + r.Height / 2,
+			NSLayoutAttribute.CenterX => r.GetMidX (),
+			NSLayoutAttribute.CenterY => r.GetMidY (),
 			_ => 0,
 		};
 
