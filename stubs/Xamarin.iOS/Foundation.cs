@@ -212,16 +212,16 @@ namespace Foundation
 
 	public enum NSRunLoopMode { Default, Common }
 
-	/// <summary>
-	/// The main run loop: actions posted to the main thread, timers, and the handlers registered for each
-	/// turn (the renderer ticks). <see cref="Run"/> runs it on the calling thread, which becomes the main thread.
-	/// </summary>
 	/// <summary>The thread the main loop runs on is the main thread; before the loop runs, any thread is.</summary>
 	public class NSThread : NSObject
 	{
 		public static bool IsMain => NSRunLoop.Main.IsMainOrNone;
 	}
 
+	/// <summary>
+	/// The main run loop: actions posted to the main thread, timers, and the handlers registered for each
+	/// turn (the renderer ticks). <see cref="Run"/> runs it on the calling thread, which becomes the main thread.
+	/// </summary>
 	public class NSRunLoop : NSObject
 	{
 		public static NSRunLoop Main { get; } = new NSRunLoop ();
