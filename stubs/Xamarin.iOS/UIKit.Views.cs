@@ -132,7 +132,7 @@ namespace UIKit
 
 	public enum NSLayoutAttribute { NoAttribute, Left, Right, Top, Bottom, Leading, Trailing, Width, Height, CenterX, CenterY, Baseline }
 
-	/// <summary>A constraint keeps what it says; nothing here solves the layout.</summary>
+	/// <summary>A constraint keeps what it says; the view that holds it places its descendants by it (ApplyConstraints).</summary>
 	public class NSLayoutConstraint : NSObject
 	{
 		public static NSLayoutConstraint Create (NSObject view1, NSLayoutAttribute attribute1, NSLayoutRelation relation, NSObject view2, NSLayoutAttribute attribute2, nfloat multiplier, nfloat constant) =>
