@@ -1,7 +1,6 @@
 // Stand-in for Apple's AVFoundation audio engine as Xamarin.iOS names it: the graph of nodes is kept,
 // no sound reaches a device.
 using System;
-using System.Collections.Generic;
 using Foundation;
 
 namespace AVFoundation
@@ -72,10 +71,8 @@ namespace AVFoundation
 
 		public void Play () => Playing = Engine?.Running == true;
 
-		/// <summary>The buffers scheduled, in order; none is played out, so none completes.</summary>
-		public List<AVAudioPcmBuffer> ScheduledBuffers { get; } = new List<AVAudioPcmBuffer> ();
-
-		public void ScheduleBuffer (AVAudioPcmBuffer buffer, Action completionHandler) => ScheduledBuffers.Add (buffer);
+		/// <summary>No sound reaches a device: the buffer is let go unplayed, so none completes.</summary>
+		public void ScheduleBuffer (AVAudioPcmBuffer buffer, Action completionHandler) { }
 
 		public void Stop () => Playing = false;
 	}
