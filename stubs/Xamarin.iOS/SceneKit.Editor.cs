@@ -164,11 +164,9 @@ namespace SceneKit
 	{
 		public SCNDebugOptions DebugOptions { get; set; }
 
-		SCNNode Eye => PointOfView ?? Scene?.RootNode.ChildNodes.FirstOrDefault (n => n.Camera != null);
-
 		public SCNVector3 ProjectPoint (SCNVector3 point)
 		{
-			var eye = Eye;
+			var eye = PointOfView;
 			if (eye == null)
 				return SCNVector3.Zero;
 			var cam = eye.Camera ?? new SCNCamera ();
@@ -192,7 +190,7 @@ namespace SceneKit
 
 		public SCNVector3 UnprojectPoint (SCNVector3 point)
 		{
-			var eye = Eye;
+			var eye = PointOfView;
 			if (eye == null)
 				return SCNVector3.Zero;
 			var cam = eye.Camera ?? new SCNCamera ();
@@ -215,7 +213,7 @@ namespace SceneKit
 		/// <summary>What lies under the view point, nearest first.</summary>
 		public SCNHitTestResult[] HitTest (CGPoint point, SCNHitTestOptions options)
 		{
-			if (Scene == null || Eye == null)
+			if (Scene == null || PointOfView == null)
 				return new SCNHitTestResult[0];
 			var near = UnprojectPoint (new SCNVector3 ((float) point.X, (float) point.Y, 0));
 			var far = UnprojectPoint (new SCNVector3 ((float) point.X, (float) point.Y, 1));
