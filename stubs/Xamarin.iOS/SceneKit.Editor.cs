@@ -98,15 +98,16 @@ namespace SceneKit
 				return;
 			SCNVector3 min = SCNVector3.Zero, max = SCNVector3.Zero;
 			if (node.Geometry != null && node.GetBoundingBox (ref min, ref max)) {
-				var toLocal = SCNMatrix4.Invert (node.WorldTransform);
+				var toWorld = node.WorldTransform;
+				var toLocal = SCNMatrix4.Invert (toWorld);
 				var o = SCNVector3.TransformPosition (origin, toLocal);
 				var d = SCNVector3.TransformVector (direction, toLocal);
 				if (RayBox (o, d, min, max, out var tl, out var normal)) {
 					var local = o + d * tl;
-					var world = SCNVector3.TransformPosition (local, node.WorldTransform);
+					var world = SCNVector3.TransformPosition (local, toWorld);
 					var t = (world - origin).Length;
 					if (t <= maxDistance) {
-						var wn = SCNVector3.TransformVector (normal, node.WorldTransform);
+						var wn = SCNVector3.TransformVector (normal, toWorld);
 						hits.Add ((t, new SCNHitTestResult {
 							Node = node, WorldCoordinates = world, LocalCoordinates = local,
 							LocalNormal = normal, WorldNormal = wn.Length > 0 ? wn / wn.Length : wn,
