@@ -19,7 +19,7 @@ namespace Circuit2.Elements.Audio
         {
             resistance = 1;
             frequency = 1000;
-            SetPorts();
+            SetPorts(out anode, out cathode);
         }
 
         [Inspector(Units = "Ω", Min = 1, Max = 10000)]
@@ -55,16 +55,6 @@ namespace Circuit2.Elements.Audio
 
         Port anode, cathode;
         double resistance, frequency;
-
-        /// <summary>
-        /// The leads come out of the bottom, either side of the middle.
-        /// </summary>
-        void SetPorts()
-        {
-            anode = new Port(Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
-            cathode = new Port(-Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
-            SetPorts(new[] { anode, cathode });
-        }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void UpdateGeometry()
@@ -157,7 +147,7 @@ namespace Circuit2.Elements.Audio
         public Speaker()
         {
             impedance = 10;
-            SetPorts();
+            SetPorts(out anode, out cathode);
         }
 
         [Inspector(Units = "Ω", Min = 1, Max = 10000)]
@@ -188,13 +178,6 @@ namespace Circuit2.Elements.Audio
 
         Port anode, cathode;
         double impedance;
-
-        void SetPorts()
-        {
-            anode = new Port(Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
-            cathode = new Port(-Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
-            SetPorts(new[] { anode, cathode });
-        }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected override void UpdateGeometry()
@@ -282,6 +265,16 @@ namespace Circuit2.Elements.Audio
         /// is a millimetre.
         /// </summary>
         protected readonly double Width = 12, Height = 9, pointToPositionScale = Global.mm;
+
+        /// <summary>
+        /// The leads come out of the bottom, either side of the middle.
+        /// </summary>
+        protected void SetPorts(out Port anode, out Port cathode)
+        {
+            anode = new Port(Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
+            cathode = new Port(-Width * pointToPositionScale / 4, -Height * pointToPositionScale / 2, 0);
+            SetPorts(new[] { anode, cathode });
+        }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public override void Mutate(Random random)
