@@ -21,19 +21,21 @@ namespace Circuit2.FileFormats
 		}
 
 		/// <summary>
-		/// The board file becomes one board, which keeps it. It is read once here, so a file that
-		/// cannot be read fails the import: one that is no XML is a binary board of EAGLE before 6.
+		/// The board file becomes one board, which keeps it. It is read here, into the boards' cache
+		/// of read files, so a file that cannot be read fails the import: one that is no XML is a
+		/// binary board of EAGLE before 6.
 		/// </summary>
 		[MethodImpl (MethodImplOptions.NoInlining)]
 		public override Task<Element[]> CreateElementsAsync (Elements.Circuit circuit, string fileName, byte[] data)
 		{
+			var file = new FileData { FileName = fileName, Bytes = data };
 			try {
-				new EagleXDocumentReader (new MemoryStream (data)).Read ();
+				_ = EagleBoard.readerCache[file];
 			}
 			catch (XmlException) {
 				new EagleBinaryReader (new MemoryStream (data)).Read ();
 			}
-			return Task.FromResult (new Element[] { new EagleBoard { Name = Path.GetFileNameWithoutExtension (fileName), File = new FileData { FileName = fileName, Bytes = data } } });
+			return Task.FromResult (new Element[] { new EagleBoard { Name = Path.GetFileNameWithoutExtension (fileName), File = file } });
 		}
 	}
 }

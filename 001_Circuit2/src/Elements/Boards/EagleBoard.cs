@@ -32,7 +32,7 @@ namespace Circuit2.Elements.Boards
 		/// <summary>
 		/// Each file is parsed once.
 		/// </summary>
-		static readonly Utilities.Cache<FileData, EagleFile> readerCache = new Utilities.Cache<FileData, EagleFile>(f => new EagleXDocumentReader(new System.IO.MemoryStream(f.Bytes)).Read());
+		internal static readonly Utilities.Cache<FileData, EagleFile> readerCache = new Utilities.Cache<FileData, EagleFile>(f => new EagleXDocumentReader(new System.IO.MemoryStream(f.Bytes)).Read());
 
 		public FileData File
 		{
