@@ -51,7 +51,7 @@ namespace Circuit2.FileFormats.Urdf
 			foreach (var link in xdocument.Root.Elements (ns + "link")) {
 				var visual = link.Element (ns + "visual");
 				var g = visual?.Element (ns + "geometry")?.Elements ().FirstOrDefault ();
-				Func<string, double[]> numbers = a => (g.Attribute (a)?.Value ?? "").Split (WS, StringSplitOptions.RemoveEmptyEntries).Select (x => double.Parse (x, CultureInfo.InvariantCulture) * 1000 * Global.mm).ToArray ();
+				Func<string, double[]> numbers = a => Numbers (g.Attribute (a)?.Value ?? "").Select (x => x * 1000 * Global.mm).ToArray ();
 				Solid solid = g?.Name.LocalName switch {
 					"box" => new BoxSolid { Width = numbers ("size")[0], Depth = numbers ("size")[1], Height = numbers ("size")[2] },
 					"cylinder" => new CylinderSolid { Radius = numbers ("radius")[0], Length = numbers ("length")[0] },
