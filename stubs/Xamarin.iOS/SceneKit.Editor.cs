@@ -98,15 +98,16 @@ namespace SceneKit
 				return;
 			SCNVector3 min = SCNVector3.Zero, max = SCNVector3.Zero;
 			if (node.Geometry != null && node.GetBoundingBox (ref min, ref max)) {
-				var toLocal = SCNMatrix4.Invert (node.WorldTransform);
+				var toWorld = node.WorldTransform;
+				var toLocal = SCNMatrix4.Invert (toWorld);
 				var o = SCNVector3.TransformPosition (origin, toLocal);
 				var d = SCNVector3.TransformVector (direction, toLocal);
 				if (RayBox (o, d, min, max, out var tl, out var normal)) {
 					var local = o + d * tl;
-					var world = SCNVector3.TransformPosition (local, node.WorldTransform);
+					var world = SCNVector3.TransformPosition (local, toWorld);
 					var t = (world - origin).Length;
 					if (t <= maxDistance) {
-						var wn = SCNVector3.TransformVector (normal, node.WorldTransform);
+						var wn = SCNVector3.TransformVector (normal, toWorld);
 						hits.Add ((t, new SCNHitTestResult {
 							Node = node, WorldCoordinates = world, LocalCoordinates = local,
 							LocalNormal = normal, WorldNormal = wn.Length > 0 ? wn / wn.Length : wn,
@@ -164,11 +165,9 @@ namespace SceneKit
 	{
 		public SCNDebugOptions DebugOptions { get; set; }
 
-		SCNNode Eye => PointOfView ?? Scene?.RootNode.ChildNodes.FirstOrDefault (n => n.Camera != null);
-
 		public SCNVector3 ProjectPoint (SCNVector3 point)
 		{
-			var eye = Eye;
+			var eye = PointOfView;
 			if (eye == null)
 				return SCNVector3.Zero;
 			var cam = eye.Camera ?? new SCNCamera ();
@@ -192,7 +191,7 @@ namespace SceneKit
 
 		public SCNVector3 UnprojectPoint (SCNVector3 point)
 		{
-			var eye = Eye;
+			var eye = PointOfView;
 			if (eye == null)
 				return SCNVector3.Zero;
 			var cam = eye.Camera ?? new SCNCamera ();
@@ -215,7 +214,7 @@ namespace SceneKit
 		/// <summary>What lies under the view point, nearest first.</summary>
 		public SCNHitTestResult[] HitTest (CGPoint point, SCNHitTestOptions options)
 		{
-			if (Scene == null || Eye == null)
+			if (Scene == null || PointOfView == null)
 				return new SCNHitTestResult[0];
 			var near = UnprojectPoint (new SCNVector3 ((float) point.X, (float) point.Y, 0));
 			var far = UnprojectPoint (new SCNVector3 ((float) point.X, (float) point.Y, 1));
