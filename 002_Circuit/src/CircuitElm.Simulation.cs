@@ -220,9 +220,24 @@ namespace Circuit
     }
 
     /// <summary>
-    /// The element's edit entries, in the order setEditValue numbers them.
+    /// The element's edit entries, in the order setEditValue numbers them; each entry's ValueIndex
+    /// is its number there.
     /// </summary>
     public virtual IEnumerable<EditInfo> EditInfos => Enumerable.Empty<EditInfo>();
+
+    /// <summary>
+    /// Numbers the entries from 0 as this element's; a null stands for a number that takes no value.
+    /// </summary>
+    protected IEnumerable<EditInfo> Numbered(params EditInfo[] entries)
+    {
+      for (int n = 0; n < entries.Length; n++)
+        if (entries[n] != null)
+        {
+          entries[n].ValueIndex = n;
+          entries[n].Element = this;
+          yield return entries[n];
+        }
+    }
 
     #endregion
 

@@ -391,11 +391,11 @@ namespace Circuit
         public int IntegralValue { get { return (int)Math.Round(_value); } }
 
         /// <summary>
-        /// Sets the value as text
+        /// The value as text: what was typed, else the check box's state, the choice's item or the number.
         /// </summary>
         public string ValueText
         {
-            get { return textf != null ? textf.Text : _valueText; }
+            get { return textf != null ? textf.Text : _valueText ?? (checkbox != null ? checkbox.Checked.ToString() : Choice != null ? Choice.SelectedItem : Button == null ? _value.ToString(System.Globalization.CultureInfo.InvariantCulture) : null); }
             set
             {
                 // The text is kept as typed; a number in it, with or without an SI prefix such as

@@ -43,5 +43,13 @@ namespace Circuit.Tests
 			Assert.Equal (2, parts.Items.Single (i => i.Type == "WireElm").Count);
 			Assert.StartsWith ("<table><tr><td>1</td><td>GroundElm</td>", parts.Html);
 		}
+
+		[Fact]
+		public void PartsListKeepsResistances ()
+		{
+			var sim = Circuits.LoadDump ("r 0 0 0 32 0 1000\nr 16 0 16 32 0 1000\nr 32 0 32 32 0 1000\nr 48 0 48 32 0 2200\n");
+			var parts = new PartsList (sim.Elements);
+			Assert.Equal (new[] { "3 Resistance: 1000", "1 Resistance: 2200" }, parts.Items.Select (i => i.Count + " " + i.PropertiesString));
+		}
 	}
 }

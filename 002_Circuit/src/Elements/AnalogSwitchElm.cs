@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -147,6 +148,9 @@ namespace Circuit.Elements
             arr[0] = open ? Strings.Localize("switchOpen") : Strings.Localize("switchClosed");
             arr[1] = Strings.Localize("vd") + " = " + getVoltageDText(getVoltageDiff());
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("On resistance", r_on) { UnitText = CirSim.OhmString },
+            new EditInfo("Off resistance", r_off) { UnitText = CirSim.OhmString }, new EditInfo("Normally closed", (_flags & FLAG_INVERT) != 0));
 
         public override void setEditValue(int n, EditInfo ei)
         {

@@ -112,6 +112,11 @@ namespace Circuit.Elements
                     drawDots(g, pointList[i], pointList[(i + 1) % numPoints], curcount);
         }
 
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("DC", waveform == WaveForm.DC),
+            new EditInfo("Max voltage", maxVoltage) { UnitText = "V" }, new EditInfo("Frequency deviation", frequencyDeviation) { UnitText = "Hz" },
+            new EditInfo("Carrier frequency", carrierFrequency) { UnitText = "Hz" }, new EditInfo("Signal frequency", signalFrequency) { UnitText = "Hz" },
+            new EditInfo("Carrier amplitude", carrierAmplitude));
+
         public override void setEditValue(int n, EditInfo ei)
         {
             const double f = 2 * Math.PI;

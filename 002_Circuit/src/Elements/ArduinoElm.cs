@@ -681,6 +681,9 @@ namespace Circuit.Elements
                 arr[arr.Length - 1] = "console: " + last;
         }
 
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Code", code, ""), null, null,
+            new EditInfo("Show console", (_flags & FLAG_SHOW_CONSOLE) != 0), new EditInfo("3 V", (_flags & FLAG_3V) != 0));
+
         public override void setEditValue(int n, EditInfo ei)
         {
             switch (n)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using CrossGraphics;
 
@@ -144,6 +145,8 @@ namespace Circuit.Elements
             for (int i = 0; i < 7; i++)
                 outputs[i] = _outs[i];
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Common anode", (_flags & FLAG_COMMON_ANODE) != 0));
 
         public override void setEditValue(int n, EditInfo ei)
         {

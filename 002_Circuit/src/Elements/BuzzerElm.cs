@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using CrossGraphics;
 
@@ -127,6 +128,8 @@ namespace Circuit.Elements
             // Writes slot 2 and leaves slot 1 unset.
             arr[2] = Strings.Localize("frequency") + ": " + getUnitText(getFrequency(getVoltageDiff()), "Hz");
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered();
 
         public override void setEditValue(int n, EditInfo ei)
         {

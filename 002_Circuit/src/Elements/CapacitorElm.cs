@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using CrossGraphics;
 
@@ -353,6 +354,11 @@ namespace Circuit.Elements
             arr[3] = Strings.Localize("capacitance") + " = " + getUnitText(cap.Capacitance, "F");
             arr[4] = Strings.Localize("energy") + " = " + getUnitText(StoredEnergy, "J");
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Capacitance", Capacitance) { UnitText = "F" },
+            new EditInfo("Backward Euler", (_flags & FLAG_BACK_EULER) != 0), new EditInfo("Hide value", (_flags & FLAG_HIDE_VALUE) != 0),
+            new EditInfo("Non-polarized", (_flags & FLAG_NON_POLARIZED) != 0),
+            SizeWidth > 1 ? new EditInfo("Width", SizeWidth) : null, SizeHeight > 1 ? new EditInfo("Height", SizeHeight) : null);
 
         public override void setEditValue(int n, EditInfo ei)
         {

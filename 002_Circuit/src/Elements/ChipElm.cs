@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -752,6 +753,10 @@ public class CrystalOscillatorElm : CircuitElm
 		arr[8] = "Q = " + qualityFactor;
 	}
 
+	public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Shunt capacitance", shuntCapacitance) { UnitText = "F" },
+	    new EditInfo("Series frequency", seriesFrequency) { UnitText = "Hz" }, new EditInfo("Motion capacitance", motionCapacitance) { UnitText = "F" },
+	    new EditInfo("Quality factor", qualityFactor));
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override void setEditValue(int n, EditInfo ei) {
 		switch (n) {
@@ -1080,6 +1085,11 @@ public class DCMotorElm : CircuitElm
 		// Converts rad/s to rpm; 1047.2 rad/s shows as 10000.
 		arr[3] = $"{Strings.Localize("RPM")}: {_angularVel * 60 / (2 * Math.PI):F}";
 	}
+
+	public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Nominal voltage", _nomivalVoltage) { UnitText = "V" },
+	    new EditInfo("Free-running speed", _freeRunningRPM) { UnitText = "rpm" }, new EditInfo("Inertia", _inertia) { UnitText = "kg·m²" },
+	    new EditInfo("Stall torque", _stallTorqueOzIn) { UnitText = "oz·in" }, new EditInfo("Free-running current", _freeRunningCurrent) { UnitText = "A" },
+	    new EditInfo("Stall current", _stallCurrent) { UnitText = "A" });
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override void setEditValue(int n, EditInfo ei) {

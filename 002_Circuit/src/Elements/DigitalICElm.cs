@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Circuit.Elements {
     /// <summary>
@@ -97,6 +98,8 @@ namespace Circuit.Elements {
         /// Drops the first three characters of the name, the same prefix SetIC strips.
         /// </summary>
         public string ICTypeName => _ic.Name.Substring(3);
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Chip") { Choice = new Choice(ICTypes.Keys.ToArray()) { SelectedItem = ICTypeName } });
+
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)
                 // S6 mend: SetIC takes "IC " and the part number, not a type's full name.

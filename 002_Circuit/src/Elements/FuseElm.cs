@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements {
@@ -181,6 +182,9 @@ namespace Circuit.Elements {
                 arr[4] = "Vd=" + getVoltageText(Math.Abs(volts[0] - volts[1]));
             }
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Current rating", currentRating) { UnitText = "A" },
+            new EditInfo("Resistance", resistance) { UnitText = CirSim.OhmString }, new EditInfo("Internal resistance", internalResistance * 100) { IsPercentage = true });
 
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)

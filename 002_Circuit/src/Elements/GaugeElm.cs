@@ -432,6 +432,8 @@ namespace Circuit.Elements {
             arr[1] = "Y = " + getCurrentText(current);
         }
 
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Measure", (int)measure), new EditInfo("Style", style));
+
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 1) {
                 style = (int)ei.Value;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements {
@@ -61,6 +62,8 @@ namespace Circuit.Elements {
             // The chip and its pins, as every chip draws them.
             base.draw(g);
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Shortcut", needsShortcut));
 
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)

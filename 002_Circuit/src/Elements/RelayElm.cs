@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using CrossGraphics;
 using ErcPoint = Circuit.CircuitPoint;
 
@@ -656,6 +657,11 @@ namespace Circuit.Elements
 			         ? "Switch Resistance 2: " + (IsDT && !switchClosed ? Inf : OffResistance)
 			         : "Switch Resistance 2 = " + getUnitText(volts[3]/_switchCurrents[1], CirSim.OhmString);
 		}
+
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("On current", _onCurrent) { UnitText = "A" },
+			new EditInfo("On resistance", OnResistance) { UnitText = CirSim.OhmString }, new EditInfo("Nominal voltage", NominalVoltage) { UnitText = "V" },
+			new EditInfo("Off resistance", OffResistance) { UnitText = CirSim.OhmString }, new EditInfo("Coil resistance", CoilResistance) { UnitText = CirSim.OhmString },
+			new EditInfo("Coil inductance", CoilInductance) { UnitText = "H" }, new EditInfo("Flags", _flags), null, new EditInfo("Switches", NumSwitches));
 
 		/// <summary>
 		/// Edit indices: 0 current rating, 1 on resistance, 2 nominal voltage, 3 off resistance, 4

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -155,6 +156,8 @@ namespace Circuit.Elements
 			arr[3] = "P = " + getUnitText(getPower(), "W");
 			arr[4] = "R = " + getUnitText(resistance, CirSim.OhmString);
 		}
+
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Resistance", resistance) { UnitText = CirSim.OhmString });
 
 		public override void setEditValue(int n, EditInfo ei)
 		{

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Circuit.Elements {
     /// <summary>
@@ -68,6 +69,8 @@ namespace Circuit.Elements {
                 pins[1].State = (false);
             }
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Reset pin", HasReset), null, new EditInfo("Falling edge", FallingEdge));
 
         public override void setEditValue(int n, EditInfo ei) {
             // Edit index 1 is ignored; index 2 sets the edge mode.

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 
 namespace Circuit.Elements {
@@ -72,6 +73,8 @@ namespace Circuit.Elements {
                 pins[1].State = (false);
             }
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Falling edge", FallingEdge));
 
         public override void setEditValue(int n, EditInfo ei) {
             if (n != 0)

@@ -181,6 +181,8 @@ namespace Circuit.Elements
 			g.DrawLine(Colors.White, new CircuitPoint(0,0), new CircuitPoint(1,1));
 		}
 
+		public override IEnumerable<EditInfo> EditInfos => Numbered(null, new EditInfo("Common anode", _flags.HasFlag(FLAG_COMMON_ANODE)));
+
 		public override void setEditValue(int n, EditInfo ei)
 		{
 			// Index 1 is the common-anode checkbox. All other indices go to the chip base.

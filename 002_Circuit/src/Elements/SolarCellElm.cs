@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -183,6 +184,10 @@ namespace Circuit.Elements
 			arr[2] = "I = " + getCurrentText(current);
 			arr[3] = "P = " + getUnitText(getPower(), "W");
 		}
+
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Open-circuit voltage", _voc) { UnitText = "V" },
+			new EditInfo("Light current", _ish) { UnitText = "A" }, new EditInfo("Shunt resistance", _rsh) { UnitText = CirSim.OhmString },
+			new EditInfo("Series resistance", _rs) { UnitText = CirSim.OhmString }, new EditInfo("Diode forward drop", _dForwardDrop) { UnitText = "V" });
 
 		/// <summary>
 		/// Edit indices: 0 Voc, 1 light current, 2 shunt resistance, 3 series resistance, 4 diode

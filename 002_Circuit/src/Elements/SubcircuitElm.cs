@@ -447,6 +447,8 @@ namespace Circuit.Elements
 			}
 		}
 
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Label", _pathLabel ?? "", ""));
+
 		public override void setEditValue(int n, EditInfo ei)
 		{
 			// Index 0 stores the text as the path label unless it equals Name. Other indices show

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -116,6 +117,9 @@ namespace Circuit.Elements
             // Positions 0 and 1 measure against node 1; higher positions measure against node 2.
             arr[5] = "Vd = " + getVoltageText(volts[0] - volts[position < 2 ? 1 : 2]);
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Resistance", resistance) { UnitText = CirSim.OhmString },
+            new EditInfo("Short", _flags.HasFlag(FLAG_SHORT)), new EditInfo("Name", _switchName, ""));
 
         public override void setEditValue(int n, EditInfo ei)
         {

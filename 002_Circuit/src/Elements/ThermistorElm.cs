@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -116,6 +117,9 @@ namespace Circuit.Elements
 			arr[4] = "R = " + getUnitText(resistance, CirSim.OhmString);
 			arr[5] = "P = " + getUnitText(getPower(), "W");
 		}
+
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("a", _a), new EditInfo("b", _b), new EditInfo("c", _c),
+			new EditInfo("Temperature", _t) { UnitText = CirSim.DegreesString + "C" });
 
 		/// <summary>
 		/// Indices: 0 a, 1 b, 2 c, 3 temperature. a, b and the temperature are raised to at least

@@ -2,6 +2,7 @@ using CrossGraphics;
 using System;
 using System.Linq;
 using System.Numerics;
+using System.Collections.Generic;
 
 namespace Circuit.Elements  {
 	/// <summary>
@@ -229,6 +230,12 @@ namespace Circuit.Elements  {
         }
 
         public abstract string RmsUnits { get; }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Frequency", frequency) { UnitText = "Hz" },
+            new EditInfo("Waveform") { Choice = new Choice("DC", "AC", "Square", "Triangle", "Sawtooth", "Pulse", "Dependent") { SelectedIndex = waveform } },
+            new EditInfo("Max value", maxValue) { UnitText = RmsUnits }, new EditInfo("Bias", bias) { UnitText = RmsUnits },
+            new EditInfo("Phase shift", phaseShift) { UnitText = "rad" }, new EditInfo("Duty cycle", dutyCycle),
+            new EditInfo("Expression", dependentType == DEP_EXPONENT ? Strings.Localizer.Localize("Exponent") : _customExpressionText ?? "", ""));
 
         /// <summary>
         /// Edit slots are 0 frequency, 1 waveform, 2 max value, 3 bias, 4 phase shift, 5 duty cycle

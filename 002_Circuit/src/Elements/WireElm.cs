@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements  {
@@ -179,6 +180,8 @@ namespace Circuit.Elements  {
             arr[3] = Strings.Localizer.LocalizeAndFormatUnit("I = @1 A", getCurrentText(getCurrent()));
             arr[4] = Strings.Localizer.LocalizeAndFormatUnit("V = @1 V", getVoltageText(volts[0])); 
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Show current", amj));
 
         /// <summary>
         /// Only slot 0 is editable. It sets auto-routing, which also makes the wire's polarity
