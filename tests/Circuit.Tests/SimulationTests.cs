@@ -47,6 +47,19 @@ namespace Circuit.Tests
 		}
 
 		[Fact]
+		public void DependentSourceKeepsItsFormulaInTheDump ()
+		{
+			var sim = Load ("$ 0 1e-6 10 1 50\nv 0 64 0 0 0 6 40 1 0 0 0.5\nr 0 0 0 64 0 1000\n");
+			var v = sim.Elements.OfType<VoltageElm> ().Single ();
+			var formula = v.EditInfos.Single (e => e.ValueIndex == 6);
+			formula.textf.Text = "2000*t+0.5";
+			v.setEditValue (6, formula);
+			var again = Load (sim.DumpCircuit (false));
+			Run (again, 1e-3);
+			Assert.Equal (2.5, Math.Abs (again.Elements.OfType<VoltageElm> ().Single ().getVoltageDiff ()), 2);
+		}
+
+		[Fact]
 		public void SourceLoopIsReportedNotCrashedOn ()
 		{
 			var errors = new List<string> ();

@@ -41,8 +41,8 @@ namespace Circuit.Elements  {
         protected CircuitPointD _innerPoint1, _innerPoint2;
 
 		/// <summary>
-		/// Reads the waveform, frequency, amplitude, bias, phase shift and duty cycle; a new source
-		/// is 5 V DC.
+		/// Reads the waveform, frequency, amplitude, bias, phase shift and duty cycle, then the
+		/// dependent type and formula where given; a new source is 5 V DC.
 		/// </summary>
 		protected WaveformElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
 			maxValue = 5;
@@ -55,6 +55,10 @@ namespace Circuit.Elements  {
 				bias = st.nextDouble();
 				phaseShift = st.nextDouble();
 				dutyCycle = st.nextDouble();
+				if (st.hasMoreTokens()) {
+					dependentType = st.nextInt();
+					_customExpressionText = undumpText(st.nextToken());
+				}
 			}
 		}
 
@@ -81,7 +85,7 @@ namespace Circuit.Elements  {
 			public int WaveForm { set => _source.waveform = value; }
 		}
 
-		public override string dump() => base.dump() + " " + waveform + " " + dumpValue(frequency) + " " + dumpValue(maxValue) + " " + dumpValue(bias) + " " + dumpValue(phaseShift) + " " + dumpValue(dutyCycle);
+		public override string dump() => base.dump() + " " + waveform + " " + dumpValue(frequency) + " " + dumpValue(maxValue) + " " + dumpValue(bias) + " " + dumpValue(phaseShift) + " " + dumpValue(dutyCycle) + " " + dependentType + " " + dumpText(_customExpressionText);
 		
         /// <summary>
         /// A dependent waveform counts as DC only when a dependent type is set.
