@@ -831,7 +831,7 @@ namespace Circuit
             int n = st.nextInt();
             var tracks = new List<ScopeTrack>();
             for (int i = 0; i != n; i++) {
-                var fields = st.nextToken().Split(',');
+                var fields = ScopeTrack.SplitDump(st.nextToken());
                 var track = new ScopeTrack(this, Expression.Parse(fields[0], inv, elms), ScopeTrackRetentionPolicy.Retain);
                 tracks.Add(track);
                 _tracks = tracks.ToArray();

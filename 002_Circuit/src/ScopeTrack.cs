@@ -198,15 +198,21 @@ public class ScopeTrack
 
 	private static readonly Font frequencyValueFont;
 
+	/// <summary>
+	/// The fields of a track's dump: split at its commas, less those inside parentheses, which
+	/// part a function's arguments in the expression.
+	/// </summary>
+	internal static string[] SplitDump(string dump) => System.Text.RegularExpressions.Regex.Split(dump, @",(?![^(]*\))");
+
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ReadDump(string dump, CultureInfo cult)
 	{
 		// Read dump of track graph
-		string[] mA = dump.Split(',');
+		string[] mA = SplitDump(dump);
 		// A dump needs at least 13 comma-separated fields; with fewer the fields below could not
 		// all be read.
 		if (mA.Length < 13)
-			throw new Exception("syntax");
+			throw new FormatException("syntax");
 
 		var i = 0;
 		// Field order is fixed: expression, max, min, center, vertical scale, time center, time
@@ -224,18 +230,18 @@ public class ScopeTrack
 		// The source field has to end in ".b", and that suffix is stripped before the name is
 		// matched against the scope's tracks.
 		if (!src.EndsWith(".b"))
-			throw new Exception("syntax");
+			throw new FormatException("syntax");
 
 		src = src.Substring(0, src.Length-2);
 		int j;
-		// Only non-null tracks are compared, and the first one whose expression text matches
+		// Only tracks with an expression are compared, and the first one whose expression text matches
 		// exactly is taken.
 		for (j = 0; j != Scope.NumTracks; j++)
-			if (Scope.Plots.ElementAt(j) != null && Scope.Plots.ElementAt(j).Expression.SourceText == src)
+			if (Scope.Plots.ElementAt(j)?.Expression?.SourceText == src)
 				break;
 
 		if (j == Scope.NumTracks)
-			throw new Exception("can't find " + src);
+			throw new FormatException("can't find " + src);
 
 		// These three integers are parsed, so a malformed value still throws, but they are not
 		// used further here.

@@ -38,6 +38,20 @@ namespace Circuit.Tests
 		}
 	
 		[Fact]
+		public void AFormulaTrackReadsBackAndABadScopeLineIsReported ()
+		{
+			var sim = Circuits.LoadDump (Sine);
+			var scope = new Scope ();
+			sim.AddScope (scope);
+			scope.AddTrack (Expression.Parse ("max(#3.v,0)", System.Globalization.CultureInfo.InvariantCulture, sim.Elements.ToList ()));
+			var errors = new System.Collections.Generic.List<string> ();
+			var again = Circuits.LoadDump (sim.DumpCircuit (false) + "o 0 0.01 1 #9.v,0\nr 0 0 0 64 0 10\n", errors);
+			Assert.Equal ("max(#3.v,0)", Assert.Single (Assert.Single (again.Scopes).Plots).Expression.SourceText);
+			Assert.StartsWith ("Bad dump line", Assert.Single (errors));
+			Assert.Equal (6, again.Elements.Count ());
+		}
+
+		[Fact]
 		public void AScopeThatFollowsTheSelectionShowsTheElementSelectedLast ()
 		{
 			var sim = DrawingTests.Divided ();
