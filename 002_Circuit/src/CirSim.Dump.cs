@@ -61,11 +61,12 @@ namespace Circuit
 
         /// <summary>
         /// Reads a circuit into a circuit of its own, without touching this one, and hands back its
-        /// elements and options, or why it could not be read.
+        /// elements and options, or why it could not be read. Its subcircuits are found in this
+        /// circuit's repository.
         /// </summary>
         public ImportResult ImportCircuit(CircuitDump dump, bool retain, bool loadScopes)
         {
-            var sub = new CirSim(null) { _parentCircuit = null };
+            var sub = new CirSim(null) { _parentCircuit = null, _srepo = _srepo };
             string error = null;
             sub.Error += (s, e) => error = error ?? e.GetException().Message;
             sub.ReadDump(dump.Text ?? "", retain, loadScopes);

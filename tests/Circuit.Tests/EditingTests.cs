@@ -191,6 +191,27 @@ namespace Circuit.Tests
 			Assert.Equal (5, Pin (host, 1), 6);
 		}
 
+		[Fact]
+		public void APastedSubcircuitSimulatesLikeThePlacedOne ()
+		{
+			var repo = new SubcircuitRepo ();
+			var sub = new CirSim (new NoCircuitRepo { Name = "rc" }) { SubcircuitRepo = repo };
+			sub.ReadDump ("$ 0 1e-6 10 1 50\np 0 0 0 -16 0 0 in\nr 0 0 0 32 0 1000\nr 0 32 0 64 0 2000\np 0 32 16 32 0 1 out\np 0 64 0 80 0 2 gnd\nc 0 32 32 32 0 1e-9 0\nw 32 32 32 64 0\nw 32 64 0 64 0\n", false);
+			sub.SaveSubcircuit ();
+
+			// The placed one is copied and pasted where a second source waits for it.
+			var host = new CirSim (new NoCircuitRepo ()) { SubcircuitRepo = repo };
+			host.ReadDump ("$ 0 1e-6 10 1 50\n425 96 0 96 32 0 rc\nv 144 48 96 0 0 0 40 10 0 0 0.5\ng 144 48 144 64 0\nw 144 0 144 48 0\nv 144 128 96 80 0 0 40 10 0 0 0.5\ng 144 128 144 144 0\nw 144 80 144 128 0\n", false);
+			host.Elements.OfType<SubcircuitElm> ().Single ().Selected = true;
+			host.CopySelection ();
+			host.Paste (new CircuitPoint (96, 80));
+			host.Run (1e-3);
+			var subs = host.Elements.OfType<SubcircuitElm> ().ToArray ();
+			Assert.Equal (2, subs.Length);
+			Assert.Equal (20.0 / 3, subs[0].getPostVoltage (1), 3);
+			Assert.Equal (subs[0].getPostVoltage (1), subs[1].getPostVoltage (1), 6);
+		}
+
 		static double Pin (CirSim sim, int pin)
 		{
 			var end = sim.SimTime + 1e-5;

@@ -348,8 +348,11 @@ namespace Circuit.Elements
 			for (var n = 0; n != _network.Count; n++)
 				foreach (var link in _network[n].links)
 					link.elm.SetNode(link.Post, OuterNode(n));
+			// The inner elements belong to this element's circuit, even where they were read apart
+			// from it (a pasted copy).
 			foreach (var ce in Inner)
 			{
+				ce.Circuit = Circuit;
 				ce.Simulation = Simulation;
 				ce.stamp();
 			}
