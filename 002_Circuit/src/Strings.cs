@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
 
 namespace Circuit
 {
     /// <summary>
-    /// Text shown to the user. The library bundles no translation tables, so a key stands for its
-    /// own text.
+    /// Text shown to the user: a key's English text from the library's table, or the key itself
+    /// where the table has none.
     /// </summary>
     public static class Strings
     {
@@ -23,7 +26,13 @@ namespace Circuit
 
     public class StringLocalizer
     {
-        public string Localize(string text) => text;
+        /// <summary>
+        /// The texts of Strings.txt, shipped in the assembly: a line each, the key, a tab and its text.
+        /// </summary>
+        static readonly Dictionary<string, string> Texts = new StreamReader(typeof(StringLocalizer).Assembly.GetManifestResourceStream("Circuit.Strings.txt"))
+            .ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r').Split('\t')).Where(f => f.Length == 2).ToDictionary(f => f[0], f => f[1]);
+
+        public string Localize(string text) => text != null && Texts.TryGetValue(text, out var s) ? s : text;
 
         /// <summary>
         /// Fills "@1" in the localised format with the value, as in "I = @1 A". A value that

@@ -36,6 +36,18 @@ namespace Circuit.Tests
 		}
 
 		[Fact]
+		public void CatalogueAndHelpShowWordsNotKeys ()
+		{
+			var vm = new AddElementViewModel ();
+			Assert.Contains ("Resistor", vm.Elements.Select (e => e.Name));
+			Assert.Contains ("AND Gate", vm.Elements.Select (e => e.Name));
+			var help = new StringWriter ();
+			new HelpGenerator (vm).Generate (help);
+			Assert.Contains ("href=\"https://en.wikipedia.org/wiki/Capacitor\"", help.ToString ());
+			Assert.DoesNotContain ("ElementDescriptionUrl", help.ToString ());
+		}
+
+		[Fact]
 		public void PartsListMergesAndSorts ()
 		{
 			var parts = new PartsList (DrawingTests.Divided ().Elements);
