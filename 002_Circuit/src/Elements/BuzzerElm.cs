@@ -124,7 +124,7 @@ namespace Circuit.Elements
         public override void getInfo(string[] arr)
         {
             arr[0] = Strings.Localize("buzzer");
-            // Writes slot 2 and leaves slot 1 unset.
+            getBasicInfo(arr, 1);
             arr[2] = Strings.Localize("frequency") + ": " + getUnitText(getFrequency(getVoltageDiff()), "Hz");
         }
 
