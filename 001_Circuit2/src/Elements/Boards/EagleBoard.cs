@@ -415,9 +415,9 @@ namespace Circuit2.Elements.Boards
 			vins = pins.Where(z => z.ElectricalType == PortElectricalType.Vin).ToArray();
 			vbats = pins.Where(z => z.ElectricalType == PortElectricalType.Vbat).ToArray();
 
-			// PowerVin3v3 is tested twice; the set is VIN 3.3 V, VIN 5 V and the two buck types,
-			// so plain Power3v3/Power5v pins are derived rails, not sources.
-			powerPins = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.Vcc || z.ElectricalType == PortElectricalType.PowerVin5v || z.ElectricalType == PortElectricalType.Vusb).ToArray();
+			// The set is VIN 3.3 V, VIN 5 V and the two buck types (Vcc, Vusb),
+			// so plain V3/V5 pins are derived rails, not sources.
+			powerPins = pins.Where(z => z.ElectricalType == PortElectricalType.PowerVin3v3 || z.ElectricalType == PortElectricalType.Vcc || z.ElectricalType == PortElectricalType.PowerVin5v || z.ElectricalType == PortElectricalType.Vusb).ToArray();
 
 			// Initialize runs from the base constructor, before a subclass constructor body has
 			// set its own fields.
