@@ -70,11 +70,9 @@ namespace Circuit2.FileFormats.Eagle
         public EagleBinaryReader(Stream stream)
         {
             // The whole stream is loaded at once, so it must report its length; sizes above int
-            // range overflow the cast.
+            // range overflow the array.
             var data = new byte[stream.Length];
-            // A single Read call may return fewer bytes than requested, and its return value is
-            // not checked.
-            stream.Read(data, 0, (int)stream.Length);
+            stream.ReadExactly(data);
             this.memory = new ReadOnlyMemory<byte>(data);
             var eDecompressor = new EDecompression(this.memory, 21000);
             var destination = eDecompressor.Decompress();
