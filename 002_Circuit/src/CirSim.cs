@@ -968,9 +968,9 @@ namespace Circuit
             _listLock.EnterWriteLock();
             try
             {
-                // Mend: the element leaves the list under the lock, and the circuit is analysed
-                // again without it; it lets go of what it holds (a player, for one) once the lock
-                // is free, as its handlers may read the circuit.
+                // The element leaves the list under the lock, and the circuit is analysed again
+                // without it; it lets go of what it holds (a player, for one) once the lock is
+                // free, as its handlers may read the circuit.
                 elmList.Remove(element);
                 SetNeedsAnalysis();
                 // The named list is rebuilt under the write lock: elements with a null name are

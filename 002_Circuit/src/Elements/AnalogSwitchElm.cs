@@ -129,8 +129,7 @@ namespace Circuit.Elements
                 _manager.OutputChangeCallback(this, 0);
             if (((_flags & FLAG_INVERT) != 0 ? control : open))
                 _manager.OutputChangeCallback(this, 1);
-            // Mend: a high control closes the switch, or opens it when inverted; the flag was
-            // ignored and a high control opened it.
+            // A high control closes the switch, or opens it when inverted.
             open = (_flags & FLAG_INVERT) != 0 ? control : !control;
 
             // Resistance must be updated before it is stamped, because the stamp uses the value

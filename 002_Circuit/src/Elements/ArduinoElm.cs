@@ -134,7 +134,7 @@ namespace Circuit.Elements
         protected override void CreatePins()
         {
             // 24 pins: D0–D13, then 4 extra outputs (indices 14–17), then A0–A5 (18–23), with GND
-            // and VOUT placed at 16 and 17. (The table was 18 long, so the analog loop overran it.)
+            // and VOUT placed at 16 and 17.
             PinInfo[] localPins = new PinInfo[24];
             int pinCount = 0, digCount = 0;
             const int High = PinInfo.Level.High;
@@ -386,8 +386,7 @@ namespace Circuit.Elements
                     double innerLevel = volts[i] - ic.GroundVoltage;
                     // D0 and D1 read as high while their level is at or below the threshold. Other
                     // pins take their latched value.
-                    // Mend: a pin in input mode (10 MΩ) reads its voltage; it read only what the
-                    // program last wrote to it.
+                    // A pin in input mode (10 MΩ) reads its voltage.
                     isHigh[i] = (i < 2 && innerLevel <= (ic.Is3V ? 1.5 : 2.5)) ? true
                         : outputAnalogCircuitValues[i].R >= 1e6 ? innerLevel > (ic.Is3V ? 1.5 : 2.5) : pins[i].value;
                 }
@@ -437,8 +436,8 @@ namespace Circuit.Elements
                                 }
                             }
 
-                            // Mend: a changed input reaches the program at once, but the program
-                            // only goes on when its delay is over; it used to cut the delay short.
+                            // A changed input reaches the program at once, but the program only
+                            // goes on when its delay is over.
                             if (!timePassed)
                                 break;
                             cmd = Arduino.DelayEnded();

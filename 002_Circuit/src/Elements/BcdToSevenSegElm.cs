@@ -101,8 +101,6 @@ namespace Circuit.Elements
         {
             // Common-anode mode uses exactly the same sum-of-products terms, each inverted, so an
             // active segment drives low.
-            // Mend: the terms are those of a BCD decoder; the ones here did not decode BCD (0 lit
-            // no segment, 1 lit all seven, in either bit order).
             if ((_flags & FLAG_COMMON_ANODE) == 0)
             {
                 // inputs[0] is the LSB and inputs[3] is the MSB, matching _inNames.

@@ -561,8 +561,6 @@ public class CrystalOscillatorElm : CircuitElm
         }
         else
         {
-            // Mend: the inductor keeps its inductance; it was set to the motion resistance after
-            // it, and that resistance is stamped on its own.
             ind.Setup(motionInductance, 0);
             cap.Setup(motionCapacitance, false);
         }
@@ -570,8 +568,7 @@ public class CrystalOscillatorElm : CircuitElm
         // compute transient simulation parameters
         if (!useBackEuler)
         {
-            // Mend: the shunt capacitance stands on this path too. The capacitors start their
-            // steps in startIteration, once stamped: started here they divided by zero.
+            // The capacitors start their steps in startIteration, once stamped.
             cap0.Setup(shuntCapacitance, false);
             return;
         }
@@ -579,8 +576,6 @@ public class CrystalOscillatorElm : CircuitElm
         if (Circuit.SimTime == 0)
             Simulation.converged = false;
 
-        // Mend: the shunt capacitor keeps its capacitance (it was set to the shunt resistance
-        // after it).
         cap0.Setup(shuntCapacitance, false);
     }
 
@@ -989,7 +984,7 @@ public class DCMotorElm : CircuitElm
     public override void startIteration()
     {
         // simulate mechanical model
-        // Mend: the rotor turns once a time step; stamp() called this once an analysis.
+        // The rotor turns once a time step.
         SimulateMechanics();
         // Below 0.001 rad/s the motor counts as stopped.
         if (Math.Abs(_angularVel) < 0.001)

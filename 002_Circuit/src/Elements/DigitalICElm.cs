@@ -99,7 +99,7 @@ namespace Circuit.Elements {
         public string ICTypeName => _ic.Name.Substring(3);
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)
-                // S6 mend: SetIC takes "IC " and the part number, not a type's full name.
+                // SetIC takes "IC " and the part number.
                 SetIC("IC " + (string)ei.Choice.SelectedItem);
         }
 

@@ -7,8 +7,7 @@ namespace Circuit.Elements {
         public bool NeedsAnalysis;
 
         public abstract string Description { get; }
-        // S6 mend: the name was never assigned; it is "IC " and the part number of the class
-        // (IC4011 gives "IC 4011"), the form SetIC reads.
+        // "IC " and the part number of the class (IC4011 gives "IC 4011"), the form SetIC reads.
         public string Name => "IC " + GetType().Name.Substring(2);
         public virtual string DataSheet { get; }
 

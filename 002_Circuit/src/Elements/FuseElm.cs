@@ -161,7 +161,7 @@ namespace Circuit.Elements {
             }
             else if (fused)
                 current = 0.0;
-            // Mend: the rating is a current and is compared with the current; the power was.
+            // The rating is a current.
             else if (Math.Abs(current) > currentRating) {
                 power = current * (volts[0] - volts[1]) + num;
                 _flags |= FLAG_BROKEN;

@@ -128,12 +128,10 @@ namespace Circuit.Elements {
         public override bool IsPolarityReversible => true;
 
         /// <summary>
-        /// A zero-volt source between point1 and lead1 lets the solver report the current through
-        /// the meter.
+        /// A zero-volt source between the posts lets the solver report the current through the
+        /// meter; a voltmeter has none, as it would short what it measures.
         /// </summary>
         public override void stamp() {
-            // Mend: the source stands between the posts' nodes (it was given points), and only
-            // for a current: across a voltmeter it would short what it measures.
             if (measure == Measure.Current)
                 Simulation.StampVoltageSource(nodes[0], nodes[1], voltSource, 0);
         }

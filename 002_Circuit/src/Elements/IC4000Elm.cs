@@ -67,7 +67,7 @@ namespace Circuit.Elements {
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 6; // S5 mend: was 12, past the 14 pins; outputs are pins 6 and 9
+                var k = 6; // outputs are pins 6 and 9
                 for (var l = 0; l < 2; l++) {
                     var flag2 = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State;
                     pins[k].State = (!flag2);
@@ -89,7 +89,7 @@ namespace Circuit.Elements {
                 for (var i = 0; i < 8; i++)
                     pins[i].Output = i % 3 == 2;
                 for (var i = 8; i < 13; i++)
-                    pins[i].Output = i % 3 == 2; // S5 mend: outputs 2, 5, 8, 11
+                    pins[i].Output = i % 3 == 2; // outputs 2, 5, 8, 11
             }
 
             /// <summary>
@@ -97,7 +97,7 @@ namespace Circuit.Elements {
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 2; // S5 mend: was 13, past the 14 pins; gate l writes 3l+2
+                var k = 2; // gate l writes 3l+2
                 for (var l = 0; l < 4; l++) {
                     var flag2 = pins[i].State || pins[(i + 1)].State;
                     pins[k].State = (!flag2);
@@ -134,7 +134,7 @@ namespace Circuit.Elements {
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 4; // S5 mend: was 12, past the 14 pins; outputs are pins 4 and 9
+                var k = 4; // outputs are pins 4 and 9
                 for (var l = 0; l < 2; l++) {
                     var flag2 = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State || pins[(i + 3)].State;
                     pins[k].State = (!flag2);
@@ -156,7 +156,7 @@ namespace Circuit.Elements {
                 for (var i = 0; i < 8; i++)
                     pins[i].Output = i % 3 == 2;
                 for (var i = 8; i < 13; i++)
-                    pins[i].Output = i % 3 == 2; // S5 mend: outputs 2, 5, 8, 11
+                    pins[i].Output = i % 3 == 2; // outputs 2, 5, 8, 11
             }
 
             /// <summary>
@@ -164,7 +164,7 @@ namespace Circuit.Elements {
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
                 var i = 0;
-                var k = 2; // S5 mend: was 13, past the 14 pins; gate l writes 3l+2
+                var k = 2; // gate l writes 3l+2
                 for (var l = 0; l < 4; l++) {
                     var flag2 = pins[i].State && pins[(i + 1)].State;
                     pins[k].State = (!flag2);

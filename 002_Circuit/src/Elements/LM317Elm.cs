@@ -40,9 +40,7 @@ namespace Circuit.Elements {
         /// <summary>
         /// The pass element is a voltage-controlled current from input to output,
         /// PassGain·(V(adj) + 1.25 − V(out)): with any load the output settles 1.25 V above the
-        /// adjust pin, and the current it delivers is taken from the input. The stamp was a mix of
-        /// sources on internal nodes that the pins never declared (pin 1's source index was never
-        /// assigned); this is the regulator the element describes, without dropout.
+        /// adjust pin, and the current it delivers is taken from the input; there is no dropout.
         /// </summary>
         public override void stamp() {
             Simulation.StampVCCurrentSource(nodes[0], nodes[2], nodes[1], nodes[2], PassGain);

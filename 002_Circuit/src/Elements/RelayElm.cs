@@ -236,8 +236,8 @@ namespace Circuit.Elements
 		/// </summary>
 		public override void stamp()
 		{
-			// Mend: with inductance the coil is its resistance from post 0 to the internal node,
-			// then the inductor on to post 1; the inductor was stamped on node 1 alone.
+			// With inductance the coil is its resistance from post 0 to the internal node, then
+			// the inductor on to post 1.
 			if (CoilInductance > 0)
 			{
 				Simulation.StampResistor(nodes[0], nodes[NPostCount], CoilResistance);
@@ -311,8 +311,7 @@ namespace Circuit.Elements
 					f = true;
 			}
 
-			// Mend: f tells the contacts to change over; set as the state, it made an energised
-			// relay drop out in the next step.
+			// f tells the contacts to change over.
 			if (f)
 				_energized = !_energized;
 
@@ -689,7 +688,6 @@ namespace Circuit.Elements
 					CoilResistance = ei.Value;
 					break;
 				case 5:
-					// Mend: the inductance was only taken when it equalled the coil resistance.
 					CoilInductance = ei.Value;
 					break;
 				case 6:

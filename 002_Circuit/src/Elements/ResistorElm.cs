@@ -81,8 +81,7 @@ namespace Circuit.Elements
 			_zigzagHeight = 10.0;
 			var l3 = (length - 32.0*l) / 2.0;
 			var l4 = (length - 32.0*l2) / 2.0;
-			// The zigzag uses floor(length/16)+1 points. (It had eight slots, which a resistor
-			// longer than 128 overran.)
+			// The zigzag uses floor(length/16)+1 points.
 			var l5 = (int)Math.Floor(length/16.0);
 			VolatePoints = new CircuitPoint[l5 + 1];
 			int j;

@@ -26,10 +26,6 @@ namespace Circuit.Elements {
         /// Pin count comes from the reset flag, so toggling it needs pins recreated. Pins 0 and 1
         /// are the outputs Q and Q̄, 2 and 3 the inputs S and R, 4 the reset when there is one.
         /// </summary>
-        /// <remarks>
-        /// Mend: the pins were never marked, and execute read pin 1 both as an input and as Q̄;
-        /// set and reset have pins of their own, 2 and 3, and the reset 4.
-        /// </remarks>
         protected override void CreatePins() {
             createPins(HasReset ? 5 : 4, 0, 0);
             pins[0].text = "Q";
@@ -61,8 +57,8 @@ namespace Circuit.Elements {
                 pins[1].State = (true);
                 return;
             }
-            // Mend: set is active high like reset (the flip-flop with clear and preset is the
-            // one with active-low inputs); it set Q while its input was low.
+            // Set is active high like reset (the flip-flop with clear and preset is the one with
+            // active-low inputs).
             if (flag != FallingEdge) {
                 pins[0].State = (true);
                 pins[1].State = (false);

@@ -22,10 +22,6 @@ namespace Circuit.Elements {
         /// Pins 0 and 1 are the outputs Q and Q̄, 2 and 3 the inputs S and R, 4 clear and 5
         /// preset.
         /// </summary>
-        /// <remarks>
-        /// Mend: there were four pins, and execute read the outputs back as preset and set; clear
-        /// and preset now have pins of their own.
-        /// </remarks>
         protected override void CreatePins() {
             createPins(6, 0, 0);
             pins[0].text = "Q";
@@ -55,8 +51,7 @@ namespace Circuit.Elements {
                 return;
             }
             // Inputs here are active low, the reverse of the plain flip-flop.
-            // Mend: both inputs active (low) toggle the outputs; the set input was taken as
-            // active high here.
+            // Both inputs active (low) toggle the outputs.
             if (!pins[FallingEdge ? 2 : 3].State && (flag == FallingEdge)) {
                 pins[0].State = !pins[0].State;
                 pins[1].State = !pins[1].State;

@@ -98,9 +98,8 @@ namespace Circuit.Elements
 
 		public override void doStep()
 		{
-			// Mend: the cell is its light current (into post 0) beside its diodes and its shunt
-			// resistance, both from post 0 to post 1; the series resistance was stamped across
-			// the posts instead, which shorted the cell.
+			// The cell is its light current (into post 0) beside its diodes and its shunt
+			// resistance, both from post 0 to post 1.
 			var vd = volts[0] - volts[1];
 			_diode.doStep(Simulation, nodes[0], nodes[1], vd);
 			Simulation.StampResistor(nodes[0], nodes[1], _rsh);

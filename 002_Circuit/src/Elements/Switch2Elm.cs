@@ -68,8 +68,7 @@ namespace Circuit.Elements
 
 		protected override void draw(IGraphics g)
 		{
-            // The lever turns about post 0 to post 1 (position 0) or post 2 (position 1); these
-            // were taken from posts and plates past the ends of their arrays.
+            // The lever turns about post 0 to post 1 (position 0) or post 2 (position 1).
             swposts = new[] {point2, _throw2};
             swpoles = new[] {point1, _flipSwitchPosition, point2};
 			// With the short flag set, a positive dot count is reversed.
@@ -89,8 +88,7 @@ namespace Circuit.Elements
 
 		public override void calculateCurrent()
         {
-            // Mend: the current through the closed contact (post 1 at position 0, post 2 at
-            // position 1), divided by its resistance; it was a bare voltage difference.
+            // The current through the closed contact (post 1 at position 0, post 2 at position 1).
             current = position < 2 ? (volts[0] - volts[1 + position]) / resistance : 0;
             if (_flags.HasFlag(FLAG_SHORT) && current != 0)
                 current = 1e9 * current;
@@ -100,9 +98,8 @@ namespace Circuit.Elements
         {
             Simulation.StampNonLinear(nodes[0]);
             Simulation.StampNonLinear(nodes[1]);
-            // Mend: position 0 closes post 0 to post 1, position 1 closes it to post 2, and any
-            // other position leaves both open. The contact was chosen by the sign of a voltage
-            // that is 0 at analysis, so post 2 was never reached.
+            // Position 0 closes post 0 to post 1, position 1 closes it to post 2, and any other
+            // position leaves both open.
             Simulation.StampResistor(nodes[0], nodes[1], position == 0 ? resistance : 1e9);
             Simulation.StampResistor(nodes[0], nodes[2], position == 1 ? resistance : 1e9);
         }

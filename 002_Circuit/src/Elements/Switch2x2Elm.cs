@@ -190,9 +190,8 @@ namespace Circuit.Elements {
         }
 
         public override void stamp() {
-            // Momentary switches are non-linear instead of a fixed source. Mend: the poles are
-            // closed sources only at position 0 and 1 GΩ otherwise; they stood closed whatever
-            // the position.
+            // Momentary switches are non-linear instead of a fixed source.
+            // The poles are closed sources only at position 0 and 1 GΩ otherwise.
             if (IsMomentary)
                 Simulation.StampNonLinear(nodes[2]);
             else if (closed)
