@@ -5,7 +5,7 @@ namespace Circuit.Elements {
     /// <summary>
     /// Same geometry, drawing and solver wiring as the 2x2 switch; only the info text differs.
     /// </summary>
-    public class Switchx2Elm : SwitchElm {
+    public class Switchx2Elm : Switch2x2Elm {
         private CircuitPoint[] swpoints;        // switch end points
         private CircuitPoint[] swleads;         // switch lead ends
         private CircuitPoint[] swposts;         // arrow point ends
@@ -16,31 +16,10 @@ namespace Circuit.Elements {
         private double current0, current1;
         private double curcount0, curcount1;
 
-        /// <summary>
-        /// Reads the position and whether it is momentary. The poles are contacts from post 2
-        /// to post 4 and from post 3 to post 5, closed at position 0.
-        /// </summary>
         public Switchx2Elm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f, st) {
         }
 
         public override int GetTypeId() => 427;
-
-        /// <summary>
-        /// Posts 0 and 1 sit at the ends; posts 2 and 3 a grid step beside them, 4 and 5 two steps.
-        /// </summary>
-        public override int NPostCount => 6;
-
-        public override CircuitPoint Post(int i) {
-            if (i < 2)
-                return base.Post(i);
-            var side = (point2 - point1).setLength(16 * ((i - 2) / 2 + 1)).rotate90();
-            return (i % 2 == 0 ? point1 : point2) + side;
-        }
-
-        /// <summary>
-        /// A closed pole is a 0 V source; the poles close only at position 0.
-        /// </summary>
-        public override int TotalExtVoltageSources => IsMomentary || !closed ? 0 : 2;
 
         /// <summary>
         /// The first info line: the switch and where it stands.
