@@ -122,6 +122,24 @@ namespace Circuit.Elements {
             g.DrawLine(m, a + (b - a) * 0.5);
         }
 
+        /// <summary>
+        /// The bar: lead1o to forward to lead2o in the forward colour, back by reverse in blue, each
+        /// leg as bright as the level makes it.
+        /// </summary>
+        void drawBar(IGraphics g, CircuitPoint forward, CircuitPoint reverse, Color blue, float level)
+        {
+            var f = CircuitRenderer.TransitionForwardBrightness(level);
+            var r = CircuitRenderer.TransitionReverseBrightness(level);
+            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, 1f - f));
+            g.DrawLine(lead1o, forward);
+            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, f));
+            g.DrawLine(forward, lead2o);
+            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, blue, 1f - r));
+            g.DrawLine(lead2o, reverse);
+            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, blue, r));
+            g.DrawLine(reverse, lead1o);
+        }
+
         public override string DescriptionText => "Ammeter/Voltmeter/Ohmmeter";
         public override string WikipediaUrl => "https://en.wikipedia.org/wiki/Multimeter";
 
@@ -235,18 +253,7 @@ namespace Circuit.Elements {
                         }
 
                         // Brightness is driven by twice the absolute current.
-                        var num5 = CircuitRenderer.TransitionForwardBrightness((float)num3 * 2f);
-                        var num6 = CircuitRenderer.TransitionReverseBrightness((float)num3 * 2f);
-
-                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, 1f - num5));
-                        g.DrawLine(lead1o, forward);
-                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, num5));
-                        g.DrawLine(forward, lead2o);
-
-                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, 1f - num6));
-                        g.DrawLine(lead2o, reverse);
-                        g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, num6));
-                        g.DrawLine(reverse, lead1o);
+                        drawBar(g, forward, reverse, lightBlue, (float)num3 * 2f);
                     } else {
                         g.SetColor(power);
                         if (Circuit.ShowValues) {
@@ -369,18 +376,7 @@ namespace Circuit.Elements {
 
                             // Brightness scales by the full-scale setting; a full-scale value of
                             // zero divides by zero.
-                            var forwardBrightness = CircuitRenderer.TransitionForwardBrightness((float)Math.Abs(num3 / fullScale));
-                            var reverseBrightness = CircuitRenderer.TransitionReverseBrightness((float)Math.Abs(num3 / fullScale));
-
-                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, 1f - forwardBrightness));
-                            g.DrawLine(lead1o, forward2);
-                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, CircuitRenderer.ForwardColor, forwardBrightness));
-                            g.DrawLine(forward2, lead2o);
-
-                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, 1f - reverseBrightness));
-                            g.DrawLine(lead2o, reverse2);
-                            g.SetColor(CircuitRenderer.TransitionAlphaColor(lightGray, lightBlue, reverseBrightness));
-                            g.DrawLine(reverse2, lead1o);
+                            drawBar(g, forward2, reverse2, lightBlue, (float)Math.Abs(num3 / fullScale));
                             break;
                         }
                         case DISP_VOLTAGE: {
