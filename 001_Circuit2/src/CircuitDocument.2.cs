@@ -68,28 +68,7 @@ namespace Circuit2
             outError = null;
             try
             {
-                var data = contents as NSData;
-                using (var mem = new MemoryStream(data?.ToArray() ?? new byte[0]))
-                {
-                    Elements.Circuit loaded;
-                    if (CircuitLoader.TryLoadBson(mem))
-                    {
-                        mem.Seek(0, SeekOrigin.Begin);
-                        loaded = CircuitLoader.LoadBson(mem);
-                    }
-                    else
-                    {
-                        mem.Seek(0, SeekOrigin.Begin);
-                        var eagle = CircuitLoader.TryConvertFromEagle(mem);
-                        loaded = eagle.Circuit;
-                        if (loaded == null)
-                        {
-                            outError = new NSError(eagle.Error?.Message ?? "Not a circuit document");
-                            return false;
-                        }
-                    }
-                    Circuit = loaded;
-                }
+                LoadFromStream(new MemoryStream((contents as NSData)?.ToArray() ?? new byte[0]));
                 ClearUnsavedChanges();
                 return true;
             }

@@ -117,6 +117,7 @@ namespace Circuit2
 
 			mem.Seek(0, SeekOrigin.Begin);
 			LoadFromStream(mem);
+			RemoveTemplate();
 		}
 
 		private void LoadFromStream(Stream mem)
@@ -153,7 +154,6 @@ namespace Circuit2
 			}
 
 			Circuit = circuit;
-			RemoveTemplate();
 		}
 
 		void RemoveTemplate()
