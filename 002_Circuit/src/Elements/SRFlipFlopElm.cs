@@ -28,14 +28,21 @@ namespace Circuit.Elements {
         /// </summary>
         protected override void CreatePins() {
             createPins(HasReset ? 5 : 4, 0, 0);
+            LabelPins(pins);
+            if (HasReset)
+                pins[4].text = "reset";
+        }
+
+        /// <summary>
+        /// Names the outputs Q and Q̄ (pins 0 and 1) and the inputs S and R (2 and 3).
+        /// </summary>
+        internal static void LabelPins(Pin[] pins) {
             pins[0].text = "Q";
             pins[0].Output = true;
             pins[1].text = "Q\u0305";
             pins[1].Output = true;
             pins[2].text = "S";
             pins[3].text = "R";
-            if (HasReset)
-                pins[4].text = "reset";
         }
 
         protected override void execute() {

@@ -3,7 +3,7 @@ using System;
 
 namespace Circuit.Elements {
     /// <summary>
-    /// Flip-flop with clear and preset; pin 3 clears, and pin 0 high holds the set state.
+    /// Flip-flop with clear and preset; pin 4 clears, and pin 5 high holds the set state.
     /// </summary>
     public class SRFlipFlopWithClrAndPreElm : ChipElm {
         private const int FLAG_FALLING = 36864;
@@ -24,12 +24,7 @@ namespace Circuit.Elements {
         /// </summary>
         protected override void CreatePins() {
             createPins(6, 0, 0);
-            pins[0].text = "Q";
-            pins[0].Output = true;
-            pins[1].text = "Q\u0305";
-            pins[1].Output = true;
-            pins[2].text = "S";
-            pins[3].text = "R";
+            SRFlipFlopElm.LabelPins(pins);
             pins[4].text = "CLR";
             pins[5].text = "PRE";
         }
