@@ -160,39 +160,28 @@ namespace Circuit2.Elements
             base.OnRegisteredUndo(e);
         }
 
-        public void Undo()
-        {
-            if (undos.Count == 0)
-            {
-                return;
-            }
-            var e = undos.Pop();
-            isUndoing = true;
-            try
-            {
-                e.Undo(e.Entity);
-            }
-            finally
-            {
-                isUndoing = false;
-            }
-        }
+        public void Undo() => Replay(undos, ref isUndoing);
 
-        public void Redo()
+        public void Redo() => Replay(redos, ref isRedoing);
+
+        /// <summary>
+        /// Plays back the edit on top of the stack, if any, with the flag set while it plays.
+        /// </summary>
+        static void Replay(Stack<UndoEventArgs> stack, ref bool playing)
         {
-            if (redos.Count == 0)
+            if (stack.Count == 0)
             {
                 return;
             }
-            var e = redos.Pop();
-            isRedoing = true;
+            var e = stack.Pop();
+            playing = true;
             try
             {
                 e.Undo(e.Entity);
             }
             finally
             {
-                isRedoing = false;
+                playing = false;
             }
         }
 
