@@ -448,24 +448,19 @@ namespace Foundation
 			}
 		}
 
-		public void Undo ()
-		{
-			if (undos.Count == 0)
-				return;
-			var u = undos.Pop ();
-			IsUndoing = true;
-			try { Send (u.target, u.selector, u.arg); SetActionName (u.name); }
-			finally { IsUndoing = false; }
-		}
+		public void Undo () => Play (undos, true);
 
-		public void Redo ()
+		public void Redo () => Play (redos, false);
+
+		void Play (Stack<(NSObject target, ObjCRuntime.Selector selector, NSObject arg, string name)> s, bool undoing)
 		{
-			if (redos.Count == 0)
+			if (s.Count == 0)
 				return;
-			var r = redos.Pop ();
-			IsRedoing = true;
-			try { Send (r.target, r.selector, r.arg); SetActionName (r.name); }
-			finally { IsRedoing = false; }
+			var u = s.Pop ();
+			IsUndoing = undoing;
+			IsRedoing = !undoing;
+			try { Send (u.target, u.selector, u.arg); SetActionName (u.name); }
+			finally { IsUndoing = IsRedoing = false; }
 		}
 
 		public void RemoveAllActions ()
