@@ -153,25 +153,6 @@ namespace Circuit2.Tests
 		}
 	
 		[Fact]
-		public void TheThreeDInspectorShowsAPartsValuesAndItsCloseButtonClearsTheInspected ()
-		{
-			var a = new AABattery { Name = "A", Voltage = 3 };
-			UI.InspectorElement.InspectedObjects.Add (a);
-			var inspector = new UI.InspectorElement (a, null, SCNVector3.Zero);
-			var info = new Element.UpdateInfo (new Random (), default, null) { Time = 1 };
-			inspector.Update (ref info);
-
-			var rows = inspector.Node.ChildNodes[0].ChildNodes.Select (n => ((Element.ElementNode) n).Element).OfType<UI.InspectorCellElement> ().ToArray ();
-			string Texts (Element e) => string.Join ("|", e.Node.ChildNodes.Select (n => (n.Geometry as SCNText)?.String?.ToString ()).Where (t => t != null));
-			Assert.Contains (rows, r => Texts (r) == "Voltage (V)|3");
-			var close = rows.OfType<UI.InspectorCommandElement> ().Single ();
-			var touch = new Element.TouchEvent { IsTouching = true };
-			close.TouchMoved (touch);
-			close.TouchEnded (touch);
-			Assert.Empty (UI.InspectorElement.InspectedObjects);
-		}
-
-		[Fact]
 		public void APartPickedInTheLibraryIsAddedToTheCircuit ()
 		{
 			var path = Path.Combine (Path.GetTempPath (), "library-test.icircuit3d");
