@@ -562,8 +562,6 @@ public class CrystalOscillatorElm : CircuitElm
         }
         else
         {
-            // Mend: the inductor keeps its inductance; it was set to the motion resistance after
-            // it, and that resistance is stamped on its own.
             ind.Setup(motionInductance, 0);
             cap.Setup(motionCapacitance, false);
         }
@@ -571,8 +569,7 @@ public class CrystalOscillatorElm : CircuitElm
         // compute transient simulation parameters
         if (!useBackEuler)
         {
-            // Mend: the shunt capacitance stands on this path too. The capacitors start their
-            // steps in startIteration, once stamped: started here they divided by zero.
+            // The capacitors start their steps in startIteration, once stamped.
             cap0.Setup(shuntCapacitance, false);
             return;
         }
@@ -580,8 +577,6 @@ public class CrystalOscillatorElm : CircuitElm
         if (Circuit.SimTime == 0)
             Simulation.converged = false;
 
-        // Mend: the shunt capacitor keeps its capacitance (it was set to the shunt resistance
-        // after it).
         cap0.Setup(shuntCapacitance, false);
     }
 
@@ -994,7 +989,7 @@ public class DCMotorElm : CircuitElm
     public override void startIteration()
     {
         // simulate mechanical model
-        // Mend: the rotor turns once a time step; stamp() called this once an analysis.
+        // The rotor turns once a time step.
         SimulateMechanics();
         // Below 0.001 rad/s the motor counts as stopped.
         if (Math.Abs(_angularVel) < 0.001)

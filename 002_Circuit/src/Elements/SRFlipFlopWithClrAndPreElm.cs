@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Circuit.Elements {
     /// <summary>
-    /// Flip-flop with clear and preset; pin 3 clears, and pin 0 high holds the set state.
+    /// Flip-flop with clear and preset; pin 4 clears, and pin 5 high holds the set state.
     /// </summary>
     public class SRFlipFlopWithClrAndPreElm : ChipElm {
         private const int FLAG_FALLING = 36864;
@@ -23,18 +23,9 @@ namespace Circuit.Elements {
         /// Pins 0 and 1 are the outputs Q and Q̄, 2 and 3 the inputs S and R, 4 clear and 5
         /// preset.
         /// </summary>
-        /// <remarks>
-        /// Mend: there were four pins, and execute read the outputs back as preset and set; clear
-        /// and preset now have pins of their own.
-        /// </remarks>
         protected override void CreatePins() {
             createPins(6, 0, 0);
-            pins[0].text = "Q";
-            pins[0].Output = true;
-            pins[1].text = "Q\u0305";
-            pins[1].Output = true;
-            pins[2].text = "S";
-            pins[3].text = "R";
+            SRFlipFlopElm.LabelPins(pins);
             pins[4].text = "CLR";
             pins[5].text = "PRE";
         }
@@ -56,8 +47,7 @@ namespace Circuit.Elements {
                 return;
             }
             // Inputs here are active low, the reverse of the plain flip-flop.
-            // Mend: both inputs active (low) toggle the outputs; the set input was taken as
-            // active high here.
+            // Both inputs active (low) toggle the outputs.
             if (!pins[FallingEdge ? 2 : 3].State && (flag == FallingEdge)) {
                 pins[0].State = !pins[0].State;
                 pins[1].State = !pins[1].State;
