@@ -709,8 +709,8 @@ namespace UIKit
 
 		public UIBarButtonItem[] AdditionalLeadingNavigationBarButtonItems { get; set; }
 
-		/// <summary>Where imported documents are kept: the user's documents folder.</summary>
-		public string DocumentsDirectory { get; set; } = Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments);
+		/// <summary>Where imported documents are kept: the user's documents folder, made when missing, as iOS gives every app one.</summary>
+		public string DocumentsDirectory { get; set; } = Environment.GetFolderPath (Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
 
 		/// <summary>
 		/// What a tap on the browser's create button does: the delegate is asked for a new document, and the file

@@ -83,6 +83,22 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void OnAHomeWithNoDocumentsFolderANewDocumentGoesIntoOneMadeForIt ()
+		{
+			var home = Environment.GetEnvironmentVariable ("HOME");
+			Environment.SetEnvironmentVariable ("HOME", Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ()));
+			try {
+				var browser = new UIDocumentBrowserViewController (new[] { Views.DocumentsBrowserDelegate.DocumentType }) { Delegate = new Views.DocumentsBrowserDelegate () };
+				browser.RequestDocumentCreation ();
+				((UI.ChooseTemplateViewController) ((UINavigationController) browser.PresentedViewController).TopViewController).CollectionView.TapItem (NSIndexPath.FromItemSection (0, 0));
+				Assert.Equal (Path.Combine (Environment.GetEnvironmentVariable ("HOME"), "Documents", "Untitled.icircuit3d"), Document.Path);
+			}
+			finally {
+				Environment.SetEnvironmentVariable ("HOME", home);
+			}
+		}
+
+		[Fact]
 		public void AChangeUndoneAndRedoneComesBackAndCountsForTheDocument ()
 		{
 			var doc = new CircuitDocument (NSUrl.FromFilename (Path.GetTempFileName ())) { Circuit = CellSwitchMotor (out var a, out _, out var m) };
