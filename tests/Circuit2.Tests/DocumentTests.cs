@@ -115,7 +115,7 @@ namespace Circuit2.Tests
 			m.Delete ();
 			Assert.DoesNotContain (m, doc.Circuit.Children);
 			Assert.Single (doc.Circuit.Children.OfType<Wire> ());
-			// The motor comes back, then its two wires.
+			// Its two wires come back, then the motor.
 			doc.Circuit.Undo ();
 			doc.Circuit.Undo ();
 			doc.Circuit.Undo ();

@@ -131,6 +131,42 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void ACutOfAWiredBatteryIsOneUndoStepAndTheMotorStopsUntilItIsUndone ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A", Voltage = 3 });
+			c.Add (new DCMotor { Name = "M", InternalResistance = 6, Transform = SCNMatrix4.CreateTranslation (-3, 0, 0) });
+			c.Add (new Wire (c.Children[0].Ports[0], c.Children[1].Ports[0]));
+			c.Add (new Wire (c.Children[1].Ports[1], c.Children[0].Ports[1]));
+			var editor = Open (c);
+			var parts = editor.Circuit.Children.ToArray ();
+			var motor = (DCMotor) parts[1];
+			void RunUntil (Func<bool> done)
+			{
+				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !done ();)
+					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+			}
+			try {
+				RunUntil (() => motor.Current > 0.4);
+				Touch (editor.SceneView, OnScreen (editor.SceneView, parts[0].Bounds.Center));
+				editor.Cut (null);
+				Assert.Same (motor, editor.Circuit.Children.Single ());
+				RunUntil (() => motor.Current == 0);
+				Assert.Equal (0, motor.Current);
+
+				var undo = editor.NavigationItem.RightBarButtonItems.Single (b => b.Title == "Undo");
+				undo.Tap ();
+				Assert.True (parts.SequenceEqual (editor.Circuit.Children), string.Join (",", editor.Circuit.Children.Select (x => x.GetType ().Name)));
+				Assert.False (undo.Enabled);
+				RunUntil (() => motor.Current > 0.4);
+				Assert.Equal (0.5, motor.Current, 2);
+			}
+			finally {
+				editor.Circuit.IsSimulating = false;
+			}
+		}
+
+		[Fact]
 		public void ATapOnTheSelectedPartOpensItsInspectorWhoseEditorsEditIt ()
 		{
 			var c = new Elements.Circuit ();

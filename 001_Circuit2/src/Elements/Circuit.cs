@@ -144,6 +144,11 @@ namespace Circuit2.Elements
         /// </summary>
         protected override void OnRegisteredUndo(UndoEventArgs e)
         {
+            if (step != null)
+            {
+                step.Add(e);
+                return;
+            }
             if (isUndoing)
             {
                 redos.Push(e);
@@ -158,6 +163,30 @@ namespace Circuit2.Elements
             }
             UndoActionDescription = e.PropertyName;
             base.OnRegisteredUndo(e);
+        }
+
+        List<UndoEventArgs> step;
+
+        /// <summary>
+        /// What the edit registers is undone, and then redone, as one step.
+        /// </summary>
+        void AsOneUndoStep(Action edit)
+        {
+            var outer = step;
+            step = new List<UndoEventArgs>();
+            try
+            {
+                edit();
+            }
+            finally
+            {
+                var done = step;
+                step = outer;
+                if (done.Count > 0)
+                {
+                    AddUndo(c => ((Circuit)c).AsOneUndoStep(() => { foreach (var u in Enumerable.Reverse(done)) u.Undo(u.Entity); }), done[0].PropertyName);
+                }
+            }
         }
 
         public void Undo()
@@ -215,7 +244,7 @@ namespace Circuit2.Elements
         public void CutSelection(UIPasteboard pasteboard, Library library)
         {
             CopySelection(pasteboard, library);
-            DeleteSelected();
+            AsOneUndoStep(DeleteSelected);
         }
 
         public void CopySelection(UIPasteboard pasteboard, Library library)
@@ -229,7 +258,7 @@ namespace Circuit2.Elements
 
         public void DeleteSelection()
         {
-            DeleteSelected();
+            AsOneUndoStep(DeleteSelected);
         }
 
         /// <summary>

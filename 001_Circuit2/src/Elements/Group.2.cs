@@ -27,10 +27,11 @@ namespace Circuit2.Elements
                 var index = e.OldStartingIndex;
                 foreach (Element el in e.OldItems)
                 {
-                    UnbindReference(nameof(Children), el, true);
-                    el.Node.RemoveFromParentNode();
+                    // The undo comes before the unbinding, ahead of those of what the child's leaving removes (its wires).
                     var at = index++;
                     AddUndo(g => ((Group)g).children.Insert(System.Math.Min(at, ((Group)g).children.Count), el), nameof(Children));
+                    UnbindReference(nameof(Children), el, true);
+                    el.Node.RemoveFromParentNode();
                 }
             }
             if (e.NewItems != null)

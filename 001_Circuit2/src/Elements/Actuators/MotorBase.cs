@@ -1,6 +1,7 @@
 namespace Circuit2.Elements.Actuators
 {
   using System;
+  using System.Linq;
   using System.Runtime.CompilerServices;
   using Utilities;
   using Newtonsoft.Json;
@@ -62,7 +63,10 @@ namespace Circuit2.Elements.Actuators
     [InspectorIgnore]
     public double RailLength { get; protected set; }
 
-    public override double Current => BranchCurrent;
+    /// <summary>
+    /// A motor no wire reaches is in no simulation, and reads no current.
+    /// </summary>
+    public override double Current => Ports.Any(p => p.Connections.OfType<Wire>().Any()) ? BranchCurrent : 0;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     protected void SetRotorPort()
