@@ -167,6 +167,32 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void LockedInTheSchematicOnlyModeNoPartIsDraggedAndUnlockedTouchesEditAgain ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			var editor = Open (c);
+			editor.EditMode = EditMode.SchematicOnly;
+			var a = editor.Circuit.Children[0];
+			var view = editor.SceneView;
+			var at = OnScreen (view, a.Bounds.Center);
+			var lockItem = editor.NavigationItem.LeftBarButtonItems.Last ();
+
+			lockItem.Tap ();
+			Touch (view, at, new CGPoint (at.X + 50, at.Y), new CGPoint (at.X + 100, at.Y));
+			Assert.Equal (SCNVector3.Zero, a.Node.Position);
+
+			lockItem.Tap ();
+			Touch (view, new CGPoint (5, 5));
+			Touch (view, at);
+			Assert.Equal (new[] { a }, editor.Circuit.SelectedElements);
+			Touch (view, at, new CGPoint (at.X + 50, at.Y), new CGPoint (at.X + 100, at.Y));
+			Assert.True (a.Node.Position.X > 0.5, $"moved to {a.Node.Position}");
+			Touch (view, OnScreen (view, a.Bounds.Center));
+			Assert.IsType<UI.InspectorEditViewController> (((UINavigationController) editor.PresentedViewController).TopViewController);
+		}
+
+		[Fact]
 		public void ATapOnTheSelectedPartOpensItsInspectorWhoseEditorsEditIt ()
 		{
 			var c = new Elements.Circuit ();

@@ -34,6 +34,11 @@ namespace Circuit2.Views
         
         public Elements.EditMode EditMode { [MethodImpl(MethodImplOptions.NoInlining)] set => workspace.EditMode = value; }
 
+        /// <summary>
+        /// Cleared while editing is locked.
+        /// </summary>
+        public bool AllowsEdit => workspace.AllowsEdit;
+
         readonly SCNNode groundNode;
         public SCNNode GroundNode {
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -13,7 +13,7 @@ namespace Circuit2.Views
     /// port, a lug or a lead) draws a wire to the port it is lifted over. One put down on a part
     /// selects the part, and drags it along the level it stands on as the finger moves; the move is
     /// one undoable edit. A tap on a part that was selected already opens its inspector; a tap on
-    /// nothing clears the selection.
+    /// nothing clears the selection. While editing is locked, no part is dragged or wired.
     /// </summary>
     public class TouchController
     {
@@ -77,7 +77,7 @@ namespace Circuit2.Views
             var (element, port, world) = hit.Value;
             CurrentCircuitTouch = new CircuitTouch { Element = element, Port = port, WorldPosition = world };
             // A free hard port starts a wire, and so does a lug or a lead, which take any number.
-            if (port != null && (port.CanStartWiring || port.IsLug || port.IsWire)) {
+            if (port != null && editor.AllowsEdit && (port.CanStartWiring || port.IsLug || port.IsWire)) {
                 isWiring = true;
                 return true;
             }
@@ -103,7 +103,7 @@ namespace Circuit2.Views
             if (!IsDragging) {
                 var dx = loc.X - startLocation.X;
                 var dy = loc.Y - startLocation.Y;
-                if (Math.Sqrt (dx * dx + dy * dy) < DragDistance || !element.IsDraggable)
+                if (Math.Sqrt (dx * dx + dy * dy) < DragDistance || !element.IsDraggable || !sceneController.EditorViewController.AllowsEdit)
                     return true;
                 IsDragging = true;
             }
