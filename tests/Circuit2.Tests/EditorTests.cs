@@ -131,6 +131,34 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void ADragOnEmptyGroundPansTheCameraAndAPinchZoomsIt ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			var editor = Open (c);
+			var view = editor.SceneView;
+			var at = OnScreen (view, editor.Circuit.Children[0].Bounds.Center);
+
+			var ground = new CGPoint (at.X, at.Y + 100);
+			var end = new CGPoint (ground.X + 60, ground.Y + 20);
+			var under = UI.SceneController.PointOnLevel (view, ground, 0).Value;
+			Touch (view, ground, new CGPoint (ground.X + 30, ground.Y), end);
+			Assert.Equal (end.X, OnScreen (view, under).X, 1);
+			Assert.Equal (end.Y, OnScreen (view, under).Y, 1);
+
+			var far = (editor.CameraNode.WorldPosition - under).Length;
+			var f1 = new UITouch (view, new CGPoint (end.X - 20, end.Y));
+			var f2 = new UITouch (view, new CGPoint (end.X + 20, end.Y));
+			var both = new NSSet (f1, f2);
+			view.TouchesBegan (both, new UIEvent (both));
+			f1.MoveTo (new CGPoint (end.X - 40, end.Y));
+			f2.MoveTo (new CGPoint (end.X + 40, end.Y));
+			view.TouchesMoved (both, new UIEvent (both));
+			view.TouchesEnded (both, new UIEvent (both));
+			Assert.Equal (far / 2, (editor.CameraNode.WorldPosition - under).Length, 3);
+		}
+
+		[Fact]
 		public void ACutOfAWiredBatteryIsOneUndoStepAndTheMotorStopsUntilItIsUndone ()
 		{
 			var c = new Elements.Circuit ();

@@ -13,7 +13,8 @@ namespace Circuit2.Views
     /// port, a lug or a lead) draws a wire to the port it is lifted over. One put down on a part
     /// selects the part, and drags it along the level it stands on as the finger moves; the move is
     /// one undoable edit. A tap on a part that was selected already opens its inspector; a tap on
-    /// nothing clears the selection. While editing is locked, no part is dragged or wired.
+    /// nothing clears the selection. While editing is locked, no part is dragged or wired. A finger
+    /// put down on nothing pans the camera; two of them pinch it nearer or farther.
     /// </summary>
     public class TouchController
     {
@@ -45,6 +46,7 @@ namespace Circuit2.Views
         CGPoint startLocation;
         bool wasSelected;
         bool isWiring;
+        bool isPanning;
         SCNMatrix4 startTransform;
         SCNVector3 grabOffset;
 
@@ -59,7 +61,7 @@ namespace Circuit2.Views
         CGPoint Location => Touch.LocationInView (sceneController.SceneView);
 
         /// <summary>
-        /// False when the finger landed on nothing that it edits, so it needs no following.
+        /// False when the finger needs no following: the editor shows no circuit.
         /// </summary>
         public bool TouchesBegan (NSSet touches, UIEvent evt)
         {
@@ -72,7 +74,7 @@ namespace Circuit2.Views
             if (hit == null || circuit == null) {
                 circuit?.DeselectAllExcept (null);
                 editor?.OnSelectionChanged ();
-                return false;
+                return isPanning = circuit != null;
             }
             var (element, port, world) = hit.Value;
             CurrentCircuitTouch = new CircuitTouch { Element = element, Port = port, WorldPosition = world };
@@ -96,14 +98,16 @@ namespace Circuit2.Views
         {
             if (!touches.Contains (Touch))
                 return true;
+            var loc = Location;
+            if (isPanning) {
+                MoveCamera (touches, evt, loc);
+                return true;
+            }
             var element = CurrentCircuitTouch?.Element;
             if (element == null || isWiring)
                 return true;
-            var loc = Location;
             if (!IsDragging) {
-                var dx = loc.X - startLocation.X;
-                var dy = loc.Y - startLocation.Y;
-                if (Math.Sqrt (dx * dx + dy * dy) < DragDistance || !element.IsDraggable || !sceneController.EditorViewController.AllowsEdit)
+                if (Distance (loc, startLocation) < DragDistance || !element.IsDraggable || !sceneController.EditorViewController.AllowsEdit)
                     return true;
                 IsDragging = true;
             }
@@ -114,6 +118,29 @@ namespace Circuit2.Views
                 sceneController.UpdateSelectionHandNode ();
             }
             return true;
+        }
+
+        static double Distance (CGPoint a, CGPoint b) => Math.Sqrt ((a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y));
+
+        /// <summary>
+        /// One finger pans the camera by its move since the last one; of two fingers, the first that
+        /// moved zooms it about their middle by how much farther apart they came.
+        /// </summary>
+        void MoveCamera (NSSet touches, UIEvent evt, CGPoint loc)
+        {
+            var editor = sceneController.EditorViewController;
+            var view = sceneController.SceneView;
+            var last = Touch.PreviousLocationInView (view);
+            var fingers = evt.AllTouches.ToArray<UITouch> ();
+            if (fingers.Length == 1) {
+                editor.ZoomCamera (new CGPoint (loc.X - last.X, loc.Y - last.Y), sceneController.CameraNode.Transform, last, false);
+            }
+            else if (fingers.Length == 2 && touches.AnyObject == Touch) {
+                var other = fingers[fingers[0] == Touch ? 1 : 0];
+                var at = other.LocationInView (view);
+                var was = touches.Contains (other) ? other.PreviousLocationInView (view) : at;
+                editor.ZoomCamera (Distance (loc, at) / Distance (last, was), new CGPoint ((loc.X + at.X) / 2, (loc.Y + at.Y) / 2), false);
+            }
         }
 
         /// <summary>
