@@ -131,6 +131,96 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void ADragOnEmptyGroundPansTheCameraAndAPinchZoomsIt ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			var editor = Open (c);
+			var view = editor.SceneView;
+			var at = OnScreen (view, editor.Circuit.Children[0].Bounds.Center);
+
+			var ground = new CGPoint (at.X, at.Y + 100);
+			var end = new CGPoint (ground.X + 60, ground.Y + 20);
+			var under = UI.SceneController.PointOnLevel (view, ground, 0).Value;
+			Touch (view, ground, new CGPoint (ground.X + 30, ground.Y), end);
+			Assert.Equal (end.X, OnScreen (view, under).X, 1);
+			Assert.Equal (end.Y, OnScreen (view, under).Y, 1);
+
+			var far = (editor.CameraNode.WorldPosition - under).Length;
+			var f1 = new UITouch (view, new CGPoint (end.X - 20, end.Y));
+			var f2 = new UITouch (view, new CGPoint (end.X + 20, end.Y));
+			var both = new NSSet (f1, f2);
+			view.TouchesBegan (both, new UIEvent (both));
+			f1.MoveTo (new CGPoint (end.X - 40, end.Y));
+			f2.MoveTo (new CGPoint (end.X + 40, end.Y));
+			view.TouchesMoved (both, new UIEvent (both));
+			view.TouchesEnded (both, new UIEvent (both));
+			Assert.Equal (far / 2, (editor.CameraNode.WorldPosition - under).Length, 3);
+		}
+
+		[Fact]
+		public void ACutOfAWiredBatteryIsOneUndoStepAndTheMotorStopsUntilItIsUndone ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A", Voltage = 3 });
+			c.Add (new DCMotor { Name = "M", InternalResistance = 6, Transform = SCNMatrix4.CreateTranslation (-3, 0, 0) });
+			c.Add (new Wire (c.Children[0].Ports[0], c.Children[1].Ports[0]));
+			c.Add (new Wire (c.Children[1].Ports[1], c.Children[0].Ports[1]));
+			var editor = Open (c);
+			var parts = editor.Circuit.Children.ToArray ();
+			var motor = (DCMotor) parts[1];
+			void RunUntil (Func<bool> done)
+			{
+				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !done ();)
+					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+			}
+			try {
+				RunUntil (() => motor.Current > 0.4);
+				Touch (editor.SceneView, OnScreen (editor.SceneView, parts[0].Bounds.Center));
+				editor.Cut (null);
+				Assert.Same (motor, editor.Circuit.Children.Single ());
+				RunUntil (() => motor.Current == 0);
+				Assert.Equal (0, motor.Current);
+
+				var undo = editor.NavigationItem.RightBarButtonItems.Single (b => b.Title == "Undo");
+				undo.Tap ();
+				Assert.True (parts.SequenceEqual (editor.Circuit.Children), string.Join (",", editor.Circuit.Children.Select (x => x.GetType ().Name)));
+				Assert.False (undo.Enabled);
+				RunUntil (() => motor.Current > 0.4);
+				Assert.Equal (0.5, motor.Current, 2);
+			}
+			finally {
+				editor.Circuit.IsSimulating = false;
+			}
+		}
+
+		[Fact]
+		public void LockedInTheSchematicOnlyModeNoPartIsDraggedAndUnlockedTouchesEditAgain ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			var editor = Open (c);
+			editor.EditMode = EditMode.SchematicOnly;
+			var a = editor.Circuit.Children[0];
+			var view = editor.SceneView;
+			var at = OnScreen (view, a.Bounds.Center);
+			var lockItem = editor.NavigationItem.LeftBarButtonItems.Last ();
+
+			lockItem.Tap ();
+			Touch (view, at, new CGPoint (at.X + 50, at.Y), new CGPoint (at.X + 100, at.Y));
+			Assert.Equal (SCNVector3.Zero, a.Node.Position);
+
+			lockItem.Tap ();
+			Touch (view, new CGPoint (5, 5));
+			Touch (view, at);
+			Assert.Equal (new[] { a }, editor.Circuit.SelectedElements);
+			Touch (view, at, new CGPoint (at.X + 50, at.Y), new CGPoint (at.X + 100, at.Y));
+			Assert.True (a.Node.Position.X > 0.5, $"moved to {a.Node.Position}");
+			Touch (view, OnScreen (view, a.Bounds.Center));
+			Assert.IsType<UI.InspectorEditViewController> (((UINavigationController) editor.PresentedViewController).TopViewController);
+		}
+
+		[Fact]
 		public void ATapOnTheSelectedPartOpensItsInspectorWhoseEditorsEditIt ()
 		{
 			var c = new Elements.Circuit ();
