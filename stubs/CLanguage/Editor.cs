@@ -4,9 +4,7 @@ namespace CLanguage.Editor
 {
 	public class SyntaxHightlighter
 	{
-		public SyntaxHightlighter (bool dark) { Dark = dark; }
-
-		public bool Dark { get; }
+		public SyntaxHightlighter (bool dark) { }
 	}
 }
 

@@ -69,11 +69,6 @@ namespace CLanguage.Interpreter
 		}
 
 		/// <summary>
-		/// Whether the function started by Reset has returned.
-		/// </summary>
-		public bool IsFinished => frames.Count == 0;
-
-		/// <summary>
 		/// Runs the next call; a call of the program's own function enters it. Returns false when
 		/// nothing is left to run.
 		/// </summary>

@@ -28,8 +28,6 @@ namespace CLanguage
 			public int Line { get; }
 			public string Text { get; }
 
-			public bool IsError => MessageType == "Error";
-
 			public override string ToString () => (Line > 0 ? "line " + Line + ": " : "") + MessageType.ToLowerInvariant () + ": " + Text;
 		}
 	}
