@@ -8,9 +8,9 @@ using System.Drawing;
 namespace CrossGraphics
 {
 	[Flags]
-	public enum CanvasKeys { None = 0, Shift = 1, Control = 2, Option = 4, Command = 8 }
+	public enum CanvasKeys { None = 0, Command = 8 }
 
-	public enum CanvasTouchType { Began, Moved, Stationary, Ended, Cancelled }
+	public enum CanvasTouchType { Began, Moved, Stationary, Ended }
 
 	public class CanvasTouch
 	{
@@ -24,7 +24,6 @@ namespace CrossGraphics
 		public PointF Point => Location;
 		/// <summary>Where the touch is on the content, in whole units.</summary>
 		public Point Position { get; set; }
-		public int TapCount { get; set; }
 	}
 
 	public interface IImage

@@ -35,9 +35,7 @@ namespace CrossGraphics
 		public static readonly Color Magenta = new Color (255, 0, 255);
 		public static readonly Color Cyan = new Color (0, 255, 255);
 		public static readonly Color MidnightBlue = new Color (25, 25, 112);
-		public static readonly Color WhiteSmoke = new Color (245, 245, 245);
 		public static readonly Color Clear = new Color (0, 0, 0, 0);
-		public static readonly Color Transparent = Clear;
 
 		public bool Equals (Color o) => R == o.R && G == o.G && B == o.B && A == o.A;
 		public override bool Equals (object obj) => obj is Color c && Equals (c);

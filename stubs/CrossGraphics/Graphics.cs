@@ -9,9 +9,9 @@ namespace CrossGraphics
 {
 	public enum LineCap { Butt, Round, Square }
 
-	public enum ClosePath { Open, Closed }
+	public enum ClosePath { Open }
 
-	public enum FillMode { None, Solid }
+	public enum FillMode { Solid }
 
 	public enum RenderingQuality { Fast, Quality }
 
@@ -191,7 +191,7 @@ namespace CrossGraphics
 	public class Text
 	{
 		[Flags]
-		public enum FontTrait { None = 0, Bold = 1, Italic = 2, Monospace = 4 }
+		public enum FontTrait { None = 0, Bold = 1, Monospace = 4 }
 
 		public Font Font { get; set; }
 		public string String { get; set; }
@@ -227,7 +227,6 @@ namespace CrossGraphics
 	public class Font
 	{
 		public const double SystemFontSize = 14;
-		public const double ButtonFontSize = 15;
 
 		public string FamilyName { get; }
 		public double Size { get; }
@@ -273,7 +272,6 @@ namespace CrossGraphics
 		}
 
 		public int Length => Points.Count;
-		public int Count => Points.Count;
 
 		public void addPoint (int x, int y) => Points.Add (new Point (x, y));
 
