@@ -1,12 +1,11 @@
 // Stand-in for the maker's NGraphics (not served here), written from its callers: a drawable draws on a
-// canvas; nothing here draws, and the image an image canvas gives is blank, of the canvas's size.
+// canvas; nothing here draws, and the image an image canvas gives is blank.
 using System.Collections.Generic;
 
 namespace NGraphics
 {
 	public interface IImage
 	{
-		Size Size { get; }
 	}
 
 	public interface ICanvas
@@ -50,7 +49,7 @@ namespace NGraphics
 	{
 	}
 
-	public enum TextAlignment { Left, Center, Right }
+	public enum TextAlignment { Left }
 
 	public interface IImageCanvas : ICanvas
 	{
@@ -64,14 +63,11 @@ namespace NGraphics
 
 	class BlankImage : IImage
 	{
-		public Size Size { get; set; }
 	}
 
 	public class CGContextCanvas : ICanvas
 	{
-		public CGContextCanvas (CoreGraphics.CGContext context) { Context = context; }
-
-		public CoreGraphics.CGContext Context { get; }
+		public CGContextCanvas (CoreGraphics.CGContext context) { }
 
 		public void SaveState () { }
 
@@ -92,11 +88,9 @@ namespace NGraphics
 
 	class ImageCanvas : CGContextCanvas, IImageCanvas
 	{
-		readonly Size size;
+		public ImageCanvas (Size size) : base (null) { }
 
-		public ImageCanvas (Size size) : base (null) { this.size = size; }
-
-		public IImage GetImage () => new BlankImage { Size = size };
+		public IImage GetImage () => new BlankImage ();
 	}
 
 	public interface IPlatform

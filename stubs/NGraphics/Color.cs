@@ -1,6 +1,6 @@
 // Stand-in for the maker's NGraphics vector graphics library (not served here), written from its callers:
-// colours, sizes, rectangles, points, pens and brushes are plain values; canvases draw nothing (an image
-// canvas gives an image of its size).
+// colours, rectangles and points are plain values; canvases draw nothing, so sizes, pens and brushes keep
+// nothing of what they are given.
 using System;
 using System.Globalization;
 using System.Linq;
@@ -46,14 +46,11 @@ namespace NGraphics
 	{
 		public static readonly Color White = new Color (1, 1, 1);
 		public static readonly Color Black = new Color (0, 0, 0);
-		public static readonly Color Clear = new Color (0, 0, 0, 0);
 	}
 
 	public struct Size
 	{
-		public double Width, Height;
-
-		public Size (double width, double height) { Width = width; Height = height; }
+		public Size (double width, double height) { }
 	}
 
 	public struct Point
@@ -77,11 +74,7 @@ namespace NGraphics
 
 	public class Pen
 	{
-		public Pen (Color color, double width = 1) { Color = color; Width = width; }
-
-		public Color Color { get; }
-
-		public double Width { get; }
+		public Pen (Color color, double width = 1) { }
 	}
 
 	public abstract class Brush
@@ -90,8 +83,6 @@ namespace NGraphics
 
 	public class SolidBrush : Brush
 	{
-		public SolidBrush (Color color) { Color = color; }
-
-		public Color Color { get; }
+		public SolidBrush (Color color) { }
 	}
 }
