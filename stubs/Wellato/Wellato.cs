@@ -10,16 +10,10 @@ namespace Wellato.App
 
 namespace Wellato.UI
 {
-	/// <summary>A kind of file a picker offers: its name and extensions (with the dot).</summary>
+	/// <summary>A kind of file a picker offers: its extensions (with the dot).</summary>
 	public class FilePickerFilter
 	{
-		public FilePickerFilter (string name, params string[] extensions)
-		{
-			Name = name;
-			Extensions = extensions;
-		}
-
-		public string Name { get; }
+		public FilePickerFilter (string name, params string[] extensions) { Extensions = extensions; }
 
 		public string[] Extensions { get; }
 	}
