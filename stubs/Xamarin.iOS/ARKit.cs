@@ -9,18 +9,18 @@ using UIKit;
 
 namespace ARKit
 {
-	public enum ARWorldAlignment { Gravity, GravityAndHeading, Camera }
+	public enum ARWorldAlignment { Gravity }
 
 	[Flags]
-	public enum ARPlaneDetection { None = 0, Horizontal = 1, Vertical = 2 }
+	public enum ARPlaneDetection { Horizontal = 1, Vertical = 2 }
 
 	[Flags]
 	public enum ARSessionRunOptions { None = 0, ResetTracking = 1, RemoveExistingAnchors = 2 }
 
 	[Flags]
-	public enum ARSCNDebugOptions { None = 0, ShowFeaturePoints = 1 << 30, ShowWorldOrigin = 1 << 31 }
+	public enum ARSCNDebugOptions { ShowWorldOrigin = 1 << 31 }
 
-	public enum ARCoachingGoal { Tracking, HorizontalPlane, VerticalPlane, AnyPlane }
+	public enum ARCoachingGoal { AnyPlane }
 
 	public class ARConfiguration : NSObject
 	{
@@ -44,17 +44,11 @@ namespace ARKit
 	{
 		public ARConfiguration Configuration { get; private set; }
 
-		public bool IsRunning { get; private set; }
-
 		public void Run (ARConfiguration configuration) => Run (configuration, ARSessionRunOptions.None);
 
-		public void Run (ARConfiguration configuration, ARSessionRunOptions options)
-		{
-			Configuration = configuration;
-			IsRunning = true;
-		}
+		public void Run (ARConfiguration configuration, ARSessionRunOptions options) => Configuration = configuration;
 
-		public void Pause () => IsRunning = false;
+		public void Pause () { }
 	}
 
 	public class ARAnchor : NSObject

@@ -20,21 +20,14 @@ namespace AVFoundation
 		public AVAudioFormat GetBusOutputFormat (nuint bus) => new AVAudioFormat (AVAudioCommonFormat.PCMFloat32, 44100, 2, false);
 	}
 
-	public enum AVAudioCommonFormat { Other, PCMFloat32, PCMFloat64, PCMInt16, PCMInt32 }
+	public enum AVAudioCommonFormat { PCMFloat32 }
 
 	public class AVAudioFormat : NSObject
 	{
 		public AVAudioFormat () { }
 
-		public AVAudioFormat (AVAudioCommonFormat format, double sampleRate, uint channels, bool interleaved)
-		{
-			CommonFormat = format;
-			SampleRate = sampleRate;
-			ChannelCount = channels;
-		}
+		public AVAudioFormat (AVAudioCommonFormat format, double sampleRate, uint channels, bool interleaved) { ChannelCount = channels; }
 
-		public AVAudioCommonFormat CommonFormat { get; }
-		public double SampleRate { get; }
 		public uint ChannelCount { get; }
 	}
 
@@ -44,14 +37,12 @@ namespace AVFoundation
 		public AVAudioPcmBuffer (AVAudioFormat format, uint frameCapacity)
 		{
 			Format = format;
-			FrameCapacity = frameCapacity;
 			FloatChannelData = new float[Math.Max (1, (int) format.ChannelCount)][];
 			for (var i = 0; i < FloatChannelData.Length; i++)
 				FloatChannelData[i] = new float[frameCapacity];
 		}
 
 		public AVAudioFormat Format { get; }
-		public uint FrameCapacity { get; }
 		public uint FrameLength { get; set; }
 		public float[][] FloatChannelData { get; private set; }
 
@@ -96,7 +87,5 @@ namespace AVFoundation
 			outError = null;
 			return Running = true;
 		}
-
-		public void Stop () => Running = false;
 	}
 }

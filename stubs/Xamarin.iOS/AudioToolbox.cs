@@ -1,6 +1,6 @@
 // Stand-in for Apple's AudioToolbox audio queues as Xamarin.iOS names them: a queue allocates its buffers
-// (an AudioQueueBuffer with its data block, in unmanaged memory, as the native queue does) and keeps the ones
-// enqueued, in order; no sound reaches a device and no sound comes in, so no buffer completes.
+// (an AudioQueueBuffer with its data block, in unmanaged memory, as the native queue does) and frees them when
+// disposed; no sound reaches a device and no sound comes in, so no buffer completes.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -22,37 +22,25 @@ namespace AudioToolbox
 		public int BytesPerFrame;
 		public int ChannelsPerFrame;
 		public int BitsPerChannel;
-		public int Reserved;
 	}
 
 	[StructLayout (LayoutKind.Sequential)]
 	public struct AudioQueueBuffer
 	{
-		public uint AudioDataBytesCapacity;
 		public IntPtr AudioData;
-		public uint AudioDataByteSize;
-		public IntPtr UserData;
-		public uint PacketDescriptionCapacity;
-		public IntPtr PacketDescriptions;
-		public int PacketDescriptionCount;
 	}
 
 	public struct AudioStreamPacketDescription
 	{
-		public long StartOffset;
-		public int VariableFramesInPacket;
-		public int DataByteSize;
 	}
 
 	public class BufferCompletedEventArgs : EventArgs
 	{
-		public BufferCompletedEventArgs (IntPtr buffer) { IntPtrBuffer = buffer; }
 		public IntPtr IntPtrBuffer { get; }
 	}
 
 	public class InputCompletedEventArgs : EventArgs
 	{
-		public InputCompletedEventArgs (IntPtr buffer) { IntPtrBuffer = buffer; }
 		public IntPtr IntPtrBuffer { get; }
 	}
 
@@ -62,23 +50,16 @@ namespace AudioToolbox
 
 		protected AudioQueue (AudioStreamBasicDescription description) { }
 
-		/// <summary>The buffers enqueued and not yet given back, with the bytes each holds.</summary>
-		public List<(IntPtr Buffer, int ByteSize)> Enqueued { get; } = new List<(IntPtr, int)> ();
-
 		public int AllocateBuffer (int bufferSize, out IntPtr audioQueueBuffer)
 		{
-			var header = new AudioQueueBuffer { AudioDataBytesCapacity = (uint) bufferSize, AudioData = Marshal.AllocHGlobal (bufferSize) };
+			var header = new AudioQueueBuffer { AudioData = Marshal.AllocHGlobal (bufferSize) };
 			audioQueueBuffer = Marshal.AllocHGlobal (Marshal.SizeOf<AudioQueueBuffer> ());
 			Marshal.StructureToPtr (header, audioQueueBuffer, false);
 			allocated.Add (audioQueueBuffer);
 			return 0;
 		}
 
-		public int EnqueueBuffer (IntPtr audioQueueBuffer, int bytes, AudioStreamPacketDescription[] desc)
-		{
-			Enqueued.Add ((audioQueueBuffer, bytes));
-			return 0;
-		}
+		public int EnqueueBuffer (IntPtr audioQueueBuffer, int bytes, AudioStreamPacketDescription[] desc) => 0;
 
 		public int Start () => 0;
 
@@ -93,7 +74,6 @@ namespace AudioToolbox
 				Marshal.FreeHGlobal (p);
 			}
 			allocated.Clear ();
-			Enqueued.Clear ();
 		}
 	}
 
@@ -107,7 +87,5 @@ namespace AudioToolbox
 	public class InputAudioQueue : AudioQueue
 	{
 		public InputAudioQueue (AudioStreamBasicDescription description) : base (description) { }
-
-		public event EventHandler<InputCompletedEventArgs> InputCompleted;
 	}
 }

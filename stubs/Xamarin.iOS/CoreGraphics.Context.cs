@@ -21,7 +21,7 @@ namespace CoreGraphics
 	{
 	}
 
-	public enum CGTextEncoding { FontSpecific, MacRoman }
+	public enum CGTextEncoding { MacRoman }
 
 	/// <summary>A 2D affine transform: a point (x, y) goes to (xx x + xy y + x0, yx x + yy y + y0).</summary>
 	public struct CGAffineTransform
@@ -32,8 +32,6 @@ namespace CoreGraphics
 		{
 			this.xx = xx; this.yx = yx; this.xy = xy; this.yy = yy; this.x0 = x0; this.y0 = y0;
 		}
-
-		public static CGAffineTransform MakeIdentity () => new CGAffineTransform (1, 0, 0, 1, 0, 0);
 
 		public static CGAffineTransform MakeScale (nfloat sx, nfloat sy) => new CGAffineTransform (sx, 0, 0, sy, 0, 0);
 
@@ -50,7 +48,7 @@ namespace CoreGraphics
 		public CGPoint TransformPoint (CGPoint p) => new CGPoint (xx * p.X + xy * p.Y + x0, yx * p.X + yy * p.Y + y0);
 	}
 
-	public enum CGImageAlphaInfo { None, PremultipliedLast, PremultipliedFirst, Last, First, NoneSkipLast, NoneSkipFirst }
+	public enum CGImageAlphaInfo { PremultipliedLast }
 
 	public class CGColorSpace
 	{

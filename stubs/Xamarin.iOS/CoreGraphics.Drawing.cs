@@ -5,7 +5,7 @@ using Foundation;
 
 namespace CoreGraphics
 {
-	public enum CGTextDrawingMode { Fill, Stroke, FillStroke, Invisible, FillClip, StrokeClip, FillStrokeClip, Clip }
+	public enum CGTextDrawingMode { Fill }
 
 	public partial class CGContext
 	{

@@ -12,8 +12,6 @@ namespace CoreGraphics
 
 		public static readonly CGPoint Empty;
 
-		public bool IsEmpty => X == 0 && Y == 0;
-
 		public static bool operator == (CGPoint a, CGPoint b) => a.X == b.X && a.Y == b.Y;
 		public static bool operator != (CGPoint a, CGPoint b) => !(a == b);
 		public bool Equals (CGPoint other) => this == other;
@@ -61,17 +59,9 @@ namespace CoreGraphics
 		public nfloat Top => Y;
 		public nfloat Right => X + Width;
 		public nfloat Bottom => Y + Height;
-		public nfloat GetMinX () => X;
-		public nfloat GetMinY () => Y;
 		public nfloat GetMidX () => X + Width / 2;
 		public nfloat GetMidY () => Y + Height / 2;
-		public nfloat GetMaxX () => Right;
-		public nfloat GetMaxY () => Bottom;
 		public bool IsEmpty => Width <= 0 || Height <= 0;
-
-		public bool Contains (CGPoint p) => p.X >= X && p.X < Right && p.Y >= Y && p.Y < Bottom;
-
-		public CGRect Inset (nfloat dx, nfloat dy) => new CGRect (X + dx, Y + dy, Width - 2 * dx, Height - 2 * dy);
 
 		public static bool operator == (CGRect a, CGRect b) => a.Location == b.Location && a.Size == b.Size;
 		public static bool operator != (CGRect a, CGRect b) => !(a == b);

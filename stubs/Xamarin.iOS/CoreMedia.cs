@@ -1,12 +1,8 @@
-// Stand-in for Apple's CoreMedia as Xamarin.iOS names it: the app imports the namespace; media time is
-// all it holds.
+// Stand-in for Apple's CoreMedia as Xamarin.iOS names it: the app imports the namespace and calls nothing
+// in it, so it holds one empty type for the namespace to exist.
 namespace CoreMedia
 {
 	public struct CMTime
 	{
-		public long Value;
-		public int TimeScale;
-
-		public double Seconds => TimeScale == 0 ? 0 : (double) Value / TimeScale;
 	}
 }

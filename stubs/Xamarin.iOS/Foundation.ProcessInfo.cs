@@ -4,13 +4,11 @@ namespace Foundation
 {
 	public struct NSOperatingSystemVersion
 	{
-		public nint Major, Minor, PatchVersion;
+		public nint Major;
 	}
 
 	public class NSProcessInfo : NSObject
 	{
-		public static NSProcessInfo ProcessInfo { get; } = new NSProcessInfo ();
-
 		public NSOperatingSystemVersion OperatingSystemVersion => new NSOperatingSystemVersion { Major = 13 };
 	}
 

@@ -48,8 +48,6 @@ namespace Foundation
 
 		public static implicit operator string (NSString s) => s?.value;
 
-		public static explicit operator NSString (string s) => s == null ? null : new NSString (s);
-
 		public override string ToString () => value;
 
 		public override bool Equals (object obj) => obj is NSString s && s.value == value;
@@ -59,13 +57,9 @@ namespace Foundation
 
 	public class NSNumber : NSObject
 	{
-		public NSNumber (double value) { DoubleValue = value; }
+		public NSNumber (double value) { }
 
-		public NSNumber (bool value) { DoubleValue = value ? 1 : 0; }
-
-		public double DoubleValue { get; }
-
-		public bool BoolValue => DoubleValue != 0;
+		public NSNumber (bool value) { }
 	}
 
 	public class NSError : NSObject
@@ -91,8 +85,6 @@ namespace Foundation
 
 		public static NSData FromString (string s) => new NSData (System.Text.Encoding.UTF8.GetBytes (s));
 
-		public nuint Length => (nuint) bytes.Length;
-
 		public byte[] ToArray () => (byte[]) bytes.Clone ();
 
 		public bool Save (string file, bool auxiliaryFile, out NSError error)
@@ -114,7 +106,7 @@ namespace Foundation
 	public enum NSUrlBookmarkCreationOptions { MinimalBookmark = 1 << 9 }
 
 	[Flags]
-	public enum NSUrlBookmarkResolutionOptions { WithoutUI = 1 << 8, WithoutMounting = 1 << 9 }
+	public enum NSUrlBookmarkResolutionOptions { WithoutUI = 1 << 8 }
 
 	public class NSUrl : NSObject
 	{
@@ -124,15 +116,9 @@ namespace Foundation
 
 		public static NSUrl FromFilename (string path) => new NSUrl (path, false);
 
-		public static NSUrl CreateFileUrl (string path, bool isDir, NSUrl relativeToUrl) => new NSUrl (path, isDir);
-
 		public string AbsoluteString { get; }
 
-		public bool IsFileUrl => AbsoluteString.StartsWith ("file:", StringComparison.Ordinal);
-
 		public string Path => Uri.TryCreate (AbsoluteString, UriKind.Absolute, out var u) ? (u.IsFile ? u.LocalPath : u.AbsolutePath) : AbsoluteString;
-
-		public string LastPathComponent => System.IO.Path.GetFileName (Path);
 
 		/// <summary>A minimal bookmark here is the URL itself, as UTF-8 bytes.</summary>
 		public NSData CreateBookmarkData (NSUrlBookmarkCreationOptions options, string[] resourceValues, NSUrl relativeUrl, out NSError error)
@@ -368,8 +354,6 @@ namespace Foundation
 
 		public DateTime FireDate { get; private set; }
 
-		public bool IsValid { get; private set; } = true;
-
 		public static NSTimer CreateTimer (double seconds, Action<NSTimer> action) =>
 			new NSTimer (DateTime.UtcNow.AddSeconds (seconds), seconds, false, action);
 
@@ -378,12 +362,6 @@ namespace Foundation
 
 		public static NSTimer CreateScheduledTimer (double seconds, Action<NSTimer> action) =>
 			Schedule (CreateTimer (seconds, action));
-
-		public static NSTimer CreateScheduledTimer (double seconds, bool repeats, Action<NSTimer> action) =>
-			Schedule (repeats ? CreateRepeatingTimer (seconds, action) : CreateTimer (seconds, action));
-
-		public static NSTimer CreateRepeatingScheduledTimer (double seconds, Action<NSTimer> action) =>
-			Schedule (CreateRepeatingTimer (seconds, action));
 
 		static NSTimer Schedule (NSTimer t)
 		{
@@ -402,7 +380,6 @@ namespace Foundation
 
 		public void Invalidate ()
 		{
-			IsValid = false;
 			NSRunLoop.Main.RemoveTimer (this);
 		}
 	}
@@ -422,11 +399,7 @@ namespace Foundation
 
 		public bool CanUndo => undos.Count > 0;
 
-		public bool CanRedo => redos.Count > 0;
-
 		public string UndoActionName => undos.Count > 0 ? undos.Peek ().name ?? "" : "";
-
-		public string RedoActionName => redos.Count > 0 ? redos.Peek ().name ?? "" : "";
 
 		public void RegisterUndoWithTarget (NSObject target, ObjCRuntime.Selector selector, NSObject anObject)
 		{
@@ -461,12 +434,6 @@ namespace Foundation
 			IsRedoing = !undoing;
 			try { Send (u.target, u.selector, u.arg); SetActionName (u.name); }
 			finally { IsUndoing = IsRedoing = false; }
-		}
-
-		public void RemoveAllActions ()
-		{
-			undos.Clear ();
-			redos.Clear ();
 		}
 	}
 

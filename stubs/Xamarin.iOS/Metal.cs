@@ -34,9 +34,9 @@ namespace Metal
 
 	public enum MTLPixelFormat { R32Float = 55, RGBA8Unorm = 70 }
 
-	public enum MTLTextureType { k1D, k1DArray, k2D, k2DArray, k2DMultisample, kCube, kCubeArray, k3D }
+	public enum MTLTextureType { k1DArray, k2D }
 
-	public enum MTLStorageMode { Shared, Managed, Private, Memoryless }
+	public enum MTLStorageMode { Shared }
 
 	public class MTLTextureDescriptor
 	{
@@ -55,20 +55,16 @@ namespace Metal
 
 	public struct MTLOrigin
 	{
-		public nint X, Y, Z;
-		public MTLOrigin (nint x, nint y, nint z) { X = x; Y = y; Z = z; }
+		public MTLOrigin (nint x, nint y, nint z) { }
 	}
 
 	public struct MTLSize
 	{
-		public nint Width, Height, Depth;
-		public MTLSize (nint width, nint height, nint depth) { Width = width; Height = height; Depth = depth; }
+		public MTLSize (nint width, nint height, nint depth) { }
 	}
 
 	public struct MTLRegion
 	{
-		public MTLOrigin Origin;
-		public MTLSize Size;
-		public MTLRegion (MTLOrigin origin, MTLSize size) { Origin = origin; Size = size; }
+		public MTLRegion (MTLOrigin origin, MTLSize size) { }
 	}
 }

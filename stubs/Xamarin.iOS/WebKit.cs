@@ -1,5 +1,4 @@
-// Stand-in for Apple's WebKit as Xamarin.iOS names it: the web view remembers what it was asked to load,
-// nothing is fetched or shown.
+// Stand-in for Apple's WebKit as Xamarin.iOS names it: nothing is fetched or shown.
 using CoreGraphics;
 using Foundation;
 using UIKit;
@@ -14,9 +13,7 @@ namespace WebKit
 	{
 		public WKWebView (CGRect frame, WKWebViewConfiguration configuration) : base (frame) { }
 
-		public NSUrl Url { get; private set; }
-
-		public void LoadRequest (NSUrlRequest request) => Url = request.Url;
+		public void LoadRequest (NSUrlRequest request) { }
 	}
 }
 
@@ -24,8 +21,6 @@ namespace Foundation
 {
 	public class NSUrlRequest : NSObject
 	{
-		public NSUrlRequest (NSUrl url) { Url = url; }
-
-		public NSUrl Url { get; }
+		public NSUrlRequest (NSUrl url) { }
 	}
 }
