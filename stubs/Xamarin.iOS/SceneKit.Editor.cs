@@ -16,40 +16,31 @@ namespace SceneKit
 		public bool BackFaceCulling { get; set; } = true;
 		public bool IgnoreHiddenNodes { get; set; } = true;
 		public SCNNode RootNode { get; set; }
-		public bool FirstFoundOnly { get; set; }
 	}
 
 	public class SCNHitTestResult : NSObject
 	{
 		public SCNNode Node { get; internal set; }
 		public SCNVector3 WorldCoordinates { get; internal set; }
-		public SCNVector3 LocalCoordinates { get; internal set; }
 		public SCNVector3 WorldNormal { get; internal set; }
-		public SCNVector3 LocalNormal { get; internal set; }
-		public nint GeometryIndex { get; internal set; }
 	}
 
 	public class SCNLookAtConstraint : SCNConstraint
 	{
-		public SCNNode Target { get; private set; }
-
-		public static SCNLookAtConstraint Create (SCNNode target) => new SCNLookAtConstraint { Target = target };
+		public static SCNLookAtConstraint Create (SCNNode target) => new SCNLookAtConstraint ();
 	}
 
 	[Flags]
-	public enum SCNDebugOptions { None = 0, ShowPhysicsShapes = 1, ShowBoundingBoxes = 2, ShowWireframe = 64 }
+	public enum SCNDebugOptions { ShowPhysicsShapes = 1 }
 
 	public class SCNPhysicsContact : NSObject
 	{
 		public SCNNode NodeA { get; set; }
 		public SCNNode NodeB { get; set; }
-		public SCNVector3 ContactPoint { get; set; }
 	}
 
 	public class SCNPhysicsContactEventArgs : EventArgs
 	{
-		public SCNPhysicsContactEventArgs (SCNPhysicsContact contact) { Contact = contact; }
-
 		public SCNPhysicsContact Contact { get; }
 	}
 
@@ -109,8 +100,7 @@ namespace SceneKit
 					if (t <= maxDistance) {
 						var wn = SCNVector3.TransformVector (normal, toWorld);
 						hits.Add ((t, new SCNHitTestResult {
-							Node = node, WorldCoordinates = world, LocalCoordinates = local,
-							LocalNormal = normal, WorldNormal = wn.Length > 0 ? wn / wn.Length : wn,
+							Node = node, WorldCoordinates = world, WorldNormal = wn.Length > 0 ? wn / wn.Length : wn,
 						}));
 					}
 				}

@@ -61,11 +61,9 @@ namespace SceneKit
 		public static SCNVector3 operator - (SCNVector3 a, SCNVector3 b) => new SCNVector3 (a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 		public static SCNVector3 operator - (SCNVector3 a) => new SCNVector3 (-a.X, -a.Y, -a.Z);
 		public static SCNVector3 operator * (SCNVector3 a, float s) => new SCNVector3 (a.X * s, a.Y * s, a.Z * s);
-		public static SCNVector3 operator * (float s, SCNVector3 a) => a * s;
 		public static SCNVector3 operator * (SCNVector3 a, SCNVector3 b) => new SCNVector3 (a.X * b.X, a.Y * b.Y, a.Z * b.Z);
 		public static SCNVector3 operator / (SCNVector3 a, float s) => new SCNVector3 (a.X / s, a.Y / s, a.Z / s);
 		public static SCNVector3 operator * (SCNVector3 a, double s) => a * (float) s;
-		public static SCNVector3 operator / (SCNVector3 a, double s) => a / (float) s;
 		public static bool operator == (SCNVector3 a, SCNVector3 b) => a.X == b.X && a.Y == b.Y && a.Z == b.Z;
 		public static bool operator != (SCNVector3 a, SCNVector3 b) => !(a == b);
 		public bool Equals (SCNVector3 other) => this == other;
@@ -81,8 +79,6 @@ namespace SceneKit
 		public SCNVector4 (float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
 
 		public SCNVector4 (SCNVector3 v, float w) : this (v.X, v.Y, v.Z, w) { }
-
-		public static readonly SCNVector4 Zero = new SCNVector4 (0, 0, 0, 0);
 
 		public SCNVector3 Xyz { get => new SCNVector3 (X, Y, Z); set { X = value.X; Y = value.Y; Z = value.Z; } }
 
@@ -141,22 +137,14 @@ namespace SceneKit
 			M41 = m41; M42 = m42; M43 = m43; M44 = m44;
 		}
 
-		public SCNMatrix4 (SCNVector4 row0, SCNVector4 row1, SCNVector4 row2, SCNVector4 row3)
-			: this (row0.X, row0.Y, row0.Z, row0.W, row1.X, row1.Y, row1.Z, row1.W,
-				row2.X, row2.Y, row2.Z, row2.W, row3.X, row3.Y, row3.Z, row3.W) { }
-
 		public static readonly SCNMatrix4 Identity = new SCNMatrix4 (1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
 
 		public SCNVector4 Row0 => new SCNVector4 (M11, M12, M13, M14);
 		public SCNVector4 Row1 => new SCNVector4 (M21, M22, M23, M24);
 		public SCNVector4 Row2 => new SCNVector4 (M31, M32, M33, M34);
 		public SCNVector4 Row3 => new SCNVector4 (M41, M42, M43, M44);
-		public SCNVector4 Column0 => new SCNVector4 (M11, M21, M31, M41);
-		public SCNVector4 Column1 => new SCNVector4 (M12, M22, M32, M42);
 		public SCNVector4 Column2 => new SCNVector4 (M13, M23, M33, M43);
 		public SCNVector4 Column3 => new SCNVector4 (M14, M24, M34, M44);
-
-		public bool IsIdentity => this == Identity;
 
 		public static SCNMatrix4 CreateTranslation (float x, float y, float z)
 		{
@@ -229,10 +217,6 @@ namespace SceneKit
 
 		public static SCNMatrix4 operator * (SCNMatrix4 a, SCNMatrix4 b) => Mult (a, b);
 
-		public static SCNMatrix4 Transpose (SCNMatrix4 m) => new SCNMatrix4 (m.Column0, m.Column1, m.Column2, m.Column3);
-
-		public void Transpose () => this = Transpose (this);
-
 		public static SCNMatrix4 Invert (SCNMatrix4 m)
 		{
 			var a = m.ToArray ().Select (v => (double) v).ToArray ();
@@ -269,8 +253,6 @@ namespace SceneKit
 			res.FromArray (inv.Select (v => (float) v).ToArray ());
 			return res;
 		}
-
-		public void Invert () => this = Invert (this);
 
 		float[] ToArray () => new[] { M11, M12, M13, M14, M21, M22, M23, M24, M31, M32, M33, M34, M41, M42, M43, M44 };
 
@@ -330,8 +312,6 @@ namespace SceneKit
 		public bool CastsShadow { get; set; } = true;
 
 		public nint RenderingOrder { get; set; }
-
-		public nuint CategoryBitMask { get; set; } = 1;
 
 		public SCNMatrix4 Pivot { get; set; } = SCNMatrix4.Identity;
 
@@ -446,22 +426,12 @@ namespace SceneKit
 			return node == null ? world : world * SCNMatrix4.Invert (node.WorldTransform);
 		}
 
-		public SCNMatrix4 ConvertTransformFromNode (SCNMatrix4 transform, SCNNode node) =>
-			(node ?? Root).ConvertTransformToNode (transform, this);
-
 		SCNNode Root => ParentNode == null ? new SCNNode () : ParentNode.Root;
 
 		public void AddChildNode (SCNNode child)
 		{
 			child.RemoveFromParentNode ();
 			children.Add (child);
-			child.ParentNode = this;
-		}
-
-		public void InsertChildNode (SCNNode child, nint index)
-		{
-			child.RemoveFromParentNode ();
-			children.Insert ((int) Math.Min (index, children.Count), child);
 			child.ParentNode = this;
 		}
 
@@ -512,8 +482,6 @@ namespace SceneKit
 
 		public void AddParticleSystem (SCNParticleSystem system) => particleSystems.Add (system);
 
-		public void RemoveAllParticleSystems () => particleSystems.Clear ();
-
 		public void AddAnimation (CoreAnimation.CAAnimation animation, string key) { }
 
 		public void RemoveAllAnimations () { }
@@ -522,14 +490,6 @@ namespace SceneKit
 		public string[] GetAnimationKeys () => new string[0];
 
 		public void RunAction (SCNAction action) => action?.Apply (this);
-
-		public void RunAction (SCNAction action, Action completionHandler)
-		{
-			RunAction (action);
-			completionHandler?.Invoke ();
-		}
-
-		public void RemoveAllActions () { }
 	}
 
 	/// <summary>Actions take effect at once: there is no animation here.</summary>
@@ -543,27 +503,13 @@ namespace SceneKit
 
 		public static SCNAction FadeOut (double duration) => new SCNAction (n => n.Opacity = 0);
 
-		public static SCNAction FadeIn (double duration) => new SCNAction (n => n.Opacity = 1);
-
 		public static SCNAction Hide () => new SCNAction (n => n.Hidden = true);
-
-		public static SCNAction Unhide () => new SCNAction (n => n.Hidden = false);
 
 		public static SCNAction MoveBy (SCNVector3 delta, double duration) => new SCNAction (n => n.Position += delta);
 
 		public static SCNAction MoveBy (nfloat deltaX, nfloat deltaY, nfloat deltaZ, double duration) => MoveBy (new SCNVector3 ((float)deltaX, (float)deltaY, (float)deltaZ), duration);
 
-		public static SCNAction MoveTo (SCNVector3 location, double duration) => new SCNAction (n => n.Position = location);
-
-		public static SCNAction RemoveFromParentNode () => new SCNAction (n => n.RemoveFromParentNode ());
-
-		public static SCNAction Wait (double duration) => new SCNAction (n => { });
-
-		public static SCNAction Run (Action<SCNNode> block) => new SCNAction (block);
-
 		public static SCNAction Sequence (SCNAction[] actions) => new SCNAction (n => { foreach (var a in actions) a.Apply (n); });
-
-		public static SCNAction Group (SCNAction[] actions) => Sequence (actions);
 	}
 
 	public class SCNConstraint : NSObject
@@ -572,19 +518,12 @@ namespace SceneKit
 
 	public class SCNTransformConstraint : SCNConstraint
 	{
-		public Func<SCNNode, SCNMatrix4, SCNMatrix4> Block { get; private set; }
-
-		public bool WorldSpace { get; private set; }
-
-		public static SCNTransformConstraint Create (bool world, Func<SCNNode, SCNMatrix4, SCNMatrix4> transformBlock) =>
-			new SCNTransformConstraint { WorldSpace = world, Block = transformBlock };
+		public static SCNTransformConstraint Create (bool world, Func<SCNNode, SCNMatrix4, SCNMatrix4> transformBlock) => new SCNTransformConstraint ();
 	}
 
 	public class SCNGeometry : NSObject
 	{
 		SCNMaterial[] materials = { new SCNMaterial () };
-
-		public string Name { get; set; }
 
 		public SCNMaterial[] Materials {
 			get => materials;
@@ -697,7 +636,6 @@ namespace SceneKit
 	public class SCNSphere : SCNGeometry
 	{
 		public nfloat Radius { get; set; } = 0.5;
-		public nint SegmentCount { get; set; } = 48;
 
 		public static SCNSphere Create (nfloat radius) => new SCNSphere { Radius = radius };
 
@@ -721,19 +659,12 @@ namespace SceneKit
 		public nfloat Height { get; set; } = 1;
 		public nint RadialSegmentCount { get; set; } = 48;
 		public nint HeightSegmentCount { get; set; } = 1;
-
-		public static SCNTube Create (nfloat innerRadius, nfloat outerRadius, nfloat height) =>
-			new SCNTube { InnerRadius = innerRadius, OuterRadius = outerRadius, Height = height };
-
 		protected override bool GetShapeBoundingBox (ref SCNVector3 min, ref SCNVector3 max) => Box ((float) OuterRadius * 2, (float) Height, (float) OuterRadius * 2, ref min, ref max);
 	}
 
 	public class SCNShape : SCNGeometry
 	{
-		public UIKit.UIBezierPath Path { get; set; }
-		public nfloat ExtrusionDepth { get; set; }
-
-		public static SCNShape Create (UIKit.UIBezierPath path, nfloat extrusionDepth) => new SCNShape { Path = path, ExtrusionDepth = extrusionDepth };
+		public static SCNShape Create (UIKit.UIBezierPath path, nfloat extrusionDepth) => new SCNShape ();
 	}
 
 	public class SCNGeometrySource : NSObject
@@ -741,7 +672,6 @@ namespace SceneKit
 		public static readonly NSString SemanticVertex = new NSString ("kGeometrySourceSemanticVertex");
 		public static readonly NSString SemanticNormal = new NSString ("kGeometrySourceSemanticNormal");
 		public static readonly NSString SemanticTexcoord = new NSString ("kGeometrySourceSemanticTexcoord");
-		public static readonly NSString SemanticColor = new NSString ("kGeometrySourceSemanticColor");
 
 		public NSString Semantic { get; private set; }
 
@@ -750,11 +680,9 @@ namespace SceneKit
 		public nint VectorCount => Vectors.Length;
 
 		public static SCNGeometrySource FromVertices (SCNVector3[] vertices) => new SCNGeometrySource { Semantic = SemanticVertex, Vectors = vertices };
-
-		public static SCNGeometrySource FromNormals (SCNVector3[] normals) => new SCNGeometrySource { Semantic = SemanticNormal, Vectors = normals };
 	}
 
-	public enum SCNGeometryPrimitiveType { Triangles, TriangleStrip, Line, Point, Polygon }
+	public enum SCNGeometryPrimitiveType { Triangles, Line, Point }
 
 	public class SCNGeometryElement : NSObject
 	{
@@ -770,21 +698,17 @@ namespace SceneKit
 			new SCNGeometryElement { Data = data, PrimitiveType = primitiveType, PrimitiveCount = primitiveCount, BytesPerIndex = bytesPerIndex };
 	}
 
-	public enum SCNWrapMode { Clamp = 1, Repeat = 2, ClampToBorder = 3, Mirror = 4 }
+	public enum SCNWrapMode { Clamp = 1, Repeat = 2 }
 
 	public enum SCNFilterMode { None = 0, Nearest = 1, Linear = 2 }
 
 	public enum SCNCullMode { Back = 0, Front = 1 }
 
-	public enum SCNTransparencyMode { AOne = 0, RgbZero = 1, SingleLayer = 2, DualLayer = 3, Default = AOne }
-
 	public static class SCNLightingModel
 	{
-		public static readonly NSString Phong = new NSString ("phong");
 		public static readonly NSString Blinn = new NSString ("blinn");
 		public static readonly NSString Lambert = new NSString ("lambert");
 		public static readonly NSString Constant = new NSString ("constant");
-		public static readonly NSString PhysicallyBased = new NSString ("physicallyBased");
 	}
 
 	public class SCNMaterialProperty : NSObject
@@ -809,47 +733,25 @@ namespace SceneKit
 	{
 		public static SCNMaterial Create () => new SCNMaterial ();
 
-		public string Name { get; set; }
 		public SCNMaterialProperty Diffuse { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Ambient { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Specular { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Emission { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Transparent { get; } = new SCNMaterialProperty ();
-		public SCNMaterialProperty Reflective { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Multiply { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Normal { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Metalness { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty Roughness { get; } = new SCNMaterialProperty ();
 		public SCNMaterialProperty AmbientOcclusion { get; } = new SCNMaterialProperty ();
-		public SCNMaterialProperty SelfIllumination { get; } = new SCNMaterialProperty ();
 		public NSString LightingModelName { get; set; } = SCNLightingModel.Blinn;
 		public nfloat Shininess { get; set; } = 1;
 		public nfloat Transparency { get; set; } = 1;
-		public SCNTransparencyMode TransparencyMode { get; set; }
 		public bool DoubleSided { get; set; }
 		public bool LocksAmbientWithDiffuse { get; set; }
 		public SCNCullMode CullMode { get; set; }
-		public bool LitPerPixel { get; set; } = true;
 		public bool ReadsFromDepthBuffer { get; set; } = true;
 		public bool WritesToDepthBuffer { get; set; } = true;
 		public SCNProgram Program { get; set; }
-
-		public SCNMaterial Copy ()
-		{
-			var m = new SCNMaterial {
-				Name = Name, LightingModelName = LightingModelName, Shininess = Shininess, Transparency = Transparency,
-				TransparencyMode = TransparencyMode, DoubleSided = DoubleSided, CullMode = CullMode, LitPerPixel = LitPerPixel,
-				ReadsFromDepthBuffer = ReadsFromDepthBuffer, WritesToDepthBuffer = WritesToDepthBuffer, Program = Program,
-			};
-			foreach (var p in typeof (SCNMaterial).GetProperties ().Where (p => p.PropertyType == typeof (SCNMaterialProperty))) {
-				var from = (SCNMaterialProperty) p.GetValue (this);
-				var to = (SCNMaterialProperty) p.GetValue (m);
-				to.Contents = from.Contents; to.ContentsTransform = from.ContentsTransform; to.Intensity = from.Intensity;
-				to.WrapS = from.WrapS; to.WrapT = from.WrapT;
-				to.MinificationFilter = from.MinificationFilter; to.MagnificationFilter = from.MagnificationFilter; to.MipFilter = from.MipFilter;
-			}
-			return m;
-		}
 	}
 
 	public class SCNProgram : NSObject
@@ -866,7 +768,6 @@ namespace SceneKit
 		public nfloat FocalLength { get; set; } = 50;
 		public nfloat FocusDistance { get; set; } = 2.5;
 		public nfloat FStop { get; set; } = 5.6;
-		public bool WantsDepthOfField { get; set; }
 		public bool WantsHdr { get; set; }
 		public bool UsesOrthographicProjection { get; set; }
 		public double OrthographicScale { get; set; } = 1;
@@ -881,23 +782,19 @@ namespace SceneKit
 		public static readonly NSString Spot = new NSString ("spot");
 	}
 
-	public enum SCNShadowMode { Forward, Deferred, Modulated }
+	public enum SCNShadowMode { Forward, Deferred }
 
 	public class SCNLight : NSObject
 	{
-		public static SCNLight Create () => new SCNLight ();
-
 		public NSString LightType { get; set; }
 		public NSObject Color { get; set; }
 		public nfloat Intensity { get; set; } = 1000;
-		public bool CastsShadow { get; set; }
 		public SCNShadowMode ShadowMode { get; set; }
 		public UIKit.UIColor ShadowColor { get; set; }
 		public nfloat ShadowRadius { get; set; } = 3;
 		public nuint ShadowSampleCount { get; set; } = 1;
 		public double ZNear { get; set; } = 1;
 		public double ZFar { get; set; } = 100;
-		public nfloat AttenuationStartDistance { get; set; }
 		public nfloat AttenuationEndDistance { get; set; }
 		public nfloat FalloffStart { get; set; }
 		public nfloat FalloffEnd { get; set; }
@@ -919,56 +816,33 @@ namespace SceneKit
 		public bool AffectedByGravity { get; set; }
 	}
 
-	public enum SCNPhysicsBodyType { Static, Dynamic, Kinematic }
+	public enum SCNPhysicsBodyType { Dynamic, Kinematic }
 
-	public enum SCNPhysicsShapeType { ConvexHull, BoundingBox, ConcavePolyhedron }
+	public enum SCNPhysicsShapeType { ConvexHull, BoundingBox }
 
 	public class SCNPhysicsShape : NSObject
 	{
-		public SCNGeometry Geometry { get; private set; }
-
-		public SCNPhysicsShape[] Shapes { get; private set; }
-
-		public SCNMatrix4[] Transforms { get; private set; }
-
 		public static SCNPhysicsShape Create (SCNGeometry geometry, SCNPhysicsShapeType? shapeType = null, bool? keepAsCompound = null, SCNVector3? scale = null) =>
-			new SCNPhysicsShape { Geometry = geometry };
+			new SCNPhysicsShape ();
 
 		public static SCNPhysicsShape Create (SCNNode node, SCNPhysicsShapeType? shapeType = null, bool? keepAsCompound = null, SCNVector3? scale = null) =>
-			new SCNPhysicsShape { Geometry = node.Geometry };
+			new SCNPhysicsShape ();
 
-		public static SCNPhysicsShape Create (SCNPhysicsShape[] shapes, SCNMatrix4[] transforms) =>
-			new SCNPhysicsShape { Shapes = shapes, Transforms = transforms };
+		public static SCNPhysicsShape Create (SCNPhysicsShape[] shapes, SCNMatrix4[] transforms) => new SCNPhysicsShape ();
 	}
 
 	public class SCNPhysicsBody : NSObject
 	{
-		public SCNPhysicsBodyType Type { get; private set; }
 		/// <summary>The node the body is on, as the simulation presents it.</summary>
 		public SCNNode PresentationObject { get; internal set; }
-		public SCNPhysicsShape PhysicsShape { get; set; }
 		public nfloat Mass { get; set; } = 1;
 		public nfloat Friction { get; set; } = 0.5;
-		public nfloat Restitution { get; set; } = 0.5;
-		public nfloat RollingFriction { get; set; }
-		public nfloat Damping { get; set; } = 0.1;
-		public nfloat AngularDamping { get; set; } = 0.1;
 		public SCNVector3 CenterOfMassOffset { get; set; }
-		public SCNVector3 Velocity { get; set; }
-		public SCNVector4 AngularVelocity { get; set; }
-		public bool AffectedByGravity { get; set; } = true;
 		public bool AllowsResting { get; set; } = true;
-		public nuint CategoryBitMask { get; set; } = 1;
-		public nuint CollisionBitMask { get; set; } = nuint.MaxValue;
-		public nuint ContactTestBitMask { get; set; }
 
-		public static SCNPhysicsBody CreateBody (SCNPhysicsBodyType type, SCNPhysicsShape shape) => new SCNPhysicsBody { Type = type, PhysicsShape = shape };
-		public static SCNPhysicsBody CreateStaticBody () => CreateBody (SCNPhysicsBodyType.Static, null);
-		public static SCNPhysicsBody CreateDynamicBody () => CreateBody (SCNPhysicsBodyType.Dynamic, null);
-		public static SCNPhysicsBody CreateKinematicBody () => CreateBody (SCNPhysicsBodyType.Kinematic, null);
+		public static SCNPhysicsBody CreateBody (SCNPhysicsBodyType type, SCNPhysicsShape shape) => new SCNPhysicsBody ();
 
 		public void ResetTransform () { }
-		public void ClearAllForces () { }
 	}
 
 	public class SCNPhysicsBehavior : NSObject
@@ -987,9 +861,7 @@ namespace SceneKit
 		public nfloat MaximumLinearLimit { get; set; }
 		public nfloat MinimumAngularLimit { get; set; }
 		public nfloat MaximumAngularLimit { get; set; }
-		public nfloat MotorTargetLinearVelocity { get; set; }
 		public nfloat MotorTargetAngularVelocity { get; set; }
-		public nfloat MotorMaximumForce { get; set; }
 		public nfloat MotorMaximumTorque { get; set; }
 
 		public static SCNPhysicsSliderJoint Create (SCNPhysicsBody bodyA, SCNVector3 axisA, SCNVector3 anchorA, SCNPhysicsBody bodyB, SCNVector3 axisB, SCNVector3 anchorB) =>
@@ -1001,14 +873,9 @@ namespace SceneKit
 		readonly List<SCNPhysicsBehavior> behaviors = new List<SCNPhysicsBehavior> ();
 
 		public SCNVector3 Gravity { get; set; } = new SCNVector3 (0, -9.8f, 0);
-		public nfloat Speed { get; set; } = 1;
-		public double TimeStep { get; set; } = 1.0 / 60;
-
-		public SCNPhysicsBehavior[] AllBehaviors => behaviors.ToArray ();
 
 		public void AddBehavior (SCNPhysicsBehavior behavior) => behaviors.Add (behavior);
 		public void RemoveBehavior (SCNPhysicsBehavior behavior) => behaviors.Remove (behavior);
-		public void RemoveAllBehaviors () => behaviors.Clear ();
 	}
 
 	/// <summary>Changes take effect at once; the transaction only keeps its settings.</summary>
@@ -1019,18 +886,14 @@ namespace SceneKit
 
 		public static void Begin () { }
 		public static void Commit () { }
-		public static void Flush () { }
 		public static void SetAnimationTimingFunction (CoreAnimation.CAMediaTimingFunction function) { }
 	}
 
 	public partial class SCNScene : NSObject
 	{
-		public static SCNScene Create () => new SCNScene ();
-
 		public SCNNode RootNode { get; } = new SCNNode ();
 		public SCNPhysicsWorld PhysicsWorld { get; } = new SCNPhysicsWorld ();
 		public SCNMaterialProperty Background { get; } = new SCNMaterialProperty ();
-		public bool Paused { get; set; }
 	}
 
 	public interface ISCNSceneRenderer
@@ -1043,10 +906,7 @@ namespace SceneKit
 	public class SCNSceneRendererDelegate : NSObject
 	{
 		public virtual void Update (ISCNSceneRenderer renderer, double timeInSeconds) { }
-		public virtual void DidApplyAnimations (ISCNSceneRenderer renderer, double timeInSeconds) { }
 		public virtual void DidSimulatePhysics (ISCNSceneRenderer renderer, double timeInSeconds) { }
-		public virtual void WillRenderScene (ISCNSceneRenderer renderer, SCNScene scene, double timeInSeconds) { }
-		public virtual void DidRenderScene (ISCNSceneRenderer renderer, SCNScene scene, double timeInSeconds) { }
 	}
 
 	/// <summary>
@@ -1066,7 +926,6 @@ namespace SceneKit
 
 		public SCNScene Scene { get; set; }
 		public bool Playing { get; set; }
-		public bool Loops { get; set; }
 
 		SCNNode pointOfView;
 
@@ -1084,17 +943,12 @@ namespace SceneKit
 		}
 		public nint PreferredFramesPerSecond { get; set; } = 60;
 		public bool AutoenablesDefaultLighting { get; set; }
-		public bool AllowsCameraControl { get; set; }
 		public SCNSceneRendererDelegate SceneRendererDelegate { get; set; }
-
-		/// <summary>How many renderer ticks the view has had.</summary>
-		public long TickCount { get; private set; }
 
 		void Tick ()
 		{
 			if (!Playing || SceneRendererDelegate == null)
 				return;
-			TickCount++;
 			var t = clock.Elapsed.TotalSeconds;
 			SceneRendererDelegate.Update (this, t);
 			SceneRendererDelegate.DidSimulatePhysics (this, t);
