@@ -1,7 +1,7 @@
 // Stand-in for Apple's UIKit as Xamarin.iOS names it (iOS is not on these machines): the controls and
 // containers of the inspector and the library. They keep their state; a stack view keeps its arranged
 // views in order, text views and fields tell their handlers of edits a user (or a test) makes through
-// them, pickers ask their data source for their rows. Nothing is drawn, and text measures as an even
+// them, pickers tell their delegate of a row a user chooses. Nothing is drawn, and text measures as an even
 // 0.6 em a character.
 using System;
 using System.Collections.Generic;
@@ -70,7 +70,7 @@ namespace Foundation
 
 namespace UIKit
 {
-	public enum UILineBreakMode { WordWrap, CharacterWrap, Clip, HeadTruncation, TailTruncation, MiddleTruncation }
+	public enum UILineBreakMode { Clip }
 
 	public class NSMutableParagraphStyle : NSObject
 	{
@@ -123,16 +123,14 @@ namespace UIKit
 	{
 		public static nfloat SmallSystemFontSize => 12;
 
-		public static nfloat LabelFontSize => 17;
-
 		public static UIFont SystemFontOfSize (nfloat size, UIFontWeight weight) => SystemFontOfSize (size);
 	}
 
-	public enum UIFontWeight { UltraLight, Thin, Light, Regular, Medium, Semibold, Bold, Heavy, Black }
+	public enum UIFontWeight { Bold }
 
-	public enum UIStackViewAlignment { Fill, Leading, FirstBaseline, Center, Trailing, LastBaseline }
+	public enum UIStackViewAlignment { Center }
 
-	public enum UIStackViewDistribution { Fill, FillEqually, FillProportionally, EqualSpacing, EqualCentering }
+	public enum UIStackViewDistribution { FillProportionally, EqualCentering }
 
 	/// <summary>Keeps its arranged views in order, each also a subview.</summary>
 	public class UIStackView : UIView
@@ -180,8 +178,6 @@ namespace UIKit
 
 		public UIScrollView () { }
 
-		public UIScrollView (CGRect frame) : base (frame) { }
-
 		public UIScrollViewDelegate Delegate { get; set; }
 
 		public bool ShowsVerticalScrollIndicator { get; set; } = true;
@@ -208,7 +204,7 @@ namespace UIKit
 		public void SetContentOffset (CGPoint contentOffset, bool animated) => ContentOffset = contentOffset;
 	}
 
-	public enum UIBlurEffectStyle { ExtraLight, Light, Dark, Regular, Prominent }
+	public enum UIBlurEffectStyle { ExtraLight, Light, Prominent }
 
 	public class UIVisualEffect : NSObject
 	{
@@ -216,30 +212,23 @@ namespace UIKit
 
 	public class UIBlurEffect : UIVisualEffect
 	{
-		public UIBlurEffectStyle Style { get; private set; }
-
-		public static UIBlurEffect FromStyle (UIBlurEffectStyle style) => new UIBlurEffect { Style = style };
+		public static UIBlurEffect FromStyle (UIBlurEffectStyle style) => new UIBlurEffect ();
 	}
 
 	public class UIVisualEffectView : UIView
 	{
 		public UIVisualEffectView (UIVisualEffect effect)
 		{
-			Effect = effect;
 			ContentView = new UIView ();
 			AddSubview (ContentView);
 		}
 
-		public UIVisualEffect Effect { get; }
-
 		public UIView ContentView { get; }
 	}
 
-	public enum UITextAutocapitalizationType { None, Words, Sentences, AllCharacters }
+	public enum UITextAutocapitalizationType { AllCharacters }
 
-	public enum UIKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, DecimalPad }
-
-	public enum UITextBorderStyle { None, Line, Bezel, RoundedRect }
+	public enum UIKeyboardType { NumbersAndPunctuation }
 
 	public delegate bool UITextFieldCondition (UITextField textField);
 
@@ -247,23 +236,17 @@ namespace UIKit
 	{
 		public UITextField () { }
 
-		public UITextField (CGRect frame) : base (frame) { }
-
 		public string Text { get; set; } = "";
 
 		public string Placeholder { get; set; }
 
 		public UIFont Font { get; set; }
 
-		public UIColor TextColor { get; set; }
-
 		public UITextAlignment TextAlignment { get; set; }
 
 		public UITextAutocapitalizationType AutocapitalizationType { get; set; }
 
 		public UIKeyboardType KeyboardType { get; set; }
-
-		public UITextBorderStyle BorderStyle { get; set; }
 
 		public UITextFieldCondition ShouldReturn { get; set; }
 
@@ -296,11 +279,7 @@ namespace UIKit
 
 		public UIFont Font { get; set; }
 
-		public UIColor TextColor { get; set; }
-
 		public bool Editable { get; set; } = true;
-
-		public UITextAutocapitalizationType AutocapitalizationType { get; set; }
 
 		public event EventHandler Changed;
 
@@ -314,27 +293,19 @@ namespace UIKit
 		}
 	}
 
-	public enum UIButtonType { Custom, System, DetailDisclosure, InfoLight, InfoDark, ContactAdd, RoundedRect = System }
+	public enum UIButtonType { System }
 
-	public enum UIControlState { Normal = 0, Highlighted = 1, Disabled = 2, Selected = 4 }
+	public enum UIControlState { Normal = 0 }
 
 	public class UIButton : UIControl
 	{
-		readonly Dictionary<UIControlState, string> titles = new Dictionary<UIControlState, string> ();
-
 		public UIButton () { }
 
-		public UIButton (UIButtonType type) { ButtonType = type; }
-
-		public UIButtonType ButtonType { get; }
+		public UIButton (UIButtonType type) { }
 
 		public static UIButton FromType (UIButtonType type) => new UIButton (type);
 
-		public void SetTitle (string title, UIControlState forState) => titles[forState] = title;
-
-		public string Title (UIControlState state) => titles.TryGetValue (state, out var t) ? t : null;
-
-		public UILabel TitleLabel { get; } = new UILabel ();
+		public void SetTitle (string title, UIControlState forState) { }
 
 		/// <summary>What a tap on the button does.</summary>
 		public void Tap ()
@@ -355,63 +326,33 @@ namespace UIKit
 		public virtual nint GetRowsInComponent (UIPickerView pickerView, nint component) => 0;
 	}
 
-	public class UIPickerViewModel : UIPickerViewDataSource, IUIPickerViewDelegate
-	{
-		public virtual string GetTitle (UIPickerView pickerView, nint row, nint component) => null;
-
-		public virtual void Selected (UIPickerView pickerView, nint row, nint component) { }
-	}
-
-	/// <summary>A picker shows the rows its data source counts; choosing a row tells its delegate.</summary>
+	/// <summary>A picker keeps its data source; choosing a row tells its delegate.</summary>
 	public class UIPickerView : UIView
 	{
-		readonly Dictionary<nint, nint> selected = new Dictionary<nint, nint> ();
-
 		public UIPickerView () { }
-
-		public UIPickerView (CGRect frame) : base (frame) { }
 
 		public UIPickerViewDataSource DataSource { get; set; }
 
 		public IUIPickerViewDelegate Delegate { get; set; }
 
-		public UIPickerViewModel Model {
-			get => DataSource as UIPickerViewModel;
-			set { DataSource = value; Delegate = value; }
-		}
+		public void Select (nint row, nint component, bool animated) { }
 
-		public nint NumberOfComponents => DataSource?.GetComponentCount (this) ?? 0;
-
-		public nint RowsInComponent (nint component) => DataSource?.GetRowsInComponent (this, component) ?? 0;
-
-		public nint SelectedRowInComponent (nint component) => selected.TryGetValue (component, out var r) ? r : -1;
-
-		public void Select (nint row, nint component, bool animated) => selected[component] = row;
-
-		/// <summary>What a user's pick of a row does: the row is selected and the delegate hears of it.</summary>
+		/// <summary>What a user's pick of a row does: the delegate hears of it.</summary>
 		public void Choose (nint row, nint component)
 		{
 			Select (row, component, true);
-			if (Delegate is UIPickerViewModel m)
-				m.Selected (this, row, component);
-			else if (Delegate is NSObject d)
+			if (Delegate is NSObject d)
 				NSObject.Send (d, new ObjCRuntime.Selector ("pickerView:didSelectRow:inComponent:"), this, row, component);
 		}
 	}
 
-	public enum UIActivityIndicatorViewStyle { WhiteLarge, White, Gray, Medium = 100, Large = 101 }
+	public enum UIActivityIndicatorViewStyle { WhiteLarge }
 
 	public class UIActivityIndicatorView : UIView
 	{
-		public UIActivityIndicatorView (UIActivityIndicatorViewStyle style) { Style = style; }
+		public UIActivityIndicatorView (UIActivityIndicatorViewStyle style) { }
 
-		public UIActivityIndicatorViewStyle Style { get; }
-
-		public bool IsAnimating { get; private set; }
-
-		public void StartAnimating () => IsAnimating = true;
-
-		public void StopAnimating () => IsAnimating = false;
+		public void StartAnimating () { }
 	}
 
 	public class UIPanGestureRecognizer : UIGestureRecognizer
@@ -432,7 +373,7 @@ namespace UIKit
 
 namespace UIKit
 {
-	public enum UIDocumentPickerMode { Import, Open, ExportToService, MoveToService }
+	public enum UIDocumentPickerMode { Import, ExportToService }
 
 	public class UIDocumentPickedAtUrlsEventArgs : EventArgs
 	{
@@ -444,17 +385,9 @@ namespace UIKit
 	/// <summary>Picks documents of the types (or takes the documents to export); a user's pick or cancel goes to its handlers.</summary>
 	public class UIDocumentPickerViewController : UIViewController
 	{
-		public UIDocumentPickerViewController (string[] allowedUTIs, UIDocumentPickerMode mode) { AllowedUtis = allowedUTIs; Mode = mode; }
+		public UIDocumentPickerViewController (string[] allowedUTIs, UIDocumentPickerMode mode) { }
 
-		public UIDocumentPickerViewController (NSUrl[] urls, UIDocumentPickerMode mode) { Urls = urls; Mode = mode; }
-
-		public string[] AllowedUtis { get; }
-
-		public NSUrl[] Urls { get; }
-
-		public UIDocumentPickerMode Mode { get; }
-
-		public bool AllowsMultipleSelection { get; set; }
+		public UIDocumentPickerViewController (NSUrl[] urls, UIDocumentPickerMode mode) { }
 
 		public event EventHandler<UIDocumentPickedAtUrlsEventArgs> DidPickDocumentAtUrls;
 

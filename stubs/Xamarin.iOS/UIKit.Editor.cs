@@ -20,8 +20,6 @@ namespace Foundation
 
 		public NSSet (params NSObject[] objs) { foreach (var o in objs) if (!items.Contains (o)) items.Add (o); }
 
-		public nuint Count => (nuint) items.Count;
-
 		public NSObject AnyObject => items.FirstOrDefault ();
 
 		public bool Contains (NSObject obj) => items.Contains (obj);
@@ -82,55 +80,33 @@ namespace CoreAnimation
 {
 	public class CALayer : NSObject
 	{
-		readonly Dictionary<string, NSObject> values = new Dictionary<string, NSObject> ();
-
 		public CGColor BorderColor { get; set; }
 		public nfloat BorderWidth { get; set; }
 		public nfloat CornerRadius { get; set; }
 		public bool MasksToBounds { get; set; }
-		public CGColor ShadowColor { get; set; }
-		public float ShadowOpacity { get; set; }
-
-		public override void SetValueForKey (NSObject value, NSString key) => values[key] = value;
-
-		public NSObject ValueForKey (NSString key) => values.TryGetValue (key, out var v) ? v : null;
 	}
 }
 
 namespace UIKit
 {
-	public enum UITouchPhase { Began, Moved, Stationary, Ended, Cancelled }
-
 	/// <summary>A finger on the screen: where it is in the window, and where it was.</summary>
 	public class UITouch : NSObject
 	{
 		public UITouch (UIView view, CGPoint location)
 		{
 			View = view;
-			Window = view?.Window;
 			locationInWindow = previousInWindow = view == null ? location : view.ConvertPointToView (location, null);
-			Timestamp = DateTime.UtcNow.TimeOfDay.TotalSeconds;
 		}
 
 		CGPoint locationInWindow, previousInWindow;
 
 		public UIView View { get; }
 
-		public UIWindow Window { get; }
-
-		public UITouchPhase Phase { get; set; }
-
-		public nint TapCount { get; set; } = 1;
-
-		public double Timestamp { get; private set; }
-
 		/// <summary>The finger moves to the point, given in its view.</summary>
 		public void MoveTo (CGPoint location)
 		{
 			previousInWindow = locationInWindow;
 			locationInWindow = View == null ? location : View.ConvertPointToView (location, null);
-			Phase = UITouchPhase.Moved;
-			Timestamp = DateTime.UtcNow.TimeOfDay.TotalSeconds;
 		}
 
 		public CGPoint LocationInView (UIView view) => view == null ? locationInWindow : view.ConvertPointFromView (locationInWindow, null);
@@ -138,17 +114,11 @@ namespace UIKit
 		public CGPoint PreviousLocationInView (UIView view) => view == null ? previousInWindow : view.ConvertPointFromView (previousInWindow, null);
 	}
 
-	public enum UIEventType { Touches, Motion, RemoteControl, Presses }
-
 	public class UIEvent : NSObject
 	{
 		public UIEvent (NSSet allTouches) { AllTouches = allTouches; }
 
-		public UIEventType Type => UIEventType.Touches;
-
 		public NSSet AllTouches { get; }
-
-		public double Timestamp { get; } = DateTime.UtcNow.TimeOfDay.TotalSeconds;
 	}
 
 	public partial class UIResponder
@@ -190,24 +160,22 @@ namespace UIKit
 	}
 
 	[Flags]
-	public enum UIViewAutoresizing { None = 0, FlexibleLeftMargin = 1, FlexibleWidth = 2, FlexibleRightMargin = 4, FlexibleTopMargin = 8, FlexibleHeight = 16, FlexibleBottomMargin = 32, FlexibleMargins = 45, FlexibleDimensions = 18, All = 63 }
+	public enum UIViewAutoresizing { FlexibleWidth = 2, FlexibleHeight = 16, FlexibleDimensions = 18 }
 
 	[Flags]
-	public enum UIViewAnimationOptions { LayoutSubviews = 1, AllowUserInteraction = 2, BeginFromCurrentState = 4, CurveEaseInOut = 0, CurveEaseOut = 0x20000 }
+	public enum UIViewAnimationOptions { BeginFromCurrentState = 4 }
 
 	public enum UILayoutConstraintAxis { Horizontal, Vertical }
 
-	public enum UIUserInterfaceSizeClass { Unspecified, Compact, Regular }
+	public enum UIUserInterfaceSizeClass { Compact, Regular }
 
-	public enum UIUserInterfaceStyle { Unspecified, Light, Dark }
+	public enum UIUserInterfaceStyle { Light, Dark }
 
-	public enum UIUserInterfaceIdiom { Unspecified = -1, Phone, Pad }
+	public enum UIUserInterfaceIdiom { Pad }
 
 	public class UITraitCollection : NSObject
 	{
 		public UIUserInterfaceSizeClass HorizontalSizeClass { get; set; } = UIUserInterfaceSizeClass.Regular;
-
-		public UIUserInterfaceSizeClass VerticalSizeClass { get; set; } = UIUserInterfaceSizeClass.Regular;
 
 		public UIUserInterfaceStyle UserInterfaceStyle { get; set; } = UIUserInterfaceStyle.Light;
 	}
@@ -258,15 +226,13 @@ namespace UIKit
 
 		public UIView View { get; internal set; }
 
-		public bool Enabled { get; set; } = true;
-
 		/// <summary>Where the gesture is, in the recognizer's view.</summary>
 		internal CGPoint location;
 
 		public CGPoint LocationInView (UIView view) => view == null || View == null ? location : view.ConvertPointFromView (location, View);
 	}
 
-	public enum UIGestureRecognizerState { Possible, Began, Changed, Ended, Cancelled, Failed, Recognized = Ended }
+	public enum UIGestureRecognizerState { Possible, Began, Changed, Ended, Cancelled }
 
 	public class UITapGestureRecognizer : UIGestureRecognizer
 	{
@@ -298,7 +264,6 @@ namespace UIKit
 	public partial class UIView
 	{
 		readonly List<UIGestureRecognizer> gestureRecognizers = new List<UIGestureRecognizer> ();
-		readonly List<IUIInteraction> interactions = new List<IUIInteraction> ();
 		CALayer layer;
 
 		public CALayer Layer => layer ??= new CALayer ();
@@ -313,8 +278,6 @@ namespace UIKit
 		}
 
 		public nfloat Alpha { get; set; } = 1;
-
-		public string AccessibilityLabel { get; set; }
 
 		public string AccessibilityValue { get; set; }
 
@@ -334,11 +297,6 @@ namespace UIKit
 
 		public UITraitCollection TraitCollection { get; } = new UITraitCollection ();
 
-		public UIWindow Window => this as UIWindow ?? Superview?.Window;
-
-		/// <summary>How many times the view was asked to draw itself again.</summary>
-		public int DisplayRequests { get; private set; }
-
 		public UIGestureRecognizer[] GestureRecognizers {
 			get => gestureRecognizers.ToArray ();
 			set {
@@ -354,9 +312,7 @@ namespace UIKit
 			gestureRecognizer.View = this;
 		}
 
-		public IUIInteraction[] Interactions => interactions.ToArray ();
-
-		public void AddInteraction (IUIInteraction interaction) => interactions.Add (interaction);
+		public void AddInteraction (IUIInteraction interaction) { }
 
 		public void AddSubviews (params UIView[] views)
 		{
@@ -372,22 +328,14 @@ namespace UIKit
 				subviews.Insert (0, view);
 		}
 
-		public void BringSubviewToFront (UIView view)
-		{
-			if (subviews.Remove (view))
-				subviews.Add (view);
-		}
-
 		public virtual void Draw (CGRect rect) { }
 
-		public void SetNeedsDisplay () => DisplayRequests++;
+		public void SetNeedsDisplay () { }
 
-		public void SetNeedsDisplayInRect (CGRect rect) => DisplayRequests++;
+		public void SetNeedsDisplayInRect (CGRect rect) { }
 
 		/// <summary>Places the subviews by the constraints the view holds.</summary>
 		public virtual void LayoutSubviews () => ApplyConstraints ();
-
-		public void SetNeedsLayout () { }
 
 		/// <summary>Lays out the view, then its subviews, at once.</summary>
 		public void LayoutIfNeeded ()
@@ -400,8 +348,6 @@ namespace UIKit
 		public virtual void TraitCollectionDidChange (UITraitCollection previousTraitCollection) { }
 
 		public void SetContentHuggingPriority (float priority, UILayoutConstraintAxis axis) { }
-
-		public void SetContentCompressionResistancePriority (float priority, UILayoutConstraintAxis axis) { }
 
 		public bool EndEditing (bool force)
 		{
@@ -434,8 +380,6 @@ namespace UIKit
 			animation ();
 			completion?.Invoke ();
 		}
-
-		public static void Animate (double duration, double delay, UIViewAnimationOptions options, Action animation, Action completion) => Animate (duration, animation, completion);
 	}
 
 	public class UIViewPropertyAnimator : NSObject
@@ -448,7 +392,7 @@ namespace UIKit
 		}
 	}
 
-	public enum UIViewAnimatingPosition { End, Start, Current }
+	public enum UIViewAnimatingPosition { End }
 
 	public class UIPresentationController : NSObject
 	{
@@ -463,7 +407,6 @@ namespace UIKit
 
 	public partial class UIViewController
 	{
-		readonly List<UIViewController> children = new List<UIViewController> ();
 		UIPresentationController presentationController;
 
 		public virtual bool PrefersHomeIndicatorAutoHidden => false;
@@ -476,34 +419,17 @@ namespace UIKit
 
 		public UIPresentationController PresentationController => presentationController ??= new UIPresentationController (this);
 
-		public UIViewController[] ChildViewControllers => children.ToArray ();
-
 		public virtual void ViewDidLayoutSubviews () { }
 
 		public virtual void DidReceiveMemoryWarning () { }
 
-		public void AddChildViewController (UIViewController childController)
-		{
-			if (!children.Contains (childController))
-				children.Add (childController);
-			childController.ParentViewController = this;
-		}
-
-		public void RemoveFromParentViewController ()
-		{
-			ParentViewController?.children.Remove (this);
-			ParentViewController = null;
-		}
+		public void AddChildViewController (UIViewController childController) => childController.ParentViewController = this;
 
 		public virtual void DidMoveToParentViewController (UIViewController parent) { }
-
-		public virtual void WillMoveToParentViewController (UIViewController parent) { }
 	}
 
 	public class UIKeyboardEventArgs : EventArgs
 	{
-		public CGRect FrameBegin { get; set; }
-
 		public CGRect FrameEnd { get; set; }
 
 		public double AnimationDuration { get; set; }
@@ -529,8 +455,6 @@ namespace UIKit
 	public class UIControl : UIView
 	{
 		public UIControl () { }
-
-		public UIControl (CGRect frame) : base (frame) { }
 
 		public bool Enabled { get; set; } = true;
 
@@ -560,18 +484,11 @@ namespace UIKit
 
 	public class UISegmentedControl : UIControl
 	{
-		readonly List<string> titles;
-
-		public UISegmentedControl (params string[] titles) { this.titles = titles.ToList (); }
-
-		public nint NumberOfSegments => titles.Count;
+		public UISegmentedControl (params string[] titles) { }
 
 		public nint SelectedSegment { get; set; } = -1;
 
-		public nint SelectedSegmentIndex { get => SelectedSegment; set => SelectedSegment = value; }
-
-		public string TitleAt (nint segment) => titles[(int) segment];
-	}
+		public nint SelectedSegmentIndex { get => SelectedSegment; set => SelectedSegment = value; }	}
 
 	public class UIDropInteractionDelegate : NSObject
 	{
@@ -579,12 +496,10 @@ namespace UIKit
 
 	public class UIDropInteraction : NSObject, IUIInteraction
 	{
-		public UIDropInteraction (UIDropInteractionDelegate dropDelegate) { Delegate = dropDelegate; }
-
-		public UIDropInteractionDelegate Delegate { get; }
+		public UIDropInteraction (UIDropInteractionDelegate dropDelegate) { }
 	}
 
-	public enum UIPopoverArrowDirection { Up = 1, Down = 2, Left = 4, Right = 8, Any = 15, Unknown = -1 }
+	public enum UIPopoverArrowDirection { Any = 15 }
 
 	public partial class UIPopoverPresentationController
 	{
@@ -633,20 +548,16 @@ namespace UIKit
 
 namespace UIKit
 {
-	public enum UIImpactFeedbackStyle { Light, Medium, Heavy }
+	public enum UIImpactFeedbackStyle { Heavy }
 
-	/// <summary>No device buzzes here; the generator counts the impacts it was asked for.</summary>
+	/// <summary>No device buzzes here.</summary>
 	public class UIImpactFeedbackGenerator : NSObject
 	{
-		public UIImpactFeedbackGenerator (UIImpactFeedbackStyle style) { Style = style; }
-
-		public UIImpactFeedbackStyle Style { get; }
-
-		public int Impacts { get; private set; }
+		public UIImpactFeedbackGenerator (UIImpactFeedbackStyle style) { }
 
 		public void Prepare () { }
 
-		public void ImpactOccurred () => Impacts++;
+		public void ImpactOccurred () { }
 	}
 
 	public class UISelectionFeedbackGenerator : NSObject
@@ -674,8 +585,6 @@ namespace UIKit
 	/// <summary>No storyboard ships here: a storyboard is known by its name only.</summary>
 	public class UIStoryboard : NSObject
 	{
-		public string Name { get; private set; }
-
-		public static UIStoryboard FromName (string name, NSBundle storyboardBundleOrNil) => new UIStoryboard { Name = name };
+		public static UIStoryboard FromName (string name, NSBundle storyboardBundleOrNil) => new UIStoryboard ();
 	}
 }

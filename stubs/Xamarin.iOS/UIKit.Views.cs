@@ -30,11 +30,11 @@ namespace Foundation
 namespace UIKit
 {
 	[Flags]
-	public enum UIRectEdge { None = 0, Top = 1, Left = 2, Bottom = 4, Right = 8, All = 15 }
+	public enum UIRectEdge { Bottom = 4, All = 15 }
 
-	public enum UITextAlignment { Left, Center, Right, Justified, Natural }
+	public enum UITextAlignment { Left, Center, Right }
 
-	public enum UIViewContentMode { ScaleToFill, ScaleAspectFit, ScaleAspectFill, Redraw, Center }
+	public enum UIViewContentMode { ScaleAspectFit }
 
 	public partial class UIView
 	{
@@ -45,8 +45,6 @@ namespace UIKit
 		public UIViewContentMode ContentMode { get; set; }
 
 		public bool ClipsToBounds { get; set; }
-
-		public NSLayoutConstraint[] Constraints => constraints.ToArray ();
 
 		public void AddConstraint (NSLayoutConstraint constraint) => constraints.Add (constraint);
 
@@ -130,7 +128,7 @@ namespace UIKit
 
 	public enum NSLayoutRelation { LessThanOrEqual = -1, Equal = 0, GreaterThanOrEqual = 1 }
 
-	public enum NSLayoutAttribute { NoAttribute, Left, Right, Top, Bottom, Leading, Trailing, Width, Height, CenterX, CenterY, Baseline }
+	public enum NSLayoutAttribute { NoAttribute, Left, Right, Top, Bottom, Leading, Trailing, Width, Height, CenterX, CenterY }
 
 	/// <summary>A constraint keeps what it says; the view that holds it places its descendants by it (ApplyConstraints).</summary>
 	public class NSLayoutConstraint : NSObject
@@ -159,8 +157,6 @@ namespace UIKit
 	{
 		public UILabel () { }
 
-		public UILabel (CGRect frame) : base (frame) { }
-
 		public string Text { get; set; }
 
 		public UIColor TextColor { get; set; }
@@ -168,15 +164,11 @@ namespace UIKit
 		public UIFont Font { get; set; }
 
 		public UITextAlignment TextAlignment { get; set; }
-
-		public nint Lines { get; set; } = 1;
 	}
 
 	public class UIImageView : UIView
 	{
 		public UIImageView () { }
-
-		public UIImageView (UIImage image) { Image = image; }
 
 		public UIImage Image { get; set; }
 	}
@@ -185,26 +177,18 @@ namespace UIKit
 	{
 	}
 
-	public enum UICollectionViewScrollDirection { Vertical, Horizontal }
-
 	public class UICollectionViewFlowLayout : UICollectionViewLayout
 	{
 		public CGSize ItemSize { get; set; } = new CGSize (50, 50);
 
-		public nfloat MinimumLineSpacing { get; set; } = 10;
-
-		public nfloat MinimumInteritemSpacing { get; set; } = 10;
-
 		public UIEdgeInsets SectionInset { get; set; }
-
-		public UICollectionViewScrollDirection ScrollDirection { get; set; }
 	}
 
 	public struct UIEdgeInsets
 	{
-		public nfloat Top, Left, Bottom, Right;
+		public nfloat Top;
 
-		public UIEdgeInsets (nfloat top, nfloat left, nfloat bottom, nfloat right) { Top = top; Left = left; Bottom = bottom; Right = right; }
+		public UIEdgeInsets (nfloat top, nfloat left, nfloat bottom, nfloat right) { Top = top; }
 
 		public static readonly UIEdgeInsets Zero;
 	}
@@ -214,8 +198,6 @@ namespace UIKit
 		public UICollectionReusableView () { }
 
 		public UICollectionReusableView (CGRect frame) : base (frame) { }
-
-		internal string ReuseIdentifier;
 	}
 
 	public class UICollectionViewCell : UICollectionReusableView
@@ -248,9 +230,7 @@ namespace UIKit
 		readonly List<NSIndexPath> selected = new List<NSIndexPath> ();
 		readonly Dictionary<NSIndexPath, UICollectionViewCell> cells = new Dictionary<NSIndexPath, UICollectionViewCell> ();
 
-		public UICollectionView (CGRect frame, UICollectionViewLayout layout) : base (frame) { CollectionViewLayout = layout; }
-
-		public UICollectionViewLayout CollectionViewLayout { get; set; }
+		public UICollectionView (CGRect frame, UICollectionViewLayout layout) : base (frame) { }
 
 		public UICollectionViewDataSource DataSource { get; set; }
 
@@ -260,15 +240,11 @@ namespace UIKit
 
 		public NSIndexPath[] IndexPathsForSelectedItems => selected.ToArray ();
 
-		public UICollectionViewCell[] VisibleCells => cells.Values.ToArray ();
-
 		public void RegisterClassForCell (Type cellType, string reuseIdentifier) => cellTypes[reuseIdentifier] = cellType;
 
 		public UICollectionReusableView DequeueReusableCell (string reuseIdentifier, NSIndexPath indexPath)
 		{
-			var cell = (UICollectionViewCell) Activator.CreateInstance (cellTypes[reuseIdentifier], new CGRect (0, 0, 50, 50));
-			cell.ReuseIdentifier = reuseIdentifier;
-			return cell;
+			return (UICollectionViewCell) Activator.CreateInstance (cellTypes[reuseIdentifier], new CGRect (0, 0, 50, 50));
 		}
 
 		public nint NumberOfSections () => DataSource?.NumberOfSections (this) ?? 0;
@@ -339,14 +315,12 @@ namespace UIKit
 		public virtual void ItemSelected (UICollectionView collectionView, NSIndexPath indexPath) { }
 	}
 
-	public enum UITableViewStyle { Plain, Grouped, InsetGrouped }
+	public enum UITableViewStyle { Grouped }
 
 	/// <summary>A list of rows; the controller that owns it hears of a row the user selects.</summary>
 	public class UITableView : UIView
 	{
-		public UITableView (CGRect frame, UITableViewStyle style) : base (frame) { Style = style; }
-
-		public UITableViewStyle Style { get; private set; }
+		public UITableView (CGRect frame, UITableViewStyle style) : base (frame) { }
 	}
 
 	public class UITableViewCell : UIView

@@ -19,16 +19,8 @@ namespace UIKit
 
 		public UIWindow KeyWindow { get; internal set; }
 
-		public UIWindow[] Windows => KeyWindow == null ? new UIWindow[0] : new[] { KeyWindow };
-
-		/// <summary>The URLs handed to <see cref="OpenUrl"/>; iOS would hand them to another app.</summary>
-		public List<NSUrl> OpenedUrls { get; } = new List<NSUrl> ();
-
-		public bool OpenUrl (NSUrl url)
-		{
-			OpenedUrls.Add (url);
-			return true;
-		}
+		/// <summary>iOS would hand the URL to another app; here none takes it.</summary>
+		public bool OpenUrl (NSUrl url) => true;
 
 		/// <summary>
 		/// Plays iOS: creates the delegate registered under <paramref name="delegateClassName"/>, calls
@@ -84,7 +76,7 @@ namespace UIKit
 	}
 
 	[Flags]
-	public enum UIKeyModifierFlags { AlphaShift = 1 << 16, Shift = 1 << 17, Control = 1 << 18, Alternate = 1 << 19, Command = 1 << 20, NumericPad = 1 << 21 }
+	public enum UIKeyModifierFlags { }
 
 	public partial class UIFont : NSObject
 	{
@@ -98,8 +90,6 @@ namespace UIKit
 
 		public static UIFont SystemFontOfSize (nfloat size) => new UIFont (".SFUI", size);
 
-		public static UIFont BoldSystemFontOfSize (nfloat size) => new UIFont (".SFUI-Bold", size);
-
 		/// <summary>The standard sizes of text and of button titles, in points.</summary>
 		public static nfloat SystemFontSize => 14;
 		public static nfloat ButtonFontSize => 18;
@@ -111,15 +101,6 @@ namespace UIKit
 		readonly Dictionary<string, NSData> items = new Dictionary<string, NSData> ();
 
 		public static UIPasteboard General { get; } = new UIPasteboard ();
-
-		public string[] Types { get { lock (items) return items.Keys.ToArray (); } }
-
-		public bool HasStrings => Contains (new[] { "public.utf8-plain-text" });
-
-		public string String {
-			get => DataForPasteboardType ("public.utf8-plain-text")?.ToString ();
-			set => SetData (NSData.FromString (value), "public.utf8-plain-text");
-		}
 
 		public void SetData (NSData data, string pasteboardType)
 		{
@@ -133,12 +114,6 @@ namespace UIKit
 		{
 			lock (items)
 				return items.TryGetValue (pasteboardType, out var d) ? d : null;
-		}
-
-		public bool Contains (string[] pasteboardTypes)
-		{
-			lock (items)
-				return pasteboardTypes.Any (items.ContainsKey);
 		}
 	}
 
@@ -180,10 +155,8 @@ namespace UIKit
 		public static UIColor Blue { get; } = new UIColor (0, 0, 1, 1);
 		public static UIColor Cyan { get; } = new UIColor (0, 1, 1, 1);
 		public static UIColor Yellow { get; } = new UIColor (1, 1, 0, 1);
-		public static UIColor Magenta { get; } = new UIColor (1, 0, 1, 1);
 		public static UIColor Orange { get; } = FromRGB (1, 0.5, 0);
 		public static UIColor Purple { get; } = FromRGB (0.5, 0, 0.5);
-		public static UIColor Brown { get; } = FromRGB (0.6, 0.4, 0.2);
 
 		/// <summary>Makes the colour the fill of the current context; nothing is drawn.</summary>
 		public void SetFill () { }
@@ -231,8 +204,6 @@ namespace UIKit
 		public void MoveTo (CGPoint point) => Points.Add (point);
 
 		public void AddLineTo (CGPoint point) => Points.Add (point);
-
-		public void ClosePath () { }
 
 		public nfloat LineWidth { get; set; } = 1;
 
@@ -474,8 +445,6 @@ namespace UIKit
 			rootViewController.ParentViewController = this;
 		}
 
-		public UIViewController[] ViewControllers => stack.ToArray ();
-
 		public UIViewController TopViewController => stack.LastOrDefault ();
 
 		public override void ViewDidLoad ()
@@ -489,9 +458,9 @@ namespace UIKit
 		public override void ViewWillDisappear (bool animated) => TopViewController.Disappear ();
 	}
 
-	public enum UIBarButtonItemStyle { Plain, Bordered, Done }
+	public enum UIBarButtonItemStyle { Plain }
 
-	public enum UIBarButtonSystemItem { Done, Cancel, Edit, Save, Add, Action = 9, Undo = 21, Redo = 22 }
+	public enum UIBarButtonSystemItem { Done, Cancel, Undo = 21, Redo = 22 }
 
 	public partial class UIBarButtonItem : NSObject
 	{
@@ -503,11 +472,7 @@ namespace UIKit
 			this.handler = handler;
 		}
 
-		public UIBarButtonItem (UIImage image, UIBarButtonItemStyle style, EventHandler handler)
-		{
-			Image = image;
-			this.handler = handler;
-		}
+		public UIBarButtonItem (UIImage image, UIBarButtonItemStyle style, EventHandler handler) { this.handler = handler; }
 
 		public UIBarButtonItem (UIBarButtonSystemItem systemItem, EventHandler handler)
 		{
@@ -516,8 +481,6 @@ namespace UIKit
 		}
 
 		public string Title { get; set; }
-
-		public UIImage Image { get; set; }
 
 		public bool Enabled { get; set; } = true;
 
@@ -531,7 +494,7 @@ namespace UIKit
 		}
 	}
 
-	public enum UIModalPresentationStyle { FullScreen, PageSheet, FormSheet, CurrentContext, Custom, OverFullScreen, OverCurrentContext, Popover, None = -1, Automatic = -2 }
+	public enum UIModalPresentationStyle { FullScreen, Popover }
 
 	public partial class UIPopoverPresentationController : NSObject
 	{
@@ -544,18 +507,16 @@ namespace UIKit
 
 	public enum UIAlertControllerStyle { ActionSheet, Alert }
 
-	public enum UIAlertActionStyle { Default, Cancel, Destructive }
+	public enum UIAlertActionStyle { Default, Cancel }
 
 	public class UIAlertAction : NSObject
 	{
 		Action<UIAlertAction> handler;
 
 		public static UIAlertAction Create (string title, UIAlertActionStyle style, Action<UIAlertAction> handler) =>
-			new UIAlertAction { Title = title, Style = style, handler = handler };
+			new UIAlertAction { Title = title, handler = handler };
 
 		public string Title { get; private set; }
-
-		public UIAlertActionStyle Style { get; private set; }
 
 		internal void Invoke () => handler?.Invoke (this);
 	}
@@ -597,10 +558,10 @@ namespace UIKit
 
 	public enum UIDocumentSaveOperation { ForCreating, ForOverwriting }
 
-	public enum UIDocumentChangeKind { Done, Undone, Redone, Cleared }
+	public enum UIDocumentChangeKind { Done, Undone, Cleared }
 
 	[Flags]
-	public enum UIDocumentState { Normal = 0, Closed = 1, InConflict = 2, SavingError = 4, EditingDisabled = 8 }
+	public enum UIDocumentState { Normal = 0, Closed = 1 }
 
 	/// <summary>
 	/// A document backed by a file: opening reads the file and hands its bytes to LoadFromContents,
@@ -613,8 +574,6 @@ namespace UIKit
 		public UIDocument (NSUrl url) { FileUrl = url; }
 
 		public NSUrl FileUrl { get; private set; }
-
-		public string LocalizedName => System.IO.Path.GetFileNameWithoutExtension (FileUrl?.Path ?? "");
 
 		public NSUndoManager UndoManager { get; set; } = new NSUndoManager ();
 
@@ -683,23 +642,13 @@ namespace UIKit
 			}
 			completionHandler?.Invoke (ok);
 		}
-
-		public virtual void Close (UIOperationHandler completionHandler)
-		{
-			if (HasUnsavedChanges)
-				Save (FileUrl, UIDocumentSaveOperation.ForOverwriting, null);
-			DocumentState = UIDocumentState.Closed;
-			completionHandler?.Invoke (true);
-		}
 	}
 
-	public enum UIDocumentBrowserImportMode { None, Copy, Move }
+	public enum UIDocumentBrowserImportMode { None, Move }
 
 	public class UIDocumentBrowserViewController : UIViewController
 	{
-		public UIDocumentBrowserViewController (string[] contentTypes) { AllowedContentTypes = contentTypes; }
-
-		public string[] AllowedContentTypes { get; }
+		public UIDocumentBrowserViewController (string[] contentTypes) { }
 
 		public UIDocumentBrowserViewControllerDelegate Delegate { get; set; }
 
@@ -714,7 +663,7 @@ namespace UIKit
 
 		/// <summary>
 		/// What a tap on the browser's create button does: the delegate is asked for a new document, and the file
-		/// it hands back is copied or moved into the documents folder and reported as imported.
+		/// it hands back is moved into the documents folder and reported as imported.
 		/// </summary>
 		public void RequestDocumentCreation ()
 		{
@@ -727,10 +676,7 @@ namespace UIKit
 				var dest = System.IO.Path.Combine (DocumentsDirectory, name + ext);
 				for (var i = 2; System.IO.File.Exists (dest); i++)
 					dest = System.IO.Path.Combine (DocumentsDirectory, $"{name} {i}{ext}");
-				if (mode == UIDocumentBrowserImportMode.Move)
-					System.IO.File.Move (url.Path, dest);
-				else
-					System.IO.File.Copy (url.Path, dest);
+				System.IO.File.Move (url.Path, dest);
 				Delegate.DidImportDocument (this, url, NSUrl.FromFilename (dest));
 			});
 		}
@@ -743,7 +689,5 @@ namespace UIKit
 		public virtual void DidRequestDocumentCreation (UIDocumentBrowserViewController controller, Action<NSUrl, UIDocumentBrowserImportMode> importHandler) { }
 
 		public virtual void DidImportDocument (UIDocumentBrowserViewController controller, NSUrl sourceUrl, NSUrl destinationUrl) { }
-
-		public virtual void FailedToImportDocument (UIDocumentBrowserViewController controller, NSUrl documentUrl, NSError error) { }
 	}
 }
