@@ -134,6 +134,28 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void ACapacitorChipChargesThroughAResistorChip ()
+		{
+			var c = new Elements.Circuit ();
+			var b = new AABattery { Voltage = 3 };
+			var r = Library.Load ().All.Single (i => i.Title == "Resistor").Create ();
+			var k = Library.Load ().All.Single (i => i.Title == "Capacitor").Create ();
+			foreach (var e in new Element[] { b, r, k })
+				c.Add (e);
+			c.Add (new Wire (b.Ports[0], r.Ports[0]));
+			c.Add (new Wire (r.Ports[1], k.Ports[0]));
+			c.Add (new Wire (k.Ports[1], b.Ports[1]));
+
+			var s = new Simulation (c.Children.OfType<Wire> ().ToList (), true);
+			s.Update ();
+			// 10 µF through 1 kΩ for a sixtieth of a second: 3 V × (1 − e^−1.67).
+			Assert.Equal (2.43, k.Ports[0].Voltage - k.Ports[1].Voltage, 2);
+			for (var i = 0; i < 10; i++)
+				s.Update ();
+			Assert.Equal (3, k.Ports[0].Voltage - k.Ports[1].Voltage, 3);
+		}
+
+		[Fact]
 		public void TheBlankTemplateIsBuiltIn ()
 		{
 			var blank = Assert.Single (TemplateManager.Shared.BuiltinItems, t => t.Title == "Blank");

@@ -63,7 +63,7 @@ namespace Circuit.Elements
         // across the capacitor (voltdiff), and the capacitor companion model (a current source in parallel with
         // a resistor).  Every time timestep changes, we have to recompute the companion model.  Every iteration,
         // we have to adjust the current source value.
-        public void Stamp(CirSim sim, int nodes0, int nodes1)
+        public void Stamp(SimulationBase sim, int nodes0, int nodes1)
         {
             // capacitor companion model using trapezoidal approximation
             // (Norton equivalent) consists of a current source in
@@ -98,7 +98,7 @@ namespace Circuit.Elements
         /// </summary>
         public double v0 => voltdiff;
 
-        public void DoStep(CirSim sim, int nodes0, int nodes1)
+        public void DoStep(SimulationBase sim, int nodes0, int nodes1)
         {
             sim.StampCurrentSource(nodes0, nodes1, curSourceValue);
         }
@@ -323,7 +323,7 @@ namespace Circuit.Elements
             // parallel with a resistor.  Trapezoidal is more
             // accurate than backward euler but can cause oscillatory behavior
             // if RC is small relative to the timestep.
-            cap.Stamp(Circuit, nodes[0], nodes[1]);
+            cap.Stamp(Simulation, nodes[0], nodes[1]);
         }
 
         public override void startIteration()
@@ -338,7 +338,7 @@ namespace Circuit.Elements
 
         public override void doStep()
         {
-            cap.DoStep(Circuit, nodes[0], nodes[1]);
+            cap.DoStep(Simulation, nodes[0], nodes[1]);
         }
 
         /// <summary>

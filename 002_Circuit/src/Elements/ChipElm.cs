@@ -608,8 +608,8 @@ public class CrystalOscillatorElm : CircuitElm
         CalculateModelParams();
         Simulation.StampResistor(nodes[0], nodes[2], motionResistance);
         ind.Stamp(nodes[2], nodes[3]);
-        cap.Stamp(Circuit, nodes[3], nodes[1]);
-        cap0.Stamp(Circuit, nodes[0], nodes[1]);
+        cap.Stamp(Simulation, nodes[3], nodes[1]);
+        cap0.Stamp(Simulation, nodes[0], nodes[1]);
     }
 
     /// <summary>
@@ -633,8 +633,8 @@ public class CrystalOscillatorElm : CircuitElm
     public override void doStep()
     {
         ind.DoStep(volts[2] - volts[3]);
-        cap.DoStep(Circuit, nodes[3], nodes[1]);
-        cap0.DoStep(Circuit, nodes[0], nodes[1]);
+        cap.DoStep(Simulation, nodes[3], nodes[1]);
+        cap0.DoStep(Simulation, nodes[0], nodes[1]);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
