@@ -53,6 +53,11 @@ namespace Circuit2
 
 		public const ulong DefaultSimBandwidth = 1000;
 
+		/// <summary>
+		/// The conductance to the ground through which a held net is held at its voltage.
+		/// </summary>
+		public const double HoldConductance = 1e9;
+
 		public const int MaxSubIterations = 5000;
 
 		/// <summary>
@@ -77,7 +82,7 @@ namespace Circuit2
 		ElementNets[] elements;
 		int[] circuitPermute = new int[0];
 		bool circuitNonLinear;
-		double[] origMatrix = new double[0], origRightSide = new double[0], lastRightSide = new double[0];
+		double[] origMatrix = new double[0], origRightSide = new double[0];
 		bool shouldAutoSetBandwidth, keepInRealTime, logAnalysisTiming;
 		bool failedToConverge, pendingError, needsReset;
 		ulong simBandwidth;
@@ -158,20 +163,34 @@ namespace Circuit2
 			}
 			var m = _circuitMatrix;
 			var permute = circuitPermute;
+			var x = (double[])_circuitRightSide.Clone();
 			if (circuitNonLinear)
 			{
 				m = (double[])_circuitMatrix.Clone();
+				StampHeld(m, x);
 				permute = new int[circuitMatrixFullSize];
 				if (lu_factor(m, circuitMatrixFullSize, permute) != 0)
 				{
 					return;
 				}
 			}
-			var x = (double[])_circuitRightSide.Clone();
 			lu_solve(m, circuitMatrixFullSize, permute, x);
 			for (var n = 0; n < nodeListCount; n++)
 			{
 				SetNetVoltage(n, x[n]);
+			}
+		}
+
+		/// <summary>
+		/// Holds each net held in this step at its voltage, through HoldConductance to the ground,
+		/// in the matrix m and the right side x.
+		/// </summary>
+		void StampHeld(double[] m, double[] x)
+		{
+			foreach (var h in Solver.Held)
+			{
+				m[h.Key * (circuitMatrixFullSize + 1)] += HoldConductance;
+				x[h.Key] += HoldConductance * h.Value;
 			}
 		}
 
@@ -209,8 +228,6 @@ namespace Circuit2
 				_circuitRightSide[row] = value;
 			}
 		}
-
-		internal double LastRightSide(int row) => row >= 0 && row < lastRightSide.Length ? lastRightSide[row] : 0;
 	}
 
 	public partial class Simulation
@@ -283,9 +300,18 @@ namespace Circuit2
 		}
 
 		/// <summary>
-		/// Sets what row n is driven with in this step.
+		/// The nets held in this step, each at its voltage.
 		/// </summary>
-		public void SetU(int n, double u) => simulation.SetRightSide(n, u);
+		internal readonly System.Collections.Generic.Dictionary<int, double> Held = new System.Collections.Generic.Dictionary<int, double>();
+
+		/// <summary>
+		/// Holds net n at u volts in this step (the ground stays at 0).
+		/// </summary>
+		public void SetU(int n, double u)
+		{
+			if (n > 0)
+				Held[n] = u;
+		}
 
 		/// <summary>
 		/// Adds a current flowing into net n in this step.
@@ -295,12 +321,12 @@ namespace Circuit2
 		/// <summary>
 		/// Sets the current flowing into the net of the element's port in this step.
 		/// </summary>
-		public void SetJunctionCurrent(int elementId, Port port, double current) => SetU(port.Net, current);
+		public void SetJunctionCurrent(int elementId, Port port, double current) => simulation.SetRightSide(port.Net, current);
 
 		/// <summary>
-		/// The current driven into net n in the last solved step.
+		/// The current that holding net n drove into it in the last solved step.
 		/// </summary>
-		public double Current(int n) => simulation.LastRightSide(n);
+		public double Current(int n) => Held.TryGetValue(n, out var u) ? Simulation.HoldConductance * (u - simulation.volts[n]) : 0;
 
 		/// <summary>
 		/// Simulated time, in seconds.

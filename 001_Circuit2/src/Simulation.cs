@@ -382,7 +382,6 @@ namespace Circuit2
 				circuitMatrixFullSize = circuitMatrixSize = nodeListCount + netlist.VoltageSourceCount;
 				_circuitMatrix = new double[circuitMatrixFullSize * circuitMatrixFullSize];
 				_circuitRightSide = new double[circuitMatrixFullSize];
-				lastRightSide = new double[circuitMatrixFullSize];
 				circuitPermute = new int[circuitMatrixFullSize];
 				circuitRowInfo = new Circuit.RowInfo[circuitMatrixFullSize];
 				for (var i = 0; i < circuitMatrixFullSize; i++)
@@ -552,10 +551,18 @@ namespace Circuit2
 					{
 						Array.Copy(origMatrix, _circuitMatrix, origMatrix.Length);
 					}
+					Solver.Held.Clear();
 					foreach (var en in elements)
 					{
 						en.Element.DoStep(this, en.Element is Connection ? null : en.nets, en.volts);
 					}
+					// Once a net is held, the matrix is made again at every step.
+					if (Solver.Held.Count > 0 && !circuitNonLinear)
+					{
+						circuitNonLinear = true;
+						Array.Copy(origMatrix, _circuitMatrix, origMatrix.Length);
+					}
+					StampHeld(_circuitMatrix, _circuitRightSide);
 					if (circuitNonLinear)
 					{
 						// Newton steps go on until no element sees its values move.
@@ -570,7 +577,6 @@ namespace Circuit2
 							return;
 						}
 					}
-					Array.Copy(_circuitRightSide, lastRightSide, circuitMatrixFullSize);
 					lu_solve(_circuitMatrix, circuitMatrixFullSize, circuitPermute, _circuitRightSide);
 					for (var j = 0; j < circuitMatrixFullSize; j++)
 					{

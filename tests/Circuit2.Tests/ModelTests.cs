@@ -104,6 +104,29 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void AServoOnFiveVoltsDrawsCurrentAndTurnsToItsPulse ()
+		{
+			var c = new Elements.Circuit ();
+			var s = new DCSupply { Voltage = 5 };
+			var g = new WaveGenerator { Waveform = Waveform.Square, Frequency = 50, Amplitude = 5, DutyCycle = 7.5 };
+			var servo = new Servo { TargetAngle = 0 };
+			foreach (var e in new Element[] { s, g, servo })
+				c.Add (e);
+			c.Add (new Wire (s.Ports[1], servo.Ports[0]));
+			c.Add (new Wire (servo.Ports[1], s.Ports[0]));
+			c.Add (new Wire (g.Ports[1], servo.Ports[2]));
+			c.Add (new Wire (g.Ports[0], s.Ports[0]));
+
+			var sim = new Simulation (c.Children.OfType<Wire> ().ToList (), true);
+			for (var i = 0; i < 5; i++)
+				sim.Update ();
+
+			// 5 V over its 100 Ω; pulses of 1.5 ms turn it to the middle.
+			Assert.Equal (0.05, servo.Current, 6);
+			Assert.Equal (90, servo.TargetAngle, 1);
+		}
+
+		[Fact]
 		public void TheLibraryListsItsCategoriesAndEveryItemCreatesItsPart ()
 		{
 			var library = Library.Load ();

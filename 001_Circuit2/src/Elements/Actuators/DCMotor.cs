@@ -111,8 +111,6 @@ namespace Circuit2.Elements.Actuators
       // Back EMF is proportional to shaft speed with opposite sign, so a faster rotor lowers the
       // net drive voltage.
       var backEmf = -Kv*shaftSpeed;
-      simulator.Solver.SetU(nets[1], 0);
-      simulator.Solver.SetU(nets[2], (float)backEmf);
       // The back EMF is applied on the voltage source row before each solve.
       simulator.UpdateVoltageSource(nets[0], nets[2], volts[0], backEmf);
       simulator.SolveStep();

@@ -209,7 +209,7 @@ namespace Circuit2.Elements.Actuators
     {
       var shaftSpeed = Rotor.VoltageDiff;
       var backEmf = -shaftSpeed*Kv;
-      simulation.Solver.SetU(nets[2], (float)backEmf);
+      simulation.UpdateVoltageSource(nets[1], nets[3], volts[0], backEmf);
       // The body pose follows the rotor angle, offset by a quarter turn about z.
       Geometries.Pose = new Pose(
         new Vector3(),
@@ -224,7 +224,7 @@ namespace Circuit2.Elements.Actuators
     public override void CalculateCurrent(Simulation simulator, int[] nets, int[] volts)
     {
       (simulator.Solver as SolverMA).Current(nets[1]); // Signal input
-      BranchCurrent = simulator.Solver.Current(nets[2]); // Motor
+      BranchCurrent = simulator.Solver.Current(nets[0]); // Its supply
       JouleHeating = VoltageDifference(2, 3)*BranchCurrent;
 
       var t = simulator.Solver.T;
