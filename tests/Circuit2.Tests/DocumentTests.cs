@@ -61,6 +61,22 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void TheSoundersSettingsSurviveASaveAndReopen ()
+		{
+			var path = Path.Combine (Path.GetTempPath (), "sounders-test.icircuit3d");
+			var saved = new Elements.Circuit ();
+			saved.Add (new Elements.Audio.Buzzer { Frequency = 2000, Resistance = 8, Volume = 20 });
+			saved.Add (new Elements.Audio.Speaker { Impedance = 4 });
+			new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = saved }.Save (NSUrl.FromFilename (path), UIDocumentSaveOperation.ForCreating, null);
+
+			Document.OpenPath (path);
+
+			var b = Assert.IsType<Elements.Audio.Buzzer> (Document.CircuitDocument.Circuit.Children[0]);
+			Assert.Equal ((2000.0, 8.0, 20.0), (b.Frequency, b.Resistance, b.Volume));
+			Assert.Equal (4, Assert.IsType<Elements.Audio.Speaker> (Document.CircuitDocument.Circuit.Children[1]).Impedance);
+		}
+
+		[Fact]
 		public void CreatingADocumentGoesThroughTheTemplateChooserAndOpensThePick ()
 		{
 			var browser = new UIDocumentBrowserViewController (new[] { Views.DocumentsBrowserDelegate.DocumentType }) {

@@ -23,10 +23,10 @@ namespace Circuit2.Elements.Audio
         }
 
         [Inspector(Units = "Ω", Min = 1, Max = 10000)]
-        public double Resistance { [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref resistance, value); } }
+        public double Resistance { get => resistance; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref resistance, value); } }
 
         [Inspector(Units = "Hz", Min = 10, Max = 3000)]
-        public double Frequency { [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref frequency, value); } }
+        public double Frequency { get => frequency; [MethodImpl(MethodImplOptions.NoInlining)] set { SetProperty(ref frequency, value); } }
 
         [JsonIgnore]
         [Inspector(Units = "W")]
@@ -151,7 +151,7 @@ namespace Circuit2.Elements.Audio
         }
 
         [Inspector(Units = "Ω", Min = 1, Max = 10000)]
-        public double Impedance { [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref impedance, Math.Max(1, value)); }
+        public double Impedance { get => impedance; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref impedance, Math.Max(1, value)); }
 
         [JsonIgnore]
         [Inspector(Units = "W")]
@@ -243,7 +243,7 @@ namespace Circuit2.Elements.Audio
         }
 
         [Inspector(Units = "%", Min = 0, Max = 100)]
-        public double Volume { [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref volume, value)) ResetPlayer(); } }
+        public double Volume { get => volume; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref volume, value)) ResetPlayer(); } }
 
         protected double volume;
 
