@@ -312,8 +312,9 @@ namespace Circuit2.Elements.Audio
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected void EmitSample(Simulation simulation, double voltage)
         {
-            // Made on first use at LowSimBandwidth; with no output node the sample is dropped.
-            player = player ?? new Player(SimulationManager.LowSimBandwidth);
+            // Made on first use at the simulation's steps a second, a sample coming at each step;
+            // with no output node the sample is dropped.
+            player = player ?? new Player((ulong)Math.Round(1 / simulation.TimeStep));
             if (player.AudioEngine.OutputNode == null) return;
             // Gain is 0.3^(volume×0.08) × volume/10000: at volume 50 this is 0.3⁴ × 0.005 ≈
             // 4.05e-5, and at volume 0 it is 0.
