@@ -211,7 +211,8 @@ namespace SceneKit
 			return SCNVector3.TransformPosition (c, eye.WorldTransform);
 		}
 
-		/// <summary>What lies under the view point, nearest first.</summary>
+		/// <summary>What lies under the view point, nearest first: up to the camera's far plane, or all of the scene
+		/// where the camera adjusts its range to the scene.</summary>
 		public SCNHitTestResult[] HitTest (CGPoint point, SCNHitTestOptions options)
 		{
 			if (Scene == null || PointOfView == null)
@@ -219,7 +220,8 @@ namespace SceneKit
 			var near = UnprojectPoint (new SCNVector3 ((float) point.X, (float) point.Y, 0));
 			var far = UnprojectPoint (new SCNVector3 ((float) point.X, (float) point.Y, 1));
 			var length = (far - near).Length;
-			return SCNNode.HitTestRay (options?.RootNode ?? Scene.RootNode, near, (far - near) / length, length, options);
+			var range = PointOfView.Camera?.AutomaticallyAdjustsZRange == true ? float.MaxValue : length;
+			return SCNNode.HitTestRay (options?.RootNode ?? Scene.RootNode, near, (far - near) / length, range, options);
 		}
 
 		/// <summary>Nothing is rendered, so the snapshot is an image with nothing in it.</summary>

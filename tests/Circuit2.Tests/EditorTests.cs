@@ -131,6 +131,30 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void AMotorBesideACellIsSelectedDraggedAndWiredAtItsSecondLug ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			c.Add (new DCMotor { Name = "M", Transform = SCNMatrix4.CreateTranslation (40, 0, 0) });
+			var editor = Open (c);
+			editor.Circuit.IsSimulating = false;
+			var a = editor.Circuit.Children[0];
+			var m = editor.Circuit.Children[1];
+			var view = editor.SceneView;
+			// 25 mm long, a lug 6.9 mm beyond each end, beside a cell 50.5 mm long.
+			Assert.Equal (38.8, m.Ports[0].TransformNode.WorldPosition.X - m.Ports[1].TransformNode.WorldPosition.X, 3);
+			Assert.Equal (50.5, a.Bounds.Size.Y, 3);
+
+			var at = OnScreen (view, m.Bounds.Center);
+			Touch (view, at);
+			Assert.Equal (new[] { m }, editor.Circuit.SelectedElements);
+			Touch (view, at, new CGPoint (at.X + 50, at.Y), new CGPoint (at.X + 100, at.Y));
+			Assert.True (m.Node.Position.X > 45, $"moved to {m.Node.Position}");
+			Touch (view, OnScreen (view, a.Ports[0].TransformNode.WorldPosition), OnScreen (view, m.Ports[1].TransformNode.WorldPosition));
+			Assert.Same (m.Ports[1], Assert.Single (editor.Circuit.Children.OfType<Wire> ()).ActiveEndPort);
+		}
+
+		[Fact]
 		public void ATapOnTheSelectedPartOpensItsInspectorWhoseEditorsEditIt ()
 		{
 			var c = new Elements.Circuit ();

@@ -69,9 +69,9 @@ namespace Circuit2.Elements
         public static double GetDiameterMM(int awg) => 0.127 * Math.Pow(92, (36 - awg) / 39.0);
 
         /// <summary>
-        /// Radius in world units (centimetres).
+        /// Radius in world units (millimetres).
         /// </summary>
-        public static float GetRadius(int awg) => (float)(GetDiameterMM(awg) / 2 / 10);
+        public static float GetRadius(int awg) => (float)(GetDiameterMM(awg) / 2 * Global.mm);
 
         /// <summary>
         /// The current that melts the wire, by Preece: 10.244 A × d^1.5 with d in millimetres.

@@ -226,7 +226,7 @@ namespace Circuit2.UI
             foreach (var e in circuit.Children.Where (x => !(x is Connection))) {
                 var b = e.Bounds;
                 // A part too thin to touch is grown to a quarter inch.
-                var pad = new SCNVector3 (0.125f, 0.125f, 0.125f);
+                var pad = new SCNVector3 (3.175f, 3.175f, 3.175f) * (float) Global.mm;
                 if (RayHitsBox (near, dir, b.Min - pad, b.Max + pad, out var t) && t < bestT) {
                     bestT = t;
                     best = (e, null, near + dir * t);

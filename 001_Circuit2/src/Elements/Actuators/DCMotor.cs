@@ -17,10 +17,10 @@ namespace Circuit2.Elements.Actuators
     private Port anode = null;
     private Port cathode = null;
 
-    private double length = 0.025*Global.mm;
+    private double length = 25*Global.mm;
     public double Length { get => length; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref length, value)) InvalidateGeometry(); } }
 
-    private double radius = 0.011*Global.mm;
+    private double radius = 11*Global.mm;
     public double Radius { get => radius; [MethodImpl(MethodImplOptions.NoInlining)] set { if (SetProperty(ref radius, value)) InvalidateGeometry(); } }
 
     private double speed = 12000;
@@ -75,11 +75,11 @@ namespace Circuit2.Elements.Actuators
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void SetPorts()
     {
-      // Ports sit 0.0069 mm beyond each end of the body along the axis; the tiny z offset keeps
+      // Ports sit 6.9 mm beyond each end of the body along the axis; the tiny z offset keeps
       // them off the exact centre plane.
-      anode = new Port(Geometries.Length*0.5 + 0.0069*Global.mm, 0, 0.0000000001);
-      cathode = new Port(-Geometries.Length*0.5 - 0.0069*Global.mm, 0, 0.0000000001);
-      ShaftLength = 0.0062*Global.mm;
+      anode = new Port(Geometries.Length*0.5 + 6.9*Global.mm, 0, 0.0000000001);
+      cathode = new Port(-Geometries.Length*0.5 - 6.9*Global.mm, 0, 0.0000000001);
+      ShaftLength = 6.2*Global.mm;
       // The anode and cathode are in the circuit; the rotor takes the third slot.
       SetPorts(new[] { anode, cathode, new Port() }, 2);
       SetRotorPort();

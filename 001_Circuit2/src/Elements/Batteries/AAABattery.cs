@@ -6,9 +6,9 @@ namespace Circuit2.Elements.Batteries
     public class AAABattery : CylinderAlkalineBattery
     {
         /// <summary>
-        /// 10.5 mm across and 44.5 mm long, in centimetres.
+        /// 10.5 mm across and 44.5 mm long.
         /// </summary>
-        public AAABattery () : base (1.05, 4.45)
+        public AAABattery () : base (10.5*Global.mm, 44.5*Global.mm)
         {
         }
 

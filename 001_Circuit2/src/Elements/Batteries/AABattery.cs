@@ -10,9 +10,9 @@ namespace Circuit2.Elements.Batteries
     public class AABattery : CylinderAlkalineBattery
     {
         /// <summary>
-        /// 14.5 mm across and 50.5 mm long, in centimetres.
+        /// 14.5 mm across and 50.5 mm long.
         /// </summary>
-        public AABattery () : base (1.45, 5.05)
+        public AABattery () : base (14.5*Global.mm, 50.5*Global.mm)
         {
         }
 

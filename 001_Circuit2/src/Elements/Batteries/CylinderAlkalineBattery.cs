@@ -32,6 +32,9 @@ namespace Circuit2.Elements.Batteries
 		{
 			Diameter = diameter;
 			this.length = length;
+			// The lugs at the cell's two ends.
+			foreach (var p in Ports)
+				p.Position *= (float) length;
 		}
 
 		protected override void UpdateMaterial ()

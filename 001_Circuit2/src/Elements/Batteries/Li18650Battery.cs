@@ -13,11 +13,11 @@ namespace Circuit2.Elements.Batteries
 	public class Li18650Battery : LiIonBatteryBase, IHasColor
 	{
 		/// <summary>
-		/// 18 mm across and 65 mm long, in centimetres.
+		/// 18 mm across and 65 mm long.
 		/// </summary>
-		public static readonly double Diameter = 1.8;
+		public static readonly double Diameter = 18*Global.mm;
 
-		private static readonly double length = 6.5;
+		private static readonly double length = 65*Global.mm;
 
 		/// <summary>
 		/// Battery mass in kg.
@@ -30,6 +30,9 @@ namespace Circuit2.Elements.Batteries
 
 		public Li18650Battery ()
 		{
+			// The lugs at the cell's two ends.
+			foreach (var p in Ports)
+				p.Position *= (float) length;
 		}
 
 		public override void Mutate (Random random)

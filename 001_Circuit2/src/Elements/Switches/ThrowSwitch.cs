@@ -14,9 +14,9 @@ namespace Circuit2.Elements.Switches
 		protected Switch()
 		{
             color = UIKit.UIColor.White;
-            width = .045f;
-            length = .1f;
-			height = .009f;
+            width = 45*Global.mm;
+            length = 100*Global.mm;
+			height = 9*Global.mm;
         }
 
         [JsonIgnore]
@@ -58,15 +58,15 @@ namespace Circuit2.Elements.Switches
         public UIKit.UIColor Color { get => color; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref color, value); }
 
         /// <summary>
-        /// Width of switch in UI world (meters).
+        /// Width of switch in UI world (millimetres).
         /// </summary>
         public double Width { get => width; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref width, value); }
         /// <summary>
-        /// Height of switch in UI world (meters).
+        /// Height of switch in UI world (millimetres).
         /// </summary>
         public double Height { get => height; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref height, value); }
         /// <summary>
-        /// Length of switch in UI world (meters).
+        /// Length of switch in UI world (millimetres).
         /// </summary>
         public double Length { get => length; [MethodImpl(MethodImplOptions.NoInlining)] set => SetProperty(ref length, value); }
 
