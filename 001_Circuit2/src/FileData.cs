@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using Foundation;
+using MetadataExtractor;
+using MetadataExtractor.Formats.Jfif;
+using MetadataExtractor.Formats.Png;
 
 namespace Circuit2
 {
@@ -48,15 +51,24 @@ namespace Circuit2
             }
         }
 
-        double dpi = 72;
-
         /// <summary>
-        /// The image's dots per inch, for a file that holds one.
+        /// The image's dots per inch, as the file gives them (a PNG's pHYs in dots a metre, a
+        /// JPEG's JFIF density in dots an inch or a centimetre); 72 where it gives none.
         /// </summary>
         public double Dpi {
-            get { return dpi; }
-            set {
-                dpi = value;
+            get {
+                try {
+                    var dirs = ImageMetadataReader.ReadMetadata (new System.IO.MemoryStream (bytes ?? new byte[0]));
+                    foreach (var d in dirs.OfType<PngDirectory> ())
+                        if (d.TryGetInt32 (PngDirectory.TagUnitSpecifier, out var unit) && unit == 1 && d.TryGetInt32 (PngDirectory.TagPixelsPerUnitX, out var perMetre))
+                            return perMetre * 0.0254;
+                    foreach (var d in dirs.OfType<JfifDirectory> ())
+                        if (d.TryGetInt32 (JfifDirectory.TagUnits, out var unit) && unit > 0 && d.TryGetInt32 (JfifDirectory.TagResX, out var x))
+                            return unit == 1 ? x : x * 2.54;
+                }
+                catch (Exception e) when (e is ImageProcessingException || e is System.IO.IOException) {
+                }
+                return 72;
             }
         }
 
