@@ -73,19 +73,24 @@ namespace Circuit2
         }
 
         /// <summary>
-        /// An Eagle project converted to a circuit. The Eagle reader is not part of this build,
-        /// so an Eagle project gives an error, and anything else gives no circuit.
+        /// An Eagle board (an XML file whose root is eagle) converted to a circuit holding the
+        /// board, its pads the board's pins; other XML gives no circuit, and a file that is not
+        /// XML gives the reader's error.
         /// </summary>
         public static (Elements.Circuit Circuit, Exception Error) TryConvertFromEagle(Stream stream)
         {
             try
             {
-                var root = XDocument.Load(stream).Root;
+                var bytes = new MemoryStream();
+                stream.CopyTo(bytes);
+                var root = XDocument.Load(new MemoryStream(bytes.ToArray())).Root;
                 if (root?.Name.LocalName != "eagle")
                 {
                     return (null, null);
                 }
-                return (null, new NotSupportedException("Eagle projects cannot be read without the Eagle reader"));
+                var circuit = new Elements.Circuit();
+                circuit.Add(new Elements.Boards.EagleBoard { File = new FileData { FileName = "board.brd", Bytes = bytes.ToArray() } });
+                return (circuit, null);
             }
             catch (Exception ex)
             {

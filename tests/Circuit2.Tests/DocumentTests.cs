@@ -61,6 +61,20 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void AnEagleBoardOpensAsADocumentWithItsPins ()
+		{
+			var path = Path.Combine (Path.GetTempPath (), "uno-test.brd");
+			File.WriteAllText (path, FormatsTests.Uno);
+
+			Document.OpenPath (path);
+
+			var board = Assert.IsType<Elements.Boards.EagleBoard> (Assert.Single (Document.CircuitDocument.Circuit.Children));
+			// The editor's first frame builds it.
+			Document.CircuitDocument.Circuit.UpdateSimulation (0.01);
+			Assert.Equal (new[] { "GND", "JP1.2", "5V" }, board.Ports.Select (p => p.Name));
+		}
+
+		[Fact]
 		public void TheSoundersSettingsSurviveASaveAndReopen ()
 		{
 			var path = Path.Combine (Path.GetTempPath (), "sounders-test.icircuit3d");
