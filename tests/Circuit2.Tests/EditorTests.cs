@@ -155,6 +155,25 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void ARobotImportedThroughTheEditorKeepsItsLinkAboveItsBase ()
+		{
+			var path = Path.Combine (Path.GetTempPath (), "two-links.urdf");
+			File.WriteAllText (path, @"<robot name=""t""><link name=""base""><visual><geometry><box size=""0.1 0.08 0.02""/></geometry></visual></link>
+				<link name=""arm""><visual><origin xyz=""0 0 0.05""/><geometry><cylinder radius=""0.01"" length=""0.1""/></geometry></visual></link>
+				<joint name=""j"" type=""fixed""><parent link=""base""/><child link=""arm""/><origin xyz=""0 0 0.01""/></joint></robot>");
+			var editor = Open (new Elements.Circuit ());
+
+			editor.ShowImportTypeMenu (null);
+			var menu = (UIAlertController)editor.PresentedViewController;
+			menu.Choose (menu.Actions.Single (a => a.Title == "Robot"));
+			((UIDocumentPickerViewController)editor.PresentedViewController).Pick (new[] { NSUrl.FromFilename (path) });
+
+			// The arm's middle stands 10 + 50 mm straight above the base's, where the file puts it.
+			var d = editor.Circuit.Children[1].Node.WorldPosition - editor.Circuit.Children[0].Node.WorldPosition;
+			Assert.Equal ((0, 60, 0), (Math.Round (d.X, 3), Math.Round (d.Y, 3), Math.Round (d.Z, 3)));
+		}
+
+		[Fact]
 		public void ATapOnTheSelectedPartOpensItsInspectorWhoseEditorsEditIt ()
 		{
 			var c = new Elements.Circuit ();

@@ -20,11 +20,12 @@ namespace Circuit2.Elements
         }
 
         /// <summary>
-        /// The part's outermost node, which places it.
+        /// The node the part's node hangs under, its group's; null while the part is in none (an
+        /// imported part before it is added keeps the place its file gave it).
         /// </summary>
         [JsonIgnore]
         [InspectorIgnore]
-        public SCNNode ParentNode => Node;
+        public SCNNode ParentNode => Node.ParentNode;
 
         /// <summary>
         /// An active part takes part in the scene's physics.
