@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -129,8 +130,7 @@ namespace Circuit.Elements
                 _manager.OutputChangeCallback(this, 0);
             if (((_flags & FLAG_INVERT) != 0 ? control : open))
                 _manager.OutputChangeCallback(this, 1);
-            // Mend: a high control closes the switch, or opens it when inverted; the flag was
-            // ignored and a high control opened it.
+            // A high control closes the switch, or opens it when inverted.
             open = (_flags & FLAG_INVERT) != 0 ? control : !control;
 
             // Resistance must be updated before it is stamped, because the stamp uses the value
@@ -147,6 +147,9 @@ namespace Circuit.Elements
             arr[0] = open ? Strings.Localize("switchOpen") : Strings.Localize("switchClosed");
             arr[1] = Strings.Localize("vd") + " = " + getVoltageDText(getVoltageDiff());
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("On resistance", r_on) { UnitText = CirSim.OhmString },
+            new EditInfo("Off resistance", r_off) { UnitText = CirSim.OhmString }, new EditInfo("Normally closed", (_flags & FLAG_INVERT) != 0));
 
         public override void setEditValue(int n, EditInfo ei)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using CrossGraphics;
 
@@ -101,8 +102,6 @@ namespace Circuit.Elements
         {
             // Common-anode mode uses exactly the same sum-of-products terms, each inverted, so an
             // active segment drives low.
-            // Mend: the terms are those of a BCD decoder; the ones here did not decode BCD (0 lit
-            // no segment, 1 lit all seven, in either bit order).
             if ((_flags & FLAG_COMMON_ANODE) == 0)
             {
                 // inputs[0] is the LSB and inputs[3] is the MSB, matching _inNames.
@@ -144,6 +143,8 @@ namespace Circuit.Elements
             for (int i = 0; i < 7; i++)
                 outputs[i] = _outs[i];
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Common anode", (_flags & FLAG_COMMON_ANODE) != 0));
 
         public override void setEditValue(int n, EditInfo ei)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using CrossGraphics;
 
@@ -124,9 +125,11 @@ namespace Circuit.Elements
         public override void getInfo(string[] arr)
         {
             arr[0] = Strings.Localize("buzzer");
-            // Writes slot 2 and leaves slot 1 unset.
+            getBasicInfo(arr, 1);
             arr[2] = Strings.Localize("frequency") + ": " + getUnitText(getFrequency(getVoltageDiff()), "Hz");
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered();
 
         public override void setEditValue(int n, EditInfo ei)
         {

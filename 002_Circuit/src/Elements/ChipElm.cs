@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.CompilerServices;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -561,8 +562,6 @@ public class CrystalOscillatorElm : CircuitElm
         }
         else
         {
-            // Mend: the inductor keeps its inductance; it was set to the motion resistance after
-            // it, and that resistance is stamped on its own.
             ind.Setup(motionInductance, 0);
             cap.Setup(motionCapacitance, false);
         }
@@ -570,8 +569,7 @@ public class CrystalOscillatorElm : CircuitElm
         // compute transient simulation parameters
         if (!useBackEuler)
         {
-            // Mend: the shunt capacitance stands on this path too. The capacitors start their
-            // steps in startIteration, once stamped: started here they divided by zero.
+            // The capacitors start their steps in startIteration, once stamped.
             cap0.Setup(shuntCapacitance, false);
             return;
         }
@@ -579,8 +577,6 @@ public class CrystalOscillatorElm : CircuitElm
         if (Circuit.SimTime == 0)
             Simulation.converged = false;
 
-        // Mend: the shunt capacitor keeps its capacitance (it was set to the shunt resistance
-        // after it).
         cap0.Setup(shuntCapacitance, false);
     }
 
@@ -751,6 +747,10 @@ public class CrystalOscillatorElm : CircuitElm
 		arr[7] = "Cm = " + getUnitText(motionCapacitance, Strings.Localize("F"));
 		arr[8] = "Q = " + qualityFactor;
 	}
+
+	public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Shunt capacitance", shuntCapacitance) { UnitText = "F" },
+	    new EditInfo("Series frequency", seriesFrequency) { UnitText = "Hz" }, new EditInfo("Motion capacitance", motionCapacitance) { UnitText = "F" },
+	    new EditInfo("Quality factor", qualityFactor));
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override void setEditValue(int n, EditInfo ei) {
@@ -989,7 +989,7 @@ public class DCMotorElm : CircuitElm
     public override void startIteration()
     {
         // simulate mechanical model
-        // Mend: the rotor turns once a time step; stamp() called this once an analysis.
+        // The rotor turns once a time step.
         SimulateMechanics();
         // Below 0.001 rad/s the motor counts as stopped.
         if (Math.Abs(_angularVel) < 0.001)
@@ -1080,6 +1080,11 @@ public class DCMotorElm : CircuitElm
 		// Converts rad/s to rpm; 1047.2 rad/s shows as 10000.
 		arr[3] = $"{Strings.Localize("RPM")}: {_angularVel * 60 / (2 * Math.PI):F}";
 	}
+
+	public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Nominal voltage", _nomivalVoltage) { UnitText = "V" },
+	    new EditInfo("Free-running speed", _freeRunningRPM) { UnitText = "rpm" }, new EditInfo("Inertia", _inertia) { UnitText = "kg·m²" },
+	    new EditInfo("Stall torque", _stallTorqueOzIn) { UnitText = "oz·in" }, new EditInfo("Free-running current", _freeRunningCurrent) { UnitText = "A" },
+	    new EditInfo("Stall current", _stallCurrent) { UnitText = "A" });
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override void setEditValue(int n, EditInfo ei) {

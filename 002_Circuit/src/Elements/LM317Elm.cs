@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements {
@@ -40,9 +41,7 @@ namespace Circuit.Elements {
         /// <summary>
         /// The pass element is a voltage-controlled current from input to output,
         /// PassGain·(V(adj) + 1.25 − V(out)): with any load the output settles 1.25 V above the
-        /// adjust pin, and the current it delivers is taken from the input. The stamp was a mix of
-        /// sources on internal nodes that the pins never declared (pin 1's source index was never
-        /// assigned); this is the regulator the element describes, without dropout.
+        /// adjust pin, and the current it delivers is taken from the input; there is no dropout.
         /// </summary>
         public override void stamp() {
             Simulation.StampVCCurrentSource(nodes[0], nodes[2], nodes[1], nodes[2], PassGain);
@@ -61,6 +60,8 @@ namespace Circuit.Elements {
             // The chip and its pins, as every chip draws them.
             base.draw(g);
         }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Shortcut", needsShortcut));
 
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Collections.Generic;
 using CrossGraphics;
 using ErcPoint = Circuit.CircuitPoint;
 
@@ -236,8 +237,8 @@ namespace Circuit.Elements
 		/// </summary>
 		public override void stamp()
 		{
-			// Mend: with inductance the coil is its resistance from post 0 to the internal node,
-			// then the inductor on to post 1; the inductor was stamped on node 1 alone.
+			// With inductance the coil is its resistance from post 0 to the internal node, then
+			// the inductor on to post 1.
 			if (CoilInductance > 0)
 			{
 				Simulation.StampResistor(nodes[0], nodes[NPostCount], CoilResistance);
@@ -311,8 +312,7 @@ namespace Circuit.Elements
 					f = true;
 			}
 
-			// Mend: f tells the contacts to change over; set as the state, it made an energised
-			// relay drop out in the next step.
+			// f tells the contacts to change over.
 			if (f)
 				_energized = !_energized;
 
@@ -657,6 +657,11 @@ namespace Circuit.Elements
 			         : "Switch Resistance 2 = " + getUnitText(volts[3]/_switchCurrents[1], CirSim.OhmString);
 		}
 
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("On current", _onCurrent) { UnitText = "A" },
+			new EditInfo("On resistance", OnResistance) { UnitText = CirSim.OhmString }, new EditInfo("Nominal voltage", NominalVoltage) { UnitText = "V" },
+			new EditInfo("Off resistance", OffResistance) { UnitText = CirSim.OhmString }, new EditInfo("Coil resistance", CoilResistance) { UnitText = CirSim.OhmString },
+			new EditInfo("Coil inductance", CoilInductance) { UnitText = "H" }, new EditInfo("Flags", _flags), null, new EditInfo("Switches", NumSwitches));
+
 		/// <summary>
 		/// Edit indices: 0 current rating, 1 on resistance, 2 nominal voltage, 3 off resistance, 4
 		/// coil resistance, 5 inductance, 6 flags, 7 switch count from the DT flag, 8 switch count.
@@ -689,7 +694,6 @@ namespace Circuit.Elements
 					CoilResistance = ei.Value;
 					break;
 				case 5:
-					// Mend: the inductance was only taken when it equalled the coil resistance.
 					CoilInductance = ei.Value;
 					break;
 				case 6:

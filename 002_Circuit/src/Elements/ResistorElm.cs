@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -81,8 +82,7 @@ namespace Circuit.Elements
 			_zigzagHeight = 10.0;
 			var l3 = (length - 32.0*l) / 2.0;
 			var l4 = (length - 32.0*l2) / 2.0;
-			// The zigzag uses floor(length/16)+1 points. (It had eight slots, which a resistor
-			// longer than 128 overran.)
+			// The zigzag uses floor(length/16)+1 points.
 			var l5 = (int)Math.Floor(length/16.0);
 			VolatePoints = new CircuitPoint[l5 + 1];
 			int j;
@@ -155,6 +155,8 @@ namespace Circuit.Elements
 			arr[3] = "P = " + getUnitText(getPower(), "W");
 			arr[4] = "R = " + getUnitText(resistance, CirSim.OhmString);
 		}
+
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Resistance", resistance) { UnitText = CirSim.OhmString });
 
 		public override void setEditValue(int n, EditInfo ei)
 		{

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using CrossGraphics;
 
 namespace Circuit.Elements
@@ -98,9 +99,8 @@ namespace Circuit.Elements
 
 		public override void doStep()
 		{
-			// Mend: the cell is its light current (into post 0) beside its diodes and its shunt
-			// resistance, both from post 0 to post 1; the series resistance was stamped across
-			// the posts instead, which shorted the cell.
+			// The cell is its light current (into post 0) beside its diodes and its shunt
+			// resistance, both from post 0 to post 1.
 			var vd = volts[0] - volts[1];
 			_diode.doStep(Simulation, nodes[0], nodes[1], vd);
 			Simulation.StampResistor(nodes[0], nodes[1], _rsh);
@@ -183,6 +183,10 @@ namespace Circuit.Elements
 			arr[2] = "I = " + getCurrentText(current);
 			arr[3] = "P = " + getUnitText(getPower(), "W");
 		}
+
+		public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Open-circuit voltage", _voc) { UnitText = "V" },
+			new EditInfo("Light current", _ish) { UnitText = "A" }, new EditInfo("Shunt resistance", _rsh) { UnitText = CirSim.OhmString },
+			new EditInfo("Series resistance", _rs) { UnitText = CirSim.OhmString }, new EditInfo("Diode forward drop", _dForwardDrop) { UnitText = "V" });
 
 		/// <summary>
 		/// Edit indices: 0 Voc, 1 light current, 2 shunt resistance, 3 series resistance, 4 diode

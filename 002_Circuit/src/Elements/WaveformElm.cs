@@ -2,6 +2,7 @@ using CrossGraphics;
 using System;
 using System.Linq;
 using System.Numerics;
+using System.Collections.Generic;
 
 namespace Circuit.Elements  {
 	/// <summary>
@@ -40,8 +41,8 @@ namespace Circuit.Elements  {
         protected CircuitPointD _innerPoint1, _innerPoint2;
 
 		/// <summary>
-		/// Reads the waveform, frequency, amplitude, bias, phase shift and duty cycle; a new source
-		/// is 5 V DC.
+		/// Reads the waveform, frequency, amplitude, bias, phase shift and duty cycle, then the
+		/// dependent type and formula where given; a new source is 5 V DC.
 		/// </summary>
 		protected WaveformElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f) {
 			maxValue = 5;
@@ -54,6 +55,10 @@ namespace Circuit.Elements  {
 				bias = st.nextDouble();
 				phaseShift = st.nextDouble();
 				dutyCycle = st.nextDouble();
+				if (st.hasMoreTokens()) {
+					dependentType = st.nextInt();
+					_customExpressionText = undumpText(st.nextToken());
+				}
 			}
 		}
 
@@ -80,7 +85,7 @@ namespace Circuit.Elements  {
 			public int WaveForm { set => _source.waveform = value; }
 		}
 
-		public override string dump() => base.dump() + " " + waveform + " " + dumpValue(frequency) + " " + dumpValue(maxValue) + " " + dumpValue(bias) + " " + dumpValue(phaseShift) + " " + dumpValue(dutyCycle);
+		public override string dump() => base.dump() + " " + waveform + " " + dumpValue(frequency) + " " + dumpValue(maxValue) + " " + dumpValue(bias) + " " + dumpValue(phaseShift) + " " + dumpValue(dutyCycle) + " " + dependentType + " " + dumpText(_customExpressionText);
 		
         /// <summary>
         /// A dependent waveform counts as DC only when a dependent type is set.
@@ -229,6 +234,12 @@ namespace Circuit.Elements  {
         }
 
         public abstract string RmsUnits { get; }
+
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Frequency", frequency) { UnitText = "Hz" },
+            new EditInfo("Waveform") { Choice = new Choice("DC", "AC", "Square", "Triangle", "Sawtooth", "Pulse", "Dependent") { SelectedIndex = waveform } },
+            new EditInfo("Max value", maxValue) { UnitText = RmsUnits }, new EditInfo("Bias", bias) { UnitText = RmsUnits },
+            new EditInfo("Phase shift", phaseShift) { UnitText = "rad" }, new EditInfo("Duty cycle", dutyCycle),
+            new EditInfo("Expression", dependentType == DEP_EXPONENT ? Strings.Localizer.Localize("Exponent") : _customExpressionText ?? "", ""));
 
         /// <summary>
         /// Edit slots are 0 frequency, 1 waveform, 2 max value, 3 bias, 4 phase shift, 5 duty cycle
