@@ -131,6 +131,36 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void AChipsValueTypedInItsInspectorGoesToItsElementAndTheCurrentFollows ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Voltage = 3 });
+			c.Add (Library.Load ().All.Single (i => i.Title == "Resistor").Create ());
+			c.Children[1].Transform = SCNMatrix4.CreateTranslation (40, 0, 0);
+			c.Add (new Wire (c.Children[0].Ports[0], c.Children[1].Ports[0]));
+			c.Add (new Wire (c.Children[1].Ports[1], c.Children[0].Ports[1]));
+			var editor = Open (c);
+			var r = (Elements.Circuit1.Chip)editor.Circuit.Children[1];
+			var at = OnScreen (editor.SceneView, r.Bounds.Center);
+			Touch (editor.SceneView, at);
+			Touch (editor.SceneView, at);
+
+			var popup = Assert.IsType<UI.InspectorEditViewController> (((UINavigationController)editor.PresentedViewController).TopViewController);
+			var text = popup.View.GetSubviews<UI.DialEditor> ().Single (x => x.EditInfo.PrettyName == "Resistance (Ω)").GetSubviews<UITextField> ().Single ();
+			text.Type ("2.2k");
+			text.SendActionForControlEvents (UIControlEvent.EditingDidEnd);
+			Assert.EndsWith (" 2200", r.Dump);
+			try {
+				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && Math.Abs (r.Current - 3 / 2200.0) > 1e-6;)
+					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+				Assert.Equal (3 / 2200.0, r.Current, 6);
+			}
+			finally {
+				editor.Circuit.IsSimulating = false;
+			}
+		}
+
+		[Fact]
 		public void AMotorBesideACellIsSelectedDraggedAndWiredAtItsSecondLug ()
 		{
 			var c = new Elements.Circuit ();

@@ -12,8 +12,10 @@ namespace Circuit2.Utilities
 {
     /// <summary>
     /// One thing the inspector shows of an object: a property or a command (a method) marked
-    /// [Inspector], shown as its attribute says, or a fixed label with an optional action.
-    /// Edits reach the object through the property's setter, which registers their undo.
+    /// [Inspector], shown as its attribute says, a number of an element of the simulator library, or a
+    /// fixed label with an optional action.
+    /// Edits reach the object through the property's setter, or an element's number through apply,
+    /// which registers their undo.
     /// </summary>
     public class EditInfo
     {
@@ -21,6 +23,8 @@ namespace Circuit2.Utilities
         readonly InspectorAttribute attribute;
         readonly string label, text;
         readonly Action action;
+        readonly global::Circuit.EditInfo entry;
+        readonly Action<global::Circuit.EditInfo> apply;
 
         /// <summary>
         /// Raised when the value changed outside the editor, so the editor shows it again.
@@ -50,6 +54,17 @@ namespace Circuit2.Utilities
             this.action = action;
         }
 
+        /// <summary>
+        /// A number of an element of the simulator library: its entry holds it, and apply gives the
+        /// entry's new value to the element.
+        /// </summary>
+        public EditInfo (EditContext context, global::Circuit.EditInfo entry, Action<global::Circuit.EditInfo> apply)
+            : this (context, string.IsNullOrEmpty (entry.UnitText) ? entry.Title : $"{entry.Title} ({entry.UnitText})", (string)null)
+        {
+            this.entry = entry;
+            this.apply = apply;
+        }
+
         public EditContext Context { get; }
 
         public MemberInfo Member { get; }
@@ -57,11 +72,11 @@ namespace Circuit2.Utilities
         /// <summary>
         /// The property's type; null for commands and labels.
         /// </summary>
-        public Type Type => (Member as PropertyInfo)?.PropertyType;
+        public Type Type => entry != null ? typeof (double) : (Member as PropertyInfo)?.PropertyType;
 
         public bool IsCommand => Member is MethodInfo || action != null;
 
-        public bool CanEdit => Member is PropertyInfo p && p.CanWrite && p.GetSetMethod () != null;
+        public bool CanEdit => entry != null || Member is PropertyInfo p && p.CanWrite && p.GetSetMethod () != null;
 
         /// <summary>
         /// The member's name in words ("StuckAngles" reads "Stuck Angles"), with its units.
@@ -109,10 +124,16 @@ namespace Circuit2.Utilities
             get {
                 if (Member is PropertyInfo p)
                     return p.GetValue (target);
-                return Member == null ? text : null;
+                return entry != null ? entry.Value : Member == null ? text : null;
             }
             set {
-                if (CanEdit && !Equals (Value, value))
+                if (!CanEdit || Equals (Value, value))
+                    return;
+                if (entry != null) {
+                    entry.Value = (double)value;
+                    apply (entry);
+                }
+                else
                     ((PropertyInfo)Member).SetValue (target, value);
             }
         }
@@ -161,6 +182,13 @@ namespace Circuit2.Utilities
         {
             if (!CanEdit || s == null)
                 return false;
+            if (entry != null) {
+                // The library reads an element's value, with or without an SI prefix such as 2.2k.
+                var r = new global::Circuit.Evaluator (CultureInfo.InvariantCulture).Evaluate (s);
+                if (r.Success)
+                    Value = r.Value;
+                return r.Success;
+            }
             object v;
             var t = Type;
             if (t == typeof (string)) {
@@ -244,8 +272,9 @@ namespace Circuit2.Utilities
         }
 
         /// <summary>
-        /// The object's properties and commands marked [Inspector], by their order; lists are
-        /// left out, as no editor edits them.
+        /// The values an object lists of its own that can be edited (IHasEditInfos), then its
+        /// properties and commands marked [Inspector], by their order; lists are left out, as no
+        /// editor edits them.
         /// </summary>
         public static IEnumerable<EditInfo> Find (object target)
         {
@@ -257,9 +286,10 @@ namespace Circuit2.Utilities
                     : m is MethodInfo mi && mi.GetParameters ().Length == 0 && !mi.IsSpecialName)
                 .GroupBy (m => m.Name)
                 .Select (g => g.First ());
-            return members
+            return ((target as IHasEditInfos)?.GetEditInfos (null).Where (e => e.CanEdit) ?? new EditInfo[0])
+                .Concat (members
                 .OrderBy (m => m.GetCustomAttribute<InspectorAttribute> (inherit: true).Order)
-                .Select (m => new EditInfo (null, m, target))
+                .Select (m => new EditInfo (null, m, target)))
                 .ToArray ();
         }
     }

@@ -66,11 +66,28 @@ namespace Circuit2.Elements.Circuit1
         }
 
         /// <summary>
-        /// The two-dimensional element's values, each as a line of the inspector.
+        /// The two-dimensional element's values, each as a line of the inspector: a number is
+        /// edited there and goes to the element through its setEditValue; a check box, a choice,
+        /// a text or a button shows as its text.
         /// </summary>
         public IEnumerable<EditInfo> GetEditInfos(EditContext context)
         {
-            return Elm1.EditInfos.Select(e => new EditInfo(context, e.Title, e.ValueText));
+            return Elm1.EditInfos.Select(e => e.checkbox == null && e.Choice == null && e.textf == null && e.Button == null
+                ? new EditInfo(context, e, SetEditValue)
+                : new EditInfo(context, e.Title, e.ValueText));
+        }
+
+        /// <summary>
+        /// Gives the element the entry's value, undoably, and has the circuits analysed again.
+        /// </summary>
+        void SetEditValue(global::Circuit.EditInfo entry)
+        {
+            AddUndo(nameof(Dump));
+            lock (CirSim)
+            {
+                Elm1.setEditValue(entry.ValueIndex, entry);
+            }
+            UpdateAfterChange();
         }
     }
 }
