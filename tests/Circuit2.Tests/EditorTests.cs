@@ -139,7 +139,7 @@ namespace Circuit2.Tests
 			var view = editor.SceneView;
 			var at = OnScreen (view, editor.Circuit.Children[0].Bounds.Center);
 
-			var ground = new CGPoint (at.X, at.Y + 100);
+			var ground = new CGPoint (at.X + 200, at.Y);
 			var end = new CGPoint (ground.X + 60, ground.Y + 20);
 			var under = UI.SceneController.PointOnLevel (view, ground, 0).Value;
 			Touch (view, ground, new CGPoint (ground.X + 30, ground.Y), end);
@@ -195,6 +195,36 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void AChipsValueTypedInItsInspectorGoesToItsElementAndTheCurrentFollows ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Voltage = 3 });
+			c.Add (Library.Load ().All.Single (i => i.Title == "Resistor").Create ());
+			c.Children[1].Transform = SCNMatrix4.CreateTranslation (40, 0, 0);
+			c.Add (new Wire (c.Children[0].Ports[0], c.Children[1].Ports[0]));
+			c.Add (new Wire (c.Children[1].Ports[1], c.Children[0].Ports[1]));
+			var editor = Open (c);
+			var r = (Elements.Circuit1.Chip)editor.Circuit.Children[1];
+			var at = OnScreen (editor.SceneView, r.Bounds.Center);
+			Touch (editor.SceneView, at);
+			Touch (editor.SceneView, at);
+
+			var popup = Assert.IsType<UI.InspectorEditViewController> (((UINavigationController)editor.PresentedViewController).TopViewController);
+			var text = popup.View.GetSubviews<UI.DialEditor> ().Single (x => x.EditInfo.PrettyName == "Resistance (Ω)").GetSubviews<UITextField> ().Single ();
+			text.Type ("2.2k");
+			text.SendActionForControlEvents (UIControlEvent.EditingDidEnd);
+			Assert.EndsWith (" 2200", r.Dump);
+			try {
+				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && Math.Abs (r.Current - 3 / 2200.0) > 1e-6;)
+					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+				Assert.Equal (3 / 2200.0, r.Current, 6);
+			}
+			finally {
+				editor.Circuit.IsSimulating = false;
+			}
+		}
+
+		[Fact]
 		public void LockedInTheSchematicOnlyModeNoPartIsDraggedAndUnlockedTouchesEditAgain ()
 		{
 			var c = new Elements.Circuit ();
@@ -218,6 +248,49 @@ namespace Circuit2.Tests
 			Assert.True (a.Node.Position.X > 0.5, $"moved to {a.Node.Position}");
 			Touch (view, OnScreen (view, a.Bounds.Center));
 			Assert.IsType<UI.InspectorEditViewController> (((UINavigationController) editor.PresentedViewController).TopViewController);
+		}
+
+		[Fact]
+		public void AMotorBesideACellIsSelectedDraggedAndWiredAtItsSecondLug ()
+		{
+			var c = new Elements.Circuit ();
+			c.Add (new AABattery { Name = "A" });
+			c.Add (new DCMotor { Name = "M", Transform = SCNMatrix4.CreateTranslation (40, 0, 0) });
+			var editor = Open (c);
+			editor.Circuit.IsSimulating = false;
+			var a = editor.Circuit.Children[0];
+			var m = editor.Circuit.Children[1];
+			var view = editor.SceneView;
+			// 25 mm long, a lug 6.9 mm beyond each end, beside a cell 50.5 mm long.
+			Assert.Equal (38.8, m.Ports[0].TransformNode.WorldPosition.X - m.Ports[1].TransformNode.WorldPosition.X, 3);
+			Assert.Equal (50.5, a.Bounds.Size.Y, 3);
+
+			var at = OnScreen (view, m.Bounds.Center);
+			Touch (view, at);
+			Assert.Equal (new[] { m }, editor.Circuit.SelectedElements);
+			Touch (view, at, new CGPoint (at.X + 50, at.Y), new CGPoint (at.X + 100, at.Y));
+			Assert.True (m.Node.Position.X > 45, $"moved to {m.Node.Position}");
+			Touch (view, OnScreen (view, a.Ports[0].TransformNode.WorldPosition), OnScreen (view, m.Ports[1].TransformNode.WorldPosition));
+			Assert.Same (m.Ports[1], Assert.Single (editor.Circuit.Children.OfType<Wire> ()).ActiveEndPort);
+		}
+
+		[Fact]
+		public void ARobotImportedThroughTheEditorKeepsItsLinkAboveItsBase ()
+		{
+			var path = Path.Combine (Path.GetTempPath (), "two-links.urdf");
+			File.WriteAllText (path, @"<robot name=""t""><link name=""base""><visual><geometry><box size=""0.1 0.08 0.02""/></geometry></visual></link>
+				<link name=""arm""><visual><origin xyz=""0 0 0.05""/><geometry><cylinder radius=""0.01"" length=""0.1""/></geometry></visual></link>
+				<joint name=""j"" type=""fixed""><parent link=""base""/><child link=""arm""/><origin xyz=""0 0 0.01""/></joint></robot>");
+			var editor = Open (new Elements.Circuit ());
+
+			editor.ShowImportTypeMenu (null);
+			var menu = (UIAlertController)editor.PresentedViewController;
+			menu.Choose (menu.Actions.Single (a => a.Title == "Robot"));
+			((UIDocumentPickerViewController)editor.PresentedViewController).Pick (new[] { NSUrl.FromFilename (path) });
+
+			// The arm's middle stands 10 + 50 mm straight above the base's, where the file puts it.
+			var d = editor.Circuit.Children[1].Node.WorldPosition - editor.Circuit.Children[0].Node.WorldPosition;
+			Assert.Equal ((0, 60, 0), (Math.Round (d.X, 3), Math.Round (d.Y, 3), Math.Round (d.Z, 3)));
 		}
 
 		[Fact]
