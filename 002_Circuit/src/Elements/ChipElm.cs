@@ -593,10 +593,6 @@ public class CrystalOscillatorElm : CircuitElm
     /// inductance on to node 3, capacitance on to post 1) beside the shunt capacitance from
     /// post 0 to post 1.
     /// </summary>
-    /// <remarks>
-    /// The model stamped here was a voltage source from ground that the element never counted
-    /// among its sources, and companion models on nodes the parts did not share.
-    /// </remarks>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void stamp()
     {
