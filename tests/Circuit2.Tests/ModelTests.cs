@@ -104,6 +104,29 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void AServoOnFiveVoltsDrawsCurrentAndTurnsToItsPulse ()
+		{
+			var c = new Elements.Circuit ();
+			var s = new DCSupply { Voltage = 5 };
+			var g = new WaveGenerator { Waveform = Waveform.Square, Frequency = 50, Amplitude = 5, DutyCycle = 7.5 };
+			var servo = new Servo { TargetAngle = 0 };
+			foreach (var e in new Element[] { s, g, servo })
+				c.Add (e);
+			c.Add (new Wire (s.Ports[1], servo.Ports[0]));
+			c.Add (new Wire (servo.Ports[1], s.Ports[0]));
+			c.Add (new Wire (g.Ports[1], servo.Ports[2]));
+			c.Add (new Wire (g.Ports[0], s.Ports[0]));
+
+			var sim = new Simulation (c.Children.OfType<Wire> ().ToList (), true);
+			for (var i = 0; i < 5; i++)
+				sim.Update ();
+
+			// 5 V over its 100 Ω; pulses of 1.5 ms turn it to the middle.
+			Assert.Equal (0.05, servo.Current, 6);
+			Assert.Equal (90, servo.TargetAngle, 1);
+		}
+
+		[Fact]
 		public void TheLibraryListsItsCategoriesAndEveryItemCreatesItsPart ()
 		{
 			var library = Library.Load ();
@@ -131,6 +154,28 @@ namespace Circuit2.Tests
 
 			Assert.Equal (3, r.Ports[0].Voltage, 3);
 			Assert.Equal (0.003, r.Current, 6);
+		}
+
+		[Fact]
+		public void ACapacitorChipChargesThroughAResistorChip ()
+		{
+			var c = new Elements.Circuit ();
+			var b = new AABattery { Voltage = 3 };
+			var r = Library.Load ().All.Single (i => i.Title == "Resistor").Create ();
+			var k = Library.Load ().All.Single (i => i.Title == "Capacitor").Create ();
+			foreach (var e in new Element[] { b, r, k })
+				c.Add (e);
+			c.Add (new Wire (b.Ports[0], r.Ports[0]));
+			c.Add (new Wire (r.Ports[1], k.Ports[0]));
+			c.Add (new Wire (k.Ports[1], b.Ports[1]));
+
+			var s = new Simulation (c.Children.OfType<Wire> ().ToList (), true);
+			s.Update ();
+			// 10 µF through 1 kΩ for a sixtieth of a second: 3 V × (1 − e^−1.67).
+			Assert.Equal (2.43, k.Ports[0].Voltage - k.Ports[1].Voltage, 2);
+			for (var i = 0; i < 10; i++)
+				s.Update ();
+			Assert.Equal (3, k.Ports[0].Voltage - k.Ports[1].Voltage, 3);
 		}
 
 		[Fact]
