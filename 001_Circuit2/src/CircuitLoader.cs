@@ -81,15 +81,16 @@ namespace Circuit2
         {
             try
             {
-                var bytes = new MemoryStream();
-                stream.CopyTo(bytes);
-                var root = XDocument.Load(new MemoryStream(bytes.ToArray())).Root;
+                var copy = new MemoryStream();
+                stream.CopyTo(copy);
+                var bytes = copy.ToArray();
+                var root = XDocument.Load(new MemoryStream(bytes)).Root;
                 if (root?.Name.LocalName != "eagle")
                 {
                     return (null, null);
                 }
                 var circuit = new Elements.Circuit();
-                circuit.Add(new Elements.Boards.EagleBoard { File = new FileData { FileName = "board.brd", Bytes = bytes.ToArray() } });
+                circuit.Add(new Elements.Boards.EagleBoard { File = new FileData { FileName = "board.brd", Bytes = bytes } });
                 return (circuit, null);
             }
             catch (Exception ex)
