@@ -315,23 +315,94 @@ namespace Circuit2.Tests
 			Assert.Equal ("Voltage", editor.Circuit.NextUndoDescription);
 		}
 	
+		static T OnMain<T> (Func<T> f) { var r = default (T); NSRunLoop.Main.Invoke (() => r = f ()); return r; }
+
+		static T Await<T> (Func<T> f) where T : class
+		{
+			for (var end = DateTime.UtcNow.AddSeconds (10); DateTime.UtcNow < end; Thread.Sleep (20))
+				if (OnMain (f) is T r)
+					return r;
+			return null;
+		}
+
+		/// <summary>
+		/// The app's document browser, once Main runs on the thread.
+		/// </summary>
+		static UIDocumentBrowserViewController Start (Thread main)
+		{
+			var earlier = UIApplication.SharedApplication?.KeyWindow?.RootViewController;
+			main.Start ();
+			return Await (() => UIApplication.SharedApplication.KeyWindow?.RootViewController is UIDocumentBrowserViewController b && b != earlier ? b : null);
+		}
+
+		/// <summary>
+		/// Add, the search, then a tap on the one item found; with the app running.
+		/// </summary>
+		static Element AddFromLibrary (EditorViewController editor, string search)
+		{
+			OnMain (() => { editor.NavigationItem.RightBarButtonItems.Last ().Tap (); return 0; });
+			var library = Await (() => (editor.PresentedViewController as UINavigationController)?.TopViewController as UI.LibraryViewController);
+			var items = OnMain (() => {
+				var field = library.View.GetSubviews<UITextField> ().First ();
+				field.Type (search);
+				field.SendActionForControlEvents (UIControlEvent.EditingChanged);
+				return library.View.GetSubviews<SCNView> ().Single ();
+			});
+			var found = Await (() => items.Scene.RootNode.ChildNodes.Where (n => n.Camera == null).ToArray () is var n && n.Length == 1
+				&& n[0].ChildNodes.Any (t => (t.Geometry as SCNText)?.String?.ToString ().ToUpperInvariant () == search) ? n[0] : null);
+			var count = OnMain (() => editor.Circuit.Children.Count);
+			OnMain (() => { library.View.GestureRecognizers.OfType<UITapGestureRecognizer> ().First ().Tap (items.ConvertPointToView (OnScreen (items, found.WorldPosition), library.View)); return 0; });
+			return Await (() => editor.Circuit.Children.Count > count ? editor.Circuit.Children.Last () : null);
+		}
+
+		[Fact]
+		public void InANewDocumentAPartFromTheLibraryIsSeenWholeAndOneAddedBesideItIsInspected ()
+		{
+			NSUserDefaults.StandardUserDefaults.RemoveObject (new NSString (EditorViewController.OpenedUrlBookmarkDataKey));
+			var main = new Thread (() => UIApplication.Main (new string[0], null, "AppDelegate"));
+			try {
+				var browser = Start (main);
+				OnMain (() => {
+					browser.DocumentsDirectory = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName ());
+					browser.RequestDocumentCreation ();
+					((UI.ChooseTemplateViewController) ((UINavigationController) browser.PresentedViewController).TopViewController).CollectionView.TapItem (NSIndexPath.FromItemSection (0, 0));
+					return 0;
+				});
+				var editor = Await (() => (browser.PresentedViewController as UINavigationController)?.TopViewController as EditorViewController);
+				var view = editor.SceneView;
+
+				var motor = Assert.IsType<DCMotor> (AddFromLibrary (editor, "DC MOTOR"));
+				var at = OnMain (() => {
+					var width = OnScreen (view, motor.Ports[0].TransformNode.WorldPosition).X - OnScreen (view, motor.Ports[1].TransformNode.WorldPosition).X;
+					Assert.InRange (width, 1, view.Bounds.Width / 2);
+					return OnScreen (view, motor.Bounds.Center);
+				});
+				OnMain (() => { Touch (view, at, new CGPoint (at.X + 100, at.Y), new CGPoint (at.X + 250, at.Y)); return 0; });
+
+				var chip = Assert.IsType<Elements.Circuit1.Chip> (AddFromLibrary (editor, "RESISTOR"));
+				OnMain (() => {
+					at = OnScreen (view, chip.Bounds.Center);
+					Touch (view, at);
+					Touch (view, at);
+					return 0;
+				});
+				Assert.Same (chip, Await (() => (editor.PresentedViewController as UINavigationController)?.TopViewController as UI.InspectorEditViewController).Element);
+			}
+			finally {
+				NSRunLoop.Main.Stop ();
+				main.Join ();
+			}
+		}
+
 		[Fact]
 		public void APartPickedInTheLibraryIsAddedToTheCircuit ()
 		{
 			var path = Path.Combine (Path.GetTempPath (), "library-test.icircuit3d");
 			new CircuitDocument (NSUrl.FromFilename (path)) { Circuit = new Elements.Circuit () }.Save (NSUrl.FromFilename (path), UIDocumentSaveOperation.ForCreating, null);
 			var main = new Thread (() => UIApplication.Main (new[] { path }, null, "AppDelegate"));
-			main.Start ();
-			T OnMain<T> (Func<T> f) { var r = default (T); NSRunLoop.Main.Invoke (() => r = f ()); return r; }
-			T Await<T> (Func<T> f) where T : class
-			{
-				for (var end = DateTime.UtcNow.AddSeconds (10); DateTime.UtcNow < end; Thread.Sleep (20))
-					if (OnMain (f) is T r)
-						return r;
-				return null;
-			}
 			try {
-				var editor = Await (() => ((UIApplication.SharedApplication.KeyWindow?.RootViewController as UIDocumentBrowserViewController)?.PresentedViewController as UINavigationController)?.TopViewController as EditorViewController);
+				var browser = Start (main);
+				var editor = Await (() => (browser.PresentedViewController as UINavigationController)?.TopViewController as EditorViewController);
 				OnMain (() => { editor.NavigationItem.RightBarButtonItems.Last ().Tap (); return 0; });
 				var library = Await (() => (editor.PresentedViewController as UINavigationController)?.TopViewController as UI.LibraryViewController);
 				var item = Await (() => library.View.GetSubviews<SCNView> ().Single ().Scene.RootNode.ChildNodes.FirstOrDefault (n => n.Camera == null));

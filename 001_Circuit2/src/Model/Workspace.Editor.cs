@@ -138,7 +138,7 @@ namespace Circuit2.Model
 
         /// <summary>
         /// The camera looks down at the circuit's middle from in front, far enough back for the
-        /// whole circuit to be in view.
+        /// whole circuit, and at least a 200 mm bench, to be in view.
         /// </summary>
         public void ZoomToFit (bool animated)
         {
@@ -146,7 +146,7 @@ namespace Circuit2.Model
             if (cam == null || circuit == null)
                 return;
             var bounds = circuit.Bounds;
-            var size = Math.Max (bounds.Size.Length, 4);
+            var size = Math.Max (bounds.Size.Length, (float)(200 * Global.mm));
             var center = bounds.Center;
             var dir = SCNVector3.Normalize (new SCNVector3 (0, 1, 1));
             LookAt (cam, center + dir * size * 1.5f, center);

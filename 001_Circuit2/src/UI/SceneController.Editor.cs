@@ -175,7 +175,7 @@ namespace Circuit2.UI
         }
 
         /// <summary>
-        /// Inches from the camera to the selection's middle, or to the circuit's when nothing is selected.
+        /// Millimetres from the camera to the selection's middle, or to the circuit's when nothing is selected.
         /// </summary>
         public double CameraDistanceFromSelection ()
         {

@@ -1,7 +1,7 @@
 namespace Circuit2.UI
 {
 	/// <summary>
-	/// Timings and sizes of the editor's screen; distances in the scene are in inches, on the
+	/// Timings and sizes of the editor's screen; distances in the scene are in millimetres, on the
 	/// screen in points.
 	/// </summary>
 	public static class Settings
@@ -23,7 +23,7 @@ namespace Circuit2.UI
 		/// <summary>
 		/// Parts added together are placed this far apart.
 		/// </summary>
-		public static float ElementSeparationDistance = 2;
+		public static float ElementSeparationDistance = (float)(51 * Global.mm);
 
 		public static double SceneCameraUpdateInterval = 0.25;
 		public static double PresentAnimationDuration = 0.25;

@@ -210,8 +210,8 @@ namespace Circuit2.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         void InitializeScene ()
         {
-            // Scene units are inches, so 400 meters is 400 / 0.0254, about 15748 units.
-            var height = 400.0f / 0.0254f; // 400 meters
+            // Scene units are millimetres, so 400 meters is 400000 units.
+            var height = (float)(400000 * Global.mm); // 400 meters
 
             var sky = new SCNNode {
                 Geometry = new SCNTube {
@@ -303,7 +303,7 @@ namespace Circuit2.Views
             //
             // Create the scene physics
             //
-            scene.PhysicsWorld.Gravity = new SCNVector3((float)(Settings.Gravity / 0.0254), 0, 0); // Gotta convert to world space
+            scene.PhysicsWorld.Gravity = new SCNVector3((float)(Settings.Gravity * 1000 * Global.mm), 0, 0); // Gotta convert to world space
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

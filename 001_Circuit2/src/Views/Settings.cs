@@ -24,8 +24,8 @@ namespace Circuit2.Views
 		public static bool ForceRestored;
 
 		/// <summary>
-		/// Inches from the camera to the selection within which the camera counts as near it.
+		/// Millimetres from the camera to the selection within which the camera counts as near it.
 		/// </summary>
-		public static double SelectionCameraDistance = 24;
+		public static double SelectionCameraDistance = 610 * Global.mm;
 	}
 }
