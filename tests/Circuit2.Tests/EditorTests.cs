@@ -275,7 +275,7 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
-		public void ARobotImportedThroughTheEditorKeepsItsLinkAboveItsBase ()
+		public void ARobotImportedThroughTheEditorStandsUprightWithItsLinkAboveItsBase ()
 		{
 			var path = Path.Combine (Path.GetTempPath (), "two-links.urdf");
 			File.WriteAllText (path, @"<robot name=""t""><link name=""base""><visual><geometry><box size=""0.1 0.08 0.02""/></geometry></visual></link>
@@ -291,6 +291,10 @@ namespace Circuit2.Tests
 			// The arm's middle stands 10 + 50 mm straight above the base's, where the file puts it.
 			var d = editor.Circuit.Children[1].Node.WorldPosition - editor.Circuit.Children[0].Node.WorldPosition;
 			Assert.Equal ((0, 60, 0), (Math.Round (d.X, 3), Math.Round (d.Y, 3), Math.Round (d.Z, 3)));
+			// The base lies flat, 20 mm high; the arm stands 100 mm up its z, the scene's Y.
+			(double, double, double) Size (Element e) => (Math.Round (e.Bounds.Size.X), Math.Round (e.Bounds.Size.Y), Math.Round (e.Bounds.Size.Z));
+			Assert.Equal ((100, 20, 80), Size (editor.Circuit.Children[0]));
+			Assert.Equal ((20, 100, 20), Size (editor.Circuit.Children[1]));
 		}
 
 		[Fact]

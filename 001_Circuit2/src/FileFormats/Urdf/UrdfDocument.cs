@@ -53,8 +53,9 @@ namespace Circuit2.FileFormats.Urdf
 				var g = visual?.Element (ns + "geometry")?.Elements ().FirstOrDefault ();
 				Func<string, double[]> numbers = a => Numbers (g.Attribute (a)?.Value ?? "").Select (x => x * 1000 * Global.mm).ToArray ();
 				Solid solid = g?.Name.LocalName switch {
-					"box" => new BoxSolid { Width = numbers ("size")[0], Depth = numbers ("size")[1], Height = numbers ("size")[2] },
-					"cylinder" => new CylinderSolid { Radius = numbers ("radius")[0], Length = numbers ("length")[0] },
+					"box" => new BoxSolid { Width = numbers ("size")[0], Height = numbers ("size")[1], Depth = numbers ("size")[2] },
+					// A cylinder stands along its link's z; the scene's stands along its Y.
+					"cylinder" => new CylinderSolid { Radius = numbers ("radius")[0], Length = numbers ("length")[0], GeometryTransform = SCNMatrix4.CreateRotationX ((float)Math.PI / 2) },
 					"sphere" => new SphereSolid { Radius = numbers ("radius")[0] },
 					_ => null,
 				};
