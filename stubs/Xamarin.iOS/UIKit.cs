@@ -185,14 +185,22 @@ namespace UIKit
 
 		public CGSize Size { get; internal set; }
 
-		/// <summary>An image read from a PNG's bytes: its size, from the PNG's header; null for other data.</summary>
+		/// <summary>An image read from a PNG's or a JPEG's bytes: its size, from the file's header; null for other data.</summary>
 		public static UIImage LoadFromData (NSData data)
 		{
 			var b = data?.ToArray ();
-			if (b == null || b.Length < 24 || b[1] != 'P' || b[2] != 'N' || b[3] != 'G')
+			if (b == null || b.Length < 24)
 				return null;
 			int Int (int at) => b[at] << 24 | b[at + 1] << 16 | b[at + 2] << 8 | b[at + 3];
-			return new UIImage { Size = new CGSize (Int (16), Int (20)) };
+			if (b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
+				return new UIImage { Size = new CGSize (Int (16), Int (20)) };
+			// A JPEG's segments follow its FF D8, each a marker and a length; a start of frame (C0 to CF
+			// but for C4, C8 and CC) holds the height, then the width.
+			int Short (int at) => b[at] << 8 | b[at + 1];
+			for (var i = 2; b[0] == 0xFF && b[1] == 0xD8 && i + 8 < b.Length; i += 2 + Short (i + 2))
+				if (b[i + 1] >= 0xC0 && b[i + 1] <= 0xCF && b[i + 1] != 0xC4 && b[i + 1] != 0xC8 && b[i + 1] != 0xCC)
+					return new UIImage { Size = new CGSize (Short (i + 7), Short (i + 5)) };
+			return null;
 		}
 	}
 
