@@ -298,6 +298,44 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void WiresOnImportedBoardsAndARobotsJointReopenOnTheirPinsAndCopyWhole ()
+		{
+			var c = new Elements.Circuit ();
+			var board = new Elements.Boards.EagleBoard { Name = "uno", File = new FileData { FileName = "uno.brd", Bytes = System.Text.Encoding.UTF8.GetBytes (FormatsTests.Uno) } };
+			var part = new Elements.Boards.FritzingPart { Name = "sensor", File = new FileData { FileName = "sensor.fzp",
+				Bytes = System.Text.Encoding.UTF8.GetBytes (@"<module><connectors><connector id=""c0"" name=""GND""/><connector id=""c1"" name=""VCC""/></connectors></module>") } };
+			var robot = new FileFormats.Urdf.UrdfDocument (System.Text.Encoding.UTF8.GetBytes (@"<robot name=""r""><link name=""base""><visual><geometry><box size=""0.1 0.1 0.02""/></geometry></visual></link>
+				<link name=""ball""><visual><origin xyz=""0 0 0.03""/><geometry><sphere radius=""0.01""/></geometry></visual></link>
+				<joint name=""spin"" type=""continuous""><parent link=""base""/><child link=""ball""/><origin xyz=""0 0 0.01""/></joint></robot>"));
+			var cell = new AABattery ();
+			foreach (var e in robot.CreateElements ().Prepend (part).Prepend (board).Append (cell))
+				c.Add (e);
+			// The editor's frames draw the parts before they are wired, and after they reopen.
+			c.UpdateSimulation (0.01);
+			c.Add (new Wire (cell.Ports[0], board.Ports.Single (p => p.Name == "5V")));
+			c.Add (new Wire (cell.Ports[1], part.Ports.Single (p => p.Name == "VCC")));
+
+			var editor = Open (c);
+			editor.Circuit.UpdateSimulation (0.01);
+
+			var children = editor.Circuit.Children;
+			var wires = children.OfType<Wire> ().ToArray ();
+			Assert.Equal (new[] { ("uno", "5V"), ("sensor", "VCC") }, wires.Select (w => (w.ActiveEndElement.Name, w.ActiveEndPort.Name)));
+			Assert.All (wires, w => Assert.Same (w, w.ActiveEndPort.FirstConnection));
+			var joint = Assert.Single (children.OfType<ContinuousJoint> ());
+			Assert.Equal (("base", "ball"), (joint.ActiveStartElement.Name, joint.ActiveEndElement.Name));
+			Assert.Equal (40, joint.ActiveEndElement.Node.WorldPosition.Y - joint.ActiveStartElement.Node.WorldPosition.Y, 3);
+
+			editor.SelectAll (null);
+			editor.Circuit.DuplicateSelection (Library.Load (), true);
+			editor.SelectAll (null);
+			editor.Copy (null);
+			editor.Paste (null);
+			Assert.All (children.GroupBy (e => e.GetType ()), g => Assert.Equal (g.Key == typeof (Wire) ? 8 : 4, g.Count ()));
+			Assert.All (children.OfType<Connection> (), w => Assert.Contains (w, w.ActiveStartPort.Connections.Intersect (w.ActiveEndPort.Connections)));
+		}
+
+		[Fact]
 		public void ATapOnTheSelectedPartOpensItsInspectorWhoseEditorsEditIt ()
 		{
 			var c = new Elements.Circuit ();

@@ -26,7 +26,7 @@ namespace Circuit2.Elements.Boards
 			public NBounds bounds;
 		}
 
-		FileData file;
+		FileData file, pinsFile;
 		GeoInfo geoInfo;
 
 		/// <summary>
@@ -41,6 +41,9 @@ namespace Circuit2.Elements.Boards
 			set
 			{
 				file = value;
+				// The plate is built now, its pins with it, before any wire of a document or a
+				// paste is bound to them.
+				UpdateGeometry();
 				InvalidateGeometryAndMaterial();
 			}
 		}
@@ -93,8 +96,14 @@ namespace Circuit2.Elements.Boards
 			};
 			GeometryNode.Geometry = SCNBox.Create((maxX - minX) * mm, thickness, (maxY - minY) * mm, 0);
 			var pins = pads.Select(p => new BoardPin { Name = p.Name, Position = new SCNVector3((p.X - (minX + maxX) / 2) * mm, thickness / 2, -(p.Y - (minY + maxY) / 2) * mm) }).ToArray();
-			SetPorts(pins);
-			InitializeController(file?.FileName, Name, pins, new BoardLed[0]);
+			// A file's pins are made once: the wires bound to them stay on them when the plate is
+			// built again.
+			if (pinsFile != file)
+			{
+				pinsFile = file;
+				SetPorts(pins);
+				InitializeController(file?.FileName, Name, pins, new BoardLed[0]);
+			}
 			SetBoardPhysics(new CGSize((maxX - minX) * mm, (maxY - minY) * mm));
 		}
 

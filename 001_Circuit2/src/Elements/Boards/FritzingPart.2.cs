@@ -15,14 +15,12 @@ namespace Circuit2.Elements.Boards
     public partial class FritzingPart
     {
         /// <summary>
-        /// Shows the part read from its file in its colour, its connectors as its pins.
+        /// Shows the part read from its file in its colour.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void bjd()
         {
-            var lb = geometries.Get(file);
             UpdateColor();
-            InitializeController(file.FileName, Name, lb.PortDefs, lb.LedDefs);
         }
 
         /// <summary>

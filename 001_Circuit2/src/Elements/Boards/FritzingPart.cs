@@ -27,7 +27,14 @@ namespace Circuit2.Elements.Boards
         {
             get => file;
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            set => this.file = value;
+            set
+            {
+                this.file = value;
+                // The part's pins come with its file, before any wire of a document or a paste is
+                // bound to them.
+                var lb = geometries.Get(file);
+                InitializeController(file.FileName, Name, lb.PortDefs, lb.LedDefs);
+            }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -59,7 +66,7 @@ namespace Circuit2.Elements.Boards
             var colorIndex = 0;
             while (colorIndex < PartsLibrary.Colors.Length)
             {
-                if (PartsLibrary.Colors[colorIndex].color == color)
+                if (PartsLibrary.Colors[colorIndex].color.Equals(color))
                 {
                     break;
                 }

@@ -1,5 +1,7 @@
 namespace Circuit2.Elements.Geometries
 {
+  using System.Linq;
+  using Newtonsoft.Json;
   using SceneKit;
   using System.Runtime.CompilerServices;
   using Utilities;
@@ -18,6 +20,17 @@ namespace Circuit2.Elements.Geometries
       get => geometryTransform;
       [MethodImpl(MethodImplOptions.NoInlining)]
       set { geometryTransform = value; geometryNode.Transform = value; }
+    }
+
+    /// <summary>
+    /// Where the solid's ports are. It has none of its own: each is one an importer gave it for a
+    /// joint, saved with it so that the joint finds it again.
+    /// </summary>
+    [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
+    SCNVector3[] PortPositions
+    {
+      get => Ports.Count == 0 ? null : Ports.Select(p => p.Position).ToArray();
+      set { foreach (var p in value) Ports.Add(new Port(p.X, p.Y, p.Z)); }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
