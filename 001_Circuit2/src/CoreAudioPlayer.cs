@@ -120,8 +120,7 @@ namespace Circuit2
                     _buffers = new Buffer[3];
                     for (var i = 0; i < _buffers.Length; i++) {
                         _audioQueue.AllocateBuffer (allocSize, out var pBuf);
-                        _buffers[i] = new Buffer { AudioBuffer = pBuf, InBuffer = new short[allocSize / 2], Index = 0 };
-                        _availableBuffers.Enqueue (_buffers[i]);
+                        _buffers[i] = new Buffer { AudioBuffer = pBuf, InBuffer = new short[allocSize / 2], Index = allocSize / 2 };
                     }
 
                     // Each buffer is queued once at start so the queue has data to run on.
