@@ -124,6 +124,11 @@ namespace Circuit2.Tests
 			// 5 V over its 100 Ω; pulses of 1.5 ms turn it to the middle.
 			Assert.Equal (0.05, servo.Current, 6);
 			Assert.Equal (90, servo.TargetAngle, 1);
+			// It follows each later pulse too: 1 ms ones turn it to 0°.
+			g.DutyCycle = 5;
+			for (var i = 0; i < 5; i++)
+				sim.Update ();
+			Assert.Equal (0, servo.TargetAngle, 1);
 		}
 
 		[Fact]

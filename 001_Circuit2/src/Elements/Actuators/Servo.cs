@@ -180,6 +180,7 @@ namespace Circuit2.Elements.Actuators
         if (riseTime > double.Epsilon)
         {
           peakDurationSeconds = simulation.Time - riseTime;
+          riseTime = 0;
           // Only pulses between 0.8 ms and 2.5 ms move the target; others are ignored.
           if (peakDurationSeconds > 0.0008 &&
               peakDurationSeconds < 0.0025)
