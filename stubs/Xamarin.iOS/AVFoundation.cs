@@ -87,5 +87,7 @@ namespace AVFoundation
 			outError = null;
 			return Running = true;
 		}
+
+		public void Stop () => Running = false;
 	}
 }

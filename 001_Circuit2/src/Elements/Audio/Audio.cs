@@ -188,7 +188,7 @@ namespace Circuit2.Elements.Audio
             geometry.Materials = new SCNMaterial[]
             {
                 SharedInvisibleMaterial,
-                SharedSideMaterial,
+                new SCNMaterial { Diffuse = { Contents = UIKit.UIColor.Gray } },
                 new SCNMaterial()
                 {
                     DoubleSided = false,
@@ -296,8 +296,9 @@ namespace Circuit2.Elements.Audio
 		[MethodImpl(MethodImplOptions.NoInlining)]
         protected void ResetPlayer()
         {
-            // Only clears the reference, without calling Stop; the next EmitSample builds a new
+            // Stops the player and clears the reference; the next EmitSample builds a new
             // player.
+            player?.Stop();
             player = null;
         }
 
@@ -404,12 +405,12 @@ namespace Circuit2.Elements.Audio
                             for (uint x = (workingArrayLen - incoming.FrameLength + capacity) % capacity; x < capacity; ++x)
                             {
                                 incoming.FloatChannelData[0][n] = workingArray[x % capacity];
-                                n = Math.Min(x - x % incoming.FrameLength, incoming.FrameLength);
+                                ++n;
                             }
-                            for (uint x = 0; x < incoming.FrameLength; ++x)
+                            for (uint x = 0; x < workingArrayLen; ++x)
                             {
                                 incoming.FloatChannelData[0][n] = workingArray[x];
-                                n = Math.Min(x - x % incoming.FrameLength, incoming.FrameLength);
+                                ++n;
                             }
                         }
                         // Skip if empty or underrunning failure condition.
@@ -451,6 +452,7 @@ namespace Circuit2.Elements.Audio
             public void Stop()
             {
                 AudioNode?.Stop();
+                AudioEngine?.Stop();
             }
         }
     }
