@@ -159,6 +159,8 @@ namespace Circuit2.Elements
             // This happens when the editor has been dismissed
             Editor?.HeartbeatReceiver.OnNextHeartbeat(() => {
                 Circuit circuit = Circuit;
+                if (circuit == null)
+                    return;
                 circuit.Simulator.restartDC = true;
                 circuit.Simulator.dirty = true;
                 circuit.Simulator.CalcCircuitInfo();
@@ -201,6 +203,13 @@ namespace Circuit2.Elements
             if (simulatorError == null)
             {
                 // Stamping succeeded
+                if (smokeConditions != null)
+                {
+                    foreach (SmokeCondition c in smokeConditions)
+                    {
+                        c.IsSmoking = false;
+                    }
+                }
                 StopSmoking();
             }
             else
@@ -276,7 +285,7 @@ namespace Circuit2.Elements
                 ErrorMessage = msg;
                 // The user is not editing this element, so changes do not relate to user's edits
                 Editor.HeartbeatReceiver.OnNextHeartbeat(() => {
-                    Editor.ReinitInspector();
+                    Editor?.ReinitInspector();
                 });
             }
 
@@ -319,7 +328,7 @@ namespace Circuit2.Elements
                 ErrorMessage = msg;
                 // The user is not editing, so changes do not relate to user's edits
                 Editor.HeartbeatReceiver.OnNextHeartbeat(() => {
-                    Editor.ReinitInspector();
+                    Editor?.ReinitInspector();
                 });
             }
 
@@ -443,34 +452,33 @@ namespace Circuit2.Elements
                     isSmoking = false;
                     smokeNode = null;
 
-                    // Blocks while holding the lock, polling every 100 ms until the presentation
-                    // node has particle systems, and then uses the first one.
-                    while (mySmokeNode.PresentationNode.ParticleSystems == null)
+                    // If the presentation node has particle systems, the first one is faded out;
+                    // otherwise the node is removed without a fade.
+                    var presentationSystems = mySmokeNode.PresentationNode.ParticleSystems;
+                    if (presentationSystems != null && presentationSystems.Length > 0)
                     {
-                        Thread.Sleep(100);
+                        var params_ = presentationSystems[0];
+                        params_.BlackPassEnabled = false;
+                        // A birth rate of zero stops new particles, so the existing ones fade out
+                        // rather than vanish.
+                        params_.BirthRate = 0;
+
+                        var animation = CABasicAnimation.FromKeyPath("particleColorAlpha");
+                        animation.From = new NSNumber(1);
+                        animation.To = new NSNumber(0);
+                        animation.Duration = 0.8; // seconds - we override the fade with SCNTransaction
+                        animation.TimingFunction = CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseOut);
+
+                        SCNTransaction.Begin();
+                        // The transaction duration of 3 seconds applies to the alpha animation added
+                        // inside it.
+                        SCNTransaction.AnimationDuration = 3;
+                        SCNTransaction.SetAnimationTimingFunction(CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseIn));
+
+                        mySmokeNode.AddAnimation(animation, "particleColorAlpha");
+
+                        SCNTransaction.Commit();
                     }
-
-                    var params_ = mySmokeNode.PresentationNode.ParticleSystems[0];
-                    params_.BlackPassEnabled = false;
-                    // A birth rate of zero stops new particles, so the existing ones fade out
-                    // rather than vanish.
-                    params_.BirthRate = 0;
-
-                    var animation = CABasicAnimation.FromKeyPath("particleColorAlpha");
-                    animation.From = new NSNumber(1);
-                    animation.To = new NSNumber(0);
-                    animation.Duration = 0.8; // seconds - we override the fade with SCNTransaction
-                    animation.TimingFunction = CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseOut);
-
-                    SCNTransaction.Begin();
-                    // The transaction duration of 3 seconds applies to the alpha animation added
-                    // inside it.
-                    SCNTransaction.AnimationDuration = 3;
-                    SCNTransaction.SetAnimationTimingFunction(CAMediaTimingFunction.FromName(CAMediaTimingFunction.EaseIn));
-
-                    mySmokeNode.AddAnimation(animation, "particleColorAlpha");
-
-                    SCNTransaction.Commit();
                 }
 
                 // The node is detached only after the back-channel call completes.
