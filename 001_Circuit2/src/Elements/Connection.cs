@@ -74,9 +74,11 @@ namespace Circuit2.Elements
 		public PortRef Start {
 			get => start;
 			set {
+				if (start != null)
+					start.ElementRemovedFromGroup -= HandlePortRefElementRemovedFromGroup;
 				start = value;
-				// The handler is added on every assignment and never removed from the previous
-				// PortRef, so setting Start twice leaves two subscriptions live.
+				// The handler is moved from the previous PortRef to the new one, so only one
+				// subscription stays live.
 				start.ElementRemovedFromGroup += HandlePortRefElementRemovedFromGroup;
 				// Changing an endpoint changes the circuit topology, so the current simulation is
 				// discarded.
@@ -88,6 +90,8 @@ namespace Circuit2.Elements
 		public PortRef End {
 			get => end;
 			set {
+				if (end != null)
+					end.ElementRemovedFromGroup -= HandlePortRefElementRemovedFromGroup;
 				end = value;
 				end.ElementRemovedFromGroup += HandlePortRefElementRemovedFromGroup;
 				InvalidateSimulations ();
@@ -228,6 +232,7 @@ namespace Circuit2.Elements
 			case "Start":
 			case "End":
 				var pin = (PortRef)reference;
+				pin.ElementRemovedFromGroup -= HandlePortRefElementRemovedFromGroup;
 				pin.ElementRemovedFromGroup += HandlePortRefElementRemovedFromGroup;
 				break;
 			}
