@@ -20,9 +20,9 @@ namespace Circuit2.Elements
         public bool CanWire => LockUIEnabled && LockRequested;
         /// <summary>
         /// Dragging is the opposite of wiring: with the lock UI off it is always allowed, otherwise
-        /// only while the lock is requested.
+        /// only while the lock is not requested.
         /// </summary>
-        public bool CanDrag => !LockUIEnabled || LockRequested;
+        public bool CanDrag => !LockUIEnabled || !LockRequested;
 
         /// <summary>
         /// Assembled mode counts as assembled even without a request, but only if the assembly UI
