@@ -19,14 +19,14 @@ namespace Circuit2.Elements.Geometries {
 		static readonly SCNGeometry sharedNub;
 
 		static Block() {
-			// k scales the cylinder's segment counts. The index count is multiplied by k² so that
-			// the shared element data covers the finer mesh.
+			// k scales the cylinder's segment counts. The shared element data keeps the primitive
+			// count of the finer mesh it was built from.
 			int k = (int)Math.Ceiling(NubMM * MainViewController.NubRadialSegments * Math.Sqrt(2 * Math.PI) /
 				MainViewController.NubHeightSegments / NubMM);
 			var nubGeom = new SCNCylinder { Radius = (nfloat)(NubMM / 2), Height = (nfloat)NubMM, RadialSegmentCount = (int)Math.Round(NubMM * k / Math.Sqrt(2 * Math.PI)),
 				HeightSegmentCount = (int)Math.Round(NubMM * k) };
 			sharedNub = SCNGeometry.Create(nubGeom.GeometrySources, nubGeom.GeometryElements.Select(el =>
-				SCNGeometryElement.FromData(el.Data, el.PrimitiveType, el.PrimitiveCount * k * k, el.BytesPerIndex)).ToArray());
+				SCNGeometryElement.FromData(el.Data, el.PrimitiveType, el.PrimitiveCount, el.BytesPerIndex)).ToArray());
 		}
 		
 		[Circuit2.Utilities.Inspector(Min = 1, Max = 100)]
