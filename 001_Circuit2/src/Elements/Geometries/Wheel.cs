@@ -12,6 +12,7 @@ namespace Circuit2.Elements.Geometries {
 			get => width;
 			set {
 				width = value;
+				SetPorts();
 				UpdateGeometryAndMaterial();
 			}
 		}
@@ -20,6 +21,7 @@ namespace Circuit2.Elements.Geometries {
 			get => radius;
 			set {
 				radius = value;
+				SetPorts();
 				UpdateGeometryAndMaterial();
 			}
 		}
@@ -61,7 +63,7 @@ namespace Circuit2.Elements.Geometries {
 			// the circumference.
 			char type = width > nRadial * 5 * spokeThickness ? 'H' : ' ';
 			var texture = $"wheel{width:.#}x{radius}x{type}.* " +
-				(type == 'H' ? $"{(int)width / spokeThickness / 5 - 1}H" : $"{(int)(2 * Math.PI * (radius + tireThickness/2) / spokeThickness / 5) - 1}A") + ".png";
+				(type == 'H' ? $"{(int)(width / spokeThickness / 5) - 1}H" : $"{(int)(2 * Math.PI * (radius + tireThickness/2) / spokeThickness / 5) - 1}A") + ".png";
 			Set(PropertyIDs.wheel, RC.GraphicsFile(texture));
 		}
 
