@@ -152,6 +152,7 @@ namespace Circuit2.Elements.Instruments {
 			visiblesDescriptor = new MTLTextureDescriptor {
 				TextureType = MTLTextureType.k1DArray,
 				PixelFormat = MetalUtil.TextureFormatFloatRed,
+				Width = MaxChannels,
 				Height = 1,
 				Depth = 1,
 				ArrayLength = MaxChannels,
@@ -377,19 +378,19 @@ namespace Circuit2.Elements.Instruments {
 				}
 				if (visiblesTexture == null) {
 					visiblesTexture = MetalGlobal.CreateTexture(visiblesDescriptor);
-					// Pinned so Metal can read the managed array directly while the texture is
-					// filled.
-					var visiblesHandle = GCHandle.Alloc(visibles, GCHandleType.Pinned);
-					try {
-						visiblesTexture.ReplaceRegion(new MTLRegion(new MTLOrigin(0, 0, 0), new MTLSize(MaxChannels, 1, 1)),
-							0, visiblesHandle.AddrOfPinnedObject(), sizeof(float) * MaxChannels);
-					} finally {
-						visiblesHandle.Free();
-					}
 					visiblesProperty = SCNMaterialProperty.Create((NSObject)visiblesTexture);
 					visiblesProperty.MappingChannel = 1;
 					visiblesProperty.Contents = (NSObject)visiblesTexture;
 					Console.WriteLine("created visibles texture");
+				}
+				// Pinned so Metal can read the managed array directly while the texture is
+				// filled.
+				var visiblesHandle = GCHandle.Alloc(visibles, GCHandleType.Pinned);
+				try {
+					visiblesTexture.ReplaceRegion(new MTLRegion(new MTLOrigin(0, 0, 0), new MTLSize(MaxChannels, 1, 1)),
+						0, visiblesHandle.AddrOfPinnedObject(), sizeof(float) * MaxChannels);
+				} finally {
+					visiblesHandle.Free();
 				}
 			} else if (screen == screens[1] || screen == screens[2]) {
 				bool isTop = screen == screens[1];
