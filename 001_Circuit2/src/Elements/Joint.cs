@@ -181,8 +181,8 @@ namespace Circuit2.Elements
 						{
 							var tuple = End.Element.GetActivePort(End);
 							var endPI = tuple.PhysicsInfo;
-							var endAxis = tuple.Normal;
-							var endAnchor = tuple.Position;
+							var endAxis = End.Element.PositionNode.Convert(tuple.Normal, endPI.BodyNode);
+							var endAnchor = End.Element.PositionNode.Convert(tuple.Position, endPI.BodyNode);
 
 							// The existing joint is retargeted. This throws if no joint has been
 							// created yet.
@@ -204,6 +204,7 @@ namespace Circuit2.Elements
 							var startAnchor = Start.Element.PositionNode.Convert(ActiveStartPort.Position, startPI.BodyNode);
 
 							joint.BodyA = startPI.BodyNode.PhysicsBody;
+							joint.AnchorA = startAnchor;
 							Debug.WriteLine($"ID: {ID}\tBodyA: {joint.BodyA.PresentationObject.Position}\tAnchor: {joint.AnchorA}");
 							Debug.WriteLine($"START BODY: {startPI.BodyNode.Position}");
 							joint.AxisA = startAxis;
