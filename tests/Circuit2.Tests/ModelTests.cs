@@ -60,6 +60,9 @@ namespace Circuit2.Tests
 			Assert.Equal (0.7, ((Diode)copy[2]).ForwardVoltage);
 			Assert.Equal (12, ((BoxSolid)copy[3]).Width);
 			Assert.Equal ((3, 30.0), (((Block)copy[4]).Columns, ((Wheel)copy[5]).Radius));
+			// A diode's lead lies along it, and a wheel's port stands at its radius.
+			Assert.Equal (1, System.Math.Abs (SceneKit.SCNVector3.TransformVector (new SceneKit.SCNVector3 (0, 1, 0), copy[2].Ports[0].TransformNode.Transform).X), 3);
+			Assert.Equal (new SceneKit.SCNVector3 (-20, 0, 30), copy[5].Ports[0].Position);
 			Assert.Equal ((300.0, "blank.png"), (((Elements.Image)copy[6]).Dpi, ((Elements.Image)copy[6]).File.FileName));
 			Assert.StartsWith ("r ", ((Chip)copy[8]).Dump);
 			Assert.Equal (12, ((DCSupply)copy[9]).Voltage);

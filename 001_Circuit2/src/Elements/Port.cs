@@ -373,7 +373,7 @@ namespace Circuit2.Elements
                 
                 // The unit-height cylinder is turned onto the X axis, rolled by angleRadians, and
                 // centred between the two endpoints.
-                TransformNode.Transform = SCNMatrix4.CreateRotationX((float)angleRadians) * SCNMatrix4.CreateRotationY((float)(Math.PI / 2));
+                TransformNode.Transform = SCNMatrix4.CreateRotationX((float)angleRadians) * SCNMatrix4.CreateRotationZ((float)(Math.PI / 2));
                 TransformNode.Position = (P1 + P0) / 2;
             }
             else
