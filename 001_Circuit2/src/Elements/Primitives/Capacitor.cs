@@ -53,8 +53,8 @@ namespace Circuit2.Elements.Primitives
     public override void SetNetVoltage(Simulation simulator, int[] nets, int[] volts, int port, double voltage)
     {
       if (port != 0 && port != 1) return;
-      // Setting port 1 writes net 0 and port 0 writes net 1; other port numbers are ignored.
-      simulator.Solver.SetU(port == 1 ? nets[0] : nets[1], voltage);
+      // Setting port 0 writes net 0 and port 1 writes net 1; other port numbers are ignored.
+      simulator.Solver.SetU(port == 0 ? nets[0] : nets[1], voltage);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
