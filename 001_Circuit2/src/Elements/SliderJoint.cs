@@ -183,6 +183,8 @@ namespace Circuit2.Elements
 			else
 			{
 				joint.AxisA = startAxis;
+				joint.AnchorA = startAnchor;
+				joint.AxisB = endAxis;
 				joint.AnchorB = endAnchor;
 
 				startPI.BodyNode.Position = Start.Element.PositionNode.WorldPosition;
