@@ -159,8 +159,8 @@ namespace Circuit2.FileFormats.Eagle {
                                             } else {
 												if (draw.Name == ns + "description") {
 													// Keeps only the first child node's markup; an empty
-													// description throws from First.
-													sheet.DescriptionHtml = draw.Nodes().First().ToString();
+													// description yields an empty string.
+													sheet.DescriptionHtml = draw.Nodes().FirstOrDefault()?.ToString() ?? "";
 												} else {
 													if (draw.Name == ns + "symbol") {
 														ReadDrawing (sheet, draw);
@@ -215,17 +215,20 @@ namespace Circuit2.FileFormats.Eagle {
 		private void ReadLayers () {
 			// Requires drawing/layers to exist; ReadLayers also needs eagleFile set before it adds
 			// layers.
+			var pendingOther = new List<Tuple<Layer, string>> ();
 			foreach (var xl in document.Root.Element(ns + "drawing").Element(ns + "layers").Elements()) {
 				var layer = new Layer ();
 				EagleProperties.SetProperties(xl, layer, EagleProperties.layer, icult);
 				var other = xl.Attribute ("other");
 				if (other != null)
-					layer.Other = layers.Single (aa => aa.Name == other.Value);
+					pendingOther.Add (Tuple.Create (layer, other.Value));
 				layers.Add (layer);
 				layerIndex.Add (layer.Number, layer);
 				layer.DescriptionHtml = "Layer <b>" + layer.Number + "/" + layer.Name + "</b>: " + layer.DescriptionHtml;
 				eagleFile.AddElement(layer);
 			}
+			foreach (var p in pendingOther)
+				p.Item1.Other = layers.Single (aa => aa.Name == p.Item2);
 		}
 	}
 }
