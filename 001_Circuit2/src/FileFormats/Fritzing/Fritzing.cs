@@ -626,16 +626,29 @@ namespace Circuit2.FileFormats.Fritzing
     }
 
     /// <summary>
-    /// Only one connect child is held. If a connects element lists several connect elements, this
-    /// property is not set up to hold them all.
+    /// Every connect child is held in ConnectList in document order. Connect gives only the first
+    /// of them.
     /// </summary>
     [XmlRoot(ElementName = "connects")]
     public class Connects
     {
-        Connect connect;
+        List<Connect> connect;
 
-        [XmlElement(ElementName = "connect")]
+        [XmlIgnore]
         public Connect Connect
+        {
+            get
+            {
+                return connect != null && connect.Count > 0 ? connect[0] : null;
+            }
+
+            set
+            {
+                connect = value == null ? null : new List<Connect> { value };
+            }
+        }
+        [XmlElement(ElementName = "connect")]
+        public List<Connect> ConnectList
         {
             get
             {
