@@ -33,8 +33,7 @@ namespace Circuit2.FileFormats.Fritzing
         private string m33Field;
 
         /// <summary>
-        /// Setter only: XmlSerializer can fill this on read, but with no getter it cannot write the
-        /// value back out.
+        /// XmlSerializer fills this on read and can write it back out.
         /// </summary>
         [System.Xml.Serialization.XmlAttributeAttribute(AttributeName = "m11")]
         public string M11

@@ -4,8 +4,8 @@ using System.Runtime.CompilerServices;
 namespace Circuit2.FileFormats.Fritzing
 {
 	/// <summary>
-	/// Properties are set-only, so XmlSerializer can fill them when reading but nothing here reads
-	/// them back.
+	/// Properties have both accessors, so XmlSerializer can fill them when reading and read them
+	/// back.
 	/// </summary>
 	[XmlRoot (ElementName = "board")]
 	public class Board
