@@ -16,13 +16,15 @@ namespace Circuit2.Geometry
             var firstAngle = GetAngle(LastTriangle.Neighbors[LastTriangleEdge].GetPoint(0)) - GetAngle(Circle.Center);
             points.Sort((a, b) =>
             {
-                // The angle difference is wrapped upward by whole turns of 360 until it is at
-                // least firstAngle, so the comparer yields -1 only when the wrapped value is below
-                // firstAngle.
-                var delAngle = GetAngle(a) - GetAngle(b);
-                while (delAngle < 0) delAngle += 360;
-                while (delAngle < firstAngle) delAngle += 360;
-                return Math.Sign(delAngle - firstAngle);
+                // Each point's angle is taken relative to firstAngle and wrapped into [0, 360),
+                // and the points are compared by those wrapped angles.
+                var angleA = GetAngle(a) - firstAngle;
+                while (angleA < 0) angleA += 360;
+                while (angleA >= 360) angleA -= 360;
+                var angleB = GetAngle(b) - firstAngle;
+                while (angleB < 0) angleB += 360;
+                while (angleB >= 360) angleB -= 360;
+                return angleA.CompareTo(angleB);
             });
         }
     }
