@@ -94,16 +94,15 @@ namespace Circuit2
 
             var ic4000 = (Foundation.NSObject)MainAppDelegate.SoleAppDelegate;
 
-            // Every property the app delegate declares itself is treated as a chip or board
-            // source; properties of other types fail the cast below and abort the whole
-            // constructor.
+            // Every property the app delegate declares itself with a 4000-series chip type is
+            // treated as a chip or board source; properties of other types are skipped.
             var ic4000Builders = ic4000.GetType().GetTypeInfo().DeclaredProperties.ToList();
 
             foreach (var i in ic4000Builders) {
                 var t = i.PropertyType;
                 try {
-                    // A property typed exactly as the IC4000Elm base is skipped.
-                    if (t.Equals(typeof(Circuit.Elements.IC4000Elm)))
+                    // A property typed exactly as the IC4000Elm base, or not as one of its types, is skipped.
+                    if (t.Equals(typeof(Circuit.Elements.IC4000Elm)) || !typeof(Circuit.Elements.IC4000Elm).IsAssignableFrom(t))
                     {
                         continue;
                     }
@@ -157,7 +156,7 @@ namespace Circuit2
             foreach (var i in ic7400Builders) {
                 var t = i.PropertyType;
                 try {
-                    if (t.Equals (typeof(Circuit.Elements.IC7400Elm))) {
+                    if (t.Equals (typeof(Circuit.Elements.IC7400Elm)) || !typeof(Circuit.Elements.IC7400Elm).IsAssignableFrom (t)) {
                         continue;
                     }
 
