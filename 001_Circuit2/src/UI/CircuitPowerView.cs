@@ -78,6 +78,10 @@ namespace Circuit2.UI
 					// A negative TotalEnergy is shown as plugged in.
 					remTimeAcc += circuit.TotalEnergy / (circuit.Power * 60);
 				}
+				else
+				{
+					remTimeAcc = double.NegativeInfinity;
+				}
 			}
 
 			if(updateCounter % 60 == 0)
