@@ -357,6 +357,12 @@ namespace Circuit2.UI
 					var color = Color.FromHSB (hue/360.0, s, 1);
 					context.DrawLine (new Point (0.5 + x, ih), new Point (0.5 + x, 0), new Pen (color));
 				}
+				// Black over each row at 1 - brightness darkens it to that brightness.
+				for (int j = 0; j < ih; j++) {
+					var y = (double)j;
+					var b = Utils.Map (y, 0, ih-1, 1.0, 0.0);
+					context.DrawLine (new Point (0, 0.5 + y), new Point (iw, 0.5 + y), new Pen (new Color (0, 0, 0, 1 - b)));
+				}
 				sbPlotImage = context.GetImage ();
 				sbPlotHue = hue;
 			}
@@ -364,7 +370,7 @@ namespace Circuit2.UI
 
 			// Brightness 1 puts the marker at the top edge, 0 at the bottom.
 			var yp = plotFrame.Y + plotFrame.Height - ((sb.b * plotFrame.Height));
-			DrawBar (c, new Point (plotFrame.Width/2 - 3, yp), plotFrame);
+			DrawBar (c, new Point (sb.s * plotFrame.Width, yp), plotFrame);
 
 			return;
 		}
