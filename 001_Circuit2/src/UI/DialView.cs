@@ -252,7 +252,7 @@ namespace Circuit2.UI
 
 			public double Mag {
 				get {
-					var n = Angle - AngleFor1;
+					var n = Angle - Math.PI/2;
 					var mag = n/DA;
 					return mag;
 				}
@@ -320,7 +320,7 @@ namespace Circuit2.UI
 			else {
 				const double maxIncreasingTickSize = 18.0;
 				if (tickSize >= 0 && tickSize < maxIncreasingTickSize) {
-					tickSize = radius;
+					tickSize = Math.Min (tickSize, maxIncreasingTickSize);
 				}
 				else {
 					tickSize = maxIncreasingTickSize + (tickSize - maxIncreasingTickSize) * (tickSize - maxIncreasingTickSize) / 18;
