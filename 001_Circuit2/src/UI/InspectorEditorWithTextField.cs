@@ -54,9 +54,7 @@ namespace Circuit2.UI
 		{
 			var t = text.Text;
 			var parsed = EditInfo.EditString (t);
-			if (parsed) {
-				EndEditing ();
-			}
+			EndEditing ();
 			// The field is reset to the stored value, discarding text that did not parse.
 			text.Text = EditInfo.StringValue;
 		}
