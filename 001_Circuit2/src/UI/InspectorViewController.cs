@@ -205,6 +205,7 @@ namespace Circuit2.UI
 
 			public override void UpdateUI()
 			{
+				base.UpdateUI();
 				// The label is resized only when its text changes, which avoids measuring on every
 				// timer tick.
 				if(lastText != valueLabel.Text)
@@ -225,6 +226,7 @@ namespace Circuit2.UI
 
 			public override void UpdateUI()
 			{
+				base.UpdateUI();
 				if(lastText != valueLabel.Text)
 				{
 					lastText = valueLabel.Text;
