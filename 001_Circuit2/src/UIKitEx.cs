@@ -48,8 +48,8 @@ namespace Circuit2
                     Font = font,
                 };
                 var textSize = new NSString (text).GetSizeUsingAttributes (attrs);
-                // e.g. a frame 1 wide on a 2x screen gives 500 minus the text width.
-                var xOffset = frame.Width * Resolution / UIScreen.MainScreen.Scale - textSize.Width;
+                // e.g. a frame 1 wide on a 2x screen gives 2000 minus the text width.
+                var xOffset = frame.Width * Resolution * UIScreen.MainScreen.Scale - textSize.Width;
                 new NSString (text).DrawString (new CGPoint (xOffset, 0), attrs);
                 c.RestoreState ();
             }
