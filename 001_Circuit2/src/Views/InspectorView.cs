@@ -33,15 +33,19 @@ namespace Circuit2.Views
             // Initialize reads the target's type name, so a null Target fails here.
             inspector.Initialize (Target, null);
 
-            TableView = new UITableView (CGRect.Empty, UITableViewStyle.Grouped);
+            var tableView = new UITableView (CGRect.Empty, UITableViewStyle.Grouped);
+            TableView = tableView;
 
-            // Replacing View after assigning TableView means the table is not part of the visible
-            // hierarchy; only the blur view is added.
+            // Replacing View after assigning TableView takes the table out of the visible
+            // hierarchy, so it is added back above the blur view.
             View = new UIView (new CGRect (0, 0, 300, 100));
             View.AddSubview (new UIVisualEffectView (blurEffect) {
                 Frame = View.Bounds,
                 AutoresizingMask = UIViewAutoresizing.FlexibleWidth | UIViewAutoresizing.FlexibleHeight,
             });
+            tableView.Frame = View.Bounds;
+            tableView.AutoresizingMask = UIViewAutoresizing.FlexibleWidth | UIViewAutoresizing.FlexibleHeight;
+            View.AddSubview (tableView);
         }
 
         public override void ViewDidAppear (bool animated)
