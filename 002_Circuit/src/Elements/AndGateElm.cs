@@ -41,7 +41,7 @@ namespace Circuit.Elements
             // A zero-width bounding box means no previous layout, so a lead end is derived from
             // the gate size instead.
             CircuitPoint ts = boundingBox.Width == 0 ? interpPoint(lead2, lead1, (2 * gsize + 4 + (not ? 8 : 0))) : lead2;
-            outputPoint = interpPoint(ts,
+            outputPoint = boundingBox.Width == 0 ? ts : interpPoint(ts,
                                     lead1, (2 * gsize) / (double)boundingBox.Width);
             setBbox(outputPoint, new CircuitPoint(output.X - bubbleDiameter, output.Y), 0);
             setBbox(output, new CircuitPoint(lead1.X + bubbleDiameter + 16, lead1.Y), 0);
