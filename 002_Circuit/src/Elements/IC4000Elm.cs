@@ -238,13 +238,13 @@ namespace Circuit.Elements {
             public override int NumPins { get; } = 16;
 
             /// <summary>
-            /// Pins 4-11 and 14 can carry current both ways.
+            /// Pins 3-10 and 14 can carry current both ways.
             /// </summary>
             public override void SetupPins(ChipElm.Pin[] pins) {
                 pins[0].Output = true;
                 pins[1].Output = true;
                 pins[14].Bidirectional = true;
-                for (var i = 4; i < 12; i++)
+                for (var i = 3; i < 11; i++)
                     pins[i].Bidirectional = true;
             }
 
