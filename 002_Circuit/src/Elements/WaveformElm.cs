@@ -196,7 +196,7 @@ namespace Circuit.Elements  {
 
 			// Any dependent type draws only the dependent interior and skips the circle and the
 			// waveform.
-			if (dependentType != DEP_NONE) {
+			if (waveform == WF_DEPENDENT && dependentType != DEP_NONE) {
                 setVoltageColor(g, current);
                 DrawDependentInterior(g);
                 return;
