@@ -39,8 +39,9 @@ namespace Circuit
 		{
 			var ct = elm as CurrentElm;
 			if (ct != null) {
-				// double.Parse uses the current culture and throws on malformed text.
-				ct.ElementDataProvider.CurrentValue = double.Parse (valString);
+				// SpiceReader.Number reads SPICE scale letters in the invariant culture and throws on
+				// malformed text.
+				ct.ElementDataProvider.CurrentValue = SpiceReader.Number (valString);
 				return;
 			}
 
@@ -49,7 +50,7 @@ namespace Circuit
 				// Zero frequency with a DC waveform turns the source into a constant of that
 				// value.
 				vt.ElementDataProvider.Frequency = 0;
-				vt.ElementDataProvider.PeakValue = double.Parse (valString);
+				vt.ElementDataProvider.PeakValue = SpiceReader.Number (valString);
 				vt.ElementDataProvider.WaveForm = ElementTypeConstants.DC;
 			}
 		}

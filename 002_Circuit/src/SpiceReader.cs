@@ -94,7 +94,7 @@ public class SpiceReader
 	/// A SPICE number: its scale letters (f p n u m k meg g t, and mil) stand for powers of ten, and
 	/// what follows them (a unit) is not read.
 	/// </summary>
-	static double Number(string s)
+	internal static double Number(string s)
 	{
 		var m = Regex.Match(s, @"^([-+]?(?:\d+\.?\d*|\.\d+)(?:e[-+]?\d+)?)(meg|mil|[tgkmunpf])?", RegexOptions.IgnoreCase);
 		if (!m.Success)

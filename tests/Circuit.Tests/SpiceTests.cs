@@ -22,6 +22,10 @@ namespace Circuit.Tests
 			new LTSpiceReader ().Read ("* from LTspice\nV1 N001 0 5\nR9 N001 0 1k\n", sim);
 			sim.Update ();
 			Assert.Equal (10.0 / 3, r2.getVoltageDiff (), 6);
+			// Its values may carry SPICE scale letters.
+			new LTSpiceReader ().Read ("V1 N001 0 500m\n", sim);
+			sim.Update ();
+			Assert.Equal (1.0 / 3, r2.getVoltageDiff (), 6);
 		}
 	}
 }
