@@ -90,6 +90,13 @@ namespace Circuit
             }
         }
 
+        float BoxWidth(IGraphics g, int i, IFontMetrics fm)
+        {
+            var text = i == 0 ? string.Empty : _boxes[i - 1].Track.Values[TimeIndex].VoltageString();
+            var sz = g.MeasureString(text, LabelFont);
+            return pad + fm.Height + (pad * 2) + sz.Width + (pad * 2) + 10;
+        }
+
         void DrawBox(IGraphics g, RectangleF frame, int i, float x, IFontMetrics fm)
         {
             var text = i == 0 ? string.Empty : _boxes[i - 1].Track.Values[TimeIndex].VoltageString();
@@ -99,9 +106,12 @@ namespace Circuit
             // width, padding, and a 10-point margin.
             var w = pad + fm.Height + (pad * 2) + sz.Width + (pad * 2) + 10;
 
-            // x arrives as a slot number and is turned into a pixel offset using this box's own
-            // width. As a result, boxes with different widths do not tile evenly.
-            x *= (w + marg);
+            // x arrives as a slot number and is turned into a pixel offset by summing the widths
+            // of the boxes before it, so boxes with different widths tile evenly.
+            var offset = 0f;
+            for (var j = 0; j < (int)x; j++)
+                offset += BoxWidth(g, j, fm) + marg;
+            x = offset;
             x += frame.Left;
 
             var rect = new RectangleF(x, frame.Top + TimeGraph.ControlPanelHeight, w, BoxHeight);
