@@ -54,9 +54,9 @@ namespace Circuit
 					if (_below == val > _level)
 						IsTriggered = true;
 				} else {
-					// RisingEdge fires as soon as a sample is above the level, any other edge
-					// event as soon as one is at or below it.
-					if ((_event == ScopeTriggerEvent.RisingEdge) == val > _level) {
+					// RisingEdge fires when a sample is above the level after one at or below it,
+					// any other edge event on the crossing in the opposite direction.
+					if ((_event == ScopeTriggerEvent.RisingEdge) == val > _level && _below == val > _level) {
 						IsTriggered = true;
 					}
 				}
