@@ -77,9 +77,9 @@ namespace Circuit
             MaxFrequency = maxFrequency;
 
             // When the offset is at or past the current time, a single sample is shown. If
-            // nowIndex is 0, nowIndex - 1 wraps to uint.MaxValue.
+            // nowIndex is 0, the offset sample count is 0.
             if (timeOffset >= _nowTime) {
-                NumOffsetSamples = nowIndex - 1;
+                NumOffsetSamples = nowIndex > 0 ? nowIndex - 1 : 0;
                 NumDisplaySamples = 1;
             } else {
                 // The view ends timeOffset before now and spans the display duration; the samples
