@@ -98,8 +98,9 @@ namespace Circuit
 				if (Math.Abs (_lastPoint.X * circuit.TransformScale + appBounds.Width / 2 - touch.Location.X) < gridMinLoca && Math.Abs (_lastPoint.Y * circuit.TransformScale + appBounds.Height / 2 - touch.Location.Y) < gridMinLoca) {
 					return;
 				}
-				var x = (int)((touch.Location.X - appBounds.Width / 2 + 0.5) / circuit.TransformScale);
-				var y = (int)((touch.Location.Y - appBounds.Height / 2 + 0.5) / circuit.TransformScale);
+				var point = circuit.View.AdjustLocationForSize (touch.Location);
+				var x = (int)((point.X - appBounds.Width / 2 + 0.5) / circuit.TransformScale);
+				var y = (int)((point.Y - appBounds.Height / 2 + 0.5) / circuit.TransformScale);
 
 				var adjH = SetGridX (x, circuit);
 				var adjV = SetGridY (y, circuit);
