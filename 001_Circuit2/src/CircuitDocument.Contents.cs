@@ -13,7 +13,7 @@ namespace Circuit2
 		/// <summary>
 		/// Set when the document has changes not saved yet.
 		/// </summary>
-		bool eb;
+		bool hasUnsavedChanges;
 
 		public CircuitDocument(NSUrl url) : base(url)
 		{
@@ -42,13 +42,13 @@ namespace Circuit2
 			}
 		}
 
-		public bool HasChanges => eb;
+		public bool HasChanges => hasUnsavedChanges;
 
 		/// <summary>
 		/// Counts a change to the document, so it gets saved, and tells the UI the undo state
 		/// changed.
 		/// </summary>
-		void eg()
+		void CountChange()
 		{
 			UpdateChangeCount(UIDocumentChangeKind.Done);
 			UndoStateChanged?.Invoke(this, EventArgs.Empty);
@@ -57,7 +57,7 @@ namespace Circuit2
 		/// <summary>
 		/// Marks the document saved.
 		/// </summary>
-		void TryKns()
+		void MarkSaved()
 		{
 			UpdateChangeCount(UIDocumentChangeKind.Cleared);
 			UndoStateChanged?.Invoke(this, EventArgs.Empty);

@@ -72,8 +72,8 @@ namespace Circuit2
 			{
 				Debug.WriteLine($"Action name: {UndoManager.UndoActionName}");
 			}
-			eb = true;
-			eg();
+			hasUnsavedChanges = true;
+			CountChange();
 		}
 
 		private void Circuit_RegisteredUndo(object? sender, Entity.UndoEventArgs e)
@@ -89,8 +89,8 @@ namespace Circuit2
 			var name = circuit.UndoActionDescription ??
 				(UndoManager.IsUndoing ? "Undo" : "Set");
             UndoManager.RegisterUndoCommand<UndoWrapper>(name);
-			eb = true;
-			eg();
+			hasUnsavedChanges = true;
+			CountChange();
 		}
 
 		static void UndoWrapped(NSObject obj)
@@ -164,8 +164,8 @@ namespace Circuit2
 
 		private void ClearUnsavedChanges()
 		{
-			TryKns();
-			eb = false;
+			MarkSaved();
+			hasUnsavedChanges = false;
 		}
 	}
 }

@@ -14,7 +14,7 @@ namespace Circuit2
     public class Library
     {
         private readonly global::Circuit.AddElementViewModel cir1Library = new global::Circuit.AddElementViewModel ();
-        readonly Utilities.Collection<LibraryItem> ru;
+        readonly Utilities.Collection<LibraryItem> allItems;
 
         public Utilities.Collection<LibraryItem> Items {
             get;
@@ -23,7 +23,7 @@ namespace Circuit2
         /// <summary>
         /// Every item, whatever its category.
         /// </summary>
-        public Utilities.Collection<LibraryItem> All => ru;
+        public Utilities.Collection<LibraryItem> All => allItems;
 
         static readonly Lazy<Library> shared = new Lazy<Library> (() => new Library ());
 
@@ -42,10 +42,10 @@ namespace Circuit2
         public Library ()
         {
             // Picks this category's items out of the flat list and sorts them by title,
-            // case-insensitive under English culture rules; it reads ru, so it is only valid after
-            // ru is assigned below.
+            // case-insensitive under English culture rules; it reads allItems, so it is only valid after
+            // allItems is assigned below.
             Utilities.Collection<LibraryItem> Ensure(LibraryCategory category) {
-                var a = new List<LibraryItem>(ru.Where(x=> x.Category == category));
+                var a = new List<LibraryItem>(allItems.Where(x=> x.Category == category));
                 a.Sort((x,y)=> StringComparer.Create (new System.Globalization.CultureInfo("en"), true).Compare (x.Title, y.Title));
                 return new Utilities.Collection<LibraryItem>(a);
             }
@@ -177,8 +177,8 @@ namespace Circuit2
             // The boards of the app's own catalogue.
             a2.AddRange (Elements.Boards.BoardsLibrary.Boards);
 
-            // ru must be set before Items, because Ensure reads it.
-            ru = new Utilities.Collection<LibraryItem> (a2);
+            // allItems must be set before Items, because Ensure reads it.
+            allItems = new Utilities.Collection<LibraryItem> (a2);
 
             // Categories that have no items are dropped, so an empty category never shows up as a
             // group.

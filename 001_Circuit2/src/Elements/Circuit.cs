@@ -450,9 +450,9 @@ namespace Circuit2.Elements
 
             foreach (var c in Children)
             {
-                if (c is ConnectedBulb ceb)
+                if (c is ConnectedBulb bulb)
                 {
-                    ceb.DisconnectFromCircuit();
+                    bulb.DisconnectFromCircuit();
                 }
             }
 

@@ -126,21 +126,21 @@ namespace Circuit2.Elements
 			}
 				
 			if (info.relevantPropertyChanged) {
-				StartPhysicsC(stickyElement, stuckElement);
+				Stick(stickyElement, stuckElement);
 			}
 			base.Update(ref info);
 			Debug.WriteLine("Flag: " + Group.IsOnPasteboard + Group.TouchesPasteboard + enabled);
 		}
 
-		void StartPhysicsC(Element sticky, Element stuck)
+		void Stick(Element sticky, Element stuck)
 		{
-            StopPhysicsC();
+            Unstick();
             // Each frame, the stuck node's transform is replaced with the sticky node's transform
             // expressed in the stuck node's space, and its body transform is reset to match.
-            constraint = SCNTransformConstraint.Create(true, (ctrnode, transform) => {
-				var r = ctrnode.ConvertTransformToNode(sticky.PositionNode.Transform, stuck.PositionNode);
+            constraint = SCNTransformConstraint.Create(true, (node, transform) => {
+				var r = node.ConvertTransformToNode(sticky.PositionNode.Transform, stuck.PositionNode);
 
-				ctrnode.PhysicsBody?.ResetTransform();
+				node.PhysicsBody?.ResetTransform();
 				return r;
 			});
 			// This replaces every existing constraint on the stuck node, not only the earlier glue
@@ -150,11 +150,11 @@ namespace Circuit2.Elements
 			StartPhysics(sticky, stuck);
 		}
 
-		void StopPhysicsC()
+		void Unstick()
 		{
-			var oc = constraint;
-			if (oc != null && stuckElement?.PositionNode.Constraints != null)
-				stuckElement.PositionNode.Constraints = stuckElement.PositionNode.Constraints.Where(c => c != oc).ToArray();
+			var oldConstraint = constraint;
+			if (oldConstraint != null && stuckElement?.PositionNode.Constraints != null)
+				stuckElement.PositionNode.Constraints = stuckElement.PositionNode.Constraints.Where(c => c != oldConstraint).ToArray();
 			constraint = null;
 		}
 		#region SliderJoint

@@ -19,7 +19,7 @@ namespace Circuit2.UI
 		readonly bool editAlpha;
 
 		const double plotPad = 22;
-		const double retw = 4;
+		const double markerHalfSize = 4;
 
 		IImage huePlotImage;
 		IImage alphaPlotImage;
@@ -88,7 +88,7 @@ namespace Circuit2.UI
 				Alpha = 0.5f,
 			};
 			// Height leaves plotPad above and below plus room for the marker: 22 * 2 + 4 = 48.
-			huePlot.ContentSize = new NGraphics.Size (0, plotPad * 2 + retw);
+			huePlot.ContentSize = new NGraphics.Size (0, plotPad * 2 + markerHalfSize);
 			huePlot.SizeChanged += HuePlot_SizeChanged;
 			huePlot.TouchMoved += HuePlot_TouchMoved;
 			huePlot.Drawing += HuePlot_Drawing;
@@ -98,7 +98,7 @@ namespace Circuit2.UI
 				BackgroundColor = UIColor.Red,
 				Alpha = 0.5f,
 			};
-			alphaPlot.ContentSize = new NGraphics.Size (0, plotPad * 2 + retw);
+			alphaPlot.ContentSize = new NGraphics.Size (0, plotPad * 2 + markerHalfSize);
 			alphaPlot.SizeChanged += AlphaPlot_SizeChanged;
 			alphaPlot.TouchMoved += AlphaPlot_TouchMoved;
 			alphaPlot.Drawing += AlphaPlot_Drawing;
@@ -246,11 +246,11 @@ namespace Circuit2.UI
 		}
 
 		/// <summary>
-		/// Draws a square marker of side retw * 2 centered on point, offset by the frame origin.
+		/// Draws a square marker of side markerHalfSize * 2 centered on point, offset by the frame origin.
 		/// </summary>
 		void DrawBar (ICanvas c, Point point, Rect frame)
 		{
-			var bar = new Rect (frame.X + point.X - retw, frame.Y + point.Y - retw, retw * 2, retw * 2);
+			var bar = new Rect (frame.X + point.X - markerHalfSize, frame.Y + point.Y - markerHalfSize, markerHalfSize * 2, markerHalfSize * 2);
 			c.DrawRectangle (bar, new Pen (Colors.Black), new SolidBrush (Colors.White));
 		}
 

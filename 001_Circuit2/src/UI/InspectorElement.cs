@@ -95,10 +95,10 @@ namespace Circuit2.UI
             // Base-class members come before CircuitObject3D subclass members, read-only members
             // come before writable ones (false sorts first), and member order applies within each
             // group.
-            foreach (var g in (from c in cells group c by c.EditInfo.Member.DeclaringType into gg orderby gg.Key.GetTypeInfo ().IsSubclassOf (typeof (CircuitObject3D)) select gg).ToList ()) {
-                foreach (var gg in (from c in g group c by c.EditInfo.Member is PropertyInfo && ((PropertyInfo)c.EditInfo.Member).CanWrite into ggg orderby ggg.Key select ggg).ToList ()) {
-                    foreach (var ggg in (from c in gg orderby c.MemberDepth select c).ToList ()) {
-                        ggg.SortOrder = sortOrder;
+            foreach (var g in (from c in cells group c by c.EditInfo.Member.DeclaringType into typeGroup orderby typeGroup.Key.GetTypeInfo ().IsSubclassOf (typeof (CircuitObject3D)) select typeGroup).ToList ()) {
+                foreach (var writeGroup in (from c in g group c by c.EditInfo.Member is PropertyInfo && ((PropertyInfo)c.EditInfo.Member).CanWrite into writeGroup orderby writeGroup.Key select writeGroup).ToList ()) {
+                    foreach (var cell in (from c in writeGroup orderby c.MemberDepth select c).ToList ()) {
+                        cell.SortOrder = sortOrder;
                         sortOrder++;
                     }
                 }
@@ -107,24 +107,24 @@ namespace Circuit2.UI
             //
             // Create the box
             //
-            var ru = new SCNBox {
+            var box = new SCNBox {
                 Width = (nfloat)(presentationScale * (DefaultWidth + 2 * margin)),
                 Height = (nfloat)(presentationScale * (Theme.Current.DefaultListItemHeight * (cells.Count + 1) + 2 * margin)),
                 Length = (nfloat)(presentationScale * depth),
                 ChamferRadius = (nfloat)(presentationScale * 0.035)
             };
             if (targetIsNode) {
-                ru.FirstMaterial = Theme.Current.CreateOpaqueMaterial (UIColor.FromRGB (0.005f, 0.005f, 0.005f));
-                ru.FirstMaterial.Diffuse.ContentColor = UIColor.FromRGB (0.005f, 0.005f, 0.005f);
+                box.FirstMaterial = Theme.Current.CreateOpaqueMaterial (UIColor.FromRGB (0.005f, 0.005f, 0.005f));
+                box.FirstMaterial.Diffuse.ContentColor = UIColor.FromRGB (0.005f, 0.005f, 0.005f);
             } else {
-                ru.FirstMaterial = Theme.Current.Create3DUIAlwaysSeeThroughMaterial (UIColor.Gray, Theme.Current.PopupBackgroundColor, borderThickness);
+                box.FirstMaterial = Theme.Current.Create3DUIAlwaysSeeThroughMaterial (UIColor.Gray, Theme.Current.PopupBackgroundColor, borderThickness);
             }
-            ru.LengthSegmentCount = 5;
-            ru.WidthSegmentCount = 5;
-            ru.HeightSegmentCount = 5;
-            ru.ChamferSegmentCount = 10;
+            box.LengthSegmentCount = 5;
+            box.WidthSegmentCount = 5;
+            box.HeightSegmentCount = 5;
+            box.ChamferSegmentCount = 10;
 
-            ui.Geometry = ru;
+            ui.Geometry = box;
             // Moving the box forward by half its depth puts its back face at z = 0.
             ui.Transform = SCNMatrix4.Translate (0, 0, depth / 2);
 

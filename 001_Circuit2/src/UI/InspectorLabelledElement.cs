@@ -90,9 +90,9 @@ namespace Circuit2.UI
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected static void SetTextMaterial (SCNText ng, SCNMaterial material)
+        protected static void SetTextMaterial (SCNText text, SCNMaterial material)
         {
-            ng.FirstMaterial = material;
+            text.FirstMaterial = material;
             // A transparency of 1 keeps the text fully opaque. Reading and writing depth lets
             // other geometry hide the text correctly.
             material.Transparency = 1;

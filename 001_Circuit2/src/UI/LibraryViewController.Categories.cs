@@ -22,8 +22,8 @@ namespace Circuit2.UI
 			var p = SceneController.PointOnLevel(sceneView, point, 0);
 			if (instances == null || p == null)
 				return null;
-			var half = lastThumbSize * lastMmpp / 2;
-			return instances.FirstOrDefault((wat) => System.Math.Abs(wat.LayoutNode.Position.X - p.Value.X) <= half && System.Math.Abs(wat.LayoutNode.Position.Z - p.Value.Z) <= half);
+			var half = lastThumbSize * lastUnitsPerPoint / 2;
+			return instances.FirstOrDefault((instance) => System.Math.Abs(instance.LayoutNode.Position.X - p.Value.X) <= half && System.Math.Abs(instance.LayoutNode.Position.Z - p.Value.Z) <= half);
 		}
 
 		private partial class LibrarySceneView
@@ -31,7 +31,7 @@ namespace Circuit2.UI
 			/// <summary>
 			/// The scene view's background, in the workspace's colour.
 			/// </summary>
-			UIColor ue
+			UIColor WorkspaceBackground
 			{
 				get => BackgroundColor;
 				set => BackgroundColor = value;

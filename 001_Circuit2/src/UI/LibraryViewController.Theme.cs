@@ -15,7 +15,7 @@ namespace Circuit2.UI
 				base.TraitCollectionDidChange(previousTraitCollection);
 				// Re-read on every trait change, so the value follows the current
 				// Theme.Colors.Workspace.
-				ue = Theme.Colors.Workspace;
+				WorkspaceBackground = Theme.Colors.Workspace;
 			}
 		}
 	}

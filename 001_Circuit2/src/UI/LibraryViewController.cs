@@ -39,7 +39,7 @@ namespace Circuit2.UI
 
 		float lastThumbSize;
 		bool needsItemLayout;
-		float lastMmpp;
+		float lastUnitsPerPoint;
 		float topPadding;
 		float bottomPadding;
 
@@ -198,22 +198,22 @@ namespace Circuit2.UI
 				// nodes are detached later in LayoutItemsIfNeeded.
 				if (instances != null)
 				{
-					await instances.ForEachInArrayAsync((wat) => wat.Unload());
+					await instances.ForEachInArrayAsync((instance) => instance.Unload());
 				}
 
-				var matches = library.All.AsParallel().Where((wat) =>
+				var matches = library.All.AsParallel().Where((item) =>
 				{
 					var match = true;
 					if (searchText.Length > 0)
 					{
-						match = wat.Title.ToLower().Contains(searchText.ToLower());
+						match = item.Title.ToLower().Contains(searchText.ToLower());
 					}
 
 					if(match)
 					{
 						if (category != null)
 						{
-							match = wat.Category == category;
+							match = item.Category == category;
 						}
 					}
 
@@ -275,17 +275,17 @@ namespace Circuit2.UI
 			var rows = (int) Math.Ceiling(instances.Length / (double) columns);
 			// Scene units per screen point: screen scale divided by ElementSpacing. All layout Z
 			// values and camera positions below are in points times this factor.
-			var mmpp = (float) (UIScreen.MainScreen.Scale / Editor.Graphics.ElementSpacing);
+			var unitsPerPoint = (float) (UIScreen.MainScreen.Scale / Editor.Graphics.ElementSpacing);
 
 			// A change in thumbnail size drops every loaded element so each is rebuilt and
 			// re-centred at the new scale.
 			if(lastThumbSize != thumbSize)
 			{
-				await instances.ForEachInArrayAsync((wat) => wat.Unload());
+				await instances.ForEachInArrayAsync((instance) => instance.Unload());
 			}
 
 			lastThumbSize = thumbSize;
-			lastMmpp = mmpp;
+			lastUnitsPerPoint = unitsPerPoint;
 			var thumbDim = (nfloat) thumbSize;
 
 			BeginInvokeOnMainThread(() =>
@@ -293,25 +293,25 @@ namespace Circuit2.UI
 				var pos = default(CGPoint);
 				for (int i = 0; i < instances.Length; i++)
 				{
-					var wat = instances[i];
+					var instance = instances[i];
 
-					var item = wat.LibraryItem;
+					var item = instance.LibraryItem;
 					if (item == null) continue;
 
 					// LayoutZ is the row centre in scene units; UpdateElements compares it against
 					// the scrolled window to decide what to load.
-					wat.LayoutZ = mmpp * thumbDim * (pos.Y + 0.5f);
-					wat.DidLayout = false;
+					instance.LayoutZ = unitsPerPoint * thumbDim * (pos.Y + 0.5f);
+					instance.DidLayout = false;
 
-					wat.LayoutNode.Position = new SCNVector3((float) (mmpp * thumbDim * (pos.X + 0.5f)), 0, (float) wat.LayoutZ);
+					instance.LayoutNode.Position = new SCNVector3((float) (unitsPerPoint * thumbDim * (pos.X + 0.5f)), 0, (float) instance.LayoutZ);
 
 					// Title height is set to a tenth of a thumbnail, whatever point size the
 					// SCNText font has.
-					var titleScale = (float) (mmpp * thumbDim * 0.1f / ((SCNText) wat.TitleNode.Geometry).Font.PointSize);
-					wat.TitleNode.Position = new SCNVector3(0, 0, (float) (mmpp * thumbDim * 0.4f));
-					wat.TitleNode.Scale = new SCNVector3(titleScale, titleScale, titleScale);
+					var titleScale = (float) (unitsPerPoint * thumbDim * 0.1f / ((SCNText) instance.TitleNode.Geometry).Font.PointSize);
+					instance.TitleNode.Position = new SCNVector3(0, 0, (float) (unitsPerPoint * thumbDim * 0.4f));
+					instance.TitleNode.Scale = new SCNVector3(titleScale, titleScale, titleScale);
 
-					scene.RootNode.AddChildNode(wat.LayoutNode);
+					scene.RootNode.AddChildNode(instance.LayoutNode);
 
 					// Wrap to the next row after every `columns` items. Items skipped for a null
 					// LibraryItem do not advance the position.
@@ -343,8 +343,8 @@ namespace Circuit2.UI
 
 				// The window is widened by one thumbnail above and below, so rows just off screen
 				// load before they scroll in.
-				var visibleMinZ = lastMmpp * (scrollView.ContentOffset.Y - lastThumbSize);
-				var visibleMaxZ = lastMmpp * (scrollView.ContentOffset.Y + scrollView.Bounds.Height + lastThumbSize);
+				var visibleMinZ = lastUnitsPerPoint * (scrollView.ContentOffset.Y - lastThumbSize);
+				var visibleMaxZ = lastUnitsPerPoint * (scrollView.ContentOffset.Y + scrollView.Bounds.Height + lastThumbSize);
 
 				var isScrolling = scrollView.Dragging || scrollView.Decelerating;
 
@@ -375,11 +375,11 @@ namespace Circuit2.UI
 			var height = (float) scrollView.Bounds.Height;
 
 			// The orthographic scale is half the visible height, so one scene unit matches
-			// lastMmpp points and the camera view lines up with the scroll view.
-			pov.Camera.OrthographicScale = lastMmpp * height / 2;
+			// lastUnitsPerPoint points and the camera view lines up with the scroll view.
+			pov.Camera.OrthographicScale = lastUnitsPerPoint * height / 2;
 			// The camera sits above the centre of the visible strip and looks straight down,
 			// following ContentOffset.Y.
-			pov.Position = new SCNVector3(lastMmpp * width / 2, PreferredThumbnailSize * lastMmpp, lastMmpp * ((float) scrollView.ContentOffset.Y + height / 2));
+			pov.Position = new SCNVector3(lastUnitsPerPoint * width / 2, PreferredThumbnailSize * lastUnitsPerPoint, lastUnitsPerPoint * ((float) scrollView.ContentOffset.Y + height / 2));
 		}
 
 		async void LoadVisibleItems(double visibleMinZ, double visibleMaxZ, SCNNode pov, bool isScrolling)
@@ -398,9 +398,9 @@ namespace Circuit2.UI
 
 			// Loaded items that leave the window are unloaded, which keeps only nearby thumbnails
 			// in memory.
-			var hidden = instances.Where((wat) => visibleItems.Contains(wat) == false && wat.IsLoaded).ToArray();
-			await hidden.ForEachInArrayAsync((wat) => wat.Unload());
-			lastVisibleItems = visibleItems.Where((wat) => wat.LibraryItem != null).AsParallel().OrderBy((wat) => wat.LayoutZ).ToArray();
+			var hidden = instances.Where((instance) => visibleItems.Contains(instance) == false && instance.IsLoaded).ToArray();
+			await hidden.ForEachInArrayAsync((instance) => instance.Unload());
+			lastVisibleItems = visibleItems.Where((instance) => instance.LibraryItem != null).AsParallel().OrderBy((instance) => instance.LayoutZ).ToArray();
 		}
 
 		void LoadVisibleItem(bool isScrolling, Element.UpdateInfo updateInfo, ItemInstance inst)
@@ -463,7 +463,7 @@ namespace Circuit2.UI
 				return;
 
 			var vis = new HashSet<ItemInstance>(lastVisibleItems);
-			foreach (var inst in instances.Where((wat) => !vis.Contains(wat) && wat.IsLoaded))
+			foreach (var inst in instances.Where((instance) => !vis.Contains(instance) && instance.IsLoaded))
 			{
 				inst.Unload();
 			}

@@ -439,12 +439,12 @@ namespace Circuit2.Views
                 EditorViewController = this,
                 Debug = debug,
             };
-            var dog = new UI.SelectionDogView {
+            var selectionView = new UI.SelectionDogView {
                 SelectionHandView = selHand,
             };
-            View.AddSubview (dog);
+            View.AddSubview (selectionView);
 
-            dog.SceneController = sceneController;
+            selectionView.SceneController = sceneController;
             selHand.SceneController = sceneController;
 
             scene.PhysicsWorld.DidBeginContact += PhysicsWorld_DidBeginContact;
@@ -954,7 +954,7 @@ namespace Circuit2.Views
 
         double lastUpdateSkyTime = 0;
 
-        Stopwatch tsw;
+        Stopwatch updateStopwatch;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void AddPositionedElements (Elements.Element[] elements, SCNVector3 pos, Random rand)
@@ -979,7 +979,7 @@ namespace Circuit2.Views
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        void UpdateView (object sender, EventArgs ea)
+        void UpdateView (object sender, EventArgs e)
         {
             // Setting the scene view to null and back forces each manifest to rebind to the
             // current view.
@@ -989,7 +989,7 @@ namespace Circuit2.Views
                     sm2.SceneView = SceneView;
                 }
             }
-            var uainfo = ea as Elements.CircuitChangedEventArgs;
+            var uainfo = e as Elements.CircuitChangedEventArgs;
             // Moves do not redraw debug output or refocus; info changes redraw but do not refocus.
             if (uainfo != null && uainfo.Action != Elements.CircuitChangeAction.Move) {
                 debugView?.SetNeedsDisplay ();
@@ -1329,10 +1329,10 @@ namespace Circuit2.Views
             //
             // Update the scene
             //
-            tsw = tsw ?? new Stopwatch ();
-            tsw.Restart ();
+            updateStopwatch = updateStopwatch ?? new Stopwatch ();
+            updateStopwatch.Restart ();
             Circuit.Update (ref info);
-            double t = tsw.Elapsed.TotalSeconds;
+            double t = updateStopwatch.Elapsed.TotalSeconds;
             if (info.Console != null) info.Console.HighFrequencyUpdateTime = t;
         }
 
@@ -1795,8 +1795,8 @@ namespace Circuit2.Views
 
                     // An object element with a hit node keeps the inspector at least
                     // InspectorMinimumDistance away from the element's projected point.
-                    if (info is Elements.IObjectElement oe && oe.HitTestingNode != null) {
-                        var o = oe.HitTestingNode.WorldPosition;
+                    if (info is Elements.IObjectElement objectElement && objectElement.HitTestingNode != null) {
+                        var o = objectElement.HitTestingNode.WorldPosition;
                         var infoViewDragConstraint = new MinDistanceConstraint(vv, SceneView.ProjectPoint(o).ToCGPoint(), UI.Settings.InspectorMinimumDistance);
                         vv.AddConstraint(infoViewDragConstraint);
                         vv.Layer.SetValueForKey(new NSNumber(true), new NSString(Circuit2.UI.Settings.DragUpdateKey));

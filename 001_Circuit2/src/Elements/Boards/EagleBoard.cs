@@ -123,7 +123,7 @@ namespace Circuit2.Elements.Boards
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		void AddPackage3D(SCNNode gn, Instance e, CGPoint offset)
+		void AddPackage3D(SCNNode parent, Instance e, CGPoint offset)
 		{
 			var pi = new MaterialNodeInfo (e.Name)
 			           .WithGeo(new GeoPackages(e.Package.Name).NGeo)
@@ -133,7 +133,7 @@ namespace Circuit2.Elements.Boards
 			var node = Scene.New(pi.Id, Generator.BToM(pi));
 			node.RemoveFromParentNode();
 			node.CastsShadow = false;
-			gn.AddChildNode(node);
+			parent.AddChildNode(node);
 		}
 
 		static readonly UIFont fb = UIFont.FromName("Helvetica-Bold", 0.2f);
@@ -214,9 +214,9 @@ namespace Circuit2.Elements.Boards
 						{
 							return rectangle.Layer.Color;
 						}
-						else if (le is Circle ccc)
+						else if (le is Circle circle)
 						{
-							return ccc.Layer.Color;
+							return circle.Layer.Color;
 						}
 						else if (le is Text text)
 						{
@@ -228,7 +228,7 @@ namespace Circuit2.Elements.Boards
 					// is false, falls back to color 7.
 					return 7;
 				},
-				true, g, fb, 64f * wscale, null, false, spare: (gf) =>
+				true, g, fb, 64f * wscale, null, false, spare: (_) =>
 			{
 				// State saved here is restored in the second callback, so the text color and font
 				// set between them do not leak into later drawing.
@@ -243,7 +243,7 @@ namespace Circuit2.Elements.Boards
 						c.ShowTextAtPoint(z.X - info.topOffset.X, z.Y + info.topOffset.Y, z.Value.Replace ("\\", ""));
 					}
 				}
-			}, spare2: (gf) =>
+			}, spare2: (_) =>
 			{
 				c.RestoreState();
 			});

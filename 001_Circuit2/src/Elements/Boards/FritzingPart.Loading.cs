@@ -18,7 +18,7 @@ namespace Circuit2.Elements.Boards
         /// Shows the part read from its file in its colour.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void bjd()
+        private void ShowInColor()
         {
             UpdateColor();
         }
@@ -30,7 +30,7 @@ namespace Circuit2.Elements.Boards
         /// in that picture, or else in a row along the plate.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static LoadedBoard bjg(FileData file)
+        private static LoadedBoard LoadPart(FileData file)
         {
             var entries = new Dictionary<string, byte[]>();
             try

@@ -48,14 +48,14 @@ namespace Circuit2.Elements.Boards
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override void UpdateGeometry()
         {
-            bjd();
+            ShowInColor();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         static FritzingPart()
         {
-            // Holds up to 200 loaded boards; bjg runs only when a file is not already cached.
-            geometries = new Utilities.Cache<FileData, LoadedBoard>(bjg, 200);
+            // Holds up to 200 loaded boards; LoadPart runs only when a file is not already cached.
+            geometries = new Utilities.Cache<FileData, LoadedBoard>(LoadPart, 200);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -163,17 +163,17 @@ namespace Circuit2.Elements.Boards
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void ApplyWoodMaterial(ref SCNMaterial[] materials)
         {
-            var qc0 = materials[0].Diffuse;
-            qc0.Intensity = 1f;
-            qc0.Contents = UIImage.FromFile("wood/wood_diff.png");
-            var qc1 = materials[0].Roughness;
-            qc1.Intensity = 1f;
-            qc1.Contents = UIImage.FromFile("wood/wood_rough.png");
-            var qc2 = materials[0].Metalness;
-            qc2.Intensity = 1f;
-            qc2.Contents = UIImage.FromFile("wood/wood_metal.png");
-            var qc3 = materials[0].Transparent;
-            qc3.Contents = UIImage.FromFile("iot/vertex_semi.png");
+            var diffuse = materials[0].Diffuse;
+            diffuse.Intensity = 1f;
+            diffuse.Contents = UIImage.FromFile("wood/wood_diff.png");
+            var roughness = materials[0].Roughness;
+            roughness.Intensity = 1f;
+            roughness.Contents = UIImage.FromFile("wood/wood_rough.png");
+            var metalness = materials[0].Metalness;
+            metalness.Intensity = 1f;
+            metalness.Contents = UIImage.FromFile("wood/wood_metal.png");
+            var transparent = materials[0].Transparent;
+            transparent.Contents = UIImage.FromFile("iot/vertex_semi.png");
             // The normal map is offset by -1 in depth and repeated in both directions so it tiles
             // across the board.
             materials[0].Normal.ContentsTransform = SCNMatrix4.CreateTranslation(0, 0, -1);

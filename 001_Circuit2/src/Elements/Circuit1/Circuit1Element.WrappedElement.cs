@@ -24,7 +24,7 @@ namespace Circuit2.Elements.Circuit1
 
         protected readonly global::Circuit.CirSim CirSim = new global::Circuit.CirSim(new global::Circuit.NoCircuitRepo());
 
-        static readonly object GRAphicsLock = new object();
+        static readonly object GraphicsLock = new object();
 
         /// <summary>
         /// The element shown: it is in this element's own circuit, with a port for each of its posts.

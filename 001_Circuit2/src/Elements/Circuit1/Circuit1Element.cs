@@ -343,7 +343,7 @@ namespace Circuit2.Elements.Circuit1
                     // element just before it draws.
                     CirSim.ShowDots = true; // set showing dots to show current
                     CirSim.ShowVoltage = true; // set showing voltage
-                    lock (GRAphicsLock)
+                    lock (GraphicsLock)
                     {
                         // The symbol is drawn from its own top-left corner, less the padding.
                         var drawGraphics = new global::Circuit.PngGraphics((int)width, (int)height, 1);

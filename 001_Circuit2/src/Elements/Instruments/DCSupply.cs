@@ -23,11 +23,11 @@ namespace Circuit2.Elements.Instruments {
 		readonly ScreenLabel voltsValueLabel, currentValueLabel;
 
 		/// <summary>
-		/// The negative port on the left and the positive on the right, psep apart; the screen
+		/// The negative port on the left and the positive on the right, portSeparation apart; the screen
 		/// on the top shows the voltage over the current.
 		/// </summary>
 		public DCSupply() : base(new Descriptor(width, height, depth)) {
-			SetPorts(new[] { new Port(-psep / 2, 0, 0), new Port(psep / 2, 0, 0) });
+			SetPorts(new[] { new Port(-portSeparation / 2, 0, 0), new Port(portSeparation / 2, 0, 0) });
 			var screen = new Screen(0, 0, width, depth / 2);
 			voltsValueLabel = new ScreenLabel(screen, depth / 4, 0, 0, width, depth / 4, CATextLayerAlignmentMode.Right);
 			currentValueLabel = new ScreenLabel(screen, depth / 4, 0, depth / 4, width, depth / 4, CATextLayerAlignmentMode.Right);
@@ -67,7 +67,7 @@ namespace Circuit2.Elements.Instruments {
 		}
 
 		static readonly double
-			psep = depth + 5;
+			portSeparation = depth + 5;
 		static readonly Circuit2.Utilities.DynamicMaterialCache<int>
 			tops = new Circuit2.Utilities.DynamicMaterialCache<int>(DrawTopImage),
 			bottoms = new Circuit2.Utilities.DynamicMaterialCache<int>(DrawBottomImage);

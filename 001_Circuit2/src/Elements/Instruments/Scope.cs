@@ -19,7 +19,7 @@ namespace Circuit2.Elements.Instruments {
 		/// </summary>
 		const double InternalResistance = 1e8;
 
-		static readonly double screenWidth, screenHeight, width, topMargin, bottomMargin, height, depth, psep, channelWidth;
+		static readonly double screenWidth, screenHeight, width, topMargin, bottomMargin, height, depth, portSeparation, channelWidth;
 
 		/// <summary>
 		/// The screen is 21 tall and 0.84*21 = 17.64 wide. Width equals screenWidth, so both
@@ -33,7 +33,7 @@ namespace Circuit2.Elements.Instruments {
 			bottomMargin = width - screenWidth - topMargin;
 			height = screenHeight + topMargin + bottomMargin;
 			depth = screenWidth + 7;
-			psep = depth - 5;
+			portSeparation = depth - 5;
 			// Eight channel strips across 88% of the screen width: 0.88*17.64/8 ≈ 1.94 each.
 			channelWidth = .88*screenWidth/8;
 		}
@@ -78,7 +78,7 @@ namespace Circuit2.Elements.Instruments {
 		public CoreAudioPlayer OutputSignal { get; set; }
 
 		/// <summary>
-		/// Four channels, each a positive probe on the right and a negative on the left, psep
+		/// Four channels, each a positive probe on the right and a negative on the left, portSeparation
 		/// apart, a channel's strip apart along the depth; a screen for the traces, and two for the
 		/// readouts of the top and the bottom value.
 		/// </summary>
@@ -89,8 +89,8 @@ namespace Circuit2.Elements.Instruments {
 			var ports = new Port[2 * numChannels];
 			for (var i = 0; i < numChannels; i++) {
 				var z = (i - (numChannels - 1) / 2.0) * channelWidth;
-				ports[2 * i] = new Port(psep / 2, 0, z);
-				ports[2 * i + 1] = new Port(-psep / 2, 0, z);
+				ports[2 * i] = new Port(portSeparation / 2, 0, z);
+				ports[2 * i + 1] = new Port(-portSeparation / 2, 0, z);
 				channels[i] = new Channel(i + 1, ports[2 * i + 1], ports[2 * i]);
 				RgbFromIndex(i, out channels[i].Red, out channels[i].Green, out channels[i].Blue);
 			}

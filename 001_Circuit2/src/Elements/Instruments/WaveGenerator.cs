@@ -40,11 +40,11 @@ namespace Circuit2.Elements.Instruments {
 			phaseValueLabel;
 
 		/// <summary>
-		/// The output's negative port on the left and its positive on the right, psep apart; the
+		/// The output's negative port on the left and its positive on the right, portSeparation apart; the
 		/// screen shows a row a setting.
 		/// </summary>
 		public WaveGenerator() : base(new Descriptor(width, height, depth)) {
-			SetPorts(new[] { new Port(-psep / 2, 0, 0), new Port(psep / 2, 0, 0) });
+			SetPorts(new[] { new Port(-portSeparation / 2, 0, 0), new Port(portSeparation / 2, 0, 0) });
 			frequencyValueLabel = AddRow(0);
 			amplitudeValueLabel = AddRow(1);
 			offsetValueLabel = AddRow(2);
@@ -192,7 +192,7 @@ namespace Circuit2.Elements.Instruments {
 		protected override void DrawScreen(Screen screen, CGContext c) {
 			screen.Draw(UIColor.Red, c);
 		}
-		static readonly double psep = depth - 5;
+		static readonly double portSeparation = depth - 5;
 
 		/// <summary>
 		/// The key of the text layer the generator's drawings use.

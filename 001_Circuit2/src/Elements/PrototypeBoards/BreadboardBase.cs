@@ -196,8 +196,8 @@ namespace Circuit2.Elements.PrototypeBoards
       {
         // The first mainRails column pairs are power rails and take colours from the end of the
         // port list.
-        bool foo = j/2 < mainRails;
-        var color = foo ?
+        bool isMainRail = j/2 < mainRails;
+        var color = isMainRail ?
           StandardColors.GetSemanticColor(this, Ports.Count - (j+1)*numRows + i)
           :
           StandardColors.GetSemanticColor(this, numCols*numRows - 1 - i + (j/2 - mainRails)*numRows);
@@ -208,12 +208,12 @@ namespace Circuit2.Elements.PrototypeBoards
         var bevelLocation = PortLocation(Ports.Count - (j - 3)*numRows - i - 1);
         // The outer rail pair gets one extra strip and a right bevel; the inner pair gets one
         // toward the other side and a left bevel.
-        if (foo && j+1 == mainRails*2)
+        if (isMainRail && j+1 == mainRails*2)
         {
           AddBox(Point3D(i, 0, j - VPadding + 1.0), w*Global.mils, d, d, color);
           AddBevelGeometry(Bevel.Right, PortLocation(Ports.Count - 1 - i), color);
         }
-        else if (foo && j+3 == mainRails*2)
+        else if (isMainRail && j+3 == mainRails*2)
         {
           AddBox(Point3D(i, 0, j - VPadding - 1.0), w*Global.mils, d, d, color);
           AddBevelGeometry(Bevel.Left, PortLocation(Ports.Count - 1 - i - numRows), color);
