@@ -316,7 +316,7 @@ namespace Circuit2
 		/// <summary>
 		/// Adds a current flowing into net n in this step.
 		/// </summary>
-		public void AddJunctionCurrent2(int n, double current) => simulation.StampRightSide(n, current);
+		public void AddJunctionCurrent(int n, double current) => simulation.StampRightSide(n, current);
 
 		/// <summary>
 		/// Sets the current flowing into the net of the element's port in this step.

@@ -46,12 +46,12 @@ namespace Circuit2.Elements
 		/// <summary>
 		/// The point one unit out from p in the direction theta on the ground plane.
 		/// </summary>
-		static SCNVector3 make100 (SCNVector3 p, double theta) => p + new SCNVector3 ((float)Math.Cos (theta), 0, (float)Math.Sin (theta));
+		static SCNVector3 OneUnitOut (SCNVector3 p, double theta) => p + new SCNVector3 ((float)Math.Cos (theta), 0, (float)Math.Sin (theta));
 
 		/// <summary>
 		/// The squared distance between two points.
 		/// </summary>
-		static double Distance3d (SCNVector3 a, SCNVector3 b) => (a - b).LengthSquared;
+		static double DistanceSquared (SCNVector3 a, SCNVector3 b) => (a - b).LengthSquared;
 
 		/// <summary>
 		/// A hinge keeps its middle control point halfway between its ends.

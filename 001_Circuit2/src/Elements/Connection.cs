@@ -390,7 +390,7 @@ namespace Circuit2.Elements
 			var s0 = start.Element.PositionNode.Position;
 			// The start point is pushed out along the port normal. The curve then leaves the port
 			// along its facing direction, not from its centre.
-			var s1 = make100 (s0, start.Port.NormalTheta);
+			var s1 = OneUnitOut (s0, start.Port.NormalTheta);
 			var e0 = end.Element.PositionNode.Position;
 
 			// a1 cartesian coordinates
@@ -423,8 +423,8 @@ namespace Circuit2.Elements
 			// Update for dot geometry
 			if (ShouldShowDots) {
 				SCNVector3[] points = new [] { nodes [15].Position, nodes [16].Position };
-				// The square root of Distance3d is taken here.
-				totalLength = (float)Math.Sqrt (Distance3d (points [0], points [1]));
+				// The square root of DistanceSquared is taken here.
+				totalLength = (float)Math.Sqrt (DistanceSquared (points [0], points [1]));
 			}
 		}
 

@@ -26,7 +26,7 @@ namespace Circuit2.Elements
         /// <summary>
         /// An id that is the same for the same set of elements.
         /// </summary>
-        static Guid SetFlag(List<Element> elements)
+        static Guid HashIds(List<Element> elements)
         {
             var bytes = new byte[16];
             foreach (var id in elements.Select(e => e.ID).OrderBy(x => x))

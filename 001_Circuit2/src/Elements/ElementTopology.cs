@@ -74,7 +74,7 @@ namespace Circuit2.Elements
 			ComplexElements.AddRange(loneComplexes.Except(nophys));
 			// The flag set is the simple elements plus the complex ones that are not in nullSet,
 			// so a complex element caught by a null node adds nothing to the Id.
-			Id = SetFlag(SimpleElements.Union(ComplexElements.Where(c => !nullSet.Contains(c))).ToList()); // to hide any previously hidden wires
+			Id = HashIds(SimpleElements.Union(ComplexElements.Where(c => !nullSet.Contains(c))).ToList()); // to hide any previously hidden wires
 		}
     }
 }

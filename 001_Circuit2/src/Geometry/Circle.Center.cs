@@ -9,8 +9,8 @@ namespace Circuit2.Geometry
         public Vector2 Center => _center;
 
         /// <summary>
-        /// The height the outline is raised to over the centre: the circle's radius.
+        /// The circle's radius.
         /// </summary>
-        public double LocalZ => _radius;
+        public double Radius => _radius;
     }
 }

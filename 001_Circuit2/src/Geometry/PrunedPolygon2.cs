@@ -14,7 +14,7 @@ namespace Circuit2.Geometry
 
         /// <summary>
         /// Walks every fan and builds one joint per fan, placed at the fan's circle centre with its
-        /// LocalZ as height.
+        /// radius as height.
         /// </summary>
         public Mesh Mesh { get; }
 
@@ -33,7 +33,7 @@ namespace Circuit2.Geometry
             foreach (var fan in _fans)
             {
                 var j = new Joint(fan.Circle.Center);
-                j.Height = (float)fan.Circle.LocalZ;
+                j.Height = (float)fan.Circle.Radius;
 
                 // Add external points
                 foreach (var t in fan.CompleteTriangles)

@@ -49,7 +49,7 @@ namespace Circuit2.Geometry
                 var b = t.GetPoint((e + 1) % 3);
                 Circle = new Circle((a + b) / 2, (a - b).Length / 2);
                 var n = t.Neighbors[e];
-                if (n.IsFan || n.TriangleType != ConnectedTriangleType.Span || points.Any(p => (p - Circle.Center).Length > Circle.LocalZ * 1.0001))
+                if (n.IsFan || n.TriangleType != ConnectedTriangleType.Span || points.Any(p => (p - Circle.Center).Length > Circle.Radius * 1.0001))
                     break;
                 var back = Array.IndexOf(n.Neighbors, t);
                 points.Add(n.GetPoint((back + 2) % 3));

@@ -80,8 +80,8 @@ namespace Circuit2.Elements.Primitives
       {
         double geq = capacitance/lastTimeStep;
         // Equal and opposite junction currents on the two nodes keep net current at zero.
-        sim.Solver.AddJunctionCurrent2(nodes1, -v*geq);
-        sim.Solver.AddJunctionCurrent2(nodes0,  v*geq);
+        sim.Solver.AddJunctionCurrent(nodes1, -v*geq);
+        sim.Solver.AddJunctionCurrent(nodes0,  v*geq);
       }
     }
 
