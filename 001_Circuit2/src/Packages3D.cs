@@ -16,8 +16,7 @@ namespace Circuit2
         /// </summary>
         static readonly Lazy<ZipArchive> zip = new Lazy<ZipArchive>(() =>
         {
-            var z = new ZipArchive (Bundle.GetStream ("packages3d", 4), ZipArchiveMode.Read);
-            return z;
+            return new ZipArchive (Bundle.GetStream ("packages3d", 4), ZipArchiveMode.Read);
         });
     }
 }

@@ -11,9 +11,7 @@ namespace Circuit2.Geometry
         public Circle(Vector2 center, float radius)
         {
             _center = center;
-            // Adds to the field's default of zero, so after construction the radius equals the
-            // argument.
-            _radius += radius;
+            _radius = radius;
         }
 
         public void Draw(SCNMatrix4 basis, float width, SCNVector4 color)

@@ -236,8 +236,7 @@ namespace Circuit2.UI
 			/// </summary>
 			public double LocX {
 				get {
-					var locx = _owner._radius * Math.Cos (Angle);
-					return locx;
+					return _owner._radius * Math.Cos (Angle);
 				}
 			}
 
@@ -245,16 +244,14 @@ namespace Circuit2.UI
 				get {
 					// Always the non-negative root, so LocY lies on the lower half of the circle
 					// in view coordinates.
-					var locy = Math.Sqrt (_owner._radius*_owner._radius - LocX*LocX);
-					return locy;
+					return Math.Sqrt (_owner._radius*_owner._radius - LocX*LocX);
 				}
 			}
 
 			public double Mag {
 				get {
 					var n = Angle - Math.PI/2;
-					var mag = n/DA;
-					return mag;
+					return n/DA;
 				}
 			}
 
@@ -350,7 +347,7 @@ namespace Circuit2.UI
 			c.ClosePath ();
 			c.StrokePath ();
 
-			c.SetStrokeColor (UIColor.FromHSBA ((float)0.875f, (float)0.7f, (float)1.0f, (float)1.0f).CGColor);
+			c.SetStrokeColor (UIColor.FromHSBA (0.875f, 0.7f, 1.0f, 1.0f).CGColor);
 
 			path = new CGPath ();
 			path.AddArc (center.X, center.Y, radius, (nfloat)(0 + Math.PI / 2), (nfloat)(PI2 + Math.PI / 2), true);
@@ -358,7 +355,7 @@ namespace Circuit2.UI
 			c.ClosePath ();
 			c.StrokePath ();
 
-			c.SetStrokeColor (UIColor.FromHSBA ((float)0.875f, (float)0.6f, (float)1.0f, (float)1.0f).CGColor);
+			c.SetStrokeColor (UIColor.FromHSBA (0.875f, 0.6f, 1.0f, 1.0f).CGColor);
 
 			path = new CGPath ();
 			path.AddArc (center.X, center.Y, radius + 3, (nfloat)(0 + Math.PI / 2), (nfloat)(PI2 + Math.PI / 2), true);
@@ -409,7 +406,7 @@ namespace Circuit2.UI
 					var x4 = bounds.Width / 2 + (radius - tickColorWidth) * Math.Cos (PI2 - angle2 + Math.PI / 2);
 					var y4 = bounds.Height / 2 + (radius - tickColorWidth) * Math.Sin (PI2 - angle2 + Math.PI / 2);
 
-					c.SetStrokeColor ((UIColor.FromHSBA ((float)0.875f, (float)frac, (float)1.0f, (float)1.0f)).CGColor);
+					c.SetStrokeColor ((UIColor.FromHSBA (0.875f, (float)frac, 1.0f, 1.0f)).CGColor);
 
 					path = new CGPath ();
 					path.MoveToPoint (new CGPoint (x1, y1));
@@ -418,7 +415,7 @@ namespace Circuit2.UI
 					c.ClosePath ();
 					c.StrokePath ();
 
-					c.SetStrokeColor ((UIColor.FromHSBA ((float)0.875f, (float)frac, (float)1.0f, (float)1.0f)).CGColor);
+					c.SetStrokeColor ((UIColor.FromHSBA (0.875f, (float)frac, 1.0f, 1.0f)).CGColor);
 
 					path = new CGPath ();
 					path.MoveToPoint (new CGPoint (x3, y3));

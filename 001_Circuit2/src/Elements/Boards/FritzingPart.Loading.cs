@@ -57,7 +57,6 @@ namespace Circuit2.Elements.Boards
             var svg = entries.Where(e => image != "" && e.Key.EndsWith(image, StringComparison.OrdinalIgnoreCase)).Select(e => XDocument.Load(new MemoryStream(e.Value)).Root).FirstOrDefault();
 
             // The picture's size in millimetres, and millimetres per unit of its drawing.
-            const double mm = Global.mm;
             var width = Length(svg?.Attribute("width")?.Value) ?? 10;
             var height = Length(svg?.Attribute("height")?.Value) ?? 10;
             var box = svg?.Attribute("viewBox")?.Value.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
@@ -71,13 +70,13 @@ namespace Circuit2.Elements.Boards
                 var (x, y) = shape == null ? (width * (i + 1) / (connectors.Count + 1), height / 2) :
                     shape.Attribute("cx") != null ? (Get("cx") * scale, Get("cy") * scale) :
                     ((Get("x") + Get("width") / 2) * scale, (Get("y") + Get("height") / 2) * scale);
-                return new BoardPortDef(c.Name ?? c.Id, new SCNVector3((x - width / 2) * mm, 0.8 * mm, (y - height / 2) * mm));
+                return new BoardPortDef(c.Name ?? c.Id, new SCNVector3((x - width / 2) * Global.mm, 0.8 * Global.mm, (y - height / 2) * Global.mm));
             }).ToArray();
 
             var template = new SCNNode { Name = module.Title };
             for (var n = 0; n < PartsLibrary.Colors.Length; n++)
             {
-                var plate = SCNBox.Create(width * mm, 1.6 * mm, height * mm, 0);
+                var plate = SCNBox.Create(width * Global.mm, 1.6 * Global.mm, height * Global.mm, 0);
                 plate.FirstMaterial.Diffuse.Contents = PartsLibrary.Colors[n].ui;
                 template.AddChildNode(new SCNNode { Name = "Row" + n, Geometry = plate });
             }
