@@ -1166,7 +1166,7 @@ namespace Circuit
       double at = CrossGraphics.MathExUtil.atan2(p2.Y - p1.Y, p2.X - p1.X);
       int si;
       var cspc2 = dn * 0.48;
-      var thsq = hs * 3.5;
+      var strokeLength = hs * 3.5;
       CircuitPointD[] hsp1 = { new CircuitPointD(), new CircuitPointD(), new CircuitPointD(), new CircuitPointD(), new CircuitPointD() };
       CircuitPointD[] hsp2 = { new CircuitPointD(), new CircuitPointD(), new CircuitPointD(), new CircuitPointD(), new CircuitPointD() };
       interpPoint(p1, p2, out hsp1[0], 0, hs);
@@ -1222,8 +1222,8 @@ namespace Circuit
         {
           sina = Math.Sin(at);
           cosa = Math.Cos(at);
-          xc = CapSpeed(thsq * cosa, -3) + hsp2[si].X;
-          yc = CapSpeed(thsq * sina, -3) + hsp2[si].Y;
+          xc = CapSpeed(strokeLength * cosa, -3) + hsp2[si].X;
+          yc = CapSpeed(strokeLength * sina, -3) + hsp2[si].Y;
           drawThickLine(g, (float)xc, (float)yc, (float)hsp2[si].X, (float)hsp2[si].Y);
         }
         for (si = 0; si != 3; si += 2)
@@ -1233,8 +1233,8 @@ namespace Circuit
             // draw hs1-hs2
 
             {
-              xb = CapSpeed(thsq * cosa, -3);
-              yb = CapSpeed(thsq * sina, -3);
+              xb = CapSpeed(strokeLength * cosa, -3);
+              yb = CapSpeed(strokeLength * sina, -3);
               xa = -Circuit.shapeSpeed * yb;
               ya = Circuit.shapeSpeed * xb;
               xb *= 1.4;

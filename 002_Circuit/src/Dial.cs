@@ -226,16 +226,16 @@ namespace Circuit
 				if (_dragging) {
 					EndEditing ();
 				} else {
-					var mad = _lastDialValue.Angle - Math.Atan2 (dy, dx);
+					var angleGap = _lastDialValue.Angle - Math.Atan2 (dy, dx);
 					var alpha = 10;
 					// The angle gap is moved into [0,2π); a gap of under a quarter turn whose
 					// Gaussian weight is above 0.85 snaps to zero.
-					for (mad = mad % (2 * Math.PI); mad < 0; mad += 2 * Math.PI) {
-						if (mad < Math.PI * 0.5 && Math.Exp (-alpha / 2 * mad * mad) > 0.85) {
-							mad = 0;
+					for (angleGap = angleGap % (2 * Math.PI); angleGap < 0; angleGap += 2 * Math.PI) {
+						if (angleGap < Math.PI * 0.5 && Math.Exp (-alpha / 2 * angleGap * angleGap) > 0.85) {
+							angleGap = 0;
 						}
 					}
-					_lastDialValue.Angle -= mad;
+					_lastDialValue.Angle -= angleGap;
 					BeginEditing ();
 				}
 			}

@@ -24,7 +24,7 @@ namespace Circuit
         /// <summary>
         /// The random context of the subcircuit being imported, if it has one.
         /// </summary>
-        public static RandomContext ranc;
+        public static RandomContext randomContext;
     }
 
     public static class TextExtensions

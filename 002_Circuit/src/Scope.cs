@@ -387,11 +387,11 @@ namespace Circuit
                     var a = Math.Abs(Math.Atan2(t1.Y, t1.X));
 
                     // This is a 10° tolerance, in radians.
-                    const double wob = (Math.PI / 180.0) * 10.0;
+                    const double tolerance = (Math.PI / 180.0) * 10.0;
 
                     // Scaling happens only when the finger line is more than 10° away from
                     // horizontal in either direction. Nearly horizontal pinches are ignored.
-                    if (a > wob && a < Math.PI - wob) {
+                    if (a > tolerance && a < Math.PI - tolerance) {
                         // The ratio of the lifted finger's travel to the original finger
                         // separation is used as the zoom factor. If the two fingers start at the
                         // same point, d0 is zero.

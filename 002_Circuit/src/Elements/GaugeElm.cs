@@ -219,10 +219,10 @@ namespace Circuit.Elements {
             g.StrokeColor = (power);
             g.DrawRect(rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
             setPowerColor(g, false);
-            if (!boldFonts.TryGetValue(Circuit.powerBrightness, out var fth))
-                boldFonts[Circuit.powerBrightness] = fth = new Font("System", 12);
+            if (!boldFonts.TryGetValue(Circuit.powerBrightness, out var boldFont))
+                boldFonts[Circuit.powerBrightness] = boldFont = new Font("System", 12);
 
-            g.SetFont(fth);
+            g.SetFont(boldFont);
 
             double num3;
             switch (measure) {

@@ -137,7 +137,7 @@ namespace Circuit.Elements
 						var seed = seedParts[1];
 						dump = dump.SubstringUntilNext("%randomseed").Trim();
 						randomContext = new RandomContext(seed, dump);
-						ElementImportUtilities.ranc = randomContext;
+						ElementImportUtilities.randomContext = randomContext;
 						circuitDump = randomContext.dump;
 					}
 				Circuit.Dumps.Add(_circuitPath, circuitDump);
@@ -146,7 +146,7 @@ namespace Circuit.Elements
 				var simulationManager = Circuit;
 				simulationManager.Dumps.LastDump = circuitDump.Text;
 				if (randomContext != null)
-					ElementImportUtilities.ranc = randomContext;
+					ElementImportUtilities.randomContext = randomContext;
 				else if (!string.IsNullOrWhiteSpace(importResult.ErrorMessage))
 				{
 					// On an import error the alert shows, the path is taken from the dump, and the

@@ -17,7 +17,7 @@ namespace Circuit.Elements
 		protected int position;
 		protected int posCount;
 
-		CircuitPoint sps, sps2, mp1, mp2;
+		CircuitPoint leverTip, leverTip2, mp1, mp2;
 		protected const int ContactRadius = 8;
 
 		int _interactionStartPosition;
@@ -81,10 +81,10 @@ namespace Circuit.Elements
 			if (position == 1)
 				l = 0;
 			calcLeads(32);
-			sps = new CircuitPoint();
-			sps2 = new CircuitPoint();
-			interpPoint(lead1, lead2, sps, 0.5, l);
-			interpPoint(lead1, lead2, sps2, 0.5, l - 0.2);
+			leverTip = new CircuitPoint();
+			leverTip2 = new CircuitPoint();
+			interpPoint(lead1, lead2, leverTip, 0.5, l);
+			interpPoint(lead1, lead2, leverTip2, 0.5, l - 0.2);
 			mp1 = new CircuitPoint();
 			mp2 = new CircuitPoint();
 			interpPoint(lead1, lead2, mp1, 0.5, 0.4);
@@ -109,11 +109,11 @@ namespace Circuit.Elements
 
 			if (curcount != 0 || Circuit.SimIsRunning)
 			{
-				sps = position == 0 ? PostPosition[1] : PostPosition[0];
+				leverTip = position == 0 ? PostPosition[1] : PostPosition[0];
 				var l = curcount;
 				if (position == 0)
 					l = -1.0*l;
-				drawDots(g, sps, sps2, l);
+				drawDots(g, leverTip, leverTip2, l);
 				drawDots(g, _plates[position], _plates[1], l);
 			}
 
@@ -138,7 +138,7 @@ namespace Circuit.Elements
 		protected void DrawSwitch(IGraphics g)
 		{
 			g.Color = CirSim.whiteColor;
-			g.DrawLine(lead1, position == 0 ? lead2 : sps);
+			g.DrawLine(lead1, position == 0 ? lead2 : leverTip);
 		}
 
 		public override bool UserInteractionEnabled => IsMomentary;

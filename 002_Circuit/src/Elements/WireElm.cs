@@ -20,7 +20,7 @@ namespace Circuit.Elements  {
         const float maxThickness = 10f;
         const float wireThickness = 1.5f;
         float thickness;
-        bool amj;
+        bool autoRouted;
 
         public double ColorR { get { return colorR; } }
         public double ColorG { get { return colorG; } }
@@ -31,7 +31,7 @@ namespace Circuit.Elements  {
         }
 
         public bool IsAutoRouted {
-            set { amj = value; }
+            set { autoRouted = value; }
         }
 
         public WireElm(CirSim sim, int xa, int ya, int xb, int yb, int f, StringTokenizer st) : base(sim, xa, ya, xb, yb, f)
@@ -109,7 +109,7 @@ namespace Circuit.Elements  {
 
         public override bool IsPolarityReversible {
             get {
-                return amj;
+                return autoRouted;
             }
         }
 
@@ -181,7 +181,7 @@ namespace Circuit.Elements  {
             arr[4] = Strings.Localizer.LocalizeAndFormatUnit("V = @1 V", getVoltageText(volts[0])); 
         }
 
-        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Show current", amj));
+        public override IEnumerable<EditInfo> EditInfos => Numbered(new EditInfo("Show current", autoRouted));
 
         /// <summary>
         /// Only slot 0 is editable. It sets auto-routing, which also makes the wire's polarity
@@ -189,7 +189,7 @@ namespace Circuit.Elements  {
         /// </summary>
         public override void setEditValue(int n, EditInfo ei) {
             if (n == 0)
-                amj = ei.checkbox.Checked;
+                autoRouted = ei.checkbox.Checked;
         }
 	}
 }
