@@ -143,8 +143,6 @@ namespace Circuit.Elements
 				Circuit.Dumps.Add(_circuitPath, circuitDump);
 				Circuit.Dumps.LastDump = circuitDump.Text;
 				var importResult = Circuit.ImportCircuit(circuitDump, false, true);
-				var simulationManager = Circuit;
-				simulationManager.Dumps.LastDump = circuitDump.Text;
 				if (randomContext != null)
 					ElementImportUtilities.randomContext = randomContext;
 				else if (!string.IsNullOrWhiteSpace(importResult.ErrorMessage))
