@@ -179,17 +179,17 @@ namespace Circuit.Elements {
             // on the midpoint the length is zero and the scale divides by zero.
             var n = (point1 - p12) * ((double)num / (point1 - p12).length());
             var n2 = (point2 - p12) * ((double)num / (point2 - p12).length());
-            const int num3 = 12;
+            const int faceHalfSize = 12;
             // Outer leads reach 16/12 of the inner lead length, leaving room for the 12-unit face.
-            var n3 = n * ((num3 + 4.0) / num3);
-            var n4 = n2 * ((num3 + 4.0) / num3);
+            var n3 = n * ((faceHalfSize + 4.0) / faceHalfSize);
+            var n4 = n2 * ((faceHalfSize + 4.0) / faceHalfSize);
 
             lead1 = p12 + n;
             lead2 = p12 + n2;
 
             lead1o = p12 + n3;
             lead2o = p12 + n4;
-            var n5 = new CircuitPoint((p12 - new CircuitPoint(num2, num)) * ((num3 + 4.0) / num3));
+            var n5 = new CircuitPoint((p12 - new CircuitPoint(num2, num)) * ((faceHalfSize + 4.0) / faceHalfSize));
 
             p12 = p12.Translate(new CircuitPoint(num2, num));
             updateDotCount();
@@ -198,7 +198,7 @@ namespace Circuit.Elements {
             adjustBbox(p12 + n5, p12 + n5);
             adjustBbox(-2, -2, 2, 2);
             // Square face of half-size 12 plus a 2-unit margin around the centre.
-            goodBox = new System.Drawing.Rectangle((int)(p12.X - num3 - 2.0), (int)(p12.Y - num3 - 2.0), 2 * num3 + 4, 2 * num3 + 4);
+            goodBox = new System.Drawing.Rectangle((int)(p12.X - faceHalfSize - 2.0), (int)(p12.Y - faceHalfSize - 2.0), 2 * faceHalfSize + 4, 2 * faceHalfSize + 4);
         }
 
         protected override void draw(IGraphics g) {
@@ -224,7 +224,7 @@ namespace Circuit.Elements {
 
             g.SetFont(boldFont);
 
-            double num3;
+            double reading;
             switch (measure) {
                 case Measure.DiffVoltage:
                     // Only the absolute difference is shown; the sign of the voltage is dropped.
@@ -234,13 +234,13 @@ namespace Circuit.Elements {
                     }
                     break;
                 case Measure.Current:
-                    num3 = Math.Abs(current);
+                    reading = Math.Abs(current);
                     if (style == DISP_BAR) {
                         // Direction of the bar depends on orientation and on which end is higher.
                         var flag = IsVertical ^ point1.Y < point2.Y;
                         g.LineWidth = (1.0);
-                        var num4 = CircuitRenderer.convertLevelToColorValue(-20.0, 40.0);
-                        var lightBlue = CircuitRenderer.WrongWayColor.alpha((int)num4);
+                        var barAlpha = CircuitRenderer.convertLevelToColorValue(-20.0, 40.0);
+                        var lightBlue = CircuitRenderer.WrongWayColor.alpha((int)barAlpha);
                         var n = new CircuitPoint(-num, num);
                         var n2 = IsVertical ? new CircuitPoint(-num * 0.5, num * 0.5) : new CircuitPoint(num * 0.5, num * 0.5);
                         CircuitPoint forward, reverse;
@@ -253,7 +253,7 @@ namespace Circuit.Elements {
                         }
 
                         // Brightness is driven by twice the absolute current.
-                        drawBar(g, forward, reverse, lightBlue, (float)num3 * 2f);
+                        drawBar(g, forward, reverse, lightBlue, (float)reading * 2f);
                     } else {
                         g.SetColor(power);
                         if (Circuit.ShowValues) {
@@ -271,8 +271,8 @@ namespace Circuit.Elements {
                     if (volts[0] < 0.0 || volts[1] < 0.0) {
                         CircuitPoint p3;
                         CircuitPoint p4;
-                        var flag2 = isRightOrBottomPost(0);
-                        if (IsHorizontal ^ flag2) {
+                        var post0RightOrBottom = isRightOrBottomPost(0);
+                        if (IsHorizontal ^ post0RightOrBottom) {
                             p3 = lead1o;
                             p4 = lead2o;
                         } else {
@@ -280,18 +280,18 @@ namespace Circuit.Elements {
                             p4 = lead1o;
                         }
 
-                        var num6 = Math.Abs(volts[0] - volts[1]);
-                        var num7 = (volts[0] >= 0.0) ? CircuitRenderer.convertLevelToColorValue(-20.0, 16.0) : num;
+                        var voltageDifference = Math.Abs(volts[0] - volts[1]);
+                        var negativeAlpha = (volts[0] >= 0.0) ? CircuitRenderer.convertLevelToColorValue(-20.0, 16.0) : num;
                         var v = CircuitRenderer.TransitionColor(new Color(255, 255, 255, (int)num), new Color());
-                        drawHalf(g, p3, p4,  CircuitRenderer.NegativeColor.alpha((int)num7), v);
+                        drawHalf(g, p3, p4,  CircuitRenderer.NegativeColor.alpha((int)negativeAlpha), v);
 
-                        var num8 = (volts[1] >= 0.0) ? CircuitRenderer.convertLevelToColorValue(-20.0, 16.0) : num;
+                        var positiveAlpha = (volts[1] >= 0.0) ? CircuitRenderer.convertLevelToColorValue(-20.0, 16.0) : num;
                         v = CircuitRenderer.TransitionColor(new Color(), new Color(255, 255, 255, (int)num));
 
-                        drawHalf(g, p4, p3, CircuitRenderer.PositiveColor.alpha((int)num8), v);
+                        drawHalf(g, p4, p3, CircuitRenderer.PositiveColor.alpha((int)positiveAlpha), v);
 
                         if (volts[0] < 0.0 && volts[1] < 0.0) {
-                            var text = "-" + getVoltageText(num6);
+                            var text = "-" + getVoltageText(voltageDifference);
                             if (IsVertical) {
                                 g.DrawLeftText(text, labelX, labelY);
                                 break;
@@ -299,12 +299,12 @@ namespace Circuit.Elements {
                             g.DrawCenterText(text, labelX, labelY - 8.0);
                             break;
                         } else {
-                            var text2 = getVoltageText(num6);
+                            var voltageText = getVoltageText(voltageDifference);
                             if (IsVertical) {
-                                g.DrawLeftText(text2, labelX, labelY);
+                                g.DrawLeftText(voltageText, labelX, labelY);
                                 break;
                             }
-                            g.DrawCenterText(text2, labelX, labelY - 8.0);
+                            g.DrawCenterText(voltageText, labelX, labelY - 8.0);
                             break;
                         }
                     }
@@ -321,22 +321,22 @@ namespace Circuit.Elements {
                     g.DrawLine(p5, p7);
                     // Both terminals at or below zero fade the middle and end segments instead of
                     // using the positive colour.
-                    var flag3 = volts[0] <= 0.0 && volts[1] <= 0.0;
-                    v2 = CircuitRenderer.TransitionColor(CircuitRenderer.PositiveColor.alpha((int)num9), flag3 ? new Color() : CircuitRenderer.PositiveColor.alpha((int)num));
+                    var bothNonPositive = volts[0] <= 0.0 && volts[1] <= 0.0;
+                    v2 = CircuitRenderer.TransitionColor(CircuitRenderer.PositiveColor.alpha((int)num9), bothNonPositive ? new Color() : CircuitRenderer.PositiveColor.alpha((int)num));
                     g.SetColor(v2.color);
                     g.DrawLine(p7, p8);
-                    v2 = CircuitRenderer.TransitionColor(flag3 ? new Color() : CircuitRenderer.PositiveColor.alpha((int)num), CircuitRenderer.PositiveColor.alpha((int)num));
+                    v2 = CircuitRenderer.TransitionColor(bothNonPositive ? new Color() : CircuitRenderer.PositiveColor.alpha((int)num), CircuitRenderer.PositiveColor.alpha((int)num));
                     g.SetColor(v2.color);
                     g.DrawLine(p8, p6);
                     g.SetColor(power);
                     if (Circuit.ShowValues) {
-                        var text3 = getVoltageText(Math.Abs(volts[0] - volts[1]));
+                        var voltageText = getVoltageText(Math.Abs(volts[0] - volts[1]));
                         if (IsVertical) {
-                            g.DrawLeftText(text3, labelX, labelY);
+                            g.DrawLeftText(voltageText, labelX, labelY);
                             break;
                         }
 
-                        g.DrawCenterText(text3, labelX, labelY - 8.0);
+                        g.DrawCenterText(voltageText, labelX, labelY - 8.0);
                         break;
                     }
                     break;
@@ -345,28 +345,28 @@ namespace Circuit.Elements {
                     switch (style) {
                         case DISP_VALUE: {
                             var value = tryEvaluateCustomExpression();
-                            var text4 = getUnitText(value, "");
+                            var valueText = getUnitText(value, "");
                             if (IsVertical)
-                                g.DrawLeftText(text4, labelX, labelY);
+                                g.DrawLeftText(valueText, labelX, labelY);
                             else
-                                g.DrawCenterText(text4, labelX, labelY - 8.0);
+                                g.DrawCenterText(valueText, labelX, labelY - 8.0);
                             break;
                         }
                         case DISP_BAR: {
-                            num3 = tryEvaluateCustomExpression();
+                            reading = tryEvaluateCustomExpression();
                             // Values within 1E-8 of zero are treated as zero so the bar does not
                             // flicker around it.
-                            num3 = (Math.Abs(num3) < 1E-8) ? 0.0 : num3;
-                            var flag4 = IsVertical ^ point1.Y < point2.Y;
-                            if (num3 > 0.0)
-                                flag4 = !flag4;
+                            reading = (Math.Abs(reading) < 1E-8) ? 0.0 : reading;
+                            var fromLead2 = IsVertical ^ point1.Y < point2.Y;
+                            if (reading > 0.0)
+                                fromLead2 = !fromLead2;
                             g.LineWidth = 1.0;
-                            var num4 = num3 > 0.0 ? CircuitRenderer.convertLevelToColorValue(-20.0, 40.0) : CircuitRenderer.convertLevelToColorValue(-20.0, 20.0);
-                            var lightBlue = CircuitRenderer.WrongWayColor.alpha((int)num4);
+                            var barAlpha = reading > 0.0 ? CircuitRenderer.convertLevelToColorValue(-20.0, 40.0) : CircuitRenderer.convertLevelToColorValue(-20.0, 20.0);
+                            var lightBlue = CircuitRenderer.WrongWayColor.alpha((int)barAlpha);
                             var n = new CircuitPoint(-num, num);
                             var n2 = IsVertical ? new CircuitPoint(num * 0.3, -num * 0.3) : new CircuitPoint(-num * 0.3, -num * 0.3);
                             CircuitPoint forward2, reverse2;
-                            if (flag4) {
+                            if (fromLead2) {
                                 forward2 = lead2o + n;
                                 reverse2 = lead1o + n2;
                             } else {
@@ -376,21 +376,21 @@ namespace Circuit.Elements {
 
                             // Brightness scales by the full-scale setting; a full-scale value of
                             // zero divides by zero.
-                            drawBar(g, forward2, reverse2, lightBlue, (float)Math.Abs(num3 / fullScale));
+                            drawBar(g, forward2, reverse2, lightBlue, (float)Math.Abs(reading / fullScale));
                             break;
                         }
                         case DISP_VOLTAGE: {
-                            var num10 = tryEvaluateCustomExpression();
-                            var flag5 = IsHorizontal ^ point1.Y < point2.Y;
-                            if (num10 > 0.0)
-                                flag5 = !flag5;
-                            var num11 = Math.Abs(num10);
+                            var expressionValue = tryEvaluateCustomExpression();
+                            var fromLead2 = IsHorizontal ^ point1.Y < point2.Y;
+                            if (expressionValue > 0.0)
+                                fromLead2 = !fromLead2;
+                            var magnitude = Math.Abs(expressionValue);
                             // Magnitudes under 1E-4 count as zero and larger ones are capped at
                             // full scale.
-                            num11 = (num11 < 1E-4) ? 0.0 : num11;
-                            num11 = (num11 < fullScale) ? num11 : fullScale;
-                            var p9 = flag5 ? lead2o : lead1o;
-                            var p10 = flag5 ? lead1o : lead2o;
+                            magnitude = (magnitude < 1E-4) ? 0.0 : magnitude;
+                            magnitude = (magnitude < fullScale) ? magnitude : fullScale;
+                            var p9 = fromLead2 ? lead2o : lead1o;
+                            var p10 = fromLead2 ? lead1o : lead2o;
                             var p11 = p9 + (p10 - p9) * 0.55;
                             var p12 = p9 + (p10 - p9) * 0.45;
                             var v3 = CircuitRenderer.TransitionColor(new Color(255, 255, 255, (int)num), new Color());
@@ -398,14 +398,14 @@ namespace Circuit.Elements {
                             g.DrawLine(p9, p11);
                             // Below full scale, brightness is linear in the fraction of full
                             // scale; at half scale the level is 5.
-                            num = ((num11 >= fullScale) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 55.0 * (num11 / fullScale - 0.5) + 5.0));
-                            num = ((num10 >= 0.0) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 40.0));
-                            v3 = CircuitRenderer.TransitionColor(num10 > 0.0 ? CircuitRenderer.PositiveColor.alpha((int)num) : CircuitRenderer.NegativeColor.alpha((int)num), new Color(255, 255, 255, 32));
+                            num = ((magnitude >= fullScale) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 55.0 * (magnitude / fullScale - 0.5) + 5.0));
+                            num = ((expressionValue >= 0.0) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 40.0));
+                            v3 = CircuitRenderer.TransitionColor(expressionValue > 0.0 ? CircuitRenderer.PositiveColor.alpha((int)num) : CircuitRenderer.NegativeColor.alpha((int)num), new Color(255, 255, 255, 32));
                             g.SetColor(v3.color);
                             g.DrawLine(p11, p12);
-                            num11 = (Math.Abs(num10) < 1E-4) ? 0.0 : Math.Abs(num10);
-                            num = ((num11 >= fullScale) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 55.0 * (num11 / fullScale - 0.5) + 5.0));
-                            v3 = CircuitRenderer.TransitionColor((num10 > 0.0) ? CircuitRenderer.PositiveColor.alpha((int)num) : CircuitRenderer.NegativeColor.alpha((int)num), new Color(255, 255, 255, 32));
+                            magnitude = (Math.Abs(expressionValue) < 1E-4) ? 0.0 : Math.Abs(expressionValue);
+                            num = ((magnitude >= fullScale) ? num : CircuitRenderer.convertLevelToColorValue(-20.0, 55.0 * (magnitude / fullScale - 0.5) + 5.0));
+                            v3 = CircuitRenderer.TransitionColor((expressionValue > 0.0) ? CircuitRenderer.PositiveColor.alpha((int)num) : CircuitRenderer.NegativeColor.alpha((int)num), new Color(255, 255, 255, 32));
                             g.SetColor(v3.color);
                             g.DrawLine(p12, p10);
                             break;
