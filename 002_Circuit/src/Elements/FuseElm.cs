@@ -109,22 +109,22 @@ namespace Circuit.Elements {
             // draw zigzag
             adjustLeadVoltage(0);
             const double FUSE_ARC_RATIO = 1.6;
-            var num2 = midPoint - 4.0 * hs / l;
-            var num3 = midPoint + 4.0 * hs / l;
+            var zigzagStart = midPoint - 4.0 * hs / l;
+            var zigzagEnd = midPoint + 4.0 * hs / l;
             var dpar2 = p2.Clone().rotate90().divide(l);
             if (CircuitRenderer.DrawAsPoints)
                 g.DrawLine(p1, p2);
-            g.DrawLine(p1, p1.interpolate(num2, 1));
+            g.DrawLine(p1, p1.interpolate(zigzagStart, 1));
             for (var i = 1; i <= 16; i++) {
                 // Each step moves the zigzag point in from the midpoint by FUSE_ARC_RATIO*8 steps;
                 // with ratio 1.6 the divisor is 11.8.
-                var midPoint2 = Interpolate(midPoint + (num2 - midPoint) * (FUSE_ARC_RATIO * 8 - i) / (FUSE_ARC_RATIO * 8 - 1));
-                p2 = p1.interpolate(num2, 1).add(dpar2.multiply(hs * FUSE_ARC_RATIO * (0.5 - (i % 2))));
-                g.DrawLine(p1.interpolate(num2, 1), midPoint2);
+                var midPoint2 = Interpolate(midPoint + (zigzagStart - midPoint) * (FUSE_ARC_RATIO * 8 - i) / (FUSE_ARC_RATIO * 8 - 1));
+                p2 = p1.interpolate(zigzagStart, 1).add(dpar2.multiply(hs * FUSE_ARC_RATIO * (0.5 - (i % 2))));
+                g.DrawLine(p1.interpolate(zigzagStart, 1), midPoint2);
                 p1 = midPoint2;
             }
-            g.DrawLine(p2, p1.interpolate(num3, 1));
-            g.DrawLine(p1.interpolate(num3, 1), p2);
+            g.DrawLine(p2, p1.interpolate(zigzagEnd, 1));
+            g.DrawLine(p1.interpolate(zigzagEnd, 1), p2);
         }
 
         public override void calculateCurrent() {

@@ -69,8 +69,8 @@ namespace Circuit.Elements {
                 var i = 0;
                 var k = 6; // outputs are pins 6 and 9
                 for (var l = 0; l < 2; l++) {
-                    var flag2 = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State;
-                    pins[k].State = (!flag2);
+                    var anyHigh = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State;
+                    pins[k].State = (!anyHigh);
                     i += 3;
                     k += 3;
                 }
@@ -99,8 +99,8 @@ namespace Circuit.Elements {
                 var i = 0;
                 var k = 2; // gate l writes 3l+2
                 for (var l = 0; l < 4; l++) {
-                    var flag2 = pins[i].State || pins[(i + 1)].State;
-                    pins[k].State = (!flag2);
+                    var anyHigh = pins[i].State || pins[(i + 1)].State;
+                    pins[k].State = (!anyHigh);
                     i += 3;
                     k += 3;
                 }
@@ -136,8 +136,8 @@ namespace Circuit.Elements {
                 var i = 0;
                 var k = 4; // outputs are pins 4 and 9
                 for (var l = 0; l < 2; l++) {
-                    var flag2 = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State || pins[(i + 3)].State;
-                    pins[k].State = (!flag2);
+                    var anyHigh = pins[i].State || pins[(i + 1)].State || pins[(i + 2)].State || pins[(i + 3)].State;
+                    pins[k].State = (!anyHigh);
                     i += 5;
                     k += 5;
                 }
@@ -166,8 +166,8 @@ namespace Circuit.Elements {
                 var i = 0;
                 var k = 2; // gate l writes 3l+2
                 for (var l = 0; l < 4; l++) {
-                    var flag2 = pins[i].State && pins[(i + 1)].State;
-                    pins[k].State = (!flag2);
+                    var allHigh = pins[i].State && pins[(i + 1)].State;
+                    pins[k].State = (!allHigh);
                     i += 3;
                     k += 3;
                 }
@@ -249,25 +249,25 @@ namespace Circuit.Elements {
             }
 
             /// <summary>
-            /// num is 0-3 from pins 9 and 10; num2 is 4-7 from pins 11 and 12. Example: pin 11
-            /// high, pin 12 low gives num2 = 6.
+            /// lowChannel is 0-3 from pins 9 and 10; highChannel is 4-7 from pins 11 and 12. Example: pin 11
+            /// high, pin 12 low gives highChannel = 6.
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
-                var num = 0;
+                var lowChannel = 0;
                 if (pins[9].State)
-                    num++;
+                    lowChannel++;
                 if (pins[10].State)
-                    num += 2;
-                int num2;
+                    lowChannel += 2;
+                int highChannel;
                 if (pins[11].State) {
                     if (pins[12].State)
-                        num2 = 7;
+                        highChannel = 7;
                     else
-                        num2 = 6;
+                        highChannel = 6;
                 } else if (pins[12].State)
-                    num2 = 5;
+                    highChannel = 5;
                 else
-                    num2 = 4;
+                    highChannel = 4;
                 // Forget the previous channel before every step so SetConnected does not skip a
                 // reselection.
                 state = int.MaxValue;
@@ -279,8 +279,8 @@ namespace Circuit.Elements {
                         pins[j].State = (true);
                     return;
                 }
-                SetConnected(num, 15, pins);
-                SetConnected(num2, 2, pins);
+                SetConnected(lowChannel, 15, pins);
+                SetConnected(highChannel, 2, pins);
                 // If neither call connected a channel, fall back to the first of pins 3-10 that is
                 // high, without copying to an index pin.
                 if (state == 2147483647)

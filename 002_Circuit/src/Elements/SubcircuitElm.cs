@@ -423,11 +423,11 @@ namespace Circuit.Elements
 				for (var i = 0; i < _elements.Count; i++)
 				{
 					var ce = _elements[i];
-					var arr2 = new string[10];
+					var elementInfo = new string[10];
 					for (var i2 = 0; i2 < noStrings.Length; i2++)
-						arr2 [i2] = noStrings[i2];
-					ce.getInfo(arr2);
-					var text = arr2[0];
+						elementInfo [i2] = noStrings[i2];
+					ce.getInfo(elementInfo);
+					var text = elementInfo[0];
 					if (string.IsNullOrEmpty(text))
 						continue;
 					if (ce is PortElm)
