@@ -60,7 +60,7 @@ namespace Circuit
 						IsTriggered = true;
 					}
 				}
-				// A sample exactly at the level counts as not below.
+				// A sample exactly at the level counts as below.
 				_below = !(val > _level);
 			}
 		}
