@@ -53,7 +53,7 @@ namespace Circuit2.UI
 		void HandleEditingEnded (object s, EventArgs e)
 		{
 			var t = text.Text;
-			var parsed = EditInfo.EditString (t);
+			EditInfo.EditString (t);
 			EndEditing ();
 			// The field is reset to the stored value, discarding text that did not parse.
 			text.Text = EditInfo.StringValue;
