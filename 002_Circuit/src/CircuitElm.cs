@@ -1226,7 +1226,7 @@ namespace Circuit
           yc = CapSpeed(strokeLength * sina, -3) + hsp2[si].Y;
           drawThickLine(g, (float)xc, (float)yc, (float)hsp2[si].X, (float)hsp2[si].Y);
         }
-        for (si = 0; si != 3; si += 2)
+        for (si = 0; si != 4; si += 2)
         {
           if (Circuit.powerBrightness > 0)
           {

@@ -257,8 +257,8 @@ namespace Circuit
 				} else if (elm is SubcircuitElm) {
 					var sub = (SubcircuitElm)elm;
 
-					// Every node from the external pins up to the end of the list is appended
-					// again through SetGround.
+					// The count moves past the external pins to the end of the list; SetGround
+					// leaves the nodes already listed where they are.
 					for (totalNodeCount += sub.numExternalPins; totalNodeCount < _nodes.Count; totalNodeCount++)
 						SetGround (_nodes [totalNodeCount]);
 

@@ -191,13 +191,14 @@ namespace Circuit
 					// gives index 5, "k". Values below 1e-12 or at 1e15 and above fall outside the
 					// table.
 					int index = (int)Math.Floor (Math.Log (CurrentValue, 1000)) + 4;
+					// The place of the second significant digit in the prefix's units: 0.1 for 4700.
 					var scale = Math.Pow (10, (Math.Floor (Math.Log (CurrentValue, 10)) - 1) - 3 * (Math.Floor (Math.Log (CurrentValue, 1000))));
 
-					var val = CurrentValue / scale;
+					var val = CurrentValue / Math.Pow (1000, index - 4);
 
 					if (_info.Name == "Inductance" || _info.Name == "Resistance" || _info.Name == "Capacitance") {
-						// These quantities are displayed as whole numbers.
-						val = (int)Math.Round (val);
+						// These quantities are shown to two significant digits.
+						val = Math.Round (val / scale) * scale;
 					}
 
 					string printableResultValue = String.Format ("{0:f2} {1}{2}", val, siPrefix [index], unitname);

@@ -54,6 +54,7 @@ namespace Circuit
 			if (_hit != null) {
 				var hit = _hit;
 				if (hit.HitType == HitType.End) {
+					_selCaptured = true;
 					_selElm = hit.Element;
 					_selElmTouchHandle = touch.Handle;
 					_performedMove = false;

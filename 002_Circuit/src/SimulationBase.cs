@@ -137,6 +137,7 @@ namespace Circuit
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void StampVCVS(int n1, int n2, double coef, int vs)
         {
+            vs += nodeListCount;
             // kcl_way picks between two sign layouts for the voltage source rows; every stamp and
             // update path must use the same branch, or equations get mixed.
             if (Controller.Parameters.kcl_way)

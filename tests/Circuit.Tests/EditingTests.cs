@@ -258,6 +258,9 @@ namespace Circuit.Tests
 			dial.TouchesBegan (new[] { new CrossGraphics.CanvasTouch { Location = new PointF (100, 40) } }, CrossGraphics.CanvasKeys.None);
 			dial.Tick ();
 			Assert.Equal ("r 64 0 64 32 0 0.6", r1.dump ());
+			// Over a range of decades it shows the value with its prefix, to two digits.
+			dial.Info = new EditInfo ("Resistance", 4720, 0, 1e6, 1) { Element = r1, UnitText = "Ω" };
+			Assert.Equal ("4.70 kΩ", dial.ValueText.String);
 		}
 	}
 }

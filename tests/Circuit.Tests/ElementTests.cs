@@ -89,6 +89,9 @@ namespace Circuit.Tests
 			var arduino = sim.Nth<ArduinoElm> ();
 			Assert.Equal ("hi", arduino.ConsoleLines.Last ());
 			Assert.InRange (arduino.getPostVoltage (13), 4.5, 5);
+			// Switched to 3 V, it runs on.
+			arduino.setEditValue (4, new EditInfo ("3 V", true));
+			Assert.False (sim.Run (5e-3).IsStopped);
 		}
 
 		[Fact]

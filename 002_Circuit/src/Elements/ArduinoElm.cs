@@ -349,8 +349,7 @@ namespace Circuit.Elements
                 outputAnalogCircuitValues = Enumerable.Range(0, 20).Select(i => new V5<double>(0d, (i > 15) ? 75d : 1e7)).ToArray();
                 if (ic.Is3V)
                 {
-                    // Walks 28 pins, which is more than the 18 created.
-                    for (int i = 0; i < 28; i++)
+                    for (int i = 0; i < pins.Length; i++)
                     {
                         pins[i].send = true;
                     }
