@@ -135,6 +135,29 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
+		public void TheGeneratorsSineAndRampTakeTheirPhaseInDegreesAndItsPulseItsDuty ()
+		{
+			var c = new Elements.Circuit ();
+			var g = new WaveGenerator { Waveform = Waveform.AC, Frequency = 10, Amplitude = 5, Phase = 90 };
+			var r = Library.Load ().All.Single (i => i.Title == "Resistor").Create ();
+			c.Add (g);
+			c.Add (r);
+			c.Add (new Wire (g.Ports[1], r.Ports[0]));
+			c.Add (new Wire (r.Ports[1], g.Ports[0]));
+			var sim = new Simulation (c.Children.OfType<Wire> ().ToList (), true);
+			sim.Update (true);
+			Assert.Equal (5e-3, g.PowerOutput, 5);
+			g.Waveform = Waveform.Pulse;
+			sim.Update (true);
+			Assert.False (sim.HasError);
+			Assert.Equal (5e-3, g.PowerOutput, 5);
+			// 90° is a quarter period on from the ramp's middle: three quarters up it.
+			g.Waveform = Waveform.Sawtooth;
+			sim.Update (true);
+			Assert.InRange (g.PowerOutput, 3.7e-3, 3.8e-3);
+		}
+
+		[Fact]
 		public void TheLibraryListsItsCategoriesAndEveryItemCreatesItsPart ()
 		{
 			var library = Library.Load ();

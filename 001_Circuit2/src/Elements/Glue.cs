@@ -120,7 +120,7 @@ namespace Circuit2.Elements
 			// Physics is switched off for pasteboard copies so they do not act on the live world.
 			if(Group.IsOnPasteboard || Group.TouchesPasteboard){
 				if(enabled){
-					enabled = false;
+					StopPhysics();
 					isRunning = false;
 				}
 			}

@@ -160,9 +160,9 @@ namespace Circuit2.UI
                         Shininess = 0,
                     }
                 };
-                // The material starts fully transparent, and StyleGround sets it the same way
-                // again before each use.
-                box.FirstMaterial.Transparency = 0.0f;
+                // The material starts opaque, and StyleGround sets it the same way again before
+                // each use.
+                box.FirstMaterial.Transparency = 1.0f;
                 return box;
             });
 
@@ -239,12 +239,10 @@ namespace Circuit2.UI
             if (node == null) return;
 
             var k = groundGeom.Value;
-            // The ground node opacity is set to zero in every view mode, so the node stays hidden
-            // however its geometry is set.
-            node.Opacity = 0.0;
+            node.Opacity = 1.0;
             switch (physical) {
                 case ViewMode.Physical:
-                    k.FirstMaterial.Transparency = 0.0f;
+                    k.FirstMaterial.Transparency = 1.0f;
                     k.FirstMaterial.Diffuse.Contents = groundWoodImage.Value;
                     node.Geometry = k;
                     break;

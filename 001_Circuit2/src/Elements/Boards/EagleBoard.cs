@@ -532,9 +532,8 @@ namespace Circuit2.Elements.Boards
 
 			// Board counts as 3.3 V when the mean of the connected pins' readings reaches
 			// threshVoltage; VIN pins count one volt below their reading and 5 V/VBUS pins are
-			// scaled by vcc5to3v3. If no listed pin is connected, Average() throws on the empty
-			// sequence.
-			var is3V = allv3s.Where(z => z.HasConnection).Select(z => z.Voltage).Concat(allvins.Where(z => z.HasConnection).Select(z => z.Voltage - 1)).Concat(v5s.Where(z => z.HasConnection).Select(z => Constants.vcc5to3v3 * z.Voltage)).Concat(vusbs.Where(z => z.HasConnection).Select(z => Constants.vcc5to3v3 * z.Voltage)).Average() >= threshVoltage;
+			// scaled by vcc5to3v3. With none of them connected the mean is taken as 0.
+			var is3V = allv3s.Where(z => z.HasConnection).Select(z => z.Voltage).Concat(allvins.Where(z => z.HasConnection).Select(z => z.Voltage - 1)).Concat(v5s.Where(z => z.HasConnection).Select(z => Constants.vcc5to3v3 * z.Voltage)).Concat(vusbs.Where(z => z.HasConnection).Select(z => Constants.vcc5to3v3 * z.Voltage)).DefaultIfEmpty().Average() >= threshVoltage;
 
 			if (is3V)
 			{

@@ -145,10 +145,11 @@ namespace Circuit2.Elements.Instruments {
 				v = amplitude + offset;
 				break;
 			case Waveform.AC:
-				// Phase is added in radians to the angle 2πft.
-				v = amplitude * Math.Sin(2 * Math.PI * frequency*SimulationTime + phase) + offset;
+				// Phase, in degrees, is added to the angle 2πft.
+				v = amplitude * Math.Sin(2 * Math.PI * frequency*SimulationTime + phase * Math.PI / 180) + offset;
 				break;
 			case Waveform.Square:
+			case Waveform.Pulse:
 				// The output is high while the fractional cycle position is below dutyCycle/100.
 				// The shift of 0.5/f*(1-duty) moves the high part within the cycle.
 				v = frequency == 0 ? amplitude + offset :
@@ -161,9 +162,10 @@ namespace Circuit2.Elements.Instruments {
 					amplitude * 4 * Math.Abs((4 * ((SimulationTime - .25 / frequency * Convert.ToInt32((phase / Math.PI) + .25)) * frequency + (phase / Math.PI / 3)) / 4) % 1 - .5) + offset;
 				break;
 			case Waveform.Sawtooth:
-				// The ramp runs from offset up toward amplitude + offset once per period.
+				// The ramp runs from offset up toward amplitude + offset once per period, a phase of
+				// 360° a whole period.
 				v = frequency == 0 ? amplitude + offset :
-					amplitude * (CircuitSimulator.SimulationTimeBase + SimulationTime + .5 / frequency + phase / Math.PI) * frequency % 1 + offset;
+					amplitude * ((CircuitSimulator.SimulationTimeBase + SimulationTime + .5 / frequency + phase / 360 / frequency) * frequency % 1) + offset;
 				break;
 			default:
 				// An unknown waveform stamps NaN as the source voltage.
