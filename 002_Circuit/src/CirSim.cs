@@ -976,6 +976,7 @@ namespace Circuit
                 // The named list is rebuilt under the write lock: elements with a null name are
                 // excluded and the rest are sorted by name. Duplicate names are all kept.
                 NamedElements = elmList.FindAll((ce) => ce.Name != null).OrderBy((ce) => ce.Name).ToList();
+                NamedElementsVersion++;
             }
             finally
             {

@@ -820,7 +820,7 @@ namespace Circuit
           point1.SetLocation(point2);
           point2.SetLocation(oldPoint1);
           _flags ^= FLAG_REVERSE_POLARITY;
-          UpdatePoints();
+          SetPoints(point1.X, point1.Y, point2.X, point2.Y);
         }
       }
     }

@@ -178,6 +178,7 @@ namespace Circuit
 			_selAreaTouchHandle = 0;
 			_selElm = null;
 			_selElmTouchHandle = 0;
+			_wireStartHit = null;
 		}
 
 		public override void TouchesCancelled (CirSim circuit, CanvasTouch[] touches)

@@ -31,11 +31,11 @@ namespace Circuit
         /// Each comma before the decimal point divides by 1000, so 4700 with "0,.##k" prints "4.7k"
         /// and 2.5e6 with "0,,.##M" prints "2.5M".
         /// </summary>
-        static string[] _zeroPrecisionFormats = { "0,,.##T", "0,,.##G", "0,,.##M", "0,.##k", "0.##", "0.##m", "0.##u", "0.##n", "0.##n", "0.##p", "0.##f" };
+        static string[] _zeroPrecisionFormats = { "0,,,,.##T", "0,,,.##G", "0,,.##M", "0,.##k", "0.##", "0.##m", "0.##u", "0.##n", "0.##p", "0.##f" };
         /// <summary>
         /// Same layout with a third decimal: 4567 prints as "4.567k" here and "4.57k" above.
         /// </summary>
-        static string[] _precisionFormats = { "0,,.###T", "0,,.###G", "0,,.###M", "0,.###k", "0.###", "0.###m", "0.###u", "0.###n", "0.###n", "0.###p", "0.###f" };
+        static string[] _precisionFormats = { "0,,,,.###T", "0,,,.###G", "0,,.###M", "0,.###k", "0.###", "0.###m", "0.###u", "0.###n", "0.###p", "0.###f" };
         IFormatProvider _format;
 
         /// <summary>

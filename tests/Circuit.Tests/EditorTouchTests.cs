@@ -130,6 +130,18 @@ namespace Circuit.Tests
 			Assert.Contains ("r 64 0 48 48 0 1000", Lines (sim));
 			Assert.Contains ("r 48 48 64 64 0 2000", Lines (sim));
 			sim.Undo ();
+			// A cancelled drag of a post lets go of it: the next drag from empty space pulls a band.
+			editing.TouchesBegan (sim, At (v, 6, 64, 32), CanvasKeys.None);
+			editing.TouchesMoved (sim, At (v, 6, 48, 48), CanvasKeys.None);
+			editing.TouchesCancelled (sim, At (v, 6, 48, 48));
+			sim.Undo ();
+			var band = At (v, 7, 90, 90);
+			band[0].FirstLocation = At (v, 7, 40, -20)[0].Location;
+			editing.TouchesBegan (sim, At (v, 7, 40, -20), CanvasKeys.None);
+			editing.TouchesMoved (sim, band, CanvasKeys.None);
+			editing.TouchesMoved (sim, band, CanvasKeys.None);
+			editing.TouchesEnded (sim, band);
+			Assert.Equal (2, sim.NumSelectedElements);
 
 			// Two fingers pan, then pinch; a second pinch that does not change selects everything.
 			var move = new MoveMode (v);

@@ -55,6 +55,8 @@ namespace Circuit.Tests
 			// The 4011's four NAND gates, inputs 00, 01, 10, 11.
 			var nand = sim.Nth<IC4000Elm> ();
 			Assert.Equal ("1110", string.Concat (new[] { 2, 5, 8, 11 }.Select (p => nand.getPostVoltage (p) > 2.5 ? '1' : '0')));
+			// The 4017 clocked at 1 kHz has counted off 0: its pin 5 is no longer the low one.
+			Assert.True (sim.Nth<IC4000Elm> (1).getPostVoltage (5) > 2.5);
 			Assert.True (sim.Nth<SRFlipFlopElm> ().getPostVoltage (0) > 2.5);
 			Assert.True (sim.Nth<SRFlipFlopWithClrAndPreElm> ().getPostVoltage (0) > 2.5);
 			Assert.InRange (sim.Nth<CounterElm> ().Count, 1, 15);

@@ -203,11 +203,11 @@ namespace Circuit.Elements {
             }
 
             /// <summary>
-            /// A count happens when the clock is low now, was high one step ago and low two steps
+            /// A count happens when the clock is high now and was one step ago, and low two steps
             /// ago, i.e. one step after a rising edge.
             /// </summary>
             public override void Execute(ChipElm.Pin[] pins) {
-                if (!pins[15].State && lcp0 && !lcp1)
+                if (pins[15].State && lcp0 && !lcp1)
                     count = ((count + 1) % 10);
                 // Reset is checked after counting, so a clock edge in the same step as reset is
                 // discarded.
