@@ -271,7 +271,28 @@ namespace Circuit2.Tests
 			Touch (view, at, new CGPoint (at.X + 50, at.Y), new CGPoint (at.X + 100, at.Y));
 			Assert.True (m.Node.Position.X > 45, $"moved to {m.Node.Position}");
 			Touch (view, OnScreen (view, a.Ports[0].TransformNode.WorldPosition), OnScreen (view, m.Ports[1].TransformNode.WorldPosition));
-			Assert.Same (m.Ports[1], Assert.Single (editor.Circuit.Children.OfType<Wire> ()).ActiveEndPort);
+			var wire = Assert.Single (editor.Circuit.Children.OfType<Wire> ());
+			Assert.Same (m.Ports[1], wire.ActiveEndPort);
+
+			// Dragged on, the motor draws its wire longer.
+			double Length ()
+			{
+				SCNVector3 min = default, max = default;
+				wire.PartNode.GetBoundingBox (ref min, ref max);
+				return (max - min).Length;
+			}
+			void Frames (Func<bool> done)
+			{
+				for (var end = DateTime.UtcNow.AddSeconds (2); DateTime.UtcNow < end && !done ();)
+					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+			}
+			Frames (() => Length () > 0);
+			var before = Length ();
+			at = OnScreen (view, m.Bounds.Center);
+			Touch (view, at);
+			Touch (view, at, new CGPoint (at.X + 100, at.Y), new CGPoint (at.X + 200, at.Y));
+			Frames (() => Length () > before + 20);
+			Assert.True (before > 0 && Length () > before + 20, $"{before} -> {Length ()}");
 		}
 
 		[Fact]

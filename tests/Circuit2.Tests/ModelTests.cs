@@ -135,7 +135,7 @@ namespace Circuit2.Tests
 		}
 
 		[Fact]
-		public void TheGeneratorsSineAndRampTakeTheirPhaseInDegreesAndItsPulseItsDuty ()
+		public void TheGeneratorsWavesTakeTheirPhaseInDegreesAndItsPulseItsDuty ()
 		{
 			var c = new Elements.Circuit ();
 			var g = new WaveGenerator { Waveform = Waveform.AC, Frequency = 10, Amplitude = 5, Phase = 90 };
@@ -148,9 +148,18 @@ namespace Circuit2.Tests
 			sim.Update (true);
 			Assert.Equal (5e-3, g.PowerOutput, 5);
 			g.Waveform = Waveform.Pulse;
+			g.Phase = 0;
 			sim.Update (true);
 			Assert.False (sim.HasError);
 			Assert.Equal (5e-3, g.PowerOutput, 5);
+			// High for the half period about the start, at 90° the pulse is a quarter period on: low.
+			g.Phase = 90;
+			sim.Update (true);
+			Assert.Equal (0, g.PowerOutput, 5);
+			// The triangle spans the amplitude: a quarter period on from its peak, it is halfway down.
+			g.Waveform = Waveform.Triangle;
+			sim.Update (true);
+			Assert.InRange (g.PowerOutput, 2.4e-3, 2.6e-3);
 			// 90° is a quarter period on from the ramp's middle: three quarters up it.
 			g.Waveform = Waveform.Sawtooth;
 			sim.Update (true);

@@ -355,10 +355,6 @@ namespace Circuit2.Elements
 			// simulation stamps, so that glued ports resolve correctly.
 			connectedStartPort = start.Element.GetActivePort (start);
 			connectedEndPort = end.Element.GetActivePort (end);
-			// Net 0 means the port is unconnected, so there is nothing to draw or update.
-			if (connectedStartPort.Net == 0 || connectedEndPort.Net == 0) {
-				return;
-			}
 			if (start.Port == null || end.Port == null) {
 				return;
 			}

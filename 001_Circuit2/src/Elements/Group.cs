@@ -282,8 +282,8 @@ namespace Circuit2.Elements
         public override void Update(ref UpdateInfo info)
         {
             // Topology is rebuilt before the base and child updates, so they see the current
-            // physics state.
-            UpdateTopology(Circuit.IsClean, info.Animated, info.Editor?.InvalidatedElements);
+            // physics state. It reads and clears the invalidated set under the lock its writers take.
+            lock (invalidatedPhysicsElements) UpdateTopology(Circuit.IsClean, info.Animated, info.Editor?.InvalidatedElements);
             base.Update(ref info);
 
             // The child array is snapshotted once. Children added later are not updated by this

@@ -1556,7 +1556,7 @@ namespace Circuit2.Views
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SceneViewTouchesCancelled (NSSet touches, UIEvent evt)
         {
-            if (UI.SceneController.EditTraceTouchController == null || UI.SceneController.EditTraceTouchController.DraggedElement != null) {
+            if (UI.SceneController.EditTraceTouchController == null || UI.SceneController.EditTraceTouchController.DraggedElement == null || !UI.SceneController.EditTraceTouchController.DraggedElement.IsWithinRouterStrike) {
 
                 RemoveInactiveTouches(evt.AllTouches);
                 updateControllers = (from TouchController t in updateControllers

@@ -151,15 +151,16 @@ namespace Circuit2.Elements.Instruments {
 			case Waveform.Square:
 			case Waveform.Pulse:
 				// The output is high while the fractional cycle position is below dutyCycle/100.
-				// The shift of 0.5/f*(1-duty) moves the high part within the cycle.
+				// The shift of 0.5/f*(1-duty) moves the high part within the cycle, a phase of 360°
+				// a whole period.
 				v = frequency == 0 ? amplitude + offset :
-					(CircuitSimulator.SimulationTimeBase + SimulationTime + .5 / frequency * (1 - dutyCycle/100)) * frequency % 1 < dutyCycle/100 ? amplitude + offset : offset;
+					(CircuitSimulator.SimulationTimeBase + SimulationTime + .5 / frequency * (1 - dutyCycle/100) + phase / 360 / frequency) * frequency % 1 < dutyCycle/100 ? amplitude + offset : offset;
 				break;
 			case Waveform.Triangle:
-				// The triangle is built from a folded ramp, |x % 1 - 0.5|, scaled by 4·amplitude,
-				// and phase shifts the ramp.
+				// The triangle is built from a folded ramp, |x % 1 - 0.5|, scaled by 2·amplitude to
+				// run from offset to amplitude + offset, and phase shifts the ramp, 360° a period.
 				v = frequency == 0 ? amplitude + offset :
-					amplitude * 4 * Math.Abs((4 * ((SimulationTime - .25 / frequency * Convert.ToInt32((phase / Math.PI) + .25)) * frequency + (phase / Math.PI / 3)) / 4) % 1 - .5) + offset;
+					amplitude * 2 * Math.Abs((SimulationTime * frequency + phase / 360) % 1 - .5) + offset;
 				break;
 			case Waveform.Sawtooth:
 				// The ramp runs from offset up toward amplitude + offset once per period, a phase of

@@ -85,7 +85,7 @@ namespace Circuit2.Elements.PrototypeBoards
           for (int i = 0; i != numRows; i++)
           {
             Ports.Add(new BreadPort()
-              {Position = new SCNVector3(-i, 0, (float)(j - VPadding))*(float)Global.mils,
+              {Position = new SCNVector3((float)(-i - numRows - GapWidth), 0, (float)(j - VPadding))*(float)Global.mils,
               Row = i, Column = j, Side = PortSide.Right,
             });
           }
