@@ -43,6 +43,15 @@ namespace Circuit2.Tests
 
 		static CGPoint OnScreen (SCNView view, SCNVector3 world) => view.ProjectPoint (world).ToCGPoint ();
 
+		/// <summary>
+		/// Runs the main loop, and with it the renderer's frames, until done or 5 s have passed.
+		/// </summary>
+		static void RunUntil (Func<bool> done)
+		{
+			for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !done ();)
+				NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+		}
+
 		[Fact]
 		public void APickedDocumentIsShownInTheEditorAndSimulatesUnderTheRenderer ()
 		{
@@ -64,8 +73,7 @@ namespace Circuit2.Tests
 			editor.HeartbeatReceiver.OnNextHeartbeat (() => beat = true);
 			var power = editor.View.GetSubviews<UI.CircuitPowerView> ().Single ().GetSubviews<UILabel> ().First ();
 			try {
-				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !(beat && motor.Current > 0 && power.Text != null);)
-					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+				RunUntil (() => beat && motor.Current > 0 && power.Text != null);
 				Assert.True (beat);
 				Assert.Equal (0.5, motor.Current, 2);
 				Assert.StartsWith ("Using", power.Text);
@@ -123,8 +131,7 @@ namespace Circuit2.Tests
 			var browser = editor.ParentViewController.PresentingViewController;
 			editor.NavigationItem.LeftBarButtonItems.Single (b => b.Title == "Done").Tap ();
 			Assert.Null (browser.PresentedViewController);
-			for (var end = DateTime.UtcNow.AddSeconds (3); DateTime.UtcNow < end && Document.CircuitDocument.HasUnsavedChanges;)
-				NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+			RunUntil (() => !Document.CircuitDocument.HasUnsavedChanges);
 			var saved = new CircuitDocument (Document.CircuitDocument.FileUrl);
 			saved.Open (null);
 			Assert.Single (saved.Circuit.Children.OfType<Wire> ());
@@ -169,11 +176,6 @@ namespace Circuit2.Tests
 			var editor = Open (c);
 			var parts = editor.Circuit.Children.ToArray ();
 			var motor = (DCMotor) parts[1];
-			void RunUntil (Func<bool> done)
-			{
-				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && !done ();)
-					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
-			}
 			try {
 				RunUntil (() => motor.Current > 0.4);
 				Touch (editor.SceneView, OnScreen (editor.SceneView, parts[0].Bounds.Center));
@@ -215,8 +217,7 @@ namespace Circuit2.Tests
 			text.SendActionForControlEvents (UIControlEvent.EditingDidEnd);
 			Assert.EndsWith (" 2200", r.Dump);
 			try {
-				for (var end = DateTime.UtcNow.AddSeconds (5); DateTime.UtcNow < end && Math.Abs (r.Current - 3 / 2200.0) > 1e-6;)
-					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
+				RunUntil (() => Math.Abs (r.Current - 3 / 2200.0) <= 1e-6);
 				Assert.Equal (3 / 2200.0, r.Current, 6);
 			}
 			finally {
@@ -281,17 +282,12 @@ namespace Circuit2.Tests
 				wire.PartNode.GetBoundingBox (ref min, ref max);
 				return (max - min).Length;
 			}
-			void Frames (Func<bool> done)
-			{
-				for (var end = DateTime.UtcNow.AddSeconds (2); DateTime.UtcNow < end && !done ();)
-					NSRunLoop.Main.RunOnce (TimeSpan.FromMilliseconds (20));
-			}
-			Frames (() => Length () > 0);
+			RunUntil (() => Length () > 0);
 			var before = Length ();
 			at = OnScreen (view, m.Bounds.Center);
 			Touch (view, at);
 			Touch (view, at, new CGPoint (at.X + 100, at.Y), new CGPoint (at.X + 200, at.Y));
-			Frames (() => Length () > before + 20);
+			RunUntil (() => Length () > before + 20);
 			Assert.True (before > 0 && Length () > before + 20, $"{before} -> {Length ()}");
 		}
 
