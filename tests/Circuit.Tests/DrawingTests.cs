@@ -18,7 +18,7 @@ namespace Circuit.Tests
 			return sim;
 		}
 
-		static byte[] Export (CirSim sim, int format)
+		internal static byte[] Export (CirSim sim, int format)
 		{
 			var ms = new MemoryStream ();
 			Exporter.FromFormat (format).ExportAsync (sim, sim.Elements, ms).Wait ();

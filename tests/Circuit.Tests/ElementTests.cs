@@ -63,6 +63,20 @@ namespace Circuit.Tests
 		}
 
 		[Fact]
+		public void AMotorSettlesWhereItsTorqueMeetsItsFrictionAndIsDrawnAboutItsMiddle ()
+		{
+			// The default motor on 12 V: 54 Ω, k = 1.2 V per 1047.2 rad/s, and a friction of its
+			// 1 oz·in (7.0616 mN·m) stall torque per 10 A of stall current.
+			var sim = Circuits.LoadDump ("$ 0 1e-4 10 1 50\n416 64 0 64 24 0\nR 64 0 64 -16 0 0 40 12 0 0 0.5\ng 64 48 64 64 0\n").Run (1.5);
+			double k = 1.2 / (10000 * 2 * Math.PI / 60), f = 7.0616e-3 / 10;
+			var info = new string[4];
+			sim.Nth<DCMotorElm> ().getInfo (info);
+			Assert.Equal (12 * k / (54 * f + k * k) * 60 / (2 * Math.PI), double.Parse (info[3].Split (' ')[1]), 1);
+			// Its circle spans half the 24 units it was placed over.
+			Assert.Contains ("rx=\"12\"", System.Text.Encoding.UTF8.GetString (DrawingTests.Export (sim, 1)));
+		}
+
+		[Fact]
 		public void SwitchesFusesAndRelaysConnectAsTheyStand ()
 		{
 			var sim = Circuits.Load ("switches.txt").Run (1e-3);

@@ -1195,9 +1195,8 @@ namespace Circuit2.Views
                             else {
                                 foreach (var dirFile in dirFiles) {
                                     Func<IEnumerable<string>, bool> anyPath = paths => paths.Any(path => dirFile.ToUpperInvariant ().EndsWith(path, StringComparison.Ordinal));
-                                    // SingleOrDefault throws when two importers match one file,
-                                    // and that file is not caught here.
-                                    var importer = importers.SingleOrDefault (x => anyPath(x.Extensions));
+                                    // The first importer whose extension ends the file's name reads it.
+                                    var importer = importers.FirstOrDefault (x => anyPath(x.Extensions));
                                     if (importer != null) {
                                         try {
                                             var items = await importer.CreateElementsAsync (Circuit, Path.GetFileName (dirFile), File.ReadAllBytes (dirFile));

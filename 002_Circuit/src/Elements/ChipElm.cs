@@ -936,7 +936,7 @@ public class DCMotorElm : CircuitElm
         // The remaining 10% is the back-EMF at free-running speed. With the defaults, |12 −
         // 0.2·54| / 1047.2 rad/s = 1.2 / 1047.2 ≈ 1.146e-3 V·s/rad.
         _kphi = Math.Abs(_nomivalVoltage - _freeRunningCurrent * _resistance) / _freeRunningVel;
-        _torque = _stallTorqueOzIn / 1416.2;  // taken from ohm3 implementation
+        _torque = _stallTorqueOzIn / 141.612;  // taken from ohm3 implementation
 
         // instant feedback resolver
         _angularFriction = _torque / _stallCurrent;
@@ -1027,7 +1027,7 @@ public class DCMotorElm : CircuitElm
         const double aoff = Math.PI / 8;
         const double gapangle = 1.5 * Math.PI / cols;
         const double colwidth = 2 * Math.PI / cols;
-        int radius = (y == y2) ? Math.Abs(y - y2) / 2 : x2 - x / 2;
+        int radius = (y == y2) ? Math.Abs(x2 - x) / 2 : Math.Abs(y - y2) / 2;
         CircuitPoint top = new((int)(_center.X + radius * Math.Cos(_lastDrawAngle + aoff)), (int)(_center.Y + radius * Math.Sin(_lastDrawAngle + aoff)));
 
         g.DrawLine(Color.Gray, point1.X, point1.Y, x2, y2);

@@ -96,7 +96,7 @@ namespace Circuit.Elements {
 		protected override void draw(IGraphics g)
 		{
             var speakerImage = ElementFactory.LoadImage("/svgs/speaker.svg");
-            g.Draw(speakerImage, new ErcRectangle(50, 25, 100, 50));
+            g.Draw(speakerImage, new ErcRectangle(boundingBox.X, boundingBox.Y, boundingBox.Width, boundingBox.Height));
 			drawDots(g, PostPosition[0], PostPosition[1], current);
 			drawPosts(g);
 		}
